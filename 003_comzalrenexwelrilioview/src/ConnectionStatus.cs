@@ -1,0 +1,13 @@
+namespace com.zalrenex.welrilio.view
+{
+    /// <summary>
+    /// Result of testing a connection; Unknown is the default value.
+    /// </summary>
+    public enum ConnectionStatus
+    {
+        Unknown,
+        Testing,
+        Active,
+        Failed
+    }
+}

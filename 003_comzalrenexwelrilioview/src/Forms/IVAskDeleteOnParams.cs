@@ -1,0 +1,10 @@
+namespace com.zalrenex.welrilio.view.Forms
+{
+    /// <summary>
+    /// Asks whether stored data should be deleted when parameters change.
+    /// </summary>
+    public interface IVAskDeleteOnParams
+    {
+        bool AskDeleteOnParams();
+    }
+}

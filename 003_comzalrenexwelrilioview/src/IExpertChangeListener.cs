@@ -1,0 +1,10 @@
+namespace com.zalrenex.welrilio.view
+{
+    /// <summary>
+    /// Notified when expert mode is turned on or off.
+    /// </summary>
+    public interface IExpertChangeListener
+    {
+        void expertChanged(bool value);
+    }
+}

@@ -1,0 +1,1801 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using com.zalrenex;
+using com.zalrenex.binary;
+using com.zalrenex.wijilib.Languages;
+using com.zalrenex.wijilib.actions.steps;
+
+namespace com.zalrenex.wijilib.actions.impl
+{
+    /// <summary>
+    /// Downloads files from a sensor, choosing per file between a text read of the whole content in
+    /// one reply and a YMODEM transfer. Cached or already saved copies are reused, and files can
+    /// optionally be deleted from the device once the transfer has finished.
+    /// </summary>
+    public class GetFileAction : BaseFileAction
+    {
+        /// <summary>
+        /// One file parsed out of a multi-file text reply. It holds the CRC reported by the device
+        /// (negative while still unknown) next to the CRC computed locally over the received text.
+        /// </summary>
+        public class FileInfo
+        {
+            public int crc16;
+            public int crc16Calc;
+            public string filename;
+            public string content;
+            public int size;
+
+            /// <summary>
+            /// A negative size means "unknown" and is replaced by the content length, so isSizeOk
+            /// then always holds. The CRC is computed only when content is non-null, so crc16Calc
+            /// stays 0 for a null content.
+            /// </summary>
+            public FileInfo(string filename, string content, int size, int crc16)
+            {
+                this.filename = filename;
+                this.content = content;
+                this.size = size;
+                this.crc16 = crc16;
+
+                if (content != null)
+                {
+                    if (size < 0)
+                    {
+                        this.size = content.Length;
+                    }
+
+                    // The CRC is taken over ISO-8859-1 bytes, which map each char 0-255 to one
+                    // byte. This keeps the computed value equal to the device's byte-level CRC.
+                    byte[] bytes = getByteContent();
+                    if (bytes == null)
+                    {
+                        bytes = new byte[0];
+                        Trace.TraceWarning("FileInfos: unable to get byte content ({0}, {1}, {2})", filename, content.Length, content);
+                    }
+
+                    // The CRC starts from 0xFFFF. The same seed is used for the single-file check
+                    // further down, so both results can be compared with device values.
+                    crc16Calc = ByteUtilities.CRC16C_Calc(0xFFFF, bytes, 0, bytes.Length);
+                }
+            }
+
+            /// <summary>
+            /// True while no CRC has yet been supplied by a listing or a separate crc command.
+            /// </summary>
+            public bool needCrc()
+            {
+                return crc16 < 0;
+            }
+
+            public bool isSizeOk()
+            {
+                // Throws on a null content. Only call this on entries built from a real listing.
+                return content.Length == size;
+            }
+
+            public bool isCrcOk()
+            {
+                // A device CRC still at -1 never matches, because crc16Calc is a 16-bit value and
+                // so always 0 or more.
+                return crc16Calc == crc16;
+            }
+
+            public static bool needsCrc(FileInfo[] files)
+            {
+                for (int i = 0; i < files.Length; i++)
+                {
+                    if (files[i].needCrc())
+                    {
+                        return true;
+                    }
+                }
+                return false;
+            }
+
+            /// <summary>
+            /// Matches the name case-insensitively and stops at the first hit. Returns null when no
+            /// entry has that name, otherwise whether the new CRC matches.
+            /// </summary>
+            public static bool? setCrc(FileInfo[] files, string name, int crc)
+            {
+                for (int i = 0; i < files.Length; i++)
+                {
+                    if (name.Equals(files[i].filename, StringComparison.InvariantCultureIgnoreCase))
+                    {
+                        files[i].crc16 = crc;
+                        return files[i].isCrcOk();
+                    }
+                }
+                return null;
+            }
+
+            /// <summary>
+            /// Parses the reply of a "crc" command in one of three layouts and stores each CRC into
+            /// the matching entry. The layout is picked by whichever of "\r\n" or "\n" appears
+            /// first. Returns false only for a malformed version-1 line. Any other parse failure
+            /// just leaves that file's CRC unset.
+            /// </summary>
+            public static bool setCrcs(FileInfo[] files, string crcResult)
+            {
+                string lineDel = "\n";
+
+                // uses format version 1, 2 or 3
+                int index2 = crcResult.IndexOf("\r\n");
+                // int.MaxValue stands for "not found", so the other delimiter wins the comparison
+                // below.
+                if (index2 < 0)
+                {
+                    index2 = int.MaxValue;
+                }
+
+                int indexOf2 = crcResult.IndexOf("\n");
+                // Uses bare "\r" as the line delimiter only when the reply contains neither "\r\n"
+                // nor "\n".
+                if (indexOf2 < 0 && index2 == int.MaxValue)
+                {
+                    lineDel = "\r";
+                    indexOf2 = crcResult.IndexOf("\r");
+                }
+
+                if (indexOf2 < 0)
+                {
+                    indexOf2 = int.MaxValue;
+                }
+
+                // Version 1 has one "name : value" line per file, with "\r\n" appearing before any
+                // lone "\n".
+                if (index2 < indexOf2)
+                {
+                    // Format version 1
+                    string[] splitArray = crcResult.Substring(0, crcResult.Length - 4).Split(new string[1] { "\r\n" }, StringSplitOptions.None);
+                    // Split never returns an empty array, so this branch is never taken. Empty
+                    // lines are skipped in the loop below instead.
+                    if (splitArray.Length == 0)
+                    {
+                        return false;
+                    }
+
+                    for (int i = 0; i < splitArray.Length; i++)
+                    {
+                        if (splitArray[i].Trim() != string.Empty)
+                        {
+                            // The name ends at " : ". The hex value is read from 6 characters past
+                            // that point. A non-empty line without the separator fails the whole
+                            // parse.
+                            int length = splitArray[i].IndexOf(" : ");
+                            if (length > 0)
+                            {
+                                // An unparseable hex value becomes 65535. This is a valid 16-bit
+                                // CRC, so it only matches if the data really has that CRC.
+                                setCrc(files, splitArray[i].Substring(0, length).Trim().ToLowerInvariant(), (int)StringUtilities.parseHexValue(splitArray[i], length + 6, 100).GetValueOrDefault(65535L));
+                                continue;
+                            }
+
+                            return false;
+                        }
+                    }
+                }
+                else if (indexOf2 < index2)
+                {
+                    // Versions 2 and 3 have a name line followed by a detail line that contains
+                    // "CRC01:" and a "7E" marker, with the CRC in hex after it.
+                    int offset = indexOf2;
+                    while (offset >= 0)
+                    {
+                        // Skips past the delimiter so the substring below starts at the file name.
+                        offset += lineDel.Length;
+                        int num3 = crcResult.IndexOf(lineDel, offset);
+                        // The condition fails for an empty line or a missing delimiter (num3 =
+                        // -1). In that case the loop moves on without setting a CRC.
+                        if (num3 > offset)
+                        {
+                            long? hexValue = null;
+                            string text = crcResult.Substring(offset, num3 - offset).Trim();
+                            if (!string.IsNullOrEmpty(text))
+                            {
+                                // num3 + 2 assumes a two-character delimiter. With "\n" or "\r" as
+                                // the delimiter this also skips the first character of the detail
+                                // line.
+                                int num4 = crcResult.IndexOf(":", num3 + 2);
+                                int num5 = crcResult.IndexOf(lineDel, num3 + 2);
+                                string text2 = string.Empty;
+                                // The detail text runs up to the next ':' when one comes before
+                                // the next line break, or to the end of the reply when there is no
+                                // further break.
+                                if ((num4 >= 0 && num5 >= num4) || num5 <= 0)
+                                {
+                                    if (num4 > num3 + 2)
+                                    {
+                                        text2 = crcResult.Substring(num3 + 2, num4 - num3 - 2);
+                                        // Moves past the detail text so the next search for a file
+                                        // name starts after it.
+                                        num3 = crcResult.IndexOf(lineDel, num4);
+                                    }
+                                    else
+                                    {
+                                        text2 = crcResult.Substring(num3 + 2, crcResult.Length - num3 - 2);
+                                    }
+                                }
+                                else
+                                {
+                                    text2 = crcResult.Substring(num3 + 2, num5 - num3 - 2);
+                                }
+
+                                if (text2 != null)
+                                {
+                                    int num6 = text2.IndexOf("CRC01:");
+                                    if (num6 >= 0)
+                                    {
+                                        int num7 = text2.IndexOf("7E", num6);
+                                        if (num7 > 0)
+                                        {
+                                            int num8 = text2.IndexOf("7E", num7);
+                                            // The searched range runs from num7, which is the
+                                            // first "7E" itself, so num8 equals num7 here. The hex
+                                            // digits therefore start two characters after the
+                                            // marker.
+                                            if (num8 > 0 && num8 < text2.IndexOf(lineDel, num7))
+                                            {
+                                                hexValue = StringUtilities.parseHexValue(text2, num8 + 2, text2.Length);
+                                            }
+                                            else
+                                            {
+                                                hexValue = StringUtilities.parseHexValue(text2, num7 + 1, text2.Length);
+                                            }
+
+                                            setCrc(files, text, (int)hexValue.GetValueOrDefault(65535L));
+                                        }
+                                    }
+                                }
+                            }
+                        }
+
+                        // num3 can become -1 above. IndexOf with a -1 start would throw, so this
+                        // check alone does not end the loop in every case.
+                        if (num3 > crcResult.Length)
+                        {
+                            break;
+                        }
+
+                        // IndexOf returns -1 when no delimiter remains, which ends the while loop.
+                        offset = crcResult.IndexOf(lineDel, num3);
+                    }
+                }
+
+                return true;
+            }
+
+            /// <summary>
+            /// Splits a multi-file read reply into FileInfo entries. Two layouts are accepted. In
+            /// the first, "\r\n" comes before any "%%%" and entries are separated by " : ". In the
+            /// second, each file starts with "%%%" and ends at "END", usually followed by a CRC.
+            /// </summary>
+            public static FileInfo[] getFilesInfos(string catResult)
+            {
+                List<FileInfo> list = new List<FileInfo>();
+
+                int indexOf2 = catResult.IndexOf("\r\n");
+                if (indexOf2 < 0)
+                {
+                    indexOf2 = int.MaxValue;
+                }
+
+                int offset = catResult.IndexOf("%%%");
+                if (offset < 0)
+                {
+                    offset = int.MaxValue;
+                }
+
+                if (indexOf2 < offset)
+                {
+                    // The trailing 4 characters are dropped before splitting. The same trim is
+                    // applied to the version-1 CRC reply.
+                    string[] splitArray = catResult.Substring(0, catResult.Length - 4).Split(new string[1] { " : " }, StringSplitOptions.None);
+                    for (int i = 0; i < splitArray.Length; i++)
+                    {
+                        // LastIndexOf is used so that a "SIZ:" inside a file name does not cut the
+                        // name short. The content starts 6 characters after the tag.
+                        int num2 = splitArray[i].LastIndexOf("SIZ:");
+                        if (num2 > 0)
+                        {
+                            string filename = splitArray[i].Substring(0, num2).Trim().ToLowerInvariant();
+                            string content = splitArray[i].Substring(num2 + 6);
+                            list.Add(new FileInfo(filename, content, -1, -1));
+                        }
+                    }
+                }
+                else if (offset < indexOf2)
+                {
+                    while (offset >= 0)
+                    {
+                        // Skips 6 characters from the "%%%" marker to the start of the name. This
+                        // assumes the marker is followed by 3 more characters before the name.
+                        offset += 6;
+                        int num3 = catResult.IndexOf("\r\n", offset);
+                        int num4 = catResult.IndexOf("SIZ:", offset);
+                        if (num3 > offset)
+                        {
+                            long? hexValue = null;
+                            string text = catResult.Substring(offset, num3 - offset).Trim();
+                            int? newValue = null;
+                            // When a "SIZ:" tag appears on the header line, the name ends there
+                            // and the declared length is read from 3 characters after the tag.
+                            if (num4 > offset && num4 < num3)
+                            {
+                                text = catResult.Substring(offset, num4 - offset).Trim();
+                                newValue = Utilities.getIntValue(catResult, num4 + 3, num3 - num4 - 3);
+                            }
+
+                            if (!string.IsNullOrEmpty(text))
+                            {
+                                string content = string.Empty;
+                                // Without a declared size, the content runs up to the next "%%%"
+                                // or the first "END". If neither is found, it runs to the last
+                                // "END:". Example: header break at num3 = 20 and next "%%%" at 150
+                                // gives a length of 150 - 20 - 2 = 128.
+                                if (!newValue.HasValue)
+                                {
+                                    int value = catResult.IndexOf("%%%", num3);
+                                    int num5 = catResult.IndexOf("END");
+                                    if (value < 0 && num5 < 0)
+                                    {
+                                        value = catResult.LastIndexOf("END:");
+                                    }
+
+                                    if (num5 > 0 && num5 < value)
+                                    {
+                                        value = num5;
+                                    }
+
+                                    newValue = value - num3 - 2;
+                                }
+
+                                // Content starts right after the "\r\n" of the header line. This
+                                // throws if the computed length runs past the reply, which the
+                                // caller catches.
+                                content = catResult.Substring(num3 + 2, newValue.Value);
+                                int num6 = catResult.IndexOf("END", num3 + 2 + newValue.Value);
+                                // A CRC is read only when "END" follows the content immediately.
+                                // Otherwise the CRC stays -1 and the separate crc command is
+                                // needed.
+                                if (num6 == num3 + 2 + newValue.Value)
+                                {
+                                    num3 = catResult.IndexOf("\r\n", num6 + 1);
+                                    int num7 = catResult.IndexOf("CRC01:", num6);
+                                    if (num7 > 0 && num7 < num3)
+                                    {
+                                        int num8 = catResult.IndexOf("7E", num7);
+                                        if (num8 > 0 && num8 < num3)
+                                        {
+                                            // When "==" follows the "7E" marker, the hex value
+                                            // starts after the "=="; otherwise it starts one
+                                            // character after the "7E".
+                                            int num9 = catResult.IndexOf("==", num8);
+                                            if (num9 > 0 && num9 < num3)
+                                            {
+                                                hexValue = StringUtilities.parseHexValue(catResult, num9 + 2, num3 - num9 - 1);
+                                            }
+                                            else
+                                            {
+                                                hexValue = StringUtilities.parseHexValue(catResult, num8 + 1, num3 - num8 - 1);
+                                            }
+                                        }
+                                    }
+                                }
+                                else
+                                {
+                                    // Without "END", the scan resumes right after this file's
+                                    // content.
+                                    num3 = num3 + 2 + newValue.Value;
+                                }
+
+                                list.Add(new FileInfo(text, content, newValue.Value, hexValue.HasValue ? ((int)hexValue.Value) : (-1)));
+                            }
+                        }
+
+                        // Stops when the cursor has moved past the reply. Otherwise the next "%%%"
+                        // decides whether the loop goes on.
+                        if (num3 > catResult.Length)
+                        {
+                            break;
+                        }
+
+                        offset = catResult.IndexOf("%%%", num3);
+                    }
+                }
+
+                return list.ToArray();
+            }
+
+            /// <summary>
+            /// Returns null for a null content. Otherwise each char maps to one byte.
+            /// </summary>
+            public byte[] getByteContent()
+            {
+                if (content == null)
+                {
+                    return null;
+                }
+
+                return Encoding.GetEncoding("ISO-8859-1").GetBytes(content);
+            }
+        }
+
+        /// <summary>
+        /// Shared by all instances and keyed by "sensorName-fullName". getFiles clears it once a
+        /// run ends, so it only spans a single run.
+        /// </summary>
+        public static Dictionary<string, KeyValuePair<DateTime, MemoryFile>> filesCache = new Dictionary<string, KeyValuePair<DateTime, MemoryFile>>();
+        private int _lastFileReadMessageNumber;
+        private bool _abortedOnCommError;
+        private GetFileBase _parameters;
+
+        /// <summary>
+        /// The read timeout is 10 ms per byte, clamped to the range 5 s to 60 s. Unknown or zero
+        /// sizes count as 100 bytes. Examples: 300 bytes gives 5000 ms, 2000 bytes gives 20000 ms,
+        /// and 10000 bytes gives 60000 ms.
+        /// </summary>
+        private static int computeCatReadTimeout(int fileSizeBytes)
+        {
+            if (fileSizeBytes <= 0)
+            {
+                fileSizeBytes = 100;
+            }
+
+            return Math.Min(60000, Math.Max(5000, fileSizeBytes * 10));
+        }
+
+        /// <summary>
+        /// YMODEM is used when text reads are unavailable, when the size is unknown, or when a
+        /// positive limit is below the size. A limit of 0 or less means text reads have no size
+        /// cap.
+        /// </summary>
+        private static bool shouldTransferDataFileViaYmodem(string path, bool ymodemOnly, int size, int readSizeLimit)
+        {
+            if (ymodemOnly)
+            {
+                return true;
+            }
+
+            if (size < 0)
+            {
+                return true;
+            }
+
+            if (readSizeLimit <= 0)
+            {
+                return false;
+            }
+
+            if (readSizeLimit < size)
+            {
+                return true;
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// Uses a 1-second reply timeout.
+        /// </summary>
+        public List<MemoryFile> getOneFileWithRead(string fileName, List<string> badCrcFiles)
+        {
+            return getOneFileWithRead(fileName, badCrcFiles, 1000);
+        }
+        /// <summary>
+        /// Reads one file, or a wildcard set of files, with the text get command and checks each
+        /// result's CRC. Returns an empty list when the device answers message 4, and null on any
+        /// other failure. Files that fail size or CRC checks are added to badCrcFiles together with
+        /// their data when that list is given; when it is null, such a failure returns null.
+        /// </summary>
+        public List<MemoryFile> getOneFileWithRead(string fileName, List<string> badCrcFiles, int timeoutMs)
+        {
+            List<MemoryFile> memoryFiles = new List<MemoryFile>();
+            _lastFileReadMessageNumber = 0;
+
+            // The connect/disconnect bracket and the encapsulation suspension apply only when the
+            // target is the access point itself or no sensor is named.
+            if (_sensorName == null || _wijiCom.GetCurrentAccessPointState().SerialNumber == _sensorName)
+            {
+                if (_wijiCom.GetCurrentAccessPointState().Language.getCommand(Commands.ConnectDevice) != null)
+                {
+                    _wijiCom.SendToAccessPoint(_wijiCom.GetCurrentAccessPointState().Language.getCommand(Commands.ConnectDevice), 500);
+                }
+                _wijiCom.ComLink.setEncapsulateSuspended(suspended: true);
+            }
+
+            CommandResult commandResult;
+            try
+            {
+                // MessageNumber 0 means success. The last number is kept so callers can tell a
+                // negative value, a communication error, apart from a CRC failure.
+                commandResult = _wijiCom.SendAndGetResult(getCurrentLanguage().getCommand(Commands.GetFile, fileName), timeoutMs, true, 0, getCurrentLanguage().getAllErrors());
+                _lastFileReadMessageNumber = commandResult.MessageNumber;
+
+                if (commandResult.MessageNumber == 4)
+                {
+                    return memoryFiles;
+                }
+
+                if (commandResult.MessageNumber != 0)
+                {
+                    // One retry. After a negative result (a communication error), the timeout is
+                    // doubled with a floor of 5 s.
+                    commandResult = _wijiCom.SendAndGetResult(getCurrentLanguage().getCommand(Commands.GetFile, fileName), (commandResult.MessageNumber < 0) ? Math.Max(timeoutMs * 2, 5000) : timeoutMs, true, 0, getCurrentLanguage().getAllErrors());
+                    _lastFileReadMessageNumber = commandResult.MessageNumber;
+                }
+
+                if (commandResult.MessageNumber == 4)
+                {
+                    return memoryFiles;
+                }
+
+                if (commandResult.MessageNumber != 0)
+                {
+                    return null;
+                }
+            }
+            finally
+            {
+                // Runs on every exit, including the early returns above, so the link is never left
+                // with encapsulation suspended.
+                _comLink.setEncapsulateSuspended(suspended: false);
+                if (_sensorName == null || _wijiCom.GetCurrentAccessPointState().SerialNumber == _sensorName)
+                {
+                    if (_wijiCom.GetCurrentAccessPointState().Language.getCommand(Commands.Disconnect) != null)
+                    {
+                        _wijiCom.SendToAccessPoint(_wijiCom.GetCurrentAccessPointState().Language.getCommand(Commands.Disconnect), 500);
+                    }
+                }
+            }
+
+            // A wildcard name, or a get command that produces "%%%" markers, yields a multi-file
+            // reply that has to be split.
+            if (fileName.IndexOf('*') >= 0 || fileName.IndexOf('?') >= 0 || getCurrentLanguage().getCommand(Commands.GetFile, fileName).Contains("%%%"))
+            {
+                FileInfo[] fileInfos = null;
+                try
+                {
+                    fileInfos = FileInfo.getFilesInfos(commandResult.ReceivedMessage);
+                }
+                catch
+                {
+                    Trace.TraceWarning("GetFileAction.getOneFileWithRead error in getFileInfos");
+                    return null;
+                }
+
+                // The crc command is sent only when at least one entry had no CRC in the listing.
+                // It is retried once.
+                if (fileInfos != null && FileInfo.needsCrc(fileInfos))
+                {
+                    CommandResult resultCrc = _wijiCom.SendAndGetResult("crc " + fileName, 5000, true, 0, getCurrentLanguage().getAllErrors());
+                    _lastFileReadMessageNumber = resultCrc.MessageNumber;
+                    if (resultCrc.MessageNumber != 0)
+                    {
+                        resultCrc = _wijiCom.SendAndGetResult("crc " + fileName, 5000, true, 0, getCurrentLanguage().getAllErrors());
+                        _lastFileReadMessageNumber = resultCrc.MessageNumber;
+                    }
+
+                    if (resultCrc.MessageNumber != 0)
+                    {
+                        return null;
+                    }
+
+                    if (!FileInfo.setCrcs(fileInfos, resultCrc.ReceivedMessage))
+                    {
+                        Trace.TraceWarning("GetFileAction.getOneFileWithRead error setting file crc");
+                        return null;
+                    }
+                }
+
+                if (fileInfos != null && fileInfos.Length != 0)
+                {
+                    for (int i = 0; i < fileInfos.Length; i++)
+                    {
+                        // A bad entry is kept only for the caller's retry list. Without that list,
+                        // the first bad entry discards all results.
+                        if (fileInfos[i].isSizeOk() && fileInfos[i].isCrcOk())
+                        {
+                            memoryFiles.Add(new MemoryFile(fileInfos[i].filename, fileInfos[i].getByteContent(), _sensorName));
+                            continue;
+                        }
+
+                        Trace.TraceWarning("GetFileAction.getOneFileWithRead error computing file crcs: " + fileInfos[i].filename + " size or crc error");
+                        if (badCrcFiles != null)
+                        {
+                            badCrcFiles.Add(fileInfos[i].filename);
+                            memoryFiles.Add(new MemoryFile(fileInfos[i].filename, fileInfos[i].getByteContent(), _sensorName));
+                            continue;
+                        }
+
+                        return null;
+                    }
+
+                    return memoryFiles;
+                }
+
+                Trace.TraceWarning("GetFileAction.getOneFileWithRead error getting file infos ");
+                return null;
+            }
+
+            // Strips a 2-character header and a 4-character trailer from the reply. This throws on
+            // replies shorter than 6 characters.
+            string text = commandResult.ReceivedMessage.Substring(2, commandResult.ReceivedMessage.Length - 2 - 4);
+            byte[] bytes = Encoding.GetEncoding("ISO-8859-1").GetBytes(text);
+            ushort num = ByteUtilities.CRC16C_Calc(65535, bytes, 0, bytes.Length);
+
+            CommandResult commandResult2 = _wijiCom.SendAndGetResult("crc " + fileName, 5000, true, 0, getCurrentLanguage().getAllErrors());
+            _lastFileReadMessageNumber = commandResult2.MessageNumber;
+            if (commandResult2.MessageNumber != 0)
+            {
+                commandResult2 = _wijiCom.SendAndGetResult("crc " + fileName, 5000, true, 0, getCurrentLanguage().getAllErrors());
+                _lastFileReadMessageNumber = commandResult2.MessageNumber;
+            }
+
+            if (commandResult2.MessageNumber != 0)
+            {
+                Trace.TraceWarning("GetFileAction.getOneFileWithRead error getting file crc: " + fileName + " command error");
+                return null;
+            }
+
+            // When interpretCrc agrees, the value is parsed again as raw hex from offset 2, and
+            // the result has to match a second time before the file is accepted.
+            long num2 = getCurrentLanguage().interpretCrc(commandResult2.ReceivedMessage, false);
+            if (num2 >= 0 && num2 == (long)(ulong)num)
+            {
+                long hexValue = -1;
+                hexValue = StringUtilities.parseHexValue(commandResult2.ReceivedMessage, 2, 100).GetValueOrDefault(-1);
+                num2 = hexValue;
+            }
+
+            if (num2 == (long)(ulong)num)
+            {
+                memoryFiles.Add(new MemoryFile(fileName, bytes, _sensorName));
+                return memoryFiles;
+            }
+
+            Trace.TraceWarning("GetFileAction.getOneFileWithRead error getting file crc: " + fileName + " crc error");
+            if (badCrcFiles == null)
+            {
+                return null;
+            }
+
+            badCrcFiles.Add(fileName);
+            memoryFiles.Add(new MemoryFile(fileName, bytes, _sensorName));
+
+            return memoryFiles;
+        }
+
+        /// <summary>
+        /// Reads every configured file name in one connected session. A file with CRC errors is
+        /// read again once with no bad-list, so a second failure returns null for the whole call.
+        /// </summary>
+        public Dictionary<string, List<MemoryFile>> getFilesWithRead()
+        {
+            if (string.IsNullOrEmpty(getCurrentLanguage().getCommand(Commands.GetFile)))
+            {
+                return null;
+            }
+
+            Dictionary<string, List<MemoryFile>> dictionary = new Dictionary<string, List<MemoryFile>>();
+            if (_sensorName == null || _wijiCom.GetCurrentAccessPointState().SerialNumber == _sensorName)
+            {
+                if (_wijiCom.GetCurrentAccessPointState().Language.getCommand(Commands.ConnectDevice) != null)
+                {
+                    _wijiCom.SendToAccessPoint(_wijiCom.GetCurrentAccessPointState().Language.getCommand(Commands.ConnectDevice), 500);
+                }
+                _wijiCom.ComLink.setEncapsulateSuspended(suspended: true);
+            }
+
+            try
+            {
+                for (int num = 0; num < _parameters.getFileNames().Length; num++)
+                {
+                    List<string> badCrcFiles = new List<string>();
+                    string text = _parameters.getFileNames()[num];
+                    List<MemoryFile> memoryFiles = getOneFileWithRead(text, badCrcFiles);
+                    if (memoryFiles == null)
+                    {
+                        return null;
+                    }
+
+                    if (badCrcFiles.Count > 0)
+                    {
+                        memoryFiles = getOneFileWithRead(text, null);
+                        if (memoryFiles == null)
+                        {
+                            return null;
+                        }
+                    }
+
+                    dictionary[text] = memoryFiles;
+                }
+            }
+            finally
+            {
+                _comLink.setEncapsulateSuspended(suspended: false);
+                if (_sensorName == null || _wijiCom.GetCurrentAccessPointState().SerialNumber == _sensorName)
+                {
+                    if (_wijiCom.GetCurrentAccessPointState().Language.getCommand(Commands.Disconnect) != null)
+                    {
+                        _wijiCom.SendToAccessPoint(_wijiCom.GetCurrentAccessPointState().Language.getCommand(Commands.Disconnect), 500);
+                    }
+                }
+            }
+
+            return dictionary;
+        }
+
+        /// <summary>
+        /// Adds files to retrievedFiles and either sends them to the incremental saver or stores
+        /// them in filesCache and the disk cache. The two paths are exclusive, so incremental runs
+        /// never fill filesCache from here.
+        /// </summary>
+        private void commitRetrievedMemoryFiles(List<MemoryFile> files, List<MemoryFile> retrievedFiles, bool useIncrementalSave, List<MemoryFile> pendingSave, DateTime retrievalDate)
+        {
+            if (files == null || files.Count == 0)
+            {
+                return;
+            }
+
+            foreach (MemoryFile memoryFile in files)
+            {
+                if (memoryFile != null)
+                {
+                    if (retrievedFiles != null)
+                    {
+                        retrievedFiles.Add(memoryFile);
+                    }
+
+                    if (useIncrementalSave)
+                    {
+                        IncrementalDataRetrievalHelper.AddAndMaybeFlush(pendingSave, memoryFile, _sensorName, retrievalDate);
+                        continue;
+                    }
+
+                    // A later entry with the same sensor and full name replaces the earlier one.
+                    filesCache[_sensorName + "-" + memoryFile.getFullName()] = new KeyValuePair<DateTime, MemoryFile>(DateTime.Now, memoryFile);
+                    memoryFile.saveToCache();
+                }
+            }
+
+            if (useIncrementalSave && retrievedFiles != null)
+            {
+                IncrementalDataRetrievalHelper.NotifyRetrievalResult(retrievedFiles.Count);
+            }
+        }
+
+        public Dictionary<string, List<MemoryFile>> getFilesWithRead(List<KeyValuePair<string, int>> filesForRead, List<KeyValuePair<string, int>> filesForYModem, Dictionary<string, List<KeyValuePair<string, int>>> filesGroup)
+        {
+            return getFilesWithRead(filesForRead, filesForYModem, filesGroup, null, false, null, default(DateTime));
+        }
+
+        /// <summary>
+        /// Text-reads every entry in filesForRead. Failed files are moved to the front of
+        /// filesForYModem so they are retried by YMODEM. On a communication error filesForYModem is
+        /// cleared instead and _abortedOnCommError is set, which makes getFiles skip YMODEM and
+        /// deletion.
+        /// </summary>
+        public Dictionary<string, List<MemoryFile>> getFilesWithRead(List<KeyValuePair<string, int>> filesForRead, List<KeyValuePair<string, int>> filesForYModem, Dictionary<string, List<KeyValuePair<string, int>>> filesGroup, List<MemoryFile> retrievedFiles, bool useIncrementalSave, List<MemoryFile> pendingSave, DateTime retrievalDate)
+        {
+            if (string.IsNullOrEmpty(getCurrentLanguage().getCommand(Commands.GetFile)))
+            {
+                return null;
+            }
+
+            Dictionary<string, List<MemoryFile>> dictionary = new Dictionary<string, List<MemoryFile>>();
+            if (_sensorName == null || _wijiCom.GetCurrentAccessPointState().SerialNumber == _sensorName)
+            {
+                if (_wijiCom.GetCurrentAccessPointState().Language.getCommand(Commands.ConnectDevice) != null)
+                {
+                    _wijiCom.SendToAccessPoint(_wijiCom.GetCurrentAccessPointState().Language.getCommand(Commands.ConnectDevice), 500);
+                }
+                _wijiCom.ComLink.setEncapsulateSuspended(suspended: true);
+            }
+
+            List<KeyValuePair<string, int>> list = new List<KeyValuePair<string, int>>();
+            bool flag = false;
+            try
+            {
+                int num = 0;
+                for (int i = 0; i < filesForRead.Count; i++)
+                {
+                    List<string> badCrcFiles = new List<string>();
+                    string key = filesForRead[i].Key;
+                    int value = filesForRead[i].Value;
+                    StartStep("get file " + key);
+                    List<MemoryFile> memoryFiles = getOneFileWithRead(key, badCrcFiles, computeCatReadTimeout(value));
+                    if (memoryFiles == null)
+                    {
+                        // A negative message number means the link failed, so the rest of the
+                        // reads are abandoned.
+                        if (_lastFileReadMessageNumber < 0)
+                        {
+                            Trace.TraceWarning("getFilesWithRead got a comm. error (" + _lastFileReadMessageNumber.ToString() + ") getting sector for file: " + key);
+                            flag = true;
+                            break;
+                        }
+
+                        Trace.TraceWarning("getFilesWithRead got a crc error getting sector for " + badCrcFiles.Count.ToString() + " files for file: " + key);
+                        // A failed wildcard read falls back to every file listed in its group, not
+                        // to the pattern itself.
+                        if (filesGroup.TryGetValue(key, out var value2))
+                        {
+                            list.AddRange(value2);
+                        }
+                        else
+                        {
+                            list.Add(filesForRead[i]);
+                        }
+
+                        continue;
+                    }
+
+                    if (badCrcFiles.Count > 0)
+                    {
+                        Trace.TraceWarning("getFilesWithRead got a crc error getting sector for " + badCrcFiles.Count.ToString() + " files for file: " + key);
+                        foreach (string item in badCrcFiles)
+                        {
+                            StartStep("get file " + item);
+                            // Bad files are re-read one by one with the timeout for 100 bytes (5
+                            // s). Files that fail again go to YMODEM under a nominal size of 100.
+                            List<MemoryFile> memoryFiles2 = getOneFileWithRead(item, null, computeCatReadTimeout(100));
+                            if (memoryFiles2 != null)
+                            {
+                                memoryFiles.AddRange(memoryFiles2);
+                                continue;
+                            }
+
+                            if (_lastFileReadMessageNumber < 0)
+                            {
+                                Trace.TraceWarning("getFilesWithRead got a comm. error (" + _lastFileReadMessageNumber.ToString() + ") getting individual file: " + item);
+                                flag = true;
+                                break;
+                            }
+
+                            list.Add(new KeyValuePair<string, int>(item, 100));
+                        }
+
+                        if (flag)
+                        {
+                            break;
+                        }
+
+                        // Group members that were neither received nor already queued are queued
+                        // for YMODEM, so no listed file is silently dropped.
+                        if (filesGroup.TryGetValue(key, out var value3))
+                        {
+                            for (int j = 0; j < value3.Count; j++)
+                            {
+                                bool flag2 = false;
+                                for (int k = 0; k < memoryFiles.Count && !flag2; k++)
+                                {
+                                    if (string.Equals(memoryFiles[k].getFullName(), value3[j].Key, StringComparison.OrdinalIgnoreCase))
+                                    {
+                                        flag2 = true;
+                                    }
+                                }
+
+                                for (int l = 0; l < list.Count && !flag2; l++)
+                                {
+                                    if (string.Equals(list[l].Key, value3[j].Key, StringComparison.OrdinalIgnoreCase))
+                                    {
+                                        flag2 = true;
+                                    }
+                                }
+
+                                if (!flag2)
+                                {
+                                    list.Add(value3[j]);
+                                }
+                            }
+                        }
+                    }
+
+                    dictionary[key] = memoryFiles;
+                    num += memoryFiles.Count;
+                    // Commits per entry, so files read before a later abort are still saved.
+                    commitRetrievedMemoryFiles(memoryFiles, retrievedFiles, useIncrementalSave, pendingSave, retrievalDate);
+                }
+            }
+            finally
+            {
+                _comLink.setEncapsulateSuspended(suspended: false);
+                if (_sensorName == null || _wijiCom.GetCurrentAccessPointState().SerialNumber == _sensorName)
+                {
+                    if (_wijiCom.GetCurrentAccessPointState().Language.getCommand(Commands.Disconnect) != null)
+                    {
+                        _wijiCom.SendToAccessPoint(_wijiCom.GetCurrentAccessPointState().Language.getCommand(Commands.Disconnect), 500);
+                    }
+                }
+            }
+
+            if (flag)
+            {
+                _abortedOnCommError = true;
+                if (filesForYModem != null)
+                {
+                    filesForYModem.Clear();
+                }
+            }
+            else if (filesForYModem != null && list.Count > 0)
+            {
+                // Inserted at the front so the retries run before the files originally meant for
+                // YMODEM.
+                filesForYModem.InsertRange(0, list);
+            }
+
+            return dictionary;
+        }
+
+        /// <summary>
+        /// Main entry point. Collects cached copies, lists the files on the device, splits them
+        /// between text read and YMODEM, downloads them, and can delete them afterwards. Returns
+        /// every file gathered, including files taken from caches.
+        /// </summary>
+        public MemoryFile[] getFiles(string[] fileNames, bool deleteAfterGet, int readSizeLimit)
+        {
+            // Share of the progress bar for receiving: 88, or 78 when 10 points are kept for
+            // deletion.
+            int num = 88;
+            if (deleteAfterGet)
+            {
+                num = 78;
+            }
+
+            List<MemoryFile> list = new List<MemoryFile>();
+            StartStep("getFileInfo");
+            bool flag = string.IsNullOrEmpty(getCurrentLanguage().getCommand(Commands.GetFile));
+            List<KeyValuePair<string, int>> list2 = new List<KeyValuePair<string, int>>();
+            Dictionary<string, List<KeyValuePair<string, int>>> dictionary = new Dictionary<string, List<KeyValuePair<string, int>>>();
+            List<KeyValuePair<string, int>> list3 = new List<KeyValuePair<string, int>>();
+            bool flag2 = false;
+            bool flagAccessPointLocked = false;
+            bool hasDirectories = getCurrentLanguage().getDirectoryInterpreter().hasDirectories();
+            Dictionary<string, MemoryFile> dictionary2 = null;
+            // The disk cache is checked only when the device has directories and a cache command.
+            // Names served from the cache are dropped from the download list.
+            if (getCurrentLanguage().getCommand(Commands.Cache) != null && hasDirectories)
+            {
+                List<string> list4 = new List<string>();
+                dictionary2 = new Dictionary<string, MemoryFile>();
+                for (int i = 0; i < fileNames.Length; i++)
+                {
+                    if (fileNames[i].IndexOf('*') >= 0 || fileNames[i].IndexOf('?') >= 0)
+                    {
+                        List<string> list5 = new List<string>();
+                        MemoryFile[] directoryCrc = getDirectoryCrc(fileNames[i], includeFileInfo: true);
+                        bool flag3 = false;
+                        for (int j = 0; directoryCrc != null && j < directoryCrc.Length; j++)
+                        {
+                            if (_parameters == null || !(_parameters is GetFile) || !((GetFile)_parameters).testExclude(directoryCrc[j].getAbsoluteName()))
+                            {
+                                MemoryFile memoryFile = directoryCrc[j].retrieveFromCache();
+                                if (memoryFile != null)
+                                {
+                                    dictionary2[memoryFile.getFullName()] = memoryFile;
+                                    flag3 = true;
+                                }
+                                else
+                                {
+                                    list5.Add(directoryCrc[j].getFullName());
+                                }
+                            }
+                        }
+
+                        // Unless at least one match came from the cache, the pattern itself is
+                        // kept for download. Otherwise only the uncached matches are kept.
+                        if (!flag3)
+                        {
+                            list4.Add(fileNames[i]);
+                        }
+                        else
+                        {
+                            list4.AddRange(list5);
+                        }
+                    }
+                    else if (_parameters == null || !(_parameters is GetFile) || !((GetFile)_parameters).testExclude(fileNames[i]))
+                    {
+                        MemoryFile memoryFile2 = getFileCrc(fileNames[i], includeFileInfo: true);
+                        if (memoryFile2 != null)
+                        {
+                            memoryFile2 = memoryFile2.retrieveFromCache();
+                        }
+
+                        if (memoryFile2 != null)
+                        {
+                            dictionary2[memoryFile2.getFullName()] = memoryFile2;
+                        }
+                        else
+                        {
+                            list4.Add(fileNames[i]);
+                        }
+                    }
+                }
+
+                // Nothing is replaced when nothing came from the cache.
+                if (dictionary2.Count > 0)
+                {
+                    fileNames = list4.ToArray();
+                    list.AddRange(dictionary2.Values);
+                }
+            }
+
+            int num2 = findFilesInfos(fileNames, readSizeLimit, list2, dictionary, list3);
+            int num3 = list3.Count + list.Count;
+            int num4 = list2.Count;
+            int num5 = 0;
+            int num6 = list.Count;
+            if (filesCache.Count > 0)
+            {
+                for (int k = 0; k < list2.Count; k++)
+                {
+                    if (dictionary.TryGetValue(list2[k].Key, out var value))
+                    {
+                        // A group counts as one entry in num4 but stands for value.Count files.
+                        num4 += value.Count - 1;
+                        for (int l = 0; l < value.Count; l++)
+                        {
+                            if (filesCache.TryGetValue(_sensorName + "-" + value[l].Key, out var value2))
+                            {
+                                list.Add(value2.Value);
+                                // Removes the group entry on each cache hit. A group with several
+                                // cached members removes several entries, and k-- leaves the index
+                                // behind.
+                                list2.RemoveAt(k--);
+                                num5++;
+                            }
+                        }
+                    }
+                    else if (filesCache.TryGetValue(_sensorName + "-" + list2[k].Key, out var value3))
+                    {
+                        list.Add(value3.Value);
+                        list2.RemoveAt(k--);
+                        num5++;
+                    }
+                }
+
+                for (int m = 0; m < list3.Count; m++)
+                {
+                    if (filesCache.TryGetValue(_sensorName + "-" + list3[m].Key, out var value4))
+                    {
+                        list.Add(value4.Value);
+                        list3.RemoveAt(m--);
+                        num6++;
+                    }
+                }
+
+                if (list.Count > 0)
+                {
+                    Trace.TraceInformation(string.Concat("reusing file infos: ", list.Count.ToString(), " in save files"));
+                }
+            }
+
+            // Incremental saving is used only for the "comFileRead" action while the helper is
+            // enabled. In that mode files are saved in batches during the run instead of to
+            // filesCache.
+            bool flag4 = _parameters != null && "comFileRead".Equals(_parameters.getName()) && IncrementalDataRetrievalHelper.IsEnabled;
+            bool flag5 = deleteAfterGet || (_parameters != null && "comFileReadDelete".Equals(_parameters.getTag()));
+            _abortedOnCommError = false;
+            DateTime now = DateTime.Now;
+            List<MemoryFile> pendingSave = (flag4 ? new List<MemoryFile>() : null);
+            if (_parameters != null && "comFileRead".Equals(_parameters.getName()))
+            {
+                if (flag4)
+                {
+                    IncrementalDataRetrievalHelper.BeginRetrieval(flag5);
+                    if (flag5)
+                    {
+                        IncrementalDataRetrievalHelper.DeviceFileDeleter = new BatchDeviceFileDeleter(this);
+                    }
+                }
+                else
+                {
+                    IncrementalDataRetrievalHelper.ResetListedDeviceFilesForDelete();
+                }
+
+                // The listing is registered before filtering, so deletions after the run can
+                // include files skipped as already saved.
+                registerListedDeviceFilesForDelete(list2, dictionary, list3);
+            }
+
+            // Files already saved are dropped, and the totals and counters are recomputed from the
+            // remaining lists. Cached files already gathered are handed to the saver first.
+            if (flag4)
+            {
+                int num7 = countFilesToDownload(list2, dictionary, list3);
+                filterAlreadySavedYmodemFiles(list3);
+                filterAlreadySavedReadFiles(list2, dictionary);
+                IncrementalDataRetrievalHelper.AddSkippedAlreadySaved(num7 - countFilesToDownload(list2, dictionary, list3));
+                num2 = recalculateTotalSize(list2, dictionary, list3);
+                num4 = countFilesInReadLists(list2, dictionary);
+                num3 = list3.Count;
+                num5 = 0;
+                num6 = 0;
+                if (list.Count > 0)
+                {
+                    foreach (MemoryFile file in list)
+                    {
+                        IncrementalDataRetrievalHelper.AddAndMaybeFlush(pendingSave, file, _sensorName, now);
+                    }
+
+                    IncrementalDataRetrievalHelper.NotifyRetrievalResult(list.Count);
+                }
+            }
+
+            flag2 = updateUserFeedback(num, list2, dictionary, list3, num2, num5, num4, num6, num3);
+            // updateUserFeedback returns true when any path contains '\'. Without such a path
+            // incremental mode is turned off for this run.
+            if (flag4 && !flag2)
+            {
+                flag4 = false;
+            }
+
+            // XMODEM mode is entered only for backslash paths, and the finally block leaves it
+            // again.
+            if (flag2 && !string.IsNullOrEmpty(getCurrentLanguage().getCommand(Commands.EnterXmodem)))
+            {
+                ComLogger.log(_wijiCom.CommunicationInterface.ToString(), "get file(s): entering xmodem");
+                _wijiCom.SendAndGetResult(getCurrentLanguage().getCommand(Commands.EnterXmodem), _wijiCom.ComTimeout);
+                flagAccessPointLocked = true;
+            }
+
+            try
+            {
+                getFilesWithRead(list2, list3, dictionary, list, flag4, pendingSave, now);
+                for (int n = 0; n < list3.Count; n++)
+                {
+                    FileContainer fileContainer = new FileContainer();
+                    fileContainer.Filename = list3[n].Key;
+                    fileContainer.Stream = new MemoryStream();
+                    // Any YMODEM failure stops the remaining transfers and blocks deletion.
+                    if (ReceiveFile(fileContainer, download: true, 1) == -1)
+                    {
+                        Trace.TraceWarning(string.Concat("get file problem reading file: ", fileContainer.Filename));
+                        _abortedOnCommError = true;
+                        break;
+                    }
+
+                    MemoryFile memoryFile3 = new MemoryFile(fileContainer.Filename, ((MemoryStream)fileContainer.Stream).ToArray(), _sensorName, fileContainer.ComputerDate, fileContainer.DeviceDate);
+                    if (flag4)
+                    {
+                        IncrementalDataRetrievalHelper.AddAndMaybeFlush(pendingSave, memoryFile3, _sensorName, now);
+                    }
+                    else
+                    {
+                        filesCache[_sensorName + "-" + memoryFile3.getFullName()] = new KeyValuePair<DateTime, MemoryFile>(DateTime.Now, memoryFile3);
+                        memoryFile3.saveToCache();
+                    }
+
+                    list.Add(memoryFile3);
+                }
+
+                if (deleteAfterGet && !_abortedOnCommError)
+                {
+                    string[] array;
+                    // Deletes the list registered with the helper when there is one. Otherwise it
+                    // deletes the names of all files collected, including cache hits.
+                    if (IncrementalDataRetrievalHelper.HasListedDeviceFiles)
+                    {
+                        array = IncrementalDataRetrievalHelper.GetListedDeviceFilesForDelete();
+                    }
+                    else
+                    {
+                        array = new string[list.Count];
+                        for (int num8 = 0; num8 < list.Count; num8++)
+                        {
+                            array[num8] = list[num8].getFullName();
+                        }
+                    }
+
+                    for (int num9 = 0; num9 < array.Length; num9++)
+                    {
+                        try
+                        {
+                            StartStep("deleting files after xfer");
+                            // Deletion errors are swallowed so every remaining file is still
+                            // tried.
+                            _wijiCom.SendAndGetResult(getCurrentLanguage().getCommand(Commands.Remove, array[num9]), _wijiCom.ComTimeout);
+                            continue;
+                        }
+                        catch
+                        {
+                            continue;
+                        }
+                    }
+                }
+            }
+            finally
+            {
+                if (flag4)
+                {
+                    // Saves anything still pending before EndRetrieval, also when an exception
+                    // occurred.
+                    IncrementalDataRetrievalHelper.FlushBatch(pendingSave, _sensorName, now);
+                }
+
+                if (_abortedOnCommError)
+                {
+                    IncrementalDataRetrievalHelper.RetainOnlySkippedFilesForDelete();
+                }
+
+                IncrementalDataRetrievalHelper.EndRetrieval();
+                if (flagAccessPointLocked)
+                {
+                    ComLogger.log(_wijiCom.CommunicationInterface.ToString(), "get file(s): leaving xmodem");
+                    // Leaving XMODEM needs a fresh connection to the sensor. If the connection
+                    // fails, the leave command is not sent.
+                    if (_wijiCom.connectToSensor(_sensorName, ConnectTimeOut))
+                    {
+                        ComLogger.log(_wijiCom.CommunicationInterface.ToString(), "sent connect to xmodem point");
+                        _wijiCom.SendAndGetResult(getCurrentLanguage().getCommand(Commands.LeaveXmodem), _wijiCom.ComTimeout);
+                    }
+                }
+            }
+
+            StopSteps();
+            if (flag4)
+            {
+                IncrementalDataRetrievalHelper.NotifyRetrievalResult(list.Count);
+            }
+
+            // The cache spans only one run, so stale copies are not served on the next call.
+            filesCache.Clear();
+            return list.ToArray();
+        }
+
+        /// <summary>
+        /// Builds progress steps that split receiveFilePercent in proportion to file size, and
+        /// replaces the "getFiles" placeholder steps with them. Returns whether any path contains
+        /// '\'. Example: 88 points over 44000 bytes gives 0.002 per byte, so a 3000-byte text-read
+        /// file gets 2 points per pass.
+        /// </summary>
+        private bool updateUserFeedback(int receiveFilePercent, List<KeyValuePair<string, int>> filesForRead, Dictionary<string, List<KeyValuePair<string, int>>> filesGroup, List<KeyValuePair<string, int>> filesForYmodem, int totalSize, int filesForReadCacheCount, int totalFilesForRead, int filesForYModemCacheCount, int totalFilesYModem)
+        {
+            List<StepInfos> list = new List<StepInfos>();
+            bool result = false;
+            double num = 0.0;
+            // A totalSize of 0 gives an infinite or NaN weight, because this is floating-point
+            // division.
+            double num2 = ((double)receiveFilePercent) / ((double)totalSize);
+            int num3 = totalFilesForRead + totalFilesYModem;
+            int num4 = filesForReadCacheCount + filesForYModemCacheCount;
+            for (int i = 0; i < filesForRead.Count; i++)
+            {
+                if (filesForRead[i].Key.IndexOf("\\", StringComparison.InvariantCultureIgnoreCase) >= 0)
+                {
+                    result = true;
+                }
+
+                if (filesGroup.TryGetValue(filesForRead[i].Key, out var value))
+                {
+                    for (int j = 0; j < value.Count; j++)
+                    {
+                        // Each text-read file gets three one-third passes. One comes from this
+                        // loop and two from the loop below, which adds a command step and a
+                        // receive step.
+                        double num5 = num2 * value[j].Value / 3.0;
+                        num += num5;
+                        // The step timeout is 4 ms per byte, capped at 2 s.
+                        list.Add(new StepInfos(Math.Min(2000, value[j].Value * 4), num5, "get file: " + value[j].Key + ", overall: " + (++num4) + " of " + num3));
+                    }
+
+                    continue;
+                }
+
+                double num6 = num2 * filesForRead[i].Value / 3.0;
+                list.Add(new StepInfos(Math.Min(2000, filesForRead[i].Value * 4), num6, "get file: " + filesForRead[i].Key + ", overall: " + (++num4) + " of " + num3));
+                num += num6;
+            }
+
+            // The second pass numbers the same files again from the cache count.
+            num4 = filesForReadCacheCount + filesForYModemCacheCount;
+            for (int k = 0; k < filesForRead.Count; k++)
+            {
+                if (filesGroup.TryGetValue(filesForRead[k].Key, out var value2))
+                {
+                    for (int l = 0; l < value2.Count; l++)
+                    {
+                        double num7 = num2 * value2[l].Value / 3.0;
+                        num += num7;
+                        list.Add(new StepInfos(_wijiCom.ComTimeout, num7 * 0.1, "send rx command: " + value2[l].Key + ", overall: " + (++num4) + " of " + num3));
+                        list.Add(new StepInfos(_wijiCom.YModem, num7 * 0.9, "rx file: " + value2[l].Key + ", overall: " + num4 + " of " + num3));
+                    }
+
+                    continue;
+                }
+
+                double num8 = num2 * filesForRead[k].Value / 3.0;
+                num += num8;
+                list.Add(new StepInfos(_wijiCom.ComTimeout, num8 * 0.1, "send rx command: " + filesForRead[k].Key + ", overall: " + (++num4) + " of " + num3));
+                list.Add(new StepInfos(_wijiCom.YModem, num8 * 0.9, "rx file: " + filesForRead[k].Key + ", overall: " + num4 + " of " + num3));
+            }
+
+            for (int m = 0; m < filesForYmodem.Count; m++)
+            {
+                if (filesForYmodem[m].Key.IndexOf("\\", StringComparison.InvariantCultureIgnoreCase) >= 0)
+                {
+                    result = true;
+                }
+
+                // YMODEM files get two halves, each split 10% for the command and 90% for the
+                // transfer.
+                double num9 = num2 * filesForYmodem[m].Value / 2.0;
+                num4++;
+                for (int n = 0; n < 2; n++)
+                {
+                    num += num9;
+                    list.Add(new StepInfos(_wijiCom.ComTimeout, num9 * 0.1, "send rx command: " + filesForYmodem[m].Key + ", overall: " + num4 + " of " + num3));
+                    list.Add(new StepInfos(_wijiCom.YModem, num9 * 0.9, "rx file: " + filesForYmodem[m].Key + ", overall: " + num4 + " of " + num3));
+                }
+            }
+
+            getStepsManager()?.ReplaceStep("getFiles", list.ToArray());
+            return result;
+        }
+
+        /// <summary>
+        /// Lists the matching device files, fills filesForRead, filesGroup and filesForYmodem, and
+        /// returns their total size. Unknown sizes count as 10000. Files excluded by the GetFile
+        /// filter are left out.
+        /// </summary>
+        private int findFilesInfos(string[] fileNames, int readSizeLimit, List<KeyValuePair<string, int>> filesForRead, Dictionary<string, List<KeyValuePair<string, int>>> filesGroup, List<KeyValuePair<string, int>> filesForYmodem)
+        {
+            bool flag = string.IsNullOrEmpty(getCurrentLanguage().getCommand(Commands.GetFile));
+            int num = 0;
+            for (int i = 0; i < fileNames.Length; i++)
+            {
+                StartStep("finding file " + fileNames[i]);
+                if (fileNames[i].IndexOf('*') >= 0 || fileNames[i].IndexOf('?') >= 0)
+                {
+                    if (getCurrentLanguage().canUseWildCard())
+                    {
+                        string directoryName = DirStruct.GetDirectoryName(fileNames[i]);
+                        DirStruct dir = GetDir(recursive: false, fileNames[i]);
+                        List<KeyValuePair<string, int>> list = new List<KeyValuePair<string, int>>();
+                        // The group is keyed by the original pattern. getFilesWithRead looks up
+                        // the same key to expand or retry it.
+                        filesGroup[fileNames[i]] = list;
+                        List<KeyValuePair<string, int>> list2 = new List<KeyValuePair<string, int>>();
+                        foreach (FileStruct file in dir.getFiles())
+                        {
+                            string fileName = file.getName();
+                            int size = file.getSize();
+                            // A bare name, with no directory part, gets the pattern's directory
+                            // added.
+                            if (DirStruct.GetFileName(fileName) == fileName)
+                            {
+                                fileName = DirStruct.Combine(directoryName, file.getName());
+                            }
+
+                            if (_parameters == null || !(_parameters is GetFile) || !((GetFile)_parameters).testExclude(fileName))
+                            {
+                                // Empty files are not downloaded in this branch.
+                                if (size == 0)
+                                {
+                                    continue;
+                                }
+
+                                if (size < 0)
+                                {
+                                    num += 10000;
+                                }
+                                else
+                                {
+                                    num += size;
+                                }
+
+                                // The group records the listed size, which can be negative. The
+                                // transfer lists use 10000 instead.
+                                list.Add(new KeyValuePair<string, int>(fileName, size));
+                                if (shouldTransferDataFileViaYmodem(fileName, flag, size, readSizeLimit))
+                                {
+                                    if (size < 0)
+                                    {
+                                        size = 10000;
+                                    }
+
+                                    filesForYmodem.Add(new KeyValuePair<string, int>(fileName, size));
+                                    continue;
+                                }
+
+                                if (size < 0)
+                                {
+                                    size = 10000;
+                                }
+
+                                list2.Add(new KeyValuePair<string, int>(fileName, size));
+                            }
+                        }
+
+                        filesForRead.AddRange(list2);
+                    }
+                    else
+                    {
+                        // Reads from _parameters with the same index, so fileNames has to match
+                        // its order here.
+                        string directoryName2 = DirStruct.GetDirectoryName(_parameters.getFileNames()[i]);
+                        string fileName2 = DirStruct.GetFileName(_parameters.getFileNames()[i]);
+                        DirStruct dir2;
+                        if (!string.IsNullOrEmpty(directoryName2))
+                        {
+                            dir2 = GetDir(recursive: true, directoryName2);
+                        }
+                        else
+                        {
+                            dir2 = GetDir(recursive: true);
+                        }
+
+                        foreach (FileStruct file2 in dir2.getFiles())
+                        {
+                            string name = file2.getName();
+                            int size2 = file2.getSize();
+                            if (string.IsNullOrEmpty(directoryName2))
+                            {
+                                name = DirStruct.Combine(directoryName2, name);
+                            }
+
+                            if (_parameters == null || !(_parameters is GetFile) || !((GetFile)_parameters).testExclude(name))
+                            {
+                                if (size2 < 0)
+                                {
+                                    num += 10000;
+                                }
+                                else
+                                {
+                                    num += size2;
+                                }
+
+                                if (size2 < 0)
+                                {
+                                    size2 = 10000;
+                                }
+
+                                if (fileName2 == "*")
+                                {
+                                    filesForYmodem.Add(new KeyValuePair<string, int>(name, size2));
+                                }
+                                else if (StringUtilities.CompareWWc(file2.getName(), fileName2, ignoreCase: true))
+                                {
+                                    filesForYmodem.Add(new KeyValuePair<string, int>(name, size2));
+                                }
+                            }
+                        }
+                    }
+
+                    continue;
+                }
+
+                if (_parameters != null && _parameters is GetFile && ((GetFile)_parameters).testExclude(fileNames[i]))
+                {
+                    continue;
+                }
+
+                DirStruct dir3 = GetDir(recursive: false, fileNames[i], getFileSizes: true);
+                // A name missing on the device is skipped silently.
+                if (dir3.getFiles().Count <= 0)
+                {
+                    continue;
+                }
+
+                FileStruct fileStruct = dir3.getFiles()[0];
+                int size3 = fileStruct.getSize();
+                if (size3 < 0)
+                {
+                    num += 10000;
+                }
+                else
+                {
+                    num += size3;
+                }
+
+                if (shouldTransferDataFileViaYmodem(fileNames[i], flag, size3, readSizeLimit))
+                {
+                    if (size3 < 0)
+                    {
+                        size3 = 10000;
+                    }
+
+                    filesForYmodem.Add(new KeyValuePair<string, int>(fileNames[i], size3));
+                }
+                else
+                {
+                    if (size3 < 0)
+                    {
+                        size3 = 10000;
+                    }
+
+                    filesForRead.Add(new KeyValuePair<string, int>(fileNames[i], size3));
+                }
+            }
+
+            return num;
+        }
+
+        /// <summary>
+        /// Reads at most 5000 bytes per file as text. Larger files use YMODEM.
+        /// </summary>
+        public override object internalRun()
+        {
+            bool deleteAfterSave = !(_parameters is GetFile) ? false : ((GetFile)_parameters).getDeleteFiles();
+            return getFiles(_parameters.getFileNames(), deleteAfterSave, 5000);
+        }
+
+        public override void setParameters(IActionParameters parameters)
+        {
+            base.setParameters(parameters);
+            _parameters = (GetFileBase)parameters;
+        }
+
+        /// <summary>
+        /// Placeholder steps: 2 for the file info, 10 spread over the files, then 88 or 78 for the
+        /// read, which updateUserFeedback later replaces, and 10 for deletion.
+        /// </summary>
+        public override List<StepInfos> addSteps(List<StepInfos> steps, int bto)
+        {
+            GetFileBase parameters = _parameters;
+            int num3 = ((parameters == null) ? 1 : _parameters.getFileNames().Length);
+            bool flag = _parameters is GetFile && ((GetFile)_parameters).getDeleteFiles();
+            int num4 = 88;
+            if (flag)
+            {
+                num4 = 78;
+            }
+
+            steps.Add(new StepInfos(1000, 2.0, "reading file info"));
+            for (int i = 0; i < num3; i++)
+            {
+                // Integer division, so with more than 10 files every step weighs 0.
+                steps.Add(new StepInfos(bto, 10 / num3, "file: " + _parameters.getFileNames()[i]));
+            }
+
+            steps.Add(new StepInfos(40000, num4, "finishing file read"));
+            if (flag)
+            {
+                for (int j = 0; j < num3; j++)
+                {
+                    steps.Add(new StepInfos(_wijiCom.ComTimeout, 10 / num3, "erasing files"));
+                }
+            }
+
+            return steps;
+        }
+
+        /// <summary>
+        /// Walks backwards so RemoveAt does not skip items. Removed files are registered as skipped
+        /// so they can still be deleted.
+        /// </summary>
+        private void filterAlreadySavedYmodemFiles(List<KeyValuePair<string, int>> filesForYmodem)
+        {
+            IDataRetrievalSaver instance = DataRetrievalSaver.Instance;
+            if (instance == null || filesForYmodem == null) return;
+
+            for (int i = filesForYmodem.Count - 1; i >= 0; i--)
+            {
+                KeyValuePair<string, int> item = filesForYmodem[i];
+                if (instance.IsAlreadySaved(_sensorName, Path.GetFileName(item.Key), item.Value))
+                {
+                    IncrementalDataRetrievalHelper.RegisterSkippedDeviceFile(item.Key);
+                    filesForYmodem.RemoveAt(i);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Registers every listed file, with groups expanded into their members, as a candidate for
+        /// deletion after the run.
+        /// </summary>
+        private static void registerListedDeviceFilesForDelete(List<KeyValuePair<string, int>> filesForRead, Dictionary<string, List<KeyValuePair<string, int>>> filesGroup, List<KeyValuePair<string, int>> filesForYmodem)
+        {
+            if (filesForYmodem != null)
+            {
+                for (int num = 0; num < filesForYmodem.Count; num++)
+                {
+                    KeyValuePair<string, int> keyValuePair = filesForYmodem[num];
+                    IncrementalDataRetrievalHelper.RegisterListedDeviceFile(keyValuePair.Key);
+                }
+            }
+
+            if (filesForRead == null)
+            {
+                return;
+            }
+
+            for (int i = 0; i < filesForRead.Count; i++)
+            {
+                if (filesGroup != null && filesGroup.TryGetValue(filesForRead[i].Key, out var value))
+                {
+                    for (int j = 0; j < value.Count; j++)
+                    {
+                        KeyValuePair<string, int> keyValuePair2 = value[j];
+                        IncrementalDataRetrievalHelper.RegisterListedDeviceFile(keyValuePair2.Key);
+                    }
+
+                    continue;
+                }
+
+                KeyValuePair<string, int> keyValuePair3 = filesForRead[i];
+                IncrementalDataRetrievalHelper.RegisterListedDeviceFile(keyValuePair3.Key);
+            }
+        }
+
+        private static int countFilesToDownload(List<KeyValuePair<string, int>> filesForRead, Dictionary<string, List<KeyValuePair<string, int>>> filesGroup, List<KeyValuePair<string, int>> filesForYmodem)
+        {
+            return (filesForYmodem != null ? filesForYmodem.Count : 0) + countFilesInReadLists(filesForRead, filesGroup);
+        }
+
+        private static int countFilesInReadLists(List<KeyValuePair<string, int>> filesForRead, Dictionary<string, List<KeyValuePair<string, int>>> filesGroup)
+        {
+            if (filesForRead == null)
+            {
+                return 0;
+            }
+
+            int num = 0;
+            for (int i = 0; i < filesForRead.Count; i++)
+            {
+                if (filesGroup != null && filesGroup.TryGetValue(filesForRead[i].Key, out var value))
+                {
+                    num += value?.Count ?? 0;
+                }
+                else
+                {
+                    num++;
+                }
+            }
+
+            return num;
+        }
+
+        private static int recalculateTotalSize(List<KeyValuePair<string, int>> filesForRead, Dictionary<string, List<KeyValuePair<string, int>>> filesGroup, List<KeyValuePair<string, int>> filesForYmodem)
+        {
+            int num = 0;
+            if (filesForYmodem != null)
+            {
+                for (int i = 0; i < filesForYmodem.Count; i++)
+                {
+                    num += normalizeListedFileSize(filesForYmodem[i].Value);
+                }
+            }
+
+            if (filesForRead == null)
+            {
+                return num;
+            }
+
+            for (int j = 0; j < filesForRead.Count; j++)
+            {
+                if (filesGroup != null && filesGroup.TryGetValue(filesForRead[j].Key, out var value))
+                {
+                    for (int k = 0; k < value.Count; k++)
+                    {
+                        num += normalizeListedFileSize(value[k].Value);
+                    }
+
+                    continue;
+                }
+
+                num += normalizeListedFileSize(filesForRead[j].Value);
+            }
+
+            return num;
+        }
+
+        /// <summary>
+        /// Unknown, negative sizes count as 10000, the same value findFilesInfos uses.
+        /// </summary>
+        private static int normalizeListedFileSize(int size)
+        {
+            return (size < 0) ? 10000 : size;
+        }
+
+        /// <summary>
+        /// Drops group members that were already saved, removes groups that end up empty, and then
+        /// removes read entries whose group is gone or which were saved themselves.
+        /// </summary>
+        private void filterAlreadySavedReadFiles(List<KeyValuePair<string, int>> filesForRead, Dictionary<string, List<KeyValuePair<string, int>>> filesGroup)
+        {
+            IDataRetrievalSaver instance = DataRetrievalSaver.Instance;
+            if (instance == null) return;
+
+            if (filesGroup != null)
+            {
+                List<string> list = new List<string>();
+                foreach (KeyValuePair<string, List<KeyValuePair<string, int>>> item in filesGroup)
+                {
+                    for (int num = item.Value.Count - 1; num >= 0; num--)
+                    {
+                        KeyValuePair<string, int> keyValuePair = item.Value[num];
+                        if (instance.IsAlreadySaved(_sensorName, Path.GetFileName(keyValuePair.Key), keyValuePair.Value))
+                        {
+                            IncrementalDataRetrievalHelper.RegisterSkippedDeviceFile(keyValuePair.Key);
+                            item.Value.RemoveAt(num);
+                        }
+                    }
+
+                    if (item.Value.Count == 0)
+                    {
+                        list.Add(item.Key);
+                    }
+                }
+
+                for (int i = 0; i < list.Count; i++)
+                {
+                    filesGroup.Remove(list[i]);
+                }
+            }
+
+            if (filesForRead == null)
+            {
+                return;
+            }
+
+            for (int num2 = filesForRead.Count - 1; num2 >= 0; num2--)
+            {
+                KeyValuePair<string, int> keyValuePair2 = filesForRead[num2];
+                // A group key found here still has members left. Emptied groups were removed
+                // above, so they reach the check below as plain names.
+                if (filesGroup != null && filesGroup.TryGetValue(keyValuePair2.Key, out var value))
+                {
+                    if (value == null || value.Count == 0)
+                    {
+                        filesForRead.RemoveAt(num2);
+                    }
+
+                    continue;
+                }
+
+                if (instance.IsAlreadySaved(_sensorName, Path.GetFileName(keyValuePair2.Key), keyValuePair2.Value))
+                {
+                    IncrementalDataRetrievalHelper.RegisterSkippedDeviceFile(keyValuePair2.Key);
+                    filesForRead.RemoveAt(num2);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Device-file deleter passed to IncrementalDataRetrievalHelper.DeviceFileDeleter.
+        /// Sends the language's remove command for each given file, one at a time.
+        /// </summary>
+        private sealed class BatchDeviceFileDeleter : IDataRetrievalDeviceFileDeleter
+        {
+            private readonly GetFileAction _owner;
+
+            public BatchDeviceFileDeleter(GetFileAction owner)
+            {
+                _owner = owner;
+            }
+
+            public void DeleteDeviceFiles(string[] deviceFilePaths)
+            {
+                if (deviceFilePaths == null || _owner == null)
+                {
+                    return;
+                }
+
+                // Each delete runs on its own, so one failure is logged and the rest continue.
+                foreach (string path in deviceFilePaths)
+                {
+                    if (string.IsNullOrEmpty(path))
+                    {
+                        continue;
+                    }
+
+                    try
+                    {
+                        _owner.StartStep("deleting files after xfer");
+                        _owner._wijiCom.SendAndGetResult(_owner.getCurrentLanguage().getCommand(Commands.Remove, path), _owner._wijiCom.ComTimeout);
+                    }
+                    catch (Exception ex)
+                    {
+                        Trace.TraceWarning("BatchDeviceFileDeleter: delete failed for '" + path + "': " + ex.Message);
+                    }
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,34 @@
+namespace com.zalrenex.wijilib.objects
+{
+  /// <summary>
+  /// Configuration infos for a device with or acting as its own access point
+  /// </summary>
+  public interface IAccessPointState : IState
+  {
+    /// <summary>
+    /// NetLID and NetHID are separate int values.
+    /// </summary>
+    int NetLID { get; }
+    int NetHID { get; }
+    /// <summary>
+    /// IP Address allocation type
+    /// </summary>
+    AddressAllocationType NetAddressAllocationType { get; }
+    int NetAddressPoolBegin { get; }
+    int NetAddressPoolEnd { get; }
+    int NetLease { get; }
+  }
+
+  /// <summary>
+  /// IP address allocation
+  /// </summary>
+  public enum AddressAllocationType
+  {
+    /// <summary>
+    /// The values are explicit, so the order of the members does not change them.
+    /// </summary>
+    Auto = 1,
+    OnDemand = 2,
+    Off = 0
+  }
+}

@@ -1,0 +1,101 @@
+using System;
+using System.Timers;
+
+using com.zalrenex.wijilib.config.paramsHolder;
+
+namespace com.zalrenex.wijilib.config
+{
+    /// <summary>
+    /// CommitLaterTransaction is a transaction in the wild. It won't be submitted it msTime is elapsed.
+    /// modif will reset the counter.
+    /// </summary>
+    public class CommitLaterTransaction : Transaction
+    {
+        /// <summary>
+        /// A TickCount of 0 counts as no change recorded, so the timer handler ignores it.
+        /// </summary>
+        protected int _lastChange;
+        protected int _msTime;
+
+        public event EventHandler<EventArgs> TimeElapsed;
+        /// <summary>
+        /// One 200 ms timer is shared by all instances. Each instance attaches its own handler and
+        /// polls for the quiet period.
+        /// </summary>
+        private static System.Timers.Timer t = new Timer(200);
+
+        public CommitLaterTransaction(TransactionOrigin origin, ITransaction parent, int msTime)
+            : base(origin, parent)
+        {
+            _msTime = msTime;
+            Continue();
+        }
+
+        /// <summary>
+        /// This method will set the lastChange to current Environment.Ticks and schedule. commit it msTime after
+        /// </summary>
+        public void Continue()
+        {
+            if (_msTime > 0)
+            {
+                _lastChange = Environment.TickCount;
+
+                // Removing before adding keeps a single subscription per instance, however many
+                // times Continue is called.
+                t.Enabled = true;
+                t.Elapsed -= T_Elapsed;
+                t.Elapsed += T_Elapsed;
+            }
+        }
+
+        private void T_Elapsed(object sender, ElapsedEventArgs e)
+        {
+            // GT is used for the comparison rather than a plain '>'.
+            if (_lastChange != 0 && Environment.TickCount.GT(_lastChange + _msTime))
+                OnTimeElapsed();
+        }
+
+        /// <summary>
+        /// Overloads the addChange method in order to schedule.
+        /// </summary>
+        /// <param name="n">Node to add</param>
+        /// <param name="change">the change list of value</param>
+        /// <returns></returns>
+        public override INodeChange addChange(INodeBlock n, INodeChange change)
+        {
+            Continue();
+            return base.addChange(n, change);
+        }
+
+        /// <summary>
+        /// Overloads the replaceChange method in order to schedule.
+        /// </summary>
+        /// <param name="n">Node to replace</param>
+        /// <param name="change">the change list of value</param>
+        /// <returns></returns>
+        public override INodeChange replaceChange(INodeBlock n, INodeChange change)
+        {
+            Continue();
+            return base.replaceChange(n, change);
+        }
+
+        public override bool isAutocommit()
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// This method is used to raise the event TimeElapsed
+        /// </summary>
+        private void OnTimeElapsed()
+        {
+            // Detaches and stops the shared timer before raising, so the event fires once per
+            // schedule.
+            t.Elapsed -= T_Elapsed;
+            t.Enabled = false;
+            var copy = TimeElapsed;
+            if (copy != null)
+                TimeElapsed(this, EventArgs.Empty);
+        }
+    }
+}
