@@ -2,7 +2,6 @@ namespace com.zalrenex.welrilio.view {
     using System;
     using com.zalrenex.wijilib;
     using com.zalrenex.wijilib.actions;
-    using com.zalrenex.com.zalrenex.windows;
     using Microsoft.Win32.SafeHandles;
 
     /// <summary>

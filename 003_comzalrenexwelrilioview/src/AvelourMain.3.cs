@@ -16,13 +16,9 @@ using CefSharp;
 using CefSharp.WinForms;
 
 using com.zalrenex.binary;
-using com.zalrenex.Base;
-using com.zalrenex.iwindows.Util;
 using com.zalrenex.wijilib;
 using com.zalrenex.wijilib.actions;
 using com.zalrenex.wijilib.objects;
-using com.zalrenex.wijilib.util;
-using com.zalrenex.welrilio.main;
 using com.zalrenex.welrilio.model;
 using com.zalrenex.welrilio.view.Forms;
 

@@ -12,17 +12,9 @@ namespace com.zalrenex.welrilio.view
     using C5;
     using global::com.zalrenex.wijilib.channels;
     using WeifenLuo.WinFormsUI.Docking;
-    using wijilib;
-    using wijilib.config;
     using Localizer;
-    using com.zalrenex.welrilio.view.Forms.RemoteConfig;
-    using com.zalrenex.iwindows.hmi;
     using com.zalrenex.welrilio.view.Forms.SpecificControls;
-    using com.zalrenex.wijilib.channels.engine;
     using com.zalrenex.welrilio.view.Forms;
-    using com.zalrenex.welrilio.view.SecurityDongle.Services;
-    using com.zalrenex.welrilio.view.Forms.Interface.GenericPage;
-    using com.zalrenex.welrilio.view.Forms.RemoteAccess.Controller;
     
     public partial class AvelourMain : Form, IVApplication, IMessageFilter {
         private void OnCheckWindows(object sender, EventArgs e) {

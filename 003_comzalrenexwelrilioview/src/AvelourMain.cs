@@ -1,15 +1,9 @@
 using com.zalrenex.welrilio.model;
-using com.zalrenex.welrilio.model.fileimport;
-using com.zalrenex.welrilio.model.hardwareinterface;
-using com.zalrenex.welrilio.model.SensorPropertiesEncap;
 using com.zalrenex.welrilio.remote;
 using com.zalrenex.welrilio.view.Forms;
 using com.zalrenex.welrilio.view.Forms.SpecificControls;
-using com.zalrenex.welrilio.view.Pdf;
 using CefSharp;
-using com.zalrenex.welrilio.model.block;
 using ICSharpCode.SharpZipLib.Zip;
-using Miginfo.Miginfo;
 using Newtonsoft.Json;
 using System;
 using System.Collections;

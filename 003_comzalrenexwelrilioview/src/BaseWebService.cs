@@ -1,6 +1,5 @@
 using com.zalrenex.iwindows;
 using com.zalrenex.wijilib;
-using com.zalrenex.WindowsControlLibrary;
 using Localizer;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -15,8 +14,6 @@ using System.Threading;
 using System.Web;
 using WebSockets.Common;
 using WebSockets.Server.WebSocket;
-using WijiLib;
-using WijiLibObjects;
 
 namespace com.zalrenex.welrilio.view
 {

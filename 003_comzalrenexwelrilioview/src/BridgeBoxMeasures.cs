@@ -1,4 +1,3 @@
-using com.zalrenex.welrilio.Bridge;
 using com.zalrenex.welrilio.view.Forms;
 
 namespace com.zalrenex.welrilio.view

@@ -6,9 +6,7 @@ using com.zalrenex.welrilio.view.Forms;
 using com.zalrenex.welrilio.model;
 using com.zalrenex.wijilib;
 using com.zalrenex.welrilio.model.savedfiles;
-using WijiLibCom;
 using com.zalrenex.wijilib.actions;
-using com.zalrenex.wijilib.ble;
 using Newtonsoft.Json;
 using System.Collections;
 

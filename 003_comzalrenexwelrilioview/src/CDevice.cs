@@ -13,13 +13,10 @@ using com.zalrenex.parser;
 using com.zalrenex.wijilib;
 using com.zalrenex.wijilib.actions;
 using com.zalrenex.wijilib.config;
-using com.zalrenex.wijilib.DeviceParameters;
 using com.zalrenex.wijilib.Languages;
 using com.zalrenex.wijilib.objects;
-using com.zalrenex.wijilib.Recompute;
 using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json;
-using WijiLibCom;
 
 namespace com.zalrenex.welrilio.view
 {

@@ -11,7 +11,6 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using BplusDotNet;
-using com.zalrenex.welrilio.controller;
 using com.zalrenex.welrilio.model;
 using com.zalrenex.welrilio.model.savedfiles;
 using com.zalrenex.welrilio.view.Forms;

@@ -13,7 +13,6 @@ namespace com.zalrenex.welrilio.view
 	using com.zalrenex.binary.datafile;
 	using com.zalrenex.binary.export;
 	using com.zalrenex.binary.export.exporter;
-	using com.zalrenex.binary.log;
 	using com.zalrenex.units;
 	using com.zalrenex.wijilib.config;
 	using System;

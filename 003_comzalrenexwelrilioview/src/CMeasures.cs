@@ -2,7 +2,6 @@ using System.Windows.Forms;
 using com.zalrenex.welrilio.model;
 using com.zalrenex.welrilio.view.Forms;
 using com.zalrenex.binary;
-using com.zalrenex.welrilio.Misc;
 
 namespace com.zalrenex.welrilio.view {
 	/// <summary>

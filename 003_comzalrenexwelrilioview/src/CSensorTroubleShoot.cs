@@ -11,9 +11,7 @@ using com.zalrenex.welrilio.view.Forms;
 using com.zalrenex.welrilio.model;
 using com.zalrenex.wijilib.config;
 using System.IO;
-using com.zalrenex.wijilib.DataProviders;
 using com.zalrenex.parser;
-using com.zalrenex.wijilib.Communication;
 
 namespace com.zalrenex.welrilio.view
 {

@@ -7,16 +7,13 @@ using com.zalrenex.wijilib.objects;
 using System.Windows.Forms;
 using com.zalrenex.iwindows;
 using System.Threading;
-using com.zalrenex.wijilib.Communication;
 using com.zalrenex.wijilib;
 using com.zalrenex.wijilib.actions;
 using com.zalrenex.wijilib.config;
-using com.zalrenex.wijilib.DataProviders;
 using com.zalrenex.wijilib.Languages;
 using com.zalrenex.binary;
 using System.Globalization;
 using System.Collections;
-using com.zalrenex.binary.tools;
 
 
 namespace com.zalrenex.welrilio.view

@@ -12,15 +12,9 @@ using com.zalrenex.wijilib;
 using com.zalrenex.wijilib.comport;
 using com.zalrenex.wijilib.actions;
 using com.zalrenex.comport;
-using com.zalrenex.wijilib.log;
-using com.zalrenex.iwindows.forms.builder;
-using com.zalrenex.wijilib.firmwareupdater;
-using com.sharpgis;
 using System.Reflection.Emit;
-using com.zalrenex.welrilio.files;
 using System.Net.Sockets;
 using com.zalrenex.binary;
-using com.zalrenex.binary.files;
 using Newtonsoft.Json;
 
 namespace com.zalrenex.welrilio.view

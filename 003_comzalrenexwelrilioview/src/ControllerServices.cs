@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Windows.Forms;
-using com.zalrenex.welrilio.Bridge;
-using com.zalrenex.welrilio.Misc;
 using com.zalrenex.welrilio.model;
 using com.zalrenex.binary;
 using com.zalrenex.welrilio.view.Forms;

@@ -1,5 +1,4 @@
 using com.zalrenex.welrilio.model;
-using com.zalrenex.welrilio.model.context;
 using com.zalrenex.welrilio.model.savedfiles;
 using com.zalrenex.welrilio.view.Forms;
 using com.zalrenex.welrilio.view.Forms.SpecificControls;

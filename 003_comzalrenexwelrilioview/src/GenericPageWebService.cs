@@ -1,7 +1,5 @@
-using com.zalrenex.welrilio.Properties;
 
 using com.zalrenex.wijilib;
-using Miginfo;
 
 using System;
 using System.Diagnostics;

@@ -1,10 +1,8 @@
 using com.zalrenex.welrilio.model;
-using com.zalrenex.welrilio.Properties;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-using Miginfo;
 using System;
 using WebSockets.Common;
 using System.IO;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using com.zalrenex.binary;
-using com.zalrenex.binary.tools;
 using com.zalrenex.parser;
 using com.zalrenex.wijilib.config;
 using Newtonsoft.Json;
@@ -9,12 +8,9 @@ using System.Security.Cryptography;
 using com.zalrenex.wijilib.Languages;
 using com.zalrenex.wijilib.objects;
 using com.zalrenex.welrilio.model;
-using com.zalrenex.sqldatabase;
-using com.zalrenex.wijilib.Communication;
 using com.zalrenex.wijilib.actions;
 using System.Drawing.Imaging;
 using com.zalrenex.iwindows;
-using com.zalrenex.wijilib.DataProviders;
 using com.zalrenex.wijilib;
 using Newtonsoft.Json.Linq;
 

@@ -11,7 +11,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.IO;
 using System.Text;
-using com.zalrenex.welrilio.view.Forms.TableControl;
 using System.Diagnostics;
 using WebSockets.Common;
 

@@ -8,8 +8,6 @@ using com.zalrenex.welrilio.model;
 using com.zalrenex.welrilio.model.savedfiles;
 using com.zalrenex.binary;
 using com.zalrenex.binary.datafile;
-using com.zalrenex.binary.file.provider;
-using com.zalrenex.binary.source;
 using com.zalrenex.units;
 using Localizer;
 using Microsoft.Win32;

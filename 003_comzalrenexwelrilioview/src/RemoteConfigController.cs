@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using com.zalrenex.welrilio.remote;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using com.zalrenex.binary.endian;
 using com.zalrenex.wijilib.Languages;
 using com.zalrenex.wijilib;
 using com.zalrenex.binary;
@@ -22,7 +21,6 @@ using com.zalrenex.welrilio.view.RemoteConnection;
 using com.zalrenex.Encryption;
 using com.zalrenex.wijilib.config;
 using System.Diagnostics;
-using com.zalrenex.wijilib.config.modem;
 using com.zalrenex;
 using com.zalrenex.welrilio.view.Forms;
 

@@ -6,7 +6,6 @@ using System.Reflection;
 using WebSockets.Common;
 using WebSockets.Server;
 using com.zalrenex.welrilio.model;
-using com.zalrenex.welrilio.common;
 
 namespace com.zalrenex.welrilio.view
 {

@@ -9,12 +9,9 @@ using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Threading;
-using com.zalrenex.wijilib.devices;
 using com.zalrenex.wijilib.actions;
 using com.zalrenex.welrilio.view.Forms;
 using com.zalrenex.welrilio.view.Forms.Controls;
-using com.zalrenex.welrilio.view.Graphs;
-using com.zalrenex.welrilio.view.Utilities;
 using com.zalrenex.welrilio.model.savedfiles;
 using com.zalrenex.welrilio.view.Forms.SpecificControls;
 

@@ -6,8 +6,6 @@ using com.zalrenex.wijilib.config.paramsHolder;
 using com.zalrenex.welrilio.model;
 using com.zalrenex.welrilio.view.Forms;
 using com.zalrenex.welrilio.view;
-using com.zalrenex.wijilib.helpers;
-using com.zalrenex.wijilib.translation;
 using com.zalrenex.parser;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,5 +1,3 @@
-using com.zalrenex.data;
-using com.zalrenex.data.filter;
 using System;
 using System.Collections.Generic;
 

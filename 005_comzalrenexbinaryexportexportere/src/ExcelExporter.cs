@@ -8,7 +8,6 @@ using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 using NPOI.SS.UserModel;
 using com.zalrenex.binary.export.exporter;
-using com.zalrenex.binary.datafile.values;
 using System.Threading;
 using NPOI.HSSF.UserModel;
 using NPOI.HSSF.Record.Aggregates;

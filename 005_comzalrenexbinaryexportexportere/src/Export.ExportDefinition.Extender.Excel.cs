@@ -1,5 +1,4 @@
 using System;
-using com.zalrenex.binary.data;
 using com.zalrenex.binary.export.exporter;
 using NPOI.HSSF.Record;
 using NPOI.HSSF.UserModel;

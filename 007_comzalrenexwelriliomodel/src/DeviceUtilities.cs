@@ -1,4 +1,3 @@
-using com.zalrenex.arduinoapi.helper;
 using com.zalrenex.@base;
 using com.zalrenex.Encryption;
 using com.zalrenex.wijilib;

@@ -2,7 +2,6 @@ using com.zalrenex.Encryption;
 using com.zalrenex.parser;
 using com.zalrenex.wijilib;
 using com.zalrenex.wijilib.config;
-using com.zalrenex.wijilib.config.newtemplate.supportContext;
 using com.zalrenex.wijilib.config.paramsHolder;
 using System;
 using System.Collections.Generic;

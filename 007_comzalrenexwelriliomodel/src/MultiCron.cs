@@ -1,5 +1,4 @@
 using com.zalrenex.wijilib.config;
-using com.zalrenex.wijilib.config.newtemplate.supportContext;
 using com.zalrenex.wijilib.config.paramsHolder;
 using System;
 using System.Collections.Generic;

@@ -1,10 +1,8 @@
 using com.zalrenex.wijilib;
-using com.zalrenex.wijilib.Devices.Impl;
 using com.zalrenex.parser;
 using com.zalrenex.units;
 using com.zalrenex.wijilib.config;
 using com.zalrenex.wijilib.config.paramsHolder;
-using com.zalrenex.wijilib.Devices;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

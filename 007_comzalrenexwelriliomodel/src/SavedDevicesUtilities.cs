@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using com.zalrenex.welrilio.data;
 using System.Globalization;
 using System.IO;
 

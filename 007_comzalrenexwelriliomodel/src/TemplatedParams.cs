@@ -8,7 +8,6 @@ using System.Text.RegularExpressions;
 using System.Globalization;
 using com.zalrenex.wijilib;
 using com.zalrenex.parser;
-using com.zalrenex.Welrilio.Core.Utilities;
 using com.zalrenex.wijilib.config;
 
 namespace com.zalrenex.welrilio.model {

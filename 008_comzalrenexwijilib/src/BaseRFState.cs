@@ -6,15 +6,10 @@ using System.Runtime.InteropServices;   // for Marshall
 using System.Text;          // for encodings
 
 using com.zalrenex.wijilib.objects;
-using com.zalrenex.wijilib.calcutarion;
 using com.zalrenex.wijilib.Languages;
 using Newtonsoft.Json.Linq;
-using com.zalrenex.wijilib.dependencies;
 using com.zalrenex.binary;
-using com.zalrenex.stubs;
-using com.zalrenex.wijilib.data;
 using com.zalrenex.wijilib.config;
-using com.zalrenex.radio.helper;
 using Newtonsoft.Json;
 
 namespace com.zalrenex.wijilib

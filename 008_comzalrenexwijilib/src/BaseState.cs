@@ -8,14 +8,9 @@ using System.Diagnostics;   // for Debug
 
 using com.zalrenex.wijilib.objects;
 using com.zalrenex.wijilib.config;
-using com.zalrenex.wijilib.calcutarion;
 using com.zalrenex.wijilib.Languages;
-using com.zalrenex.wijilib.dependencies;
-using com.zalrenex.wijilib.data;
 using com.zalrenex.binary;
-using com.zalrenex.radio.helper;
 using System.Linq;
-using com.zalrenex.wijilib.connection;
 using System.IO.Compression;
 
 namespace com.zalrenex.wijilib

@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Drawing;
 using System.Threading;
 using System.Globalization;
-using com.zalrenex.welrilio.model.device;
 using Localizer;
 
 namespace com.zalrenex.welrilio.view.Forms

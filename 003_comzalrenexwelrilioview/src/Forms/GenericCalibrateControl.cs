@@ -1,7 +1,6 @@
 using System;
 using com.zalrenex.welrilio.model;
 using com.zalrenex.units;
-using Com.Zalrenex.Iwindows.Actions;
 using System.Threading;
 using StringUtilities = com.zalrenex.units.StringUtilities;
 using Localizer;

@@ -12,7 +12,6 @@ using com.zalrenex.welrilio.view.Forms.SpecificControls;
 using com.zalrenex.welrilio.model.savedfiles;
 using Newtonsoft.Json;
 using com.zalrenex.units;
-using com.zalrenex.model;
 using System.Linq;
 
 namespace com.zalrenex.welrilio.view.Forms

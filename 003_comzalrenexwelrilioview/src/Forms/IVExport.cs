@@ -1,4 +1,3 @@
-using com.zalrenex.welrilio.controller;
 using com.zalrenex.welrilio.model;
 using System.Collections.Generic;
 using com.zalrenex.binary.export;

@@ -4,23 +4,12 @@ using System.Linq;
 using System.Collections;
 using System.Windows.Forms;
 using System.Drawing;
-using com.zalrenex.view.Forms;
-using com.zalrenex.Windows.View;
 using com.zalrenex.units;
 using Net.Miginfocom.Winforms;
 using com.zalrenex.welrilio;
 using com.zalrenex.welrilio.view;
-using com.zalrenex.data.DBAccess;
-using com.zalrenex.welrilio.databse.types;
 using com.zalrenex.welrilio.model;
-using com.zalrenex.welrilio.model.dcode;
-using com.zalrenex.Windows.FileSelector;
-using com.zalrenex.Windows.Forms.ObjectEditor;
 using com.zalrenex.welrilio.view.Properties;
-using com.zalrenex.welrilio.model.dict;
-using com.zalrenex.welrilio.view.core.interfaces;
-using com.zalrenex.rfc;
-using com.zalrenex.Windows.Forms.ObjectTemplateInstantiator;
 using Yaowi.Common.XmlSerializer.Attributes;
 
 namespace com.zalrenex.welrilio.view.Forms

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Globalization;
 
 using com.zalrenex.Windows.Forms;
-using com.zalrenex.Windows.Framework;
 using com.zalrenex.welrilio.view.Forms.Controls;
 
 using System.Linq;

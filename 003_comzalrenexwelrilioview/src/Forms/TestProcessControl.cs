@@ -10,29 +10,20 @@ using com.zalrenex.wijilib.actions;
 using com.zalrenex.wijilib.config;
 
 using com.zalrenex.wijilib;
-using com.zalrenex.wijilib.actions.tests;
 using com.zalrenex.wijilib.Languages;
-using com.zalrenex.wijilib.Devices.Com.Version;
 using System.Resources;
 using Newtonsoft.Json;
 using System.Linq;
-using com.zalrenex.wijilib.Devices;
-using com.zalrenex.wijilib.Devices.Sessions;
 using System.Collections.Concurrent;
 using com.zalrenex.welrilio.view.Forms.SpecificControls;
 using com.zalrenex.welrilio.view.Properties;
 using Yaowi.Common.XmlSerializer;
 using System.Xml;
-using com.zalrenex.welrilio.eventargs;
 using com.zalrenex.parser;
 using com.zalrenex.welrilio.model;
 using com.zalrenex.binary;
-using com.zalrenex.welrilio.controls.Forms;
-using com.zalrenex.wijiLib.Tools;
-using com.zalrenex.welrilio.eventargs.Device;
 using Net.Miginfocom.Winforms;
 using com.zalrenex.welrilio.view;
-using com.zalrenex.wijilib.config.fieldparams;
 
 namespace com.zalrenex.welrilio.view.Forms
 {

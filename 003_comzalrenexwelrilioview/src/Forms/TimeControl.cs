@@ -4,15 +4,11 @@ using System.Windows.Forms;
 using com.zalrenex.wijilib.config;
 using Localizer;
 using System.Drawing;
-using WijiLibObjects.config;
-using com.zalrenex.welrilio.model.WijiLibExtensions;
 using WeifenLuo.WinFormsUI.Docking;
 using com.zalrenex.units;
 using com.zalrenex.wijilib;
-using com.zalrenex.units.utils;
 using com.zalrenex.Windows.Forms;
 using Net.Miginfocom.Winforms;
-using com.zalrenex.Extensions;
 
 namespace com.zalrenex.welrilio.view.Forms
 {

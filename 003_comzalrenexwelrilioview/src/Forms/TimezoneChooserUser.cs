@@ -1,5 +1,4 @@
 using com.zalrenex.Windows.Forms;
-using com.zalrenex.base1.Settings;
 using Net.Miginfocom.Winforms;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using com.zalrenex.wijilib.bound;
 using com.zalrenex.wijilib.config;
 using com.zalrenex.welrilio.view.Forms.Controls;
 using TheArtOfDev.HtmlRenderer.WinForms;

@@ -11,7 +11,6 @@ using com.zalrenex;
 using com.zalrenex.welrilio.model;
 using com.zalrenex.units;
 using com.zalrenex.Windows.Forms;
-using com.zalrenex.welrilio.view.Dialogs;
 using com.zalrenex.welrilio.view.Properties;
 using com.zalrenex.welrilio.view.RemoteConnection;
 

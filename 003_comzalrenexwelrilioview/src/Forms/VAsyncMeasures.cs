@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-using com.zalrenex.welrilio.Properties;
 using com.zalrenex.Windows.Forms;
 using com.zalrenex.binary;
 using com.zalrenex.wijilib;

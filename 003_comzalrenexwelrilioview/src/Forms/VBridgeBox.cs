@@ -4,12 +4,10 @@ using System.Windows.Forms;
 using com.zalrenex.welrilio.model;
 using System.Drawing;
 using com.zalrenex.welrilio.view;
-using com.zalrenex.models;
 using System.Collections.Generic;
 using com.zalrenex.wijilib.objects;
 using com.zalrenex.wijilib;
 using com.zalrenex.welrilio.view.Properties;
-using com.zalrenex.iwindows.component;
 
 namespace com.zalrenex.welrilio.view.Forms
 {

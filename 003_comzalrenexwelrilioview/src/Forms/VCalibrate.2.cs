@@ -1,12 +1,6 @@
 using com.zalrenex.binary;
-using com.zalrenex.Popups;
-using com.zalrenex.Converters;
 using com.zalrenex.Windows.Forms;
-using com.zalrenex.welrilio.controller;
 using com.zalrenex.welrilio.model;
-using com.zalrenex.welrilio.model.utils;
-using com.zalrenex.welrilio.view.Components;
-using com.zalrenex.welrilio.view.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,5 +1,3 @@
-using com.zalrenex.welrilio.controler;
-using com.zalrenex.welrilio.controler.Forms;
 using com.zalrenex.welrilio.model;
 using System;
 using System.Collections.Generic;
@@ -8,12 +6,8 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using com.zalrenex.welrilio.Tools;
-using com.zalrenex.welrilio.view.UserControl;
 using com.zalrenex.welrilio.view.Utils;
-using com.zalrenex.Properties;
 using FastColoredTextBoxNS;
-using com.zalrenex.welrilio.model.User;
 
 using static com.zalrenex.welrilio.view.Utils.Logger;
 using com.zalrenex.welrilio.view.Properties;

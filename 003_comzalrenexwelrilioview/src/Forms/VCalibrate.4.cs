@@ -5,10 +5,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using com.zalrenex.welrilio.model;
 using com.zalrenex.welrilio.view;
-using com.zalrenex.welrilio.view.task;
-using com.zalrenex.base_;
 using com.zalrenex.binary;
-using com.zalrenex.binary.filter;
 using com.zalrenex.Windows.Forms;
 using Newtonsoft.Json;
 

@@ -1,11 +1,7 @@
 using System.Windows.Forms;
-using com.zalrenex.welrilio.controleur;
-using com.zalrenex.mvc.impl;
 using ZedGraph;
 using System.Runtime.CompilerServices;
 using com.zalrenex.binary;
-using WijiLibBp;
-using WijiLibCom;
 
 namespace com.zalrenex.welrilio.view.Forms
 {

@@ -12,7 +12,6 @@ using System.Drawing.Drawing2D;
 
 using com.zalrenex.welrilio.view;
 using com.zalrenex.welrilio.model;
-using com.zalrenex.iWindows;
 using com.zalrenex.Windows.Forms;
 using System.ComponentModel.Design;
 using NJFLib.Controls;

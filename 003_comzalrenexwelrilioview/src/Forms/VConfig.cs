@@ -15,20 +15,15 @@ using TheArtOfDev.HtmlRenderer.WinForms;
 using com.zalrenex.wijilib;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
-using com.zalrenex.everlib.common;
 using Localizer;
 using System.Text.RegularExpressions;
-using com.zalrenex.welrilio.bridgebox.template;
 using com.zalrenex.wijilib.config;
 using System.Text;
-using com.zalrenex.welrilio.controller.persistence;
 using com.zalrenex.welrilio.model;
-using com.zalrenex.wijilib.adapters.MeasurementConfigInterface;
 using System.Reflection;
 using com.zalrenex.parser;
 using static com.zalrenex.welrilio.model.AbstractModel;
 using com.zalrenex.welrilio.view.Forms.Controls;
-using com.zalrenex.welrilio.gui_mvc.controller.management;
 
 namespace com.zalrenex.welrilio.view.Forms
 {

@@ -1,5 +1,4 @@
 using com.zalrenex.welrilio.model;
-using com.zalrenex.Windows.Docking;
 using com.zalrenex.Windows.Forms;
 using com.zalrenex.wijilib.config;
 using System;
@@ -10,18 +9,12 @@ using System.Linq;
 using System.Windows.Forms;
 using TheArtOfDev.HtmlRenderer.WinForms;
 using Localizer;
-using com.zalrenex.Windows.Forms.FieldRowBox;
 using com.zalrenex.welrilio.view.Forms.SpecificControls;
 using System.Threading;
 using System.Diagnostics.CodeAnalysis;
-using com.zalrenex.Windows.Forms.Extension;
-using com.zalrenex.Windows.Forms.DoubleDialog;
-using com.zalrenex.Windows.Application;
 using System.ComponentModel;
 using com.zalrenex.wijilib;
 using com.zalrenex.parser;
-using com.zalrenex.parser.devdesign;
-using com.zalrenex.parser.devcode;
 
 namespace com.zalrenex.welrilio.view.Forms
 {

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using com.zalrenex.iwindows;
 using WeifenLuo.WinFormsUI.Docking;
 using com.zalrenex.wijilib.actions;
-using com.zalrenex.wijilib.eventlisteners;
 namespace com.zalrenex.welrilio.view.Forms
 {
     /// <summary>

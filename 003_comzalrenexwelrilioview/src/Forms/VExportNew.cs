@@ -19,10 +19,8 @@ using com.zalrenex.binary.export.columns;
 using com.zalrenex.Windows.Forms;
 using com.zalrenex.welrilio.model;
 using com.zalrenex.welrilio.model.savedfiles;
-using com.zalrenex.welrilio.model.devices;
 using com.zalrenex.welrilio.view.exporter;
 using com.zalrenex.iwindows;
-using com.zalrenex.Windows.GraphControl;
 
 namespace com.zalrenex.welrilio.view.Forms
 {

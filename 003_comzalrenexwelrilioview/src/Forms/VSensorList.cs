@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Threading;
 using com.zalrenex.Windows.Forms;
-using com.zalrenex.windows.view.Extensions;
-using com.zalrenex.win.net.discovery;
 
 namespace com.zalrenex.welrilio.view.Forms
 {

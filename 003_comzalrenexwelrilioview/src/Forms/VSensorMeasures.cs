@@ -1,8 +1,6 @@
 using com.zalrenex.welrilio.model;
-using com.zalrenex.welrilio.model.interfaces;
 using com.zalrenex.welrilio.model.savedfiles;
 using com.zalrenex.welrilio.view.Forms.Controls;
-using com.zalrenex.welrilio.view.Forms.Exports;
 using com.zalrenex.welrilio.view.Forms.SpecificControls;
 using com.zalrenex.welrilio.view.Properties;
 using System;

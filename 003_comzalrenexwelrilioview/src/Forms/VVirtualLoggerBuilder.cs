@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using com.zalrenex.binary;
-using WijiLibCom;
 
 namespace com.zalrenex.welrilio.view.Forms
 {

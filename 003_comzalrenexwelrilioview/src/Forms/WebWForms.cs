@@ -2,7 +2,6 @@ using com.zalrenex.welrilio.view.Forms.SpecificControls;
 using System;
 using System.Windows.Forms;
 using com.zalrenex.wijilib.config;
-using com.zalrenex.base2;
 using com.zalrenex.welrilio.model;
 using com.zalrenex.units;
 

@@ -1,4 +1,3 @@
-using com.zalrenex.welrilio.api;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,5 +1,4 @@
 using com.zalrenex.binary.export;
-using com.zalrenex.binary.export.excel;
 using com.zalrenex.resource;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using com.zalrenex.datatype.val;
 using com.zalrenex.resource;
 
 

@@ -1,7 +1,5 @@
 using System;
 
-using com.zalrenex.binary.datainfo;
-using com.zalrenex.binary.measurement;
 
 namespace com.zalrenex.binary.datafile {
     /// <summary>

@@ -6,7 +6,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Text;
 using com.zalrenex.units;
-using com.zalrenex.wiji;
 using com.zalrenex.wijilib.config;
 
 namespace com.zalrenex.binary.datafile;

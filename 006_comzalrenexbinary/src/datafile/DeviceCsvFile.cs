@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-using com.zalrenex.binary.datainfo;
-using com.zalrenex.binary.measurement;
 
 namespace com.zalrenex.binary.datafile {
 

@@ -1,5 +1,4 @@
 using System;
-using com.zalrenex.wiji;
 
 namespace com.zalrenex.binary.datafile;
 

@@ -1,4 +1,3 @@
-using com.zalrenex.wiji;
 using com.zalrenex.wijilib.config;
 
 namespace com.zalrenex.binary.datafile;

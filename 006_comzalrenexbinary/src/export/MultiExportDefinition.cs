@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using com.zalrenex.binary.export.exporter;
-using com.zalrenex.binary.tools;
 using System.Threading;
 
 namespace com.zalrenex.binary.export

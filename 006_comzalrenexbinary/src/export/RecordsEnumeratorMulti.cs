@@ -2,8 +2,6 @@ using com.zalrenex.binary.datafile;
 using com.zalrenex.binary.export.columns;
 using com.zalrenex.binary.export.exporter;
 using com.zalrenex.binary.export.exporter.csv;
-using com.zalrenex.binary.export.files;
-using com.zalrenex.binary.export.records;
 using System;
 using System.Collections.Generic;
 

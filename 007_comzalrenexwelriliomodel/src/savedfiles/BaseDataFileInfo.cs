@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using com.zalrenex.iWellEncapsulation.Protocols;
 using Newtonsoft.Json;
 
 namespace com.zalrenex.welrilio.model.savedfiles

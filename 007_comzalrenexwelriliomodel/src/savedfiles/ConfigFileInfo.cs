@@ -1,5 +1,4 @@
 using com.zalrenex.Encryption;
-using com.zalrenex.iWellEncapsulation.Protocols;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using com.zalrenex.iWellEncapsulation.Protocols;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -2,12 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using com.zalrenex.welrilio.datafilter;
-using com.zalrenex.welrilio.datafilter.filters;
-using com.zalrenex.welrilio.datafilter.words;
-using com.zalrenex.welrilio.model.dataprovider;
-using com.zalrenex.welrilio.model.dataprovider.words;
-using com.zalrenex.welrilio.wordplugin;
 using Newtonsoft.Json;
 
 namespace com.zalrenex.welrilio.model.savedfiles

@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using com.zalrenex.binary.client;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using wiji;
-using wiji.Client;
 
 namespace com.zalrenex.welrilio.model.savedfiles {
 

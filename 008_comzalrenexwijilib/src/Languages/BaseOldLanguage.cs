@@ -1,9 +1,6 @@
-using com.zalrenex.wijilib.Connectivity;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using WijiLibObjects.Languages;
-using WijiLibObjects.Commands;
 using com.zalrenex;
 using Newtonsoft.Json;
 

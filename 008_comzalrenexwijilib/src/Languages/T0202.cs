@@ -1,4 +1,3 @@
-using com.zalrenex.Utilities.BinaryDatas;
 using com.zalrenex;
 
 namespace com.zalrenex.wijilib.Languages

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using com.zalrenex.Utilities.BinaryDatas;
 namespace com.zalrenex.wijilib.Languages
 {
     /// <summary>

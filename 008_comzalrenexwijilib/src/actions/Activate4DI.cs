@@ -4,7 +4,6 @@ using com.zalrenex.binary;
 using com.zalrenex.wijilib.Languages;
 using com.zalrenex.wijilib.actions;
 using com.zalrenex.wijilib;
-using com.zalrenex.binary.converters;
 
 namespace com.zalrenex.wijilib.actions
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using com.zalrenex.wijilib.actions.impl;
-using com.zalrenex.wijilib.communication;
 
 namespace com.zalrenex.wijilib.actions
 {

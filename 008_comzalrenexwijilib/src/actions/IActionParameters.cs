@@ -1,4 +1,3 @@
-using com.zalrenex.wijilib.config.log;
 
 namespace com.zalrenex.wijilib.actions
 {

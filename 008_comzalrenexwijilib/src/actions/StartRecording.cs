@@ -1,6 +1,5 @@
 using System;
 using com.zalrenex.wijilib.actions.impl;
-using com.zalrenex.Collections;
 using com.zalrenex.wijilib;
 
 namespace com.zalrenex.wijilib.actions

@@ -1,7 +1,6 @@
 using com.zalrenex.parser;
 using System;
 using System.Collections.Generic;
-using com.zalrenex.wijilib.calc;
 using com.zalrenex.units;
 
 namespace com.zalrenex.wijilib.config

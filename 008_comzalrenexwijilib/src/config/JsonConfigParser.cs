@@ -5,7 +5,6 @@ using com.zalrenex.wijilib.config;
 using Newtonsoft.Json;
 using System.Diagnostics;
 using Newtonsoft.Json.Linq;
-using com.zalrenex.json;
 
 namespace com.zalrenex.wijilib.config
 {

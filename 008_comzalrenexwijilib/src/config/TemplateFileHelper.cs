@@ -4,7 +4,6 @@ using System.Text.RegularExpressions;
 using System.Linq;
 using System;
 using Newtonsoft.Json.Linq;
-using com.zalrenex.wijilib.conditions;
 using com.zalrenex.parser;
 using com.zalrenex;
 

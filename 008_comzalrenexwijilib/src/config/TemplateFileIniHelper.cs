@@ -5,7 +5,6 @@ using System.Text;
 
 using com.zalrenex.wijilib;
 using com.zalrenex.parser;
-using com.zalrenex.wijilib.binary;
 
 namespace com.zalrenex.wijilib.config
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using com.zalrenex.wijilib.config.paramsHolder;
-using com.zalrenex.base2014.DataIds;
 
 namespace com.zalrenex.wijilib.config
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using com.zalrenex.jlib.exceptions;
 using com.zalrenex.parser;
 using Enumerable = System.Linq.Enumerable;
 

@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using com.zalrenex.parser;
-using com.zalrenex.error;
-using com.zalrenex.utils;
-using com.zalrenex.testing;
 using Newtonsoft.Json;
 
 namespace com.zalrenex.wijilib.config

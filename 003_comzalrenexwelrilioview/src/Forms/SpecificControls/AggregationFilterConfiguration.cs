@@ -1,7 +1,5 @@
 using System;
 using System.Windows.Forms;
-using com.zalrenex.Binary.Framework;
-using com.zalrenex.Base;
 
 namespace com.zalrenex.welrilio.view.Forms.SpecificControls
 {

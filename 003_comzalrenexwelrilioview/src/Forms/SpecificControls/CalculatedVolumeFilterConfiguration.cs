@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Drawing.Drawing2D;
-using WijiLibCom.com.zalrenex.CSString;
 
 namespace com.zalrenex.welrilio.view.Forms.SpecificControls
 {

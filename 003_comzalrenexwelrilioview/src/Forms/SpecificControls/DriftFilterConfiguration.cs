@@ -7,8 +7,6 @@ using Msr = WijiLib.Msr;
 using com.zalrenex.Windows.Forms;
 using System.ComponentModel;
 using System.Drawing;
-using com.zalrenex.binarybase.rbuffer.data;
-using com.zalrenex.welriliobase.rbuffer.mesure;
 
 namespace com.zalrenex.welrilio.view.Forms.SpecificControls
 {

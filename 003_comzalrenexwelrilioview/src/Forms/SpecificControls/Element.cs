@@ -5,8 +5,6 @@ using System.Windows.Forms;
 using System.Windows.Forms.VisualStyles;
 using com.zalrenex.welrilio.model;
 using com.zalrenex.welrilio.model.savedfiles;
-using com.zalrenex.welrilio.model.layout;
-using com.zalrenex.welrilio.accessapi;
 using com.zalrenex.wijilib;
 
 namespace com.zalrenex.welrilio.view.Forms.SpecificControls

@@ -1,6 +1,4 @@
 using System.Windows.Forms;
-using com.zalrenex.Base;
-using com.zalrenex.Binary.Configuration;
 
 namespace com.zalrenex.welrilio.view.Forms.SpecificControls
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using com.zalrenex.wijilib;
-using com.zalrenex.welrilio.controller;
 using com.zalrenex.welrilio.model.savedfiles;
 
 namespace com.zalrenex.welrilio.view.Forms.SpecificControls

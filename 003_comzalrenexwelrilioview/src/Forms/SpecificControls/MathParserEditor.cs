@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
-using WijiLibCom.com.zalrenex.CSString;
 using FastColoredTextBoxNS;
 using com.zalrenex.parser;
 

@@ -12,10 +12,7 @@ using System.Diagnostics;
 using WeifenLuo.WinFormsUI.Docking;
 using BrightIdeasSoftware;
 using System.Threading;
-using com.zalrenex.welrilio.controls;
 using com.zalrenex.welrilio.view.Properties;
-using com.zalrenex.iwindows.view.Forms;
-using com.zalrenex.iwindows.view.Services;
 using System.Linq;
 using Timer = System.Threading.Timer;
 

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Drawing;
-using WijiLibCom.com.zalrenex.CSString;
 
 namespace com.zalrenex.welrilio.view.Forms.SpecificControls
 {

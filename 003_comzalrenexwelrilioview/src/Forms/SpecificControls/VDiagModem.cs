@@ -7,7 +7,6 @@ using BrightIdeasSoftware;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using com.zalrenex.welrilio.interfaces;
 using com.zalrenex.welrilio.model;
 using com.zalrenex.wijilib;
 using com.zalrenex.wijilib.actions;

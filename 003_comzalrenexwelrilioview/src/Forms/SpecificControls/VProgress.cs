@@ -4,28 +4,15 @@ using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
 
-using com.zalrenex.welrilio.view.Graph;
-using com.zalrenex.welrilio.view.Windows.Main;
 using MigLayout = Net.Miginfocom.Winforms.MigLayout;
 using Timer = System.Windows.Forms.Timer;
 
 using com.zalrenex.wijilib;
 using com.zalrenex.wijilib.actions;
 using com.zalrenex.wijilib.actions.steps;
-using com.zalrenex.wijilib.actions.sn;
-using com.zalrenex.wijilib.actions.wnext;
-using com.zalrenex.welrilio.model.settings;
-using com.zalrenex.welrilio.model.sensors;
 
-using com.zalrenex.andorra.manager.model;
-using com.zalrenex.wijilib.actions.wnext.wiji;
 
-using com.zalrenex.wijilib.actions.wnext.avelour.v30;
 using TheArtOfDev.HtmlRenderer.WinForms;
-using com.zalrenex.welrilio.view.Windows.Main.AViewsFactory;
-using com.zalrenex.welrilio.model.sensors.wijiStates;
-using com.zalrenex.wijilib.actions.validators;
-using com.zalrenex.welrilio.model.Tools;
 using System.Linq;
 
 /** rôle des classes

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using com.zalrenex.welrilio.view.Common;
 using com.zalrenex.welrilio.view.Forms.Controls;
 using com.zalrenex.welrilio.view.Properties;
 

@@ -1,6 +1,4 @@
 using System;
-using com.zalrenex.binary.export.evaluation;
-using com.zalrenex.binary.Periods;
 
 namespace com.zalrenex.binary.export.columns{
 	public abstract class AbstractTimePeriodColumn : AbstractColumnTest{

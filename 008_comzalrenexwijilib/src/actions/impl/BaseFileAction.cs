@@ -1,6 +1,5 @@
 using ICSharpCode.SharpZipLib.Zip;
 using com.zalrenex.binary;
-using com.zalrenex.wijilib.actions.basic;
 using com.zalrenex.wijilib.actions.steps;
 using com.zalrenex.wijilib.objects;
 using System;

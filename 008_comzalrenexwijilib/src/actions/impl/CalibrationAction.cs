@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using com.zalrenex.wijilib.Communications;
 using com.zalrenex.wijilib.actions.steps;
 using com.zalrenex.wijilib.objects;
 using com.zalrenex.wijilib.Languages;

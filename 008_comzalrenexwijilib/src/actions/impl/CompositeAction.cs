@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using com.zalrenex.wijilib.actions;
 using com.zalrenex.wijilib.actions.steps;
-using com.zalrenex.WijiLib.Exceptions;
 using System.Runtime.CompilerServices;
 
 namespace com.zalrenex.wijilib.actions.impl

@@ -1,4 +1,3 @@
-using com.zalrenex.WijiLib.Exceptions;
 using com.zalrenex.wijilib.actions.steps;
 using com.zalrenex.wijilib.Languages;
 using com.zalrenex.wijilib.objects;

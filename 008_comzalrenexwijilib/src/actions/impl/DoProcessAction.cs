@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using com.zalrenex;
-using com.zalrenex.com;
 using com.zalrenex.units;
-using com.zalrenex.wijicom;
 using com.zalrenex.wijilib.actions.steps;
 using com.zalrenex.wijilib.Languages;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using com.zalrenex.wijilib.actions.steps;
-using com.zalrenex.wijilib.Languages.impl;
 
 namespace com.zalrenex.wijilib.actions.impl
 {

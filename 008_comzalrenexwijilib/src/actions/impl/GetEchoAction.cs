@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using com.zalrenex.wijilib.actions.steps;
-using com.zalrenex.wijilib.Languages.impl;
 
 namespace com.zalrenex.wijilib.actions.impl
 {

@@ -1,13 +1,11 @@
 using System;
 using com.zalrenex.wijilib.actions.steps;
 using System.Collections.Generic;
-using com.zalrenex.wijilib.com;
 using com.zalrenex.wijilib.Languages;
 using com.zalrenex.binary;
 using System.IO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using WijiLibObjects.Objects;
 
 namespace com.zalrenex.wijilib.actions.impl
 {

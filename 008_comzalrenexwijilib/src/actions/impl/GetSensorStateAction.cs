@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using com.zalrenex.wijilib.actions.steps;
-using com.zalrenex.wijilib.actions.progress;
 using com.zalrenex.wijilib.Languages;
 
-using WijiLibObjects.Communication;
 
 namespace com.zalrenex.wijilib.actions.impl
 {

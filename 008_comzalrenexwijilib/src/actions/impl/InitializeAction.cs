@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using com.zalrenex.wijilib.actions.steps;
 using com.zalrenex.wijilib.Languages;
-using WijiLibObjects.Communication;
 
 namespace com.zalrenex.wijilib.actions.impl
 {

@@ -1,5 +1,3 @@
-using com.zalrenex.com;
-using com.zalrenex.wijicom;
 using com.zalrenex.wijilib.actions.steps;
 using com.zalrenex.wijilib.Languages;
 using System;

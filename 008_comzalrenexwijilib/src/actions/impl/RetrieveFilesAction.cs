@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using com.zalrenex.wijilib.Communications;
 using com.zalrenex.wijilib.Languages;
 using com.zalrenex.wijilib.objects;
 using com.zalrenex.wijilib.actions.steps;

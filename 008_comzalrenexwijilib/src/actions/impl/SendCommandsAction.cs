@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using WijiLibObjects.Communication;
 using com.zalrenex.wijilib.Languages;
 using com.zalrenex.wijilib.actions.steps;
 

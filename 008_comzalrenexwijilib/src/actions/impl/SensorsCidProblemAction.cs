@@ -5,7 +5,6 @@ using com.zalrenex.wijilib.actions;
 using com.zalrenex.wijilib.actions.steps;
 using com.zalrenex.wijilib.Languages;
 using com.zalrenex.wijilib.objects;
-using com.zalrenex.WijiLib.Exceptions;
 using System.Runtime.CompilerServices;
 
 namespace com.zalrenex.wijilib.actions.impl

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using com.zalrenex.wijilib;
 using com.zalrenex.wijilib.Languages;
-using com.zalrenex.wijilib.com;
 using com.zalrenex.wijilib.actions.steps;
 
 

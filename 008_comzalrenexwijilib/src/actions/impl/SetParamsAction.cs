@@ -1,11 +1,9 @@
 using com.zalrenex.binary;
 using com.zalrenex.wijilib.actions.steps;
-using com.zalrenex.wijilib.com;
 using com.zalrenex.wijilib.Languages;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using XRead.objects;
 
 namespace com.zalrenex.wijilib.actions.impl
 {

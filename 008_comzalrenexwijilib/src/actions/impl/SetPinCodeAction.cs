@@ -1,7 +1,6 @@
 using com.zalrenex.wijilib.Languages;
 using System;
 using System.Collections.Generic;
-using com.zalrenex.wijilib.exceptions;
 using com.zalrenex.wijilib.actions.steps;
 
 namespace com.zalrenex.wijilib.actions.impl

@@ -1,4 +1,3 @@
-using com.zalrenex.wijilib.exception;
 
 #region Using Directives
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using com.zalrenex.wijilib.com;
 using com.zalrenex.wijilib.actions.steps;
 
 

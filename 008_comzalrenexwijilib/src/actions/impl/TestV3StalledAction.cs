@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using com.zalrenex.wijilib.coms;
 using com.zalrenex.wijilib.Languages;
 using com.zalrenex.wijilib.objects;
 using com.zalrenex.wijilib.actions.steps;

@@ -1,11 +1,8 @@
-using com.zalrenex.wijilib.exception;
-using com.zalrenex.wijilib.exception.wiji.sensor;
 
 #region Using Directives
 
 using com.zalrenex.wijilib.actions.steps;
 using com.zalrenex.wijilib.Languages;
-using com.zalrenex.wijilib.WijiCommunication;
 
 #endregion
 namespace com.zalrenex.wijilib.actions.impl

@@ -2,7 +2,6 @@ using System;
 using Newtonsoft.Json.Linq;
 using com.zalrenex.parser;
 using com.zalrenex.units;
-using com.zalrenex.units.converters;
 
 namespace com.zalrenex.wijilib.config.paramsHolder
 {

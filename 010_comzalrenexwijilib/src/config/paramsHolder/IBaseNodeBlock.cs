@@ -1,4 +1,3 @@
-using com.zalrenex.jlib.interfaces;
 using Newtonsoft.Json.Linq;
 using parserContext=com.zalrenex.parser.IContext;
 

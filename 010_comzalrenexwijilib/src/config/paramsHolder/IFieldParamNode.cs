@@ -1,4 +1,3 @@
-using com.zalrenex.jlib.interfaces;
 using com.zalrenex.wijilib.config.paramsHolder;
 using Newtonsoft.Json.Linq;
 

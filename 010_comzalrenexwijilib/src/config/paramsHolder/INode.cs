@@ -1,4 +1,3 @@
-using com.zalrenex.jlib.interfaces;
 using parserContext=com.zalrenex.parser.IContext;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;

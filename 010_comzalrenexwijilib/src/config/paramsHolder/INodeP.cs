@@ -1,4 +1,3 @@
-using com.zalrenex.jlib.interfaces;
 
 namespace com.zalrenex.wijilib.config.paramsHolder
 {

@@ -1,4 +1,3 @@
-using com.zalrenex.jlib.interfaces;
 using parserContext=com.zalrenex.parser.IContext;
 
 namespace com.zalrenex.wijilib.config.paramsHolder

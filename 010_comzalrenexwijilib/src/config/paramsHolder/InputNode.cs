@@ -1,7 +1,6 @@
 using System;
 
 using Newtonsoft.Json.Linq;
-using com.zalrenex.Json;
 using Newtonsoft.Json;
 
 namespace com.zalrenex.wijilib.config.paramsHolder

@@ -1,5 +1,4 @@
 using com.zalrenex.binary.export.columns;
-using com.zalrenex.exporter;
 using System;
 using System.Globalization;
 using System.IO;

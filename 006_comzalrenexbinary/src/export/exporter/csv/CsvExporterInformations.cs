@@ -1,5 +1,4 @@
 using Microsoft.Win32;
-using com.zalrenex.binary.export.exporter.lern;
 
 namespace com.zalrenex.binary.export.exporter.csv{
 	public class CsvExporterInformations : IExporterInformations{

@@ -1,4 +1,3 @@
-using com.zalrenex.welrilio.model.binary.data;
 using Newtonsoft.Json;
 using System;
 using System.Linq;
