@@ -1,0 +1,43 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using com.zalrenex.comport;
+using com.zalrenex.welrilio.view.Forms;
+using com.zalrenex.wijilib;
+using com.zalrenex.wijilib.config;
+
+namespace com.zalrenex.welrilio.view
+{
+    /// <summary>
+    /// Start of the program: the steps in the order the splash screen names them.
+    /// </summary>
+    static class Program
+    {
+        [STAThread]
+        static void Main()
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo(Settings.Instance.CurrentCulture);
+            SplashScreen.ShowSplash();
+            SplashScreen.UpdateProgressSafe(10, "Step_ConfiguringLanguages");
+            TranslationManager.Default.InsertResourceManager(LocalDirectory.BaseTranslation);
+            SplashScreen.UpdateProgressSafe(30, "Step_ReadingBoardInfo");
+            JsonConfigReader.Instance.ReadBoardsInfos(false);
+            SplashScreen.UpdateProgressSafe(40, "Step_ReadingStateInfo");
+            JsonConfigReader.Instance.ReadStateInfos(false);
+            SplashScreen.UpdateProgressSafe(60, "Step_LoadingConfigTemplates");
+            JsonConfigReader.Instance.ReadConfigTemplates(false);
+            DeviceInformations.setBoardInfosReader(JsonConfigReader.Instance);
+            SplashScreen.UpdateProgressSafe(90, "Step_InitializingCommunication");
+            FTDICom.StartSearchingWiji(true, false);
+            SerialCom.StartSearchingWiji(true, false);
+            SplashScreen.UpdateProgressSafe(100, "Step_Ready");
+            AvelourMain main = ViewServices.getInstance().createApp();
+            SplashScreen.CloseSplash();
+            Application.Run(main);
+        }
+    }
+}
