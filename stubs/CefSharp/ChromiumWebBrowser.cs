@@ -13,9 +13,7 @@ namespace CefSharp
     public enum CefPdfPrintMarginType
     {
         Default = 0,
-        None,
-        Minimum,
-        Custom
+        Custom = 3
     }
 
     /// <summary>
