@@ -354,6 +354,9 @@ namespace uPLibrary.Networking.M2Mqtt
                 {
                     stream.Write(data, 0, data.Length);
                     stream.Flush();
+                }
+                lock (_lock)
+                {
                     _lastSent = DateTime.UtcNow;
                 }
             }
@@ -458,7 +461,10 @@ namespace uPLibrary.Networking.M2Mqtt
                     // Granted QoS per topic (0x80: refused); the program does not ask for them.
                     break;
                 case PINGRESP:
-                    _pingSent = null;
+                    lock (_lock)
+                    {
+                        _pingSent = null;
+                    }
                     break;
                 default:
                     throw new IOException("unexpected MQTT packet type " + (type >> 4));
@@ -473,7 +479,13 @@ namespace uPLibrary.Networking.M2Mqtt
             {
                 Thread.Sleep(500);
                 DateTime now = DateTime.UtcNow;
-                DateTime? pingSent = _pingSent;
+                DateTime? pingSent;
+                DateTime lastSent;
+                lock (_lock)
+                {
+                    pingSent = _pingSent;
+                    lastSent = _lastSent;
+                }
                 if (pingSent.HasValue)
                 {
                     if (now - pingSent.Value > period)
@@ -482,11 +494,14 @@ namespace uPLibrary.Networking.M2Mqtt
                         return;
                     }
                 }
-                else if (now - _lastSent >= period)
+                else if (now - lastSent >= period)
                 {
                     try
                     {
-                        _pingSent = now;
+                        lock (_lock)
+                        {
+                            _pingSent = now;
+                        }
                         write(new byte[] { PINGREQ, 0 });
                     }
                     catch (MqttCommunicationException)
