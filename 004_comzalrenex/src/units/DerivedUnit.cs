@@ -276,4 +276,87 @@ namespace com.zalrenex.units
 
     }
 
+
+    /// <summary>
+    /// A unit made of other units raised to exponents, e.g. m/s (m^1, s^-1). Without an
+    /// abbreviation it is written from its parts, e.g. "m*s^-2".
+    /// </summary>
+    public sealed class DerivedUnit : Unit
+    {
+        private UnitPartCollection _parts;
+
+        public DerivedUnit(string unitAbbreviation, string unitName, IEnumerable<UnitPart> parts)
+            : base(unitAbbreviation, unitName)
+        {
+            if (parts == null)
+                throw new ArgumentNullException("parts");
+            _parts = new UnitPartCollection(parts);
+            if (unitAbbreviation == null)
+                Abbreviation = CalcAbbreviation();
+        }
+
+        public UnitPart[] Parts
+        {
+            get { return _parts.ToArray(); }
+        }
+
+        private string CalcAbbreviation()
+        {
+            UnitPart[] parts = Parts;
+            Array.Sort(parts, (x, y) => x.Compare(y, x));
+            List<string> texts = new List<string>();
+            foreach (UnitPart part in parts)
+                texts.Add(part.ToString());
+            return string.Join("*", texts.ToArray());
+        }
+
+        protected override bool CalcIsCoherent()
+        {
+            foreach (UnitPart part in _parts)
+                if (!part.Unit.IsCoherent) return false;
+            return true;
+        }
+
+        /// <summary>
+        /// Only the factors of the parts count: a shifted part (like °C) acts as a difference.
+        /// </summary>
+        protected override QuantityTransformation CalcTransformationToCoherent()
+        {
+            double factor = 1;
+            UnitPartCollection coherentParts = new UnitPartCollection();
+            foreach (UnitPart part in _parts)
+            {
+                LinearQuantityTransformation t = (LinearQuantityTransformation)part.Unit.TransformationToCoherent;
+                factor *= Math.Pow(t.Factor, part.Exponent);
+                coherentParts.Add(t.TargetUnit, part.Exponent);
+            }
+            Unit coherent;
+            UnitPart[] cparts = coherentParts.ToArray();
+            if (cparts.Length == 0)
+                coherent = Dimensionless;
+            else if (cparts.Length == 1 && cparts[0].Exponent == 1)
+                coherent = cparts[0].Unit;
+            else
+                coherent = new DerivedUnit(null, null, cparts);
+            return new LinearQuantityTransformation(this, coherent, factor, 0);
+        }
+
+        public override int GetHashCode()
+        {
+            int hash = 0;
+            foreach (UnitPart part in _parts)
+                hash ^= part.GetHashCode();
+            return hash;
+        }
+
+        protected override bool IsSame(Unit other)
+        {
+            DerivedUnit o = other as DerivedUnit;
+            if (o == null || o._parts.Count != _parts.Count)
+                return false;
+            foreach (UnitPart part in _parts)
+                if (!o._parts.Any(p => p.Equals(part))) return false;
+            return true;
+        }
+    }
 }

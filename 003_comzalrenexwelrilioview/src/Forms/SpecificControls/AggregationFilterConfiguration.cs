@@ -89,7 +89,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
         public IFilterDefinition createFilter()
         {
             return new AggregationFilterDefinition(AggregationFilterDefinition.AggregationFunction.Avg
-                                                 , TimePeriod.Day, 1, PeriodDatePosition.Start);
+                                                 , TimePeriod.Day, 1, PeriodDatePosition.FIRST);
         }
 
         /// <summary>

@@ -8,7 +8,7 @@ namespace com.zalrenex.binary.export.columns{
 		
 		public AbstractTimePeriodColumn(int dataType, byte probe, Test test) : base(dataType, probe, test){
 			// This calls getTimePeriod before the field initialiser matters? No: field
-			// initialisers run before the base constructor, so _period is already PERIOD_HOUR
+			// initialisers run before the base constructor, so _period is already Hour
 			// here, and the name uses the hour period even if setTimePeriod is called later.
 			_name = getTimePeriod().ToString() + " " + DataColumn.getDefaultDataColumnName(dataType, probe) + "/" + _test + "";
 		}
@@ -22,7 +22,7 @@ namespace com.zalrenex.binary.export.columns{
 			return this;
 		}
 		
-		protected TimePeriod _period = TimePeriod.PERIOD_HOUR;
+		protected TimePeriod _period = TimePeriod.Hour;
 		
 		public DateTime getTimeToWrite(){
 			return _atTime;

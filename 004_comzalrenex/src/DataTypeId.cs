@@ -1,0 +1,11 @@
+namespace com.zalrenex
+{
+    /// <summary>
+    /// Import numbers of data types tested by number (see the default units library).
+    /// </summary>
+    public static class DataTypeId
+    {
+        public const int PRESSURE = 37;
+        public const int ALTITUDE = 41;
+    }
+}
