@@ -83,7 +83,7 @@ namespace com.zalrenex
             {
                 try
                 {
-                    _realCalc = _parser.parseInfix(_calc);
+                    _realCalc = _parser.parseInfix(_calc, 0);
                 }catch(Exception){
                     _realCalc = ValueElement.NullElement;
                 }
@@ -97,7 +97,7 @@ namespace com.zalrenex
             {
                 // The formula sees the reading as "v" and its time as "t" in epoch form.
                 context.dic["v"] = value;
-                context.dic["t"] = (double)date.getEpochFromTime();
+                context.dic["t"] = (double)ETCU.getEpochFromTime(date);
                 return _realCalc.getDoubleValue(context);
             }
             else

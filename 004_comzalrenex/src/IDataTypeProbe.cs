@@ -6,7 +6,7 @@ namespace com.zalrenex
     /// <summary>
     /// A data type (import number) with its probe number.
     /// </summary>
-    public interface IDataTypeProbe
+    public interface IDataTypeProbe : IComparable<IDataTypeProbe>
     {
         DataTypes getFixedDataType();
         DataTypeInfo getDataTypeInfo();
