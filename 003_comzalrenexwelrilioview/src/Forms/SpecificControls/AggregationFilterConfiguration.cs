@@ -88,7 +88,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
         /// </summary>
         public IFilterDefinition createFilter()
         {
-            return new AggregationFilterDefinition(AggregationFilterDefinition.AggregationFunction.Avg
+            return new AggregationFilterDefinition(AggregationFilterDefinition.AggregationFunction.AVG
                                                  , TimePeriod.Day, 1, PeriodDatePosition.FIRST);
         }
 
