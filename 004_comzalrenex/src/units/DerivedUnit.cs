@@ -303,6 +303,7 @@ namespace com.zalrenex.units
         private string CalcAbbreviation()
         {
             UnitPart[] parts = Parts;
+            // Highest exponents first, so "m*s^-2" rather than "s^-2*m".
             Array.Sort(parts, (x, y) => x.Compare(y, x));
             List<string> texts = new List<string>();
             foreach (UnitPart part in parts)
