@@ -88,8 +88,8 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
         /// </summary>
         public IFilterDefinition createFilter()
         {
-            return new AggregationFilterDefinition(AggregationFilterDefinition.AggregationFunction.Avg
-                                                 , TimePeriod.Day, 1, PeriodDatePosition.Start);
+            return new AggregationFilterDefinition(AggregationFilterDefinition.AggregationFunction.AVG
+                                                 , TimePeriod.Day, 1, PeriodDatePosition.FIRST);
         }
 
         /// <summary>
