@@ -29,9 +29,9 @@ namespace com.zalrenex
 			object value = base.get(name);
 			if (value == null && name != null && name.Length > 0)
 			{
-				if (_context is IContextWithRawValue)
+				if (_context is p.IContextWithRawValue)
 				{
-					value = ((IContextWithRawValue)_context).getRawValue(name);
+					value = ((p.IContextWithRawValue)_context).getRawValue(name);
 				}
 				else
 				{
