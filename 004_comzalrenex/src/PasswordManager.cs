@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
-using YaowiIt.Values;
 using System.Security.Cryptography;
-using YaowiInterface.Common;
 
 namespace com.zalrenex
 {
