@@ -118,7 +118,8 @@ namespace com.zalrenex.resource{
             SimpleResourceManager manager = null;
 
             // The order of these steps matters. "x\config" becomes "x", but "x\config\" only loses
-            // its trailing slash. A leading "/" is taken relative to the executable's directory.
+            // its trailing slash. A leading "/" is taken relative to the executable's directory
+            // where "/" is not the directory separator (on Unix it starts an absolute path).
             if (path.EndsWith("\\config"))
             {
                 path = path.Substring(0, path.Length - 7);
@@ -127,7 +128,7 @@ namespace com.zalrenex.resource{
             {
                 path = path.Substring(0, path.Length - 1);
             }
-            if (path.StartsWith("/"))
+            if (path.StartsWith("/") && System.IO.Path.DirectorySeparatorChar != '/')
             {
                 path = System.IO.Path.Combine(LocalDirectory.ExecutablePathOnly, path.Substring(1));
             }
