@@ -22,7 +22,8 @@ namespace Yaowi.Common.Serialization
 
         public object Deserialize(string fileName, object obj)
         {
-            XmlDocument doc = new XmlDocument();
+            // whitespace kept so that a string of spaces reads back as written
+            XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
             doc.Load(fileName);
             return Read(doc.DocumentElement, obj == null ? typeof(object) : obj.GetType(), obj);
         }
