@@ -940,7 +940,7 @@ namespace com.zalrenex.Windows.Forms
                 }
                 // Delete is routed to OnKeyDown here and the original message dropped, so the
                 // part-zeroing delete runs instead of native deletion.
-                if ((keyData & Keys.Delete) == Keys.Delete)
+                if ((keyData & Keys.KeyCode) == Keys.Delete)
                 {
                     if (!ReadOnly )
                     {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
+using com.zalrenex.Windows.Forms;
 using WeifenLuo.WinFormsUI.Docking;
 using com.zalrenex;
 using com.zalrenex.welrilio.model;

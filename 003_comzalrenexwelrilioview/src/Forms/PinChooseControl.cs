@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 using Localizer;
 using Net.Miginfocom.Winforms;
+using Windows.Forms;
 using com.zalrenex.welrilio.view.Forms;
 
 	public class PinChooseControl : MigLayout, ILaunchActionControl

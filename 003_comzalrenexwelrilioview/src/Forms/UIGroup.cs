@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
+using com.zalrenex.Windows.Forms;
 using com.zalrenex.wijilib.config;
 using com.zalrenex.parser;
 using com.zalrenex.welrilio.model;

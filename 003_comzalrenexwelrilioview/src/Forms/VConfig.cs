@@ -4,6 +4,7 @@ using System.Threading;
 using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
+using com.zalrenex.Windows.Forms;
 using System.Collections.Generic;
 using com.zalrenex.binary;
 using System.Resources;

@@ -65,7 +65,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
             this._pnlAdvanced = new Net.Miginfocom.Winforms.MigLayout();
             this._lblParseError = new System.Windows.Forms.Label();
             this._pnlMathEditor = new System.Windows.Forms.Panel();
-            this._txtMathEditor = new com.zalrenex.Windows.Forms.MathParserEditor();
+            this._txtMathEditor = new com.zalrenex.welrilio.view.Forms.SpecificControls.MathParserEditor();
             this._chkFormula = new CheckBoxToggle();
             this._lblFormula = new System.Windows.Forms.Label();
             this._lblProbe = new System.Windows.Forms.Label();

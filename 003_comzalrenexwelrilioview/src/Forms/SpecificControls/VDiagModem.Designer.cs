@@ -1,3 +1,4 @@
+using com.zalrenex.Windows.Forms;
 namespace com.zalrenex.welrilio.view.Forms.SpecificControls
 {
     partial class VDiagModem

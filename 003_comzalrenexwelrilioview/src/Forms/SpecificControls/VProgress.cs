@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
+using com.zalrenex.Windows.Forms;
 
 using MigLayout = Net.Miginfocom.Winforms.MigLayout;
 using Timer = System.Windows.Forms.Timer;
