@@ -55,6 +55,16 @@ namespace com.zalrenex.Windows.Forms
             return null;
         }
 
+        /// <summary>
+        /// The text as typed in the edit box (Mono's getter would format it first, which the
+        /// helper's part editing cannot follow).
+        /// </summary>
+        public override string Text
+        {
+            get { TextBox t = getTextBox(); return t == null ? base.Text : t.Text; }
+            set { base.Text = value; }
+        }
+
         public int SelectionStart
         {
             get { TextBox t = getTextBox(); return t == null ? 0 : t.SelectionStart; }
@@ -126,7 +136,7 @@ namespace com.zalrenex.Windows.Forms
         protected override void OnTextBoxTextChanged(object source, EventArgs e)
         {
             base.OnTextBoxTextChanged(source, e);
-            if (!_validateOnTyping || _typingValidation || !UserEdit)
+            if (_helper == null || !_validateOnTyping || _typingValidation || !UserEdit)
             {
                 return;
             }
@@ -142,11 +152,13 @@ namespace com.zalrenex.Windows.Forms
                 int start = SelectionStart;
                 int length = SelectionLength;
                 Value = d;
-                if (Text != text)
+                // Written to the edit box itself: the control's Text would be formatted again.
+                TextBox box = getTextBox();
+                if (box != null && box.Text != text)
                 {
-                    Text = text;
-                    SelectionStart = start;
-                    SelectionLength = length;
+                    box.Text = text;
+                    box.SelectionStart = start;
+                    box.SelectionLength = length;
                 }
             }
             finally
