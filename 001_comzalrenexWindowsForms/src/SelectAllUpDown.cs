@@ -55,16 +55,6 @@ namespace com.zalrenex.Windows.Forms
             return null;
         }
 
-        /// <summary>
-        /// The text as typed in the edit box (Mono's getter would format it first, which the
-        /// helper's part editing cannot follow).
-        /// </summary>
-        public override string Text
-        {
-            get { TextBox t = getTextBox(); return t == null ? base.Text : t.Text; }
-            set { base.Text = value; }
-        }
-
         public int SelectionStart
         {
             get { TextBox t = getTextBox(); return t == null ? 0 : t.SelectionStart; }
@@ -94,6 +84,23 @@ namespace com.zalrenex.Windows.Forms
             else
             {
                 _helper.TextType = _allowNegative ? TextType.Integer : TextType.PositiveInteger;
+            }
+        }
+
+        // Read-only: the arrows do not step the value either.
+        public override void UpButton()
+        {
+            if (!ReadOnly)
+            {
+                base.UpButton();
+            }
+        }
+
+        public override void DownButton()
+        {
+            if (!ReadOnly)
+            {
+                base.DownButton();
             }
         }
 
