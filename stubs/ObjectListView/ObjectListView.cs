@@ -282,10 +282,18 @@ namespace BrightIdeasSoftware
             set
             {
                 if (value < 0 || value >= GetItemCount()) return;
-                EnsureVisible(GetItemCount() - 1);
-                EnsureVisible(value);
-                try { TopItem = Items[value]; } catch (Exception) { }
+                scrollTo(GetItemCount() - 1);
+                scrollTo(value);
+                if (IsHandleCreated) TopItem = Items[value];
             }
+        }
+
+        /// <summary>Scrolls the row into view once the list is laid out (Mono's ListView cannot
+        /// before).</summary>
+        private void scrollTo(int index)
+        {
+            if (IsHandleCreated && ClientSize.Width > 0 && ClientSize.Height > 0 && index >= 0 && index < GetItemCount())
+                EnsureVisible(index);
         }
 
         #endregion
@@ -294,60 +302,91 @@ namespace BrightIdeasSoftware
 
         public int SelectedIndex
         {
-            get { return SelectedIndices.Count > 0 ? SelectedIndices[0] : -1; }
+            get
+            {
+                IList models = selectedModels();
+                return models.Count > 0 ? indexOfModel(models[0]) : -1;
+            }
             set
             {
                 if (value >= GetItemCount()) throw new ArgumentOutOfRangeException("value");
-                SelectedIndices.Clear();
-                if (value < 0) return;
-                SelectedIndices.Add(value);
-                FocusedItem = Items[value];
-                EnsureVisible(value);
+                selectModels(value < 0 ? new object[0] : new object[] { GetModelObject(value) }, true);
             }
         }
 
         public object SelectedObject
         {
-            get { return GetModelObject(SelectedIndex); }
-            set
+            get
             {
-                SelectedIndices.Clear();
-                if (value != null) SelectObject(value, true);
+                IList models = selectedModels();
+                return models.Count > 0 ? models[0] : null;
             }
+            set { selectModels(value == null ? new object[0] : new object[] { value }, true); }
         }
 
         public IList SelectedObjects
         {
-            get
-            {
-                ArrayList list = new ArrayList();
-                foreach (int i in SelectedIndices) list.Add(GetModelObject(i));
-                return list;
-            }
-            set
-            {
-                SelectedIndices.Clear();
-                if (value == null) return;
-                foreach (object o in value)
-                {
-                    int i = indexOfModel(o);
-                    if (i >= 0) SelectedIndices.Add(i);
-                }
-            }
+            get { return selectedModels(); }
+            set { selectModels(value ?? new object[0], false); }
         }
 
         /// <summary>Selects the row of the model alone; with setFocus it also gets the focus and
         /// is scrolled into view.</summary>
         public virtual void SelectObject(object modelObject, bool setFocus)
         {
-            int i = indexOfModel(modelObject);
-            if (i < 0) return;
-            SelectedIndices.Clear();
-            SelectedIndices.Add(i);
-            if (setFocus)
+            if (indexOfModel(modelObject) < 0) return;
+            selectModels(new object[] { modelObject }, setFocus);
+        }
+
+        /// <summary>Selection made before the list has its window: Mono's virtual ListView
+        /// keeps none until then, so it is applied when the window is made.</summary>
+        private List<object> pendingSelection;
+
+        private IList selectedModels()
+        {
+            ArrayList list = new ArrayList();
+            if (!IsHandleCreated && pendingSelection != null)
             {
-                FocusedItem = Items[i];
-                EnsureVisible(i);
+                foreach (object o in pendingSelection)
+                    if (indexOfModel(o) >= 0) list.Add(o);
+                return list;
+            }
+            foreach (int i in SelectedIndices) list.Add(GetModelObject(i));
+            return list;
+        }
+
+        private void selectModels(IList models, bool focus)
+        {
+            if (!IsHandleCreated)
+            {
+                pendingSelection = models.Cast<object>().ToList();
+                return;
+            }
+            SelectedIndices.Clear();
+            int first = -1;
+            foreach (object o in models)
+            {
+                int i = indexOfModel(o);
+                if (i < 0) continue;
+                SelectedIndices.Add(i);
+                if (first < 0) first = i;
+            }
+            if (focus && first >= 0)
+            {
+                FocusedItem = Items[first];
+                scrollTo(first);
+            }
+        }
+
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            base.OwnerDraw = ownerDraw && View == View.Details;
+            if (pendingSelection != null)
+            {
+                List<object> models = pendingSelection;
+                pendingSelection = null;
+                if (models.Count > 0) BeginInvoke(new MethodInvoker(delegate { selectModels(models, true); }));
             }
         }
 
@@ -449,7 +488,7 @@ namespace BrightIdeasSoftware
                 BeginInvoke(new MethodInvoker(refreshAll));
                 return;
             }
-            IList selected = SelectedIndices.Count > 0 ? SelectedObjects : null;
+            IList selected = IsHandleCreated && SelectedIndices.Count > 0 ? SelectedObjects : null;
             itemCache.Clear();
             shown = buildShown();
             int count = GetItemCount();

@@ -15,8 +15,10 @@ namespace BrightIdeasSoftware
             Graphics g = e.Graphics;
             Rectangle r = e.Bounds;
             bool selected = e.Item.Selected || olv.SelectedIndices.Contains(e.ItemIndex);
-            Color back = selected ? (olv.Focused ? olv.HighlightBackgroundColor : olv.UnfocusedHighlightBackgroundColor) : e.SubItem.BackColor;
-            Color fore = selected ? SystemColors.HighlightText : e.SubItem.ForeColor;
+            bool itemStyle = e.Item.UseItemStyleForSubItems;
+            Color back = selected ? (olv.Focused ? olv.HighlightBackgroundColor : olv.UnfocusedHighlightBackgroundColor) : itemStyle ? e.Item.BackColor : e.SubItem.BackColor;
+            Color fore = selected ? SystemColors.HighlightText : itemStyle ? e.Item.ForeColor : e.SubItem.ForeColor;
+            Font font = (itemStyle ? e.Item.Font : e.SubItem.Font) ?? olv.Font;
             using (Brush b = new SolidBrush(back)) g.FillRectangle(b, r);
 
             object image = e.ColumnIndex == 0 || olv.ShowImagesOnSubItems ? column.GetImage(model) : null;
@@ -30,7 +32,7 @@ namespace BrightIdeasSoftware
                     r = new Rectangle(r.X + images.ImageSize.Width + 4, r.Y, r.Width - images.ImageSize.Width - 4, r.Height);
                 }
             }
-            DrawText(g, r, e.SubItem.Text, e.SubItem.Font ?? olv.Font, fore, selected, column.TextAlign);
+            DrawText(g, r, e.SubItem.Text, font, fore, selected, column.TextAlign);
         }
 
         /// <summary>Writes the cell text, clipped with an ellipsis.</summary>
