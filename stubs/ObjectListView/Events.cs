@@ -71,7 +71,6 @@ namespace BrightIdeasSoftware
         public DropTargetLocation DropTargetLocation { get; set; }
         public int DropTargetIndex { get; set; }
         public OLVListItem DropTargetItem { get; internal set; }
-        public object DropTargetModel { get { return DropTargetItem == null ? null : DropTargetItem.RowObject; } }
         /// <summary>The effect the drop would have; None refuses it.</summary>
         public DragDropEffects Effect { get; set; }
         public bool Handled { get; set; }
@@ -83,6 +82,5 @@ namespace BrightIdeasSoftware
         /// <summary>The list the models come from.</summary>
         public ObjectListView SourceListView { get; internal set; }
         public System.Collections.IList SourceModels { get; internal set; }
-        public object TargetModel { get { return DropTargetModel; } }
     }
 }

@@ -61,7 +61,7 @@ namespace BrightIdeasSoftware
         }
 
         /// <summary>The (start, length) of each match in a cell text.</summary>
-        public List<KeyValuePair<int, int>> FindMatches(string cellText)
+        internal List<KeyValuePair<int, int>> FindMatches(string cellText)
         {
             List<KeyValuePair<int, int>> found = new List<KeyValuePair<int, int>>();
             if (string.IsNullOrEmpty(cellText) || text.Length == 0) return found;

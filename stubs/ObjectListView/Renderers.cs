@@ -14,7 +14,7 @@ namespace BrightIdeasSoftware
         {
             Graphics g = e.Graphics;
             Rectangle r = e.Bounds;
-            bool selected = e.Item.Selected || olv.SelectedIndices.Contains(e.ItemIndex);
+            bool selected = olv.SelectedIndices.Contains(e.ItemIndex);
             bool itemStyle = e.Item.UseItemStyleForSubItems;
             Color back = selected ? (olv.Focused ? olv.HighlightBackgroundColor : olv.UnfocusedHighlightBackgroundColor) : itemStyle ? e.Item.BackColor : e.SubItem.BackColor;
             Color fore = selected ? SystemColors.HighlightText : itemStyle ? e.Item.ForeColor : e.SubItem.ForeColor;

@@ -43,7 +43,7 @@ namespace BrightIdeasSoftware
         }
 
         /// <summary>Hides the children of the model.</summary>
-        public void Collapse(object model)
+        private void collapse(object model)
         {
             if (!expanded.Remove(model)) return;
             refreshAll();
@@ -129,7 +129,7 @@ namespace BrightIdeasSoftware
 
         private void toggle(object model)
         {
-            if (expanded.Contains(model)) Collapse(model);
+            if (expanded.Contains(model)) collapse(model);
             else Expand(model);
         }
 
@@ -159,7 +159,7 @@ namespace BrightIdeasSoftware
             if (item != null && (e.KeyCode == Keys.Right || e.KeyCode == Keys.Left))
             {
                 if (e.KeyCode == Keys.Right) Expand(item.RowObject);
-                else Collapse(item.RowObject);
+                else collapse(item.RowObject);
                 e.Handled = true;
                 return;
             }
