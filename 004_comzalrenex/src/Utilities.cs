@@ -21,7 +21,7 @@ namespace com.zalrenex
 
 		/// <summary>
 		/// Looks at the first count bytes of the file: a zero byte or a control character other than
-		/// tab, line feed, form feed, carriage return or escape makes it binary.
+		/// tab, line feed, form feed or carriage return makes it binary.
 		/// </summary>
 		public static FILE_TYPE getFileType(string path, int count)
 		{
@@ -34,7 +34,7 @@ namespace com.zalrenex
 			for (int i = 0; i < read; i++)
 			{
 				byte b = head[i];
-				if (b < 0x20 && b != '\t' && b != '\n' && b != '\f' && b != '\r' && b != 0x1B)
+				if (b < 0x20 && b != '\t' && b != '\n' && b != '\f' && b != '\r')
 				{
 					return FILE_TYPE.FILE_BINARY;
 				}
