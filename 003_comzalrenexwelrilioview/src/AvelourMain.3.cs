@@ -85,7 +85,7 @@ namespace com.zalrenex.welrilio.view
 			CommunicationServices.getInstance().LaunchAction(CommunicationServices.getInstance().GetAction_WijiBoxEmptySMSAndData(dev));
 		}
 		
-		private void ReadLogFile(object sender, EventArgs e)
+		private void readLogFileToolStripButtonMenuItem_Click(object sender, EventArgs e)
 		{
 			String grp = null;
 			ToolStripItem tsi = sender as ToolStripItem;
@@ -282,12 +282,12 @@ namespace com.zalrenex.welrilio.view
 			{
 				// WM_MOUSEWHEEL carries screen coordinates in LParam: low 16 bits are X, high bits
 				// Y. Example: LParam 0x012C00C8 gives X=200, Y=300.
-				IntPtr mouseWhere = yj(new System.Drawing.Point(m.LParam.ToInt32() & 0xFFFF, m.LParam.ToInt32() >> 16));
+				IntPtr mouseWhere = WindowFromPoint(new System.Drawing.Point(m.LParam.ToInt32() & 0xFFFF, m.LParam.ToInt32() >> 16));
 				// Only forwards when the target is a different window owned by this process as a
 				// WinForms control, so the same window never receives its message twice.
 				if (mouseWhere != IntPtr.Zero && mouseWhere != m.HWnd && System.Windows.Forms.Control.FromHandle(mouseWhere) != null)
 				{
-					yk(mouseWhere, m.Msg, m.WParam, m.LParam);
+					SendMessage(mouseWhere, m.Msg, m.WParam, m.LParam);
 					return true;
 				}
 			}
@@ -527,7 +527,7 @@ namespace com.zalrenex.welrilio.view
 			ShowView(ViewServices.getInstance().GetGraph(null, null).getController().GetConfiguredGraph());
 		}
 		
-		void ButtonWithWeb_click(object sender, EventArgs e)
+		void vwebMenuItem_Click(object sender, EventArgs e)
 		{
 			String tg = null;
 			do

@@ -158,7 +158,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.fichierToolStripMenuItem, "AvelourMain_Menu_File");
             this.fichierToolStripMenuItem.Size = new System.Drawing.Size(54, 20);
             this.fichierToolStripMenuItem.Text = "&Fichier";
-            this.fichierToolStripMenuItem.DropDownOpening += new System.EventHandler(this.affichageOuverturefichierMenu);
+            this.fichierToolStripMenuItem.DropDownOpening += new System.EventHandler(this.fichierToolStripMenuItem_DropDownOpening);
             // 
             // rechercherLesCapteursToolStripMenuItem
             // 
@@ -168,7 +168,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.rechercherLesCapteursToolStripMenuItem, "AvelourMain_Menu_File_Connect");
             this.rechercherLesCapteursToolStripMenuItem.Size = new System.Drawing.Size(237, 22);
             this.rechercherLesCapteursToolStripMenuItem.Text = "Se connecter à un capteur";
-            this.rechercherLesCapteursToolStripMenuItem.Click += new System.EventHandler(this.search_Click);
+            this.rechercherLesCapteursToolStripMenuItem.Click += new System.EventHandler(this.deviceSearchToolStripMenuItem_Click);
             // 
             // toolStripMenuItem1
             // 
@@ -193,7 +193,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.toolStripMenuItem9, "AvelourMain_Menu_File_GoToDataDir");
             this.toolStripMenuItem9.Size = new System.Drawing.Size(237, 22);
             this.toolStripMenuItem9.Text = "Aller au répertoire des données";
-            this.toolStripMenuItem9.Click += new System.EventHandler(this.goToDataDir_Click);
+            this.toolStripMenuItem9.Click += new System.EventHandler(this.OpenConfigFolder);
             // 
             // toutExporterEnZipToolStripMenuItem
             // 
@@ -213,7 +213,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.importerToolStripMenuItem, "AvelourMain_Menu_File_Import");
             this.importerToolStripMenuItem.Size = new System.Drawing.Size(237, 22);
             this.importerToolStripMenuItem.Text = "Importer une sauvegarde...";
-            this.importerToolStripMenuItem.Click += new System.EventHandler(this.importer_Click);
+            this.importerToolStripMenuItem.Click += new System.EventHandler(this.importAMeasureFileToolStripMenuItem_Click);
             // 
             // toolStripMenuItem3
             // 
@@ -231,7 +231,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.exportToPdfToolStripMenuItem, "AvelourMain_Menu_ExportPdf");
             this.exportToPdfToolStripMenuItem.Size = new System.Drawing.Size(237, 22);
             this.exportToPdfToolStripMenuItem.Text = "Exporter en pdf";
-            this.exportToPdfToolStripMenuItem.Click += new System.EventHandler(this.exporttopdfToolStripMenuItem_Click);
+            this.exportToPdfToolStripMenuItem.Click += new System.EventHandler(this.OnPrintToPdfClick);
             // 
             // nouvelleConfigurationToolStripMenuItem
             // 
@@ -257,7 +257,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.quitterToolStripMenuItem, "AvelourMain_Menu_File_Exit");
             this.quitterToolStripMenuItem.Size = new System.Drawing.Size(237, 22);
             this.quitterToolStripMenuItem.Text = "&Quitter";
-            this.quitterToolStripMenuItem.Click += new System.EventHandler(this.quitter_Click);
+            this.quitterToolStripMenuItem.Click += new System.EventHandler(this.quitterToolStripMenuItem_Click);
             // 
             // gabaritsToolStripMenuItem
             // 
@@ -277,7 +277,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.gabaritsToolStripMenuItem, "AvelourMain_Menu_Edit");
             this.gabaritsToolStripMenuItem.Size = new System.Drawing.Size(72, 20);
             this.gabaritsToolStripMenuItem.Text = "&Edition";
-            this.gabaritsToolStripMenuItem.DropDownOpening += new System.EventHandler(this.affichageOuvertureGabaritsMenu);
+            this.gabaritsToolStripMenuItem.DropDownOpening += new System.EventHandler(this.miEdit_DropDownOpening);
             // 
             // exporterLaConfigurationEnZipToolStripMenuItem
             // 
@@ -287,7 +287,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.exporterLaConfigurationEnZipToolStripMenuItem, "AvelourMain_Menu_Actions_ExportAsZip");
             this.exporterLaConfigurationEnZipToolStripMenuItem.Size = new System.Drawing.Size(276, 22);
             this.exporterLaConfigurationEnZipToolStripMenuItem.Text = "Exporter la configuration en zip";
-            this.exporterLaConfigurationEnZipToolStripMenuItem.Click += new System.EventHandler(this.exporterLaConfigurationEnZIPToolStripMenuItem_Click);
+            this.exporterLaConfigurationEnZipToolStripMenuItem.Click += new System.EventHandler(this.OnSaveFileClick);
             // 
             // toolStripMenuItem15
             // 
@@ -311,7 +311,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.miSaveConfiguration, "AvelourMain_Menu_Actions_SaveConfiguration");
             this.miSaveConfiguration.Size = new System.Drawing.Size(276, 22);
             this.miSaveConfiguration.Text = "Sauvegarder la configuration courante";
-            this.miSaveConfiguration.Click += new System.EventHandler(this.saveConfiguration_Click);
+            this.miSaveConfiguration.Click += new System.EventHandler(this.makeTemplateButton_Click);
             // 
             // miCopyConfiguration
             // 
@@ -353,7 +353,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.editerToolStripMenuItem, "AvelourMain_Menu_Edit_Edit");
             this.editerToolStripMenuItem.Size = new System.Drawing.Size(276, 22);
             this.editerToolStripMenuItem.Text = "Editer";
-            this.editerToolStripMenuItem.Click += new System.EventHandler(this.edition_Click);
+            this.editerToolStripMenuItem.Click += new System.EventHandler(this.editToggleMenuItem_Click);
             // 
             // actionsToolStripMenuItem
             // 
@@ -389,7 +389,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.actionsToolStripMenuItem, "AvelourMain_Menu_Options_Actions");
             this.actionsToolStripMenuItem.Size = new System.Drawing.Size(75, 20);
             this.actionsToolStripMenuItem.Text = "&Actions";
-            this.actionsToolStripMenuItem.DropDownOpening += new System.EventHandler(this.affichageOuvertureActionMenu);
+            this.actionsToolStripMenuItem.DropDownOpening += new System.EventHandler(this.menuStripActions_DropDownOpening);
             // 
             // rechargerLétatDuCapteurToolStripMenuItem
             // 
@@ -399,7 +399,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.rechargerLétatDuCapteurToolStripMenuItem, "AvelourMain_Menu_Actions_LoadState");
             this.rechargerLétatDuCapteurToolStripMenuItem.Size = new System.Drawing.Size(298, 22);
             this.rechargerLétatDuCapteurToolStripMenuItem.Text = "Recharger l\'&état du capteur";
-            this.rechargerLétatDuCapteurToolStripMenuItem.Click += new System.EventHandler(this.rechargerLétatDUCapteurToolStripMenuItem_Click);
+            this.rechargerLétatDuCapteurToolStripMenuItem.Click += new System.EventHandler(this.réinitialiserLeCapteurToolStripMenuItem_Click);
             // 
             // récupérerLesParamètresToolStripMenuItem
             // 
@@ -409,7 +409,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.récupérerLesParamètresToolStripMenuItem, "AvelourMain_Menu_Actions_LoadParameters");
             this.récupérerLesParamètresToolStripMenuItem.Size = new System.Drawing.Size(298, 22);
             this.récupérerLesParamètresToolStripMenuItem.Text = "Recharger les &paramètres";
-            this.récupérerLesParamètresToolStripMenuItem.Click += new System.EventHandler(this.récupérerLesParamètresToolStripMenuItem_Click);
+            this.récupérerLesParamètresToolStripMenuItem.Click += new System.EventHandler(this.boxParametersToolStripMenuItem_Click);
             // 
             // lireUnFichierDeLogToolStripMenuItem
             // 
@@ -419,7 +419,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.lireUnFichierDeLogToolStripMenuItem, "AvelourMain_Menu_Actions_ReadLogFile");
             this.lireUnFichierDeLogToolStripMenuItem.Size = new System.Drawing.Size(298, 22);
             this.lireUnFichierDeLogToolStripMenuItem.Text = "Lire un fichier de log";
-            this.lireUnFichierDeLogToolStripMenuItem.Click += new System.EventHandler(this.analyseLogToolStripMenuItem_Click);
+            this.lireUnFichierDeLogToolStripMenuItem.Click += new System.EventHandler(this.readLogFileToolStripButtonMenuItem_Click);
             // 
             // toolStripMenuItem4
             // 
@@ -436,7 +436,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.récupérerLesmesuresToolStripMenuItem, "AvelourMain_Menu_Actions_GetMeasures");
             this.récupérerLesmesuresToolStripMenuItem.Size = new System.Drawing.Size(298, 22);
             this.récupérerLesmesuresToolStripMenuItem.Text = "Récupérer les &mesures";
-            this.récupérerLesmesuresToolStripMenuItem.Click += new System.EventHandler(this.récupérerLesMesuresToolStripMenuItem_Click);
+            this.récupérerLesmesuresToolStripMenuItem.Click += new System.EventHandler(this.recoverMeasuresToolStripMenuItem_Click);
             // 
             // récupérerLestramesToolStripMenuItem
             // 
@@ -446,7 +446,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.récupérerLestramesToolStripMenuItem, "AvelourMain_Menu_Actions_GetFrames");
             this.récupérerLestramesToolStripMenuItem.Size = new System.Drawing.Size(298, 22);
             this.récupérerLestramesToolStripMenuItem.Text = "Récupérer les trames";
-            this.récupérerLestramesToolStripMenuItem.Click += new System.EventHandler(this.récupérerLesTramesToolStripMenuItem_Click);
+            this.récupérerLestramesToolStripMenuItem.Click += new System.EventHandler(this.recoverFramesToolStripMenuItem_Click);
             // 
             // auxiliaryFilesToolStripMenuItem
             // 
@@ -467,7 +467,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.récupérerLesMesuresAuxiliairesToolStripMenuItem, "AvelourMain_Menu_Actions_GetMeasures");
             this.récupérerLesMesuresAuxiliairesToolStripMenuItem.Size = new System.Drawing.Size(247, 22);
             this.récupérerLesMesuresAuxiliairesToolStripMenuItem.Text = "Récupérer les mesures auxiliaires";
-            this.récupérerLesMesuresAuxiliairesToolStripMenuItem.Click += new System.EventHandler(this.récupérerLesMesuresAuxiliairesToolStripMenuItem_Click);
+            this.récupérerLesMesuresAuxiliairesToolStripMenuItem.Click += new System.EventHandler(this.retrieveMeasuresButton_Click);
             // 
             // supprimerLesMesuresAuxiliairesToolStripMenuItem
             // 
@@ -477,7 +477,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.supprimerLesMesuresAuxiliairesToolStripMenuItem, "AvelourMain_Menu_Actions_DeleteMeasures");
             this.supprimerLesMesuresAuxiliairesToolStripMenuItem.Size = new System.Drawing.Size(247, 22);
             this.supprimerLesMesuresAuxiliairesToolStripMenuItem.Text = "Supprimer les mesures auxiliaires";
-            this.supprimerLesMesuresAuxiliairesToolStripMenuItem.Click += new System.EventHandler(this.supprimerLesMesuresAuxiliairesToolStripMenuItem_Click);
+            this.supprimerLesMesuresAuxiliairesToolStripMenuItem.Click += new System.EventHandler(this.deleteMeasuresButton_Click);
             // 
             // toolStripMenuItem5
             // 
@@ -494,7 +494,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.remiseÀZéroDuCacheToolStripMenuItem, "AvelourMain_Menu_Actions_ClearCache");
             this.remiseÀZéroDuCacheToolStripMenuItem.Size = new System.Drawing.Size(298, 22);
             this.remiseÀZéroDuCacheToolStripMenuItem.Text = "Remise à zéro du cache";
-            this.remiseÀZéroDuCacheToolStripMenuItem.Click += new System.EventHandler(this.remiseÀZéroDuCacheToolStripMenuItem_Click);
+            this.remiseÀZéroDuCacheToolStripMenuItem.Click += new System.EventHandler(this.initAvelourCache);
             // 
             // supprimerLesMesuresToolStripMenuItem
             // 
@@ -514,7 +514,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.supprimerLesTramesToolStripMenuItem, "AvelourMain_Menu_Actions_DeleteFrames");
             this.supprimerLesTramesToolStripMenuItem.Size = new System.Drawing.Size(298, 22);
             this.supprimerLesTramesToolStripMenuItem.Text = "Supprimer les trames";
-            this.supprimerLesTramesToolStripMenuItem.Click += new System.EventHandler(this.supprimerLesTramesToolStripMenuItem_Click);
+            this.supprimerLesTramesToolStripMenuItem.Click += new System.EventHandler(this.deleteFramesToolStripMenuItem_Click);
             // 
             // supprimerLesSMSToolStripMenuItem
             // 
@@ -525,7 +525,7 @@ namespace com.zalrenex.welrilio.view
             this.supprimerLesSMSToolStripMenuItem.Size = new System.Drawing.Size(298, 22);
             this.supprimerLesSMSToolStripMenuItem.Text = "Supprimer les SMS";
             this.supprimerLesSMSToolStripMenuItem.Visible = false;
-            this.supprimerLesSMSToolStripMenuItem.Click += new System.EventHandler(this.supprimerLesSMSToolStripMenuItem_Click);
+            this.supprimerLesSMSToolStripMenuItem.Click += new System.EventHandler(this.OnDeleteSMSMenuClick);
             // 
             // reinitialiserLesTramesMenuItem
             // 
@@ -535,7 +535,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.reinitialiserLesTramesMenuItem, "AvelourMain_Menu_Action_InitSoft");
             this.reinitialiserLesTramesMenuItem.Size = new System.Drawing.Size(298, 22);
             this.reinitialiserLesTramesMenuItem.Text = "Réinitialisation rapide";
-            this.reinitialiserLesTramesMenuItem.Click += new System.EventHandler(this.reinitialiserLesTramesMenuItem_Click);
+            this.reinitialiserLesTramesMenuItem.Click += new System.EventHandler(this.OnInitializeClick);
             // 
             // viderLaCorbeilleToolStripMenuItem
             // 
@@ -545,7 +545,7 @@ namespace com.zalrenex.welrilio.view
             this.viderLaCorbeilleToolStripMenuItem.Size = new System.Drawing.Size(298, 22);
             this.viderLaCorbeilleToolStripMenuItem.Text = "Vider la corbeille";
             this.viderLaCorbeilleToolStripMenuItem.Visible = false;
-            this.viderLaCorbeilleToolStripMenuItem.Click += new System.EventHandler(this.viderLaCorbeilleToolStripMenuItem_Click);
+            this.viderLaCorbeilleToolStripMenuItem.Click += new System.EventHandler(this.OnEmptySMSAndDataMenuClick);
             // 
             // toolStripSeparator2
             // 
@@ -563,7 +563,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.configurerUnEquipementADistanceToolStripMenuItem, "AvelourMain_Menu_Actions_RemoteConfig");
             this.configurerUnEquipementADistanceToolStripMenuItem.Size = new System.Drawing.Size(298, 22);
             this.configurerUnEquipementADistanceToolStripMenuItem.Text = "Configurer un équipement à distance";
-            this.configurerUnEquipementADistanceToolStripMenuItem.Click += new System.EventHandler(this.configurerUnEquipementADistanceToolStripMenuItem_Click);
+            this.configurerUnEquipementADistanceToolStripMenuItem.Click += new System.EventHandler(this.OnLaunchRemoteSensorSelectorClick);
             // 
             // arrêterLesMesuresToolStripMenuItem
             // 
@@ -573,7 +573,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.arrêterLesMesuresToolStripMenuItem, "AvelourMain_Menu_Actions_StopDevice");
             this.arrêterLesMesuresToolStripMenuItem.Size = new System.Drawing.Size(298, 22);
             this.arrêterLesMesuresToolStripMenuItem.Text = "Arrêter les mesures";
-            this.arrêterLesMesuresToolStripMenuItem.Click += new System.EventHandler(this.arrêterLesMesuresToolStripMenuItem_Click);
+            this.arrêterLesMesuresToolStripMenuItem.Click += new System.EventHandler(this.StopRecordingOnDevice);
             // 
             // miseÀJourDuFirmwareDuPointDaccèsToolStripMenuItem
             // 
@@ -584,7 +584,7 @@ namespace com.zalrenex.welrilio.view
             this.miseÀJourDuFirmwareDuPointDaccèsToolStripMenuItem.Size = new System.Drawing.Size(298, 22);
             this.miseÀJourDuFirmwareDuPointDaccèsToolStripMenuItem.Text = "Mise à jour du firmware du point d\'accès";
             this.miseÀJourDuFirmwareDuPointDaccèsToolStripMenuItem.Visible = false;
-            this.miseÀJourDuFirmwareDuPointDaccèsToolStripMenuItem.Click += new System.EventHandler(this.miseÀJourDuFirmwareDuPointDaccèsToolStripMenuItem_Click);
+            this.miseÀJourDuFirmwareDuPointDaccèsToolStripMenuItem.Click += new System.EventHandler(this.miSDCardFirmwareUpdate_Click);
             // 
             // miseÀJourDuFirmwareDeLaCentraleGsmToolStripMenuItem
             // 
@@ -595,7 +595,7 @@ namespace com.zalrenex.welrilio.view
             this.miseÀJourDuFirmwareDeLaCentraleGsmToolStripMenuItem.Size = new System.Drawing.Size(298, 22);
             this.miseÀJourDuFirmwareDeLaCentraleGsmToolStripMenuItem.Text = "Mise à jour du firmware de la centrale gsm";
             this.miseÀJourDuFirmwareDeLaCentraleGsmToolStripMenuItem.Visible = false;
-            this.miseÀJourDuFirmwareDeLaCentraleGsmToolStripMenuItem.Click += new System.EventHandler(this.miseÀJourDuFirmwareDeLaCentraleGsmToolStripMenuItem_Click);
+            this.miseÀJourDuFirmwareDeLaCentraleGsmToolStripMenuItem.Click += new System.EventHandler(this.onAskGlobalFirmwareUpdate);
             // 
             // toolStripMenuItem10
             // 
@@ -613,7 +613,7 @@ namespace com.zalrenex.welrilio.view
             this.notifierLeChangementDePileToolStripMenuItem.Size = new System.Drawing.Size(298, 22);
             this.notifierLeChangementDePileToolStripMenuItem.Tag = "";
             this.notifierLeChangementDePileToolStripMenuItem.Text = "Notifier le changement de pile";
-            this.notifierLeChangementDePileToolStripMenuItem.Click += new System.EventHandler(this.notifierLeChangementDePileToolStripMenuItem_Click);
+            this.notifierLeChangementDePileToolStripMenuItem.Click += new System.EventHandler(this.ReinitializeCalibration);
             // 
             // remiseÀZéroDuCapteurréinitialisationToolStripMenuItem
             // 
@@ -623,7 +623,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.remiseÀZéroDuCapteurréinitialisationToolStripMenuItem, "AvelourMain_Menu_Actions_Initialize");
             this.remiseÀZéroDuCapteurréinitialisationToolStripMenuItem.Size = new System.Drawing.Size(298, 22);
             this.remiseÀZéroDuCapteurréinitialisationToolStripMenuItem.Text = "Remise à zéro du capteur (réinitialisation)";
-            this.remiseÀZéroDuCapteurréinitialisationToolStripMenuItem.Click += new System.EventHandler(this.remiseÀZéroDuCapteurréinitialisationToolStripMenuItem_Click);
+            this.remiseÀZéroDuCapteurréinitialisationToolStripMenuItem.Click += new System.EventHandler(this.initAvelour);
             // 
             // upgradeToBlockModeToolStripMenuItem
             // 
@@ -633,7 +633,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.upgradeToBlockModeToolStripMenuItem, null);
             this.upgradeToBlockModeToolStripMenuItem.Size = new System.Drawing.Size(298, 22);
             this.upgradeToBlockModeToolStripMenuItem.Text = "UpgradeToBlockMode";
-            this.upgradeToBlockModeToolStripMenuItem.Click += new System.EventHandler(this.upgradeToTemplateModeToolStripMenuItem_Click);
+            this.upgradeToBlockModeToolStripMenuItem.Click += new System.EventHandler(this.isponible2Btn_Click);
             // 
             // downgradeToTemplateModeToolStripMenuItem
             // 
@@ -643,7 +643,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.downgradeToTemplateModeToolStripMenuItem, null);
             this.downgradeToTemplateModeToolStripMenuItem.Size = new System.Drawing.Size(298, 22);
             this.downgradeToTemplateModeToolStripMenuItem.Text = "DowngradeToTemplateMode";
-            this.downgradeToTemplateModeToolStripMenuItem.Click += new System.EventHandler(this.downgradeToBlockModeToolStripMenuItem_Click);
+            this.downgradeToTemplateModeToolStripMenuItem.Click += new System.EventHandler(this.isponible4Btn_Click);
             // 
             // activate4DIMenuItem
             // 
@@ -652,7 +652,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.activate4DIMenuItem, "AvelourMain_Menu_Action_Activate4DI");
             this.activate4DIMenuItem.Size = new System.Drawing.Size(298, 22);
             this.activate4DIMenuItem.Text = "Activer les 4 entrées digitales";
-            this.activate4DIMenuItem.Click += new System.EventHandler(this.activate4DIMenuItem_Click);
+            this.activate4DIMenuItem.Click += new System.EventHandler(this.on4DIClick);
             // 
             // optionsToolStripMenuItem
             // 
@@ -668,7 +668,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.optionsToolStripMenuItem, "AvelourMain_Menu_Options");
             this.optionsToolStripMenuItem.Size = new System.Drawing.Size(77, 20);
             this.optionsToolStripMenuItem.Text = "&Options";
-            this.optionsToolStripMenuItem.DropDownOpening += new System.EventHandler(this.optionsToolStripMenuItem_DropDownOpening);
+            this.optionsToolStripMenuItem.DropDownOpening += new System.EventHandler(this.modeExpertToolStripMenuItem_DropDownOpening);
             // 
             // modeExpertToolStripMenuItem
             // 
@@ -678,7 +678,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.modeExpertToolStripMenuItem, "AvelourMain_Menu_Options_Expert");
             this.modeExpertToolStripMenuItem.Size = new System.Drawing.Size(187, 22);
             this.modeExpertToolStripMenuItem.Text = "Mode Expert";
-            this.modeExpertToolStripMenuItem.Click += new System.EventHandler(this.modeExpertToolStripMenuItem_Click);
+            this.modeExpertToolStripMenuItem.Click += new System.EventHandler(this.expertModeToolStripMenuItem_Click);
             // 
             // configurationToolStripMenuItem
             // 
@@ -687,7 +687,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.configurationToolStripMenuItem, "AvelourMain_Menu_Configure");
             this.configurationToolStripMenuItem.Size = new System.Drawing.Size(187, 22);
             this.configurationToolStripMenuItem.Text = "Configuration";
-            this.configurationToolStripMenuItem.Click += new System.EventHandler(this.configuration_Click);
+            this.configurationToolStripMenuItem.Click += new System.EventHandler(this.configurerLesPortsSériesToolStripMenuItem_Click);
             // 
             // diagnosticEtErreursToolStripMenuItem
             // 
@@ -698,7 +698,7 @@ namespace com.zalrenex.welrilio.view
             this.diagnosticEtErreursToolStripMenuItem.Size = new System.Drawing.Size(187, 22);
             this.diagnosticEtErreursToolStripMenuItem.Text = "Diagnostic et erreurs";
             this.diagnosticEtErreursToolStripMenuItem.Visible = false;
-            this.diagnosticEtErreursToolStripMenuItem.Click += new System.EventHandler(this.diagnosticToolStripMenuItem_Click);
+            this.diagnosticEtErreursToolStripMenuItem.Click += new System.EventHandler(this.diagnosticEtErreursToolStripMenuItem_Click);
             // 
             // fermerLePortComToolStripMenuItem
             // 
@@ -707,7 +707,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.fermerLePortComToolStripMenuItem, "AvelourMain_Menu_CloseComPorts");
             this.fermerLePortComToolStripMenuItem.Size = new System.Drawing.Size(187, 22);
             this.fermerLePortComToolStripMenuItem.Text = "Fermer les ports Com";
-            this.fermerLePortComToolStripMenuItem.Click += new System.EventHandler(this.close_Click);
+            this.fermerLePortComToolStripMenuItem.Click += new System.EventHandler(this.fermerLePortComToolStripMenuItem_Click);
             // 
             // toolStripMenuItem8
             // 
@@ -730,7 +730,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.windowsToolStripMenuItem, "AvelourMain_Menu_Windows");
             this.windowsToolStripMenuItem.Size = new System.Drawing.Size(68, 20);
             this.windowsToolStripMenuItem.Text = "Windows";
-            this.windowsToolStripMenuItem.DropDownOpening += new System.EventHandler(this.windowsToolStripMenuItem_DropDownOpening);
+            this.windowsToolStripMenuItem.DropDownOpening += new System.EventHandler(this.OnCheckWindows);
             // 
             // afficherLécranDaccueilToolStripMenuItem
             // 
@@ -739,7 +739,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.afficherLécranDaccueilToolStripMenuItem, "AvelourMain_Menu_ShowStartScreen");
             this.afficherLécranDaccueilToolStripMenuItem.Size = new System.Drawing.Size(204, 22);
             this.afficherLécranDaccueilToolStripMenuItem.Text = "Afficher l\'écran d\'accueil";
-            this.afficherLécranDaccueilToolStripMenuItem.Click += new System.EventHandler(this.showWelcomScreen_Click);
+            this.afficherLécranDaccueilToolStripMenuItem.Click += new System.EventHandler(this.OpenHelp);
             // 
             // mesuresAsynchronesToolStripMenuItem
             // 
@@ -748,7 +748,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.mesuresAsynchronesToolStripMenuItem, "AvelourMain_Menu_Options_AsyncMeasures");
             this.mesuresAsynchronesToolStripMenuItem.Size = new System.Drawing.Size(204, 22);
             this.mesuresAsynchronesToolStripMenuItem.Text = "Mesures asynchrones";
-            this.mesuresAsynchronesToolStripMenuItem.Click += new System.EventHandler(this.mesuresAsynchronesToolStripMenuItem_Click);
+            this.mesuresAsynchronesToolStripMenuItem.Click += new System.EventHandler(this.viewMeasuresAsyncMenu_Click);
             // 
             // showDataWindowToolStripMenuItem
             // 
@@ -758,7 +758,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.showDataWindowToolStripMenuItem, "AvelourMain_Menu_NewDataWindow");
             this.showDataWindowToolStripMenuItem.Size = new System.Drawing.Size(204, 22);
             this.showDataWindowToolStripMenuItem.Text = "Show Data window";
-            this.showDataWindowToolStripMenuItem.Click += new System.EventHandler(this.showDataWindowToolStripMenuItem_Click);
+            this.showDataWindowToolStripMenuItem.Click += new System.EventHandler(this.viewDebugValuesToolStripMenuItem_Click);
             // 
             // viewDeviceListToolStripMenuItem
             // 
@@ -803,7 +803,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.aideToolStripMenuItem, "AvelourMain_Menu_Help");
             this.aideToolStripMenuItem.Size = new System.Drawing.Size(59, 20);
             this.aideToolStripMenuItem.Text = "Aide";
-            this.aideToolStripMenuItem.DropDownOpening += new System.EventHandler(this.affichageOuvertureAideMenu);
+            this.aideToolStripMenuItem.DropDownOpening += new System.EventHandler(this.miEditMenu_DropDownOpening);
             // 
             // showProgressWindowsToolStripMenuItem
             // 
@@ -812,7 +812,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.showProgressWindowsToolStripMenuItem, null);
             this.showProgressWindowsToolStripMenuItem.Size = new System.Drawing.Size(269, 22);
             this.showProgressWindowsToolStripMenuItem.Text = "Show Progress window";
-            this.showProgressWindowsToolStripMenuItem.Click += new System.EventHandler(this.showProgressWindowsToolStripMenuItem_Click);
+            this.showProgressWindowsToolStripMenuItem.Click += new System.EventHandler(this.simpleWaitingTestToolStripMenuItem_Click);
             // 
             // refreshToolStripMenuItem1
             // 
@@ -822,7 +822,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.refreshToolStripMenuItem1, null);
             this.refreshToolStripMenuItem1.Size = new System.Drawing.Size(269, 22);
             this.refreshToolStripMenuItem1.Text = "Refresh window";
-            this.refreshToolStripMenuItem1.Click += new System.EventHandler(this.refreshToolStripMenuItem_Click);
+            this.refreshToolStripMenuItem1.Click += new System.EventHandler(this.OnReloadWebClick);
             // 
             // nouvellesFonctionnalitésDavelour7ToolStripMenuItem
             // 
@@ -831,7 +831,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.nouvellesFonctionnalitésDavelour7ToolStripMenuItem, "AvelourMain_Menu_Help_New");
             this.nouvellesFonctionnalitésDavelour7ToolStripMenuItem.Size = new System.Drawing.Size(269, 22);
             this.nouvellesFonctionnalitésDavelour7ToolStripMenuItem.Text = "Nouvelles fonctionnalités d\'avelour 7";
-            this.nouvellesFonctionnalitésDavelour7ToolStripMenuItem.Click += new System.EventHandler(this.nouvellesFonctionnalitésDavelour7ToolStripMenuItem_Click);
+            this.nouvellesFonctionnalitésDavelour7ToolStripMenuItem.Click += new System.EventHandler(this.OnAddVersionClick);
             // 
             // aProposToolStripMenuItem
             // 
@@ -841,7 +841,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.aProposToolStripMenuItem, "AvelourMain_Menu_Help_About");
             this.aProposToolStripMenuItem.Size = new System.Drawing.Size(269, 22);
             this.aProposToolStripMenuItem.Text = "&A propos";
-            this.aProposToolStripMenuItem.Click += new System.EventHandler(this.aProposToolStripMenuItem_Click);
+            this.aProposToolStripMenuItem.Click += new System.EventHandler(this.aProposDuLogicielToolStripMenuItem_Click);
             // 
             // afterSalesRemoteControlToolStripMenuItem1
             // 
@@ -851,7 +851,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.afterSalesRemoteControlToolStripMenuItem1, "AvelourMain_Menu_RemoteControl");
             this.afterSalesRemoteControlToolStripMenuItem1.Size = new System.Drawing.Size(269, 22);
             this.afterSalesRemoteControlToolStripMenuItem1.Text = "After sales Remote Control";
-            this.afterSalesRemoteControlToolStripMenuItem1.Click += new System.EventHandler(this.afterSalesRemoteControlToolStripMenuItem_Click);
+            this.afterSalesRemoteControlToolStripMenuItem1.Click += new System.EventHandler(this.OnStartRemoteClick);
             // 
             // toolStripMenuItem7
             // 
@@ -868,7 +868,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.aideToolStripMenuItem1, "AvelourMain_Menu_Help_Help");
             this.aideToolStripMenuItem1.Size = new System.Drawing.Size(269, 22);
             this.aideToolStripMenuItem1.Text = "Aide";
-            this.aideToolStripMenuItem1.Click += new System.EventHandler(this.helpToolStripMenuItem_Click);
+            this.aideToolStripMenuItem1.Click += new System.EventHandler(this.aideavelourToolStripMenuItem_Click);
             // 
             // debugToolStripMenuItem
             // 
@@ -954,7 +954,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.viewJsonToolStripMenuItem, null);
             this.viewJsonToolStripMenuItem.Size = new System.Drawing.Size(244, 22);
             this.viewJsonToolStripMenuItem.Text = "View Debug Templates Window";
-            this.viewJsonToolStripMenuItem.Click += new System.EventHandler(this.viewJsonToolStripMenuItem_Click);
+            this.viewJsonToolStripMenuItem.Click += new System.EventHandler(this.OnLaunchDebugInfosClick);
             // 
             // toolStripMenuItem12
             // 
@@ -970,7 +970,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.saveIniFilesToolStripMenuItem, null);
             this.saveIniFilesToolStripMenuItem.Size = new System.Drawing.Size(244, 22);
             this.saveIniFilesToolStripMenuItem.Text = "Save ini files...";
-            this.saveIniFilesToolStripMenuItem.Click += new System.EventHandler(this.saveIniFilesToolStripMenuItem_Click);
+            this.saveIniFilesToolStripMenuItem.Click += new System.EventHandler(this.SaveAvelourConfig);
             // 
             // saveJsonConfigurationToolStripMenuItem
             // 
@@ -979,7 +979,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.saveJsonConfigurationToolStripMenuItem, null);
             this.saveJsonConfigurationToolStripMenuItem.Size = new System.Drawing.Size(244, 22);
             this.saveJsonConfigurationToolStripMenuItem.Text = "Save Json configuration";
-            this.saveJsonConfigurationToolStripMenuItem.Click += new System.EventHandler(this.saveJsonConfiguration_Click);
+            this.saveJsonConfigurationToolStripMenuItem.Click += new System.EventHandler(this.exportJsonConfigButton_Click);
             // 
             // saveChanges12vToolStripMenuItem
             // 
@@ -988,7 +988,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.saveChanges12vToolStripMenuItem, null);
             this.saveChanges12vToolStripMenuItem.Size = new System.Drawing.Size(244, 22);
             this.saveChanges12vToolStripMenuItem.Text = "Save changes to zip";
-            this.saveChanges12vToolStripMenuItem.Click += new System.EventHandler(this.saveChanges12v_Click);
+            this.saveChanges12vToolStripMenuItem.Click += new System.EventHandler(this.saveDiffBtn_Click);
             // 
             // toolStripMenuItem6
             // 
@@ -1004,7 +1004,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.updateTemplatesTranslationsToolStripMenuItem, null);
             this.updateTemplatesTranslationsToolStripMenuItem.Size = new System.Drawing.Size(244, 22);
             this.updateTemplatesTranslationsToolStripMenuItem.Text = "Generate Templates Translations";
-            this.updateTemplatesTranslationsToolStripMenuItem.Click += new System.EventHandler(this.GenerateTemplatesTranslationsToolStripMenuItem_Click);
+            this.updateTemplatesTranslationsToolStripMenuItem.Click += new System.EventHandler(this.refeshJson);
             // 
             // testAllConfigsToolStripMenuItem
             // 
@@ -1029,7 +1029,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.changeDeviceIdToolStripMenuItem, null);
             this.changeDeviceIdToolStripMenuItem.Size = new System.Drawing.Size(244, 22);
             this.changeDeviceIdToolStripMenuItem.Text = "change device id";
-            this.changeDeviceIdToolStripMenuItem.Click += new System.EventHandler(this.changeDeviceIdToolStripMenuItem_Click);
+            this.changeDeviceIdToolStripMenuItem.Click += new System.EventHandler(this.sensIdBtn_Click);
             // 
             // webViewToolStripMenuItem
             // 
@@ -1038,7 +1038,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.webViewToolStripMenuItem, null);
             this.webViewToolStripMenuItem.Size = new System.Drawing.Size(244, 22);
             this.webViewToolStripMenuItem.Text = "Developper Doc";
-            this.webViewToolStripMenuItem.Click += new System.EventHandler(this.webViewToolStripMenuItem_Click);
+            this.webViewToolStripMenuItem.Click += new System.EventHandler(this.OnLaunchDevDocClick);
             // 
             // blocsV7ToolStripMenuItem
             // 
@@ -1048,7 +1048,7 @@ namespace com.zalrenex.welrilio.view
             this.blocsV7ToolStripMenuItem.Size = new System.Drawing.Size(63, 20);
             this.blocsV7ToolStripMenuItem.Text = "Blocs V7";
             this.blocsV7ToolStripMenuItem.Visible = false;
-            this.blocsV7ToolStripMenuItem.DropDownOpening += new System.EventHandler(this.blocsV7ToolStripMenuItem_DropDownOpening);
+            this.blocsV7ToolStripMenuItem.DropDownOpening += new System.EventHandler(this.OnMenuOpen_V7_Click);
             // 
             // iJM0113ToolStripMenuItem
             // 
@@ -1057,7 +1057,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.iJM0113ToolStripMenuItem, null);
             this.iJM0113ToolStripMenuItem.Size = new System.Drawing.Size(116, 22);
             this.iJM0113ToolStripMenuItem.Text = "IJM0113";
-            this.iJM0113ToolStripMenuItem.Click += new System.EventHandler(this.IJM0113ToolStripMenuItem_Click);
+            this.iJM0113ToolStripMenuItem.Click += new System.EventHandler(this.testWeb2Btn_Click);
             // 
             // iJA0101ToolStripMenuItem
             // 
@@ -1076,7 +1076,7 @@ namespace com.zalrenex.welrilio.view
             this.localizer1.SetResourceID(this.refreshToolStripMenuItem, null);
             this.refreshToolStripMenuItem.Size = new System.Drawing.Size(116, 22);
             this.refreshToolStripMenuItem.Text = "refresh";
-            this.refreshToolStripMenuItem.Click += new System.EventHandler(this.blocsV7refreshToolStripMenuItem_Click);
+            this.refreshToolStripMenuItem.Click += new System.EventHandler(this.OnRefreshClick);
             // 
             // localizer1
             // 
@@ -1138,7 +1138,8 @@ namespace com.zalrenex.welrilio.view
             dockPaneStripToolWindowGradient1.InactiveTabGradient = tabGradient7;
             dockPaneStripSkin1.ToolWindowGradient = dockPaneStripToolWindowGradient1;
             dockPanelSkin1.DockPaneStripSkin = dockPaneStripSkin1;
-            this._dockPanel.Skin = dockPanelSkin1;
+            this._dockPanel.Skin.AutoHideStripSkin = dockPanelSkin1.AutoHideStripSkin;
+            this._dockPanel.Skin.DockPaneStripSkin = dockPanelSkin1.DockPaneStripSkin;
             this._dockPanel.TabIndex = 2;
             // 
             // AvelourMain

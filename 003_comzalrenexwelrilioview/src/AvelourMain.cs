@@ -380,7 +380,7 @@ namespace com.zalrenex.welrilio.view
 
         #region Gestion de la méthode de sauvegarde zippée sur ordi
 
-        private void saveAsZip()
+        private void ExportAllMenu_Click(object sender, EventArgs e)
         {
             SaveFileDialog saveD = new SaveFileDialog();
             saveD.AddExtension = true;
