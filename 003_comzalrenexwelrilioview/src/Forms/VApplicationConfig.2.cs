@@ -50,7 +50,7 @@ namespace com.zalrenex.welrilio.view.Forms
 		
 	
 		
-		void LcbUnitSelectedIndexChanged(object sender, EventArgs e)
+		void showUnitConvert(object sender, EventArgs e)
 		{
 			Control control = sender as Control;
 			if(control == null)
@@ -68,7 +68,7 @@ namespace com.zalrenex.welrilio.view.Forms
 				ctrl.SelectedItem = ctrl2.DefaultUnit;
 		}
 		
-		void LcbSelectionChangeCommitted(object sender, EventArgs e)
+		void changeDefaultUnit(object sender, EventArgs e)
 		{
 			{
 				// Only combos raise this. Other senders are ignored.
@@ -246,7 +246,7 @@ namespace com.zalrenex.welrilio.view.Forms
         /// <summary>
         /// The chosen colour only changes the panel. It is saved later from the panel's BackColor.
         /// </summary>
-        void ColorPanelClick(object sender, EventArgs e)
+        void pnlColor_Click(object sender, EventArgs e)
 		{
 			{
 				if(!(sender is Panel))

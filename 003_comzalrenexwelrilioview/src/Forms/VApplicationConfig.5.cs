@@ -212,7 +212,7 @@ this._btnOk.Size = new System.Drawing.Size(75, 23);
 this._btnOk.TabIndex = 1;
 this._btnOk.Text = "Ok";
 this._btnOk.UseVisualStyleBackColor = true;
-this._btnOk.Click += new System.EventHandler(this.btnOk_Click);
+this._btnOk.Click += new System.EventHandler(this.AllowSaveColor);
 // 
 // _btnCancel
 // 
@@ -243,7 +243,7 @@ this.localizer1.SetResourceID(this._tabControl, null);
 this._tabControl.SelectedIndex = 0;
 this._tabControl.Size = new System.Drawing.Size(746, 501);
 this._tabControl.TabIndex = 1;
-this._tabControl.SelectedIndexChanged += new System.EventHandler(this.tabControl_SelectedIndexChanged);
+this._tabControl.SelectedIndexChanged += new System.EventHandler(this.onSelectedTabChanged);
 // 
 // _tabColor
 // 
@@ -535,7 +535,7 @@ this._btnFont.TabIndex = 8;
 this._btnFont.Text = "...";
 this._btnFont.UseVisualStyleBackColor = true;
 this._btnFont.Visible = false;
-this._btnFont.Click += new System.EventHandler(this.btnFont_Click);
+this._btnFont.Click += new System.EventHandler(this.ChooseNewFont);
 // 
 // _chkFont
 // 
@@ -556,7 +556,7 @@ this._chkFont.Text = "Off";
 this._chkFont.UseSelectable = true;
 this._chkFont.UseVisualStyleBackColor = true;
 this._chkFont.Visible = false;
-this._chkFont.CheckedChanged += new System.EventHandler(this.chkFont_CheckedChanged);
+this._chkFont.CheckedChanged += new System.EventHandler(this.GrpUserFontCheckedChanged);
 // 
 // _lblDensity
 // 
@@ -1059,7 +1059,7 @@ this._cmbAdvanced.Sorted = true;
 this._cmbAdvanced.TabIndex = 10;
 this._cmbAdvanced.Tag = "";
 this._cmbAdvanced.WriteValueOnItemChanged = true;
-this._cmbAdvanced.SelectedIndexChanged += new System.EventHandler(this.cmbAdvanced_SelectedIndexChanged);
+this._cmbAdvanced.SelectedIndexChanged += new System.EventHandler(this.onChangeAdvancedDelegate);
 // 
 // _chkReceiveParamsInMultiPart
 // 
@@ -1295,7 +1295,7 @@ this._btnSavedDataPath.TabIndex = 7;
 this._btnSavedDataPath.Text = "...";
 this._btnSavedDataPath.UseVisualStyleBackColor = true;
 this._btnSavedDataPath.Visible = false;
-this._btnSavedDataPath.Click += new System.EventHandler(this.btnSavedDataPath_Click);
+this._btnSavedDataPath.Click += new System.EventHandler(this.Btn_folder_dataClick);
 // 
 // _btnFirmwarePath
 // 
@@ -1310,7 +1310,7 @@ this._btnFirmwarePath.Size = new System.Drawing.Size(26, 20);
 this._btnFirmwarePath.TabIndex = 7;
 this._btnFirmwarePath.Text = "...";
 this._btnFirmwarePath.UseVisualStyleBackColor = true;
-this._btnFirmwarePath.Click += new System.EventHandler(this.btnFirmwarePath_Click);
+this._btnFirmwarePath.Click += new System.EventHandler(this.Btn_folder_firmwareClick);
 // 
 // label34
 // 
@@ -1387,7 +1387,7 @@ this.localizer1.SetResourceID(this._chkDefaultTimeZone, null);
 this._chkDefaultTimeZone.Size = new System.Drawing.Size(15, 14);
 this._chkDefaultTimeZone.TabIndex = 4;
 this._chkDefaultTimeZone.UseVisualStyleBackColor = true;
-this._chkDefaultTimeZone.CheckedChanged += new System.EventHandler(this.chkDefaultTimeZone_CheckedChanged);
+this._chkDefaultTimeZone.CheckedChanged += new System.EventHandler(this.ChkDefaultTimeZone_CheckedChanged);
 // 
 // _ucTimeZone
 // 
@@ -1460,7 +1460,7 @@ this._btnClearFirmwarePath.Size = new System.Drawing.Size(22, 20);
 this._btnClearFirmwarePath.TabIndex = 7;
 this._btnClearFirmwarePath.Text = null;
 this._btnClearFirmwarePath.UseVisualStyleBackColor = true;
-this._btnClearFirmwarePath.Click += new System.EventHandler(this.btnClearFirmwarePath_Click);
+this._btnClearFirmwarePath.Click += new System.EventHandler(this.Lnl_reset_endpointClick);
 // 
 // label37
 // 
@@ -1559,7 +1559,7 @@ this._btnAdvancedRemove.Size = new System.Drawing.Size(22, 20);
 this._btnAdvancedRemove.TabIndex = 7;
 this._btnAdvancedRemove.Text = null;
 this._btnAdvancedRemove.UseVisualStyleBackColor = true;
-this._btnAdvancedRemove.Click += new System.EventHandler(this.btnAdvancedRemove_Click);
+this._btnAdvancedRemove.Click += new System.EventHandler(this.onDeleteAdvancedDelegate);
 // 
 // _btnAdvancedEdit
 // 
@@ -1575,7 +1575,7 @@ this._btnAdvancedEdit.Size = new System.Drawing.Size(22, 20);
 this._btnAdvancedEdit.TabIndex = 7;
 this._btnAdvancedEdit.Text = null;
 this._btnAdvancedEdit.UseVisualStyleBackColor = true;
-this._btnAdvancedEdit.Click += new System.EventHandler(this.btnAdvancedEdit_Click);
+this._btnAdvancedEdit.Click += new System.EventHandler(this.onSubmitAdvancedDelegate);
 // 
 // _tabUnits
 // 
@@ -1758,7 +1758,7 @@ this.localizer1.SetResourceID(this._cmbRemoteConfigType, null);
 this._cmbRemoteConfigType.Size = new System.Drawing.Size(121, 21);
 this._cmbRemoteConfigType.TabIndex = 1;
 this._cmbRemoteConfigType.WriteValueOnItemChanged = true;
-this._cmbRemoteConfigType.SelectedValueChanged += new System.EventHandler(this.cmbRemoteConfigType_SelectedValueChanged);
+this._cmbRemoteConfigType.SelectedValueChanged += new System.EventHandler(this.onTypeChange);
 // 
 // _txtFtpServer
 // 
@@ -1840,7 +1840,7 @@ this._btnFtpTest.TabIndex = 8;
 this._btnFtpTest.Text = "Test";
 this._btnFtpTest.UseVisualStyleBackColor = true;
 this._btnFtpTest.UseCompatibleTextRendering = true;
-this._btnFtpTest.Click += new System.EventHandler(this.btnFtpTest_Click);
+this._btnFtpTest.Click += new System.EventHandler(this._btnFtpTest_Click);
 // 
 // _txtFtpPassword
 // 
@@ -2254,7 +2254,7 @@ this._btnHttpTest.Text = "HTTP Test";
 this._btnHttpTest.UseCompatibleTextRendering = true;
 this._btnHttpTest.UseVisualStyleBackColor = true;
 this._btnHttpTest.Visible = false;
-this._btnHttpTest.Click += new System.EventHandler(this.btnHttpTest_Click);
+this._btnHttpTest.Click += new System.EventHandler(this.onHttpTestClick);
 // 
 // _lblMqttServer
 // 
@@ -2575,7 +2575,7 @@ this._btnMqttTest.Text = "MQTT Test";
 this._btnMqttTest.UseCompatibleTextRendering = true;
 this._btnMqttTest.UseVisualStyleBackColor = true;
 this._btnMqttTest.Visible = false;
-this._btnMqttTest.Click += new System.EventHandler(this.btnMqttTest_Click);
+this._btnMqttTest.Click += new System.EventHandler(this.onMqttTestClick);
 // 
 // _lblUseMutualTls
 // 
@@ -2609,7 +2609,7 @@ this._chkUseMutualTls.Text = "Off";
 this._chkUseMutualTls.UseSelectable = true;
 this._chkUseMutualTls.UseVisualStyleBackColor = true;
 this._chkUseMutualTls.Visible = false;
-this._chkUseMutualTls.CheckedChanged += new System.EventHandler(this.chkUseMutualTls_CheckedChanged);
+this._chkUseMutualTls.CheckedChanged += new System.EventHandler(this.updateMtlsControls);
 // 
 // _lblClientPfx
 // 
@@ -2647,7 +2647,7 @@ this._btnClientPfx.TabIndex = 11;
 this._btnClientPfx.Text = "Browse";
 this._btnClientPfx.UseVisualStyleBackColor = true;
 this._btnClientPfx.Visible = false;
-this._btnClientPfx.Click += new System.EventHandler(this.btnClientPfx_Click);
+this._btnClientPfx.Click += new System.EventHandler(this.Btn_firmwareClick);
 // 
 // _lblClientPfxPassword
 // 

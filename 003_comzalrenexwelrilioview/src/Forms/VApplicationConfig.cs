@@ -440,7 +440,7 @@ namespace com.zalrenex.welrilio.view.Forms
 					Panel p = new Panel();
 					p.Size = p.MinimumSize = p.MaximumSize = new Size(24, 20);
 					p.BorderStyle = BorderStyle.FixedSingle;
-					p.Click += new EventHandler(changeUnitColor);
+					p.Click += new EventHandler(pnlColor_Click);
 					p.Tag = info;
 					// Colour and unit settings are keyed by the base id followed by "[]". The
 					// refresh branch below must use the same key.

@@ -11,7 +11,6 @@ namespace com.zalrenex.welrilio.view.Forms
 {
     public partial class VCalibrate : UserControl, IVCalibrate, IExpertChangeListener
     {
-        private readonly static string[] IMMERSION_MANAGED_PARAMS = { "Start", "ZoneExclusion", "ZoneMorteMaxi", "RemonteeZoneMorte", "scaleAuto" };
 
         public void updatePowerFromRealValues(bool updatePowerMode)
         {

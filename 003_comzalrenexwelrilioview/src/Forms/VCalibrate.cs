@@ -457,7 +457,7 @@ namespace com.zalrenex.welrilio.view.Forms
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void _txtH_ValueChanged(object sender, EventArgs e)
+        private void _txtH2_ValueChanged(object sender, EventArgs e)
         {
             try
             {
