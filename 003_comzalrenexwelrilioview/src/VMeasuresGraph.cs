@@ -14,7 +14,6 @@ using ZedGraph;
 using GraphPane = ZedGraph.GraphPane;
 using Label = ZedGraph.Label;
 using TextBox = System.Windows.Forms.TextBox;
-using ZedGraphNamed;
 using Control = System.Windows.Forms.Control;
 using Point = System.Drawing.Point;
 
@@ -78,6 +77,11 @@ namespace com.zalrenex.welrilio.view
             {
             }
 
+            public int Compare(PointPair x, PointPair y)
+            {
+                // Points are ordered by their X value (an OA date) only.
+                return x.X.CompareTo(y.X);
+            }
         }
 
 
@@ -335,6 +339,14 @@ namespace com.zalrenex.welrilio.view
 
             DateTime datev = DateTime.FromOADate(x);
             return datev.ToString("G") + "\n " + y.ToString("f2");
+        }
+
+        private string VMeasuresGraphOnPointValueEvent(ZedGraphControl sender, GraphPane pane, CurveItem curve, int iPt)
+        {
+            // The point under the mouse: its curve, its date (x is an OA date) and its value with
+            // the unit shown on its axis.
+            PointPair pt = curve[iPt];
+            return curve.Label.Text + "\n" + DateTime.FromOADate(pt.X).ToString("G") + "\n " + pt.Y.ToString("f2") + " " + curve.ValueAxis(pane).Title.Text;
         }
 
         string XAxisOnScaleFormatEvent(GraphPane pane, Axis axis, double val, int index)
