@@ -10,7 +10,6 @@ namespace com.zalrenex.welrilio.view
     using System.Windows.Forms;
     using com.zalrenex.welrilio.model;
     using C5;
-    using global::com.zalrenex.wijilib.channels;
     using WeifenLuo.WinFormsUI.Docking;
     using Localizer;
     using com.zalrenex.welrilio.view.Forms.SpecificControls;

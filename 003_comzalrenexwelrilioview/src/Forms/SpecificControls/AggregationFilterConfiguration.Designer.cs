@@ -66,7 +66,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
             this._cmbPeriodType.Size = new System.Drawing.Size(100, 21);
             this._cmbPeriodType.TabIndex = 9;
             this._cmbPeriodType.WriteValueOnItemChanged = true;
-            this._cmbPeriodType.SelectedIndexChanged += new System.EventHandler(this._cmbPeriodType_SelectedIndexChanged);
+            this._cmbPeriodType.SelectedIndexChanged += new System.EventHandler(this.onControlChanged);
             // 
             // _cmbType
             // 
