@@ -37,7 +37,7 @@ namespace com.zalrenex.welrilio.view
 			if (com.GetCurrentAccessPointState() == null)
 				return;
 			
-			OpenFileDialog fd = getRapidOpenFileDialog();
+			OpenFileDialog fd = createOpenFileDialog();
 
 			// Device types prefixed "IJ" are shown without that prefix in the firmware file
 			// filter.
@@ -125,6 +125,17 @@ namespace com.zalrenex.welrilio.view
 		private void Menu_ViewLayout_Click(object sender, EventArgs e)
 		{
 			resetViewLayout();
+		}
+
+		private void resetViewLayout()
+		{
+			// Every window still shown goes back to its own default place in the dock panel.
+			foreach (IDockContent content in new List<IDockContent>(_dockPanel.Contents))
+			{
+				MyDockContent dockContent = content as MyDockContent;
+				if (dockContent != null && dockContent.DockState != DockState.Hidden && dockContent.DockState != DockState.Unknown)
+					dockContent.DockState = dockContent.DefaultDockState;
+			}
 		}
 
 		private void OpenHelp(object sender, EventArgs e)

@@ -653,7 +653,7 @@ namespace com.zalrenex.welrilio.view
                     CurveItem ci = findCurve(val);
                     if (ci != null)
                     {
-                        var pres = UnitHelper.get(UnitHelper.getUnitString(val)).getUserViewConfig() as DataProviderPresentation;
+                        var pres = UnitHelper.get(UnitHelper.getUnitString(val), false).getUserViewConfig() as DataProviderPresentation;
                         _presentations[UnitHelper.getUnitString(val)] = pres;
                         // A presentation passed explicitly sets firstTime to false inside
                         // UpdateCurvePresentation, so its stored colour is used as it is, without
@@ -1424,7 +1424,7 @@ namespace com.zalrenex.welrilio.view
         public UnitHelper getUnitHelperForProvider(IOneDataProvider dp)
         {
             IDataTypeProbe key = dp.getDataTypeProbe();
-            return UnitHelper.get(UnitHelper.getUnitString(dp));
+            return UnitHelper.get(UnitHelper.getUnitString(dp), false);
         }
 
         public CurveItem AddLine(IMeasurement[] rels, IOneDataProvider dp)

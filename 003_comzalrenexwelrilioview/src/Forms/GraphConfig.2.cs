@@ -429,7 +429,7 @@ namespace com.zalrenex.welrilio.view.Forms
         idp.setDevice(SavedListHelper.getDeviceUserName(infos));
         orFil.ReferenceDevice = infos ;
         cElm = new GraphConfigElement(idp.getName(), idp, false);
-        UnitHelper uh = UnitHelper.get(UnitHelper.getUnitString(idp));
+        UnitHelper uh = UnitHelper.get(UnitHelper.getUnitString(idp), false);
         bool wouldAdd = true;
         // A user view setting for the unit takes precedence over the graph's presentation.
         cElm.SetPresentation((DataProviderPresentation)uh.getUserViewConfig() ?? _measureGraph.getPresentation(idp, ref wouldAdd));

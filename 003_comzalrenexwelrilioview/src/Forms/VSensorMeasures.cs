@@ -63,7 +63,7 @@ namespace com.zalrenex.welrilio.view.Forms
 
 				vSensorEcho1.setShowEchoFilter(false);
 				vSensorEcho1.setShowEdges(false);
-				vMeasuresGraph1.setMeasuresWindow(this);
+				vMeasuresGraph1.setParent(this);
 				vMeasuresGraph1.UserChangeVisibility += delegate (ZedGraph.ZedGraphControl control, ZedGraph.Label label, bool newState)
 				{
 					fillDataTable(false);
