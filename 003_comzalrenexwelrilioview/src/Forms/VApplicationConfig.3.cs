@@ -178,7 +178,7 @@ namespace com.zalrenex.welrilio.view.Forms
                 });
                 
                 // Validate mTLS settings
-                if (useMutualTls && !ValidateHttpTlsSettings())
+                if (useMutualTls && !ValidateLocalHttpMtlsFiles())
                 {
                     Invoke((MethodInvoker)delegate { });
                     return;
@@ -431,7 +431,7 @@ namespace com.zalrenex.welrilio.view.Forms
             
             // Certificate settings are checked on the UI thread before any work starts, so an
             // invalid setup never disables the controls.
-            if (!ValidateTlsSettings())
+            if (!ValidateLocalMqttMtlsFiles())
             {
                 return;
             }
@@ -840,11 +840,11 @@ namespace com.zalrenex.welrilio.view.Forms
                 cleanType = cleanType.Substring(0, cleanType.IndexOf("(")).Trim();
             }
             // The type is saved globally first, then the protocol settings, then the UI is
-            // updated. updateUI is given the cleaned name.
+            // updated. ShowProtocolControls is given the cleaned name.
             Settings.Instance.RemoteConfigType = cleanType;
             
             saveCurrentProtocolSettings(cleanType);
-            updateUI(cleanType);
+            ShowProtocolControls(cleanType);
             
             // The history is refreshed only while the FTP tab is shown.
             // fillApplicationConnnectionState does the same check itself.

@@ -28,6 +28,34 @@ namespace com.zalrenex.welrilio.view.Forms
             _chkFtpIgnoreCertErrors.Checked = Settings.Instance.FtpIgnoreCertErrors;
         }
 
+        private void FillHttpTab(string protocol)
+        {
+            // Like LoadFtpSettings: only HTTP settings are loaded, and only for HTTP.
+            if (protocol != "HTTP")
+                return;
+
+            _txtHttpServer.Text = Settings.Instance.HttpServer ?? "";
+            _txtHttpUser.Text = Settings.Instance.HttpUser ?? "";
+            _txtHttpApiKey.Text = Settings.Instance.GetDecryptedHttpApiKey() ?? "";
+            _txtHttpPort.Value = (decimal)Settings.Instance.HttpPort;
+            _chkHttpSecure.Checked = Settings.Instance.HttpSecure;
+            _chkHttpIgnoreCertErrors.Checked = Settings.Instance.HttpIgnoreCertErrors;
+        }
+
+        private void saveCurrentProtocolSettings(string protocol)
+        {
+            // The chosen protocol is also kept in the config values, where Ok stores it.
+            Settings.Instance.setConfigValue("RemoteConfigType", protocol);
+        }
+
+        private void CleanupMqttTopics(ref com.zalrenex.welrilio.view.RemoteConnection.MQTTRemoteConnection mqttProtocol, ref System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>> filesToCleanup)
+        {
+            // The test files published so far are removed from the broker, then forgotten.
+            foreach (System.Collections.Generic.KeyValuePair<string, string> file in filesToCleanup)
+                mqttProtocol.DeleteFile(file.Key, file.Value);
+            filesToCleanup.Clear();
+        }
+
         private void ShowProtocolControls(string protocol)
         {
             // Hides every protocol's fields first, so switching protocols never leaves the

@@ -245,9 +245,9 @@ namespace com.zalrenex.welrilio.view.Forms
 			if (_tabControl.SelectedTab == _tabFtp)
 			{
 				if (this.InvokeRequired)
-					this.Invoke(new MethodInvoker(() => UpdateFarmLinkStatus()));
+					this.Invoke(new MethodInvoker(() => fillApplicationConnnectionState()));
 				else
-					UpdateFarmLinkStatus();
+					fillApplicationConnnectionState();
 			}
 		}
 
@@ -365,7 +365,7 @@ namespace com.zalrenex.welrilio.view.Forms
 					Settings.Instance.RemoteConfigType = "FTP";
 				}
 				_cmbRemoteConfigType.SelectedItem = configType;
-				FillFtpTab(configType);
+				LoadFtpSettings(configType);
 				FillHttpTab(configType);
 				labelAllowPasswordSaving.Visible = ControllerServices.getInstance().getApplication().getExpertMode() > 2;
 				_checkBoxAllowPasswordSaving.Visible = ControllerServices.getInstance().getApplication().getExpertMode() > 2;
@@ -375,7 +375,7 @@ namespace com.zalrenex.welrilio.view.Forms
 				// Otherwise the status event handler updates it.
 				if (_tabControl.SelectedTab == _tabFtp)
 				{
-					UpdateFarmLinkStatus();
+					fillApplicationConnnectionState();
 				}
 			}
 		}
