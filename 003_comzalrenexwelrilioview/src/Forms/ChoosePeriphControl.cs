@@ -131,6 +131,18 @@ namespace com.zalrenex.welrilio.view.Forms
         }
 
         /// <summary>
+        /// The field's own list of port numbers replaces the choices, like setPeriphType.
+        /// </summary>
+        public void setEnumValues (object[] enumValues)
+        {
+            List<int> values = new List<int>();
+            foreach (object port in enumValues)
+                values.Add(Convert.ToInt32(port));
+
+            this.setValues(values);
+        }
+
+        /// <summary>
         /// Re-raises the change with this control as sender, then raises TextChanged, since Text is
         /// derived from the selected value.
         /// </summary>

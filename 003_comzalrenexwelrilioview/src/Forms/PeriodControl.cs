@@ -11,6 +11,12 @@ using System.Linq;
 
 namespace com.zalrenex.welrilio.view.Forms {
 	public class PeriodControl : Net.Miginfocom.Winforms.MigLayout, IAdvancedControl {
+		/// <summary>
+		/// Period type to store when the period matches no preset; setType then keeps the current
+		/// type.
+		/// </summary>
+		public enum PeriodTypeStockable { UNKNOWN = -1 }
+
 		int _isloading = 0;
 		ComboBox _cmbPeriodType;
 		Button _btnFirst;

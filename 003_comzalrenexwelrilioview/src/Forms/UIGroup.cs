@@ -168,7 +168,7 @@ namespace com.zalrenex.welrilio.view.Forms
 		/// Results are cached per name, including a null result, and the cache is never cleared
 		/// here, so a later element with that name stays unseen by this group.
 		/// </summary>
-		public UIElement findElement(string name, UIGroup excludeSubGroup)
+		public UIElement findElement(string name, UIGroup excludeSubGroup = null)
 		{
 			UIElement element;
 			if (!_cacheFindElement.TryGetValue(name, out element))

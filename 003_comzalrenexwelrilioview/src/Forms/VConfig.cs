@@ -2268,6 +2268,11 @@ namespace com.zalrenex.welrilio.view.Forms
             }
             return string.Empty;
         }
+        private object getElementValueForText(IFieldInfo config, object value)
+        {
+            // The field gives the text the user reads for its value (list labels, ...).
+            return config == null ? null : config.getElementValueForUserText(value);
+        }
         public object getValueForText(string name, UIGroup g, Dictionary<string, KeyValuePair<IFieldInfo, object>> dic)
         {
             KeyValuePair<IFieldInfo, object> t;
@@ -3065,7 +3070,7 @@ namespace com.zalrenex.welrilio.view.Forms
 
                 ((ICDevice)_controller).LaunchSetModemConfig(
                     (dd.Type() == PinChooseControl.ModemConfigType.TECHNO) ? dd.Text : null,
-                    (dd.Type() == (PinChooseControl.ModemConfigType.SUBNETWORK)) ? dd.Text : null,
+                    (dd.Type() == (PinChooseControl.ModemConfigType.PIN)) ? dd.Text : null,
                     (dd.Type() == PinChooseControl.ModemConfigType.APN) ? dd.Text : null,
                     doSave,
                     true);
