@@ -733,6 +733,13 @@ namespace com.zalrenex.welrilio.view.Forms
             this.PerformLayout();
         }
 
+        private void _cmbMainChoice_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            // The chosen interval decides which fields show; the change is then passed on.
+            updateVisibility(getBaseValue());
+            OnValueChanged();
+        }
+
         private void _txtSpecial_TextChanged(object sender, EventArgs e)
         {
             OnValueChanged();

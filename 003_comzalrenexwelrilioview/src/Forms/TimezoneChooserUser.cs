@@ -48,12 +48,12 @@ namespace com.zalrenex.welrilio.view.Forms
                     // label is prefixed with the "not defined" text. The name is replaced only
                     // after the lookup, so the chooser and the combo below also receive the
                     // default.
-                    timeZoneInfo = TranslationManager.Default.t("VBridgeBox_TimeZone_NotDefined") + TimeZoneUtilities.getTimezones()[Settings.Instance.getDefaultTimezone()];
+                    timeZoneInfo = TranslationManager.Default.t("VBridgeBox_TimeZone_NotDefined") + TimeZoneUtilities.getTimezones(null, null)[Settings.Instance.getDefaultTimezone()];
                     timezoneName = Settings.Instance.getDefaultTimezone();
                 }
                 else
                 {
-                    timeZoneInfo = TimeZoneUtilities.getTimezones()[timezoneName];
+                    timeZoneInfo = TimeZoneUtilities.getTimezones(null, null)[timezoneName];
                 }
 
 
@@ -66,7 +66,7 @@ namespace com.zalrenex.welrilio.view.Forms
                 TranslatedValue<string> timeZoneThisSMS = new TranslatedValue<string>(timezoneName);
                 // The first entry keeps the current zone. Its text is the translated label
                 // followed by the zone's description in brackets.
-                timeZoneThisSMS.Translation = TranslationManager.Default.t("VBridgeBox_TimeZone_Conserve") + " [" + TimeZoneUtilities.getTimezones()[timezoneName] + "]";
+                timeZoneThisSMS.Translation = TranslationManager.Default.t("VBridgeBox_TimeZone_Conserve") + " [" + TimeZoneUtilities.getTimezones(null, null)[timezoneName] + "]";
                 values.Add(timeZoneThisSMS);
 
                 // The "use default" entry is added only when the zone differs from the default, so
@@ -74,7 +74,7 @@ namespace com.zalrenex.welrilio.view.Forms
                 if (timezoneName != (Settings.Instance.getDefaultTimezone()))
                 {
                     timeZoneThisSMS = new TranslatedValue<string>(Settings.Instance.getDefaultTimezone());
-                    timeZoneThisSMS.Translation = TranslationManager.Default.t("VBridgeBox_TimeZone_UseDefault") + " [" + TimeZoneUtilities.getTimezones()[Settings.Instance.getDefaultTimezone()] + "]";
+                    timeZoneThisSMS.Translation = TranslationManager.Default.t("VBridgeBox_TimeZone_UseDefault") + " [" + TimeZoneUtilities.getTimezones(null, null)[Settings.Instance.getDefaultTimezone()] + "]";
                     values.Add(timeZoneThisSMS);
                   
                     // Setting Checked raises _chkTimeZone_CheckedChanged. Checked makes the

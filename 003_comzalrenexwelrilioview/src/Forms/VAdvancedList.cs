@@ -323,7 +323,7 @@ namespace com.zalrenex.welrilio.view.Forms
 					// default) have passed since the last sort, and the handle exists. Invoke
 					// makes the worker wait for the UI thread.
 					if (this._needToResort != 0
-						&& Environment.TickCount.GE( this._lastAutoSort + this._autoSortTime )
+						&& ETCU.GE( Environment.TickCount, this._lastAutoSort + this._autoSortTime )
 						&& this._handleCreated )
 					{
 						Invoke( new Act( this.Sort ) );
@@ -363,7 +363,7 @@ namespace com.zalrenex.welrilio.view.Forms
 		{
 			if (this._needToResort != 0)
 			{
-				if ( ( Environment.TickCount.GE( this._lastAutoSort + this._autoSortTime ) ) )
+				if ( ( ETCU.GE( Environment.TickCount, this._lastAutoSort + this._autoSortTime ) ) )
 				{
 					if ( this.InvokeRequired )
 						this.Invoke( new Act( this.Sort ) );

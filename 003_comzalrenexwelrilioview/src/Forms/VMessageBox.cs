@@ -316,7 +316,7 @@ namespace com.zalrenex.welrilio.view.Forms
                 updateMessage(title, text, buttons, icon, defaultButton, true);
                 // The main form becomes the owner, and the designer sets CenterParent, so the box
                 // centres over it.
-                return ShowDialog(Wiji.uibase.ViewServices.getMainForm());
+                return ShowDialog(ViewServices.getMainForm());
             }
             else
             {
@@ -344,7 +344,7 @@ namespace com.zalrenex.welrilio.view.Forms
             {
                 updateMessage(title, text, buttons, icon, defaultButton, false);
                 // No dialog, no need
-                Show(Wiji.uibase.ViewServices.getMainForm());
+                Show(ViewServices.getMainForm());
             }
             else
             {
