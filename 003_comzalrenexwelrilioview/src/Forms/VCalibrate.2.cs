@@ -24,7 +24,7 @@ namespace com.zalrenex.welrilio.view.Forms
             this.tableLayoutPanel1.SuspendLayout();
 			try
 			{
-                com.zalrenex.welrilio.model.EchoInfo theDDS = this._sensorEcho.dds();
+                com.zalrenex.welrilio.model.EchoInfo theDDS = this._sensorEcho.getEchoInfo();
 				
                 // With no echo data or no edges, the filter is still finished with a count of
                 // zero.
@@ -449,7 +449,7 @@ namespace com.zalrenex.welrilio.view.Forms
                     this._lblAutoPower.Visible = this._chkAutoPower.Visible = autoPowerPossible && this._expertLevel > 1;
                     this._lblPowerAutoValues.Visible = this._btnAutoPower_Apply.Visible = autoPowerPossible && this._expertLevel > 1;
                     // Applying auto power needs an echo frame with at least one sample.
-                    this._btnAutoPower_Apply.Enabled = (this._sensorEcho.dds() != null && this._sensorEcho.dds().getFrame() != null && this._sensorEcho.dds().getFrame().Length > 0);
+                    this._btnAutoPower_Apply.Enabled = (this._sensorEcho.getEchoInfo() != null && this._sensorEcho.getEchoInfo().getFrame() != null && this._sensorEcho.getEchoInfo().getFrame().Length > 0);
                     this._lblPower.Visible = this._sldPower.Visible = this.flowLayoutPanel1.Visible = this._lblPowerPulses.Visible = !this._isRadar;
                     this._lblRadarGain.Visible = this._sldRadarGain.Visible = this._lblRadarGainValue.Visible = this._isRadar;
                     this._lblRadarGainValue.Text = this._sldRadarGain.Value.ToString() + "%";

@@ -436,7 +436,7 @@ namespace com.zalrenex.welrilio.view.Forms
                             _sensorEcho.setShowEchoFilter(true);
                         break;
                 }
-                _sensorEcho.draw();
+                _sensorEcho.refreshEcho();
             }
             catch
             {

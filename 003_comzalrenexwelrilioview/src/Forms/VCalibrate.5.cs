@@ -83,7 +83,7 @@ namespace com.zalrenex.welrilio.view.Forms
                     new KeyValuePair<PointF, PointF>(new PointF(0, 160), new PointF((float)((double)_txtH2.Value), 0)), filterParam1, filterParam2, filterParam3);
                 _txtOrdonneeFiltre.Value = newFilter.Key;
                 _txtCoefFiltre.Value = newFilter.Value;
-                int edgeIndex = _sensorEcho.dds().getValueEdge().EdgeIndice;
+                int edgeIndex = _sensorEcho.getEchoInfo().getValueEdge().EdgeIndice;
 
                 // An edge index of zero or below means no measured edge, so there is nothing the
                 // filter could hide and no question is asked.
@@ -141,16 +141,16 @@ namespace com.zalrenex.welrilio.view.Forms
 
         private void _sensorEcho_EchoChanged(object sender, EventArgs e)
         {
-            EchoInfo echo = _sensorEcho.dds();
+            EchoInfo echo = _sensorEcho.getEchoInfo();
             if (echo != null)
             {
-                if (_sensorEcho.dds().getFrame() != null)
+                if (_sensorEcho.getEchoInfo().getFrame() != null)
                 {
-                    int frameLength = _sensorEcho.dds().getFrame().Length;
+                    int frameLength = _sensorEcho.getEchoInfo().getFrame().Length;
                     if (frameLength != 0)
                     {
-                        int power = _controller.getPowerFromVoltPulse(_sensorEcho.dds().getVAlim(),
-                            _sensorEcho.dds().getNbPulses(), v(), true);
+                        int power = _controller.getPowerFromVoltPulse(_sensorEcho.getEchoInfo().getVAlim(),
+                            _sensorEcho.getEchoInfo().getNbPulses(), v(), true);
                         // In simple mode a power level found for the echo's volt and pulse values
                         // is shown on the simple slider; a negative result means no level matches,
                         // so advanced mode is switched on and the raw values are shown.
@@ -168,8 +168,8 @@ namespace com.zalrenex.welrilio.view.Forms
                         }
                         // Sliders are zero-based while the echo reports one-based volt and pulse
                         // counts, e.g. 3 pulses is slider position 2.
-                        _sldRealPower.Value = _sensorEcho.dds().getVAlim() - 1;
-                        _sldRealPulseNumber.Value = _sensorEcho.dds().getNbPulses() - 1;
+                        _sldRealPower.Value = _sensorEcho.getEchoInfo().getVAlim() - 1;
+                        _sldRealPulseNumber.Value = _sensorEcho.getEchoInfo().getNbPulses() - 1;
                     }
                 }
             }
@@ -561,7 +561,7 @@ namespace com.zalrenex.welrilio.view.Forms
             // size.
             if (deadZoneMax <= 0)
             {
-                _sensorEcho.ddx(false);
+                _sensorEcho.showZoneMorte(false);
                 return;
             }
             bool deadZoneOn = _chkZoneMorte.Checked;
@@ -578,8 +578,8 @@ namespace com.zalrenex.welrilio.view.Forms
                 return;
             }
             else
-                _sensorEcho.ddx(deadZoneOn);
-            _sensorEcho.deb(deadZoneMax);
+                _sensorEcho.showZoneMorte(deadZoneOn);
+            _sensorEcho.setZoneMorte(deadZoneMax);
         }
 
         /// <summary>

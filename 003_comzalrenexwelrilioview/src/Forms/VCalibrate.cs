@@ -541,7 +541,7 @@ namespace com.zalrenex.welrilio.view.Forms
             }
             try
             {
-                _sensorEcho.setEcho(echo);
+                _sensorEcho.setEchoInfo(echo);
 
                 if (echo != null && echo.getPoints() != null && echo.getPoints().Length > 0)
                 {
@@ -556,7 +556,7 @@ namespace com.zalrenex.welrilio.view.Forms
                         {
                             if (isAutoPower())
                             {
-                                _lblPowerAutoValues.Text = _sensorEcho.getEcho().getVAlim().ToString() + "V / " + _sensorEcho.getEcho().getNbPulses().ToString() + " pulses";
+                                _lblPowerAutoValues.Text = _sensorEcho.getEchoInfo().getVAlim().ToString() + "V / " + _sensorEcho.getEchoInfo().getNbPulses().ToString() + " pulses";
                             }
                             else
                             {
@@ -678,7 +678,7 @@ namespace com.zalrenex.welrilio.view.Forms
 
                 // Auto power can be applied only when the displayed echo carries a non-empty
                 // frame.
-                _btnAutoPower_Apply.Enabled = _sensorEcho.getEcho() != null && _sensorEcho.getEcho().getFrame() != null && _sensorEcho.getEcho().getFrame().Length > 0;
+                _btnAutoPower_Apply.Enabled = _sensorEcho.getEchoInfo() != null && _sensorEcho.getEchoInfo().getFrame() != null && _sensorEcho.getEchoInfo().getFrame().Length > 0;
             }
             catch (Exception exc)
             {
@@ -731,7 +731,7 @@ namespace com.zalrenex.welrilio.view.Forms
                 {
                     _btnEchoFilterExpert.Visible = false;
 
-                    if (_sensorEcho.getEcho() != null && _sensorEcho.getEcho().getEdges().Count > 0)
+                    if (_sensorEcho.getEchoInfo() != null && _sensorEcho.getEchoInfo().getEdges().Count > 0)
                     {
                         // Il y a des edges
 
@@ -742,7 +742,7 @@ namespace com.zalrenex.welrilio.view.Forms
                         string bottomEdgeText = string.Empty;
                         string bottomEdgeDists = string.Empty;
 
-                        foreach (EdgeInfo ei in _sensorEcho.getEcho().getEdges())
+                        foreach (EdgeInfo ei in _sensorEcho.getEchoInfo().getEdges())
                         {
                             if (ei.ContainsValue)
                             {
@@ -750,13 +750,13 @@ namespace com.zalrenex.welrilio.view.Forms
                             }
                             // When CutEchoOnMax is set, edges beyond the sensor height are ignored
                             // in simple mode.
-                            if (!_isExpert && Settings.Instance.CutEchoOnMax && ei.EdgeDistance > _sensorEcho.getEcho().getParams().getHauteurCapteur())
+                            if (!_isExpert && Settings.Instance.CutEchoOnMax && ei.EdgeDistance > _sensorEcho.getEchoInfo().getParams().getHauteurCapteur())
                             {
                                 continue;
                             }
                             if (ei.EdgeDistance < zec)
                                 continue;
-                            if (nof != 0 && _sensorEcho.getEcho().diffFromP6P7(nof, cof, ei.EdgeIndice) < 0)
+                            if (nof != 0 && _sensorEcho.getEchoInfo().diffFromP6P7(nof, cof, ei.EdgeIndice) < 0)
                                 continue;
 
                             // The first critical edge gets a full sentence and later ones only

@@ -58,7 +58,7 @@ namespace com.zalrenex.welrilio.view.Forms
                             && dp.getDataProvider().getDataIndice(DataTypeProbe.fromDataType(DataTypes.SAMPLE)) >= 0)
                         {
                             if (rels == null)
-                                rels = new CombinedDataProvider("data", _parameters.getDevice().getDeviceSerialAsString());
+                                rels = new CombinedDataProvider("data", _parameters.getDevice().getDeviceSerialAsString(), null);
                             dp.getDataProvider().getLastDataDate();
                             rels.addProvider(dp.getDataProvider());
                             dataChange = true;
@@ -95,7 +95,7 @@ namespace com.zalrenex.welrilio.view.Forms
                                 // The combined provider is created on first use with the device
                                 // serial, so setParameters must be called before files are added.
                                 if (rels == null)
-                                    rels = new CombinedDataProvider("data", _parameters.getDevice().getDeviceSerialAsString());
+                                    rels = new CombinedDataProvider("data", _parameters.getDevice().getDeviceSerialAsString(), null);
                                 IDataTypeProbe[] dtt = new[] { DataTypeProbe.fromDataType(DataTypes.SAMPLE) };
                                 object[] value = new object[] { dateEcho.Value };
                                 // A negative value means the echo has no computed position, so
@@ -121,7 +121,7 @@ namespace com.zalrenex.welrilio.view.Forms
                         {
                             dp.getLastDataDate();
                             if (rels == null)
-                                rels = new CombinedDataProvider("data", _parameters.getDevice().getDeviceSerialAsString());
+                                rels = new CombinedDataProvider("data", _parameters.getDevice().getDeviceSerialAsString(), null);
                             rels.addProvider(dp);
                             dataChange = true;
                         }
@@ -189,17 +189,17 @@ namespace com.zalrenex.welrilio.view.Forms
                 e.Effect = e.KeyState == 4 ? DragDropEffects.Move : DragDropEffects.Copy;
         }
 
-        internal void VSensorEcho_createoriginalDisance(double mdb, int agc, int soft)
+        internal void resample(double mdb, int agc, int soft)
         {
             this.vSensorEchoGraph1.resample(mdb, agc, soft);
         }
 
-        internal void VSensorEcho_resample(int agc, int soft, int i)
+        internal void resample(int agc, int soft, int i)
         {
             this.vSensorEchoGraph1.resample(agc, soft, i);
         }
 
-        internal void VSensorEcho_setEcho(EchoInfo echoInfo)
+        internal void setEchoInfo(EchoInfo echoInfo)
         {
             this.vSensorEchoGraph1.setEcho(echoInfo, true);
         }
@@ -208,11 +208,11 @@ namespace com.zalrenex.welrilio.view.Forms
             this.vSensorEchoGraph1.setEcho(null);
         }
 
-        internal EchoInfo VSensorEcho_getEcho()
+        internal EchoInfo getEchoInfo()
         {
             return this.vSensorEchoGraph1.getEcho();
         }
-        internal byte[] VSensorEcho_getEchoFilter()
+        internal byte[] getEchoFilter()
         {
             return this.vSensorEchoGraph1.getEchoFilter();
         }
@@ -231,59 +231,59 @@ namespace com.zalrenex.welrilio.view.Forms
             vSensorEchoGraph1.expertChanged(value);
         }
 
-        internal void VSensorEcho_setZoneExclusionVisible(bool value)
+        internal void showZoneExclusion(bool value)
         {
             this.vSensorEchoGraph1.setZoneExclusionVisible(value);
         }
 
-        internal void VSensorEcho_setFiltreVisible(bool value)
+        internal void showFiltre(bool value)
         {
             this.vSensorEchoGraph1.setFiltreVisible(value);
         }
 
-        internal void VSensorEcho_setSeuilBruitVisible(bool value)
+        internal void showSeuilBruit(bool value)
         {
             this.vSensorEchoGraph1.setSeuilBruitVisible(value);
         }
 
-        internal void VSensorEcho_setZoneMorteVisible(bool value)
+        internal void showZoneMorte(bool value)
         {
             this.vSensorEchoGraph1.setZoneMorteVisible(value);
         }
 
-        internal void VSensorEcho_setSeuil(int value)
+        internal void setSeuilDetection(int value)
         {
             this.vSensorEchoGraph1.setSeuil(value);
         }
 
-        internal void VSensorEcho_setFilters(int vitesse, int majorDist, double fixedFilterRep, int vtdif, double vitFactor)
+        internal void setFiltre(int vitesse, int majorDist, double fixedFilterRep, int vtdif, double vitFactor)
         {
             this.vSensorEchoGraph1.setFilters(vitesse, majorDist, fixedFilterRep, vtdif, vitFactor);
         }
 
-        internal void VSensorEcho_setSeuilBruit(int value)
+        internal void setSeuilBruit(int value)
         {
             this.vSensorEchoGraph1.setSeuilBruit(value);
         }
 
-        internal void VSensorEcho_setZoneMorte(int value)
+        internal void setZoneMorte(int value)
         {
             this.vSensorEchoGraph1.setZoneMorte(value);
         }
 
-        internal void VSensorEcho_setZoneExclusion(int value)
+        internal void setZoneExclusion(int value)
         {
             this.vSensorEchoGraph1.setZoneExclusion(value);
         }
 
-        internal void VSensorEcho_RedrawEchoFilter()
+        internal void refreshEcho()
         {
             this.vSensorEchoGraph1.RedrawEchoFilter();
         }
 
-        internal void VSensorEcho_change(EdgeInfo item)
+        internal void displayInfo(EdgeInfo item)
         {
-            this.vSensorEchoGraph1.highlightEdge(item);
+            this.vSensorEchoGraph1.selectEdge(item);
         }
         private void _btnHelp_Click(object sender, EventArgs e)
         {
@@ -819,7 +819,7 @@ namespace com.zalrenex.welrilio.view.Forms
                 // The recalc is reloaded when none is loaded, when the name changes, or when
                 // EchoRecalc reports that its definition has changed. Otherwise the loaded one is
                 // reused.
-                if (this._currentRecalc == null || this._currentRecalcName != name || EchoRecalc.hasChanged(this._currentRecalc))
+                if (this._currentRecalc == null || this._currentRecalcName != name || EchoRecalc.hasChanged(this._currentRecalc, true))
                 {
                     this._currentRecalcName = name;
                     this._currentRecalc = EchoRecalc.getEchoRecalc(name);
@@ -827,7 +827,7 @@ namespace com.zalrenex.welrilio.view.Forms
                     // is shown if one is available.
                     if (this._currentRecalc == null)
                     {
-                        Exception exception = EchoRecalc.getEchoRecalcError();
+                        Exception exception = EchoRecalc.getEchoRecalcError(name);
                         if (exception != null)
                             MessageBox.Show(exception.Message + "\n\n" + exception.StackTrace);
                     }

@@ -139,11 +139,11 @@ namespace com.zalrenex.welrilio.view.Forms
 
                 // Marks from 0 the point where the echo first drops below twice the noise level,
                 // drawn at the top of the scale.
-                BoxObj bbox = new BoxObj(0, 258, _currentEcho.getFirstValueSmallerThan(_currentEcho.getBruit() * 2), 258, Color.BlueViolet, Color.FromArgb(40, Color.BlueViolet));
+                BoxObj bbox = new BoxObj(0, 258, _currentEcho.getFirstValueSmallerThan(_currentEcho.getBruit() * 2, 0d), 258, Color.BlueViolet, Color.FromArgb(40, Color.BlueViolet));
                 _statsObjects.Add(bbox);
                 GraphPane.GraphObjList.Add(bbox);
 
-                BoxObj cbox = new BoxObj(0, 258, _currentEcho.getFirstValueSmallerThan(250), 258, Color.BlueViolet, Color.FromArgb(40, Color.BlueViolet));
+                BoxObj cbox = new BoxObj(0, 258, _currentEcho.getFirstValueSmallerThan(250, 0d), 258, Color.BlueViolet, Color.FromArgb(40, Color.BlueViolet));
                 _statsObjects.Add(cbox);
                 GraphPane.GraphObjList.Add(cbox);
             }
@@ -347,7 +347,7 @@ namespace com.zalrenex.welrilio.view.Forms
         /// null echo is replaced by an empty EchoInfo so the rest of the method can dereference
         /// _currentEcho.
         /// </summary>
-        public void setEcho(EchoInfo value, bool resetAxis)
+        public void setEcho(EchoInfo value, bool resetAxis = false)
         {
             if (value == _currentEcho) return;
 
