@@ -1,4 +1,5 @@
 using com.zalrenex.binary;
+using EdgeInfo = com.zalrenex.welrilio.model.EdgeInfo;
 using com.zalrenex.Windows.Forms;
 using com.zalrenex.welrilio.model;
 using System;

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using com.zalrenex.welrilio.model;
 using com.zalrenex.welrilio.view;
 using com.zalrenex.binary;
+using EdgeInfo = com.zalrenex.welrilio.model.EdgeInfo;
 using com.zalrenex.Windows.Forms;
 using Newtonsoft.Json;
 

@@ -11,6 +11,8 @@ using System.Diagnostics;
 using com.zalrenex.welrilio.model;
 using com.zalrenex.binary.datafile;
 using com.zalrenex.binary;
+using EchoInfo = com.zalrenex.welrilio.model.EchoInfo;
+using EdgeInfo = com.zalrenex.welrilio.model.EdgeInfo;
 using System.Text;
 using Newtonsoft.Json;
 
