@@ -358,19 +358,6 @@ namespace com.zalrenex.welrilio.view.Forms
             }
         }
 
-        private void _btnDef_Click(object sender, EventArgs e)
-        {
-            // The clicked default button puts back the default of the one control it belongs to.
-            foreach (KeyValuePair<string, KeyValuePair<Control, Control>> pair in _defControls)
-            {
-                if (pair.Value.Key == sender)
-                {
-                    FormsUtilities.setValues(_controller.getParamsDefaults(), new Dictionary<string, Control> { { pair.Key, pair.Value.Value } });
-                    break;
-                }
-            }
-        }
-
         private void buttonDefaultOnStorage_Click(object sender, EventArgs e)
         {
             Dictionary<string, object> defaults = _controller.getParamsDefaults();

@@ -472,7 +472,7 @@ namespace com.zalrenex.welrilio.view.Forms
             changeVisibility();
         }
 
-        private void Parameter_ValueChanged(object sender, EventArgs e)
+        private void _btnDef_Click(object sender, EventArgs e)
         {
             Control ctl = sender as Control;
             if (ctl == null)
