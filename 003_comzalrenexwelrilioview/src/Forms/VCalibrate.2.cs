@@ -232,6 +232,11 @@ namespace com.zalrenex.welrilio.view.Forms
 		{
 			return (int)this._txtH.Value;
 		}
+
+		public int getH2Value()
+		{
+			return (int)this._txtH2.Value;
+		}
 		
 		public void expertChanged(bool value)
 		{

@@ -238,7 +238,7 @@ namespace com.zalrenex.welrilio.view.Forms
 
         private void _txtZoneExclusion_Leave(object sender, EventArgs e)
         {
-            updateZoneExclusion();
+            _txtRadarFilter_ValueChanged(sender, e);
         }
 
         /// <summary>
@@ -472,7 +472,7 @@ namespace com.zalrenex.welrilio.view.Forms
             DefaultsNotInAdvanced(current, true);
             foreach (KeyValuePair<string, object> def in defaults)
             {
-                if (isImmersionParam(def.Key) && _chkImmersionDetection.Checked)
+                if (isImmersionManagedParam(def.Key) && _chkImmersionDetection.Checked)
                     continue;
                 // Keys missing from the current set do not count as modified. Values are compared
                 // with Equals, so two boxed values of different numeric types count as different.
@@ -498,7 +498,7 @@ namespace com.zalrenex.welrilio.view.Forms
             IDictionary<string, object> current = _controller.getParams();
             foreach (KeyValuePair<string, object> def in defaults)
             {
-                if (isImmersionParam(def.Key) && _chkImmersionDetection.Checked)
+                if (isImmersionManagedParam(def.Key) && _chkImmersionDetection.Checked)
                     continue;
                 if (!current.ContainsKey(def.Key))
                     continue;

@@ -483,12 +483,12 @@ namespace com.zalrenex.welrilio.view.Forms
             if (name == null || name.Length <= 7)
                 return;
             name = name.Substring(7);
-            // For a radar with immersion detection, a parameter handled by resetVolumeExclusion
-            // goes to ZEM_Setting instead of being reset to its default. Only the two zone
-            // parameters raise the change events.
-            if (_isRadar && _chkImmersionDetection.Checked && resetVolumeExclusion(name))
+            // For a radar with immersion detection, an immersion-managed parameter gets its
+            // immersion value instead of its default. Only the two zone parameters raise the
+            // change events.
+            if (_isRadar && _chkImmersionDetection.Checked && isImmersionManagedParam(name))
             {
-                ZEM_Setting(name);
+                resetImmersionParamToDefault(name);
                 changeVisibility();
                 if ("ZoneExclusion".Equals(name)
                     || "ZoneMorteMaxi".Equals(name))
