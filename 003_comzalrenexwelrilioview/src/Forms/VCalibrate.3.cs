@@ -87,7 +87,7 @@ namespace com.zalrenex.welrilio.view.Forms
                     _realPulse = Convert.ToInt32(value["pulseNumber"]);
                 // Volt/pulse pairs that give no valid power (a negative result) can only be shown
                 // in advanced power mode, so that mode is switched on. Radar never does this.
-                if (!_chkAdvancedPower.Checked && _controller.getPowerFromVoltPulse(_realVolt, _realPulse, getPowerReference(), true) < 0 && !_isRadar)
+                if (!_chkAdvancedPower.Checked && _controller.getPowerFromVoltPulse(_realVolt, _realPulse, v(), true) < 0 && !_isRadar)
                     _chkAdvancedPower.Checked = true;
                 // The first load passes true and later loads pass false, so
                 // updatePowerFromRealValues can tell them apart.
@@ -96,12 +96,12 @@ namespace com.zalrenex.welrilio.view.Forms
                 if (_isRadar)
                 {
                     _immersionParamsSaved = false;
-                    // The incoming values are laid over the current ones so hasImmersionDetection
+                    // The incoming values are laid over the current ones so hasImmersionValues
                     // sees a complete set, even when the incoming dictionary is partial.
                     IDictionary<string, object> currentParams = new Dictionary<string, object>(getParams());
                     foreach (KeyValuePair<string, object> kvp in value)
                         currentParams[kvp.Key] = kvp.Value;
-                    _chkImmersionDetection.Checked = hasImmersionDetection(currentParams);
+                    _chkImmersionDetection.Checked = hasImmersionValues(currentParams);
                 }
             }
             catch (Exception ex)
@@ -437,7 +437,7 @@ namespace com.zalrenex.welrilio.view.Forms
                     _realVolt = Convert.ToInt32(defaults["voltage"]);
                 if (defaults.ContainsKey("pulseNumber"))
                     _realPulse = Convert.ToInt32(defaults["pulseNumber"]);
-                if (!_chkAdvancedPower.Checked && _controller.getPowerFromVoltPulse(_realVolt, _realPulse, getPowerReference(), true) < 0 && !_isRadar)
+                if (!_chkAdvancedPower.Checked && _controller.getPowerFromVoltPulse(_realVolt, _realPulse, v(), true) < 0 && !_isRadar)
                     _chkAdvancedPower.Checked = true;
                 this.updatePowerFromRealValues(true);
                 _firstSetValues = false;

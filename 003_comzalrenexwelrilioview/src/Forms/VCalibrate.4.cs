@@ -600,7 +600,7 @@ namespace com.zalrenex.welrilio.view.Forms
                 _lblPowerPulses.Text = _realVolt.ToString() + "V / " + _realPulse.ToString();
                 toolTip1.SetToolTip(_sldRealPower, _realVolt.ToString() + "V");
                 // Keeps the simple power slider in step with the chosen voltage and pulse count.
-                _sldPower.Value = _controller.getPowerFromVoltPulse(_realVolt, _realPulse, v());
+                _sldPower.Value = _controller.getPowerFromVoltPulse(_realVolt, _realPulse, v(), false);
                 resample();
             }
             finally
@@ -619,7 +619,7 @@ namespace com.zalrenex.welrilio.view.Forms
                 _lblPulsesNumberValue.Text = _realPulse.ToString();
                 _lblPowerPulses.Text = _realVolt.ToString() + "V / " + _realPulse.ToString();
                 toolTip1.SetToolTip(_sldRealPulseNumber, _lblPulsesNumberValue.Text);
-                _sldPower.Value = _controller.getPowerFromVoltPulse(_realVolt, _realPulse, v());
+                _sldPower.Value = _controller.getPowerFromVoltPulse(_realVolt, _realPulse, v(), false);
                 resample();
             }
             finally
