@@ -31,7 +31,7 @@ namespace com.zalrenex.welrilio.view.Forms
                 // zero.
                 if (theDDS == null || theDDS.getEdges().Count == 0)
                 {
-					this.AfterSetEFilter(0);
+					this.DeleteEchoFilterEdges(0);
 					return;
 				}
 				
@@ -61,11 +61,11 @@ namespace com.zalrenex.welrilio.view.Forms
                     }
                     // The index passed is the position in the full edge list, not among the edges
                     // kept, so skipped edges leave gaps.
-                    this.AddToEFilter(i, edge);
+                    this.AddEchoFilterEdges(i, edge);
 					count++;
 				}
                 // The count covers only the edges that passed every test.
-                this.AfterSetEFilter(count);
+                this.DeleteEchoFilterEdges(count);
 			}
 			catch (Exception ex)
 			{
@@ -309,7 +309,7 @@ namespace com.zalrenex.welrilio.view.Forms
 
                     // Each saved option re-checks its box; two filter keys map to the same box.
                     var 
-                        options = this.CurrentOptions();
+                        options = this.getModifiedParams();
 					for (int i = 0; i < options.Count; i++)
 					{
 						switch (options[i])
@@ -330,7 +330,7 @@ namespace com.zalrenex.welrilio.view.Forms
 						}
 					}
 					
-					this.ShowEchoFilterEdges();
+					this.SetEchoFilterEdges();
 
                     // The echo size is set only when it is hidden or zero high. AutoSize is turned
                     // off while the limits and height are set, then turned back on.
@@ -509,7 +509,7 @@ namespace com.zalrenex.welrilio.view.Forms
 					this._gbParametresTraitement.Visible = this._isExpert || this._advancedMode;
 					this._grpRadar.Visible = this._isRadar;
 
-                    this.ShowTableLayoutControlRow();
+                    this.placeImmersionControls();
 
                     // Radar table controls show only above expert level 2, except the scale and
                     // immersion pairs, which follow the radar flag below.
@@ -539,7 +539,7 @@ namespace com.zalrenex.welrilio.view.Forms
 					{
 						this._gbParametresTraitement.Visible = true;
 
-                        this.showParametresTraitementRowsForRadar(true);
+                        this.showOnlyDeadZoneControls(true);
 
 						this._lblZoneMorteMaxi.Visible = this._txtZoneMorteMaxi.Visible = true;
 						this._txtZoneMorteMaxi.ReadOnly = !canModifyParameters;
@@ -548,7 +548,7 @@ namespace com.zalrenex.welrilio.view.Forms
 					}
 					else
 					{
-                        this.resetParametresTraitementRows();
+                        this.updateFilterVisibility();
 
                         this._lblZoneMorteMaxi.Visible = this._txtZoneMorteMaxi.Visible = simpleMode || forAutoZM;
                     }
@@ -570,7 +570,7 @@ namespace com.zalrenex.welrilio.view.Forms
                         pair.Value.Key.Visible = visible;
                     }
 
-                    this.ShowEchoFilterEdges();
+                    this.SetEchoFilterEdges();
                 }
 				catch (Exception ex)
 				{

@@ -29,13 +29,13 @@ namespace com.zalrenex.welrilio.view.Forms
                 _chkAdvancedPower.Checked = false;
                 return;
             }
-            _sldRealPower.Value = dif(_realVolt);
-            _sldRealPulseNumber.Value = did(_realPulse);
+            _sldRealPower.Value = getVoltValueIndex(_realVolt);
+            _sldRealPulseNumber.Value = getPulseValueIndex(_realPulse);
             if (!updatePowerMode)
             {
                 return;
             }
-            if (dhy())
+            if (isCurrentValuesInVersion())
             {
                 _chkAdvancedPower.Checked = false;
                 return;

@@ -635,7 +635,7 @@ namespace com.zalrenex.welrilio.view.Forms
 
                             // Filters already present in the parameters re-check their boxes,
                             // whatever the simple-mode reset did above.
-                            List<string> g = getExistingFilters();
+                            List<string> g = getModifiedParams();
 
                             for (int i = 0; i < g.Count; i++)
                             {
