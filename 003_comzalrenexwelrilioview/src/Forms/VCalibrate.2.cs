@@ -276,7 +276,7 @@ namespace com.zalrenex.welrilio.view.Forms
 						IsBackground = true
 					}.Start();
 					
-                    var v_visible = !this._isExpert && this.IsEditionState();
+                    var v_visible = !this._isExpert && this.isPowerModified();
                     this._lblExpertParamsForSimpleMode.Visible = this._btnDefault.Visible = v_visible;
 
                     this._lblMeasured.Text = string.Format(TranslationManager.Default.t("VCalibrate_RawMeasure_Text"), this._controller.calculateValue(0));

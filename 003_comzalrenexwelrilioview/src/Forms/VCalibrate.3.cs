@@ -532,7 +532,7 @@ namespace com.zalrenex.welrilio.view.Forms
             }
             if (_sensorEcho.getEchoInfo() == null)
                 return;
-            goEchoFilter();
+            SetEchoFilterEdges();
             _btnEchoFilterExpert.Visible = false;
             _btnEchoFilter.Visible = false;
             _lblNEAttention.Visible = false;

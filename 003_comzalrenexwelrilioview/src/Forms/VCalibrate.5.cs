@@ -53,9 +53,9 @@ namespace com.zalrenex.welrilio.view.Forms
                 decimal oldOrdonnee = _txtOrdonneeFiltre.Value, oldCoef = _txtCoefFiltre.Value;
 
                 decimal oldZoneExclusion = _txtZoneExclusion.Value;
-                double filterParam1 = dgi();
-                int filterParam2 = dgj();
-                double filterParam3 = dgk();
+                double filterParam1 = getResample();
+                int filterParam2 = getNbPoints();
+                double filterParam3 = getResolution();
                 // Base filter with no tuning parameters; it sets the search limit for the
                 // exclusion zone and is the reference for the hidden-echo check below.
                 KeyValuePair<Int32, Int32> baseFilter = _controller.getCurrentEcho().transformCoordinatesToP6P7(
@@ -102,7 +102,7 @@ namespace com.zalrenex.welrilio.view.Forms
                         }
                     }
                 }
-                dgl(this, EventArgs.Empty);
+                _txtOrdonneeFiltre_ValueChanged(this, EventArgs.Empty);
                 _btnAutoFilter.BackColor = Color.FromKnownColor(KnownColor.Control);
                 _btnAutoFilter2.BackColor = Color.FromKnownColor(KnownColor.Control);
             }
@@ -115,7 +115,7 @@ namespace com.zalrenex.welrilio.view.Forms
             Dictionary<string, object> defaults = _controller.getParamsDefaults();
             if (defaults.ContainsKey("ZoneExclusion"))
             _txtZoneExclusion.Value = (decimal)(IMMERSION_START_MM * Convert.ToInt32(defaults["ZoneExclusion"]));
-            dgl(this, EventArgs.Empty);
+            _txtOrdonneeFiltre_ValueChanged(this, EventArgs.Empty);
             _btnAutoFilter.BackColor = Color.FromKnownColor(KnownColor.Control);
             _btnAutoFilter2.BackColor = Color.FromKnownColor(KnownColor.Control);
         }
@@ -226,9 +226,9 @@ namespace com.zalrenex.welrilio.view.Forms
                 // Visibility and the dependent handlers are refreshed once, after all values are
                 // set, rather than from each control's own change event.
                 changeVisibility();
-                dgo(this, EventArgs.Empty);
-                dgn(this, EventArgs.Empty);
-                dgl(this, EventArgs.Empty);
+                _txtRadarFilter_ValueChanged(this, EventArgs.Empty);
+                _txtZoneExclusion_Leave(this, EventArgs.Empty);
+                _txtOrdonneeFiltre_ValueChanged(this, EventArgs.Empty);
             }
             finally
             {

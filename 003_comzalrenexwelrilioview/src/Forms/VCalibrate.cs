@@ -594,8 +594,8 @@ namespace com.zalrenex.welrilio.view.Forms
 
                             ShowInfos();
                             // The simple-mode hint and the default button appear only outside
-                            // expert mode and when the values match the normal calibration.
-                            bool normalValuesSet = !_isExpert && isNormalCalibration();
+                            // expert mode and when the values differ from the defaults.
+                            bool normalValuesSet = !_isExpert && isPowerModified();
                             _lblExpertParamsForSimpleMode.Visible = normalValuesSet;
                             _btnDefault.Visible = normalValuesSet;
                             _chkImmersionDetection_CheckedChanged(null, EventArgs.Empty);
@@ -621,7 +621,7 @@ namespace com.zalrenex.welrilio.view.Forms
                             // The exclusion handler runs once directly before its box is forced
                             // checked, because setting Checked to a value it already has raises no
                             // event.
-                            _chkZoneExclusion_CheckedChanged(this, EventArgs.Empty);
+                            _chkZoneExclusion_Click(this, EventArgs.Empty);
                             _sensorEcho.setDoImmersion(true);
                             _chkFiltre.Checked = true;
                             _chkZoneExclusion.Checked = true;
@@ -659,7 +659,7 @@ namespace com.zalrenex.welrilio.view.Forms
                                 }
                             }
 
-                            UpdateMaxAndPosition();
+                            SetEchoFilterEdges();
                         }
                         catch (Exception exc)
                         {
