@@ -848,7 +848,7 @@ namespace com.zalrenex.welrilio.view.Forms
                     _lblNEEdges.Visible = false;
 
                     // Le bouton n'est affiché que si un filtre d'écho est enregistré
-                    if (_sensorEcho.getEchoFilterSave() == null || _sensorEcho.getEchoFilterSave().Length == 0)
+                    if (_sensorEcho.getEchoFilter() == null || _sensorEcho.getEchoFilter().Length == 0)
                     {
                         _btnEchoFilter.Visible = false;
                     }
