@@ -380,9 +380,9 @@ namespace com.zalrenex.welrilio.view.Forms
             }
             FormsUtilities.setValues(defaults, this._calculControls);
             if (immersion)
-                _saveImmersionParams(true);
+                applyImmersionZones(true);
             else
-                _restoreImmersionParams(defaults);
+                applyFilterZonesFromParams(defaults);
             changeVisibility();
             _txtRadarFilter_ValueChanged(this, EventArgs.Empty);
             _txtZoneExclusion_Leave(this, EventArgs.Empty);

@@ -91,7 +91,7 @@ namespace com.zalrenex.welrilio.view.Forms
 
                         if (dateEcho != null && dateEcho.Value != null && dateEcho.Value.Length > 0)
                         {
-                            EchoInfo ecinfo = new EchoInfo(dateEcho.Value);
+                            com.zalrenex.binary.EchoInfo ecinfo = new com.zalrenex.binary.EchoInfo(dateEcho.Value);
                             if (ecinfo != null)
                             {
                                 // The combined provider is created on first use with the device
