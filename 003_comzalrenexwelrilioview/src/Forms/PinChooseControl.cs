@@ -51,7 +51,7 @@ using com.zalrenex.welrilio.view.Forms;
 			AutoSizeMode = AutoSizeMode.GrowAndShrink;
 			// We need locking the scrolling from derivated class then not from here
 			AutoScroll = false;
-            Localizer.Localizer localizer = new Localizer.Localizer();
+            global::Localizer.Localizer localizer = new global::Localizer.Localizer();
             localizer.ResourceManager = TranslationManager.Default;
             		
 
