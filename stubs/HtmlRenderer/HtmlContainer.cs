@@ -47,6 +47,9 @@ namespace TheArtOfDev.HtmlRenderer.Core
         /// <summary>Asked once per image source; returns the image or null.</summary>
         public Func<string, Dictionary<string, string>, Image> ImageResolver;
 
+        /// <summary>Asked for the CSS text of each linked style sheet.</summary>
+        public Func<string, Dictionary<string, string>, string> StylesheetResolver;
+
         public void set(string html, string baseCss, Font font, Color color)
         {
             if (html == _html && baseCss == _baseCss && Equals(font, _font) && color == _color) return;
@@ -56,7 +59,7 @@ namespace TheArtOfDev.HtmlRenderer.Core
             _font = font;
             _color = color;
             StringBuilder css = new StringBuilder();
-            _root = HtmlParser.parse(html ?? "", css);
+            _root = HtmlParser.parse(html ?? "", css, StylesheetResolver);
             _sheet = new Stylesheet();
             _sheet.add(baseCss);
             _sheet.add(css.ToString());

@@ -32,7 +32,7 @@ namespace TheArtOfDev.HtmlRenderer.Core
         private static readonly Regex attrRx = new Regex(@"([a-zA-Z_:][-a-zA-Z0-9_:.]*)\s*(?:=\s*(?:""([^""]*)""|'([^']*)'|([^\s>]+)))?", RegexOptions.Compiled);
 
         /// <summary>Parses tolerant HTML into a tree under a root node; unclosed tags close with their parent.</summary>
-        public static HNode parse(string html, StringBuilder css)
+        public static HNode parse(string html, StringBuilder css, Func<string, Dictionary<string, string>, string> linkedCss = null)
         {
             HNode root = new HNode { Tag = "#root" };
             HNode cur = root;
@@ -98,6 +98,10 @@ namespace TheArtOfDev.HtmlRenderer.Core
                         if (n.Tag == "table" || n.Tag == "div" || n.Tag == "ul" || n.Tag == "ol") break;
                     }
                 }
+                if (tag == "link" && linkedCss != null && (node.attr("rel") ?? "").Equals("stylesheet", StringComparison.OrdinalIgnoreCase) && node.attr("href") != null)
+                {
+                    css.Append(linkedCss(node.attr("href"), node.Attr)).Append('\n');
+                }
                 node.Parent = cur;
                 cur.Kids.Add(node);
                 if (!selfClose && !voidTags.Contains(tag)) cur = node;
@@ -109,6 +113,22 @@ namespace TheArtOfDev.HtmlRenderer.Core
         {
             if (raw.Length == 0) return;
             parent.Kids.Add(new HNode { Text = WebUtility.HtmlDecode(raw.Replace("&nbsp;", "\u00a0")), Parent = parent });
+        }
+    }
+
+    /// <summary>Parsed style sheet text, given as the base of a document.</summary>
+    public sealed class CssData
+    {
+        internal readonly string Text;
+
+        private CssData(string text)
+        {
+            Text = text;
+        }
+
+        public static CssData Parse(string stylesheet)
+        {
+            return new CssData(stylesheet ?? "");
         }
     }
 

@@ -29,11 +29,11 @@ namespace TheArtOfDev.HtmlRenderer.Core.Entities
 
         public bool Handled { get; set; }
 
-        /// <summary>Gives the image to draw.</summary>
-        public void Callback(Image image)
+        /// <summary>Gives the image to draw (an Image).</summary>
+        public void Callback(object image)
         {
             Handled = true;
-            _done(image);
+            _done(image as Image);
         }
 
         /// <summary>Gives the path of a file holding the image.</summary>
@@ -42,6 +42,22 @@ namespace TheArtOfDev.HtmlRenderer.Core.Entities
             Handled = true;
             _done(string.IsNullOrEmpty(path) || !File.Exists(path) ? null : Image.FromFile(path));
         }
+    }
+
+    /// <summary>Raised for each linked style sheet; a handler gives its CSS text through SetStyleSheet.</summary>
+    public class HtmlStylesheetLoadEventArgs : EventArgs
+    {
+        internal HtmlStylesheetLoadEventArgs(string src, Dictionary<string, string> attributes)
+        {
+            Src = src;
+            Attributes = attributes;
+        }
+
+        public string Src { get; private set; }
+
+        public Dictionary<string, string> Attributes { get; private set; }
+
+        public string SetStyleSheet { get; set; }
     }
 
     /// <summary>Raised when a link is clicked; Handled stops the default action (opening the link).</summary>
@@ -243,12 +259,22 @@ namespace TheArtOfDev.HtmlRenderer.WinForms
     /// <summary>Static HTML helpers.</summary>
     public static class HtmlRender
     {
-        /// <summary>Size of the HTML laid out within maxWidth (0: no limit), in the font of the default control.</summary>
-        public static SizeF Measure(Graphics g, string html, float maxWidth = 0)
+        /// <summary>
+        /// Size of the HTML laid out within maxWidth (0: no limit), in the font of the default control. Linked style
+        /// sheets and images are asked from the handlers.
+        /// </summary>
+        public static SizeF Measure(Graphics g, string html, float maxWidth = 0, CssData cssData = null,
+            EventHandler<HtmlStylesheetLoadEventArgs> stylesheetLoad = null, EventHandler<HtmlImageLoadEventArgs> imageLoad = null)
         {
             HtmlContainer c = new HtmlContainer();
-            c.ImageResolver = (src, attr) => HtmlImages.resolve(null, null, src, attr);
-            c.set(html, null, Control.DefaultFont, SystemColors.ControlText);
+            c.ImageResolver = (src, attr) => HtmlImages.resolve(null, imageLoad, src, attr);
+            c.StylesheetResolver = (src, attr) =>
+            {
+                HtmlStylesheetLoadEventArgs e = new HtmlStylesheetLoadEventArgs(src, attr);
+                if (stylesheetLoad != null) stylesheetLoad(null, e);
+                return e.SetStyleSheet;
+            };
+            c.set(html, cssData != null ? cssData.Text : null, Control.DefaultFont, SystemColors.ControlText);
             return c.layout(g, maxWidth);
         }
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 
-namespace Net.Miginfocom.Winforms
+namespace Net.Miginfocom.Layout
 {
     /// <summary>A length: pixels, logical pixels, percent of the container, or a keyword (min, pref, para).</summary>
     internal class UnitValue

@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
 using System.Windows.Forms.Layout;
+using Net.Miginfocom.Layout;
 using Net.Miginfocom.WinForm;
 
 namespace Net.Miginfocom.Winforms
@@ -30,13 +31,21 @@ namespace Net.Miginfocom.Winforms
         private readonly MigLayoutEngine _engine;
         private bool _inLayout;
         // Measure caches, emptied whenever a control, a constraint or a visibility changes.
-        private Sz? _widthCache;
-        private readonly Dictionary<int, Sz> _heightCache = new Dictionary<int, Sz>();
+        private MigSize? _widthCache;
+        private readonly Dictionary<int, MigSize> _heightCache = new Dictionary<int, MigSize>();
         private bool _dirtyForParent;
         // Row bounds of the last layout, for the row back colours.
         private int[] _rowPos = new int[0], _rowSize = new int[0];
 
         public MigLayout() : this("", "", "")
+        {
+        }
+
+        public MigLayout(string layoutConstraints) : this(layoutConstraints, "", "")
+        {
+        }
+
+        public MigLayout(string layoutConstraints, string colConstraints) : this(layoutConstraints, colConstraints, "")
         {
         }
 
@@ -219,10 +228,10 @@ namespace Net.Miginfocom.Winforms
 
         #region sizes of the controls
 
-        internal struct Sz
+        internal struct MigSize
         {
             public int Min, Pref, Max;
-            public Sz(int min, int pref, int max)
+            public MigSize(int min, int pref, int max)
             {
                 Min = min; Pref = Math.Max(pref, min); Max = Math.Max(max, Pref);
             }
@@ -262,13 +271,13 @@ namespace Net.Miginfocom.Winforms
             return _lc.NoCache || !_laidOut.Contains(c);
         }
 
-        internal Sz widthOf(Control c)
+        internal MigSize widthOf(Control c)
         {
             int min, pref, max = LayoutMath.INF;
             MigLayout m = c as MigLayout;
             if (m != null)
             {
-                Sz s = m.measureWidth();
+                MigSize s = m.measureWidth();
                 min = s.Min;
                 pref = s.Pref;
             }
@@ -288,16 +297,16 @@ namespace Net.Miginfocom.Winforms
             if (c.MaximumSize.Width > 0) max = c.MaximumSize.Width;
             min = Math.Min(min, max);
             pref = Math.Min(Math.Max(pref, min), max);
-            return new Sz(min, pref, max);
+            return new MigSize(min, pref, max);
         }
 
-        internal Sz heightOf(Control c, int width)
+        internal MigSize heightOf(Control c, int width)
         {
             int min, pref, max = LayoutMath.INF;
             MigLayout m = c as MigLayout;
             if (m != null)
             {
-                Sz s = m.measureHeight(width);
+                MigSize s = m.measureHeight(width);
                 min = s.Min;
                 pref = s.Pref;
             }
@@ -323,35 +332,35 @@ namespace Net.Miginfocom.Winforms
             if (c.MaximumSize.Height > 0) max = c.MaximumSize.Height;
             min = Math.Min(min, max);
             pref = Math.Min(Math.Max(pref, min), max);
-            return new Sz(min, pref, max);
+            return new MigSize(min, pref, max);
         }
 
         #endregion
 
         #region grid
 
-        private class Item
+        private class MigItem
         {
             public Control C;
             public CC Cc;
             public bool Hidden;
             public int HideMode;
-            public Cell Cell;
-            public Sz W, H;
+            public MigCell MigCell;
+            public MigSize W, H;
             public int GapL, GapR, GapT, GapB;
             public int X, Y, Width, Height;
         }
 
-        private class Cell
+        private class MigCell
         {
             public int X, Y, SpanX = 1, SpanY = 1;
-            public List<Item> Items = new List<Item>();
+            public List<MigItem> Items = new List<MigItem>();
         }
 
-        private class Plan
+        private class MigPlan
         {
-            public List<Cell> Cells = new List<Cell>();
-            public List<Item> Absolute = new List<Item>();
+            public List<MigCell> Cells = new List<MigCell>();
+            public List<MigItem> Absolute = new List<MigItem>();
             public int ColCount, RowCount;
             public Dictionary<int, UnitValue> ColGap = new Dictionary<int, UnitValue>(), RowGap = new Dictionary<int, UnitValue>();
         }
@@ -368,11 +377,11 @@ namespace Net.Miginfocom.Winforms
         }
 
         /// <summary>Puts the controls into grid cells, following cell, flow, wrap, newline, span and split.</summary>
-        private Plan buildPlan()
+        private MigPlan buildPlan()
         {
-            Plan plan = new Plan();
+            MigPlan plan = new MigPlan();
             bool flowY = _lc.FlowY;
-            Dictionary<long, Cell> occupied = new Dictionary<long, Cell>();
+            Dictionary<long, MigCell> occupied = new Dictionary<long, MigCell>();
             Dictionary<int, int> fullFrom = new Dictionary<int, int>(); // line -> first index taken by an endless span
             Func<int, int, long> key = (x, y) => ((long)x << 32) | (uint)y;
             Func<int, int, bool> isTaken = (x, y) =>
@@ -382,7 +391,7 @@ namespace Net.Miginfocom.Winforms
                 return fullFrom.TryGetValue(flowY ? x : y, out f) && (flowY ? y : x) >= f;
             };
             int cx = 0, cy = 0;
-            Cell splitCell = null;
+            MigCell splitCell = null;
             int splitLeft = 0;
             // Moves the cursor to the start of the next row (next column when flowing down).
             Action<UnitValue> wrap = gap =>
@@ -406,7 +415,7 @@ namespace Net.Miginfocom.Winforms
             foreach (Control c in Controls)
             {
                 CC cc = ccOf(c);
-                Item it = new Item { C = c, Cc = cc, HideMode = cc.HideMode >= 0 ? cc.HideMode : _lc.HideMode };
+                MigItem it = new MigItem { C = c, Cc = cc, HideMode = cc.HideMode >= 0 ? cc.HideMode : _lc.HideMode };
                 it.Hidden = !ownVisible(c);
                 if (it.Hidden && it.HideMode == 3) continue;
                 if (cc.Pos != null)
@@ -414,13 +423,13 @@ namespace Net.Miginfocom.Winforms
                     plan.Absolute.Add(it);
                     continue;
                 }
-                Cell cell;
+                MigCell cell;
                 if (cc.CellX >= 0)
                 {
                     splitLeft = 0;
                     if (!occupied.TryGetValue(key(cc.CellX, cc.CellY), out cell) || cell.X != cc.CellX || cell.Y != cc.CellY)
                     {
-                        cell = new Cell { X = cc.CellX, Y = cc.CellY, SpanX = cc.SpanX, SpanY = cc.SpanY };
+                        cell = new MigCell { X = cc.CellX, Y = cc.CellY, SpanX = cc.SpanX, SpanY = cc.SpanY };
                         plan.Cells.Add(cell);
                     }
                     cx = cell.X;
@@ -431,7 +440,7 @@ namespace Net.Miginfocom.Winforms
                     cell = splitCell;
                     splitLeft--;
                     cell.Items.Add(it);
-                    it.Cell = cell;
+                    it.MigCell = cell;
                     if (cc.Wrap) { splitLeft = 0; wrap(cc.WrapGap); }
                     continue;
                 }
@@ -442,11 +451,11 @@ namespace Net.Miginfocom.Winforms
                     else if (cc.Newline && cc.NewlineGap != null) { if (flowY) plan.ColGap[cx] = cc.NewlineGap; else plan.RowGap[cy] = cc.NewlineGap; }
                     int guard = 0;
                     while (isTaken(cx, cy) && guard++ < 100000) advance();
-                    cell = new Cell { X = cx, Y = cy, SpanX = cc.SpanX, SpanY = cc.SpanY };
+                    cell = new MigCell { X = cx, Y = cy, SpanX = cc.SpanX, SpanY = cc.SpanY };
                     plan.Cells.Add(cell);
                 }
                 cell.Items.Add(it);
-                it.Cell = cell;
+                it.MigCell = cell;
                 // Marks the cells it covers; an endless span takes the rest of the line.
                 int sx = Math.Min(cell.SpanX, 1000), sy = Math.Min(cell.SpanY, 1000);
                 for (int i = 0; i < sx; i++)
@@ -470,12 +479,12 @@ namespace Net.Miginfocom.Winforms
                 }
             }
             int cols = _cols.Specs.Count, rows = _rows.Specs.Count;
-            foreach (Cell cell in plan.Cells)
+            foreach (MigCell cell in plan.Cells)
             {
                 cols = Math.Max(cols, cell.X + (cell.SpanX >= LayoutMath.INF ? 1 : cell.SpanX));
                 rows = Math.Max(rows, cell.Y + (cell.SpanY >= LayoutMath.INF ? 1 : cell.SpanY));
             }
-            foreach (Cell cell in plan.Cells)
+            foreach (MigCell cell in plan.Cells)
             {
                 if (cell.SpanX >= LayoutMath.INF) cell.SpanX = Math.Max(1, cols - cell.X);
                 if (cell.SpanY >= LayoutMath.INF) cell.SpanY = Math.Max(1, rows - cell.Y);
@@ -489,10 +498,10 @@ namespace Net.Miginfocom.Winforms
 
         #region solving one axis
 
-        private class Need
+        private class MigNeed
         {
             public int Start, Span;
-            public Sz Size;
+            public MigSize Size;
             public bool Push;
         }
 
@@ -512,7 +521,7 @@ namespace Net.Miginfocom.Winforms
             return r; // top, left, bottom, right
         }
 
-        private class AxisResult
+        private class MigAxis
         {
             public int[] Pos, Size;
             public int Min, Pref;
@@ -523,14 +532,14 @@ namespace Net.Miginfocom.Winforms
         /// controls in it; then spare room goes to growing lines and push gaps, a lack of room shrinks lines to their minimum.
         /// available &lt; 0 only measures.
         /// </summary>
-        private AxisResult solve(bool x, int count, List<Need> needs, Dictionary<int, UnitValue> gapOverride, int available, bool fillAll)
+        private MigAxis solve(bool x, int count, List<MigNeed> needs, Dictionary<int, UnitValue> gapOverride, int available, bool fillAll)
         {
             AxisSpec axis = x ? _cols : _rows;
             int refSize = available;
             int[] min = new int[count], pref = new int[count], max = new int[count];
             float[] grow = new float[count];
             int[] cMin = new int[count], cPref = new int[count];
-            foreach (Need n in needs)
+            foreach (MigNeed n in needs)
             {
                 if (n.Span != 1) continue;
                 cMin[n.Start] = Math.Max(cMin[n.Start], n.Size.Min);
@@ -548,7 +557,7 @@ namespace Net.Miginfocom.Winforms
                 if (max[i] < pref[i]) max[i] = pref[i];
                 grow[i] = s != null && s.Grow >= 0 ? s.Grow : 0;
             }
-            foreach (Need n in needs)
+            foreach (MigNeed n in needs)
             {
                 if (n.Push)
                 {
@@ -569,7 +578,7 @@ namespace Net.Miginfocom.Winforms
                 else gaps[i] = UnitValue.parse(g.Replace("push", "").Trim().Length == 0 ? "0" : g.Replace("push", "").Trim()).pixels(refSize, 0, 0);
             }
             // Controls spanning several lines widen the lines they cross when needed.
-            foreach (Need n in needs)
+            foreach (MigNeed n in needs)
             {
                 if (n.Span == 1) continue;
                 int end = Math.Min(n.Start + n.Span, count);
@@ -586,7 +595,7 @@ namespace Net.Miginfocom.Winforms
                 if (n.Size.Pref > sumPref) pref[target] += n.Size.Pref - sumPref;
                 if (max[target] < pref[target]) max[target] = pref[target];
             }
-            AxisResult r = new AxisResult { Pos = new int[count], Size = new int[count] };
+            MigAxis r = new MigAxis { Pos = new int[count], Size = new int[count] };
             int gapSum = 0;
             foreach (int g in gaps) gapSum += g;
             int totalMin = gapSum, totalPref = gapSum;
@@ -676,19 +685,19 @@ namespace Net.Miginfocom.Winforms
         }
 
         /// <summary>Sizes of the controls in the horizontal direction, with their gaps.</summary>
-        private void measureItemsX(Plan plan, int refW)
+        private void measureItemsX(MigPlan plan, int refW)
         {
-            foreach (Item it in allItems(plan))
+            foreach (MigItem it in allItems(plan))
             {
                 bool zero = it.Hidden && it.HideMode >= 1;
-                it.W = zero ? new Sz(0, 0, 0) : widthOf(it.C);
+                it.W = zero ? new MigSize(0, 0, 0) : widthOf(it.C);
                 CC cc = it.Cc;
                 if (!zero)
                 {
                     int mn = cc.WMin != null ? cc.WMin.pixels(refW, it.W.Min, it.W.Pref) : it.W.Min;
                     int pf = cc.WPref != null ? cc.WPref.pixels(refW, it.W.Min, it.W.Pref) : it.W.Pref;
                     int mx = cc.WMax != null && !(cc.WMax.Unit == "%" && refW < 0) ? cc.WMax.pixels(refW, it.W.Min, it.W.Pref) : it.W.Max;
-                    it.W = new Sz(Math.Min(mn, mx), Math.Min(pf, mx), mx);
+                    it.W = new MigSize(Math.Min(mn, mx), Math.Min(pf, mx), mx);
                 }
                 bool noGaps = it.Hidden && it.HideMode >= 2;
                 it.GapL = noGaps ? 0 : gapPx(cc.GapLeft, it.C.Margin.Left, refW);
@@ -698,21 +707,21 @@ namespace Net.Miginfocom.Winforms
             }
         }
 
-        private static IEnumerable<Item> allItems(Plan plan)
+        private static IEnumerable<MigItem> allItems(MigPlan plan)
         {
-            foreach (Cell c in plan.Cells) foreach (Item it in c.Items) yield return it;
+            foreach (MigCell c in plan.Cells) foreach (MigItem it in c.Items) yield return it;
         }
 
         /// <summary>Size of a cell along one axis: its controls side by side along the flow, else the largest.</summary>
-        private Sz cellSize(Cell cell, bool x)
+        private MigSize cellSize(MigCell cell, bool x)
         {
             bool along = x != _lc.FlowY && cell.Items.Count > 1;
             int mn = 0, pf = 0, mx = 0;
             int gap = defaultGap(x);
             for (int i = 0; i < cell.Items.Count; i++)
             {
-                Item it = cell.Items[i];
-                Sz s = x ? it.W : it.H;
+                MigItem it = cell.Items[i];
+                MigSize s = x ? it.W : it.H;
                 int g = x ? it.GapL + it.GapR : it.GapT + it.GapB;
                 if (along)
                 {
@@ -728,27 +737,27 @@ namespace Net.Miginfocom.Winforms
                     mx = Math.Max(mx, Math.Min(LayoutMath.INF, s.Max + g));
                 }
             }
-            return new Sz(mn, pf, mx);
+            return new MigSize(mn, pf, mx);
         }
 
-        private List<Need> needs(Plan plan, bool x)
+        private List<MigNeed> needs(MigPlan plan, bool x)
         {
-            List<Need> r = new List<Need>();
-            foreach (Cell cell in plan.Cells)
+            List<MigNeed> r = new List<MigNeed>();
+            foreach (MigCell cell in plan.Cells)
             {
                 bool push = false;
-                foreach (Item it in cell.Items) push |= x ? it.Cc.PushX : it.Cc.PushY;
-                r.Add(new Need { Start = x ? cell.X : cell.Y, Span = x ? cell.SpanX : cell.SpanY, Size = cellSize(cell, x), Push = push });
+                foreach (MigItem it in cell.Items) push |= x ? it.Cc.PushX : it.Cc.PushY;
+                r.Add(new MigNeed { Start = x ? cell.X : cell.Y, Span = x ? cell.SpanX : cell.SpanY, Size = cellSize(cell, x), Push = push });
             }
             return r;
         }
 
         /// <summary>Places the controls of each cell along one axis inside the cell bounds.</summary>
-        private void place(Plan plan, bool x, AxisResult ar, int offset)
+        private void place(MigPlan plan, bool x, MigAxis ar, int offset)
         {
             AxisSpec axis = x ? _cols : _rows;
             int gap = defaultGap(x);
-            foreach (Cell cell in plan.Cells)
+            foreach (MigCell cell in plan.Cells)
             {
                 int first = x ? cell.X : cell.Y;
                 int last = Math.Min(first + (x ? cell.SpanX : cell.SpanY), ar.Pos.Length) - 1;
@@ -762,8 +771,8 @@ namespace Net.Miginfocom.Winforms
                     int total = 0, growers = 0;
                     for (int i = 0; i < cell.Items.Count; i++)
                     {
-                        Item it = cell.Items[i];
-                        Sz s = x ? it.W : it.H;
+                        MigItem it = cell.Items[i];
+                        MigSize s = x ? it.W : it.H;
                         total += s.Pref + (x ? it.GapL + it.GapR : it.GapT + it.GapB) + (i > 0 ? gap : 0);
                         if (x ? it.Cc.GrowX : it.Cc.GrowY) growers++;
                     }
@@ -776,8 +785,8 @@ namespace Net.Miginfocom.Winforms
                     }
                     for (int i = 0; i < cell.Items.Count; i++)
                     {
-                        Item it = cell.Items[i];
-                        Sz s = x ? it.W : it.H;
+                        MigItem it = cell.Items[i];
+                        MigSize s = x ? it.W : it.H;
                         int size = s.Pref;
                         if (extra > 0 && (x ? it.Cc.GrowX : it.Cc.GrowY)) size = Math.Min(s.Max, size + extra / growers);
                         if (extra < 0) size = Math.Max(s.Min, size + extra / cell.Items.Count);
@@ -789,9 +798,9 @@ namespace Net.Miginfocom.Winforms
                 }
                 else
                 {
-                    foreach (Item it in cell.Items)
+                    foreach (MigItem it in cell.Items)
                     {
-                        Sz s = x ? it.W : it.H;
+                        MigSize s = x ? it.W : it.H;
                         int g1 = x ? it.GapL : it.GapT, g2 = x ? it.GapR : it.GapB;
                         int room = Math.Max(0, len - g1 - g2);
                         bool fill = (x ? it.Cc.GrowX : it.Cc.GrowY) || (spec != null && spec.Fill);
@@ -804,51 +813,51 @@ namespace Net.Miginfocom.Winforms
             }
         }
 
-        private void measureItemsY(Plan plan)
+        private void measureItemsY(MigPlan plan)
         {
-            foreach (Item it in allItems(plan))
+            foreach (MigItem it in allItems(plan))
             {
                 bool zero = it.Hidden && it.HideMode >= 1;
-                it.H = zero ? new Sz(0, 0, 0) : heightOf(it.C, it.Width);
+                it.H = zero ? new MigSize(0, 0, 0) : heightOf(it.C, it.Width);
                 CC cc = it.Cc;
                 if (!zero && (cc.HMin != null || cc.HPref != null || cc.HMax != null))
                 {
                     int mn = cc.HMin != null ? cc.HMin.pixels(-1, it.H.Min, it.H.Pref) : it.H.Min;
                     int pf = cc.HPref != null ? cc.HPref.pixels(-1, it.H.Min, it.H.Pref) : it.H.Pref;
                     int mx = cc.HMax != null ? cc.HMax.pixels(-1, it.H.Min, it.H.Pref) : it.H.Max;
-                    it.H = new Sz(Math.Min(mn, mx), Math.Min(pf, mx), mx);
+                    it.H = new MigSize(Math.Min(mn, mx), Math.Min(pf, mx), mx);
                 }
             }
         }
 
         /// <summary>Minimum and preferred width of the whole layout, insets included.</summary>
-        internal Sz measureWidth()
+        internal MigSize measureWidth()
         {
             if (_widthCache.HasValue) return _widthCache.Value;
-            Plan plan = buildPlan();
+            MigPlan plan = buildPlan();
             measureItemsX(plan, -1);
-            AxisResult ar = solve(true, plan.ColCount, needs(plan, true), plan.ColGap, -1, _lc.FillX);
+            MigAxis ar = solve(true, plan.ColCount, needs(plan, true), plan.ColGap, -1, _lc.FillX);
             int[] ins = insets();
-            Sz r = new Sz(ar.Min + ins[1] + ins[3], ar.Pref + ins[1] + ins[3], LayoutMath.INF);
+            MigSize r = new MigSize(ar.Min + ins[1] + ins[3], ar.Pref + ins[1] + ins[3], LayoutMath.INF);
             _widthCache = r;
             _dirtyForParent = false;
             return r;
         }
 
         /// <summary>Minimum and preferred height of the whole layout when it is the given width wide.</summary>
-        internal Sz measureHeight(int width)
+        internal MigSize measureHeight(int width)
         {
-            Sz r;
+            MigSize r;
             if (_heightCache.TryGetValue(width, out r)) return r;
-            Plan plan = buildPlan();
+            MigPlan plan = buildPlan();
             int[] ins = insets();
             int inner = Math.Max(0, width - ins[1] - ins[3]);
             measureItemsX(plan, inner);
-            AxisResult ax = solve(true, plan.ColCount, needs(plan, true), plan.ColGap, inner, _lc.FillX);
+            MigAxis ax = solve(true, plan.ColCount, needs(plan, true), plan.ColGap, inner, _lc.FillX);
             place(plan, true, ax, 0);
             measureItemsY(plan);
-            AxisResult ay = solve(false, plan.RowCount, needs(plan, false), plan.RowGap, -1, _lc.FillY);
-            r = new Sz(ay.Min + ins[0] + ins[2], ay.Pref + ins[0] + ins[2], LayoutMath.INF);
+            MigAxis ay = solve(false, plan.RowCount, needs(plan, false), plan.RowGap, -1, _lc.FillY);
+            r = new MigSize(ay.Min + ins[0] + ins[2], ay.Pref + ins[0] + ins[2], LayoutMath.INF);
             if (_heightCache.Count > 16) _heightCache.Clear();
             _heightCache[width] = r;
             _dirtyForParent = false;
@@ -857,7 +866,7 @@ namespace Net.Miginfocom.Winforms
 
         public override Size GetPreferredSize(Size proposedSize)
         {
-            Sz w = measureWidth();
+            MigSize w = measureWidth();
             int width = w.Pref;
             if (proposedSize.Width > 1 && proposedSize.Width < LayoutMath.INF && Dock != DockStyle.None) width = Math.Max(w.Min, proposedSize.Width);
             return new Size(width, measureHeight(width).Pref);
@@ -871,20 +880,20 @@ namespace Net.Miginfocom.Winforms
             _inLayout = true;
             try
             {
-                Plan plan = buildPlan();
+                MigPlan plan = buildPlan();
                 int[] ins = insets();
                 Size client = ClientSize;
                 int inner = Math.Max(0, client.Width - ins[1] - ins[3]);
                 measureItemsX(plan, inner);
-                List<Need> nx = needs(plan, true);
-                AxisResult ax = solve(true, plan.ColCount, nx, plan.ColGap, -1, _lc.FillX);
+                List<MigNeed> nx = needs(plan, true);
+                MigAxis ax = solve(true, plan.ColCount, nx, plan.ColGap, -1, _lc.FillX);
                 if (AutoScroll && inner < ax.Min) inner = ax.Min;
                 ax = solve(true, plan.ColCount, nx, plan.ColGap, inner, _lc.FillX);
                 place(plan, true, ax, ins[1]);
                 measureItemsY(plan);
-                List<Need> ny = needs(plan, false);
+                List<MigNeed> ny = needs(plan, false);
                 int innerH = Math.Max(0, client.Height - ins[0] - ins[2]);
-                AxisResult ay = solve(false, plan.RowCount, ny, plan.RowGap, -1, _lc.FillY);
+                MigAxis ay = solve(false, plan.RowCount, ny, plan.RowGap, -1, _lc.FillY);
                 if (AutoScroll && innerH < ay.Pref) innerH = ay.Pref;
                 ay = solve(false, plan.RowCount, ny, plan.RowGap, innerH, _lc.FillY);
                 place(plan, false, ay, ins[0]);
@@ -892,16 +901,16 @@ namespace Net.Miginfocom.Winforms
                 _rowSize = ay.Size;
                 for (int i = 0; i < ay.Pos.Length; i++) _rowPos[i] = ay.Pos[i] + ins[0];
                 Point o = AutoScrollPosition;
-                foreach (Item it in allItems(plan))
+                foreach (MigItem it in allItems(plan))
                 {
                     it.C.SetBounds(it.X + o.X, it.Y + o.Y, Math.Max(0, it.Width), Math.Max(0, it.Height));
                     _laidOut.Add(it.C);
                 }
                 // Absolute positions: "pos x1 y1 x2 y2", n for none, percents of the client area.
-                foreach (Item it in plan.Absolute)
+                foreach (MigItem it in plan.Absolute)
                 {
-                    Sz w = widthOf(it.C);
-                    Sz h = heightOf(it.C, w.Pref);
+                    MigSize w = widthOf(it.C);
+                    MigSize h = heightOf(it.C, w.Pref);
                     UnitValue[] p = it.Cc.Pos;
                     int x1 = p[0] != null ? p[0].pixels(client.Width, 0, 0) : int.MinValue;
                     int y1 = p[1] != null ? p[1].pixels(client.Height, 0, 0) : int.MinValue;
