@@ -297,10 +297,14 @@ namespace FastColoredTextBoxNS
                     while (j < _mask.Length && _mask[j] == _mask[i]) j++;
                     Color fore = ForeColor;
                     FontStyle fs = Font.Style;
-                    for (int b = 0; b < _styles.Count; b++)
+                    // Text styles first, marks (wavy lines) over them.
+                    for (int pass = 0; pass < 2; pass++)
                     {
-                        if ((_mask[i] & (1 << b)) == 0) continue;
-                        _styles[b].applyTo(ref fore, ref fs);
+                        for (int b = 0; b < _styles.Count; b++)
+                        {
+                            if ((_mask[i] & (1 << b)) == 0 || (_styles[b] is TextStyle) != (pass == 0)) continue;
+                            _styles[b].applyTo(ref fore, ref fs);
+                        }
                     }
                     _box.Select(i, j - i);
                     _box.SelectionColor = fore;
