@@ -27,7 +27,7 @@ namespace Net.Miginfocom.Winforms
         private readonly Dictionary<int, Color> _rowBackColors = new Dictionary<int, Color>();
         private Color _borderColor = SystemColors.ControlDark;
         private int _borderSize;
-        private ButtonBorderStyle _borderStyle = ButtonBorderStyle.Solid;
+        private ButtonBorderStyle _borderStyle = ButtonBorderStyle.None;
         private readonly MigLayoutEngine _engine;
         private bool _inLayout;
         // Measure caches, emptied whenever a control, a constraint or a visibility changes.
@@ -82,7 +82,7 @@ namespace Net.Miginfocom.Winforms
             set { _borderColor = value; Invalidate(); }
         }
 
-        /// <summary>Width of the border drawn inside the panel edges; the controls are laid out inside it.</summary>
+        /// <summary>Width of the border drawn inside the panel edges (unless BorderStyle is None); the controls are laid out inside it.</summary>
         public int BorderSize
         {
             get { return _borderSize; }
@@ -92,7 +92,7 @@ namespace Net.Miginfocom.Winforms
         public new ButtonBorderStyle BorderStyle
         {
             get { return _borderStyle; }
-            set { _borderStyle = value; Invalidate(); }
+            set { _borderStyle = value; changed(null); Invalidate(); }
         }
 
         public override LayoutEngine LayoutEngine
@@ -216,7 +216,7 @@ namespace Net.Miginfocom.Winforms
                     }
                 }
             }
-            if (_borderSize > 0)
+            if (_borderSize > 0 && _borderStyle != ButtonBorderStyle.None)
             {
                 ControlPaint.DrawBorder(e.Graphics, ClientRectangle,
                     _borderColor, _borderSize, _borderStyle, _borderColor, _borderSize, _borderStyle,
@@ -516,7 +516,7 @@ namespace Net.Miginfocom.Winforms
             int[] r = new int[4];
             for (int i = 0; i < 4; i++)
             {
-                r[i] = (_lc.Insets == null ? (int)Math.Round(7 * UnitValue.LpScale) : _lc.Insets[i].pixels(0, 0, 0)) + _borderSize;
+                r[i] = (_lc.Insets == null ? (int)Math.Round(7 * UnitValue.LpScale) : _lc.Insets[i].pixels(0, 0, 0)) + (_borderStyle == ButtonBorderStyle.None ? 0 : _borderSize);
             }
             return r; // top, left, bottom, right
         }
