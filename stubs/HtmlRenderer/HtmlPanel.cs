@@ -242,7 +242,7 @@ namespace TheArtOfDev.HtmlRenderer.WinForms
             using (Graphics g = e.AssociatedControl.CreateGraphics())
             {
                 SizeF s = _html.layout(g, MaximumWidth - 2 * pad);
-                e.ToolTipSize = new Size((int)Math.Ceiling(s.Width) + 2 * pad, (int)Math.Ceiling(s.Height) + 2 * pad);
+                e.ToolTipSize = new Size((int)Math.Ceiling(s.Width) + 2 * pad + 2, (int)Math.Ceiling(s.Height) + 2 * pad);
             }
         }
 
