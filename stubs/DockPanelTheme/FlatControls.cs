@@ -49,6 +49,21 @@ namespace WeifenLuo.WinFormsUI.Docking
             Font = SystemFonts.MenuFont;
         }
 
+        /// <summary>The tab font of the skin (the program sets it), else the control's.</summary>
+        private Font tabFont
+        {
+            get
+            {
+                DockPanelSkin skin = DockPane.DockPanel.Theme.Skin;
+                return skin != null && skin.DockPaneStripSkin != null && skin.DockPaneStripSkin.TextFont != null ? skin.DockPaneStripSkin.TextFont : Font;
+            }
+        }
+
+        private bool showIcon
+        {
+            get { return document && DockPane.DockPanel.ShowDocumentIcon; }
+        }
+
         private bool document
         {
             get { return Appearance == DockPane.AppearanceStyle.Document; }
@@ -57,7 +72,7 @@ namespace WeifenLuo.WinFormsUI.Docking
         protected override int MeasureHeight()
         {
             if (!document && Tabs.Count <= 1) return 0;
-            return Font.Height + 8;
+            return Math.Max(tabFont.Height, glyph) + 8;
         }
 
         /// <summary>Tab bounds from the first shown tab; tabs before it have empty bounds.</summary>
@@ -68,7 +83,7 @@ namespace WeifenLuo.WinFormsUI.Docking
             for (int i = _first; i < Tabs.Count; i++)
             {
                 string t = Tabs[i].Content.DockHandler.TabText;
-                int w = Flat.textWidth(t, Font) + 2 * pad + (document ? glyph : 0);
+                int w = Flat.textWidth(t, tabFont) + 2 * pad + (document ? glyph : 0) + (showIcon ? glyph + 2 : 0);
                 if (!document) w = Math.Min(w, Math.Max(30, Width / Math.Max(1, Tabs.Count)));
                 r[i] = new Rectangle(x, 0, w, Height);
                 x += w + (document ? 0 : 1);
@@ -145,7 +160,13 @@ namespace WeifenLuo.WinFormsUI.Docking
                 }
                 using (SolidBrush b = new SolidBrush(back)) g.FillRectangle(b, r[i]);
                 Rectangle tr = document ? new Rectangle(r[i].X, r[i].Y, r[i].Width - glyph, r[i].Height) : r[i];
-                Flat.text(g, c.DockHandler.TabText, Font, tr, fore);
+                if (showIcon)
+                {
+                    Icon icon = c.DockHandler.Icon;
+                    if (icon != null) g.DrawIcon(icon, new Rectangle(tr.X + pad / 2, tr.Y + (tr.Height - glyph) / 2, glyph, glyph));
+                    tr = new Rectangle(tr.X + glyph + 2, tr.Y, tr.Width - glyph - 2, tr.Height);
+                }
+                Flat.text(g, c.DockHandler.TabText, tabFont, tr, fore);
                 if (document && (selected || i == _hover) && c.DockHandler.CloseButton && c.DockHandler.CloseButtonVisible)
                 {
                     g.DrawImage(selected && DockPane.IsActivated ? img.TabActive_Close : img.TabInactive_Close, closeGlyph(r[i]));
@@ -284,9 +305,18 @@ namespace WeifenLuo.WinFormsUI.Docking
             Font = SystemFonts.MenuFont;
         }
 
+        private Font tabFont
+        {
+            get
+            {
+                DockPanelSkin skin = DockPanel.Theme.Skin;
+                return skin != null && skin.AutoHideStripSkin != null && skin.AutoHideStripSkin.TextFont != null ? skin.AutoHideStripSkin.TextFont : Font;
+            }
+        }
+
         protected override int MeasureHeight()
         {
-            return Font.Height + 8;
+            return tabFont.Height + 8;
         }
 
         /// <summary>Each tab with its bounds, edge by edge.</summary>
@@ -302,7 +332,7 @@ namespace WeifenLuo.WinFormsUI.Docking
                 {
                     foreach (Tab t in pane.AutoHideTabs)
                     {
-                        int len = Flat.textWidth(t.Content.DockHandler.TabText, Font) + 2 * pad;
+                        int len = Flat.textWidth(t.Content.DockHandler.TabText, tabFont) + 2 * pad;
                         Rectangle b;
                         switch (s)
                         {
@@ -354,7 +384,7 @@ namespace WeifenLuo.WinFormsUI.Docking
                     Rectangle bar = vertical ? new Rectangle(b.X == 0 ? 0 : b.Right - 6, b.Y, 6, b.Height) : new Rectangle(b.X, b.Y == 0 ? 0 : b.Bottom - 6, b.Width, 6);
                     e.Graphics.FillRectangle(br, bar);
                 }
-                Flat.text(e.Graphics, t.Key.Content.DockHandler.TabText, Font, b, pal.AutoHideStripDefault.Text, vertical);
+                Flat.text(e.Graphics, t.Key.Content.DockHandler.TabText, tabFont, b, pal.AutoHideStripDefault.Text, vertical);
             }
         }
 

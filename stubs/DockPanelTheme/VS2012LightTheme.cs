@@ -12,8 +12,8 @@ namespace WeifenLuo.WinFormsUI.Docking
     {
         public VS2012LightTheme()
         {
-            Skin = new DockPanelSkin();
             ColorPalette = new DockPanelColorPalette(new LightPalette());
+            Skin = skin(ColorPalette);
             PaintingService = new Painting();
             ImageService = new GlyphImageService(ColorPalette);
             Extender.DockPaneCaptionFactory = new Factories();
@@ -27,6 +27,43 @@ namespace WeifenLuo.WinFormsUI.Docking
             Extender.PaneIndicatorFactory = new Factories();
             Extender.PanelIndicatorFactory = new Factories();
             Extender.DockOutlineFactory = new Factories();
+        }
+
+        /// <summary>The skin in the palette's colours, with the fonts the program may change.</summary>
+        private static DockPanelSkin skin(DockPanelColorPalette p)
+        {
+            Func<Color, Color, DockPanelGradient> grad = (a, b) => new DockPanelGradient { StartColor = a, EndColor = b, LinearGradientMode = LinearGradientMode.Vertical };
+            Func<Color, Color, TabGradient> tab = (b, t) => new TabGradient { StartColor = b, EndColor = b, TextColor = t, LinearGradientMode = LinearGradientMode.Vertical };
+            Color back = p.MainWindowActive.Background;
+            DockPanelSkin s = new DockPanelSkin();
+            s.AutoHideStripSkin = new AutoHideStripSkin
+            {
+                DockStripGradient = grad(back, back),
+                DockStripBackground = new DockStripBackground { StartColor = back, EndColor = back },
+                TabGradient = tab(back, p.AutoHideStripDefault.Text),
+                TextFont = SystemFonts.MenuFont,
+            };
+            s.DockPaneStripSkin = new DockPaneStripSkin
+            {
+                DocumentGradient = new DockPaneStripGradient
+                {
+                    DockStripGradient = grad(back, back),
+                    ActiveTabGradient = tab(p.TabSelectedActive.Background, p.TabSelectedActive.Text),
+                    HoverTabGradient = tab(p.TabUnselectedHovered.Background, p.TabUnselectedHovered.Text),
+                    InactiveTabGradient = tab(back, p.TabUnselected.Text),
+                },
+                ToolWindowGradient = new DockPaneStripToolWindowGradient
+                {
+                    DockStripGradient = grad(back, back),
+                    ActiveTabGradient = tab(p.ToolWindowTabSelectedActive.Background, p.ToolWindowTabSelectedActive.Text),
+                    HoverTabGradient = tab(p.ToolWindowTabUnselectedHovered.Background, p.ToolWindowTabUnselectedHovered.Text),
+                    InactiveTabGradient = tab(back, p.ToolWindowTabUnselected.Text),
+                    ActiveCaptionGradient = tab(p.ToolWindowCaptionActive.Background, p.ToolWindowCaptionActive.Text),
+                    InactiveCaptionGradient = tab(p.ToolWindowCaptionInactive.Background, p.ToolWindowCaptionInactive.Text),
+                },
+                TextFont = SystemFonts.MenuFont,
+            };
+            return s;
         }
 
         private class Factories :
