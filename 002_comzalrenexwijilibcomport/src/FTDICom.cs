@@ -526,7 +526,7 @@ namespace com.zalrenex.wijilib.comport
                 return null;
             }
 
-            ComLogger.log(this.ToString(), ComLogger.ComType.Rx, bytes, 0, (int)read);
+            ComLogger.log(this.ToString(), ComLogger.ComType.read, bytes, 0, (int)read);
             return bytes;
 
         }
@@ -548,7 +548,7 @@ namespace com.zalrenex.wijilib.comport
                 Array.Copy(data, 0, buffer, offset, (int)read);
             }
 
-            ComLogger.log(this.ToString(), ComLogger.ComType.Rx, buffer, offset, (int)read);
+            ComLogger.log(this.ToString(), ComLogger.ComType.read, buffer, offset, (int)read);
             return (int)read;
         }
 
@@ -560,7 +560,7 @@ namespace com.zalrenex.wijilib.comport
                 return false;
             }
 
-            ComLogger.log(this.ToString(), ComLogger.ComType.Tx, datas, 0, (int)written);
+            ComLogger.log(this.ToString(), ComLogger.ComType.write, datas, 0, (int)written);
             return (written == datas.Length);
         }
 
@@ -578,7 +578,7 @@ namespace com.zalrenex.wijilib.comport
                 return false;
             }
 
-            ComLogger.log(this.ToString(), ComLogger.ComType.Tx, datas, begin, length);
+            ComLogger.log(this.ToString(), ComLogger.ComType.write, datas, begin, length);
             return (written == length);
         }
 

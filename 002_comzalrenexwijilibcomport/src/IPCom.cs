@@ -138,7 +138,7 @@ namespace com.zalrenex.wijilib.comport
 
             int read = this._socket.GetStream().Read(buffer, offset, length);
 
-            ComLogger.log(this.ToString(), ComLogger.ComType.Rx, buffer, offset, read);
+            ComLogger.log(this.ToString(), ComLogger.ComType.read, buffer, offset, read);
 
             return read;
         }
@@ -157,7 +157,7 @@ namespace com.zalrenex.wijilib.comport
 
             this._socket.GetStream().Write(datas, begin, length);
 
-            ComLogger.log(this.ToString(), ComLogger.ComType.Tx, datas, begin, length);
+            ComLogger.log(this.ToString(), ComLogger.ComType.write, datas, begin, length);
 
             return true;
         }

@@ -171,7 +171,7 @@ namespace com.zalrenex.wijilib.comport
             _com.ReadTimeout = timeout;
             // A TimeoutException here reaches the caller, and the old timeout is not put back.
             int read = _com.Read(buffer, offset, length);
-            ComLogger.log(ToString(), ComLogger.ComType.Read, buffer, offset, read);
+            ComLogger.log(ToString(), ComLogger.ComType.read, buffer, offset, read);
             _com.ReadTimeout = oldTimeout;
             return read;
         }
@@ -213,7 +213,7 @@ namespace com.zalrenex.wijilib.comport
                 memoryStream.Write(bytes, 0, read);
             }
             _com.ReadTimeout = oldTimeout;
-            ComLogger.log(ToString(), ComLogger.ComType.Read, memoryStream);
+            ComLogger.log(ToString(), ComLogger.ComType.read, memoryStream);
             return memoryStream.ToArray();
         }
         public bool Write(byte[] datas)
@@ -228,7 +228,7 @@ namespace com.zalrenex.wijilib.comport
             }
             catch { }
             _com.Write(datas, begin, length);
-            try { ComLogger.log(ToString(), ComLogger.ComType.Write, datas, begin, length); } catch { }
+            try { ComLogger.log(ToString(), ComLogger.ComType.write, datas, begin, length); } catch { }
             return true;
         }
 
@@ -246,14 +246,14 @@ namespace com.zalrenex.wijilib.comport
                     if (byteAv > 0)
                     {
                         bateRead = _com.ReadByte();
-                        ComLogger.log(ToString(), ComLogger.ComType.Read, (byte)bateRead);
+                        ComLogger.log(ToString(), ComLogger.ComType.read, (byte)bateRead);
                         return bateRead;
                     }
                     Thread.Sleep(5);
                     if (_com.BytesToRead <= 0)
                         return -1;
                     bateRead = _com.ReadByte();
-                    ComLogger.log(ToString(), ComLogger.ComType.Read, (byte)bateRead);
+                    ComLogger.log(ToString(), ComLogger.ComType.read, (byte)bateRead);
                     return bateRead;
                 }
             }
@@ -264,7 +264,7 @@ namespace com.zalrenex.wijilib.comport
             try
             {
                 read = _com.ReadByte();
-                ComLogger.log(ToString(), ComLogger.ComType.Read, (byte)read);
+                ComLogger.log(ToString(), ComLogger.ComType.read, (byte)read);
             }
             catch (TimeoutException) { }
             _com.ReadTimeout = oldTimeout;
@@ -295,7 +295,7 @@ namespace com.zalrenex.wijilib.comport
             }
             catch { }
             _com.Write(new byte[] { data }, 0, 1);
-            ComLogger.log(ToString(), ComLogger.ComType.Write, data);
+            ComLogger.log(ToString(), ComLogger.ComType.write, data);
             return true;
         }
         #endregion

@@ -32,7 +32,7 @@ namespace com.zalrenex
         {
             return getEpochFromTime(DateTime.Now);
         }
-        public static int getEpochFromTime(DateTime time)
+        public static int getEpochFromTime(this DateTime time)
         {
 
             // Uses local time against an unspecified-kind epoch, so the result follows the local
@@ -112,7 +112,7 @@ namespace com.zalrenex
             }
             return true;
         }
-        public static bool GT(Int32 value, Int32 value2)
+        public static bool GT(this Int32 value, Int32 value2)
         {
             UInt32 v = (UInt32)(value - value2);
             if (v > 0x7FFFFFFF || v == 0)
@@ -121,7 +121,7 @@ namespace com.zalrenex
             }
             return true;
         }
-        public static bool GE(Int32 value, Int32 value2)
+        public static bool GE(this Int32 value, Int32 value2)
         {
             UInt32 v = (UInt32)(value - value2);
             if (v > 0x7FFFFFFF)

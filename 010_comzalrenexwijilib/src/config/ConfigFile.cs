@@ -406,7 +406,7 @@ namespace com.zalrenex.wijilib.config
 				}
                 // Sets which markers count as commented keys for the parser.
                 p.CommentedKeys = ";=";
-				p.ReadIniFileFromString(_stringContent);
+				p.ReadIniFileFromString(_stringContent, false);
 				_parser = p;
 			}
 			else
@@ -515,7 +515,7 @@ namespace com.zalrenex.wijilib.config
 					// turns on sorting, which stays on for the rest of the file.
 					if (lines[i].StartsWith("#-->"))
 					{
-						nPrioriority = StringUtilities.getIntValue(lines[i], 4);
+						nPrioriority = StringUtilities.getIntValue(lines[i], 4, lines[i].Length - 4);
 						if (nPrioriority != null)
 						{
 							priority = nPrioriority.Value;

@@ -144,7 +144,7 @@ namespace com.zalrenex.wijilib.config
                 FieldParamNode tag = this._tagTTL == null ? this._tagTTL = this.getTag("dataIdTTL") : this._tagTTL;
                 if (tag != null)
                 {
-                    return PHU.asInt(tag.getValue(ParamReturnType.BASIC));
+                    return PHU.asInt(tag.getValue(ParamReturnType.BASIC), 0);
                 }
 
                 if (this.getPassthrough() == null)
@@ -160,7 +160,7 @@ namespace com.zalrenex.wijilib.config
                 FieldParamNode tag = this._tagIsLocalRec == null ? this._tagIsLocalRec = this.getTag("dataIdLocalRec") : this._tagIsLocalRec;
                 if (tag != null)
                 {
-                    return PHU.asBool(tag.getValue(ParamReturnType.BASIC));
+                    return PHU.asBool(tag.getValue(ParamReturnType.BASIC), false);
                 }
 
                 if (this.getPassthrough() == null)
@@ -220,7 +220,7 @@ namespace com.zalrenex.wijilib.config
                 if (p != null)
                 {
                     IFieldNode fn = this._block.findNode(PHU.asString(p.getValue()), null);
-                    if (fn != null && PHU.asBool(fn.getTagValue("dataIdGroup"))) {
+                    if (fn != null && PHU.asBool(fn.getTagValue("dataIdGroup"), false)) {
                         return fn;
                     }
                 }
@@ -269,11 +269,11 @@ namespace com.zalrenex.wijilib.config
                 if (this._rec == null)
                 {
                     FieldParamNode tag = this._tagRec == null ? this._tagRec = this.getTag("dataIdRec") : this._tagRec;
-                    return tag != null && PHU.asBool(tag.getValue(ParamReturnType.BASIC));
+                    return tag != null && PHU.asBool(tag.getValue(ParamReturnType.BASIC), false);
                 }
                 else
                 {
-                    return PHU.asBool(this._rec.getValue(ParamReturnType.BASIC));
+                    return PHU.asBool(this._rec.getValue(ParamReturnType.BASIC), false);
                 }
             }
 
@@ -282,11 +282,11 @@ namespace com.zalrenex.wijilib.config
                 if (this._sendOnRf == null)
                 {
                     FieldParamNode tag = this._tagSrf == null ? this._tagSrf = this.getTag("dataIdSendOnRf") : this._tagSrf;
-                    return tag != null && PHU.asBool(tag.getValue(ParamReturnType.BASIC));
+                    return tag != null && PHU.asBool(tag.getValue(ParamReturnType.BASIC), false);
                 }
                 else
                 {
-                    return PHU.asBool(this._sendOnRf.getValue(ParamReturnType.BASIC));
+                    return PHU.asBool(this._sendOnRf.getValue(ParamReturnType.BASIC), false);
                 }
             }
 
@@ -564,14 +564,14 @@ namespace com.zalrenex.wijilib.config
                     FieldParamNode p1 = this._tagChMin == null ? this._tagChMin = this._ch.getParam(FBase.minimum) : this._tagChMin;
                     if (p1 != null)
                     {
-                        return PHU.asInt(p1.getValue());
+                        return PHU.asInt(p1.getValue(), 0);
                     }
                 }
 
                 FieldParamNode tag = this._tagChMin == null ? this._tagChMin = this.getTag("dataIdChMin") : this._tagChMin;
                 if (tag != null)
                 {
-                    return PHU.asInt(tag.getValue());
+                    return PHU.asInt(tag.getValue(), 0);
                 }
 
                 return 0;
@@ -613,10 +613,10 @@ namespace com.zalrenex.wijilib.config
             {
                 if (this._tr == null)
                 {
-                    string t = _block.getTemplate().getTranslation("did." + this._dataId);
+                    string t = _block.getTemplate().getTranslation("did." + this._dataId, null, null);
                     if (t == null)
                     {
-                        t = com.zalrenex.units.DataTypeManager.Instance.getTranslation("dt."+this.getDt());
+                        t = com.zalrenex.units.DataTypeManager.Instance.getTranslation("dt."+this.getDt(), null);
                     }
                     this._tr = t;
                 }
@@ -1741,7 +1741,7 @@ namespace com.zalrenex.wijilib.config
                 IFieldNode terminality;
                 if (ddd.getNodes().TryGetValue("_terminals", out terminality))
                 {
-                    i = PHU.asInt(terminality.getValue(ParamReturnType.BASIC));
+                    i = PHU.asInt(terminality.getValue(ParamReturnType.BASIC), 0);
                 }
                 else if (ddd.isTerminal() && (ddd != rootBlock))
                 {

@@ -23,6 +23,8 @@ namespace com.zalrenex.wijilib.config
 
         protected bool _mathDontInterpretString;
 
+        protected List<paramsHolder.INode> _dependantNodes = new List<paramsHolder.INode>();
+
         public abstract object objectValue(IContext c);
 
         public abstract object getScalarValue();
@@ -324,6 +326,11 @@ namespace com.zalrenex.wijilib.config
         public bool updateValue()
         {
             return false;
+        }
+
+        public List<paramsHolder.INode> getDependantNodes()
+        {
+            return _dependantNodes;
         }
 
         #endregion

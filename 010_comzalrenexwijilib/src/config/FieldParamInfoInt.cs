@@ -26,7 +26,7 @@ namespace com.zalrenex.wijilib.config
 
         protected override int fromString(string value)
         {
-            return StringUtilities.parseInt(value);
+            return StringUtilities.parseInt(value, 0);
         }
     }
 }

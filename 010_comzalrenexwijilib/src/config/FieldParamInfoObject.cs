@@ -55,7 +55,7 @@ namespace com.zalrenex.wijilib.config
         {
             if (_calculatedValue == null && _name != null)
             {
-                if (_name.baseType() == ConfigType.booleanType && !(_value is Boolean))
+                if (_name.baseType() == ConfigType.boolType && !(_value is Boolean))
                 {
                     _value = (_value is String)?StringUtilities.parseBool((String)_value):FieldParamInfoBase.objectToBool(_value);
                 }
@@ -120,7 +120,7 @@ namespace com.zalrenex.wijilib.config
                 {
                     return updatePlaceHolders(_calculatedValue.getStringValue(c), c);
                 }
-                else if ((_name?.baseType() == ConfigType.booleanType) || ((_name?.baseType() == ConfigType.inheritType) && (_parent.getType() == ConfigType.booleanType)))
+                else if ((_name?.baseType() == ConfigType.boolType) || ((_name?.baseType() == ConfigType.inheritType) && (_parent.getType() == ConfigType.boolType)))
                 {
                     return _calculatedValue.getBoolValue(c);
                 }
@@ -158,7 +158,7 @@ namespace com.zalrenex.wijilib.config
 
         public int asInt(IContext c)
         {
-            return FieldParamInfoBase.asInt(this, c);
+            return FieldParamInfoBase.asInt(this, c, 0);
         }
 
         public Boolean asBool(IContext c)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using com.zalrenex.wijilib.Objects.config;
 using com.zalrenex.parser;
-using com.zalrenex.@base;
 using System.Globalization;
 
 namespace com.zalrenex.wijilib.config

@@ -1,7 +1,6 @@
 using com.zalrenex.parser;
 using com.zalrenex.wijilib.config.paramsHolder;
 using com.zalrenex.wijilib.Objects.config;
-using com.zalrenex.@base;
 
 namespace com.zalrenex.wijilib.config
 {

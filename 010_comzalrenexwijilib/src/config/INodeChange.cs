@@ -1,5 +1,4 @@
 using com.zalrenex.wijilib.Objects.config;
-using com.zalrenex.@base;
 using com.zalrenex.wijilib.config.paramsHolder;
 
 namespace com.zalrenex.wijilib.config

@@ -497,7 +497,7 @@ namespace com.zalrenex.wijilib.config
                 return true;
 
             // It is a number. We only keep number in double
-            if (type.isInDouble())
+            if (FBase.isInDouble(type))
             {
                 if (value is double && double.IsNaN((double)value))
                 {
@@ -800,7 +800,7 @@ namespace com.zalrenex.wijilib.config
 
         /// <summary>
         /// A leading marker sets the return type and is stripped from the name: '~' gives
-        /// transform-out, '&gt;' or '^' gives all, and '!' gives raw.
+        /// transform-out, '&gt;' or '^' gives all, and '!' gives the raw current value.
         /// </summary>
         public static KeyValuePair<String, ParamReturnType> nameWithType(string name, ParamReturnType defaultReturnType)
         {
@@ -817,7 +817,7 @@ namespace com.zalrenex.wijilib.config
                 return new KeyValuePair<string, ParamReturnType>(name.Substring(1), ParamReturnType.ALL);
 
             if (name[0] == '!')
-                return new KeyValuePair<string, ParamReturnType>(name.Substring(1), ParamReturnType.RAW);
+                return new KeyValuePair<string, ParamReturnType>(name.Substring(1), ParamReturnType.ONLY_CURRENT);
 
             return new KeyValuePair<string, ParamReturnType>(name, defaultReturnType);
         }

@@ -31,7 +31,7 @@ namespace com.zalrenex.wijilib.config.paramsHolder
 						Console.Write("");
 					// Parse failures are swallowed, so _mathValue stays null and the param behaves
 					// as a plain value.
-					_mathValue = getMathParser().parseInfix(math);
+					_mathValue = getMathParser().parseInfix(math, 0);
 				}
 				catch (Exception)
 				{

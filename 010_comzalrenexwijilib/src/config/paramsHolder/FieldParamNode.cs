@@ -432,7 +432,7 @@ namespace com.zalrenex.wijilib.config.paramsHolder
 		public override Boolean updateValue()
 		{
 			Boolean oldResult = false;
-			String result = _parent.getDefinition().getTranslation(_trans, _trans);
+			String result = _parent.getDefinition().getTranslation(_trans, _trans, null);
 
 			if (!Object.Equals(result, _currentValue))
 				oldResult = true;

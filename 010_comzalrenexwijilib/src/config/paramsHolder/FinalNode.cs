@@ -33,7 +33,7 @@ namespace com.zalrenex.wijilib.config.paramsHolder
 		//	in definition: show_datetime_phase_2 = dateManip.date
 		//	_name = date
 
-		protected ConfigType _configType = ConfigType.CT_STRING;
+		protected ConfigType _configType = ConfigType.stringType;
 
 		// Note: dont forget to take into account these two properties in setValue and updateValue !
 		protected object _currentValue = null; // can be an operator
@@ -367,7 +367,7 @@ namespace com.zalrenex.wijilib.config.paramsHolder
 		* 
 		* @return the formatted text
 		*/
-		public string updateValueWithFormat(string value, System.IFormatProvider format)
+		public string updateValueWithFormat(string value, System.IFormatProvider format = null)
 		{
 			if (value != null && !this._dontInterpretString)
 			{

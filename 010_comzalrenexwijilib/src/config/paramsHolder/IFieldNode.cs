@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using parserContext=com.zalrenex.parser.IContext;
-using INodes= com.zalrenex.wijilib.config.paramsHolder.ICustomList<com.zalrenex.wijilib.config.paramsHolder.INode>;
 
 namespace com.zalrenex.wijilib.config.paramsHolder
 {
@@ -9,6 +8,7 @@ namespace com.zalrenex.wijilib.config.paramsHolder
     /// </summary>
     public interface IFieldNode : INodeWithParam, INodeBlock
     {
+        object          getValue();
         object          getValue(ParamReturnType returnType);
         bool            delete();
         bool            update(IFieldNode node);

@@ -53,7 +53,7 @@ namespace com.zalrenex.wijilib.config.paramsHolder
                 // update.
                 if (t != null & isMath)
                 {
-                    this._mathValue = this.getMathParser().parseInfix(t);
+                    this._mathValue = this.getMathParser().parseInfix(t, 0);
                 }
                 else
                 {

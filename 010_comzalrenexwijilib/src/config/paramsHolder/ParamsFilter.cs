@@ -4,6 +4,8 @@ using System;
 
 namespace  com.zalrenex.wijilib.config.paramsHolder
 {
+	// Older copy of IParamsFilter (IParamsFilter.cs holds the full one): not built.
+#if PARAMSFILTER_OLD_COPY
 	public interface IParamsFilter
 	{
 		Boolean accept(IFieldNode node);
@@ -19,6 +21,7 @@ namespace  com.zalrenex.wijilib.config.paramsHolder
 		Boolean createGroups(BlockNode node);
 		String[] deletedGroups();
 	}
+#endif
 
 	public abstract class ParamsFilter : IParamsFilter
 	{
@@ -262,7 +265,7 @@ namespace  com.zalrenex.wijilib.config.paramsHolder
 			// removed blocks.
 			foreach (INodeChange change in transaction.changedValues().Values)
 			{
-				if (change.getChangeType() == NodeChangeType.UPDATE && change.getNewValue() is BlockInfoNode)
+				if (change.getChangeType() == NodeChangeType.CHANGE && change.getNewValue() is BlockInfoNode)
 				{
 					if (_newBlocskName == null)
 						_newBlocskName = new List<string>();
