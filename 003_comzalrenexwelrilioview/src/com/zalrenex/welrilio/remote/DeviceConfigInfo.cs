@@ -1,0 +1,16 @@
+using com.zalrenex.welrilio.model;
+using com.zalrenex.welrilio.view;
+
+namespace com.zalrenex.welrilio.remote
+{
+    /// <summary>
+    /// The device a remote configuration is for: its serial number, its model and where its
+    /// configuration stands.
+    /// </summary>
+    public class DeviceConfigInfo
+    {
+        public string m_sn;
+        public IJIDevice m_sensor;
+        public ConfigStatus m_loadingStatus;
+    }
+}
