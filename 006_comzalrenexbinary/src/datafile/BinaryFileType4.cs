@@ -332,14 +332,14 @@ namespace com.zalrenex.binary.datafile
             }
              if (_releveVersion == 3)
             {
-                int height = com.zalrenex.binary.Utilities.getInt16(bytes, offset);
+                int height = Utilities.getInt16(bytes, offset);
                 return new Measurement(date, _provider, (double)height);
             }
             if (_releveVersion == 4)
             {
-                double height = com.zalrenex.binary.Utilities.getInt16(bytes, offset);
+                double height = Utilities.getInt16(bytes, offset);
                 // Temperature is stored in hundredths of a degree: a raw 2150 gives 21.5.
-                double temperature = com.zalrenex.binary.Utilities.getInt16(bytes, offset + 2) / 100.0f;
+                double temperature = Utilities.getInt16(bytes, offset + 2) / 100.0f;
                 return new Measurement(date, _provider, height,temperature);
             }
             return null;

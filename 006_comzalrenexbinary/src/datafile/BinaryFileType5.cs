@@ -71,7 +71,7 @@ namespace com.zalrenex.binary.datafile
                     throw new ArgumentException();
                 }
                 _dataId = bytes[offset];
-                _dataSize = com.zalrenex.binary.Utilities.getInt16(bytes, offset + 1) & 0xffff;
+                _dataSize = Utilities.getInt16(bytes, offset + 1) & 0xffff;
                 _probe = 0;
             }
 
@@ -437,7 +437,7 @@ namespace com.zalrenex.binary.datafile
                             DateTime date;
                             if (_dataInfos[0].getDataId() == (byte)ProbeInfos.DataIdDefs.ELEMENT_DATE)
                             {
-                                date = com.zalrenex.binary.Utilities.getDateTimestamp(bytes, (int)(offset + i));
+                                date = Utilities.getDateTimestamp(bytes, (int)(offset + i));
                             }
                             else
                             {
@@ -572,11 +572,11 @@ namespace com.zalrenex.binary.datafile
                             double d;
                             if (dataSize == 2)
                             {
-                                d = com.zalrenex.binary.Utilities.getInt16(bytes, offset);
+                                d = Utilities.getInt16(bytes, offset);
                             }
                             else if (dataSize == 4)
                             {
-                                d = com.zalrenex.binary.Utilities.getInt32(bytes, offset);
+                                d = Utilities.getInt32(bytes, offset);
                             }
                             else
                             {
@@ -589,7 +589,7 @@ namespace com.zalrenex.binary.datafile
                     case DataTypeInfo.DataTypeImportTypes.DTIT_CString:
                         return StringUtilities.get8BitEncoding().GetString(bytes, offset, dataSize);
                     case DataTypeInfo.DataTypeImportTypes.DTIT_DateTime:
-                        return com.zalrenex.binary.Utilities.getDateTimestamp(bytes, offset);
+                        return Utilities.getDateTimestamp(bytes, offset);
                     case DataTypeInfo.DataTypeImportTypes.DTIT_Float:
                         return Utilities.getFloat(bytes, offset);
                     case DataTypeInfo.DataTypeImportTypes.DTIT_Int:
@@ -597,11 +597,11 @@ namespace com.zalrenex.binary.datafile
                             double d;
                             if (dataSize == 2)
                             {
-                                d = com.zalrenex.binary.Utilities.getInt16(bytes, offset);
+                                d = Utilities.getInt16(bytes, offset);
                             }
                             else if (dataSize == 4)
                             {
-                                d = com.zalrenex.binary.Utilities.getInt32(bytes, offset);
+                                d = Utilities.getInt32(bytes, offset);
                             }
                             else
                             {
@@ -617,13 +617,13 @@ namespace com.zalrenex.binary.datafile
                             double d;
                             if (dataSize == 2)
                             {
-                                d = com.zalrenex.binary.Utilities.getInt16(bytes, offset) & 0xffff;
+                                d = Utilities.getInt16(bytes, offset) & 0xffff;
                             }
                             else if (dataSize == 4)
                             {
                                 // The mask keeps all 32 bits, so the value is read as unsigned
                                 // from 0 to 4294967295.
-                                d = (uint)(com.zalrenex.binary.Utilities.getInt32(bytes, offset) & 0xffffffff);
+                                d = (uint)(Utilities.getInt32(bytes, offset) & 0xffffffff);
                             }
                             else
                             {

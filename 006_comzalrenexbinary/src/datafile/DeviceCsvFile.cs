@@ -283,7 +283,7 @@ namespace com.zalrenex.binary.datafile {
                     // Rows are sorted only if a date ran backwards; the stable sort keeps the file
                     // order of rows with equal dates.
                     if ( dateInversion )
-                        Wiji.Algo.Utilities.InsertionStableSort( releves, Measurement.DateCompare );
+                        Utilities.InsertionStableSort( releves, Measurement.DateCompare );
                     // Stays DateTime.MaxValue when no row parses.
                     _creationDate = firstDate;
                 }
