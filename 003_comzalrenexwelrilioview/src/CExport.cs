@@ -13,6 +13,8 @@ namespace com.zalrenex.welrilio.view
 	using com.zalrenex.binary.datafile;
 	using com.zalrenex.binary.export;
 	using com.zalrenex.binary.export.exporter;
+	using IExporter = com.zalrenex.binary.export.exporter.IExporter;
+	using ExporterServices = com.zalrenex.welrilio.view.exporter.ExporterServices;
 	using com.zalrenex.units;
 	using com.zalrenex.wijilib.config;
 	using System;

@@ -63,7 +63,7 @@ namespace com.zalrenex {
              _provider = SimpleDataProvider.create(dataTypeProbes, measures);
             measures[0] = this;
         }
-        public Measurement(DateTime time, IDataProvider dataProvider, object[] values) {
+        public Measurement(DateTime time, IDataProvider dataProvider, params object[] values) {
             _time = time;
             _values = values;
             _provider = dataProvider;

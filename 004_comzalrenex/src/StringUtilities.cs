@@ -45,6 +45,11 @@ namespace com.zalrenex {
     public static Encoding get8BitEncoding() => StringUtilities._encoding;
 
     /// <summary>
+    /// Date and time format of the device text files (ISO 8601 without zone).
+    /// </summary>
+    public static readonly string dateIsoFormat = "yyyy-MM-ddTHH:mm:ss";
+
+    /// <summary>
     /// Null gives null, and an empty array gives an empty string.
     /// </summary>
     public static string bytes2String(byte[] bs)

@@ -12,11 +12,10 @@ using System.Threading;
 using NPOI.HSSF.UserModel;
 using NPOI.HSSF.Record.Aggregates;
 using com.zalrenex.binary.datafile;
-using NPOI.SS.Formula.Functions;
 
 namespace com.zalrenex.binary.export.exporter.excel
 {
-	public class ExcelExporter : BaseFileExporter<Sheet, ExcelExportDefinitionExtender, List<object>>
+	public class ExcelExporter : BaseFileExporter<ISheet, ExcelExportDefinitionExtender, List<object>>
 	{
 
 		protected override void OnExportEnd()
@@ -73,7 +72,7 @@ namespace com.zalrenex.binary.export.exporter.excel
 
 		protected void writeColumnsNamesToFile()
 		{
-			IExportColumnDefinition exportColumnDefinition = new DataColumn(DataTypeProbe.get(-1));
+			IExportColumnDefinition exportColumnDefinition = new DataColumn(DataTypeProbe.get(-1, -1));
 			exportColumnDefinition.setName("date");
 			List<IExportColumnDefinition> @as = new List<IExportColumnDefinition>();
 			@as.Add(exportColumnDefinition);
@@ -85,7 +84,7 @@ namespace com.zalrenex.binary.export.exporter.excel
 			{
 				// Names already in a template are kept and repointed, so template formulas that
 				// use a column by name follow the data wherever it lands.
-				Name name = getExcelZoneName(getNormalizedName(@as[i].getName(), false));
+				IName name = getExcelZoneName(getNormalizedName(@as[i].getName(), false));
 
 				if (name != null)
 				{
@@ -100,7 +99,7 @@ namespace com.zalrenex.binary.export.exporter.excel
 			{
 				if (!names.ContainsKey(@as[i]))
 				{
-					Name name = _workbook.CreateName();
+					IName name = _workbook.CreateName();
 					name.NameName = getNormalizedName(@as[i].getName(), true);
 					name.RefersToFormula = getNameFormula(i);
 					names[@as[i]] = name.NameName;
@@ -112,7 +111,7 @@ namespace com.zalrenex.binary.export.exporter.excel
 			int count = @as.Count;
 			for (int i = 0; i < _workbook.NumberOfNames; i++)
 			{
-				Name name = _workbook.GetNameAt(i);
+				IName name = _workbook.GetNameAt(i);
 				if (isNameOnCurrentSheet(name) && (!names.ContainsValue(name.NameName.ToLower())))
 				{
 					name.RefersToFormula = getNameFormula(count++);
@@ -133,11 +132,11 @@ namespace com.zalrenex.binary.export.exporter.excel
 			return "'" + _writer.SheetName + "'!$" + str + ":$" + str;
 		}
 
-		protected Name getExcelZoneName(string normalizedName)
+		protected IName getExcelZoneName(string normalizedName)
 		{
 			for (int i = 0; i < _workbook.NumberOfNames; i++)
 			{
-				Name name = _workbook.GetNameAt(i) as Name;
+				IName name = _workbook.GetNameAt(i) as IName;
 				if (normalizedName.Equals(name.NameName, StringComparison.InvariantCultureIgnoreCase))
 				{
 					return name;
@@ -146,7 +145,7 @@ namespace com.zalrenex.binary.export.exporter.excel
 			return null;
 		}
 
-		protected bool isNameOnCurrentSheet(Name na)
+		protected bool isNameOnCurrentSheet(IName na)
 		{
 			// A sheet reference may be written with or without quotes around the sheet name, so
 			// both prefixes are checked.
@@ -198,7 +197,7 @@ namespace com.zalrenex.binary.export.exporter.excel
 		private void writeLineToFile(List<object> line)
 		{
 
-			Row currentRow = _writer.GetRow(_currentSheetRow);
+			IRow currentRow = _writer.GetRow(_currentSheetRow);
 			if (currentRow == null)
 			{
 				currentRow = _writer.CreateRow(_currentSheetRow);
@@ -216,9 +215,9 @@ namespace com.zalrenex.binary.export.exporter.excel
 		}
 
 
-		private void writeCell(object o, Row row)
+		private void writeCell(object o, IRow row)
 		{
-			Cell cell = row.GetCell(_currentSheetColumn++, MissingCellPolicy.CREATE_NULL_AS_BLANK);
+			ICell cell = row.GetCell(_currentSheetColumn++, MissingCellPolicy.CREATE_NULL_AS_BLANK);
 			if (o != null)
 			{
 				if (o is bool)
@@ -285,7 +284,7 @@ namespace com.zalrenex.binary.export.exporter.excel
 			}
 		}
 
-		public CellStyle getDateStyle()
+		public ICellStyle getDateStyle()
 		{
 			if (_workbook == null)
 			{
@@ -298,13 +297,13 @@ namespace com.zalrenex.binary.export.exporter.excel
 			if (_cellDateStyle == null)
 			{
 				_cellDateStyle = _workbook.CreateCellStyle();
-				CreationHelper createHelper = _workbook.GetCreationHelper();
+				ICreationHelper createHelper = _workbook.GetCreationHelper();
 				_cellDateStyle.DataFormat = createHelper.CreateDataFormat().GetFormat(_dateFormat);
 			}
 			return _cellDateStyle;
 		}
 
-		public CellStyle getTimeStyle()
+		public ICellStyle getTimeStyle()
 		{
 			if (_workbook == null)
 			{
@@ -313,7 +312,7 @@ namespace com.zalrenex.binary.export.exporter.excel
 			if (_cellTimeStyle == null)
 			{
 				_cellTimeStyle = _workbook.CreateCellStyle();
-				CreationHelper createHelper = _workbook.GetCreationHelper();
+				ICreationHelper createHelper = _workbook.GetCreationHelper();
 				_cellTimeStyle.DataFormat = createHelper.CreateDataFormat().GetFormat("[h]:mm:ss;@");
 			}
 			return _cellTimeStyle;
@@ -508,7 +507,7 @@ namespace com.zalrenex.binary.export.exporter.excel
 			return null;
 		}
 
-		public Sheet createFileWriter(ExportMutableMeasurement rel)
+		public ISheet createFileWriter(ExportMutableMeasurement rel)
 		{
 			string sensorSn = rel.getFileExportInfo().getSensorSn();
 			string sensorName = rel.getFileExportInfo().getSensorName();
@@ -581,12 +580,12 @@ namespace com.zalrenex.binary.export.exporter.excel
 							_workbook = new HSSFWorkbook(new FileStream(templatePath, FileMode.Open, FileAccess.Read), true);
 							for (int i = 0; i < _workbook.NumberOfSheets; i++)
 							{
-								Sheet sh = _workbook.GetSheetAt(i);
+								ISheet sh = _workbook.GetSheetAt(i);
 								if (sh != null)
 								{
 									// Keeps each template sheet's row range so its formulas can be
 									// set to recalculate when saving.
-									_templatePreviousData.Add(new Triplet<Sheet, int, int>(sh, sh.FirstRowNum, sh.LastRowNum));
+									_templatePreviousData.Add(new Triplet<ISheet, int, int>(sh, sh.FirstRowNum, sh.LastRowNum));
 								}
 							}
 							break;
@@ -630,9 +629,9 @@ namespace com.zalrenex.binary.export.exporter.excel
 
 		}
 
-		public Sheet addSheet(ExportMutableMeasurement rel)
+		public ISheet addSheet(ExportMutableMeasurement rel)
 		{
-			Sheet sheet = null;
+			ISheet sheet = null;
 			_pageRealLines = 0;
 			if (_workbook != null)
 			{
@@ -692,9 +691,9 @@ namespace com.zalrenex.binary.export.exporter.excel
 							// FileMode.Create replaces any existing file at the path.
 							using (FileStream fs = new FileStream(path, System.IO.FileMode.Create, FileAccess.Write, FileShare.Write, 4096))
 							{
-								foreach (Triplet<Sheet, int, int> shr in _templatePreviousData)
+								foreach (Triplet<ISheet, int, int> shr in _templatePreviousData)
 								{
-									Sheet sh = shr.Key;
+									ISheet sh = shr.Key;
 									int tc = 0;
 									int fc = 0;
 									if (sh != null)
@@ -704,16 +703,16 @@ namespace com.zalrenex.binary.export.exporter.excel
 										// as an exclusive bound here.
 										for (int i = shr.Value1; i < shr.Value2; i++)
 										{
-											Row r = sh.GetRow(i);
+											IRow r = sh.GetRow(i);
 											if (r != null)
 											{
 												int mi = r.FirstCellNum;
 												int ms = r.LastCellNum;
 												for (int j = mi; j < ms; j++)
 												{
-													Cell c = r.GetCell(j);
+													ICell c = r.GetCell(j);
 													tc++;
-													if (c != null && c.CellType == CellType.FORMULA)
+													if (c != null && c.CellType == CellType.Formula)
 													{
 														try
 														{
@@ -804,7 +803,7 @@ namespace com.zalrenex.binary.export.exporter.excel
 		}
 
 		private bool _isTesting = true;
-		private List<Triplet<Sheet, int, int>> _templatePreviousData= new List<Triplet<Sheet, int, int>>();
+		private List<Triplet<ISheet, int, int>> _templatePreviousData= new List<Triplet<ISheet, int, int>>();
 
 		protected override bool initExport(com.zalrenex.binary.export.IExportDefinition exportDefinition)
 		{
@@ -958,8 +957,8 @@ namespace com.zalrenex.binary.export.exporter.excel
 		public List<string> _usedSheets = new List<string>();
 
 		protected int _pageRealLines;
-		private CellStyle _cellDateStyle = null;
-		private CellStyle _cellTimeStyle = null;
+		private ICellStyle _cellDateStyle = null;
+		private ICellStyle _cellTimeStyle = null;
 		private int _isWriting = 0;
 		private int _isReading = 0;
 		private int _sizeToRead = 0;

@@ -20,6 +20,8 @@ using com.zalrenex.Windows.Forms;
 using com.zalrenex.welrilio.model;
 using com.zalrenex.welrilio.model.savedfiles;
 using com.zalrenex.welrilio.view.exporter;
+using IExporter = com.zalrenex.binary.export.exporter.IExporter;
+using ExporterServices = com.zalrenex.welrilio.view.exporter.ExporterServices;
 using com.zalrenex.iwindows;
 
 namespace com.zalrenex.welrilio.view.Forms

@@ -563,11 +563,11 @@ namespace com.zalrenex.binary.datafile
             {
                 switch (dimport.Type)
                 {
-                    case DataTypeInfo.DataTypeImportTypes.DTIT_Blob:
+                    case DataTypeInfo.DataTypeImportTypes.ARRAY:
                         byte[] blob = new byte[dataSize];
                         Array.Copy(bytes, offset, blob, 0, dataSize);
                         return blob;
-                    case DataTypeInfo.DataTypeImportTypes.DTIT_Boolean:
+                    case DataTypeInfo.DataTypeImportTypes.BOOLEAN:
                         {
                             double d;
                             if (dataSize == 2)
@@ -586,13 +586,13 @@ namespace com.zalrenex.binary.datafile
                             }
                             return d != 0.0;
                         }
-                    case DataTypeInfo.DataTypeImportTypes.DTIT_CString:
+                    case DataTypeInfo.DataTypeImportTypes.CHARS:
                         return StringUtilities.get8BitEncoding().GetString(bytes, offset, dataSize);
-                    case DataTypeInfo.DataTypeImportTypes.DTIT_DateTime:
+                    case DataTypeInfo.DataTypeImportTypes.DATE:
                         return Utilities.getDateTimestamp(bytes, offset);
-                    case DataTypeInfo.DataTypeImportTypes.DTIT_Float:
+                    case DataTypeInfo.DataTypeImportTypes.REAL:
                         return Utilities.getFloat(bytes, offset);
-                    case DataTypeInfo.DataTypeImportTypes.DTIT_Int:
+                    case DataTypeInfo.DataTypeImportTypes.SIGNED:
                         {
                             double d;
                             if (dataSize == 2)
@@ -611,8 +611,8 @@ namespace com.zalrenex.binary.datafile
                             // 0 gives 21.5.
                             return d * dimport.Factor + dimport.Offset;
                         }
-                    case DataTypeInfo.DataTypeImportTypes.DTIT_UInt:
-                    case DataTypeInfo.DataTypeImportTypes.DTIT_Unknown:
+                    case DataTypeInfo.DataTypeImportTypes.UNSIGNED:
+                    case DataTypeInfo.DataTypeImportTypes.FLAGS:
                         {
                             double d;
                             if (dataSize == 2)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using com.zalrenex.binary.datafile;
+using com.zalrenex.welrilio.model;
 
 namespace com.zalrenex.binary.export
 {

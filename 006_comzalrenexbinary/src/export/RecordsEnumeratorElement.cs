@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Doublet=com.zalrenex.binary.export.exporter.Doublet;
 using IExporter=com.zalrenex.binary.export.exporter.IExporter;
 
 namespace com.zalrenex.binary.export

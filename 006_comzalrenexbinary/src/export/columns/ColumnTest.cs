@@ -1,6 +1,5 @@
 using System;
 
-using h = global::h;
 
 namespace com.zalrenex.binary.export.columns
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using h = global::h;
 
 namespace com.zalrenex.binary.export.columns
 {

@@ -1,4 +1,3 @@
-using h = global::h;
 
 namespace com.zalrenex.binary.export.columns
 {

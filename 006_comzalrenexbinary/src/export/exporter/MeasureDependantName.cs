@@ -92,6 +92,11 @@ namespace com.zalrenex.binary.export.exporter
         protected string _path = string.Empty;
 
         protected static String[] PathElementsStrings;
+
+        /// <summary>
+        /// Put in a path in place of a serial number or name that is not known.
+        /// </summary>
+        public static readonly string EmptyStringValue = string.Empty;
         /// <summary>
         /// Builds one placeholder per enum member, indexed by the member's numeric value, so
         /// PathElementsStrings[(int)x] only matches x while the members keep their default values
