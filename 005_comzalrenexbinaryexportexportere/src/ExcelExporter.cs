@@ -637,7 +637,8 @@ namespace com.zalrenex.binary.export.exporter.excel
 			{
 				if (_sheetNameGenerator.isEmpty())
 				{
-					sheet = _workbook.GetSheetAt(0);
+					// NPOI 2 throws for a sheet that does not exist, where null is expected here.
+					sheet = _workbook.NumberOfSheets > 0 ? _workbook.GetSheetAt(0) : null;
 					// Without a sheet name pattern, the first sheet is reused, unless it is the
 					// sheet just filled, in which case a new sheet is added.
 					if ((sheet == null) || (sheet == _writer))

@@ -27,9 +27,8 @@ namespace com.zalrenex.binary.export.exporter.csv
             this._createLinesAtFileBeginning = true;
 
             // For example, serial 123, name D1 and a measure on 5 March 2021 give
-            // "…/Lern/123-D1/2021/03/2021-03-05.csv". "appDate" is not a RootDirectory name, so
-            // that placeholder is left in the path.
-            _exportFileName.setTemplatePath(@"{root:appDate}/Lern/{sn}-{name}/{year}/{month}/{year}-{month}-{day}.csv");
+            // "<application data>/Lern/123-D1/2021/03/2021-03-05.csv".
+            _exportFileName.setTemplatePath(@"{root:appData}/Lern/{sn}-{name}/{year}/{month}/{year}-{month}-{day}.csv");
             _exportFileName.setUseExportFileExtension(true);
         }
     }
