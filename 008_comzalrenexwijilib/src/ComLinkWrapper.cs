@@ -426,6 +426,11 @@ namespace com.zalrenex.wijilib
 		  }
 
 
+		  public string getCommandClosePort()
+		  {
+				return WrappedSubject.getCommandClosePort();
+		  }
+
 		  public bool canEncapsulate()
 		  {
 				return WrappedSubject.canEncapsulate();

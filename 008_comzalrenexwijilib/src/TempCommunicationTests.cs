@@ -7,6 +7,9 @@ namespace com.zalrenex.wijilib {
     /// normalized sensor name.
     /// </summary>
     public class TempCommunicationTests {
+        // Serial numbers of the devices begin with it (16 characters in all).
+        internal const string Terminal_SN_Hex = "IJ";
+
         private WijiCom _wijiCom;
         public TempCommunicationTests(WijiCom wijiCom) {
             this._wijiCom = wijiCom;

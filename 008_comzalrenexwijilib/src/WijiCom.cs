@@ -2545,6 +2545,11 @@ namespace com.zalrenex.wijilib {
         IAdvancedComLink _comLink;
         YModemProtocol _ymodem;
 
+        internal const string Terminal_Cmd_version = "GET VERSION INFO";
+
+        // ReceivedMessage of a dialog stopped by ComLink.Abort.
+        internal const string Cancel_Info = "\u0018Canceled";
+
         internal const string Terminal_Err_Cmd = "Erreur d\'execution\r\n";
 
         internal const string Terminal_Err_Cmd2 = "incorrect";

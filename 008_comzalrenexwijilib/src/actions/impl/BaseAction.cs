@@ -15,7 +15,7 @@ namespace com.zalrenex.wijilib.actions.impl
     /// returned to the caller, and the per-device DeviceState cached in _wijiCom, which is created
     /// and stored on first use.
     /// </summary>
-    public abstract class BaseAction : ExtendedAction
+    public abstract partial class BaseAction : ExtendedAction
     {
         /// <summary>
         /// Reset in run() together with _language. While it is false, the version loop in

@@ -7,8 +7,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
-using static com.zalrenex.wijilib.actions.BaseAction;
-using static com.zalrenex.wijilib.Languages;
+using com.zalrenex.wijilib.Languages;
 
 namespace com.zalrenex.wijilib.actions.impl
 {

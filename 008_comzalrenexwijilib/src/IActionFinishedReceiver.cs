@@ -1,0 +1,10 @@
+namespace com.zalrenex.wijilib
+{
+    /// <summary>
+    /// Told when an asynchronous sensor action has finished.
+    /// </summary>
+    public interface IActionFinishedReceiver
+    {
+        void ActionFinished(WijiCom com, BaseSensorActionFinishedEvent ev);
+    }
+}
