@@ -4,5 +4,5 @@ namespace com.zalrenex.wijilib.Languages
     /// Byte-backed with implicit values from zero; append new kinds at the end to keep existing
     /// values stable.
     /// </summary>
-    public enum DataFileTypes : byte { Measure, Auxiliary, HomeRider}
+    public enum DataFileTypes : byte { Measure, Auxiliary, HomeRider, Empty}
 }

@@ -15,5 +15,12 @@ namespace com.zalrenex.wijilib.Languages
         FirmwareCopyError,
         ModemCommunicationError,
         ModemSimCardError,
+        NoData,
+        SocketErrorCommandLine,
+        ParameterizingEmuWithEmu,
+        CommandLineTimedOut,
+        SocketErrorGetData,
+        CommandLineTimedOutGettingData,
+        NotInCmdLineMode,
     }
 }

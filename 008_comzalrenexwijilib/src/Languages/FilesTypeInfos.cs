@@ -69,6 +69,28 @@ namespace com.zalrenex.wijilib.Languages
 			_dataFileTypes = fileTypes;
         }
 
+        /// <summary>
+        /// From selections: FileNames.Current is the default data file, Frames the saved ones, All
+        /// (like DataFileTypes.Empty and DataTypes.ALL) sets no filter.
+        /// </summary>
+        public FilesTypeInfos(FileNames fileNames, DataFileTypes fileType, DataTypes? dataType)
+        {
+            if (fileNames != FileNames.All)
+            {
+                var names = new System.Collections.Generic.List<FileNames>();
+                if ((fileNames & FileNames.Current) != 0)
+                    names.Add(FileNames.DefaultDataFile);
+                if ((fileNames & FileNames.Frames) != 0)
+                {
+                    names.Add(FileNames.SavedDataFileBase);
+                    names.Add(FileNames.AutoSavedDataFileBase);
+                }
+                _fileNames = names.ToArray();
+            }
+            _dataFileTypes = fileType == DataFileTypes.Empty ? null : new[] { fileType };
+            _dataTypes = dataType == null || dataType == DataTypes.ALL ? null : new[] { dataType.Value };
+        }
+
 
     }
 }

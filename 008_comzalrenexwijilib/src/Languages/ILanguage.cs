@@ -70,5 +70,7 @@ namespace com.zalrenex.wijilib.Languages
     /// <summary>
     /// Byte-backed, numbered by declaration order; getMessage maps each member to the device text.
     /// </summary>
-    public enum Messages : byte { LinkReady, BridgeReady, LinkClosed, YModemGetBegin, YModemPutBegin, YModemPutEnd, YModemGetEnd, FirmwareCopy, FirmwareCopyOk, FirmwareInitMemory}
+    public enum Messages : byte { LinkReady, BridgeReady, LinkClosed, YModemGetBegin, YModemPutBegin, YModemPutEnd, YModemGetEnd, FirmwareCopy, FirmwareCopyOk, FirmwareInitMemory,
+        SensorAlreadyExistRestart, SensorAlreadyExistRegister, UnableToTakeSensorBack, UnableToStopDataStreaming,
+        SomeFilesNotSavedSensorOffline, SomeFilesNotSavedSensorOnline, UnableToHaveUniqueSensors}
 }

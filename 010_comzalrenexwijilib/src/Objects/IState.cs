@@ -77,6 +77,27 @@ namespace com.zalrenex.wijilib.objects
     ModemStopped = 10,
     CrontabStopped = 20,
     ScriptStopped = 30,
-    ReadOnlyFileSystem = 40
+    ReadOnlyFileSystem = 40,
+    // Appended (41 onwards): the states named by the bridge box views and the web service.
+    ErrorStopped,
+    EXTERNAL_STOPPED,
+    ExternalBattery,
+    LOW_BATTERY,
+    LowBattery,
+    ModifiedDna,
+    NoActivity,
+    None,
+    NONE,
+    OFFSET,
+    PARTIALLY_STOPPED,
+    RTCBatteryMissing,
+    SafeMode,
+    Terminated,
+    TerminatedWithBatteryMissing,
+    TOTALLY_STOPPED,
+    UltraLowBattery,
+    Unchecked,
+    Unsupported,
+    VeryLowBattery
   }
 }

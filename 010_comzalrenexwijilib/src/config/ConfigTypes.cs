@@ -9,7 +9,9 @@ namespace com.zalrenex.wijilib.config
         boolType, stringType, intType, floatType, dateType, dateTimeType, timeType, cronType,
         fileType, listType, timezoneType, tabFileType, ofFileType, sensorType,
         binFileType, inputType, outputType, modbusTableType, modbusCommandTableType,
-        inheritType
+        inheritType,
+        // Appended: the kinds and element types named by the template readers and the views.
+        action, Block, BOOL, boolean, Boolean, booleanEncode, booleanType, byteType, CertificateManagement, charType, checkX, command, cron, CRON, CT_STRING, dataLength, dataRangeLength, DATE, dateTime, DATETIME, Definition, DOUBLE, doubles, doubleType, enumeration, enumType, fileC, fileUrl, Float, indexEnumType, Input, INT, interruptAction, interruptCondition, isGroup, isInt, list, list_checkbox, longDate, multi, OPTIONS, Output, read, Report, shortDate, STRING_ARRAY, TABLE, TIME, timeLength, timeRangeLength, TIMEZONE, timezone, tuType
     };
     /// <summary>
     /// Marked as flags, but the values are plain codes grouped in ranges (0-3, 8-17, 32-34, 64-68),

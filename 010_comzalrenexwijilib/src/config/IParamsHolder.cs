@@ -73,6 +73,26 @@ namespace com.zalrenex.wijilib.config
         /// 16 is the bit after NO_CALC. A new member needs 32 to stay combinable.
         /// </summary>
         TRANSFORM_OUT= 16,
+        // Appended: one bit each, from 32 on.
+        addCronCommand = 32,
+        AllReal = 64,
+        ASINOUT = 128,
+        ASINOUT_NODEFAULT = 256,
+        ASOUTPUT = 512,
+        ASSIGNED = 1024,
+        default_ = 2048,
+        direct = 4096,
+        getValueNeedSecurity = 8192,
+        Math = 16384,
+        RAW = 32768,
+        rawValue = 65536,
+        stored = 131072,
+        Value = 262144,
+        VALUE = 524288,
+        value = 1048576,
+        VALUE_IN_HOLDER = 2097152,
+        valueInParamUnit = 4194304,
+        VALUEORDEFAULT = 8388608,
     }
 
     /// <summary>

@@ -409,7 +409,7 @@ namespace com.zalrenex.wijilib.actions.impl
                             // A reply matching the first expected message (ErrorFileNotFound) sets
                             // ISGW to true, and one matching the second (Help) sets it to false.
                             // If neither matches, nothing is set.
-                            CommandResult cr = _wijiCom.SendAndGetResult(Consts.COMMAND_LEVEL_ISGW, 1000, true, Languages.Languages.Wiji.ErrorFileNotFound, Languages.Languages.Wiji.Help);
+                            CommandResult cr = _wijiCom.SendAndGetResult(Consts.COMMAND_LEVEL_ISGW, 1000, true, Languages.Wiji.ErrorFileNotFound, Languages.Wiji.Help);
                             if (cr.MessageNumber > 0)
                             {
                                 state.InnerState.treatValue(new KeyValuePair<string, object>(Consts.VALUE_ISGW, cr.MessageNumber == 1));
@@ -469,7 +469,7 @@ namespace com.zalrenex.wijilib.actions.impl
                     }
                     else
                     {
-                        throw _wijiCom.ExceptionFactory.getCommandException(Languages.Languages.Wiji.Eunknown);
+                        throw _wijiCom.ExceptionFactory.getCommandException(Languages.Wiji.Eunknown);
                     }
                 }
 
@@ -518,7 +518,7 @@ namespace com.zalrenex.wijilib.actions.impl
                 // Message 1 (ErrorFileNotFound) means recording is on, and message 2 (Help) means
                 // it is off. Any other result throws.
                 CommandResult cr = _wijiCom.SendAndGetResult(sensorInfos.Language.getCommand(Commands.RECORDING)
-                    , _wijiCom.ComTimeout, true, Languages.Languages.Wiji.ErrorFileNotFound, Languages.Languages.Wiji.Help);
+                    , _wijiCom.ComTimeout, true, Languages.Wiji.ErrorFileNotFound, Languages.Wiji.Help);
                 // A plain reply with a '/' before the first ':' is treated as recording on.
                 if (cr.MessageNumber == 0 && cr.ReceivedMessage.IndexOf('/') < cr.ReceivedMessage.IndexOf(':'))
                 {
