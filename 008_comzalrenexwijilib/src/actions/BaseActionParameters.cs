@@ -146,7 +146,7 @@ namespace com.zalrenex.wijilib.actions
 
         public enum PasswordActionResult
         {
-            OK,
+            SUCCESS,
             ERROR
         };
         public override Type getActionType() => typeof(PasswordActionImpl);
@@ -159,33 +159,35 @@ namespace com.zalrenex.wijilib.actions
     public class CertificateAction : BaseActionParameters
     {
         /// <summary>
-        /// RT, IT and CT suffixes pick which certificate slot an operation targets; CleanAll and
-        /// VerifAll act on all of them.
+        /// Rt, It and Ct lists pick which certificate slot an operation targets; CleanAll and
+        /// VerifyAll act on all of them.
         /// </summary>
         public enum CertificateOperation
         {
             CleanAll,
-            CleanRT,
-            CleanIT,
-            CleanCT,
-            LoadRT,
-            LoadIT,
-            LoadCT,
-            Info,
-            VerifAll,
-            VerifRT,
-            VerifIT,
-            VerifCT,
+            CleanRtList,
+            CleanItList,
+            CleanCtList,
+            LoadRtList,
+            LoadItList,
+            LoadCtList,
+            GetCertificateInfo,
+            VerifyAll,
+            VerifyRtList,
+            VerifyItList,
+            VerifyCtList,
             CreateKey,
             CheckKey,
-            ExportCSR
+            ExportCsr,
+            DeleteCertificate,
+            SetAuto
         }
 
         /// <summary>
         /// CA certificat operation.
         /// </summary>
-        /// <param name="operation">Type of operation:  CleanAll, CleanRT, CleanIT, CleanCT,  LoadRT, LoadIT, LoadCT, Info, VerifAll, VerifRT, VerifIT, VerifCT, CreateKey, CheckKey, ExportCSR.</param>
-        /// <param name="filePath">File to use for LoadRT, LoadIT and LoadCT; else it can be null.</param>
+        /// <param name="operation">Type of operation (see CertificateOperation).</param>
+        /// <param name="filePath">File to use for LoadRtList, LoadItList and LoadCtList, or where ExportCsr saves; else it can be null.</param>
         public CertificateAction(CertificateOperation operation, string filePath=null)
         {
             Operation = operation;
@@ -201,7 +203,7 @@ namespace com.zalrenex.wijilib.actions
         /// <summary>
         /// Gets the Path of the certificate operation.
         /// </summary>
-        /// <returns>The Path if this.Operation is in {LoadRT,LoadIT,LoadCT}.</returns>
+        /// <returns>The Path if this.Operation is in {LoadRtList,LoadItList,LoadCtList,ExportCsr}.</returns>
         public string FilePath { get; }
 
         public enum CertificateActionResult
