@@ -6,7 +6,7 @@ using DateTime = System.DateTime;
 
 namespace com.zalrenex.wijilib
 {
-    public class BridgeBoxState : AccessPointState, IBridgeBoxState
+    public partial class BridgeBoxState : AccessPointState, IBridgeBoxState
     {
     	protected int _freeMemory = -1;
     	protected int _totalMemory = -1;

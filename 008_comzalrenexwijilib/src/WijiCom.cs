@@ -1470,6 +1470,14 @@ namespace com.zalrenex.wijilib {
         
 
         /// <summary>
+        /// Adds a sensor not seen on the network yet.
+        /// </summary>
+        internal SensorLinkInfo AddSensorLinkInfos(ulong sensorname)
+        {
+            return this.AddSensorLinkInfos(sensorname, 0, false, 0, 0, 0, 0);
+        }
+
+        /// <summary>
         /// Mets à jour les informations pour 1 seul capteur
         /// </summary> 
         internal SensorLinkInfo AddSensorLinkInfos(ulong sensorname, int lastSeen, bool poll, int ads, float dbm, int rfProtocolVersion, int net)
@@ -1918,6 +1926,11 @@ namespace com.zalrenex.wijilib {
         /// <returns>retourne le numéro la chaine des réponses attendue reçue (index commence par 0)
         /// OU -1 en cas d'erreur OU -2 en cas de timeout</returns>
         /// <remarks></remarks>
+        public int Send(string message)
+        {
+            return this.Send(message, true);
+        }
+
         public int Send(string message, bool echoSharpIsWaitedResponse, params string[] waitedResponses)
         {
             // Retries set to 0 is treated as 1, so at least one resend is made.
@@ -1949,6 +1962,11 @@ namespace com.zalrenex.wijilib {
         /// <returns>retourne le numéro la chaine des réponses attendue reçue (index commence par 0)
         /// OU -1 en cas d'erreur OU -2 en cas de timeout</returns>
         /// <remarks></remarks>
+        public CommandResult SendAndGetResult(string message, int giventimeout)
+        {
+            return this.SendAndGetResult(message, giventimeout, true);
+        }
+
         public CommandResult SendAndGetResult(string message, int giventimeout, bool echoSharpIsWaitedResponse, params string[] waitedResponses)
         {
             return this.SendAndGetResult(message, giventimeout, echoSharpIsWaitedResponse, this.Retries == 0 ? 1 : this.Retries, waitedResponses);
@@ -2124,6 +2142,11 @@ namespace com.zalrenex.wijilib {
         /// <returns>retourne le numéro la chaine des réponses attendue reçue (index commence par 0)
         /// OU -1 en cas d'erreur OU -2 en cas de timeout</returns>
         /// <remarks></remarks>
+        public CommandResult SendToAccessPoint(string message, int giventimeout)
+        {
+            return this.SendToAccessPoint(message, giventimeout, true, this.Retries == 0 ? 1 : this.Retries);
+        }
+
         public CommandResult SendToAccessPoint(string message, int giventimeout, bool echoSharpIsWaitedResponse, int retries, params string[] waitedResponses)
         {
             return this.SendToAccessPoint(message, giventimeout, echoSharpIsWaitedResponse, retries, true, waitedResponses);

@@ -234,6 +234,10 @@ namespace com.zalrenex.wijilib.Languages
     ////
     public class T3020 : M01XX_3, ILanguage
     {
+        // Keys of the "(ShowCurrentSetup)" reply.
+        private const string EX_LAST_DATA_VERSION = "LastDataVersion";
+        private const string EX_SETUP_CORECTION = "SetupCorrection";
+
         public T3020() : base()
         {
             // Set after base() so this model's interpreter replaces the one the parent constructor

@@ -7,7 +7,11 @@ namespace com.zalrenex.wijilib.config
 {
 	public class BaseFieldInfo : ParamsInfosMap, IBaseFieldInfo
 	{
-		
+		// Type names given by the block readers to lists, groups and fields without a type.
+		public const string TYPE_LIST = "list";
+		public const string TYPE_GROUP = "group";
+		public const string TYPE_GENERIC = "generic";
+
 		public static MathParser mathParser;
         protected TagsMap _tags;
 
@@ -714,6 +718,17 @@ namespace com.zalrenex.wijilib.config
 			if (has(FBase.calcValue))
 				value = transformFieldValue(FBase.calcValue, value, context);
 			return transformValueForOutput(getType(), value);
+		}
+
+		/// <summary>
+		/// The value in the form of the given type (see PHU.correctValue), or as it is when it does
+		/// not convert.
+		/// </summary>
+		public object transformValueForOutput(ConfigType type, object value)
+		{
+			if (value == null)
+				return null;
+			return updateValueType(type, value, false) ?? value;
 		}
 
 		public bool equals(object val1, object val2)

@@ -51,7 +51,7 @@ namespace com.zalrenex.wijilib.config
       return readRoot(0);
       }
 
-    public string[] readStringOrList(bool trim)
+    public string[] readStringOrList(bool trim = true)
       {
       switch (reader.TokenType)
         {
@@ -63,7 +63,7 @@ namespace com.zalrenex.wijilib.config
       return null;
       }
 
-    public List<string> readStringList(int depth, bool trim)
+    public List<string> readStringList(int depth, bool trim = true)
       {
       //讀取字符串数组，若其中有空值，则不返回該項
       List<string> list = new List<string>();
@@ -221,7 +221,7 @@ namespace com.zalrenex.wijilib.config
       return list.ToArray();
       }
 
-    protected string readString(bool trim)
+    protected string readString(bool trim = true)
       {
       string value = null;
       switch (reader.TokenType)

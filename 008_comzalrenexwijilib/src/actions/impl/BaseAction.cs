@@ -194,12 +194,12 @@ namespace com.zalrenex.wijilib.actions.impl
                     if (bb != null) {
                         // This reads state.getBoardInfos(), which is filled only by the board info
                         // request further down. On a first read it may still be empty.
-                        bb.HasModem = state.getBoardInfos().getPeriphIds("modem").Length > 0;
+                        bb.HasModem = state.getBoardInfos().getPeriphIds("modem", null, null).Length > 0;
                     }
                     bb = sensorInfos.InnerState as BridgeBoxState;
                     if (bb != null)
                     {
-                        bb.HasModem = sensorInfos.getBoardInfos().getPeriphIds("modem").Length > 0;
+                        bb.HasModem = sensorInfos.getBoardInfos().getPeriphIds("modem", null, null).Length > 0;
                     }
                     // Here bb refers to the cached info's gateway state, not the returned one.
                     if (bb != null) {
@@ -317,7 +317,7 @@ namespace com.zalrenex.wijilib.actions.impl
                     //Extensions
                     if (DeviceInformations.isBridgeBox(state.DeviceType) && state.FirmwareRevision >= 18.01M)
                     {
-                        if (state.getBoardInfos().getPeriphIds("modem").Length > 0)
+                        if (state.getBoardInfos().getPeriphIds("modem", null, null).Length > 0)
                         {
                             result = _wijiCom.SendAndGetResult(sensorInfos.Language.getCommand(Commands.VOLTAGE_EXTENSIONS), 1000, true).ReceivedMessage;
                             if (!String.IsNullOrEmpty(result))
@@ -336,7 +336,7 @@ namespace com.zalrenex.wijilib.actions.impl
                     //Offsets extensions
                     if (DeviceInformations.isBridgeBox(state.DeviceType) && state.FirmwareRevision >= 20.05M)
                     {
-                        if (state.getBoardInfos().getPeriphIds("sht").Length > 0)
+                        if (state.getBoardInfos().getPeriphIds("sht", null, null).Length > 0)
                         {
                             result = _wijiCom.SendAndGetResult(sensorInfos.Language.getCommand(Commands.EXTENSIONS_OFFSETS), 1000, true).ReceivedMessage;
                             if (!String.IsNullOrEmpty(result))
@@ -354,7 +354,7 @@ namespace com.zalrenex.wijilib.actions.impl
                     //ECO V
                     if (DeviceInformations.isBridgeBox(state.DeviceType) && state.FirmwareRevision >= 21.01M)
                     {
-                        if (state.getBoardInfos().getPeriphIds("modem").Length > 0)
+                        if (state.getBoardInfos().getPeriphIds("modem", null, null).Length > 0)
                         {
                             result = _wijiCom.SendAndGetResult(sensorInfos.Language.getCommand(Commands.ECOV_COEF), 1000, true).ReceivedMessage;
                             // A reply that contains the token "ECOVcoefficient" is not parsed, and
@@ -370,7 +370,7 @@ namespace com.zalrenex.wijilib.actions.impl
                     //RTC Offset
                     if (DeviceInformations.isBridgeBox(state.DeviceType) && state.FirmwareRevision >= 21.06M)
                     {
-                        if (state.getBoardInfos().getPeriphIds("rtc").Length > 0)
+                        if (state.getBoardInfos().getPeriphIds("rtc", null, null).Length > 0)
                         {
                             // Measuring the RTC offset needs the RTC enabled first. The
                             // measurement can take up to 60 s. The RTC is disabled again
@@ -490,7 +490,7 @@ namespace com.zalrenex.wijilib.actions.impl
                 {
                     // The APN is read only on boxes with a modem, with a 30 s timeout. The reply
                     // is parsed as board info.
-                    if (state.getBoardInfos().getPeriphIds("modem").Length > 0)
+                    if (state.getBoardInfos().getPeriphIds("modem", null, null).Length > 0)
                     {
                         result = _wijiCom.SendAndGetResult(sensorInfos.Language.getCommand(Commands.APN), 30000, true).ReceivedMessage;
                         if (!String.IsNullOrEmpty(result))
@@ -506,9 +506,9 @@ namespace com.zalrenex.wijilib.actions.impl
                 }
                 if (!String.IsNullOrEmpty(sensorInfos.Language.getLogFilesName()))
                 {
-                    DirStruct dir = GetDir(false, sensorInfos.Language.getLogFilesName());
-                    state.setLogFiles(dir);
-                    sensorInfos.setLogFiles(dir);
+                    DirStruct logDir = GetDir(false, sensorInfos.Language.getLogFilesName());
+                    state.setLogFiles(logDir);
+                    sensorInfos.setLogFiles(logDir);
                 }
             }
 

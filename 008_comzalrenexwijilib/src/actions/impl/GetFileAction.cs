@@ -968,7 +968,7 @@ namespace com.zalrenex.wijilib.actions.impl
                     if (fileNames[i].IndexOf('*') >= 0 || fileNames[i].IndexOf('?') >= 0)
                     {
                         List<string> list5 = new List<string>();
-                        MemoryFile[] directoryCrc = getDirectoryCrc(fileNames[i], includeFileInfo: true);
+                        MemoryFile[] directoryCrc = getDirectoryCrc(fileNames[i], true);
                         bool flag3 = false;
                         for (int j = 0; directoryCrc != null && j < directoryCrc.Length; j++)
                         {
@@ -1000,7 +1000,7 @@ namespace com.zalrenex.wijilib.actions.impl
                     }
                     else if (_parameters == null || !(_parameters is GetFile) || !((GetFile)_parameters).testExclude(fileNames[i]))
                     {
-                        MemoryFile memoryFile2 = getFileCrc(fileNames[i], includeFileInfo: true);
+                        MemoryFile memoryFile2 = getFileCrc(fileNames[i], true);
                         if (memoryFile2 != null)
                         {
                             memoryFile2 = memoryFile2.retrieveFromCache();
@@ -1355,7 +1355,7 @@ namespace com.zalrenex.wijilib.actions.impl
                     if (getCurrentLanguage().canUseWildCard())
                     {
                         string directoryName = DirStruct.GetDirectoryName(fileNames[i]);
-                        DirStruct dir = GetDir(recursive: false, fileNames[i]);
+                        DirStruct dir = GetDir(false, fileNames[i]);
                         List<KeyValuePair<string, int>> list = new List<KeyValuePair<string, int>>();
                         // The group is keyed by the original pattern. getFilesWithRead looks up
                         // the same key to expand or retry it.
@@ -1423,11 +1423,11 @@ namespace com.zalrenex.wijilib.actions.impl
                         DirStruct dir2;
                         if (!string.IsNullOrEmpty(directoryName2))
                         {
-                            dir2 = GetDir(recursive: true, directoryName2);
+                            dir2 = GetDir(true, directoryName2);
                         }
                         else
                         {
-                            dir2 = GetDir(recursive: true);
+                            dir2 = GetDir(true);
                         }
 
                         foreach (FileStruct file2 in dir2.getFiles())
@@ -1475,7 +1475,7 @@ namespace com.zalrenex.wijilib.actions.impl
                     continue;
                 }
 
-                DirStruct dir3 = GetDir(recursive: false, fileNames[i], getFileSizes: true);
+                DirStruct dir3 = GetDir(false, fileNames[i], true);
                 // A name missing on the device is skipped silently.
                 if (dir3.getFiles().Count <= 0)
                 {

@@ -253,7 +253,7 @@ namespace com.zalrenex.wijilib.actions.impl
                     }
                 }
             }
-            else if (_parameters.getType() == Initialize.InitializeType.Simple)
+            else if (_parameters.getType() == Initialize.InitializeType.Quick)
             {
                 needReconnect = false;
                 //Simple mode

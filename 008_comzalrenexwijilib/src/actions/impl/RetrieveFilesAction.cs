@@ -41,7 +41,7 @@ namespace com.zalrenex.wijilib.actions.impl
                     {
                         _out = new List<string>();
                     }
-                    FileStruct[] obj2 = dataDir.getFiles();
+                    FileStruct[] obj2 = dataDir.getFiles().ToArray();
                     foreach (FileStruct obj2_i in obj2)
                     {
                         if (getCurrentLanguage().isCorrectDataFile(_sensorName, obj2_i.getName(), _parameters.DataFilesTypeInfos))
@@ -102,7 +102,7 @@ namespace com.zalrenex.wijilib.actions.impl
                                 string filePath = System.IO.Path.GetDirectoryName(_parameters.getFileNames()[i]);
                                 dataDir = GetDir(true, _parameters.getFileNames()[i]);
 
-                                FileStruct[] filesStruct = dataDir.getFiles();
+                                FileStruct[] filesStruct = dataDir.getFiles().ToArray();
                                 for (int k = 0; k < filesStruct.Length; k++)
                                 {
                                     string fileName = filesStruct[k].getName();

@@ -156,10 +156,10 @@ namespace com.zalrenex.wijilib.actions.impl
                         }
                         if (newForlName != null)
                         {
-                            MemoryFile[] files = getFiles(new string[] { newForlName }, false);
+                            MemoryFile[] files = getFiles(new string[] { newForlName }, false, 5000);
                             MemoryFile[] orgFilesConf = getDirectoryCrc(com.zalrenex.DEVUT.SysPath("/conf"), true);
                             MemoryFile[] orgFilesConfOff = getDirectoryCrc(com.zalrenex.DEVUT.SysOffPath("/conf"), true);
-                            MemoryFile[] orgFilesIcon = getFiles(new string[] { "/sys/icon.b16" }, false);
+                            MemoryFile[] orgFilesIcon = getFiles(new string[] { "/sys/icon.b16" }, false, 5000);
                             if (files != null && files.Length > 0 && orgFilesConf != null && orgFilesConf.Length > 0)
                             {
                                 var found = false;
