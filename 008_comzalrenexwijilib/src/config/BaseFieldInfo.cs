@@ -915,5 +915,10 @@ namespace com.zalrenex.wijilib.config
 			return (FieldParamInfoList)(_elements[name] = new FieldParamInfoList(this, name, value, distinct, allowNull));
 		}
 
+		public FieldParamInfoList set(FBase name, string[] value, bool distinct)
+		{
+			return set(name, value, distinct, false);
+		}
+
 	}
 }

@@ -1357,7 +1357,7 @@ namespace com.zalrenex.wijilib.config
         /// starting at beginAt, but only when beginAt &gt; 0 and not for override blocks. Returns
         /// the next free weight.
         /// </summary>
-        public static int addFieldsInfos(IBlockInfo ct, List<IBaseFieldInfo> cis, int beginAt)
+        public static int addFieldsInfos(IBlockInfo ct, List<IBaseFieldInfo> cis, int beginAt = 0)
         {
             int tmpWeight = beginAt;
             // The loop casts every element to FieldInfo, so any other IBaseFieldInfo throws.
@@ -1424,7 +1424,7 @@ namespace com.zalrenex.wijilib.config
             foreach (FieldInfo fi in ct.getFields().Values)
             {
                 fi.updateFromType();
-                double d = fi.getd(FView.uiWeight);
+                double d = fi.getd(FView.uiWeight, null);
                 if (double.IsNaN(d))
                     continue;
                 while (sortedElements.ContainsKey(d))
@@ -1586,7 +1586,7 @@ namespace com.zalrenex.wijilib.config
                         }
                         else if (fp is FieldParamInfoBool)
                         {
-                            if (((FieldParamInfoBool)fp).v())
+                            if (((FieldParamInfoBool)fp).v(null))
                                 has0 = true;
                             else
                                 sav = true;

@@ -29,17 +29,17 @@ namespace com.zalrenex.wijilib.config
 
         public bool getIsGroup()
         {
-            return getb(FView.isGroup);
+            return getb(FView.isGroup, null);
         }
 
         public string getGroupName()
         {
-            return gets(FView.inGroup);
+            return gets(FView.inGroup, null);
         }
 
         public string getControlType()
         {
-            return gets(FView.controlType);
+            return gets(FView.controlType, null);
         }
 
         public bool hasExists()
@@ -174,7 +174,7 @@ namespace com.zalrenex.wijilib.config
             while (e)
             {
                 if (getExists(c)) break;
-                Object nullValue = getNullValue();
+                Object nullValue = getNullValue(null);
                 Object valueOut = nullValue as string;
                 string outValue = valueOut as string;
                 while (outValue != null)
@@ -183,7 +183,7 @@ namespace com.zalrenex.wijilib.config
                     valueOut = outValue[0] == '=' ? outValue.Substring(1) : outValue;
                     break;
                 }
-                return valueOut == null ? getDefaultTypeValue() : valueOut;
+                return valueOut == null ? getDefaultTypeValue(null) : valueOut;
             }
             if (has(FBase.outValue))
             {
@@ -268,7 +268,7 @@ namespace com.zalrenex.wijilib.config
                 _elements[FView.tooltip] = tooltip.setPostCreated(true);
             }
 			
-            string controlType = gets(FView.controlType);
+            string controlType = gets(FView.controlType, null);
 			
             while(controlType == "group"){
                 set(FView.isGroup, true).setPostCreated(true);
@@ -277,7 +277,7 @@ namespace com.zalrenex.wijilib.config
 			
             while (getIsGroup())
             {
-                if (gets(FView.controlType) == "font" || gets(FView.controlType) == "group")
+                if (gets(FView.controlType, null) == "font" || gets(FView.controlType, null) == "group")
                 {
                     // A boolean group or font toggle with neither a default nor a calcValue
                     // defaults to true, which keeps the group content open.
@@ -297,7 +297,7 @@ namespace com.zalrenex.wijilib.config
                 }
                 if (!hasTags() || !hasTag("defaultLabel", true))
                 {
-                    getTags().setTag("defaultLabel", new FieldParamInfoTranslated(this, null, "Default...", false).setPostCreated(true));
+                    getTags().setTag("defaultLabel", (FieldParamInfoObject)new FieldParamInfoTranslated(this, null, "Default...", false).setPostCreated(true));
                 }
                 break;
             }
@@ -319,7 +319,7 @@ namespace com.zalrenex.wijilib.config
             {
                 FieldParamInfoString fileConstructor = find(FBase.file) as FieldParamInfoString;
                 if (fileConstructor == null || fileConstructor.getMathElement() != null) break;
-                string fpath = fileConstructor.v();
+                string fpath = fileConstructor.v(null);
                 int lastDot = fpath.LastIndexOf('.');
                 while (lastDot > 0)
                 {
@@ -344,6 +344,33 @@ namespace com.zalrenex.wijilib.config
             return getElementValueForUserText(val, getTranslation("elementInGroupNotExistingError", "The element in position %d is not existing or is not compatible with the required type.", System.Threading.Thread.CurrentThread.CurrentCulture),
                                                                getTranslation("elementInGroupNotSelectableError", "The group %n is not selectable and it does not contain any valid element.", System.Threading.Thread.CurrentThread.CurrentCulture),
                                                                getTranslation("groupNotSelectableError", "The element %n is not selectable.", System.Threading.Thread.CurrentThread.CurrentCulture) );
+        }
+
+        /// <summary>
+        /// The element that a user text selects: for an enumeration, the element equal to it or
+        /// the one at the position it gives; any other field takes it as it is. A group selects
+        /// nothing. A text that selects nothing gives null, and the matching message is traced.
+        /// </summary>
+        public object getElementValueForUserText(object val, string notExistingError, string groupNotSelectableError, string notSelectableError)
+        {
+            if (val == null)
+                return null;
+            if (getIsGroup())
+            {
+                System.Diagnostics.Trace.TraceWarning((isEnum() ? groupNotSelectableError : notSelectableError).Replace("%n", name()));
+                return null;
+            }
+            if (!isEnum())
+                return val;
+            object[] values = getEnumValues(null) ?? new object[0];
+            foreach (object v in values)
+                if (equals(v, val))
+                    return v;
+            int? pos = StringUtilities.getIntValue(Convert.ToString(val, System.Globalization.CultureInfo.InvariantCulture));
+            if (pos != null && pos.Value >= 0 && pos.Value < values.Length)
+                return values[pos.Value];
+            System.Diagnostics.Trace.TraceWarning(notExistingError.Replace("%d", Convert.ToString(val, System.Globalization.CultureInfo.InvariantCulture)));
+            return null;
         }
 
         public override void getNeededVariables(Dictionary<string, MathElementVariable> dic, IContext context)

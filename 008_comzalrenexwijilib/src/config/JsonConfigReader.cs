@@ -590,7 +590,7 @@ namespace com.zalrenex.wijilib.config {
                         string disabled = getTagString("disabled", fi); ;
                         string unit = getTagString("unit", fi); ;
                         // The dataId value is printed in the localized unit column.
-                        object localizedUnit = fi.get(FBase.dataId);
+                        object localizedUnit = fi.get(FBase.dataId, null);
                         sb.Append(fi.name()).Append("	").Append(fi.getTranslatedName(lang)).Append(
                             "	").Append(defaultValue).Append("	").Append(disabled).Append("	").Append(
                             unit).Append("	").Append(localizedUnit).Append("	");

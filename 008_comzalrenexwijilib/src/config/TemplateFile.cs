@@ -14,6 +14,9 @@ namespace com.zalrenex.wijilib.config
      */
     public class TemplateFile : IBlockFileInfo
     {
+        // Mark of the comment lines of an ini template that hold a block condition.
+        public const string BEGIN_WITH_REGEXP = "#!";
+
         // 需要处理的信息集合
         protected IFileInfos _fileExtraInfos = null;
         // 该folder携带的内部文件

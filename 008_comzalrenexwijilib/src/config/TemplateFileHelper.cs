@@ -19,6 +19,15 @@ namespace com.zalrenex.wijilib.config
 		protected TemplateFile _templateFile;
 		protected bool _hasFormatting;
 		protected bool _useRenumber = true;
+		// Key prefix of the values of each repetition of a block.
+		public const string sPrefixedKey = "__rep";
+		// A name still ending with it has not been given its number.
+		protected const string RENUMBER_SYMBOL = "#";
+
+		protected string getRenumberSymbol()
+		{
+			return RENUMBER_SYMBOL;
+		}
 		public static TraceSource LOG = new TraceSource("ConfigFile");
 	    public abstract bool Parse();
 	    public abstract void removeFileContent(ISimpleDic dic, ConfigFile toUpdate, List<object> lo, IContext context);

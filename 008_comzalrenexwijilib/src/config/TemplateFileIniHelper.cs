@@ -180,7 +180,7 @@ namespace com.zalrenex.wijilib.config
                 // recorded for this section plus one. The trailing digits of the master name are
                 // dropped first. For example, "layer3" with a recorded maximum of 2 becomes
                 // "layer.3", which is then recorded so that the next copy gets "layer.4".
-                int newNumber = getNumberedNameMax(masterSectionName + getSymbolRenumber(), regroupNumberedNamesDic);
+                int newNumber = getNumberedNameMax(masterSectionName + getRenumberSymbol(), regroupNumberedNamesDic);
                 int intPos = masterSectionName.Length - 1;
                 while ((masterSectionName[intPos] >= '0') && (masterSectionName[intPos] <= '9')) intPos--;
                 if (intPos + 1 < masterSectionName.Length)
@@ -513,7 +513,7 @@ namespace com.zalrenex.wijilib.config
                 {
                   // Without a key formatter, the key name is built the same way as block section
                   // names: trailing digits are dropped, then ".{max+1}" is appended and recorded.
-                  int newNumber = getNumberedNameMax(forcedNameLog + getSymbolRenumber(), regroupNumberedNamesDic);
+                  int newNumber = getNumberedNameMax(forcedNameLog + getRenumberSymbol(), regroupNumberedNamesDic);
                   int intPos = forcedNameLog.Length - 1;
                   while ((forcedNameLog[intPos] >= '0') && (forcedNameLog[intPos] <= '9')) intPos--;
                   if (intPos + 1 < forcedNameLog.Length)
