@@ -103,7 +103,7 @@ namespace com.zalrenex.wijilib.config {
                 foreach(string confdir in confdirectories) {
                     BlockInfo newblock = new BlockInfo();
                     try {
-                        parser.parse(File.OpenRead(confdir), newblock);
+                        parser.parse(File.OpenRead(confdir), newblock, confdir);
                     } catch (Exception e) {
                         string rp = e.Message + " : ligne " + parser.getCurrentLineNumber() +
                             ", colonne " + parser.getCurrentLinePosition() + "/" + e;
