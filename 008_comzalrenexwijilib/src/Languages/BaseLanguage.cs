@@ -235,6 +235,16 @@ namespace com.zalrenex.wijilib.Languages
 
         protected virtual void initMessages()
         {
+            // Replies of the device shell (see WijiCom.Terminal_*); a derived language replaces or
+            // removes (null) the ones its device does not give.
+            messages[(int)Messages.LinkReady] = "CONNECT";
+            messages[(int)Messages.YModemGetBegin] = WijiCom.Terminal_Ok_Ymodem;
+            messages[(int)Messages.YModemPutBegin] = WijiCom.Terminal_Ok_YModemSend;
+            messages[(int)Messages.FirmwareCopy] = WijiCom.Terminal_Firmware_Copy;
+            errorMessages[(int)ErrorsMessages.Arguments] = "argument";
+            errorMessages[(int)ErrorsMessages.IncorrectCommand] = WijiCom.Terminal_Err_Cmd2;
+            errorMessages[(int)ErrorsMessages.ExecutionError] = WijiCom.Terminal_Err_Cmd.TrimEnd('\r', '\n');
+            errorMessages[(int)ErrorsMessages.FileNotFound] = WijiCom.Terminal_Err_File;
             messages[(int)Messages.SensorAlreadyExistRestart] = $"Sensor address already taken!";
             messages[(int)Messages.SensorAlreadyExistRegister] = $"Sensor address already taken!";
             messages[(int)Messages.UnableToTakeSensorBack] = $"Unable to take back sensor address";
