@@ -1,0 +1,247 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using com.zalrenex.binary;
+using com.zalrenex.comport;
+using com.zalrenex.wijilib;
+using com.zalrenex.wijilib.config;
+using com.zalrenex.wijilib.Languages;
+using Xunit;
+
+namespace Avelour.Tests
+{
+    /// <summary>
+    /// Part 008 (wijilib): languages, directory listings, YModem reception, device state and the
+    /// JSON configuration reader.
+    /// </summary>
+    public class WijilibTests
+    {
+        [Fact]
+        public void LanguageGivesSetDateCommandWithItsDate()
+        {
+            ILanguage language = new T0203();
+            string command = language.getCommand(Commands.Set_RTC, new DateTime(2024, 3, 5, 14, 7, 9));
+            Assert.Equal("setdate 05/03/2024 14:07:09", command);
+        }
+
+        [Fact]
+        public void DirectoryListingIsReadFromItsFixedColumns()
+        {
+            string listing = "ls /DATA\r\n"
+                + " 2024/03/05 14:07:09      512 m_0001.bin\r\n"
+                + " 2023/12/31 23:59:58        0 ARCHIVE/\r\n"
+                + "# ";
+            var dir = new DirStruct("/DATA/", listing, false, new BaseLanguage.DirectoryInterpreter(null));
+
+            List<FileStruct> files = dir.getFiles();
+            Assert.Equal(2, files.Count);
+            Assert.Equal("m_0001.bin", files[0].getName());
+            Assert.Equal(512, files[0].getSize());
+            Assert.Equal(new DateTime(2024, 3, 5, 14, 7, 9), files[0].getDate());
+            Assert.Equal("ARCHIVE/", files[1].getName());
+            Assert.Equal(0, files[1].getSize());
+            Assert.True(dir.Exists("m_0001.bin"));
+        }
+
+        [Fact]
+        public void YModemReceivesAFileFromTheStream()
+        {
+            byte[] content = Encoding.ASCII.GetBytes("level;12.5\r\nlevel;12.7\r\n");
+            var com = new ScriptedCom(YModemSender.Batch("m_0001.bin", content, false));
+            var ymodem = new YModemProtocol(com) { MaxTimeOut = 50, MaxErrors = 3 };
+            var files = new List<FileContainer>();
+
+            codesRetour result = ymodem.YmodemRx(files);
+
+            Assert.Equal(codesRetour.Z_OK, result);
+            Assert.Equal("m_0001.bin", ymodem.CurrentFile);
+            Assert.Equal(content, ((MemoryStream)files[0].Stream).ToArray());
+        }
+
+        [Fact]
+        public void YModemRejectsADataBlockWithABadCrc()
+        {
+            byte[] content = Encoding.ASCII.GetBytes("level;12.5\r\n");
+            var com = new ScriptedCom(YModemSender.Batch("m_0002.bin", content, true));
+            var ymodem = new YModemProtocol(com) { MaxTimeOut = 50, MaxErrors = 3 };
+            var files = new List<FileContainer>();
+
+            codesRetour result = ymodem.YmodemRx(files);
+
+            Assert.NotEqual(codesRetour.Z_OK, result);
+            Assert.True(files.Count == 0 || files[0].Stream == null || files[0].Stream.Length == 0);
+            // The receiver answered the bad block with NAK.
+            Assert.Contains((byte)0x15, com.Written);
+        }
+
+        [Fact]
+        public void DeviceStateIsReadFromTheVersionReplyAndPicksItsLanguage()
+        {
+            string reply = "GET VERSION INFO\r\n"
+                + "SERIAL NUMBER: IJT0203A12345678\r\n"
+                + "FIRMWARE TYPE: 0129/02 01\r\n"
+                + "FIRMWARE VERSION: 21.03, built 2023 01 15\r\n"
+                + "# ";
+            var state = new DeviceState();
+
+            int lines = state.interpretDatas("GET VERSION INFO", reply);
+
+            Assert.True(lines >= 3);
+            Assert.Equal("IJT0203A12345678", state.SerialNumber);
+            Assert.Equal("IJT0203", state.DeviceType);
+            Assert.Equal(21.03m, state.FirmwareRevision);
+            Assert.Equal(129, state.FirmwareTypePCBNum);
+            Assert.IsType<T0203_21>(state.Language);
+        }
+
+        [Fact]
+        public void JsonConfigReaderReadsBoardTypesAndATemplate()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "avelour-wijilib-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                Directory.CreateDirectory(root);
+                File.WriteAllText(Path.Combine(root, "BoardTypes.json"),
+                    "{ \"boards\": { \"IJB01\": { \"firmware\": \"129\", \"periphs\": [ { \"name\": \"modem\", \"id\": 3 }, { \"name\": \"sht\", \"id\": 5 } ] } },\n"
+                    + "  \"inputs\": { } }");
+                string templates = Path.Combine(root, "Templates");
+                string logger = Path.Combine(templates, "Logger");
+                Directory.CreateDirectory(Path.Combine(logger, "Templates"));
+                File.WriteAllText(Path.Combine(logger, "TemplateInfos.json"), "{ }");
+                string user = Path.Combine(root, "User");
+                Directory.CreateDirectory(user);
+
+                JsonConfigReader reader = JsonConfigReader.Instance;
+                reader.ReadBoardsInfos(true, root);
+                IBoardInfos board = reader.getBoardInfo("IJB01");
+                Assert.NotNull(board);
+                Assert.Equal(new[] { "modem", "sht" }, board.getPeripherals().Select(p => p.name()).ToArray());
+
+                reader.ReadConfigTemplates(true, templates, user);
+                List<IBlockInfo> blocks = reader.getConfigTemplates((string)null);
+                Assert.Contains(blocks, b => b.getDirectory() == logger);
+            }
+            finally
+            {
+                Directory.Delete(root, true);
+            }
+        }
+
+        /// <summary>
+        /// A line that gives the bytes of a script to the reader and keeps what is written.
+        /// </summary>
+        private class ScriptedCom : ICom
+        {
+            private readonly Queue<byte> _toRead;
+            public readonly List<byte> Written = new List<byte>();
+
+            public ScriptedCom(IEnumerable<byte> script)
+            {
+                _toRead = new Queue<byte>(script);
+            }
+
+            public bool IsConnected => true;
+            public bool Connect() => true;
+            public bool Disconnect() => true;
+            public int DataAvailable() => _toRead.Count;
+
+            public int ReadByte(int timeout)
+            {
+                if (_toRead.Count > 0)
+                    return _toRead.Dequeue();
+                System.Threading.Thread.Sleep(Math.Min(timeout, 20));
+                return -1;
+            }
+
+            public int Read(int timeout, byte[] buffer, int offset, int length)
+            {
+                int n = 0;
+                while (n < length && _toRead.Count > 0)
+                    buffer[offset + n++] = _toRead.Dequeue();
+                if (n == 0)
+                    System.Threading.Thread.Sleep(Math.Min(timeout, 20));
+                return n;
+            }
+
+            public byte[] Read(int timeout)
+            {
+                var buffer = new byte[_toRead.Count];
+                Read(timeout, buffer, 0, buffer.Length);
+                return buffer;
+            }
+
+            public bool Write(byte[] datas) => Write(datas, 0, datas.Length);
+
+            public bool Write(byte[] datas, int begin, int length)
+            {
+                for (int i = begin; i < begin + length; i++)
+                    Written.Add(datas[i]);
+                return true;
+            }
+
+            public bool WriteByte(byte data)
+            {
+                Written.Add(data);
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// The bytes a YModem batch sender gives for one file: header block 0, 128-byte data
+        /// blocks, EOT, and the empty block 0 that ends the batch (CRC-16/XMODEM).
+        /// </summary>
+        private static class YModemSender
+        {
+            public static List<byte> Batch(string name, byte[] content, bool badDataCrc)
+            {
+                var bytes = new List<byte>();
+                var header = new byte[128];
+                byte[] info = Encoding.ASCII.GetBytes(name + "\0" + content.Length + "\0");
+                Array.Copy(info, header, info.Length);
+                bytes.AddRange(Block(0, header, false));
+
+                var data = new byte[128];
+                for (int i = 0; i < data.Length; i++)
+                    data[i] = 0x1A;
+                Array.Copy(content, data, content.Length);
+                // A receiver gives up after its errors: the bad block is offered again and again.
+                int copies = badDataCrc ? 6 : 1;
+                for (int i = 0; i < copies; i++)
+                    bytes.AddRange(Block(1, data, badDataCrc));
+
+                if (!badDataCrc)
+                {
+                    bytes.Add(0x04);
+                    bytes.AddRange(Block(0, new byte[128], false));
+                }
+                return bytes;
+            }
+
+            private static IEnumerable<byte> Block(byte number, byte[] data, bool badCrc)
+            {
+                ushort crc = Crc16(data);
+                if (badCrc)
+                    crc ^= 0x5555;
+                var block = new List<byte> { 0x01, number, (byte)~number };
+                block.AddRange(data);
+                block.Add((byte)(crc >> 8));
+                block.Add((byte)crc);
+                return block;
+            }
+
+            private static ushort Crc16(byte[] data)
+            {
+                int crc = 0;
+                foreach (byte b in data)
+                {
+                    crc ^= b << 8;
+                    for (int i = 0; i < 8; i++)
+                        crc = (crc & 0x8000) != 0 ? (crc << 1) ^ 0x1021 : crc << 1;
+                }
+                return (ushort)crc;
+            }
+        }
+    }
+}
