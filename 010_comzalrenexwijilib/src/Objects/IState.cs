@@ -78,26 +78,30 @@ namespace com.zalrenex.wijilib.objects
     CrontabStopped = 20,
     ScriptStopped = 30,
     ReadOnlyFileSystem = 40,
-    // Appended (41 onwards): the states named by the bridge box views and the web service.
-    ErrorStopped,
-    EXTERNAL_STOPPED,
-    ExternalBattery,
-    LOW_BATTERY,
-    LowBattery,
-    ModifiedDna,
-    NoActivity,
-    None,
-    NONE,
-    OFFSET,
-    PARTIALLY_STOPPED,
-    RTCBatteryMissing,
-    SafeMode,
-    Terminated,
-    TerminatedWithBatteryMissing,
-    TOTALLY_STOPPED,
-    UltraLowBattery,
-    Unchecked,
-    Unsupported,
-    VeryLowBattery
+    // Appended. The views compare these by order (VBridgeBox, IjiWebSocketService): no stop,
+    // external battery, then the battery levels up to the full stop. The two views name the
+    // same levels differently, so each name is given the value of its level.
+    None = Normal,
+    NONE = Normal,
+    NoActivity = Normal,
+    ExternalBattery = ExternalStopped,
+    EXTERNAL_STOPPED = ExternalStopped,
+    LowBattery = 2,
+    OFFSET = LowBattery,
+    VeryLowBattery = 3,
+    PARTIALLY_STOPPED = VeryLowBattery,
+    UltraLowBattery = 4,
+    LOW_BATTERY = UltraLowBattery,
+    ErrorStopped = 5,
+    TOTALLY_STOPPED = ErrorStopped,
+    // Safe mode codes 1 to 4 reported by a bridge box (BridgeBoxState), then the modified DNA
+    // warning; not yet read, and a code out of range, are negative like Unknow.
+    SafeMode = 6,
+    Terminated = 7,
+    RTCBatteryMissing = 8,
+    TerminatedWithBatteryMissing = 9,
+    ModifiedDna = 50,
+    Unchecked = -3,
+    Unsupported = -4
   }
 }
