@@ -1,9 +1,8 @@
-
 namespace com.zalrenex.comport
 {
     /// <summary>
-    /// Radio port of a message. Ports 0..13 go on the wire as they are; Text and Binary are sent
-    /// as the codes 0xf and 0xe, which the reader turns back into 32 and 33.
+    /// Port of a message on the radio link. Ports 0..13 travel as their number; Text and Binary
+    /// as the codes 0xf and 0xe, which the reader turns back into 32 and 33 (see ComLink_V2).
     /// </summary>
     public enum RFPorts
     {
