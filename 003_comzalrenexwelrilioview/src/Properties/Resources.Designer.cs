@@ -1475,5 +1475,690 @@ namespace com.zalrenex.welrilio.view.Properties {
                 return ResourceManager.GetString("BridgeBoxError_DataSendingIsDisabled", resourceCulture);
             }
         }
+        
+        internal static System.Drawing.Bitmap add_red {
+            get {
+                object obj = ResourceManager.GetObject("add_red", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap CancelActivityFail {
+            get {
+                object obj = ResourceManager.GetObject("CancelActivityFail", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap del_red {
+            get {
+                object obj = ResourceManager.GetObject("del_red", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap Delete {
+            get {
+                object obj = ResourceManager.GetObject("Delete", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static global::System.Resources.ResourceManager dxl {
+            get {
+                return ResourceManager;
+            }
+        }
+        
+        internal static System.Drawing.Bitmap dxp {
+            get {
+                object obj = ResourceManager.GetObject("dxp", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap dxt {
+            get {
+                object obj = ResourceManager.GetObject("dxt", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap dxv {
+            get {
+                object obj = ResourceManager.GetObject("dxv", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap dxw {
+            get {
+                object obj = ResourceManager.GetObject("dxw", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap dyn {
+            get {
+                object obj = ResourceManager.GetObject("dyn", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap dyo {
+            get {
+                object obj = ResourceManager.GetObject("dyo", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap dyp {
+            get {
+                object obj = ResourceManager.GetObject("dyp", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap dyq {
+            get {
+                object obj = ResourceManager.GetObject("dyq", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap dyr {
+            get {
+                object obj = ResourceManager.GetObject("dyr", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap dys {
+            get {
+                object obj = ResourceManager.GetObject("dys", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap dyt {
+            get {
+                object obj = ResourceManager.GetObject("dyt", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap dyu {
+            get {
+                object obj = ResourceManager.GetObject("dyu", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap dyv {
+            get {
+                object obj = ResourceManager.GetObject("dyv", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap dyw {
+            get {
+                object obj = ResourceManager.GetObject("dyw", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap Edit {
+            get {
+                object obj = ResourceManager.GetObject("Edit", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap ege {
+            get {
+                object obj = ResourceManager.GetObject("ege", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap egf {
+            get {
+                object obj = ResourceManager.GetObject("egf", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap eko {
+            get {
+                object obj = ResourceManager.GetObject("eko", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap ekp {
+            get {
+                object obj = ResourceManager.GetObject("ekp", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap ekq {
+            get {
+                object obj = ResourceManager.GetObject("ekq", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap eky {
+            get {
+                object obj = ResourceManager.GetObject("eky", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap enc {
+            get {
+                object obj = ResourceManager.GetObject("enc", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap eni {
+            get {
+                object obj = ResourceManager.GetObject("eni", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap eqs {
+            get {
+                object obj = ResourceManager.GetObject("eqs", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap eqt {
+            get {
+                object obj = ResourceManager.GetObject("eqt", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap equ {
+            get {
+                object obj = ResourceManager.GetObject("equ", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap eqw {
+            get {
+                object obj = ResourceManager.GetObject("eqw", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap eqx {
+            get {
+                object obj = ResourceManager.GetObject("eqx", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap eqz {
+            get {
+                object obj = ResourceManager.GetObject("eqz", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap erl {
+            get {
+                object obj = ResourceManager.GetObject("erl", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap erm {
+            get {
+                object obj = ResourceManager.GetObject("erm", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap ero {
+            get {
+                object obj = ResourceManager.GetObject("ero", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap error32X32 {
+            get {
+                object obj = ResourceManager.GetObject("error32X32", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap erv {
+            get {
+                object obj = ResourceManager.GetObject("erv", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap erw {
+            get {
+                object obj = ResourceManager.GetObject("erw", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap eti {
+            get {
+                object obj = ResourceManager.GetObject("eti", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap etk {
+            get {
+                object obj = ResourceManager.GetObject("etk", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap etl {
+            get {
+                object obj = ResourceManager.GetObject("etl", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap etp {
+            get {
+                object obj = ResourceManager.GetObject("etp", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap etq {
+            get {
+                object obj = ResourceManager.GetObject("etq", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap etr {
+            get {
+                object obj = ResourceManager.GetObject("etr", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap ets {
+            get {
+                object obj = ResourceManager.GetObject("ets", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Icon ett {
+            get {
+                object obj = ResourceManager.GetObject("ett", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap ety {
+            get {
+                object obj = ResourceManager.GetObject("ety", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap etz {
+            get {
+                object obj = ResourceManager.GetObject("etz", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap eua {
+            get {
+                object obj = ResourceManager.GetObject("eua", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap eub {
+            get {
+                object obj = ResourceManager.GetObject("eub", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap euc {
+            get {
+                object obj = ResourceManager.GetObject("euc", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap eud {
+            get {
+                object obj = ResourceManager.GetObject("eud", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap euo {
+            get {
+                object obj = ResourceManager.GetObject("euo", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap eur {
+            get {
+                object obj = ResourceManager.GetObject("eur", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap eut {
+            get {
+                object obj = ResourceManager.GetObject("eut", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap euu {
+            get {
+                object obj = ResourceManager.GetObject("euu", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap euw {
+            get {
+                object obj = ResourceManager.GetObject("euw", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap eux {
+            get {
+                object obj = ResourceManager.GetObject("eux", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap euz {
+            get {
+                object obj = ResourceManager.GetObject("euz", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap eva {
+            get {
+                object obj = ResourceManager.GetObject("eva", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap evc {
+            get {
+                object obj = ResourceManager.GetObject("evc", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap evr {
+            get {
+                object obj = ResourceManager.GetObject("evr", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap evs {
+            get {
+                object obj = ResourceManager.GetObject("evs", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap evt {
+            get {
+                object obj = ResourceManager.GetObject("evt", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap evu {
+            get {
+                object obj = ResourceManager.GetObject("evu", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap evv {
+            get {
+                object obj = ResourceManager.GetObject("evv", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap evw {
+            get {
+                object obj = ResourceManager.GetObject("evw", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap evx {
+            get {
+                object obj = ResourceManager.GetObject("evx", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap evy {
+            get {
+                object obj = ResourceManager.GetObject("evy", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap evz {
+            get {
+                object obj = ResourceManager.GetObject("evz", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap ewa {
+            get {
+                object obj = ResourceManager.GetObject("ewa", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap ewb {
+            get {
+                object obj = ResourceManager.GetObject("ewb", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap ewc {
+            get {
+                object obj = ResourceManager.GetObject("ewc", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap exs {
+            get {
+                object obj = ResourceManager.GetObject("exs", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap ext {
+            get {
+                object obj = ResourceManager.GetObject("ext", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap exv {
+            get {
+                object obj = ResourceManager.GetObject("exv", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap exx {
+            get {
+                object obj = ResourceManager.GetObject("exx", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap exy {
+            get {
+                object obj = ResourceManager.GetObject("exy", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap exz {
+            get {
+                object obj = ResourceManager.GetObject("exz", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap eya {
+            get {
+                object obj = ResourceManager.GetObject("eya", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap eyb {
+            get {
+                object obj = ResourceManager.GetObject("eyb", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap eym {
+            get {
+                object obj = ResourceManager.GetObject("eym", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap eyt {
+            get {
+                object obj = ResourceManager.GetObject("eyt", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap FileViewerPlus {
+            get {
+                object obj = ResourceManager.GetObject("FileViewerPlus", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap gbk {
+            get {
+                object obj = ResourceManager.GetObject("gbk", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap gbl {
+            get {
+                object obj = ResourceManager.GetObject("gbl", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap gbm {
+            get {
+                object obj = ResourceManager.GetObject("gbm", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap gbn {
+            get {
+                object obj = ResourceManager.GetObject("gbn", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap gbo {
+            get {
+                object obj = ResourceManager.GetObject("gbo", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap Ok_2 {
+            get {
+                object obj = ResourceManager.GetObject("Ok_2", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap Remove {
+            get {
+                object obj = ResourceManager.GetObject("Remove", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap Remove_1 {
+            get {
+                object obj = ResourceManager.GetObject("Remove_1", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap Save {
+            get {
+                object obj = ResourceManager.GetObject("Save", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap saved16X16 {
+            get {
+                object obj = ResourceManager.GetObject("saved16X16", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap saved32X32 {
+            get {
+                object obj = ResourceManager.GetObject("saved32X32", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap wand__arrow {
+            get {
+                object obj = ResourceManager.GetObject("wand__arrow", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
     }
 }
