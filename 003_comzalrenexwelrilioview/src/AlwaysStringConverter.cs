@@ -43,5 +43,10 @@ namespace com.zalrenex.welrilio.view
             else ovalue = value.ToString();
             return ovalue;
         }
+
+        public override void WriteJson(JsonWriter writer, Object value, JsonSerializer serializer)
+        {
+            writer.WriteValue(value == null ? null : value.ToString());
+        }
     }
 }

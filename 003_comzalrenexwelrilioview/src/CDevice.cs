@@ -22,6 +22,9 @@ namespace com.zalrenex.welrilio.view
 {
     public abstract partial class CDevice : ICDevice, IDisposable, IStateChangeListener, IExpertChangeListener
     {
+        // device operations worth keeping a trace of (battery gauge resets, ...)
+        public static System.Diagnostics.TraceSource INFOLOG = new System.Diagnostics.TraceSource("Info");
+
         public enum ConfigureWithDefaultParametersResult
         {
             NoConfigInFile = -10,
@@ -411,7 +414,7 @@ namespace com.zalrenex.welrilio.view
                 if (isForme) {
                     if (CommunicationServices.TAG_RestoreReadWrite.Equals(action.getTag())) {
                         // Log the result of the battery gauge reset procedure
-                        bs.INFOLOG.TraceEvent(
+                        INFOLOG.TraceEvent(
                             (int)state >= (int)ActionState.Errors ? System.Diagnostics.TraceEventType.Critical : System.Diagnostics.TraceEventType.Information, 1,
                             "Battery Gauge reset on " + _deviceModel.getDeviceId() + " : " + state.ToString());
                     }

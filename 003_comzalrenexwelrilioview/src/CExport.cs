@@ -6,9 +6,6 @@ namespace com.zalrenex.welrilio.view
 	using com.zalrenex.welrilio.model;
 	using com.zalrenex.welrilio.view.Forms;
 	using com.zalrenex.welrilio.view.exporter;
-	using com.zalrenex.@base;
-	using com.zalrenex.@base.database;
-	using com.zalrenex.@base.io;
 	using com.zalrenex.binary;
 	using com.zalrenex.binary.datafile;
 	using com.zalrenex.binary.export;
@@ -16,6 +13,9 @@ namespace com.zalrenex.welrilio.view
 	using com.zalrenex.units;
 	using com.zalrenex.wijilib.config;
 	using System;
+	// both names stand in two of the namespaces above
+	using IExporter = com.zalrenex.binary.export.exporter.IExporter;
+	using ExporterServices = com.zalrenex.welrilio.view.exporter.ExporterServices;
 
 	/// <summary>
 	/// Controller for the VExport, communicate with the plugins for 

@@ -2,7 +2,6 @@ namespace com.zalrenex.welrilio.view
 {
 	using Newtonsoft.Json.Linq;
 	using com.zalrenex.welrilio.view.Forms;
-	using com.zalrenex.@base;
 	using com.zalrenex.wijilib.config;
 	using System.Collections;
 	using System.Drawing;

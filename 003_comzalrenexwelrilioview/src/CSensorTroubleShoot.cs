@@ -16,14 +16,6 @@ using com.zalrenex.parser;
 namespace com.zalrenex.welrilio.view
 {
     /// <summary>
-    /// Interface de gestion de la page permettant de resoudre des problemes de capteurs.
-    /// </summary>
-    public interface ICSensorTroubleShoot
-    {
-        IVSensorTroubleShoot getView();
-    }
-
-    /// <summary>
     /// Presenter de gestion de la page permettant de resoudre des problemes de capteurs.
     /// </summary>
     public class CSensorTroubleShoot : ICSensorTroubleShoot, IStateChangeListener

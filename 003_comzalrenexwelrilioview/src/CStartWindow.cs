@@ -19,14 +19,6 @@ using System.Collections;
 namespace com.zalrenex.welrilio.view
 {
     /// <summary>
-    /// Interface de gestion de la page de demarrage.
-    /// </summary>
-    public interface ICStartWindow
-    {
-        IVStartWindow getView();
-    }
-
-    /// <summary>
     /// Presenter de gestion de la page de demarrage.
     /// </summary>
     public class CStartWindow : ICStartWindow, ICWsController, IStateChangeListener

@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using com.zalrenex.welrilio.model;
 
 namespace com.zalrenex.welrilio.view
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
+using com.zalrenex.welrilio.model;
 
 namespace com.zalrenex.welrilio.view
 {
@@ -81,7 +82,7 @@ namespace com.zalrenex.welrilio.view
         /// RGB channels are copied as 0-255 floats and alpha is scaled to 0-1. The chart type comes
         /// from the probe, so availableUnits may be changed in place.
         /// </summary>
-        public GraphInfo(int index, int dataProviderIndex, System.Drawing.Color color, string device, string name, int nameNumber, string unit, bool isCalculated, List<string> availableUnits, IO.IWins.IDataTypeProbe dtp) : base(device, index, name, nameNumber)
+        public GraphInfo(int index, int dataProviderIndex, System.Drawing.Color color, string device, string name, int nameNumber, string unit, bool isCalculated, List<string> availableUnits, IDataTypeProbe dtp) : base(device, index, name, nameNumber)
         {
             DataProviderIndex = dataProviderIndex;
             this.color = new float[] { color.R, color.G, color.B, color.A / 255f };
@@ -96,14 +97,14 @@ namespace com.zalrenex.welrilio.view
         /// Calculated series that aggregate become bars. Every other series gets a type from the
         /// data type, and ENERGY or MULTYPULSE always ends as a filled line.
         /// </summary>
-        private void SetTypeDependingOnDataTypeProbe(IO.IWins.IDataTypeProbe dtp, System.Drawing.Color color)
+        private void SetTypeDependingOnDataTypeProbe(IDataTypeProbe dtp, System.Drawing.Color color)
         {
             if (this.isCalculated == true)
             {
                 // The cast throws InvalidCastException when a calculated series is given a probe
                 // that is not an AdvancedDataTypeProbe.
-                var advDtp = (IO.IWins.DataTypeProbes.AdvancedDataTypeProbe)dtp;
-                if (advDtp.getFilter() is IO.IWins.DataFilters.AggregationFilterDefinition || (advDtp.getFilter() is IO.IWins.DataFilters.VolumeFilterDefinition && ((IO.IWins.DataFilters.VolumeFilterDefinition)advDtp.getFilter()).IsAggregation))
+                var advDtp = (AdvancedDataTypeProbe)dtp;
+                if (advDtp.getFilter() is AggregationFilterDefinition || (advDtp.getFilter() is VolumeFilterDefinition && ((VolumeFilterDefinition)advDtp.getFilter()).IsAggregation))
                     type = GraphType.BAR;
             }
             // This runs only when the calculated-series check has not already picked a type.

@@ -13,6 +13,7 @@ using System.IO;
 using System.Text;
 using System.Diagnostics;
 using WebSockets.Common;
+using static com.zalrenex.welrilio.view.Forms.TableControl;
 
 namespace com.zalrenex.welrilio.view
 {

@@ -16,7 +16,7 @@ using Newtonsoft.Json;
 using com.zalrenex.wijilib;
 using com.zalrenex.wijilib.actions;
 using com.zalrenex.wijilib.objects;
-using MemoryFile = com.zalrenex.wijilib.MemoryFile;
+using MemoryFile = com.zalrenex.MemoryFile;
 using WijiCom = com.zalrenex.wijilib.WijiCom;
 using MessageBox = System.Windows.Forms.MessageBox;
 

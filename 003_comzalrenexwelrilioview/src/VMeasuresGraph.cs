@@ -115,6 +115,11 @@ namespace com.zalrenex.welrilio.view
         private List<CurveItem> _lines = new List<CurveItem>();
         private Dictionary<IOneDataProvider, List<BoxObj>> _objects = new Dictionary<IOneDataProvider, List<BoxObj>>();
         private Dictionary<IOneDataProvider, LineItem> _objectsLegends = new Dictionary<IOneDataProvider, LineItem>();
+        // curves the user hid by a click on their legend entry
+        private HashSet<Label> _userHiddenCurves = new HashSet<Label>();
+
+        public delegate bool UserChangeVisibilityHandler(ZedGraphControl sender, Label label, bool newState);
+        public event UserChangeVisibilityHandler UserChangeVisibility;
 
         private ToolTip _toolTipLabel = new ToolTip();
 
@@ -214,6 +219,7 @@ namespace com.zalrenex.welrilio.view
             ZoomEvent += VMeasuresGraphOnZoomEvent;
 
             UserChangeVisibility += OnUserChangeVisibility;
+            MouseClick += OnLegendClick;
 
             MouseMoveEvent += VMeasuresGraphOnMouseMoveEvent;
             
@@ -445,6 +451,26 @@ namespace com.zalrenex.welrilio.view
             return t;
         }
 
+
+        /// <summary>
+        /// A click on a legend entry hides its curve, or shows it again; the UserChangeVisibility
+        /// listeners are told once it is done.
+        /// </summary>
+        void OnLegendClick(object sender, MouseEventArgs e)
+        {
+            int index;
+            if (e.Button != MouseButtons.Left || !GraphPane.Legend.FindPoint(e.Location, GraphPane, GraphPane.CalcScaleFactor(), out index)
+                || index < 0 || index >= GraphPane.CurveList.Count)
+                return;
+            CurveItem ci = GraphPane.CurveList[index];
+            bool visible = _userHiddenCurves.Remove(ci.Label);
+            if (!visible)
+                _userHiddenCurves.Add(ci.Label);
+            ci.IsVisible = visible;
+            if (UserChangeVisibility != null)
+                UserChangeVisibility(this, ci.Label, visible);
+            Invalidate();
+        }
 
         bool OnUserChangeVisibility(ZedGraphControl sender, Label line, bool visible)
         {
@@ -1167,7 +1193,7 @@ namespace com.zalrenex.welrilio.view
             foreach (CurveItem ci in GraphPane.CurveList)
             {
                 if (ci != null && ci.Label != null && ci.Tag is IOneDataProvider)
-                    ret.Add(new Triplet<string, IOneDataProvider, bool>(ci.Label.Text, ci.Tag as IOneDataProvider, ci.Label.UserCurveHidden));
+                    ret.Add(new Triplet<string, IOneDataProvider, bool>(ci.Label.Text, ci.Tag as IOneDataProvider, _userHiddenCurves.Contains(ci.Label)));
             }
             return ret;
         }
@@ -1180,7 +1206,7 @@ namespace com.zalrenex.welrilio.view
             Dictionary<string, IOneDataProvider> ret = new Dictionary<string, IOneDataProvider>();
             foreach (CurveItem ci in GraphPane.CurveList)
             {
-                if (ci != null && ci.Label != null && ci.Label.IsVisible && ci.Tag is IOneDataProvider && !ci.Label.UserCurveHidden)
+                if (ci != null && ci.Label != null && ci.Label.IsVisible && ci.Tag is IOneDataProvider && !_userHiddenCurves.Contains(ci.Label))
                     ret[ci.Label.Text] = ci.Tag as IOneDataProvider;
             }
             return ret;
@@ -1979,9 +2005,9 @@ namespace com.zalrenex.welrilio.view
 
                 c.Label.IsVisible = visible;
                 // When shown again, a curve the user hid from the legend stays hidden.
-                if (visible && c.Label.IsUserCanChangeCurveVisibility)
+                if (visible && c.Label.IsVisible)
                 {
-                    c.IsVisible = !c.Label.UserCurveHidden;
+                    c.IsVisible = !_userHiddenCurves.Contains(c.Label);
                 }
                 else
                 {
@@ -2002,9 +2028,9 @@ namespace com.zalrenex.welrilio.view
                 if (_objectsLegends.TryGetValue(kvp.Key, out label))
                 {
                     label.Label.IsVisible = visible;
-                    if (visible && label.Label.IsUserCanChangeCurveVisibility)
+                    if (visible && label.Label.IsVisible)
                     {
-                        objvis = ! label.Label.UserCurveHidden;
+                        objvis = ! _userHiddenCurves.Contains(label.Label);
                     }
                 }
 

@@ -52,7 +52,7 @@ namespace com.zalrenex.welrilio.view
                 InitializeComponent();
                 flowLayoutPanel1.Hide();
 
-            browser = bs.WebBrowserManager.newBrowser(this);
+            browser = WebBrowserManager.newBrowser(this);
             browser.Terminated += crash_recovery;
             browser.Control.CreateControl();
             browser.Control.SendToBack();

@@ -13,7 +13,7 @@ namespace com.zalrenex
 	/// <summary>
 	/// useful utilities for json
 	/// </summary>
-	public class JsonUtilities
+	public static class JsonUtilities
 	{
 
         /// <summary>
@@ -21,7 +21,7 @@ namespace com.zalrenex
         /// named in toExclude are skipped at every level, and data probes are written as short
         /// strings.
         /// </summary>
-        public string serializeFields(object o, params string[] toExclude)
+        public static string serializeFields(object o, params string[] toExclude)
         {
             JsonSerializerSettings setting = new JsonSerializerSettings();
             setting.ContractResolver = new JsonFieldContractResolver(toExclude);
@@ -34,7 +34,7 @@ namespace com.zalrenex
         /// Uses the same settings as the string overload, but the JSON goes straight to the given
         /// writer.
         /// </summary>
-        public void serializeFields(TextWriter tw, object o, params string[] toExclude)
+        public static void serializeFields(TextWriter tw, object o, params string[] toExclude)
         {
             JsonSerializerSettings setting = new JsonSerializerSettings();
             setting.ContractResolver = new JsonFieldContractResolver(toExclude);
@@ -47,7 +47,7 @@ namespace com.zalrenex
         /// No target type is given, so the result is a LINQ-to-JSON token tree rather than an
         /// instance of the original class.
         /// </summary>
-        public object deserializeFields(string s, params string[] toExclude)
+        public static object deserializeFields(string s, params string[] toExclude)
         {
             JsonSerializerSettings setting = new JsonSerializerSettings();
             setting.ContractResolver = new JsonFieldContractResolver(toExclude);
@@ -60,7 +60,7 @@ namespace com.zalrenex
         /// Fills the fields of an existing object in place. Fields absent from s keep their current
         /// values.
         /// </summary>
-        public void deserializeFields(string s, object o, params string[] toExclude)
+        public static void deserializeFields(string s, object o, params string[] toExclude)
         {
             JsonSerializerSettings setting = new JsonSerializerSettings();
             setting.ContractResolver = new JsonFieldContractResolver(toExclude);
@@ -154,7 +154,7 @@ namespace com.zalrenex
 		/// <param name="propname">key to change/add</param>
 		/// <param name="propValue">value of key</param>
 		/// <returns>true if updated, false if no change</returns>
-		public static bool updateJPropertyString(JObject jo, string propname, string propValue) {
+		public static bool updateJPropertyString(this JObject jo, string propname, string propValue) {
 			// Returns true only when jo was changed. A null value never adds a missing property.
 			JProperty prop1 = jo.Property (propname);
 			if (prop1 == null) {
@@ -189,7 +189,7 @@ namespace com.zalrenex
 		/// is always added. Any non-boolean value, including JSON null or the string "true", is
 		/// replaced.
 		/// </summary>
-		public static bool updateJPropertyBool(JObject jo, string propname, bool propValue) {
+		public static bool updateJPropertyBool(this JObject jo, string propname, bool propValue) {
 			JProperty prop1 = jo.Property (propname);
 			if (prop1 == null) {
 				jo.Add (propname, propValue);
@@ -210,7 +210,7 @@ namespace com.zalrenex
 		/// NaN stands for no value here. It adds nothing for a missing property and leaves an
 		/// existing JSON null as it is.
 		/// </summary>
-		public static bool updateJPropertyDouble(JObject jo, string propname, double propValue) {
+		public static bool updateJPropertyDouble(this JObject jo, string propname, double propValue) {
 			JProperty prop1 = jo.Property (propname);
 			if (prop1 == null) {
 				if (!double.IsNaN(propValue)) {

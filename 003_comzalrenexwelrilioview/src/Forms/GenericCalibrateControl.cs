@@ -8,7 +8,7 @@ using AppLocalizer = com.zalrenex.wijilib.UI.AppLocalizer;
 using Net.Miginfocom.Winforms;
 using com.zalrenex.welrilio.view.Forms.SpecificControls;
 using com.zalrenex.welrilio.view.Forms.Controls;
-using CommunicationServices = com.zalrenex.wijilib.actions.CommunicationServices;
+using CommunicationServices = com.zalrenex.welrilio.view.CommunicationServices;
 using com.zalrenex.wijilib.config;
 using com.zalrenex.wijilib.actions;
 

@@ -17,6 +17,7 @@ using System.ComponentModel.Design;
 using NJFLib.Controls;
 using WeifenLuo.WinFormsUI.Docking;
 using ZedGraph;
+using Label = System.Windows.Forms.Label;
 
 namespace com.zalrenex.welrilio.view.Forms
 {

@@ -32,7 +32,7 @@ namespace com.zalrenex.welrilio.view.Forms
             InitializeComponent();
             localizer1.ResourceManager = TranslationManager.Default;
 
-            _webBrowser = bs.WebBrowserManager.newBrowser(this);
+            _webBrowser = com.zalrenex.iwindows.WebBrowserManager.newBrowser(this);
             // The browser fills the remaining client area while the bottom-docked button panel
             // keeps its strip, as long as the browser stays behind it in the z-order.
             _webBrowser.Control.SendToBack();
@@ -158,8 +158,8 @@ namespace com.zalrenex.welrilio.view.Forms
             // launched; with no subscriber the refresh always goes ahead.
             if (raiseBeforeRefresh())
                 return;
-            com.zalrenex.wijilib.CommunicationServices.getInstance()
-              .LaunchAction(com.zalrenex.wijilib.CommunicationServices.getInstance()
+            CommunicationServices.getInstance()
+              .LaunchAction(CommunicationServices.getInstance()
               .GetAction_ReadState());
 
 

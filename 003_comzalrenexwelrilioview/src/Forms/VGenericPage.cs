@@ -47,7 +47,7 @@ namespace com.zalrenex.welrilio.view.Forms
             try
             {
                 // Créer le browser
-                _webBrowser = bs.WebBrowserManager.newBrowser(this);
+                _webBrowser = com.zalrenex.iwindows.WebBrowserManager.newBrowser(this);
 
                 // Subscribed before the control is docked and added, so a termination during setup
                 // still reaches the crash handler.

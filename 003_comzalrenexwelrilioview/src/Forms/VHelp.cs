@@ -28,7 +28,7 @@ namespace com.zalrenex.welrilio.view.Forms {
 			localizer1.ResourceManager = TranslationManager.Default;
 			HelpButton = true;
 
-			_webBrowser = bs.WebBrowserManager.newBrowser(this);
+			_webBrowser = com.zalrenex.iwindows.WebBrowserManager.newBrowser(this);
 			_webBrowser.Control.Dock = DockStyle.Fill;
 			_webBrowser.Control.Name = "browser";
 			_webBrowser.Control.BackColor = Color.White;

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using Localizer;
 using ZedGraph;
+using Label = System.Windows.Forms.Label;
 using com.zalrenex.welrilio.model.savedfiles;
 using com.zalrenex.Windows.Forms;
 using com.zalrenex.welrilio.view.Forms.Controls;

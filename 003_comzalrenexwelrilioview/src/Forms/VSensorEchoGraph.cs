@@ -26,6 +26,8 @@ namespace com.zalrenex.welrilio.view.Forms
         protected LineItem _realEchoFilterLine;
         protected LineItem _calculatedEchoLine;
         protected LineItem _echoFilterLine;
+        // the one curve whose points the user may move up and down (EditButtons with EditModifierKeys)
+        protected LineItem _vEditableLine;
         protected LineItem _fakeEchoFilterLine;
         protected LineItem _echoLine;
         protected LineItem _powerHelperLine;
@@ -228,7 +230,7 @@ namespace com.zalrenex.welrilio.view.Forms
             _fakeEchoFilterLine.Label.IsVisible = false;
 
             _echoFilterLine.IsSelectable = true;
-            _echoFilterLine.IsVEditable = true;
+            _vEditableLine = _echoFilterLine;
 
             _realEchoFilterLine = GraphPane.AddCurve(TranslationManager.Default.t("VSensorEchoGraph_Curve_RealEchoFilter_Title"), _realEchoFilter, Color.Firebrick, SymbolType.None);
             _realEchoFilterLine.IsSelectable = false;
@@ -994,7 +996,7 @@ namespace com.zalrenex.welrilio.view.Forms
             // Each point uses the difference of its neighbours (D), or for P the echo sampled at
             // ±0.005 around X, scaled by 2000. Example: for D, neighbours 30 and 50 give 20. The
             // first and last points have no value.
-            _echoFilterLine.IsVEditable = true;
+            _vEditableLine = _echoFilterLine;
             _derivativeCurve.Clear();
             for (int i = 1; i < _echoLine.Points.Count - 1; i++)
             {
@@ -1525,6 +1527,12 @@ namespace com.zalrenex.welrilio.view.Forms
 
 
             PointF pf = new PointF(mouseX, mouseY);
+            // ZedGraph would move the nearest point of any curve: only the editable line's are moved.
+            CurveItem nearestCurve;
+            int nearestPoint;
+            if (IsEnableVEdit && e.Button == EditButtons && Control.ModifierKeys == EditModifierKeys
+                && GraphPane.FindNearestPoint(pf, out nearestCurve, out nearestPoint) && nearestCurve != _vEditableLine)
+                return true;
             if (_isExpert) {
                 RectangleF zgRect = GraphPane.Rect;
                 object nearestObject;

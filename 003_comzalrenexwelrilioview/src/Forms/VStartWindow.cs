@@ -81,7 +81,7 @@ namespace com.zalrenex.welrilio.view.Forms
 
             // After a crash the browser always goes back to the home page, whatever page it was
             // showing.
-            _webBrowser.Load(WebBrowserCrashHelper.StripOomFlag(Settings.BaseConfigUrl + "home?confId=_HOME_"));
+            _webBrowser.Load(WebBrowserCrashHelper.StripOomFlag(Avelour.BaseConfigUrl + "home?confId=_HOME_"));
         }
 
         protected override void OnLoad(EventArgs e)
@@ -99,7 +99,7 @@ namespace com.zalrenex.welrilio.view.Forms
 
 			if (Visible)
 			{
-				_webBrowser.Load(Settings.BaseConfigUrl + "home?confId=" + confId);
+				_webBrowser.Load(Avelour.BaseConfigUrl + "home?confId=" + confId);
 			}
 		}
 

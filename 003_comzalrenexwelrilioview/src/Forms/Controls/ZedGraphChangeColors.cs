@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.Windows.Forms;
 using ZedGraph;
+using Label = System.Windows.Forms.Label;
 using ColorPicker;
 
 namespace com.zalrenex.welrilio.view.Forms.Controls

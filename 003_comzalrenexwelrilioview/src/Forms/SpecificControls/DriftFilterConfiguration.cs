@@ -297,7 +297,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                 if (this._currentBtnAdd == null)
                 {
                     this._currentBtnAdd = new Button();
-                    this._currentBtnAdd.Image = Properties.Resources.Add;
+                    this._currentBtnAdd.Image = Properties.Resources.add;
                     this._currentBtnAdd.Click += this.addRemove;
                     this._currentBtnAdd.Padding = this._currentBtnAdd.Margin = new Padding(0);
                     this._currentBtnAdd.AutoSize = true;

@@ -167,7 +167,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls {
         private void InitializeComponent() {
             this.migLayout1 = new Net.Miginfocom.Winforms.MigLayout();
             this.flowLayoutPanel1 = new System.Windows.Forms.FlowLayoutPanel();
-            this._chkFill = new com.zalrenex.welrilio.view.Forms.SpecificControls.CheckBoxToggle();
+            this._chkFill = new com.zalrenex.welrilio.view.Forms.CheckBoxToggle();
             this._txtFillColor = new ColorPicker.ColorPickerCombobox();
             this._lblFillTo = new System.Windows.Forms.Label();
             this._cmbFillTo = new com.zalrenex.Windows.Forms.LookupComboBox();

@@ -205,7 +205,7 @@ namespace com.zalrenex.wijilib.config.paramsHolder
             return ConfigType.listType;
         }
 
-        public override paramsHolder.FBase getParamType()
+        public override FBase getParamType()
         {
             return null;
         }

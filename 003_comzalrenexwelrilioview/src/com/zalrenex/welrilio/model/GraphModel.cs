@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using System;
 using System.Linq;
+using com.zalrenex.welrilio.view;
 
 namespace com.zalrenex.welrilio.model
 {
