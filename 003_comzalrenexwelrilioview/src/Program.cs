@@ -7,6 +7,7 @@ using com.zalrenex.comport;
 using com.zalrenex.welrilio.view.Forms;
 using com.zalrenex.wijilib;
 using com.zalrenex.wijilib.config;
+using WebSockets.Server;
 
 namespace com.zalrenex.welrilio.view
 {
@@ -24,6 +25,11 @@ namespace com.zalrenex.welrilio.view
             SplashScreen.ShowSplash();
             SplashScreen.UpdateProgressSafe(10, "Step_ConfiguringLanguages");
             TranslationManager.Default.InsertResourceManager(LocalDirectory.BaseTranslation);
+            SplashScreen.UpdateProgressSafe(20, "Step_StartingWebServices");
+            // the pages and their sockets, for the embedded browsers (Avelour.BaseUrl)
+            WebSocketLogger webLogger = new WebSocketLogger();
+            WebServer webServer = new WebServer(new ServiceFactory(Application.StartupPath, webLogger), webLogger);
+            webServer.Listen(Avelour.Port);
             SplashScreen.UpdateProgressSafe(30, "Step_ReadingBoardInfo");
             JsonConfigReader.Instance.ReadBoardsInfos(false);
             SplashScreen.UpdateProgressSafe(40, "Step_ReadingStateInfo");
