@@ -454,7 +454,7 @@ namespace com.zalrenex
         {
         }
 
-        public MemoryFile(string name, byte[] content, string origin, DateTime? retrievedDate, DateTime? originDate, object tag) : this(name, origin, retrievedDate, originDate, tag)
+        public MemoryFile(string name, byte[] content, string origin, DateTime? retrievedDate, DateTime? originDate = null, object tag = null) : this(name, origin, retrievedDate, originDate, tag)
         {
             setContent(content);
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using com.zalrenex.wijilib.config;
 using com.zalrenex.parser;
+using com.zalrenex.Encryption;
 using Newtonsoft.Json.Linq;
 
 namespace com.zalrenex.welrilio.model

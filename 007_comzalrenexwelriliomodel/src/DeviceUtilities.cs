@@ -1,4 +1,3 @@
-using com.zalrenex.@base;
 using com.zalrenex.Encryption;
 using com.zalrenex.wijilib;
 using com.zalrenex.wijilib.config;
@@ -13,6 +12,7 @@ using com.zalrenex.parser;
 using System.Diagnostics;
 using ICSharpCode.SharpZipLib.Zip;
 using ICSharpCode.SharpZipLib.Core;
+using ZipFile = ICSharpCode.SharpZipLib.Zip.ZipFile;
 using System.Security.Cryptography;
 using System.Globalization;
 using com.zalrenex.welrilio.model.savedfiles;
@@ -1183,7 +1183,7 @@ namespace com.zalrenex.welrilio.model
                         }
                         else if (type == 4)
                         {
-                            device.getDeviceInfos().fromDictionary(MapUtilities.fromBinary(databuffer));
+                            device.getDeviceInfos().fromDictionary(MapUtilities.fromBinary(databuffer), false);
                         }
                         else if (type == 5) // echo derniere calibration enregistree
                         {
@@ -1255,7 +1255,7 @@ namespace com.zalrenex.welrilio.model
                         }
                         else if (type == 8) // set of value in device param
                         {
-                            MapUtilities.setValues(MapUtilities.fromBinary(databuffer), device.getCurrentParams());
+                            MapUtilities.setValues(MapUtilities.fromBinary(databuffer), device.getCurrentParams(), null);
                         } 
                         else if (type == 10 && asLoaded) // config des fichiers sauves non modifies
                         {

@@ -286,7 +286,7 @@ namespace com.zalrenex.welrilio.model
 			List<IMeasurement> res = new List<IMeasurement>();
 			foreach (Doublet<DateTime, double> dpl in getDoubleValueEnumerator())
 			{
-				res.Add(new Measurement(dpl.Key, this, dpl.Value));
+				res.Add(new Measurement(dpl.Key, this, new object[] { dpl.Value }));
 			}
 			return res.ToArray();
 		}

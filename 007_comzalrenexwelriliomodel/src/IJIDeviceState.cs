@@ -63,7 +63,7 @@ namespace com.zalrenex.welrilio.model
         {
             // The mapped values are applied before the raw dictionary is kept. The first
             // dictionary received is retained and later calls do not replace it.
-            MapUtilities.setValues(datas, getMappingType(), this);
+            MapUtilities.setValues(datas, getMappingType(), this, null);
             changed();
             if (_dicValues == null)
             {
@@ -98,7 +98,7 @@ namespace com.zalrenex.welrilio.model
             {
                 return _cacheDicValues;
             }
-            Dictionary<string, object> datas = MapUtilities.getValues(getMappingType(), this);
+            Dictionary<string, object> datas = MapUtilities.getValues(getMappingType(), this, null);
             if (_wijiState != null)
             {
                 Dictionary<string, object> wsvalues = MapUtilities.getValues(_wijiState.GetType(), _wijiState, null, true);
@@ -135,7 +135,7 @@ namespace com.zalrenex.welrilio.model
         public virtual IDictionary<string, string> toStringDictionary()
         {
             // This method is not cached, unlike toDictionary.
-            Dictionary<string, string> danswer = MapUtilities.getValuesAsString(getMappingType(), this);
+            Dictionary<string, string> danswer = MapUtilities.getValuesAsString(getMappingType(), this, null);
             if (_wijiState != null)
             {
                 Dictionary<string, string> wsvalues = MapUtilities.getValuesAsString(_wijiState.GetType(), _wijiState, null, true, "");

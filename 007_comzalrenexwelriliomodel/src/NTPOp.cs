@@ -3,6 +3,7 @@ using com.zalrenex.parser;
 using com.zalrenex.units;
 using com.zalrenex.wijilib.config;
 using com.zalrenex.wijilib.config.paramsHolder;
+using BlockInfo = com.zalrenex.parser.BlockInfo;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

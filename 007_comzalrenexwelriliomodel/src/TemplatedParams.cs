@@ -9,6 +9,7 @@ using System.Globalization;
 using com.zalrenex.wijilib;
 using com.zalrenex.parser;
 using com.zalrenex.wijilib.config;
+using BlockInfo = com.zalrenex.parser.BlockInfo;
 
 namespace com.zalrenex.welrilio.model {
     public class TemplatedParams : com.zalrenex.wijilib.config.IParamsHolderHelper, ITemplatedParams

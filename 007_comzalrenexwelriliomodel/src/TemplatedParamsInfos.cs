@@ -1,6 +1,7 @@
 using com.zalrenex.parser;
 using com.zalrenex.wijilib.config;
 using com.zalrenex.wijilib.config.paramsHolder;
+using BlockInfo = com.zalrenex.wijilib.config.BlockInfo;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

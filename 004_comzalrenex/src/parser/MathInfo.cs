@@ -540,7 +540,7 @@ namespace com.zalrenex.parser
       return _recalcInfos;
     }
 
-    public ContextOperatorInfo withRecalcInfos(string[] recalcInfos)
+    public ContextOperatorInfo withRecalcInfos(string[] recalcInfos = null)
     {
       _recalcInfos = recalcInfos;
       return this;
