@@ -58,6 +58,8 @@ namespace com.zalrenex.welrilio.model {
                 cp.ReferencedAssemblies.Add("mscorlib.dll");
                 cp.ReferencedAssemblies.Add("System.dll");
                 cp.ReferencedAssemblies.Add("System.Xml.dll");
+                // The calculators derive from EchoRecalc, held by the program's own assembly.
+                cp.ReferencedAssemblies.Add(typeof(EchoRecalc).Assembly.Location);
                 string[] dllList = Directory.GetFiles(executionPath, "*.dll");
                 foreach (string dll in dllList) {
                     // Other calculator DLLs are not referenced, which keeps one plug-in from
