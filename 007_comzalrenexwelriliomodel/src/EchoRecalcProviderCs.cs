@@ -58,8 +58,6 @@ namespace com.zalrenex.welrilio.model {
                 cp.ReferencedAssemblies.Add("mscorlib.dll");
                 cp.ReferencedAssemblies.Add("System.dll");
                 cp.ReferencedAssemblies.Add("System.Xml.dll");
-                // The calculators derive from EchoRecalc, held by the program's own assembly.
-                cp.ReferencedAssemblies.Add(typeof(EchoRecalc).Assembly.Location);
                 string[] dllList = Directory.GetFiles(executionPath, "*.dll");
                 foreach (string dll in dllList) {
                     // Other calculator DLLs are not referenced, which keeps one plug-in from
@@ -67,6 +65,11 @@ namespace com.zalrenex.welrilio.model {
                     if (!notIncludeDlls.Contains(dll) && !Path.GetFileName(dll).StartsWith("SensorCalc", StringComparison.OrdinalIgnoreCase)) {
                         cp.ReferencedAssemblies.Add(dll);
                     }
+                }
+                // The calculators derive from EchoRecalc, held by the program's own assembly.
+                string ownAssembly = typeof(EchoRecalc).Assembly.Location;
+                if (!cp.ReferencedAssemblies.Contains(ownAssembly)) {
+                    cp.ReferencedAssemblies.Add(ownAssembly);
                 }
                 CompilerResults cr = null;
                 try {
