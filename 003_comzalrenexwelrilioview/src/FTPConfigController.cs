@@ -10,7 +10,6 @@ using com.zalrenex.welrilio.model;
 using com.zalrenex.welrilio.model.savedfiles;
 using com.zalrenex.wijilib;
 using com.zalrenex.wijilib.Languages;
-using Message = com.zalrenex.welrilio.view.Forms.Message;
 using ILanguage = com.zalrenex.wijilib.Languages.ILanguage;
 #pragma warning disable 60200
 

@@ -13,6 +13,7 @@ namespace com.zalrenex.welrilio.remote
     public enum ConfigUpdateStatus
     {
         Sent,
+        Uploaded,
         Downloaded,
         Started,
         Completed,
