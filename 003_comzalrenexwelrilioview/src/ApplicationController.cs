@@ -81,14 +81,15 @@ namespace com.zalrenex.welrilio.view
         }
 
         /// <summary>
-        /// Firmware files (*.firmware) of the firmware folder of the settings, read on first use.
+        /// Firmware files (*.firmware) of the data folder's "firmware" folder and of the firmware
+        /// folder chosen in the settings, read on first use.
         /// </summary>
         public FirmwareList getFirmwareList()
         {
             if (_firmwareList == null)
             {
-                _firmwareList = new FirmwareList(Settings.Instance.FirmwaresPath);
-                _firmwareList.updateFirmwareList();
+                string dataFirmwares = Path.Combine(LocalDirectory.getApplicationDataPath(), "firmware");
+                _firmwareList = Settings.Instance.FirmwaresPath == dataFirmwares ? new FirmwareList(dataFirmwares) : new FirmwareList(dataFirmwares, Settings.Instance.FirmwaresPath);
             }
             return _firmwareList;
         }

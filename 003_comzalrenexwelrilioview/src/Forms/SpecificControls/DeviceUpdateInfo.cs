@@ -1,4 +1,5 @@
 using com.zalrenex.binary;
+using com.zalrenex.welrilio.model;
 using com.zalrenex.welrilio.model.savedfiles;
 
 namespace com.zalrenex.welrilio.view.Forms.SpecificControls
@@ -23,13 +24,14 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                 Status = DeviceUpdateStatus.NoConfig;
                 return;
             }
-            CurrentFwVersion = savedInfo.getDeviceState().getFirmwareRevision();
+            IJIDeviceState state = savedInfo.getDeviceConfig(false)?.getDeviceState();
+            CurrentFwVersion = state?.getFirmwareRevision();
             if (savedInfo.getConfigName() != null && savedInfo.getConfigName().Contains("FW Updating"))
             {
                 Status = DeviceUpdateStatus.Pending;
                 return;
             }
-            FwInfo = ControllerServices.getInstance().getApplication()?.getFirmwareList().getFirmware(savedInfo.getDeviceState(), true);
+            FwInfo = ControllerServices.getInstance().getApplication()?.getFirmwareList().getFirmware(state, true);
             TargetFwVersion = FwInfo?.FirmwareRevision;
             Status = FwInfo != null ? DeviceUpdateStatus.ToUpdate : DeviceUpdateStatus.UpToDate;
         }

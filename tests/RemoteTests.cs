@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using com.zalrenex.welrilio.remote;
+using com.zalrenex.welrilio.view;
+using com.zalrenex.welrilio.view.RemoteConnection;
+using Xunit;
+
+namespace Avelour.Tests
+{
+    public class RemoteTests
+    {
+        private class ExpertListener : IExpertChangeListener
+        {
+            public List<bool> Changes = new List<bool>();
+
+            public void expertChanged(bool value)
+            {
+                Changes.Add(value);
+            }
+        }
+
+        /// <summary>
+        /// A dated admin password of today, valid all day (hour code 99), ciphered as PasswordManager reads it.
+        /// </summary>
+        private static string datedAdminPassword()
+        {
+            DateTime now = DateTime.Now;
+            string digits = (now.Year - 2000).ToString("00") + now.Month.ToString("00") + now.Day.ToString("00") + "99";
+            char[] key = "CHANGEME".ToCharArray();
+            char[] pwd = new char[8];
+            for (int i = 0; i < 8; i++)
+            {
+                pwd[i] = (char)((digits[i] - '0' + key[i] + 1) % 256);
+            }
+            return new string(pwd);
+        }
+
+        [Fact]
+        public void ExpertLevelsComeFromThePasswordAndAWrongOneLeavesAllClosed()
+        {
+            ApplicationController controller = new ApplicationController(null);
+            ExpertListener listener = new ExpertListener();
+            controller.AddListener(listener);
+
+            Assert.Equal(0, controller.setExpert("12345678"));
+            Assert.False(controller.isExpert());
+            Assert.False(controller.isSuperSuperExpert());
+            Assert.Equal(0, controller.getExpertMode());
+            Assert.Empty(listener.Changes);
+
+            Assert.Equal(2, controller.setExpert(datedAdminPassword()));
+            Assert.True(controller.isExpert());
+            Assert.True(controller.getExpertMode() > 1);
+            Assert.False(controller.isSuperSuperExpert());
+
+            Assert.Equal(3, controller.setExpert("ADMIN_PASSWORD_PLACEHOLDER" + (DateTime.Now.Day + 42)));
+            Assert.True(controller.isSuperSuperExpert());
+
+            // a wrong password closes every level again
+            Assert.Equal(0, controller.setExpert("ADMIN_PASSWORD_PLACEHOLDER"));
+            Assert.False(controller.isExpert());
+            Assert.False(controller.isSuperSuperExpert());
+            Assert.Equal(new List<bool> { true, false }, listener.Changes);
+
+            controller.setExpert(datedAdminPassword());
+            controller.RemoveListener(listener);
+            Assert.Equal(0, controller.setExpert(null));
+            Assert.False(controller.isExpert());
+            Assert.Equal(3, listener.Changes.Count);
+        }
+
+        [Fact]
+        public void AServerListingIsParsedIntoRemoteFileInfo()
+        {
+            string json = "[{\"name\":\"m_20240315.bin\",\"date\":\"2024-03-15T14:25:30Z\",\"size\":2048},"
+                + "{\"name\":\"LOG/\",\"date\":\"2024-03-15T14:00:00Z\",\"size\":0},"
+                + "{\"name\":\"mA1B2.zip\",\"date\":\"2024-03-16T08:00:00Z\",\"size\":512},"
+                + "{\"name\":\"m_cfg_240316.zip\",\"size\":100}]";
+
+            RemoteFileInfo[] files = HTTPRemoteConnection.ParseListing(json, "DATA");
+
+            Assert.Equal(new[] { "m_20240315.bin", "mA1B2.zip", "m_cfg_240316.zip" }, files.Select(f => f.Name).ToArray());
+            Assert.Equal(new DateTime(2024, 3, 15, 14, 25, 30, DateTimeKind.Utc).ToLocalTime(), files[0].Date);
+            Assert.Equal(2048, files[0].Size);
+            Assert.Equal("DATA", files[0].Path);
+            Assert.Null(files[0].Hash);
+            Assert.Equal("A1B2", files[1].Hash);
+            Assert.Null(files[2].Hash);
+            Assert.Equal(DateTime.MinValue, files[2].Date);
+        }
+
+        [Fact]
+        public void RemoteConfigHistoryFollowsTheStatusOfASentConfiguration()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "RemoteConfigHistory-" + Guid.NewGuid() + ".jsc");
+            try
+            {
+                RemoteConfigHistory history = new RemoteConfigHistory(path);
+                List<ConfigUpdateStatus> changes = new List<ConfigUpdateStatus>();
+                history.ConfigStatusChanged += (s, e) => changes.Add(e.Config.Status);
+
+                history.addSentConfig("IJT3020-0001", "MQTT", "A1B2");
+                Assert.Equal(ConfigUpdateStatus.Uploaded, history.getSentConfig("IJT3020-0001", "MQTT").Status);
+                Assert.Null(history.getSentConfig("IJT3020-0001", "FTP"));
+
+                history.updateConfigStatus("IJT3020-0001", "MQTT", ConfigUpdateStatus.Started, null);
+                history.updateConfigStatus("IJT3020-0001", "MQTT", ConfigUpdateStatus.Started, null);
+                Assert.Equal(new List<ConfigUpdateStatus> { ConfigUpdateStatus.Uploaded, ConfigUpdateStatus.Started }, changes);
+                Assert.NotNull(history.getSentConfig("IJT3020-0001", null).LastUpdateDate);
+
+                // kept on disk
+                RemoteConfigSentInfo reread = new RemoteConfigHistory(path).getSentConfig("IJT3020-0001", "MQTT");
+                Assert.Equal(ConfigUpdateStatus.Started, reread.Status);
+                Assert.Equal("A1B2", reread.ConfigHash);
+
+                history.removeSentConfig("IJT3020-0001", "MQTT");
+                Assert.Empty(history.getSentConfigs("IJT3020-0001"));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void TheDeviceLogTellsHowFarTheConfigurationWent()
+        {
+            string message;
+            string log = "240315 142530 zip extract /TMP/mA1B2.zip\r\n240315 142531 launch cfg.sh A1B2\r\n";
+            Assert.Equal(ConfigUpdateStatus.Started, RemoteConfigHistory.getStatusFromLog(log, "A1B2", out message));
+            Assert.Equal(ConfigUpdateStatus.Completed, RemoteConfigHistory.getStatusFromLog(log + "240315 142600 __update.sh ended A1B2\r\n", "A1B2", out message));
+            Assert.Equal(ConfigUpdateStatus.Failed, RemoteConfigHistory.getStatusFromLog(log + "error A1B2: cfg has bad pwd\r\n", "A1B2", out message));
+            Assert.Equal("error A1B2: cfg has bad pwd", message);
+            Assert.Null(RemoteConfigHistory.getStatusFromLog(log, "FFFF", out message));
+        }
+    }
+}
