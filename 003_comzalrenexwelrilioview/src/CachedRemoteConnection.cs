@@ -3,7 +3,7 @@ using System.Threading;
 using System.Diagnostics;
 using com.zalrenex.welrilio.view.RemoteConnection;
 
-namespace com.zalrenex.welrilio.view
+namespace com.zalrenex.welrilio.view.RemoteConnection
 {
     /// <summary>
     /// Wrapper pour ajouter le cache aux connexions distantes

@@ -10,6 +10,7 @@ using com.zalrenex.welrilio.model;
 using com.zalrenex.welrilio.model.savedfiles;
 using com.zalrenex.wijilib;
 using com.zalrenex.wijilib.Languages;
+using com.zalrenex.Encryption;
 using ILanguage = com.zalrenex.wijilib.Languages.ILanguage;
 #pragma warning disable 60200
 
@@ -1211,7 +1212,7 @@ namespace com.zalrenex.welrilio.view
                                     }
                                 }
                                 type = 0;
-                                _errors.Add(new FTPConfigError(1, true, info("lastData", dataFiles[dataFiles.Count - 1].Name, StringUtilities.getTimeSpanString(DateTime.Now - dataFiles[dataFiles.Count - 1].Modified)) + "\n(" + info("dataFilesFound", dataFiles.Count, StringUtilities.getTimeSpanString(DateTime.Now - dataFiles[0].Modified), historyCount) + ")"
+                                _errors.Add(new FTPConfigError(1, true, info("lastData", dataFiles[dataFiles.Count - 1].Name, StringUtilities.getTimeSpanString(DateTime.Now - dataFiles[dataFiles.Count - 1].Modified, null, false, true)) + "\n(" + info("dataFilesFound", dataFiles.Count, StringUtilities.getTimeSpanString(DateTime.Now - dataFiles[0].Modified, null, false, true), historyCount) + ")"
                                 , null, historyCount<dataFiles.Count?"saveData":null));
                             }
                         }
@@ -1232,7 +1233,7 @@ namespace com.zalrenex.welrilio.view
                     {
                         // Type 0 can be set from data files alone, so logs may be empty here. The
                         // resulting exception is caught below.
-                        _errors.Add(new FTPConfigError(1, true, info("lastLog", logs[logs.Length - 1].Name, StringUtilities.getTimeSpanString(DateTime.Now - _ftpLastLogFileDate))
+                        _errors.Add(new FTPConfigError(1, true, info("lastLog", logs[logs.Length - 1].Name, StringUtilities.getTimeSpanString(DateTime.Now - _ftpLastLogFileDate, null, false, true))
                         , null, "viewLog"));
                     }
                     else
@@ -1497,7 +1498,7 @@ namespace com.zalrenex.welrilio.view
         {
             // FTP entries are moved after configuration entries, and the stable sort keeps each
             // group in the order it was added.
-            _errors.InsertionStableSort((a, b) => {
+            Utilities.InsertionStableSort(_errors, (a, b) => {
                 if (a._isFtp == b._isFtp) return 0;
                 if (a._isFtp) return 1;
                 return -1;

@@ -282,7 +282,7 @@ namespace com.zalrenex.welrilio.view
 
         }
 
-        public List<FtpListItem> getDataFilesSince(FtpClient c, String device, DateTime to, int days, String type)
+        public List<FtpListItem> getDataFilesSince(FtpClient c, String device, DateTime to, int days, String type = null)
         {
             List<FtpListItem> finalList = new List<FtpListItem>();
             List<String> searchFolders = new List<string>();

@@ -115,7 +115,7 @@ namespace com.zalrenex.welrilio.view
             {
                 if (element is DeviceElement device)
                 {
-                    device.dsv();
+                    device.updateInnerDevice();
                     device.refresh();
                     var updateInfo = getConfigSavedInfos(device, null);
                     // When the device element has no serial, it is taken from the first saved
@@ -239,7 +239,7 @@ namespace com.zalrenex.welrilio.view
                             if (updateSuccess)
                             {
                                 ((IDeviceParams)deviceInfo.SavedInfo.getDeviceConfig(false).getCurrentParams()).setConfigName("FW Updated - " + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss"));
-                                SavedFilesManager.DEFAULT.saveConfig(deviceInfo.SavedInfo, DateTime.Now, false, true);
+                                SavedFilesManager.DEFAULT.saveConfig(deviceInfo.SavedInfo.getDeviceConfig(false), DateTime.Now, false, true);
 
                                 deviceInfo.Status = DeviceUpdateStatus.UpToDate;
                                 deviceInfo.TargetFwVersion = null;
@@ -634,7 +634,7 @@ namespace com.zalrenex.welrilio.view
                     // save firmware update status in config param
                     device.SavedInfo.getDeviceConfig(false).getDeviceState().setFirmwareRevision(device.TargetFwVersion.Value);
                     ((IDeviceParams)device.SavedInfo.getDeviceConfig(false).getCurrentParams()).setConfigName("FW Updating - " + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss"));
-                    SavedFilesManager.DEFAULT.saveConfig(device.SavedInfo, DateTime.Now, false, true);
+                    SavedFilesManager.DEFAULT.saveConfig(device.SavedInfo.getDeviceConfig(false), DateTime.Now, false, true);
 
                     device.Status = DeviceUpdateStatus.Pending;
 

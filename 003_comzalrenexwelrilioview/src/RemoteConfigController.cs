@@ -2489,7 +2489,7 @@ namespace com.zalrenex.welrilio.view
             if (_deviceConfigInfo == null) return;
 
             _connectionStatus = ConnectionStatus.Testing;
-            _deviceFoundStatus = DeviceFoundStatus.Checking;
+            _deviceFoundStatus = DeviceFoundStatus.Searching;
             sendStateOnUiThread();
 
             try
