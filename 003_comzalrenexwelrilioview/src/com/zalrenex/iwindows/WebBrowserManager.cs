@@ -22,6 +22,7 @@ namespace com.zalrenex.iwindows
         private class ChromiumBrowser : IWebBrowser
         {
             private readonly ChromiumWebBrowser _browser = new ChromiumWebBrowser("about:blank");
+            private readonly Control _owner;
             private bool _disposed;
             private int _navigation;
 
@@ -29,6 +30,7 @@ namespace com.zalrenex.iwindows
 
             public ChromiumBrowser(Control owner)
             {
+                _owner = owner;
                 _browser.Disposed += OnBrowserDisposed;
                 // the browser goes with its window
                 owner.Disposed += delegate { Dispose(); };
@@ -81,9 +83,12 @@ namespace com.zalrenex.iwindows
                 Trace.TraceWarning("No script engine in the browser, script not run on " + _browser.Address + ": " + script);
             }
 
+            /// <summary>
+            /// Closing the window disposes the browser with it: that is no crash.
+            /// </summary>
             private void OnBrowserDisposed(object sender, EventArgs e)
             {
-                if (!_disposed)
+                if (!_disposed && !_owner.Disposing && !_owner.IsDisposed)
                 {
                     Terminated?.Invoke();
                 }
