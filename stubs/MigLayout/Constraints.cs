@@ -6,6 +6,16 @@ using System.Globalization;
 
 namespace Net.Miginfocom.Layout
 {
+    /// <summary>The grid a MigLayout has built.</summary>
+    public static class Grid
+    {
+        /// <summary>Each control of the layout with its cell: { x, y, spanx, spany }.</summary>
+        public static Dictionary<object, int[]> GetGridPositions(Net.Miginfocom.Winforms.MigLayout layout)
+        {
+            return layout.gridPositions();
+        }
+    }
+
     /// <summary>A length: pixels, logical pixels, percent of the container, or a keyword (min, pref, para).</summary>
     internal class UnitValue
     {

@@ -376,6 +376,20 @@ namespace Net.Miginfocom.Winforms
             return cc;
         }
 
+        /// <summary>Each control's grid cell as { x, y, spanx, spany } (Grid.GetGridPositions).</summary>
+        internal Dictionary<object, int[]> gridPositions()
+        {
+            Dictionary<object, int[]> positions = new Dictionary<object, int[]>();
+            foreach (MigCell cell in buildPlan().Cells)
+            {
+                foreach (MigItem item in cell.Items)
+                {
+                    positions[item.C] = new int[] { cell.X, cell.Y, cell.SpanX, cell.SpanY };
+                }
+            }
+            return positions;
+        }
+
         /// <summary>Puts the controls into grid cells, following cell, flow, wrap, newline, span and split.</summary>
         private MigPlan buildPlan()
         {
