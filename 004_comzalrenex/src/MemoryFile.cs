@@ -454,6 +454,10 @@ namespace com.zalrenex
         {
         }
 
+        public MemoryFile(string name, byte[] content, string origin, DateTime? retrievedDate, DateTime? originDate) : this(name, content, origin, retrievedDate, originDate, null)
+        {
+        }
+
         public MemoryFile(string name, byte[] content, string origin, DateTime? retrievedDate, DateTime? originDate, object tag) : this(name, origin, retrievedDate, originDate, tag)
         {
             setContent(content);

@@ -190,7 +190,7 @@ namespace com.zalrenex {
       return str;
     }
 
-    public static int? getIntValue(string s)
+    public static int? getIntValue(this string s)
     {
       if (s == null)
         return new int?();
@@ -356,7 +356,7 @@ namespace com.zalrenex {
       return new int?(minusIndex == firstDigit - 1 ? -value : value);
     }
 
-    public static long? getLongValue(string s)
+    public static long? getLongValue(this string s)
     {
       return StringUtilities.getLongValue(s, 0, s.Length);
     }
@@ -402,7 +402,7 @@ namespace com.zalrenex {
       return new long?(minusIndex == firstDigit - 1 ? -value : value);
     }
 
-    public static long? parseHexValue(string s)
+    public static long? parseHexValue(this string s)
     {
       return StringUtilities.parseHexValue(s, 0, s.Length);
     }
@@ -530,7 +530,7 @@ namespace com.zalrenex {
       return double.NaN;
     }
 
-    public static Decimal? getDecimalValue(string s)
+    public static Decimal? getDecimalValue(this string s)
     {
       if (s == null)
         return new Decimal?();
@@ -898,7 +898,7 @@ namespace com.zalrenex {
     /// with "IJ" or "I". Example: "AB1234-56" gives "IAB1234-00000056". Any other shape, or no
     /// number after the '-', gives null.
     /// </summary>
-    public static string normalizeSensorName(string sensorName)
+    public static string normalizeSensorName(this string sensorName)
     {
       if (string.IsNullOrEmpty(sensorName))
         return (string) null;

@@ -42,7 +42,7 @@ namespace com.zalrenex.wijilib
 		/// <summary>
 		/// Battery state
 		/// </summary>
-		public virtual BatteryState BatteryState { get { if (_vbat > 3.0) return objects.BatteryState.Charging; if (_vbat > 2.7) return objects.BatteryState.On; return objects.BatteryState.Discharged; } }
+		public virtual BatteryState BatteryState { get { if (_vbat > 3.0) return objects.BatteryState.FULL; if (_vbat > 2.7) return objects.BatteryState.MEDIUM; return objects.BatteryState.LOW; } }
 
         public double BatteryPercentage { get { return _batteryPercentage; } }
         /// <summary>

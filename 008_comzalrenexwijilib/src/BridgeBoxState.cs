@@ -252,11 +252,11 @@ namespace com.zalrenex.wijilib
   		{
   			get
   			{
-  				// Thresholds in volts: above 3.0 is charging, above 2.7 up to 3.0 is on, and 2.7
-  				// or below, including the unset 0, is discharged.
-  				if (_vbat > 3.0) return BatteryState.Charging;
-  				if (_vbat > 2.7) return BatteryState.On;
-  				return BatteryState.Discharged;
+  				// Thresholds in volts: above 3.0 is full, above 2.7 up to 3.0 is medium, and 2.7
+  				// or below, including the unset 0, is low.
+  				if (_vbat > 3.0) return BatteryState.FULL;
+  				if (_vbat > 2.7) return BatteryState.MEDIUM;
+  				return BatteryState.LOW;
   			}
   		}
 

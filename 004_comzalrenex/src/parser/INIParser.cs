@@ -816,7 +816,7 @@ namespace com.zalrenex.parser
             return null;
         }
 
-        public bool setValue(string name, string value, bool? commented, bool onlyUpdate)
+        public bool setValue(string name, string value, bool? commented, bool onlyUpdate = false)
         {
             IniValue ins = getValue(name);
             if (ins == null)

@@ -16,7 +16,7 @@ namespace com.zalrenex.wijilib.Languages
         /// <summary>
         /// Ordered lookup of data types; the null entries hold positions that have no type.
         /// </summary>
-        public static readonly DataTypes[] smallDataTypes = {
+        public static readonly DataTypes?[] smallDataTypes = {
 			DataTypes.ALLDATAS,
 			DataTypes.LEVEL,
 			DataTypes.TEMP,

@@ -29,10 +29,10 @@ namespace com.zalrenex.wijilib.Languages
             base.initFileNames();
             dataFilesTypes[0] = "$L";
             dataFilesTypes[1] = "$B";
-            dataTypes[0] = DataTypes.LEVEL;
-            dataTypes[2] = DataTypes.LEVEL;
-            dataTypes[3] = DataTypes.TEMP;
-            dataTypes[7] = DataTypes.OVER;
+            dataTypes[0] = DataTypes.LEVEL.ToString();
+            dataTypes[2] = DataTypes.LEVEL.ToString();
+            dataTypes[3] = DataTypes.TEMP.ToString();
+            dataTypes[7] = DataTypes.OVER.ToString();
             fileNames[0] = "Mesures";
             fileNames[1] = "DiagGénéral";
             // A null entry marks a file name this device does not have.

@@ -688,7 +688,7 @@ namespace com.zalrenex.wijilib.config
                     {
                         if (val is ArrayValueElement)
                         {
-                            List<string> vals = ((ArrayValueElement)val).getStringElements(context);
+                            List<string> vals = ((ArrayValueElement)val).getStringElements(context, false, true, false);
                             if (vals != null && vals.Count > 0)
                                 return vals.ToArray();
                         }
@@ -967,7 +967,7 @@ namespace com.zalrenex.wijilib.config
             foreach (KeyValuePair<string, IFieldInfo> field in this.getFields())
             {
                 if (ctx == null)
-                    ctx = new DictionaryContext(dic);
+                    ctx = new DictionaryContext(dic, null);
                 if (field.Value.getFileName(ctx) != null)
                     foreach (ConfigFile cf in files)
                     {
@@ -1162,7 +1162,7 @@ namespace com.zalrenex.wijilib.config
                         if (File.Exists(tfile))
                         {
                             IniParser locTranslMan = new IniParser() { AllowLineComments = false };
-                            locTranslMan.ReadIniFile(tfile);
+                            locTranslMan.ReadIniFile(tfile, false);
                             IniSection locTransl = locTranslMan.getSection("");
                             string[] ignore = null;
                             // The comment block before the section holds a ';'-separated ignore
@@ -1381,7 +1381,7 @@ namespace com.zalrenex.wijilib.config
                     foreach (var kv in fi.map())
                         ((BlockOverrideInfo)ct).addOverrideInfo(fi.name() + "#" + kv.Value.type(), kv.Value);
                     if (fi.hasTags())
-                        foreach (var kv in fi.getTags())
+                        foreach (KeyValuePair<string, FieldParamInfoObject> kv in fi.getTags())
                             ((BlockOverrideInfo)ct).addOverrideInfo(fi.name() + "$" + kv.Key, kv.Value);
                 }
 

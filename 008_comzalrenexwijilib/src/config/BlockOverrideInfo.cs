@@ -148,7 +148,7 @@ namespace com.zalrenex.wijilib.config
         {
             // The loop body returns on its first pass, so it amounts to asking the direct parent
             // template only.
-            for (IBlockInfo pt = _parentTemplate; pt != null; pt = pt.getParentTemplate())
+            for (IBlockInfo pt = _parentTemplate; pt != null; pt = (pt as BlockOverrideInfo)?.getParentTemplate())
                 return _parentTemplate.getGlobalResourceManager();
             if (_baseBlock != null)
                 return _baseBlock.getGlobalResourceManager();

@@ -65,6 +65,21 @@ namespace com.zalrenex.wijilib.config
             return false;
         }
 
+        /// <summary>
+        /// Writes the text of each entry set to true in the dictionary, one a line.
+        /// </summary>
+        public override string Format(ISimpleDic dic)
+        {
+            List<string> lines = new List<string>();
+            foreach (KeyValuePair<string, string> f in _fragments)
+            {
+                object v = dic.get(f.Key);
+                if (v is bool ? (bool)v : (v != null && StringUtilities.parseBool(v.ToString())))
+                    lines.Add(f.Value);
+            }
+            return String.Join(_separator, lines);
+        }
+
         public override bool UnFormat(ISimpleDic dic, string value)
         {
             String[] dd = value.Split(_altSeparator, StringSplitOptions.None);

@@ -7,8 +7,6 @@ using System.Globalization;
 
 using com.zalrenex;
 using com.zalrenex.parser;
-using RP = com.zalrenex.parser.Helper;
-using PHU = com.zalrenex.parser.ParsedObjectHelper;
 using com.zalrenex.resource;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -29,6 +29,17 @@ namespace com.zalrenex.wijilib.objects
     /// </summary>
     Auto = 1,
     OnDemand = 2,
-    Off = 0
+    Off = 0,
+    /// <summary>
+    /// The device's allocation modes (NETMODE value: dynamic, by MAC, manual) under the names the
+    /// communication code uses; static and fixed addresses are the manual mode.
+    /// </summary>
+    Dynamic = 0,
+    DynamicAllocation = 0,
+    AllocationByMAC = 1,
+    Manual = 2,
+    ManualAllocation = 2,
+    Static = 2,
+    Fixed = 2
   }
 }

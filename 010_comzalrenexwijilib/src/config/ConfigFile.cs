@@ -325,6 +325,8 @@ namespace com.zalrenex.wijilib.config
 
 	public class ConfigStructFile: ConfigFile
 	{
+		public const string EXTENSION = ".struct";
+
 		public ConfigStructFile(string path, byte[] content):base(path, content)
 		{
 		}
@@ -483,6 +485,11 @@ namespace com.zalrenex.wijilib.config
 
 	public class ConfigShellFile: ConfigTextFile
 	{
+		/// <summary>
+		/// Line end written between the lines of a shell file (as getContent does).
+		/// </summary>
+		public const string EOLN_MARK = "\r\n";
+
 		protected List<string> _lines;
 		protected List<Int32> _linesPriority;
 		protected List<KeyValuePair<string, ConfigFile>> _usedFiles = new List<KeyValuePair<string, ConfigFile>>();

@@ -124,6 +124,16 @@ namespace com.zalrenex.wijilib.config
             return _calculatedValue;
         }
 
+        /// <summary>
+        /// The parameter of the same name in the base layer of the field holding this one, or null.
+        /// </summary>
+        public FieldParamInfoBase getBase()
+        {
+            ParamsInfosMap map = _parent as ParamsInfosMap;
+            ParamsInfosMap baseMap = map == null ? null : map.getBaseMap() as ParamsInfosMap;
+            return baseMap == null ? null : baseMap.find(_name, false, false);
+        }
+
         public static string asString(IFieldParamInfo el, IContext c)
         {
             if (el == null)

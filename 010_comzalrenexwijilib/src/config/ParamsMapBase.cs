@@ -21,6 +21,11 @@ namespace com.zalrenex.wijilib.config
 		protected IDictionary<K, V> _elements ;
 		protected ParamsMapBase<K,V> _base ;
 
+		public ParamsMapBase<K,V> getBaseMap()
+		{
+			return _base ;
+		}
+
 		public ParamsMapBase(IDictionary<K, V> dic, MathParser parser)
 		{ 
 			this._elements = dic ;

@@ -27,6 +27,16 @@ namespace com.zalrenex.wijilib.config
         public static event EventHandler<GEventArgs<TemplateReadingInfo>> NEW_INFO;
 
         /// <summary>
+        /// Parts of the entry type of a key or section match: SWITCH_ + template name + MIDDLE_ +
+        /// path. SPECIAL_END ends the root section name ("theme"), which no option may end with.
+        /// </summary>
+        public const string SWITCH_KEY = "Key: ";
+        public const string MIDDLE_KEY = " - ";
+        public const string SWITCH_SECTION = "Section: ";
+        public const string MIDDLE_SECTION = " - ";
+        public const string SPECIAL_END = "theme";
+
+        /// <summary>
         /// Exceptions thrown by handlers are swallowed so that logging never interrupts loading.
         /// The sender passed to handlers is LIST itself.
         /// </summary>

@@ -107,7 +107,8 @@ namespace com.zalrenex.wijilib.actions.impl
 
             object[] finalValues = new object[value.Length];
             Array.Copy(value, finalValues, finalValues.Length);
-            var measurements = new IMeasurement[] { new Measurement(DateTime.Now, new SimpleDataProvider(values), finalValues) };
+            var measurements = new IMeasurement[1];
+            measurements[0] = new Measurement(DateTime.Now, new SimpleDataProvider(values, measurements), finalValues);
 
             _parameters.OnCalibrationReceivedEvent(new CalibrationReceivedEvent(sensorName, measurements[0]));
         }

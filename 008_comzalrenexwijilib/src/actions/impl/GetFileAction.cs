@@ -1153,7 +1153,7 @@ namespace com.zalrenex.wijilib.actions.impl
                     fileContainer.Filename = list3[n].Key;
                     fileContainer.Stream = new MemoryStream();
                     // Any YMODEM failure stops the remaining transfers and blocks deletion.
-                    if (ReceiveFile(fileContainer, download: true, 1) == -1)
+                    if (ReceiveFile(fileContainer, true, 1) == -1)
                     {
                         Trace.TraceWarning(string.Concat("get file problem reading file: ", fileContainer.Filename));
                         _abortedOnCommError = true;

@@ -21,7 +21,7 @@ namespace com.zalrenex.wijilib.actions.impl
 			bool result = base.testDeleteInsteadOfSend (filename, ref fileContent);
             if (result)
             {
-                if (DEVUT.SysFileEquals("/mtd-bridge-box.ini.sh", filename))
+                if (DEVUT.SysFileEquals("mtd-bridge-box.ini.sh", filename, null))
                 {
                     fileContent = new MemoryStream();
                     return false;

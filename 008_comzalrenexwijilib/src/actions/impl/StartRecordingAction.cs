@@ -80,7 +80,7 @@ namespace com.zalrenex.wijilib.actions.impl
 
             // Supression des fichiers résiduels
             StartStep(ST_EXITING);
-            DelDatas(String.Empty, TempFileDir);
+            DelDatas(String.Empty, TempFileDir, null);
             StopSteps();
             return true;
         }
