@@ -81,7 +81,7 @@ namespace com.zalrenex.wijilib.config
 			} else if (s.Equals("datetime")) {
 				_type = ConfigType.dateTime;
 			} else if (s.Equals("boolean")) {
-				_type = ConfigType.booleanType;
+				_type = ConfigType.boolType;
 			} else if (s.Equals("datarangelength")) {
 				_type = ConfigType.dataRangeLength;
 			} else if (s.Equals("timelength")) {
@@ -95,7 +95,7 @@ namespace com.zalrenex.wijilib.config
 				_type = ConfigType.stringType;
 			} else if (s.Equals("integer")) {
 				// "integer" is stored as a double type limited to the Int32 range.
-				_type = ConfigType.doubleType;
+				_type = ConfigType.intType;
 				_tmin = new FieldParamInfoDouble(this, FBase.minimum, int.MinValue);
 				_tmax = new FieldParamInfoDouble(this, FBase.maximum, int.MaxValue);
 			} else if (s.Equals("double")) {
@@ -111,9 +111,9 @@ namespace com.zalrenex.wijilib.config
 			} else if (s.StartsWith("enum")) {
 				_type = ConfigType.enumeration;
 			} else if (s.Equals("file")) {
-				_type = ConfigType.fileUrl;
+				_type = ConfigType.fileType;
 			} else if (s.Equals("filec") || s.Equals("filej") || s.Equals("jar") || s.Equals("exe")) {
-				_type = ConfigType.booleanType;
+				_type = ConfigType.boolType;
 				set(FBase.defaultValue, true);
 			} else if(s.Length>1) {
 				double max = double.NaN;
@@ -121,14 +121,14 @@ namespace com.zalrenex.wijilib.config
 				// For "sb" and "pb" the data id starts at index 3, one character past the prefix;
 				// names of length 2 or 3 get no data id.
 				if(s.StartsWith("sb")) {
-					_type = ConfigType.booleanType;
+					_type = ConfigType.boolType;
                     if (s.Length > 3)
                     {
                         _dataId = new FieldParamInfoString(this, FBase.dataId, s.Substring(3));
                     }
                 }
                 else if (s.StartsWith("s0")) {
-                    _type = ConfigType.doubleType;
+                    _type = ConfigType.intType;
                     min = 0;
                     max = 255;
                     if (s.Length > 2)
@@ -138,7 +138,7 @@ namespace com.zalrenex.wijilib.config
                 }
                 else if (s.StartsWith("v0"))
                 {
-                    _type = ConfigType.doubleType;
+                    _type = ConfigType.intType;
                     min = 0;
                     max = 255;
                     if (s.Length > 2)
@@ -147,7 +147,7 @@ namespace com.zalrenex.wijilib.config
                     }
                 }
 				else if(s.StartsWith("pb")) {
-					_type = ConfigType.booleanType;
+					_type = ConfigType.boolType;
                     if (s.Length > 3)
                     {
                         _dataId = new FieldParamInfoString(this, FBase.dataId, s.Substring(3));
@@ -160,7 +160,7 @@ namespace com.zalrenex.wijilib.config
 						if(number != null)
 							max = (double)number;
 					} else if (s[0] == 'i' || s[0] == 's') {
-						_type = ConfigType.doubleType;
+						_type = ConfigType.intType;
 						if(number == null) {
 							number = 32;
 						}
@@ -172,7 +172,7 @@ namespace com.zalrenex.wijilib.config
 							min = -max - 1;
 						}
 					} else if (s[0] == 'u') {
-						_type = ConfigType.doubleType;
+						_type = ConfigType.intType;
 						if(number == null) {
 							number = 32;
 						}
@@ -184,7 +184,7 @@ namespace com.zalrenex.wijilib.config
                             _typeName = s;
                         }
 					} else if (s[0] == 'b') {
-						_type = ConfigType.booleanType;
+						_type = ConfigType.boolType;
 					} else if (s[0] == 'f') {
 						_type = ConfigType.floatType;
 
@@ -201,7 +201,7 @@ namespace com.zalrenex.wijilib.config
 						if(number != null)
                             _typeName = s;
                     } else {
-                        _type = ConfigType.booleanType;
+                        _type = ConfigType.boolType;
                     }
                 }
 				
@@ -210,7 +210,7 @@ namespace com.zalrenex.wijilib.config
 				if(!double.IsNaN(max))
                     _tmax = new FieldParamInfoDouble(this, FBase.maximum, max);
 			} else {
-                _type = ConfigType.booleanType;
+                _type = ConfigType.boolType;
             }
 			// Always overwrites _typeName, including the values assigned in the branches above.
 			_typeName = s; 
@@ -434,10 +434,10 @@ namespace com.zalrenex.wijilib.config
                 return null;
             switch (config.getType())
             {
-                case ConfigType.booleanType: return 0d;
+                case ConfigType.boolType: return 0d;
                 case ConfigType.stringType:
                 case ConfigType.enumeration:
-                case ConfigType.fileUrl:
+                case ConfigType.fileType:
                 case ConfigType.dateTime:
 				case ConfigType.timeLength:
 				case ConfigType.timeRangeLength:
@@ -452,7 +452,7 @@ namespace com.zalrenex.wijilib.config
                     if (!config.isInDouble())
                         return "";
                     return 0d;
-                case  ConfigType.doubleType:
+                case  ConfigType.intType:
                 case  ConfigType.floatType:
                 case  ConfigType.dataLength:
                     // A zero default is moved into the allowed range: a minimum of 5 gives 5, and

@@ -281,7 +281,7 @@ namespace com.zalrenex.wijilib.config
                 {
                     // A boolean group or font toggle with neither a default nor a calcValue
                     // defaults to true, which keeps the group content open.
-                    while (_type == ConfigType.BOOL && !has(FBase.defaultValue, false, true) && !has(FBase.calcValue, false, true))
+                    while (_type == ConfigType.boolType && !has(FBase.defaultValue, false, true) && !has(FBase.calcValue, false, true))
                     {
                         set(FBase.defaultValue, true).setPostCreated(true);
                         break;

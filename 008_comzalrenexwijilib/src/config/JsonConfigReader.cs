@@ -560,7 +560,7 @@ namespace com.zalrenex.wijilib.config {
                         case ConfigType.Definition:
                             fields.Add(fi);
                             break;
-                        case ConfigType.Output:
+                        case ConfigType.outputType:
                             variableThings.Add(fi);
                             break;
                     }

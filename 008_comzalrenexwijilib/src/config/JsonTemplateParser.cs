@@ -537,18 +537,18 @@ namespace com.zalrenex.wijilib.config {
 						FBase fb;
 						if (jsonElements.TryGetValue (prop, out fb)) {
 							switch (fb.baseType()) {
-							case ConfigType.boolean: option.setb (fb, readString(), Array.IndexOf(forceCalc, fb) >= 0); break;
-							case ConfigType.isInt: option.seti (fb, readString (), Array.IndexOf (forceCalc, fb) >= 0); break;
+							case ConfigType.boolType: option.setb (fb, readString(), Array.IndexOf(forceCalc, fb) >= 0); break;
+							case ConfigType.intType: option.seti (fb, readString (), Array.IndexOf (forceCalc, fb) >= 0); break;
 
-							case ConfigType.isGroup: option.set (fb, readString (), Array.IndexOf (forceCalc, fb) >= 0, false); break;
+							case ConfigType.stringType: option.set (fb, readString (), Array.IndexOf (forceCalc, fb) >= 0, false); break;
 
 							// Multi-valued elements always pass true for the flag, whether or not
 							// they are in forceCalc.
-							case ConfigType.multi: option.set (fb, readStringOrList (), true); break;
-							case ConfigType.interruptAction:
+							case ConfigType.listType: option.set (fb, readStringOrList (), true); break;
+							case ConfigType.inheritType:
 							case ConfigType.interruptCondition:
 								option.seto (fb, readString (), Array.IndexOf (forceCalc, fb) >= 0); break;
-							case ConfigType.doubles: option.setd (fb, readString (), Array.IndexOf (forceCalc, fb) >= 0); break;
+							case ConfigType.floatType: option.setd (fb, readString (), Array.IndexOf (forceCalc, fb) >= 0); break;
 							}
 						} else {
 							switch (prop) {

@@ -11,7 +11,7 @@ namespace com.zalrenex.wijilib.config
         binFileType, inputType, outputType, modbusTableType, modbusCommandTableType,
         inheritType,
         // Appended: the kinds and element types named by the template readers and the views.
-        action, Block, BOOL, boolean, Boolean, booleanEncode, booleanType, byteType, CertificateManagement, charType, checkX, command, cron, CRON, CT_STRING, dataLength, dataRangeLength, DATE, dateTime, DATETIME, Definition, DOUBLE, doubles, doubleType, enumeration, enumType, fileC, fileUrl, Float, indexEnumType, Input, INT, interruptAction, interruptCondition, isGroup, isInt, list, list_checkbox, longDate, multi, OPTIONS, Output, read, Report, shortDate, STRING_ARRAY, TABLE, TIME, timeLength, timeRangeLength, TIMEZONE, timezone, tuType
+        action, Block, BOOL, Boolean, booleanEncode, byteType, CertificateManagement, charType, checkX, command, cron, CRON, CT_STRING, dataLength, dataRangeLength, DATE, dateTime, DATETIME, Definition, DOUBLE, enumeration, enumType, fileC, Float, indexEnumType, Input, INT, interruptCondition, list, list_checkbox, longDate, OPTIONS, Output, read, Report, shortDate, STRING_ARRAY, TABLE, TIME, timeLength, timeRangeLength, TIMEZONE, timezone, tuType
     };
     /// <summary>
     /// Marked as flags, but the values are plain codes grouped in ranges (0-3, 8-17, 32-34, 64-68),
