@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using com.zalrenex;
 using com.zalrenex.binary;
 using com.zalrenex.comport;
 using com.zalrenex.wijilib;
@@ -51,7 +52,8 @@ namespace Avelour.Tests
             byte[] content = Encoding.ASCII.GetBytes("level;12.5\r\nlevel;12.7\r\n");
             var com = new ScriptedCom(YModemSender.Batch("m_0001.bin", content, false));
             var ymodem = new YModemProtocol(com) { MaxTimeOut = 50, MaxErrors = 3 };
-            var files = new List<FileContainer>();
+            // As BaseFileAction.ReceiveFile does, the caller names the container it receives into.
+            var files = new List<FileContainer> { new FileContainer("m_0001.bin", null) };
 
             codesRetour result = ymodem.YmodemRx(files);
 
@@ -99,6 +101,11 @@ namespace Avelour.Tests
         [Fact]
         public void JsonConfigReaderReadsBoardTypesAndATemplate()
         {
+            // Under the test host there is no entry assembly, so LocalDirectory cannot find the
+            // program folder (where the reader's default paths are): it is set to the test folder.
+            var field = typeof(LocalDirectory).GetField("_applicationDataPath", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            if (field.GetValue(null) == null)
+                field.SetValue(null, Path.GetDirectoryName(typeof(WijilibTests).Assembly.Location));
             string root = Path.Combine(Path.GetTempPath(), "avelour-wijilib-" + Guid.NewGuid().ToString("N"));
             try
             {
@@ -106,10 +113,13 @@ namespace Avelour.Tests
                 File.WriteAllText(Path.Combine(root, "BoardTypes.json"),
                     "{ \"boards\": { \"IJB01\": { \"firmware\": \"129\", \"periphs\": [ { \"name\": \"modem\", \"id\": 3 }, { \"name\": \"sht\", \"id\": 5 } ] } },\n"
                     + "  \"inputs\": { } }");
+                // The translation files the reader loads beside the boards and each template.
+                File.WriteAllText(Path.Combine(root, "localboardinfostranslations-.ini"), "");
                 string templates = Path.Combine(root, "Templates");
                 string logger = Path.Combine(templates, "Logger");
                 Directory.CreateDirectory(Path.Combine(logger, "Templates"));
                 File.WriteAllText(Path.Combine(logger, "TemplateInfos.json"), "{ }");
+                File.WriteAllText(Path.Combine(logger, "localinfostranslations-.ini"), "");
                 string user = Path.Combine(root, "User");
                 Directory.CreateDirectory(user);
 
