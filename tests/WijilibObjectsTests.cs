@@ -1,9 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using com.zalrenex.parser;
+using com.zalrenex.wijilib.bin;
+using com.zalrenex.wijilib.config;
 using com.zalrenex.wijilib.comport;
 using FTD2XX_NET;
 using Xunit;
@@ -11,10 +15,20 @@ using Xunit;
 namespace Avelour.Tests
 {
     /// <summary>
-    /// Parts 010 and 002: COM ports (FTDICom through the FTD2XX stand-in).
+    /// Parts 010 and 002: the params holder over a template, COM ports (FTDICom through the
+    /// FTD2XX stand-in).
     /// </summary>
     public class WijilibObjectsTests
     {
+        public WijilibObjectsTests()
+        {
+            // Under the test host there is no entry assembly, so LocalDirectory cannot find the
+            // program folder (where the translations are): it is set to the test folder.
+            var field = typeof(com.zalrenex.LocalDirectory).GetField("_applicationDataPath", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            if (field.GetValue(null) == null)
+                field.SetValue(null, Path.GetDirectoryName(typeof(WijilibObjectsTests).Assembly.Location));
+        }
+
         /// <summary>
         /// A device end on a loopback socket: connections closed without a byte are the driver's
         /// probes; on a real connection each line received is answered with "OK " and the line.
@@ -100,6 +114,69 @@ namespace Avelour.Tests
                 Environment.SetEnvironmentVariable(FTDI.PortsSetting, oldSetting);
                 listener.Stop();
             }
+        }
+
+        /// <summary>
+        /// A params holder needs no board reader nor context operation for a plain template.
+        /// </summary>
+        private class PlainHelper : IParamsHolderHelper
+        {
+            public ValueElement DoContextOperation(ContextOperatorInfo operatorInfo, MathElement[] op, IContext context, IBlockInfo template) => null;
+            public IBoardInfosReader getBoardsInfoReader() => null;
+            public string getTemplatesVariant() => null;
+            public string getTemplateEdit() => null;
+        }
+
+        /// <summary>
+        /// A template of the logger family (keys as W names them) with a byte level (default 5, 0..255) and a mode out
+        /// of a list.
+        /// </summary>
+        private static NewParamsHolder holderWithLogger(out string block)
+        {
+            string json = "{ \"" + W.V.ath + "\": \"Logger\", \"" + W.V.aio + "\": \"logger\", \"" + W.V.fst + "\": {"
+                + " \"level\": { \"" + W.V.ndt + "\": \"u8\", \"defaultvalue\": \"5\" },"
+                + " \"mode\": { \"" + W.V.ndt + "\": \"string\", \"enumeration\": [ \"slow\", \"fast\" ] } } }";
+            com.zalrenex.wijilib.config.BlockInfo template = new JsonTemplateParser().parseString(json, null, "Logger.json");
+            Assert.NotNull(template);
+            // As JsonConfigReader does once a template is read: the field types set their rules.
+            template.updateFieldsInfos();
+            var holder = new NewParamsHolder(new PlainHelper());
+            holder.setAvailableTemplates(new List<IBlockInfo> { template });
+            block = holder.addBlock("Logger");
+            Assert.NotNull(block);
+            return holder;
+        }
+
+        [Fact]
+        public void ParamsHolderGivesChangesAndCommitsAValue()
+        {
+            string block;
+            NewParamsHolder holder = holderWithLogger(out block);
+            Assert.Equal(5d, holder.getValue(block + ".level", ParamReturnType.ALL));
+
+            holder.beginTRansaction(TransactionOrigin.UI);
+            Assert.True(holder.setValue(block + ".level", 42d, true, false));
+            ITransaction transaction = holder.commitTransaction();
+
+            Assert.NotEmpty(transaction.changedValues());
+            Assert.Equal(42d, holder.getValue(block + ".level", ParamReturnType.ALL));
+        }
+
+        [Fact]
+        public void FieldRulesRejectABadValue()
+        {
+            string block;
+            NewParamsHolder holder = holderWithLogger(out block);
+
+            holder.beginTRansaction(TransactionOrigin.UI);
+            holder.setValue(block + ".level", 300d, true, false);
+            holder.setValue(block + ".mode", "medium", true, false);
+            holder.commitTransaction();
+
+            // Above the maximum of a u8 the value is brought back to 255; a text out of the list
+            // gives way to the list's first entry.
+            Assert.Equal(255d, holder.getValue(block + ".level", ParamReturnType.ALL));
+            Assert.Equal("slow", holder.getValue(block + ".mode", ParamReturnType.ALL));
         }
     }
 }

@@ -11,7 +11,7 @@ using System.Diagnostics;
 
 namespace com.zalrenex.wijilib.config.paramsHolder
 {
-	public abstract class FinalNode : INodeBlock
+	public abstract class FinalNode : INodeBlock, ICalc
 	{
 		/// <summary>
 		/// Ids come from a shared static counter in construction order and drive Compare and
