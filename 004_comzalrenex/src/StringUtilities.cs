@@ -45,6 +45,11 @@ namespace com.zalrenex {
     public static Encoding get8BitEncoding() => StringUtilities._encoding;
 
     /// <summary>
+    /// Date and time format of the device text files (ISO 8601 without zone).
+    /// </summary>
+    public static readonly string dateIsoFormat = "yyyy-MM-ddTHH:mm:ss";
+
+    /// <summary>
     /// Null gives null, and an empty array gives an empty string.
     /// </summary>
     public static string bytes2String(byte[] bs)
@@ -185,7 +190,7 @@ namespace com.zalrenex {
       return str;
     }
 
-    public static int? getIntValue(string s)
+    public static int? getIntValue(this string s)
     {
       if (s == null)
         return new int?();
@@ -351,7 +356,7 @@ namespace com.zalrenex {
       return new int?(minusIndex == firstDigit - 1 ? -value : value);
     }
 
-    public static long? getLongValue(string s)
+    public static long? getLongValue(this string s)
     {
       return StringUtilities.getLongValue(s, 0, s.Length);
     }
@@ -397,7 +402,7 @@ namespace com.zalrenex {
       return new long?(minusIndex == firstDigit - 1 ? -value : value);
     }
 
-    public static long? parseHexValue(string s)
+    public static long? parseHexValue(this string s)
     {
       return StringUtilities.parseHexValue(s, 0, s.Length);
     }
@@ -525,7 +530,7 @@ namespace com.zalrenex {
       return double.NaN;
     }
 
-    public static Decimal? getDecimalValue(string s)
+    public static Decimal? getDecimalValue(this string s)
     {
       if (s == null)
         return new Decimal?();
@@ -893,7 +898,7 @@ namespace com.zalrenex {
     /// with "IJ" or "I". Example: "AB1234-56" gives "IAB1234-00000056". Any other shape, or no
     /// number after the '-', gives null.
     /// </summary>
-    public static string normalizeSensorName(string sensorName)
+    public static string normalizeSensorName(this string sensorName)
     {
       if (string.IsNullOrEmpty(sensorName))
         return (string) null;

@@ -66,6 +66,11 @@ namespace com.zalrenex.welrilio.model {
                         cp.ReferencedAssemblies.Add(dll);
                     }
                 }
+                // The calculators derive from EchoRecalc, held by the program's own assembly.
+                string ownAssembly = typeof(EchoRecalc).Assembly.Location;
+                if (!cp.ReferencedAssemblies.Contains(ownAssembly)) {
+                    cp.ReferencedAssemblies.Add(ownAssembly);
+                }
                 CompilerResults cr = null;
                 try {
                     cr = codeDomProvider.CompileAssemblyFromSource(cp, new string[] { File.ReadAllText(fileName) });

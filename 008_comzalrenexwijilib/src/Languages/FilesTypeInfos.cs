@@ -16,7 +16,7 @@ namespace com.zalrenex.wijilib.Languages
         /// <summary>
         /// Ordered lookup of data types; the null entries hold positions that have no type.
         /// </summary>
-        public static readonly DataTypes[] smallDataTypes = {
+        public static readonly DataTypes?[] smallDataTypes = {
 			DataTypes.ALLDATAS,
 			DataTypes.LEVEL,
 			DataTypes.TEMP,
@@ -67,6 +67,28 @@ namespace com.zalrenex.wijilib.Languages
 			_fileNames     = fileNames;
             _dataTypes     = dataTypes;
 			_dataFileTypes = fileTypes;
+        }
+
+        /// <summary>
+        /// From selections: FileNames.Current is the default data file, Frames the saved ones, All
+        /// (like DataFileTypes.Empty and DataTypes.ALL) sets no filter.
+        /// </summary>
+        public FilesTypeInfos(FileNames fileNames, DataFileTypes fileType, DataTypes? dataType)
+        {
+            if (fileNames != FileNames.All)
+            {
+                var names = new System.Collections.Generic.List<FileNames>();
+                if ((fileNames & FileNames.Current) != 0)
+                    names.Add(FileNames.DefaultDataFile);
+                if ((fileNames & FileNames.Frames) != 0)
+                {
+                    names.Add(FileNames.SavedDataFileBase);
+                    names.Add(FileNames.AutoSavedDataFileBase);
+                }
+                _fileNames = names.ToArray();
+            }
+            _dataFileTypes = fileType == DataFileTypes.Empty ? null : new[] { fileType };
+            _dataTypes = dataType == null || dataType == DataTypes.ALL ? null : new[] { dataType.Value };
         }
 
 

@@ -7,8 +7,6 @@ using System.Globalization;
 
 using com.zalrenex;
 using com.zalrenex.parser;
-using RP = com.zalrenex.parser.Helper;
-using PHU = com.zalrenex.parser.ParsedObjectHelper;
 using com.zalrenex.resource;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -103,7 +101,7 @@ namespace com.zalrenex.wijilib.config {
                 foreach(string confdir in confdirectories) {
                     BlockInfo newblock = new BlockInfo();
                     try {
-                        parser.parse(File.OpenRead(confdir), newblock);
+                        parser.parse(File.OpenRead(confdir), newblock, confdir);
                     } catch (Exception e) {
                         string rp = e.Message + " : ligne " + parser.getCurrentLineNumber() +
                             ", colonne " + parser.getCurrentLinePosition() + "/" + e;
@@ -562,7 +560,7 @@ namespace com.zalrenex.wijilib.config {
                         case ConfigType.Definition:
                             fields.Add(fi);
                             break;
-                        case ConfigType.Output:
+                        case ConfigType.outputType:
                             variableThings.Add(fi);
                             break;
                     }
@@ -590,7 +588,7 @@ namespace com.zalrenex.wijilib.config {
                         string disabled = getTagString("disabled", fi); ;
                         string unit = getTagString("unit", fi); ;
                         // The dataId value is printed in the localized unit column.
-                        object localizedUnit = fi.get(FBase.dataId);
+                        object localizedUnit = fi.get(FBase.dataId, null);
                         sb.Append(fi.name()).Append("	").Append(fi.getTranslatedName(lang)).Append(
                             "	").Append(defaultValue).Append("	").Append(disabled).Append("	").Append(
                             unit).Append("	").Append(localizedUnit).Append("	");

@@ -325,6 +325,8 @@ namespace com.zalrenex.wijilib.config
 
 	public class ConfigStructFile: ConfigFile
 	{
+		public const string EXTENSION = ".struct";
+
 		public ConfigStructFile(string path, byte[] content):base(path, content)
 		{
 		}
@@ -406,7 +408,7 @@ namespace com.zalrenex.wijilib.config
 				}
                 // Sets which markers count as commented keys for the parser.
                 p.CommentedKeys = ";=";
-				p.ReadIniFileFromString(_stringContent);
+				p.ReadIniFileFromString(_stringContent, false);
 				_parser = p;
 			}
 			else
@@ -483,6 +485,11 @@ namespace com.zalrenex.wijilib.config
 
 	public class ConfigShellFile: ConfigTextFile
 	{
+		/// <summary>
+		/// Line end written between the lines of a shell file (as getContent does).
+		/// </summary>
+		public const string EOLN_MARK = "\r\n";
+
 		protected List<string> _lines;
 		protected List<Int32> _linesPriority;
 		protected List<KeyValuePair<string, ConfigFile>> _usedFiles = new List<KeyValuePair<string, ConfigFile>>();
@@ -515,7 +522,7 @@ namespace com.zalrenex.wijilib.config
 					// turns on sorting, which stays on for the rest of the file.
 					if (lines[i].StartsWith("#-->"))
 					{
-						nPrioriority = StringUtilities.getIntValue(lines[i], 4);
+						nPrioriority = StringUtilities.getIntValue(lines[i], 4, lines[i].Length - 4);
 						if (nPrioriority != null)
 						{
 							priority = nPrioriority.Value;

@@ -23,6 +23,8 @@ namespace com.zalrenex.wijilib.config
 
         protected bool _mathDontInterpretString;
 
+        protected List<paramsHolder.INode> _dependantNodes = new List<paramsHolder.INode>();
+
         public abstract object objectValue(IContext c);
 
         public abstract object getScalarValue();
@@ -120,6 +122,16 @@ namespace com.zalrenex.wijilib.config
         public MathElement getMathElement()
         {
             return _calculatedValue;
+        }
+
+        /// <summary>
+        /// The parameter of the same name in the base layer of the field holding this one, or null.
+        /// </summary>
+        public FieldParamInfoBase getBase()
+        {
+            ParamsInfosMap map = _parent as ParamsInfosMap;
+            ParamsInfosMap baseMap = map == null ? null : map.getBaseMap() as ParamsInfosMap;
+            return baseMap == null ? null : baseMap.find(_name, false, false);
         }
 
         public static string asString(IFieldParamInfo el, IContext c)
@@ -324,6 +336,11 @@ namespace com.zalrenex.wijilib.config
         public bool updateValue()
         {
             return false;
+        }
+
+        public List<paramsHolder.INode> getDependantNodes()
+        {
+            return _dependantNodes;
         }
 
         #endregion
