@@ -232,11 +232,6 @@ namespace com.zalrenex.welrilio.view.Forms
 		{
 			return (int)this._txtH.Value;
 		}
-
-		public int getH2Value()
-		{
-			return (int)this._txtH2.Value;
-		}
 		
 		public void expertChanged(bool value)
 		{

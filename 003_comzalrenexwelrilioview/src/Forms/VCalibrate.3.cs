@@ -605,7 +605,7 @@ namespace com.zalrenex.welrilio.view.Forms
             _sensorEcho.getEchoInfo().DefaultXmargin = Settings.Instance.EchoFilterXMargin;
             _sensorEcho.getEchoInfo().DefaultYmargin = Settings.Instance.EchoFilterYMargin;
             _sensorEcho.getEchoInfo().EdgesTreshold = Settings.Instance.EchoEdgesTreshold / 100.0;
-            _sensorEcho.getEchoInfo().CalculateEchoFilter(getH1Value(), getH2Value(), true);
+            _sensorEcho.getEchoInfo().CalculateEchoFilter(getEchoFilterEdges(), getEchoFilterEdge(), true);
             _sensorEcho.refreshEcho();
         }
 
@@ -629,7 +629,7 @@ namespace com.zalrenex.welrilio.view.Forms
             _sensorEcho.getEchoInfo().EdgesTreshold = Settings.Instance.EchoEdgesTreshold / 100.0;
             // The final argument is false here, unlike Add. Add and Delete are enabled only when a
             // non-empty filter resulted.
-            _sensorEcho.getEchoInfo().CalculateEchoFilter(getH1Value(), getH2Value(), false);
+            _sensorEcho.getEchoInfo().CalculateEchoFilter(getEchoFilterEdges(), getEchoFilterEdge(), false);
             if ((int)_cbEchoFilterType.SelectedValue == 0)
                 _cbEchoFilterType.SelectedValue = 2;
             if (_sensorEcho.getEchoInfo().getEchoFilter() != null && _sensorEcho.getEchoInfo().getEchoFilter().Length != 0)
