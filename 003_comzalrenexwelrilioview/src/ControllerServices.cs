@@ -39,14 +39,14 @@ namespace com.zalrenex.welrilio.view {
 
 		public ICSimpleWaitingBox GetSimpleWaitingBox() {
 			if(_cSimpleWaitingBox == null) { 
-				_cSimpleWaitingBox = new SimpleWaitingBox();
+				_cSimpleWaitingBox = new ActionWaitingBoxController();
 			}
 			return _cSimpleWaitingBox;
 		}
 
 		public ICSensorChoice GetSensorChoice() {
 			if(_cSensorChoice == null) { 
-				_cSensorChoice = new SensorChoice();
+				_cSensorChoice = new CSensorChoice();
 			}
 			return _cSensorChoice;
 		}
