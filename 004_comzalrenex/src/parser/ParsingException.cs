@@ -12,7 +12,7 @@ namespace com.zalrenex.parser
 
         public enum ParsingErrorType
         {
-            BeginBlock,EndBlock,MissingParameters,UnknowOperator
+            BeginBlock,EndBlock,MissingParameters,UnknowOperator,SYNTAX_ERROR
 
         }
 

@@ -24,7 +24,8 @@ namespace com.zalrenex.parser
             Number,
             String,
             StringEscape,
-            Operator
+            Operator,
+            POST_EXECUTION
         };
         public bool throwParseErrors = true;
         protected Dictionary<String, MathElement> _variables = new Dictionary<String, MathElement>();

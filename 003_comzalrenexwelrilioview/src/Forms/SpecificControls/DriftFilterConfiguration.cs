@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Windows.Forms.VisualStyles;
 using com.zalrenex.units;
-using Msr = WijiLib.Msr;
 using com.zalrenex.Windows.Forms;
 using System.ComponentModel;
 using System.Drawing;

@@ -31,7 +31,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
 				List<TranslatedValue<object>> symbols = TranslationManager.Default.getEnumTranslatedValues(typeof(DataProviderGraphLine.GraphSymbolType));
 				for (int i = 0; i < symbols.Count; i++)
 				{
-					if ((DataProviderGraphLine.GraphSymbolType)symbols[i].Value == DataProviderGraphLine.GraphSymbolType.None)
+					if ((DataProviderGraphLine.GraphSymbolType)symbols[i].Value == DataProviderGraphLine.GraphSymbolType.NONE)
 					{
 						symbols.RemoveAt(i);
 						break;
