@@ -16,7 +16,6 @@ using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using static com.zalrenex.welrilio.view.Forms.VGraphWindow;
-using static com.zalrenex.welrilio.view.Forms.VMenuBar;
 using Action = com.zalrenex.Act<bool>;
 
 namespace com.zalrenex.welrilio.view

@@ -47,7 +47,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                         if (dti.canBeExpressedAsDouble())
                         {
                             TranslatedValue<DataTypeInfo> tdti = new TranslatedValue<DataTypeInfo>(dti).translate(
-                                DataTypeManager.Instance.getTranslation(dti));
+                                DataTypeManager.Instance.getTranslation(dti, null));
                             // Types with base id 34 or 39 are placed in their own list, sorted
                             // separately and put ahead of all other types in the combo.
                             if (dti.getBaseId() == 34 || dti.getBaseId() == 39)

@@ -195,11 +195,11 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                     if (specific)
                     {
                         string unitName = _unitHelper.getUnitDefinition().getUnitSearchNames()[0];
-                        Settings.Instance.setDataTypeUnit(unitName, selecteUnit.Abbreviation);
+                        Settings.Instance.setDataTypeUnit(unitName, selecteUnit.Abbreviation, false);
                     }
                     else
                     {
-                        Settings.Instance.setDataTypeUnit(_unitHelper.getDataTypeInfo(), selecteUnit);
+                        Settings.Instance.setDataTypeUnit(_unitHelper.getDataTypeInfo(), selecteUnit, false);
                     }
                     return true;
                 }
