@@ -169,7 +169,7 @@ namespace com.zalrenex.welrilio.view
                 }
                 _view = null;
             }
-            _ws.Dispose();
+            _ws?.Dispose();
             ControllerServices.getInstance().RemoveOpenedGraph(GraphId);
         }
 

@@ -161,6 +161,11 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
             controlChanged();
         }
 
+        void _cmbPeriodType_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            controlChanged();
+        }
+
         void _chkIsInfinite_CheckedChanged(object sender, EventArgs e)
         {
             updateUi();
