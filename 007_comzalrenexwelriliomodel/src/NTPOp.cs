@@ -349,7 +349,7 @@ namespace com.zalrenex.welrilio.model
                         {
                             bool all = true;
                             for (int i = 0; i < hasData.Count && all; i++)
-                                if (o.getBlock().findNode(hasData[i]) == null) all = false;
+                                if (o.getBlock().findNode(hasData[i], null) == null) all = false;
                             if (!all) continue;
                         }
                         if (valueData != null)
@@ -358,7 +358,7 @@ namespace com.zalrenex.welrilio.model
                             // to an empty string stops the search without adding anything.
                             for (int i = 0; i < valueData.Count; i++)
                             {
-                                Object data = o.getBlock().getParent().getValue(o.getBlock().name() + "." + valueData[i]);
+                                Object data = o.getBlock().getParent().getValue(o.getBlock().name() + "." + valueData[i], ParamReturnType.ALL);
                                 if (data != null)
                                 {
                                     String vStr = PHU.asString(data);
@@ -1268,7 +1268,7 @@ namespace com.zalrenex.welrilio.model
                     foreach (BlockNode b in _paramsHolder.getBlocks().Values)
                         if (b != bmc.getBlock())
                         {
-                            IFieldNode fn = b.findNode(conds);
+                            IFieldNode fn = b.findNode(conds, null);
                             if (fn != null)
                             {
                                 // A "*" test value accepts every block that has the condition
@@ -1286,7 +1286,7 @@ namespace com.zalrenex.welrilio.model
                                             for (; j < outputs[i].Length; j++)
                                             {
                                                 if (j > 0) toAdd += "\t";
-                                                String val = PHU.asString(b.getParent().getValue(b.name() + "." + outputs[i][j]));
+                                                String val = PHU.asString(b.getParent().getValue(b.name() + "." + outputs[i][j], ParamReturnType.ALL));
                                                 if (String.IsNullOrEmpty(val)) break;
                                                 toAdd += val;
                                             }

@@ -504,7 +504,7 @@ namespace com.zalrenex.welrilio.model {
                             if (params_prefix.Length==0) {
                                 double w = fi.Value.getUiWeight() < 0 ? 100 : fi.Value.getUiWeight();
                                 if (!firstLevelParams.ContainsKey(w)) {
-                                    firstLevelParams.Add(w, fi.Value.fullName() + (fi.Value.getType() == ConfigType.list ? "[]" : ""));
+                                    firstLevelParams.Add(w, fi.Value.fullName() + (fi.Value.getType() == ConfigType.listType ? "[]" : ""));
                                 }
                             }
                             _paramsHolder.addDefinition(params_prefix + fi.Value.fullName(), fi.Value);
@@ -716,7 +716,7 @@ namespace com.zalrenex.welrilio.model {
                                             }
                                         }
                                         foreach (var fi in ct.getFields()) {
-                                            if (fi.Value.getType() == ConfigType.timezone) {
+                                            if (fi.Value.getType() == ConfigType.timezoneType) {
                                                 if (localDic.TryGetValue(fi.Key, out object v)) {
                                                     string targetFileName;
                                                     byte[] fba = null;
@@ -949,7 +949,7 @@ namespace com.zalrenex.welrilio.model {
                                     // tr.Result first; the parent template's transformation then
                                     // runs on that converted result.
                                     foreach (var fi in tr.ChildTemplate.getFields()) {
-                                        if (fi.Value.get(FBase.inValue) != null) {
+                                        if (fi.Value.get(FBase.inValue, null) != null) {
                                             object v = null;
                                             tr.Result.TryGetValue(fi.Key, out v);
                                             if (context == null) {
@@ -962,7 +962,7 @@ namespace com.zalrenex.welrilio.model {
                                 }
                                 context = null;
                                 foreach (var fi in tr.Template.getFields()) {
-                                    if (fi.Value.get(FBase.inValue) != null) {
+                                    if (fi.Value.get(FBase.inValue, null) != null) {
                                         object v = null;
                                         tr.Result.TryGetValue(fi.Key, out v);
                                         if (context == null) {
@@ -1148,15 +1148,15 @@ namespace com.zalrenex.welrilio.model {
                                     }
                                 }
                                 foreach (var fi in ct.getFields().Values) {
-                                    if (fi.getType() == ConfigType.timezone && cfName.EndsWith("tzdata")) {
+                                    if (fi.getType() == ConfigType.timezoneType && cfName.EndsWith("tzdata")) {
                                         wasFound = true;
                                         pl.Clear();
-                                    } else if (state > 0 && fi.getType() == ConfigType.cron) {
+                                    } else if (state > 0 && fi.getType() == ConfigType.cronType) {
                                         if (state == 2) {
                                             wasFound = true;
-                                            string cmd = fi.gets(FBase.command);
+                                            string cmd = fi.gets(FBase.command, null);
                                             string[] cmds = null;
-                                            string[] oldCmds = fi.getsa(FBase.oldCommands);
+                                            string[] oldCmds = fi.getsa(FBase.oldCommands, null);
                                             if (ct == null || ct.getCron()==null || fi==null) {
                                                 System.Console.WriteLine("heu");
                                             }
@@ -1363,8 +1363,8 @@ namespace com.zalrenex.welrilio.model {
                     }
                 }
                 // delete the crontab
-                if (fi.gets(FBase.command)!=null && fi.getType()== ConfigType.cron) {
-                    removeAllCronLines(fi.gets(FBase.command), null);
+                if (fi.gets(FBase.command, null)!=null && fi.getType()== ConfigType.cronType) {
+                    removeAllCronLines(fi.gets(FBase.command, null), null);
                     foreach (var oldComm in fi.getOldCommands()) {
                         removeAllCronLines(oldComm, null);
                     }
@@ -1657,10 +1657,10 @@ namespace com.zalrenex.welrilio.model {
                     text = val.ToString();
                 }
                 if (String.IsNullOrEmpty(text)) {
-                    removeAllCronLines(cron.gets(FBase.command), null);
+                    removeAllCronLines(cron.gets(FBase.command, null), null);
                 } else {
                     int num = -2;
-                    setCronNum(cron.gets(FBase.command), ref num, text, true);
+                    setCronNum(cron.gets(FBase.command, null), ref num, text, true);
                 }
             }
         }
@@ -1700,7 +1700,7 @@ namespace com.zalrenex.welrilio.model {
             ConfigCronFile baseCrontabFile = getCrontabFile(configFiles, -1);
             if (ct.getOtherCrons().Count>0 && baseCrontabFile!=null) {
                 foreach (IFieldInfo cron in ct.getOtherCrons()) {
-                    List<CronLine> lines = baseCrontabFile.getParser().getLines(cron.gets(FBase.command), false, true);
+                    List<CronLine> lines = baseCrontabFile.getParser().getLines(cron.gets(FBase.command, null), false, true);
                     // research using old commands if any results
                     if (cron.getOldCommands() != null) {
                         foreach (string oldcmd in cron.getOldCommands()) {

@@ -152,7 +152,9 @@ namespace com.zalrenex.wijilib.config
     {
         UI      = 0,
         BACK    = 1,
-        LOAD    = 2
+        LOAD    = 2,
+        TranslationOrMigration = 3,
+        INTELLIGENT_ACQUIRE = 4
     }
 
     public interface ITransaction
