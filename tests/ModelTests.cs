@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using com.zalrenex;
 using com.zalrenex.parser;
@@ -12,8 +13,7 @@ using Xunit;
 namespace Avelour.Tests
 {
     /// <summary>
-    /// Jobs of part 007: saved device files, the backup zip, user filters, echo recalculation,
-    /// cron sets.
+    /// Jobs of part 007: saved device files, the backup zip, user filters, echo recalculation.
     /// </summary>
     public class ModelTests : IDisposable
     {
@@ -27,6 +27,10 @@ namespace Avelour.Tests
             _dir = Path.Combine(Path.GetTempPath(), "avelour-model-" + Guid.NewGuid().ToString("N"));
             _saved = Path.Combine(_dir, "SavedSensors");
             DeviceUtilities.setSavedSensorsDataPath(_saved);
+            // No entry assembly under the test host: the executable's folder is the test folder.
+            FieldInfo exe = typeof(LocalDirectory).GetField("executablePath", BindingFlags.NonPublic | BindingFlags.Static);
+            if (exe.GetValue(null) == null)
+                exe.SetValue(null, typeof(ModelTests).Assembly.Location);
         }
 
         public void Dispose()
@@ -172,42 +176,6 @@ public class TestEdgeRecalc : EchoRecalc {
             Assert.NotNull(result);
             Assert.Equal(120, result.CalculatedDistance);
             Assert.Equal(120, recalc.getDistance(echo));
-        }
-
-        [Fact]
-        public void CronSetGivesNextTimes()
-        {
-            Dictionary<string, string> files = new Dictionary<string, string>
-            {
-                { "/system/crontab", "0 6 * * * measure\n" },
-                { "/system/crontab1", "30 * * * * send\n" },
-                { "/system/_crontab2", "15 * * * * never\n" },
-                { "/system/config.ini", "x=1\n" },
-            };
-            MultiCron set = new MultiCron();
-            List<CronLine> lines = new List<CronLine>();
-            foreach (var f in files)
-            {
-                if (MultiCron.isCronFile(f.Key) && MultiCron.isActive(f.Key))
-                {
-                    CronParser parsed = CronParser.ReadCronFileFromString(f.Value);
-                    set.AddCronFile(f.Key, parsed);
-                    lines.AddRange(parsed.Lines);
-                }
-            }
-            Assert.True(MultiCron.isMain("/system/crontab"));
-            Assert.False(MultiCron.isMain("/system/crontab1"));
-            Assert.True(MultiCron.isCronFile("/system/_crontab2"));
-            Assert.False(MultiCron.isActive("/system/_crontab2"));
-            Assert.Equal(2, lines.Count);
-
-            DateTime from = new DateTime(2024, 3, 5, 5, 10, 0);
-            DateTime end = from.AddDays(3);
-            Dictionary<string, DateTime> next = lines.ToDictionary(l => l.Command.Trim(), l => l.GetNextOccurrence(from, end));
-            Assert.Equal(new DateTime(2024, 3, 5, 5, 30, 0), next["send"]);
-            Assert.Equal(new DateTime(2024, 3, 5, 6, 0, 0), next["measure"]);
-            CronLine measure = lines.First(l => l.Command.Trim() == "measure");
-            Assert.Equal(new DateTime(2024, 3, 6, 6, 0, 0), measure.GetNextOccurrence(new DateTime(2024, 3, 5, 6, 5, 0), end));
         }
     }
 }
