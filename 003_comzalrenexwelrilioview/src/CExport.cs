@@ -15,9 +15,6 @@ namespace com.zalrenex.welrilio.view
 	using com.zalrenex.units;
 	using com.zalrenex.wijilib.config;
 	using System;
-	// both names stand in two of the namespaces above
-	using IExporter = com.zalrenex.binary.export.exporter.IExporter;
-	using ExporterServices = com.zalrenex.welrilio.view.exporter.ExporterServices;
 
 	/// <summary>
 	/// Controller for the VExport, communicate with the plugins for 

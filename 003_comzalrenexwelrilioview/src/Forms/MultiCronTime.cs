@@ -10,7 +10,6 @@ using com.zalrenex.welrilio;
 using com.zalrenex.welrilio.view;
 using com.zalrenex.welrilio.model;
 using com.zalrenex.welrilio.view.Properties;
-using Yaowi.Common.XmlSerializer.Attributes;
 
 namespace com.zalrenex.welrilio.view.Forms
 {

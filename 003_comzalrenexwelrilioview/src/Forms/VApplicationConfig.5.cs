@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 using com.zalrenex.welrilio.model;
-using com.zalrenex.@base;
 using com.zalrenex.Windows.Forms;
 
 namespace com.zalrenex.welrilio.view.Forms

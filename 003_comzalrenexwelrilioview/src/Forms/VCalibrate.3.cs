@@ -6,10 +6,8 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using com.zalrenex.welrilio.view.Utils;
 using FastColoredTextBoxNS;
 
-using static com.zalrenex.welrilio.view.Utils.Logger;
 using com.zalrenex.welrilio.view.Properties;
 
 namespace com.zalrenex.welrilio.view.Forms

@@ -23,7 +23,6 @@ using System.Text;
 using com.zalrenex.welrilio.model;
 using System.Reflection;
 using com.zalrenex.parser;
-using static com.zalrenex.welrilio.model.AbstractModel;
 using com.zalrenex.welrilio.view.Forms.Controls;
 
 namespace com.zalrenex.welrilio.view.Forms
