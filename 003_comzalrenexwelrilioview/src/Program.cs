@@ -3,7 +3,7 @@ using System.Globalization;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
-using com.zalrenex.comport;
+using com.zalrenex.wijilib.comport;
 using com.zalrenex.welrilio.view.Forms;
 using com.zalrenex.wijilib;
 using com.zalrenex.wijilib.config;
