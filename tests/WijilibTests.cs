@@ -17,6 +17,7 @@ namespace Avelour.Tests
     /// Part 008 (wijilib): languages, directory listings, YModem reception, device state and the
     /// JSON configuration reader.
     /// </summary>
+    [Collection("JsonConfigReader")]
     public class WijilibTests
     {
         [Fact]

@@ -18,6 +18,12 @@ namespace com.zalrenex
         }
 
         /// <summary>
+        /// Cultures the user can choose. The data folder holds their texts: translation-fr.ini, and
+        /// the neutral translation-.ini (English) that every culture falls back to.
+        /// </summary>
+        public static readonly string[] PossibleCultures = { "en", "fr" };
+
+        /// <summary>
         /// initNeverExists moves this three minutes back, so the first batch of misses can be saved
         /// sooner.
         /// </summary>
