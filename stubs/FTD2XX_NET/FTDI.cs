@@ -20,9 +20,6 @@ namespace FTD2XX_NET
     {
         public const string PortsSetting = "AVELOUR_FTDI_PORTS";
 
-        // Time allowed to a probe or an open to connect to a device port.
-        private const int ConnectTimeoutMs = 500;
-
         public enum FT_STATUS
         {
             FT_OK = 0,
@@ -123,20 +120,17 @@ namespace FTD2XX_NET
         }
 
         /// <summary>
-        /// A socket connected to 127.0.0.1:port, or null when nothing accepts there in time.
+        /// A socket connected to 127.0.0.1:port, or null when nothing accepts there (on loopback a
+        /// connection is taken or refused at once, so it is made directly).
         /// </summary>
         private static Socket connect(int port)
         {
             Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             try
             {
-                IAsyncResult ar = socket.BeginConnect(new IPEndPoint(IPAddress.Loopback, port), null, null);
-                if (ar.AsyncWaitHandle.WaitOne(ConnectTimeoutMs))
-                {
-                    socket.EndConnect(ar);
-                    socket.NoDelay = true;
-                    return socket;
-                }
+                socket.Connect(new IPEndPoint(IPAddress.Loopback, port));
+                socket.NoDelay = true;
+                return socket;
             }
             catch (SocketException)
             {
