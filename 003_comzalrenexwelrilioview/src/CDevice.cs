@@ -24,6 +24,8 @@ namespace com.zalrenex.welrilio.view
     {
         // device operations worth keeping a trace of (battery gauge resets, ...)
         public static System.Diagnostics.TraceSource INFOLOG = new System.Diagnostics.TraceSource("Info");
+        // set while device values are emulated for debugging
+        public static bool DebugEmulation;
 
         public enum ConfigureWithDefaultParametersResult
         {

@@ -202,14 +202,14 @@ namespace com.zalrenex.welrilio.model.savedfiles
 		/// Saved infos by serial number, each a DeviceSavedInfos gathering the files of all the
 		/// folders of that serial number.
 		/// </summary>
-		public Dictionary<string, ISavedInfos> getDevicesBySn(bool withArchive)
+		public Dictionary<string, ISavedInfos> getDevicesBySn(bool? withArchive)
 		{
 			Dictionary<string, ISavedInfos> res = new Dictionary<string, ISavedInfos>(StringComparer.OrdinalIgnoreCase);
 			foreach (SavedFilesDirectory dir in getDirectories())
 			{
 				dir.updateList(false, false, false);
 				addTo(res, dir);
-				if (withArchive)
+				if (withArchive == true)
 				{
 					SavedFilesDirectory arc = dir.getArchive(false);
 					if (arc != null)
@@ -249,7 +249,7 @@ namespace com.zalrenex.welrilio.model.savedfiles
 		/// The named devices (a serial number over the periods it kept one name), keyed by
 		/// "&lt;sn&gt; &lt;name&gt;".
 		/// </summary>
-		public Dictionary<string, ISavedInfos> getNamedDevices(bool withArchive)
+		public Dictionary<string, ISavedInfos> getNamedDevices(bool? withArchive)
 		{
 			Dictionary<string, ISavedInfos> res = new Dictionary<string, ISavedInfos>();
 			foreach (ISavedInfos device in getDevicesBySn(withArchive).Values)
@@ -265,7 +265,7 @@ namespace com.zalrenex.welrilio.model.savedfiles
 		/// ignored). A device named after its serial number, or not named, is kept under its serial
 		/// number only when withUnnamed is set.
 		/// </summary>
-		public Dictionary<string, ISavedInfos> getNameOnlyDevices(bool withUnnamed, bool withArchive)
+		public Dictionary<string, ISavedInfos> getNameOnlyDevices(bool withUnnamed, bool? withArchive)
 		{
 			Dictionary<string, ISavedInfos> res = new Dictionary<string, ISavedInfos>(StringComparer.InvariantCultureIgnoreCase);
 			foreach (ISavedInfos info in getNamedDevices(withArchive).Values)

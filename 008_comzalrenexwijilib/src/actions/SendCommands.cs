@@ -35,7 +35,7 @@ namespace com.zalrenex.wijilib.actions
         /// <summary>
         /// The array is kept by reference, and a null array stays null.
         /// </summary>
-        public SendCommands(WijiCommand[] commands)
+        public SendCommands(params WijiCommand[] commands)
         {
             _commands = commands;
         }

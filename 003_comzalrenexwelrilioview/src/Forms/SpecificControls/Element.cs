@@ -668,7 +668,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                         // Raw data types are listed only when expert mode is greater than zero.
                         int expertMode = ControllerServices.getInstance().getApplication().getExpertMode();
 
-                        ArrayList list = device.getDataTypes(true);
+                        List<DataFileDataTypeInfo> list = device.getDataTypes(true);
 
                         foreach (DataFileDataTypeInfo config in list)
                         {
@@ -690,7 +690,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                             return null;
                         }
 
-                        ArrayList list = device.getFilters();
+                        List<UserFilterFileInfo> list = device.getFilters();
 
                         foreach (UserFilterFileInfo filter in list)
                         {

@@ -8,6 +8,7 @@ using com.zalrenex.welrilio.model.savedfiles;
 using com.zalrenex.welrilio.model;
 using com.zalrenex.wijilib;
 using com.zalrenex.binary.datafile;
+using com.zalrenex.Encryption;
 using System.Diagnostics;
 using WeifenLuo.WinFormsUI.Docking;
 using BrightIdeasSoftware;
@@ -203,7 +204,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                         }
                         // Descent happens into the first device group met, and the result is
                         // returned at once. Later siblings at this level are not scanned.
-                        if (el.getType() == Element.ElementType.GroupDevices)
+                        if (el.getType() == Element.ElementType.GroupSensors)
                             return findDevices(el, sn, name, strict, list);
                     }
                 }
@@ -264,6 +265,32 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
             btn.Image = image;
             btn.Click += new EventHandler(_btnItemClick);
             return btn;
+        }
+        /// <summary>
+        /// Runs the action held in the button's tag. For "exportZip" the folders gathered by the
+        /// action are written into one zip file chosen by the user.
+        /// </summary>
+        private void _btnItemClick(object sender, EventArgs e)
+        {
+            KeyValuePair<string, Element> action = (KeyValuePair<string, Element>)((ToolStripItem)sender).Tag;
+            List<object> filesModifiedList = new List<object>();
+            if (!DoItemAction(action.Key, action.Value, filesModifiedList) || action.Key != "exportZip" || filesModifiedList.Count == 0)
+                return;
+
+            SaveFileDialog dialog = new SaveFileDialog();
+            dialog.AddExtension = true;
+            dialog.Filter = TranslationManager.Default.t("Base_Filter_Zip");
+            dialog.OverwritePrompt = true;
+            dialog.ValidateNames = true;
+            dialog.FileName = string.Format("{0}-{1:yyyyMMddHHmmss}.zip", action.Value.getDevice(), DateTime.Now);
+            if (dialog.ShowDialog() == DialogResult.OK)
+            {
+                using (ICSharpCode.SharpZipLib.Zip.ZipOutputStream zOut = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Create(dialog.FileName)))
+                {
+                    foreach (string dir in filesModifiedList)
+                        makeZipDir(dir, zOut);
+                }
+            }
         }
         void _lstObjects_CellRightClick(object sender, CellRightClickEventArgs e)
         {
@@ -989,14 +1016,14 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                             _root = new GroupDeviceElement(_presentationType, SavedFilesManager.DEFAULT);
                             // Null loads archived and non-archived items; false loads only
                             // non-archived ones.
-                            _root.loadChildren(_showArchivedFiles ? null : new bool?(false));
+                            _root.setWithArchive(_showArchivedFiles ? null : new bool?(false));
                             _lstObjects.AddObject(_root);
                             _lstObjects.Expand(_root);
                         }
                         else
                         {
-                            _root.updatePresentationType(_presentationType);
-                            _root.loadChildren(_showArchivedFiles ? null : new bool?(false));
+                            _root.setPresentationType(_presentationType);
+                            _root.setWithArchive(_showArchivedFiles ? null : new bool?(false));
                             _root.updateChildren();
                             _lstObjects.RefreshObject(_root);
                         }
@@ -1230,7 +1257,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
             if (foundDevices != null && foundDevices.Count > 0)
             {
                 foreach (DeviceElement dev in foundDevices)
-                    dev.invalidateChildren();
+                    dev.refresh();
             }
             updateList();
         }

@@ -61,6 +61,40 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                 _time = DateTime.Now;
             }
 
+            /// <summary>
+            /// A reading from the modem values the sensor info command left in the bridge box
+            /// state; the IMEI is taken from a response line starting with "IMEI". Null when the
+            /// action gave no responses or the state holds no modem.
+            /// </summary>
+            public static ModemDiagResult get(object result, DeviceState state)
+            {
+                BridgeBoxState bb = (state != null) ? state.InnerState as BridgeBoxState : null;
+                if (!(result is string[]) || bb == null || !bb.HasModem)
+                    return null;
+
+                ModemDiagResult mdr = new ModemDiagResult();
+                mdr._rssi = bb.ModemRSSI;
+                mdr._vbat = bb.BatteryVoltage;
+                mdr._operator = bb.ModemOperator;
+                mdr._service = bb.ModemService ?? string.Empty;
+                mdr._sim = bb.ModemSimStatus;
+                mdr._band = bb.ModemBand;
+                mdr._techno = bb.ModemTechnology ?? string.Empty;
+                mdr._antenna = bb.ModemExternalAntenna ?? string.Empty;
+                int serviceType;
+                if (int.TryParse(mdr._service.Trim(), out serviceType))
+                    mdr._serviceType = serviceType;
+                foreach (string response in (string[])result)
+                {
+                    foreach (string line in (response ?? string.Empty).Split('\r', '\n'))
+                    {
+                        if (line.Trim().StartsWith("IMEI", StringComparison.OrdinalIgnoreCase))
+                            mdr._imei = line.Trim().Substring(4).Trim(' ', ':', '=');
+                    }
+                }
+                return mdr;
+            }
+
             public DateTime Time
             {
                 get { return _time; }
@@ -386,7 +420,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                 new WijiCommand(Commands.GetSensorInfo))).setName("ModemDiag");
 
             _actionRegistration = (BaseActionParameters)new SendCommands(new WijiCommand(Commands.STAY_CONNECTED, true),
-                new WijiCommand("modem registration", 5000))
+                new WijiCommand("modem registration", 5000, true, null))
                 .setName("Modem Registration");
         }
 

@@ -142,6 +142,14 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls {
 				return _actionParameters;
 			}
 
+			/** <summary>step manager of the action now running, kept until getActionParameters fetches new parameters</summary> */
+			protected StepsManager getStepManager() {
+				if (_stepManager == null) {
+					_stepManager = CommunicationManager.Instance.getCurrentWijiCom().getCurrentStepManager();
+				}
+				return _stepManager;
+			}
+
 			public ProgressInfos addElement(string title, bool useCountDown, bool optional, params string[] stepsNames) {
 				_elements.Add(new ProgressInfoElement(this, _elements.Count, title, useCountDown, optional, stepsNames));
 				return this;

@@ -53,12 +53,12 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls {
 			HideOnClose = true;
 			_doNotClose = true;
 			olvFast.FormatRow += (sender, args) => {
-				var info = args.Model as Triplet<string, object, object>;
+				var info = args.Model as Triplet<string, object, object>?;
 				if(info==null) {
 					return;
 				}
 				if (!CDevice.DebugEmulation) {
-					switch (info.Key.ToLowerInvariant()) {
+					switch (info.Value.Key.ToLowerInvariant()) {
 						default:
 							break;
 					}
@@ -437,7 +437,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls {
 			foreach (var info in operators) {
 				// Block entries are skipped; operators with operands and a begin block, or with
 				// variable operands, go to the function-style regex instead.
-				if (info is BlockInfo) {
+				if (info is com.zalrenex.parser.BlockInfo) {
 					continue;
 				}
 				var op = info as OperatorInfo;
