@@ -236,7 +236,8 @@ namespace com.zalrenex.welrilio.view
 
         public bool hasTimezone()
         {
-            return BridgeBox.HasTimeZone(_model.getDeviceState());
+            // Only the V4 boxes keep a timezone (their /etc/timezone file, sent by SetBridgeBoxParams).
+            return DeviceInformations.isV4(_model.getDeviceId());
         }
 
         public void setViewParams(String jsonConfig, Boolean replace)

@@ -646,7 +646,7 @@ namespace com.zalrenex.welrilio.view
         /// </summary>
         public void StateChanged(WijiCom com, ISensorLinkInfo sensor, IActionParameters action, ActionState state, object result)
         {
-            if (state == ActionState.Completed)
+            if (state == ActionState.Finished)
             {
                 if (ViewServices.getMainForm().InvokeRequired)
                 {
@@ -655,7 +655,7 @@ namespace com.zalrenex.welrilio.view
                 }
             }
 
-            if (state == ActionState.Completed)
+            if (state == ActionState.Finished)
             {
                 if (action is GetEcho)
                 {

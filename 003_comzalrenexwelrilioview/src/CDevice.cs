@@ -415,7 +415,7 @@ namespace com.zalrenex.welrilio.view
                     if (CommunicationServices.TAG_RestoreReadWrite.Equals(action.getTag())) {
                         // Log the result of the battery gauge reset procedure
                         INFOLOG.TraceEvent(
-                            (int)state >= (int)ActionState.Errors ? System.Diagnostics.TraceEventType.Critical : System.Diagnostics.TraceEventType.Information, 1,
+                            (int)state >= (int)ActionState.ErrorOccured && state != ActionState.Finished ? System.Diagnostics.TraceEventType.Critical : System.Diagnostics.TraceEventType.Information, 1,
                             "Battery Gauge reset on " + _deviceModel.getDeviceId() + " : " + state.ToString());
                     }
 
@@ -636,7 +636,7 @@ namespace com.zalrenex.welrilio.view
                                 _view.showInformations(message, TranslationManager.Default.t("CBridgeBox_DoProcess_Title"));
                             }
                         } else if (action is SetPinCodeParameters) {
-                            gh(result);
+                            ApplyGetSetPinCode(result);
                         } else if (action is GetFileBase && "GetMeasures".Equals(action.getName()) &&
                                    action != GetFile.getInfoFile) {
                             try {
@@ -1560,6 +1560,41 @@ namespace com.zalrenex.welrilio.view
             IActionParameters ap = new ModbusReadActionParameters(type, endian, slaveId, address, length, supplyUse, supplyPeriph, supplyDelay, readFunction);
             ap = CommunicationServices.getInstance().GetActionWithSaveIfNeeded(_deviceModel, ap, new string[] { "/SYSTEM/modem.ini" });
             CommunicationServices.getInstance().LaunchAction(ap);
+        }
+
+        /// <summary>
+        /// Shows the outcome of a modem configuration (SetPinCodeParameters): each SetPinCodeResult
+        /// has its own text; the failures are shown as errors.
+        /// </summary>
+        protected void ApplyGetSetPinCode(object result)
+        {
+            if (!(result is SetPinCodeResult) || _view == null)
+                return;
+            string key;
+            bool error = false;
+            switch ((SetPinCodeResult)result) {
+                case SetPinCodeResult.MODEM_ERROR: key = "ModemError"; error = true; break;
+                case SetPinCodeResult.SIM_ERROR: key = "SIMError"; error = true; break;
+                case SetPinCodeResult.READY: key = "SIMReady"; break;
+                case SetPinCodeResult.PIN:
+                case SetPinCodeResult.PIN2: key = "PIN"; error = true; break;
+                case SetPinCodeResult.PUK:
+                case SetPinCodeResult.PUK2: key = "SIMBlocked"; error = true; break;
+                case SetPinCodeResult.SEEMS_OK: key = "SeemsOk"; break;
+                case SetPinCodeResult.OTHER_ERROR: key = "OtherError"; error = true; break;
+                case SetPinCodeResult.MODEM_RESET: key = "ModemReset"; break;
+                case SetPinCodeResult.APN_SET:
+                case SetPinCodeResult.APN_AND_PIN_SET: key = "ApnSet"; break;
+                case SetPinCodeResult.OTHER_APN_SET: key = "OtherApnSet"; break;
+                case SetPinCodeResult.APN_TEST_OK: key = "ApnTestOk"; break;
+                case SetPinCodeResult.APN_TEST_ERROR: key = "ApnTestError"; error = true; break;
+                case SetPinCodeResult.TECHNO_OK: key = "TECHNO_OK"; break;
+                case SetPinCodeResult.TECHNO_FALLBACK: key = "TECHNO_FALLBACK"; break;
+                case SetPinCodeResult.TECHNO_NONE: key = "TECHNO_NONE"; error = true; break;
+                case SetPinCodeResult.TECHNO_OTHER: key = "TECHNO_OTHER"; break;
+                default: key = "Other"; break;
+            }
+            _view.showInformations(TranslationManager.Default.t("CBridgeBox_PinCode_" + key), TranslationManager.Default.t("CBridgeBox_PinCode_Title"), error);
         }
 
         public void LaunchSetModemConfig(string techno, string pincode, string apn, string[] doSave, bool legacy = true)

@@ -386,7 +386,7 @@ namespace com.zalrenex.welrilio.view
                     case TroubleShootAction.GetFile:
                         string[] fileParams = _params.Split('\n');
                         _saveDir = fileParams[fileParams.Length - 1];
-                        CommunicationServices.getInstance().LaunchAction(CommunicationServices.getInstance().GetAction_ReadFiles(fileParams[0]), target, wijiCom);
+                        CommunicationServices.getInstance().LaunchAction(CommunicationServices.getInstance().GetAction_ReadFiles(new string[] { fileParams[0] }), target, wijiCom);
                         break;
                     case TroubleShootAction.SendFile:
                         string[] sendParams = _params.Split('\n');

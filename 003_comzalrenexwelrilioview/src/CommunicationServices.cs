@@ -3,6 +3,7 @@ using com.zalrenex.welrilio.model.savedfiles;
 using com.zalrenex.welrilio.view.Forms.SpecificControls;
 using static com.zalrenex.welrilio.view.Forms.SpecificControls.VProgress;
 using com.zalrenex.binary;
+using com.zalrenex.Encryption;
 using com.zalrenex.wijilib;
 using com.zalrenex.wijilib.actions;
 using com.zalrenex.wijilib.config;
@@ -123,7 +124,7 @@ namespace com.zalrenex.welrilio.view
                 ControllerServices.getInstance().removeAvailableDevice(sn);
                 CDevice device = ControllerServices.getInstance().getDevice(sn, true);
                 device.setShowOnlyAfterDeviceLoaded(true);
-                device.getDeviceModel().setOrigin(fromLocalAp ? DeviceOrigin.LocalAccessPoint : DeviceOrigin.BridgeBox);
+                device.getDeviceModel().setOrigin(fromLocalAp ? DeviceOrigin.LocalAccessPoint : DeviceOrigin.RF);
                 device.setWillReloadConfig();
                 if (fromLocalAp)
                     CommunicationManager.Instance.setCurrentWijiCom(sn);
@@ -240,6 +241,37 @@ namespace com.zalrenex.welrilio.view
                 return returnParameters;
             }
             return getRetrieveDataFiles(main, aux, smallDataTypes, false);
+        }
+
+        /// <summary>
+        /// Data files of the other devices, chosen by the language: main gives the measure files,
+        /// aux the auxiliary ones. smallDataTypes true keeps the small data types (no echo samples),
+        /// false only the echo samples, null everything.
+        /// </summary>
+        private IActionParameters getRetrieveDataFiles(bool main, bool aux, bool? smallDataTypes, bool retrieveDiag)
+        {
+            List<DataFileTypes> fileTypes = new List<DataFileTypes>();
+            if (main)
+                fileTypes.Add(DataFileTypes.Measure);
+            if (aux)
+                fileTypes.Add(DataFileTypes.Auxiliary);
+            List<DataTypes> dataTypes = null;
+            if (smallDataTypes != null)
+            {
+                dataTypes = new List<DataTypes>();
+                if (smallDataTypes.Value)
+                {
+                    foreach (DataTypes? type in FilesTypeInfos.smallDataTypes)
+                        if (type != null)
+                            dataTypes.Add(type.Value);
+                }
+                else
+                    dataTypes.Add(DataTypes.SAMPLE);
+            }
+            IActionParameters returnParameters = new RetrieveFiles(new FilesTypeInfos(null, fileTypes.ToArray(), dataTypes == null ? null : dataTypes.ToArray()), false, retrieveDiag).setName("GetMeasures");
+            if (smallDataTypes != null && !smallDataTypes.Value)
+                returnParameters.setTag("echo");
+            return returnParameters;
         }
 
         public bool IsWijiConnected()
@@ -615,6 +647,34 @@ namespace com.zalrenex.welrilio.view
                 return LaunchDeleteMeasuresAction(dev.getDeviceId(), dev.getDeviceModel().getDeviceState().getFirmwareRevision(), deleteFrames, main, aux);
             return null;
         }
+        /// <summary>
+        /// Deletes the measure files of a device: main the measure files, aux the auxiliary ones.
+        /// V3 devices take the same data folder patterns as the retrieval (a per-device folder
+        /// below firmware 19); the others the data files their language names, the saved frames
+        /// too with deleteFrames.
+        /// </summary>
+        public DeleteFiles LaunchDeleteMeasuresAction(string deviceId, decimal firmwareRevision, bool deleteFrames, bool main, bool aux)
+        {
+            DeleteFiles res;
+            if (DeviceInformations.isV3(deviceId))
+            {
+                string typesToFilter = "?_*";
+                if (aux && !main)
+                    typesToFilter = "a_*";
+                else if (!aux && main)
+                    typesToFilter = "m_*";
+                string filter = firmwareRevision < 19 ? "/DATA/" + deviceId + "/" + typesToFilter : "/DATA/" + typesToFilter + ".bin";
+                res = new DeleteFiles(null, true, true, filter);
+            }
+            else
+            {
+                DataFileTypes fileType = main && aux ? DataFileTypes.Empty : (main ? DataFileTypes.Measure : DataFileTypes.Auxiliary);
+                res = new DeleteFiles(new FilesTypeInfos(deleteFrames ? FileNames.All : FileNames.Current, fileType, DataTypes.ALL), false, true);
+            }
+            res.setName("DeleteMeasures");
+            return res;
+        }
+
         public DeleteFiles GetAction_DeleteFilter()
         {
             return new DeleteFiles((FilesTypeInfos)null, false, true, "echo", "fakeecho", DEVUT.SysPath("echo"), DEVUT.SysPath("fakeecho"), DEVUT.SysPath("echo"), DEVUT.SysPath("fakeecho"));
@@ -981,7 +1041,7 @@ namespace com.zalrenex.welrilio.view
 
                     FirmwareList.FirmwareMetaInfo majorInfo = ControllerServices.getInstance().getApplication().getFirmwareList().getMetaInfoForUpgrade(state, firmware);
 
-                    if (majorInfo != null && majorInfo.getMajorTexts().Count > 0)
+                    if (majorInfo != null && majorInfo.getMajorTexts(false).Count > 0)
                     {
                         messageForButton += "<div>" + TranslationManager.Default.t("AskUpdateFirmware_Infos_newsTitle") + "</div>"
                             + "<div style='margin:10px; padding: 10px;border:1px dotted black'>"
@@ -1046,7 +1106,7 @@ namespace com.zalrenex.welrilio.view
                         ProgressInfos addBefore = new ProgressInfos(beforeAction, null, false, null)
                             .addElement(beforeActionText, true, false, "*");
                         infos.Add(addBefore);
-                        wait += addBefore.Elements[0].getCountDownValue();
+                        wait += addBefore.getElements()[0].getCountDownValue();
                     }
                     // Each element is matched to action steps by the name patterns given. The
                     // retry elements carry true in the third argument, so they appear only when
@@ -1062,7 +1122,7 @@ namespace com.zalrenex.welrilio.view
                         ProgressInfos addAfter = new ProgressInfos(afterAction, null, false, null)
                             .addElement(afterActionText, true, false, "*");
                         infos.Add(addAfter);
-                        wait += addAfter.Elements[0].getCountDownValue();
+                        wait += addAfter.getElements()[0].getCountDownValue();
                     }
                     // Reconfiguration runs after the upgrade only when the active device is the
                     // one being upgraded and its configuration was not loaded from a file.
@@ -1100,7 +1160,7 @@ namespace com.zalrenex.welrilio.view
 
 
                     new VProgress().setValues(sn, TranslationManager.Default.t("AskUpdateFirmware_Title"), messageForButton,
-                         buttonText, messageAfterFinished, infos).duu(asyncResult).ShowDialog(ViewServices.getMainForm());
+                         buttonText, messageAfterFinished, infos).setAsyncResult(asyncResult).ShowDialog(ViewServices.getMainForm());
 
                     // After the dialog closes, the device is looked up by serial number in case
                     // the active device changed during the upgrade.

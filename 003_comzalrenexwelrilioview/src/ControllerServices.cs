@@ -270,7 +270,7 @@ namespace com.zalrenex.welrilio.view {
 				controller?.setWebService(graphWebService);
 				service.setController(controller);
 			} else if(service is GenericPageWebService genericPageService) { 
-				ICGenericPageController controller = GetGenericPageController(genericPageService.abs());
+				ICGenericPageController controller = GetGenericPageController(genericPageService.askConfigId());
 				controller?.setWebService(genericPageService);
 				service.setController(controller);
 			}

@@ -18,7 +18,7 @@ namespace com.zalrenex.welrilio.view
         void setState(IDictionary<string, object> value);
         void setEnabled(bool p);
 
-        void showInformations(string infos, string title, bool error);
+        void showInformations(string infos, string title, bool error = false);
 
         void showComponent(object component);
     }

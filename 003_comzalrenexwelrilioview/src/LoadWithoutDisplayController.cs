@@ -255,7 +255,7 @@ namespace com.zalrenex.welrilio.view
                                         DataTypeInfo dti = probe.getDataTypeInfo();
                                         if (dti != null)
                                         {
-                                            string text = DataTypeManager.Instance.getTranslation(dti);
+                                            string text = DataTypeManager.Instance.getTranslation(dti, System.Threading.Thread.CurrentThread.CurrentUICulture);
                                             if (!dtsName.Contains(text))
                                                 dtsName.Add(text);
                                         }

@@ -151,8 +151,8 @@ namespace com.zalrenex.welrilio.view {
 			{
 				switch (state)
 				{
-					case ActionState.Initialized:
-					case ActionState.Started:
+					case ActionState.Waiting:
+					case ActionState.Connecting:
 						setProgress(0,0, string.Empty);
 						
 						setPictureVisible(false);

@@ -20,6 +20,10 @@ namespace com.zalrenex.welrilio.model
     /// <summary>
     /// device created from scratch
     /// </summary>
-    NEW_CONFIG
+    NEW_CONFIG,
+    /// <summary>
+    /// device reached through a local access point
+    /// </summary>
+    LocalAccessPoint
   }
 }

@@ -35,7 +35,7 @@ namespace com.zalrenex.wijilib.actions
         /// <summary>
         /// The array is kept by reference, and a null array stays null.
         /// </summary>
-        public SendCommands(WijiCommand[] commands)
+        public SendCommands(params WijiCommand[] commands)
         {
             _commands = commands;
         }
@@ -44,7 +44,7 @@ namespace com.zalrenex.wijilib.actions
 		/// Null or empty commands leave the list null. Per-command settings missing past the end of
 		/// their arrays are filled by getTimeout and getSharp.
 		/// </summary>
-		public SendCommands(string[] commands, int[] timeouts, bool[] waitSharp, string[] waitedResponses)
+		public SendCommands(string[] commands, int[] timeouts, bool[] waitSharp, string[] waitedResponses = null)
 		{
 			if (commands != null && commands.Length > 0) {				
                 _commands = new WijiCommand[commands.Length];

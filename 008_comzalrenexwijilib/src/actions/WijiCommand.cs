@@ -46,7 +46,7 @@ namespace com.zalrenex.wijilib.actions
         public WijiCommand(string command) : this(command, -1, true, null)
         {
         }
-        public WijiCommand(string command, int timeout, bool waitsharp, string[] waitedResponses) : this(command, timeout, -1, 0, waitsharp, waitedResponses)
+        public WijiCommand(string command, int timeout, bool waitsharp, string[] waitedResponses = null) : this(command, timeout, -1, 0, waitsharp, waitedResponses)
         {
         }
         public WijiCommand(string command, int timeout, int retries, int waitBetweenRetries, bool waitsharp, string[] waitedResponses) : this(command, timeout, retries, waitBetweenRetries, waitsharp, true, true, waitedResponses)
@@ -106,7 +106,7 @@ namespace com.zalrenex.wijilib.actions
             _autoAddCr = autoAddCr;
         }
 
-        public WijiCommand(Commands command, object argument, int timeout, bool waitsharp, string[] waitedResponses) : this(command, argument, timeout, -1, 0, waitsharp, waitedResponses)
+        public WijiCommand(Commands command, object argument, int timeout, bool waitsharp, string[] waitedResponses = null) : this(command, argument, timeout, -1, 0, waitsharp, waitedResponses)
         {
         }
 
