@@ -99,7 +99,7 @@ namespace com.zalrenex.welrilio.view
             jobject.Add("blocks", jobject8);
             string template = null;
             var jobject3 = new JObject();
-            getParamsHolder().beginTRansaction(TransactionOrigin.User);
+            getParamsHolder().beginTRansaction(TransactionOrigin.UI);
             if (getParamsHolderWithoutTemplate().getBlocks().TryGetValue(name, out var blockNode))
             {
                 template = blockNode.getTemplate().name();
@@ -313,9 +313,9 @@ namespace com.zalrenex.welrilio.view
                                         key = "$block";
                                     var fieldInfo = blockVirtualInfo.getField(key);
                                     JObject jobject11 = null;
-                                    if (fieldInfo != null && (fieldInfo.getType() == ConfigType.Input || fieldInfo.getType() == ConfigType.Output))
+                                    if (fieldInfo != null && (fieldInfo.getType() == ConfigType.inputType || fieldInfo.getType() == ConfigType.outputType))
                                     {
-                                        jobject11 = JsonUtilities.getOrCreateProperty(jobject4, (fieldInfo.getType() == ConfigType.Input) ? "$inputs" : "$outputs");
+                                        jobject11 = JsonUtilities.getOrCreateProperty(jobject4, (fieldInfo.getType() == ConfigType.inputType) ? "$inputs" : "$outputs");
                                         jobject11 = JsonUtilities.getOrCreateProperty(jobject11, key);
                                     }
                                     else
@@ -385,7 +385,7 @@ namespace com.zalrenex.welrilio.view
                                             text9 = "value";
                                             if (fieldInfo != null && fieldInfo.isInDouble())
                                             {
-                                                if (fieldInfo.getType() == ConfigType.Boolean)
+                                                if (fieldInfo.getType() == ConfigType.boolType)
                                                     newValue = element.getBoolValue(null);
                                                 else
                                                     newValue = element.getDoubleValue(null);
@@ -401,7 +401,7 @@ namespace com.zalrenex.welrilio.view
                                     }
                                     else
                                     {
-                                        if (fieldInfo != null && fieldInfo.getType() == ConfigType.Input && text9 == "value")
+                                        if (fieldInfo != null && fieldInfo.getType() == ConfigType.inputType && text9 == "value")
                                         {
                                             var text10 = newValue.ToString();
                                             var num5 = text10.IndexOf('|');
@@ -498,7 +498,7 @@ namespace com.zalrenex.welrilio.view
         /// </summary>
         public JObject updateEditedTemplateFromCurrentValues(System.Collections.Generic.Dictionary<string, BlockNode> blocks)
         {
-            getParamsHolder().beginTRansaction(TransactionOrigin.User);
+            getParamsHolder().beginTRansaction(TransactionOrigin.UI);
             foreach (var blockNode in blocks.Values)
             {
                 var key = _blockOldNewNames[blockNode.blockName()];
@@ -1467,7 +1467,7 @@ namespace com.zalrenex.welrilio.view
             }
             if (_blockOldNewNames != null && templateCreated != null)
             {
-                _device.getParams().beginTRansaction(TransactionOrigin.User);
+                _device.getParams().beginTRansaction(TransactionOrigin.UI);
                 // The mapping keys here are the old names; for copied blocks those are the source
                 // blocks, which are replaced by the new template block.
                 foreach (var text in _blockOldNewNames.Keys)

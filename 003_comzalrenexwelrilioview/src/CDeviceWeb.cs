@@ -282,7 +282,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
             ((NewTemplatedParams)(object)getNParams().getTemplatedParams()).setTemplatesVariant(variant);
             ((NewTemplatedParams)(object)getNParams().getTemplatedParams()).reset();
             getNParams().clearFiles();
-            getNParams().clearConfiguration(removeSyncFile: true);
+            getNParams().clearConfiguration(reinit: true);
             doUIReplace(null);
         }
     }
@@ -295,10 +295,10 @@ public partial class CDeviceWeb : CDevice, ICWsController
             // applied in the same order as in the incremental paths so that the UI stays
             // consistent.
             JObject fromJson = getTemplatedParams().toJson(UIReplaceFilter.GetInstance(isEditingTemplate()));
-            _vbh.updateDataWithVirtual(fromJson, toUi: false);
+            _vbh.updateDataWithVirtual(fromJson, sendDiff: false);
             UIReplaceFilter.updateBlocksAndFamilies(fromJson);
-            UIEditModeFilter.getInstance(expertMode: true, isLoadedDevice(), isEditingTemplate()).updateBlocks(fromJson, _isEditing);
-            UIEditModeFilter.getInstance(expertMode: true, isLoadedDevice(), isEditingTemplate()).updateFields(fromJson, _isEditing, !isLoadedDevice(), isDeviceForcedOff(), force: false, null, ControllerServices.getInstance().getApplication().getExpertMode());
+            UIEditModeFilter.getInstance(edit: true, isLoadedDevice(), isEditingTemplate()).updateBlocks(fromJson, _isEditing);
+            UIEditModeFilter.getInstance(edit: true, isLoadedDevice(), isEditingTemplate()).updateFields(fromJson, _isEditing, !isLoadedDevice(), isDeviceForcedOff(), clearExtraFields: false, null, ControllerServices.getInstance().getApplication().getExpertMode());
             bool result = _webService.doUIReplace(fromJson, ack);
             // The render just sent may be the first one since the web service appeared, so a
             // deferred modem prompt is shown now.
@@ -316,12 +316,12 @@ public partial class CDeviceWeb : CDevice, ICWsController
     {
         if (_webService != null)
         {
-            JObject fromJson = getTemplatedParams().toJson(UIEditModeFilter.getInstance(expertMode: true, isLoadedDevice(), isEditingTemplate()));
-            _vbh.updateDataWithVirtual(fromJson, toUi: false);
-            UIEditModeFilter.getInstance(expertMode: true, isLoadedDevice(), isEditingTemplate()).updateBlocks(fromJson, _isEditing);
-            // force: true re-applies the enabled state to every field, because this call runs only
+            JObject fromJson = getTemplatedParams().toJson(UIEditModeFilter.getInstance(edit: true, isLoadedDevice(), isEditingTemplate()));
+            _vbh.updateDataWithVirtual(fromJson, sendDiff: false);
+            UIEditModeFilter.getInstance(edit: true, isLoadedDevice(), isEditingTemplate()).updateBlocks(fromJson, _isEditing);
+            // clearExtraFields: true re-applies the enabled state to every field, because this call runs only
             // when the editing mode flips.
-            UIEditModeFilter.getInstance(expertMode: true, isLoadedDevice(), isEditingTemplate()).updateFields(fromJson, _isEditing, !_deviceModel.isLoadedDevice(), isDeviceForcedOff(), force: true, null, ControllerServices.getInstance().getApplication().getExpertMode());
+            UIEditModeFilter.getInstance(edit: true, isLoadedDevice(), isEditingTemplate()).updateFields(fromJson, _isEditing, !_deviceModel.isLoadedDevice(), isDeviceForcedOff(), clearExtraFields: true, null, ControllerServices.getInstance().getApplication().getExpertMode());
             return _webService.doUIChange(fromJson, ack);
         }
 
@@ -337,9 +337,9 @@ public partial class CDeviceWeb : CDevice, ICWsController
         if (removed)
         {
             JObject fromJson = getTemplatedParams().toJson(new UIAddBlockFilter(transaction, isEditingTemplate()));
-            _vbh.updateDataWithVirtual(fromJson, toUi: true);
-            UIEditModeFilter.getInstance(expertMode: true, isLoadedDevice(), isEditingTemplate()).updateBlocks(fromJson, _isEditing);
-            UIEditModeFilter.getInstance(expertMode: true, isLoadedDevice(), isEditingTemplate()).updateFields(fromJson, _isEditing, !_deviceModel.isLoadedDevice(), isDeviceForcedOff(), force: false, null, ControllerServices.getInstance().getApplication().getExpertMode());
+            _vbh.updateDataWithVirtual(fromJson, sendDiff: true);
+            UIEditModeFilter.getInstance(edit: true, isLoadedDevice(), isEditingTemplate()).updateBlocks(fromJson, _isEditing);
+            UIEditModeFilter.getInstance(edit: true, isLoadedDevice(), isEditingTemplate()).updateFields(fromJson, _isEditing, !_deviceModel.isLoadedDevice(), isDeviceForcedOff(), clearExtraFields: false, null, ControllerServices.getInstance().getApplication().getExpertMode());
             return _webService.doUIChange(fromJson, ack);
         }
 
@@ -418,7 +418,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
         return stringBuilder.ToString();
     }
 
-    public bool doChange(string changeName, string ?changeValue, string ?ack, bool changing)
+    public bool doChange(string changeName, string ?changeValue, string ?ack = null, bool changing = false)
     {
         IParamsHolder paramsHolder = getParams();
         paramsHolder.beginTRansaction(default(TransactionOrigin));
@@ -483,9 +483,9 @@ public partial class CDeviceWeb : CDevice, ICWsController
 
         UIchangeFilter uIchangeFilter = new UIchangeFilter(trans, isEditingTemplate());
         JObject ?transactionChanged = getTemplatedParams().toJson(uIchangeFilter);
-        _vbh.updateDataWithVirtual(transactionChanged, toUi: true);
-        UIEditModeFilter.getInstance(expertMode: true, isLoadedDevice(), isEditingTemplate()).updateBlocks(transactionChanged, _isEditing);
-        UIEditModeFilter.getInstance(expertMode: true, isLoadedDevice(), isEditingTemplate()).updateFields(transactionChanged, _isEditing, !_deviceModel.isLoadedDevice(), isDeviceForcedOff(), force: false, uIchangeFilter.getExtras(), ControllerServices.getInstance().getApplication().getExpertMode());
+        _vbh.updateDataWithVirtual(transactionChanged, sendDiff: true);
+        UIEditModeFilter.getInstance(edit: true, isLoadedDevice(), isEditingTemplate()).updateBlocks(transactionChanged, _isEditing);
+        UIEditModeFilter.getInstance(edit: true, isLoadedDevice(), isEditingTemplate()).updateFields(transactionChanged, _isEditing, !_deviceModel.isLoadedDevice(), isDeviceForcedOff(), clearExtraFields: false, uIchangeFilter.getExtras(), ControllerServices.getInstance().getApplication().getExpertMode());
 
         return transactionChanged;
     }
@@ -574,9 +574,9 @@ public partial class CDeviceWeb : CDevice, ICWsController
         {
             ITransaction ?trans = getParams().commitTransaction();
             JObject fromJson = getTemplatedParams().toJson(new UIAddBlockFilter(trans, isEditingTemplate()));
-            _vbh.updateDataWithVirtual(fromJson, toUi: true);
-            UIEditModeFilter.getInstance(expertMode: true, isLoadedDevice(), isEditingTemplate()).updateBlocks(fromJson, _isEditing);
-            UIEditModeFilter.getInstance(expertMode: true, isLoadedDevice(), isEditingTemplate()).updateFields(fromJson, _isEditing, !_deviceModel.isLoadedDevice(), isDeviceForcedOff(), force: false, null, ControllerServices.getInstance().getApplication().getExpertMode());
+            _vbh.updateDataWithVirtual(fromJson, sendDiff: true);
+            UIEditModeFilter.getInstance(edit: true, isLoadedDevice(), isEditingTemplate()).updateBlocks(fromJson, _isEditing);
+            UIEditModeFilter.getInstance(edit: true, isLoadedDevice(), isEditingTemplate()).updateFields(fromJson, _isEditing, !_deviceModel.isLoadedDevice(), isDeviceForcedOff(), clearExtraFields: false, null, ControllerServices.getInstance().getApplication().getExpertMode());
             _webService.doUIChange(fromJson, ack);
         }
 
@@ -741,7 +741,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
         }
         else
         {
-            _view.setEnabled(value: false);
+            _view.setEnabled(p: false);
             CommunicationManager.Instance.addStateChangeListener(this);
             CommunicationServices.getInstance().LaunchAction(CommunicationServices.getInstance().GetAction_GetWijiBoxVisibleSensors());
         }
@@ -754,7 +754,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
 
     public bool LaunchUpdateSensorsRfPower(string[] sensors, float[] rssi)
     {
-        _view.setEnabled(value: false);
+        _view.setEnabled(p: false);
         SetRFPower[] actions = CommunicationServices.getInstance().GetAction_BridgeBoxUpdateSensorsRfPower(rssi);
         _sensorsToUpdateRfPower = 0;
         _updatedRfPower = 0;
@@ -775,7 +775,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
             {
                 if (CommunicationManager.Instance.getCurrentWijiComSn() == ((IDevice)_deviceModel).getDeviceId())
                 {
-                    List<string> communications = ControllerServices.getInstance().getApplication().getCommunications();
+                    string[] communications = ControllerServices.getInstance().getApplication().getCommunications();
                     foreach (string item in communications)
                     {
                         if (DeviceInformations.isAccessPoint(item))
@@ -815,7 +815,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
 
         // With nothing launched, the view is re-enabled and _propEnable is set, so the waiting
         // loop in pairAction exits at once.
-        _view.setEnabled(value: true);
+        _view.setEnabled(p: true);
         _propEnable = true;
         return false;
     }
@@ -987,7 +987,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
 
                                 if (_view != null)
                                 {
-                                    _view.setEnabled(value: true);
+                                    _view.setEnabled(p: true);
                                 }
 
                                 // A pending RF-power summary is shown once, after the sensor list
@@ -1376,7 +1376,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
         // release the waiting loop in pairAction.
         if (CommunicationManager.IsActionEnded(state) & isForMe && _view != null)
         {
-            _view.setEnabled(value: true);
+            _view.setEnabled(p: true);
             _propEnable = true;
             if (state.Equals(ActionState.Aborted))
             {
@@ -1453,6 +1453,162 @@ public partial class CDeviceWeb : CDevice, ICWsController
         string message = TranslationManager.Default.t($"_.device.password.{op}.{(success ? "success" : "error")}.message");
         string title = TranslationManager.Default.t($"_.device.password.{op}.{(success ? "success" : "error")}.title");
         getWebService().SendShowModal(message, title, success ? "OK" : "ERROR");
+    }
+
+    private void ApplyGetSetPinCode(object result)
+    {
+        // The modem's answer to a pin / apn / rat setting is shown with the message of its
+        // status; the SIM and modem state are then shown again.
+        if (!(result is SetPinCodeResult))
+        {
+            return;
+        }
+
+        string key;
+        bool error = false;
+        switch ((SetPinCodeResult)result)
+        {
+            case SetPinCodeResult.READY: key = "CBridgeBox_PinCode_SIMReady"; break;
+            case SetPinCodeResult.SEEMS_OK: key = "CBridgeBox_PinCode_SeemsOk"; break;
+            case SetPinCodeResult.MODEM_RESET: key = "CBridgeBox_PinCode_ModemReset"; break;
+            case SetPinCodeResult.APN_SET:
+            case SetPinCodeResult.APN_AND_PIN_SET: key = "CBridgeBox_PinCode_ApnSet"; break;
+            case SetPinCodeResult.OTHER_APN_SET: key = "CBridgeBox_PinCode_OtherApnSet"; break;
+            case SetPinCodeResult.APN_TEST_OK: key = "CBridgeBox_PinCode_ApnTestOk"; break;
+            case SetPinCodeResult.TECHNO_OK: key = "CBridgeBox_PinCode_TECHNO_OK"; break;
+            case SetPinCodeResult.TECHNO_FALLBACK: key = "CBridgeBox_PinCode_TECHNO_FALLBACK"; break;
+            case SetPinCodeResult.TECHNO_OTHER: key = "CBridgeBox_PinCode_TECHNO_OTHER"; break;
+            case SetPinCodeResult.OTHER: key = "CBridgeBox_PinCode_Other"; break;
+            case SetPinCodeResult.TECHNO_NONE: key = "CBridgeBox_PinCode_TECHNO_NONE"; error = true; break;
+            case SetPinCodeResult.APN_TEST_ERROR: key = "CBridgeBox_PinCode_ApnTestError"; error = true; break;
+            case SetPinCodeResult.SIM_ERROR: key = "CBridgeBox_PinCode_SIMError"; error = true; break;
+            case SetPinCodeResult.PIN: key = "CBridgeBox_PinCode_PIN"; error = true; break;
+            case SetPinCodeResult.PUK:
+            case SetPinCodeResult.PIN2:
+            case SetPinCodeResult.PUK2: key = "CBridgeBox_PinCode_SIMBlocked"; error = true; break;
+            case SetPinCodeResult.MODEM_ERROR: key = "CBridgeBox_PinCode_ModemError"; error = true; break;
+            default: key = "CBridgeBox_PinCode_OtherError"; error = true; break;
+        }
+
+        if (_view != null)
+        {
+            _view.showInformations(TranslationManager.Default.t(key), TranslationManager.Default.t("CBridgeBox_PinCode_Title"), error);
+        }
+
+        refreshStateView();
+    }
+
+    private void TreatLoraAction(LoraAction action, object result)
+    {
+        // The Lora test, join and settings end with a modal telling the result; a success
+        // re-read the device state (joined network, ADR, SF), so the views are refreshed.
+        if (!(result is LoraAction.LoraResult))
+        {
+            return;
+        }
+
+        LoraAction.LoraResult loraResult = (LoraAction.LoraResult)result;
+        bool success = loraResult == LoraAction.LoraResult.OK;
+        string op = action.Operation.ToString().ToLower();
+        string message = TranslationManager.Default.t($"_.device.lora.{op}.{(success ? "success" : "error")}.message");
+        if (!success)
+        {
+            message += " " + TranslationManager.Default.t($"_.device.lora.result.{loraResult}");
+        }
+
+        getWebService().SendShowModal(message, TranslationManager.Default.t($"_.device.lora.{op}.title"), success ? "OK" : "ERROR");
+        if (success)
+        {
+            refreshStateView();
+            refreshParamsView();
+        }
+    }
+
+    private void treatCertificateAction(CertificateAction action, object result)
+    {
+        // Operation keys follow the "cert-<op>" control types that launch them.
+        CertificateAction.CertificateOperation operation = action.Operation;
+        string op;
+        switch (operation)
+        {
+            case CertificateAction.CertificateOperation.CleanRtList: op = "cleanrt"; break;
+            case CertificateAction.CertificateOperation.CleanItList: op = "cleanit"; break;
+            case CertificateAction.CertificateOperation.CleanCtList: op = "cleanct"; break;
+            case CertificateAction.CertificateOperation.LoadRtList: op = "loadrt"; break;
+            case CertificateAction.CertificateOperation.LoadItList: op = "loadit"; break;
+            case CertificateAction.CertificateOperation.LoadCtList: op = "loadct"; break;
+            case CertificateAction.CertificateOperation.GetCertificateInfo: op = "info"; break;
+            case CertificateAction.CertificateOperation.VerifyAll: op = "verifall"; break;
+            case CertificateAction.CertificateOperation.VerifyRtList: op = "verifrt"; break;
+            case CertificateAction.CertificateOperation.VerifyItList: op = "verifit"; break;
+            case CertificateAction.CertificateOperation.VerifyCtList: op = "verifct"; break;
+            case CertificateAction.CertificateOperation.CreateKey: op = "createkey"; break;
+            case CertificateAction.CertificateOperation.CheckKey: op = "checkkey"; break;
+            case CertificateAction.CertificateOperation.ExportCsr: op = "exportcsr"; break;
+            default: op = operation.ToString().ToLower(); break;
+        }
+
+        string title = TranslationManager.Default.t($"_.device.cert.{op}.title");
+        string text = result as string;
+        // A certificate still in use by the device is refused: the device says so in its reply.
+        if (text != null && (text.ToLowerInvariant().Contains("certificate in used") || text.ToLowerInvariant().Contains("en cours d'utilisation"))
+            && operation != CertificateAction.CertificateOperation.VerifyAll)
+        {
+            showCertificateInUseModal(operation);
+            return;
+        }
+
+        if (text == null)
+        {
+            // Clean, load, key creation: OK or ERROR only.
+            bool success = result is CertificateAction.CertificateActionResult && (CertificateAction.CertificateActionResult)result == CertificateAction.CertificateActionResult.OK;
+            getWebService().SendShowModal(TranslationManager.Default.t($"_.device.cert.{op}.{(success ? "success" : "error")}.message"), title, success ? "OK" : "ERROR");
+            return;
+        }
+
+        string message;
+        switch (operation)
+        {
+            case CertificateAction.CertificateOperation.GetCertificateInfo:
+                message = formatCertificateInfo(text);
+                break;
+            case CertificateAction.CertificateOperation.VerifyAll:
+                message = formatVerifyAllResult(text);
+                break;
+            case CertificateAction.CertificateOperation.VerifyRtList:
+            case CertificateAction.CertificateOperation.VerifyItList:
+            case CertificateAction.CertificateOperation.VerifyCtList:
+                message = getCertificateStatusText(op.Substring("verif".Length), text);
+                break;
+            case CertificateAction.CertificateOperation.ExportCsr:
+                {
+                    // The CSR read from the device is saved where the user chooses.
+                    string path = null;
+                    Form mainForm = ViewServices.getMainForm();
+                    if (mainForm != null && mainForm.InvokeRequired)
+                    {
+                        mainForm.Invoke(new MethodInvoker(() => { path = askCsrSavePath(getDeviceId() + ".csr"); }));
+                    }
+                    else
+                    {
+                        path = askCsrSavePath(getDeviceId() + ".csr");
+                    }
+
+                    if (path == null)
+                    {
+                        return;
+                    }
+
+                    File.WriteAllText(path, text, Encoding.ASCII);
+                    message = TranslationManager.Default.tf("_.device.cert.exportcsr.success.message", System.Net.WebUtility.HtmlEncode(path));
+                    break;
+                }
+            default:
+                message = TranslationManager.Default.tf($"_.device.cert.{op}.success.message", System.Net.WebUtility.HtmlEncode(text));
+                break;
+        }
+
+        getWebService().SendShowModal(message, title, "OK");
     }
 
     private string formatCertificateInfo(string filesContent)
@@ -2035,7 +2191,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
             messages.Add(new KeyValuePair<int, string>(2, TranslationManager.Default.t("CBridgeBox_TestRetrieve_PPPUnableToConnectToInternet")));
         }
 
-        ViewServices.getInstance().ShowMessage(TranslationManager.Default.t("CBridgeBox_TestRetrieve_Title"), VMessageBox.GetHtmlFromList(messages));
+        ViewServices.getInstance().ShowMessage(TranslationManager.Default.t("CBridgeBox_TestRetrieve_Title"), VMessageBox.GetHtmlFromList(messages), MessageBoxButtons.OK, MessageBoxIcon.None, MessageBoxDefaultButton.Button1);
     }
 
     private void treatConnectSequence(WijiCom com, ISensorLinkInfo sensor, IActionParameters action, ActionState state, object result)
@@ -2130,9 +2286,9 @@ public partial class CDeviceWeb : CDevice, ICWsController
                             if (((SensorLinkInfo)(object)sensor).CurrentState != null && ((SensorLinkInfo)(object)sensor).CurrentState.InnerState != null)
                             {
                                 BaseState ?innerState = ((SensorLinkInfo)(object)sensor).CurrentState.InnerState;
-                                DirStruct ?dir = innerState.getDir();
-                                FileStruct[] ?files = dir.getFiles();
-                                foreach (FileStruct ?fileStruct in files)
+                                DirStruct dir = innerState.getDir();
+                                List<FileStruct> files = dir.getFiles();
+                                foreach (FileStruct fileStruct in files)
                                 {
                                     if (innerState.Language.isCorrectDataFile(sensor.SensorName, fileStruct.getName(), FilesTypeInfos.CurrentDatas))
                                     {
@@ -2218,14 +2374,14 @@ public partial class CDeviceWeb : CDevice, ICWsController
                     }
                     else if (!testFreeMemoryBeforeUpgrade() || !CommunicationServices.getInstance().AskUpdateFirmwareAsync(((IDevice)getDeviceModel()).getDeviceState()))
                     {
-                        ApplyDefaultConfigurationIfExists(configurationModified: false);
+                        ApplyDefaultConfigurationIfExists(force: false);
                     }
                 }
                 else if (tag == "connect2")
                 {
                     if (!testFreeMemoryBeforeUpgrade() || !CommunicationServices.getInstance().AskUpdateFirmwareAsync(((IDevice)getDeviceModel()).getDeviceState()))
                     {
-                        ApplyDefaultConfigurationIfExists(configurationModified: false);
+                        ApplyDefaultConfigurationIfExists(force: false);
                     }
                 }
             }

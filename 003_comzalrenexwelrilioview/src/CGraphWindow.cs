@@ -1180,12 +1180,12 @@ namespace com.zalrenex.welrilio.view
                 {
                     message = new JObject();
                     data = JsonUtilities.getOrCreateProperty(message, "data");
-                    // GRAPH_INIT replaces the whole chart and is used on a forced refresh or when
+                    // GRAPH_REPLACE replaces the whole chart and is used on a forced refresh or when
                     // there are no infos yet; otherwise new or replaced infos are sent as
                     // GRAPH_ADD.
                     IJIWebSocketProtocol.RType value = (GraphInfos.Count > 0 && !forceRefresh || infoIndex.HasValue)
                         ? IJIWebSocketProtocol.RType.GRAPH_ADD
-                        : IJIWebSocketProtocol.RType.GRAPH_INIT;
+                        : IJIWebSocketProtocol.RType.GRAPH_REPLACE;
                     JsonUtilities.updateJPropertyString(message, "type", value.ToString());
                 }
                 if (shouldSendingAll || (forceRefresh && DataProviders.Count > 0 || infoIndex.HasValue))
@@ -1635,7 +1635,7 @@ namespace com.zalrenex.welrilio.view
                 if (!GraphAxis.Exists(graphAxe => graphAxe.name == GraphInfos[graphInfoIndex].GetGraphAxeName()))
                 {
                     graphAxeToSend = new GraphAxe(GraphAxis.Count, GraphInfos[graphInfoIndex].GetGraphAxeName());
-                    if (dataTypeProbe.getDataType() == DataType.ARRAY_LONG)
+                    if (dataTypeProbe.getDataType() == DataTypeId.ARRAY_LONG)
                     {
                         graphAxeToSend.inverse = (bool?)true;
                     }

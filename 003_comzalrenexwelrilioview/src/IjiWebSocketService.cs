@@ -75,7 +75,7 @@ namespace com.zalrenex.welrilio.view
                 IJIDevice deviceModel = _controller.getDeviceModel();
                 if (deviceModel != null)
                 {
-                    if (_controller.getDeviceModel().getOrigin() == DeviceOrigin.BRIDGE && e.SensorName == _controller.getDeviceId())
+                    if (_controller.getDeviceModel().getOrigin() == DeviceOrigin.RF && e.SensorName == _controller.getDeviceId())
                         SendUpdatedState();
 
                     base._SensorActivity(sender, e);
@@ -334,7 +334,7 @@ namespace com.zalrenex.welrilio.view
         /// false is returned. Extra parts are ignored. For example, "a.b:c" builds
         /// {"blocks":{"a":{"b":{"c":value}}}}.
         /// </summary>
-        public bool sendSimpleChange(string id, JValue value, string ack)
+        public bool sendSimpleChange(string id, JValue value, string ack = null)
         {
             try
             {
@@ -366,7 +366,7 @@ namespace com.zalrenex.welrilio.view
             return true;
         }
 
-        public bool sendSimpleChange(string id, string value, string ack)
+        public bool sendSimpleChange(string id, string value, string ack = null)
         {
             return sendSimpleChange(id, new JValue(value), ack);
         }
@@ -445,7 +445,7 @@ namespace com.zalrenex.welrilio.view
                     _lastEditTemplateAck = null;
                 }
             }
-            else if (wsp.Type == IJIWebSocketProtocol.RType.NEW)
+            else if (wsp.Type == IJIWebSocketProtocol.RType.NEW_BLOCK)
             {
                 string bnewId = null;
 
@@ -475,7 +475,7 @@ namespace com.zalrenex.welrilio.view
                     {
                         JsonUtilities.updateJPropertyString(main, "ui", "pairDevice");
 
-                        List<JObject> mods = _controller.getTemplatesHelper().updateEditedTemplateFromBlocTemplate(wsp.Data);
+                        JObject[] mods = _controller.getTemplatesHelper().updateEditedTemplateFromBlocTemplate(wsp.Data);
                         foreach (JObject m in mods)
                         {
                             doUIChange(m, wsp.AckId);
@@ -1079,8 +1079,8 @@ namespace com.zalrenex.welrilio.view
                                 none = new JObject();
                                 string fullname = p.Value.fullName();
                                 string label = p.Value.getParamValueString(FBase.label);
-                                bool isb = p.Value.getType() == ConfigType.BOOL;
-                                bool isg = p.Value.getParamValueBool(FView.isGroup);
+                                bool isb = p.Value.getType() == ConfigType.boolType;
+                                bool isg = p.Value.getParamValueBool(FView.isGroup) == true;
                                 none.updateJPropertyString("label", fullname + (label != null ? " : " + label : ""));
                                 allFields[fullname] = none;
 
@@ -1235,7 +1235,7 @@ namespace com.zalrenex.welrilio.view
 
             if (_controller.isLoadedDevice())
             {
-                if (_controller.getDeviceModel().getOrigin() != DeviceOrigin.NEW)
+                if (_controller.getDeviceModel().getOrigin() != DeviceOrigin.NEW_CONFIG)
                     devSt.updateJPropertyString("info", _controller.getDeviceModel().getDeviceLoadedDate().ToString());
                 devSt.updateJPropertyString("icon", "fa fa-laptop");
                 devSt.updateJPropertyString("tooltip", _controller.getBaseTranslation("ui.state.tooltip.loaded"));

@@ -87,7 +87,7 @@ namespace com.zalrenex.welrilio.view {
 
         protected override bool treatMessage(IJIWebSocketProtocol wsp) {
             switch (wsp.Type) {
-                case IJIWebSocketProtocol.RType.UIREPLACE: {
+                case IJIWebSocketProtocol.RType.REPLACE: {
                     var ret = _baseController.doUIReplace(wsp.AckId);
                     return true;
                 }

@@ -78,7 +78,7 @@ namespace com.zalrenex.welrilio.view
         {
             IBlockInfo i=_device.getTemplatedParams().getBaseTemplate();
             if (i!=null)
-                return i.getTranslation(id, elseValue);
+                return i.getTranslation(id, elseValue, null);
             else
             return elseValue;
         }

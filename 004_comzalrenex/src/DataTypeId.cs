@@ -7,5 +7,7 @@ namespace com.zalrenex
     {
         public const int PRESSURE = 37;
         public const int ALTITUDE = 41;
+        /// <summary>Frames: the only array data type of the units library (import type "a").</summary>
+        public const int ARRAY_LONG = 65;
     }
 }

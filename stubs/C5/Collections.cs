@@ -35,6 +35,11 @@ namespace C5
             return _items.Contains(item);
         }
 
+        public bool Remove(T item)
+        {
+            return _items.Remove(item);
+        }
+
         public void Clear()
         {
             _items.Clear();

@@ -26,7 +26,7 @@ namespace com.zalrenex.wijilib.config
         IFieldInfo                      getDefinitionOld(string name);
         IParamsHolderHelper             getHelper();
         IBlockInfo                      getTemplateFromName(string name);
-        object                          getValue(string name, ParamReturnType returnDefault);
+        object                          getValue(string name, ParamReturnType returnDefault = ParamReturnType.ALL);
         object[]                        getValues(string name, ParamReturnType returnType);
         /// <summary>
         /// newValue is passed by ref, so a handler may replace the caller's value. Pass a variable,
@@ -154,7 +154,8 @@ namespace com.zalrenex.wijilib.config
         BACK    = 1,
         LOAD    = 2,
         TranslationOrMigration = 3,
-        INTELLIGENT_ACQUIRE = 4
+        INTELLIGENT_ACQUIRE = 4,
+        New = 5
     }
 
     public interface ITransaction
