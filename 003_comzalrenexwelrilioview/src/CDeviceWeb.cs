@@ -1501,7 +1501,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
     private void TreatLoraAction(LoraAction action, object result)
     {
         // The Lora test, join and settings end with a modal telling the result; a success
-        // re-read the device state (joined network, ADR, SF), so the views are refreshed.
+        // re-reads the device state (joined network, ADR, SF), so the views are refreshed.
         if (!(result is LoraAction.LoraResult))
         {
             return;
