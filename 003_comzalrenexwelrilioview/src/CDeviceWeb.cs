@@ -1455,49 +1455,6 @@ public partial class CDeviceWeb : CDevice, ICWsController
         getWebService().SendShowModal(message, title, success ? "OK" : "ERROR");
     }
 
-    private void ApplyGetSetPinCode(object result)
-    {
-        // The modem's answer to a pin / apn / rat setting is shown with the message of its
-        // status; the SIM and modem state are then shown again.
-        if (!(result is SetPinCodeResult))
-        {
-            return;
-        }
-
-        string key;
-        bool error = false;
-        switch ((SetPinCodeResult)result)
-        {
-            case SetPinCodeResult.READY: key = "CBridgeBox_PinCode_SIMReady"; break;
-            case SetPinCodeResult.SEEMS_OK: key = "CBridgeBox_PinCode_SeemsOk"; break;
-            case SetPinCodeResult.MODEM_RESET: key = "CBridgeBox_PinCode_ModemReset"; break;
-            case SetPinCodeResult.APN_SET:
-            case SetPinCodeResult.APN_AND_PIN_SET: key = "CBridgeBox_PinCode_ApnSet"; break;
-            case SetPinCodeResult.OTHER_APN_SET: key = "CBridgeBox_PinCode_OtherApnSet"; break;
-            case SetPinCodeResult.APN_TEST_OK: key = "CBridgeBox_PinCode_ApnTestOk"; break;
-            case SetPinCodeResult.TECHNO_OK: key = "CBridgeBox_PinCode_TECHNO_OK"; break;
-            case SetPinCodeResult.TECHNO_FALLBACK: key = "CBridgeBox_PinCode_TECHNO_FALLBACK"; break;
-            case SetPinCodeResult.TECHNO_OTHER: key = "CBridgeBox_PinCode_TECHNO_OTHER"; break;
-            case SetPinCodeResult.OTHER: key = "CBridgeBox_PinCode_Other"; break;
-            case SetPinCodeResult.TECHNO_NONE: key = "CBridgeBox_PinCode_TECHNO_NONE"; error = true; break;
-            case SetPinCodeResult.APN_TEST_ERROR: key = "CBridgeBox_PinCode_ApnTestError"; error = true; break;
-            case SetPinCodeResult.SIM_ERROR: key = "CBridgeBox_PinCode_SIMError"; error = true; break;
-            case SetPinCodeResult.PIN: key = "CBridgeBox_PinCode_PIN"; error = true; break;
-            case SetPinCodeResult.PUK:
-            case SetPinCodeResult.PIN2:
-            case SetPinCodeResult.PUK2: key = "CBridgeBox_PinCode_SIMBlocked"; error = true; break;
-            case SetPinCodeResult.MODEM_ERROR: key = "CBridgeBox_PinCode_ModemError"; error = true; break;
-            default: key = "CBridgeBox_PinCode_OtherError"; error = true; break;
-        }
-
-        if (_view != null)
-        {
-            _view.showInformations(TranslationManager.Default.t(key), TranslationManager.Default.t("CBridgeBox_PinCode_Title"), error);
-        }
-
-        refreshStateView();
-    }
-
     private void TreatLoraAction(LoraAction action, object result)
     {
         // The Lora test, join and settings end with a modal telling the result; a success
