@@ -9,6 +9,9 @@ namespace com.zalrenex.welrilio.view
     using System.Reflection;
     using System.Windows.Forms;
     using com.zalrenex.welrilio.model;
+    using com.zalrenex.wijilib;
+    using com.zalrenex.wijilib.config;
+    using com.zalrenex.Encryption;
     using C5;
     using WeifenLuo.WinFormsUI.Docking;
     using Localizer;
@@ -294,7 +297,14 @@ namespace com.zalrenex.welrilio.view
         
         private void testWeb2Btn_Click(object sender, EventArgs e){
           CDeviceWeb c = new CDeviceWeb("IJM0113-00000000+v&20&2+0054B07");
-          c.getDeviceModel().setOrigin(DeviceOrigin.Web);
+          c.getDeviceModel().setOrigin(DeviceOrigin.NEW_CONFIG);
+          c.ShowView();
+        }
+        
+        private void iJA0101ToolStripMenuItem_Click(object sender, EventArgs e){
+          // The IJA0101 is the V3 board logger: its uid comes from the virtual logger catalog.
+          CDeviceWeb c = new CDeviceWeb(VirtualLoggerCatalog.BuildFullDescUid(VirtualLoggerCatalog.GetModel("log08v3"), MotherBoardVersion.V3, ModemType.None, null, 0));
+          c.getDeviceModel().setOrigin(DeviceOrigin.NEW_CONFIG);
           c.ShowView();
         }
         
@@ -307,7 +317,7 @@ namespace com.zalrenex.welrilio.view
           if (string.IsNullOrEmpty(desc)) return;
           IJIDevice d = IJIDevice.createFromDescUid(desc);
           d.setDeviceLoaded(DateTime.Now,null);
-          d.setOrigin(DeviceOrigin.Web);
+          d.setOrigin(DeviceOrigin.NEW_CONFIG);
           CDeviceWeb c = new CDeviceWeb(d);
           c.setDisplayName(name);
           // Parameters are started empty, then the missing base templates are added, before the
@@ -329,6 +339,32 @@ namespace com.zalrenex.welrilio.view
               if (baseSensSn+100>0xffffff) baseSensSn=0;
             }
           }
+        }
+        
+        private void nouvelleConfiguration_Click(object sender, EventArgs e){
+          // A new configuration is built from scratch with the virtual logger builder.
+          VirtualLogerMenuItem_Click(sender, e);
+        }
+        
+        private void viewConfigurations_Click(object sender, EventArgs e){
+          // The saved configurations are listed in the device list.
+          ViewServices.getInstance().ShowDeviceList();
+        }
+        
+        private void testAllConfig_Click(object sender, EventArgs e){
+          // Every logger of the catalog is built and opened in turn; one that fails is traced and
+          // the next one is tried.
+          int sn;
+          foreach (VirtualLoggerEntry v in VirtualLoggerCatalog.GetQuickMenuEntries(baseSensSn, out sn)) {
+            if (v.IsSeparator) continue;
+            try {
+              OnAddBlockInList(v.FullDescUid, v.DisplayName);
+            } catch (Exception ex) {
+              Trace.TraceWarning("Test config " + v.DisplayName + " : " + ex.Message);
+            }
+          }
+          baseSensSn = sn;
+          if (baseSensSn+100>0xffffff) baseSensSn=0;
         }
         
         private void OnRefreshClick(object sender, EventArgs e) {

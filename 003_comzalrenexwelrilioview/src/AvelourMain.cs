@@ -141,7 +141,7 @@ namespace com.zalrenex.welrilio.view
             // and e keeps its previous values.
             DevicePasswordController passwordDialog = ControllerServices.getInstance().GetGenericPageController("_DEVICE_PASSWORD_") as DevicePasswordController;
             passwordDialog?.setDeviceId(e.DeviceId);
-            passwordDialog?.setRequest(e.Type, e.CanRememberPassword);
+            passwordDialog?.setMode(e.Type, e.CanRememberPassword);
             
 
             ShowPasswordDialog(passwordDialog, e);

@@ -18,6 +18,11 @@ namespace com.zalrenex
         }
 
         /// <summary>
+        /// The languages the program is translated into (those whose time zone names it ships).
+        /// </summary>
+        static public readonly String[] PossibleCultures = new String[] { "en", "fr", "nl", "de", "es", "it" };
+
+        /// <summary>
         /// initNeverExists moves this three minutes back, so the first batch of misses can be saved
         /// sooner.
         /// </summary>

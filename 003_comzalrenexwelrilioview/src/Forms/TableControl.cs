@@ -790,7 +790,7 @@ namespace com.zalrenex.welrilio.view.Forms
             html.Append("");
             System.Windows.Forms.Clipboard.Clear();
             System.Windows.Forms.DataObject d = new System.Windows.Forms.DataObject();
-            IO.CefSharp.WinForms.BrowserControl.CopyHTMLToClipboard(html.ToString(), null, null, d);
+            ClipboardHelper.SetHtml(html.ToString(), null, null, d);
             d.SetText(sb.ToString(), System.Windows.Forms.TextDataFormat.UnicodeText);
             System.Windows.Forms.Clipboard.SetDataObject(d);
         }

@@ -343,7 +343,7 @@ namespace com.zalrenex.welrilio.view.Forms
 		{
 			IFieldInfoWithContext field = null;
 
-			for (UIElement el = findElement(name, null); el != null; el = el._parent)
+			for (UIElement el = findElement(name, null); el != null; el = el._parent?._control)
 			{
 				return el._configInfos;
 			}
@@ -377,7 +377,7 @@ namespace com.zalrenex.welrilio.view.Forms
 		/// </summary>
 		public void setValue(string name, string value)
 		{
-			for (UIElement el = getTopGroup().findElement(name, this); el!=null; el=el._parent)
+			for (UIElement el = getTopGroup().findElement(name, this); el!=null; el=el._parent?._control)
 			{
 				if (el._nullable != null)
 				{
@@ -402,7 +402,7 @@ namespace com.zalrenex.welrilio.view.Forms
 
 		public void setValue(string name, double value)
 		{
-			for (UIElement el = findElement(name, this); el != null; el = el._parent)
+			for (UIElement el = findElement(name, this); el != null; el = el._parent?._control)
 			{
 				if (el._nullable != null)
 				{

@@ -25,9 +25,9 @@ namespace com.zalrenex.welrilio.view.Forms
             }
             if (aType == "FTP")
             {
-                // The history is filtered on TypeService "FTP", so sends from other protocols
+                // The history is filtered on Protocol "FTP", so sends from other protocols
                 // never appear here. The list is copied before it is iterated.
-                foreach (com.zalrenex.welrilio.remote.RemoteConfigSentInfo aSend in com.zalrenex.welrilio.remote.RemoteConfigHistory.Instance.getSentConfigs(null).Where(aSend => { return aSend.TypeService == "FTP"; }).ToList<com.zalrenex.welrilio.remote.RemoteConfigSentInfo>())
+                foreach (com.zalrenex.welrilio.remote.RemoteConfigSentInfo aSend in com.zalrenex.welrilio.remote.RemoteConfigHistory.Instance.getSentConfigs(null).Where(aSend => { return aSend.Protocol == "FTP"; }).ToList<com.zalrenex.welrilio.remote.RemoteConfigSentInfo>())
                 {
                     // Each send becomes one HTML block for the label. The message and last-update
                     // items are added only when they are present. Dates use a fixed day/month/year

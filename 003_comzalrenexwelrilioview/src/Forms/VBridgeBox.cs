@@ -389,10 +389,7 @@ namespace com.zalrenex.welrilio.view.Forms
                 // leaves no trace here.
                 if (!_controller.isLoadedDevice())
                 {
-                    if (!DeviceUtilities.WriteDevice(_controller.getModel(), true))
-                    {
-                        return;
-                    }
+                    DeviceUtilities.WriteDevice(_controller.getModel(), true);
                 }
             }
             catch { }

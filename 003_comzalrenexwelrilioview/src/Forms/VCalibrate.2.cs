@@ -296,7 +296,7 @@ namespace com.zalrenex.welrilio.view.Forms
 						this._chkSeuilBruit.Checked    = false;
 					}
                     
-					this._sensorEcho.ddv(true);
+					this._sensorEcho.setDoImmersion(true);
                     // These two boxes are set unconditionally after the mode defaults, so the
                     // clearing above never holds for them.
                     this._chkFiltre.Checked = true;

@@ -165,6 +165,24 @@ namespace com.zalrenex.welrilio.view.Forms
             _sensorEcho.updateCalculatedEcho(_controller.getUsParams());
         }
 
+        /// <summary>
+        /// A zone was set while its handlers were muted: the echo takes the exclusion zone and the
+        /// dead zone again.
+        /// </summary>
+        private void ValuesChanged(object sender, EventArgs e)
+        {
+            _txtRadarFilter_ValueChanged(sender, e);
+            updateDeadZone();
+        }
+
+        /// <summary>
+        /// The calculated echo follows the changed values.
+        /// </summary>
+        private void CalculateValuesChanged(object sender, EventArgs e)
+        {
+            valuesUpdated();
+        }
+
         private void _chkZoneExclusion_Click(object sender, EventArgs e)
         {
             _txtRadarFilter_ValueChanged(sender, e);

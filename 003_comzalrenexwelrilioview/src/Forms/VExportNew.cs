@@ -513,7 +513,7 @@ namespace com.zalrenex.welrilio.view.Forms
 				if (t.getSensorSn() != null && (t.getSensorSn().StartsWith("IJM") || t.getSensorSn().StartsWith("IJT"))) {
 
 					if (namedDevices == null) {
-						namedDevices = SavedFilesManager.DEFAULT.getNamedDevices(_withArchive);
+						namedDevices = SavedFilesManager.DEFAULT.getNamedDevices(_withArchive != false);
 					}
 
 					foreach (var dev in namedDevices) {
@@ -844,7 +844,7 @@ namespace com.zalrenex.welrilio.view.Forms
 						
 						ISavedInfos sfi = null;
 						if (namedDevices == null)
-							namedDevices = SavedFilesManager.DEFAULT.getNamedDevices(_withArchive);
+							namedDevices = SavedFilesManager.DEFAULT.getNamedDevices(_withArchive != false);
 						// Saved device infos are looked up with the key "serial name", separated
 						// by one space. A null part adds nothing to the key.
 						if (namedDevices.TryGetValue(se.getSensorSn() + " " + se.getSensorName(), out sfi)) {

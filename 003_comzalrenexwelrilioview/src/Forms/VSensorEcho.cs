@@ -58,12 +58,12 @@ namespace com.zalrenex.welrilio.view.Forms
                     try
                     {
                         if (dp != null
-                            && dp.getDataProvider().getDataIndice(DataTypeProbe.fromDataType(DataTypes.SAMPLE)) >= 0)
+                            && dp.getDataProvider(true).getDataIndice(DataTypeProbe.fromDataType(DataTypes.SAMPLE)) >= 0)
                         {
                             if (rels == null)
                                 rels = new CombinedDataProvider("data", _parameters.getDevice().getDeviceSerialAsString(), null);
-                            dp.getDataProvider().getLastDataDate();
-                            rels.addProvider(dp.getDataProvider());
+                            dp.getDataProvider(true).getLastDataDate();
+                            rels.addProvider(dp.getDataProvider(true));
                             dataChange = true;
                         }
                     }
@@ -87,8 +87,8 @@ namespace com.zalrenex.welrilio.view.Forms
                     bool echoRead = false;
                     if (file.EndsWith(".echo"))
                     {
-                        // The first argument is passed as null here.
-                        Doublet<DateTime, byte[]> dateEcho = DeviceUtilities.ReadEcho(null, file);
+                        // The device name and the device are passed as null here: the file path is complete.
+                        Doublet<DateTime, byte[]> dateEcho = DeviceUtilities.ReadEcho(null, file, null);
 
                         if (dateEcho != null && dateEcho.Value != null && dateEcho.Value.Length > 0)
                         {
@@ -169,7 +169,8 @@ namespace com.zalrenex.welrilio.view.Forms
                       "Some error on reading files",
                       String.Join("\n", errors.ToArray()),
                       MessageBoxButtons.OK,
-                      MessageBoxIcon.Warning);
+                      MessageBoxIcon.Warning,
+                      MessageBoxDefaultButton.Button1);
         }
 
         void drgDrop(object sender, DragEventArgs e)
@@ -282,6 +283,16 @@ namespace com.zalrenex.welrilio.view.Forms
         internal void refreshEcho()
         {
             this.vSensorEchoGraph1.RedrawEchoFilter();
+        }
+
+        /// <summary>
+        /// Shows (or hides) on the echo the exclusion zone and the filter that immersion detection
+        /// works with, whatever their boxes were when the echo arrived.
+        /// </summary>
+        internal void setDoImmersion(bool value)
+        {
+            showZoneExclusion(value);
+            showFiltre(value);
         }
 
         internal void displayInfo(EdgeInfo item)
@@ -910,7 +921,7 @@ namespace com.zalrenex.welrilio.view.Forms
                         }
                         if (errors.Length > 0)
                         {
-                            ViewServices.getInstance().ShowMessage("Errors", errors.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                            ViewServices.getInstance().ShowMessage("Errors", errors.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
                         }
                     }
                     finally

@@ -117,6 +117,13 @@ namespace com.zalrenex.welrilio.view.Forms
             base.OnItemChecked(e);
             setToolTipText(e.Item);
         }
+        /// <summary>
+        /// A checked row shows the checked-sensor tooltip, any other row the sensor tooltip.
+        /// </summary>
+        protected void setToolTipText(ListViewItem item)
+        {
+            item.ToolTipText = item.Checked ? _checkedSensorToolTip : _sensorToolTip;
+        }
         public string CheckedSensorToolTip
         {
             get { return _checkedSensorToolTip; }

@@ -132,7 +132,7 @@ namespace com.zalrenex.wijilib.config
         /// <summary>
         /// Gets a translation for a name.
         /// </summary>
-        string getTranslation(string name, string ifNoValue, CultureInfo culture);
+        string getTranslation(string name, string ifNoValue, CultureInfo culture = null);
         /// <summary>
         /// Gets translated name.
         /// </summary>

@@ -76,7 +76,7 @@ namespace com.zalrenex.wijilib.config
         // Gets a list of match results, using getFields. Files are still needed to get encoding
         List<TemplateMatchResult> Match(IEnumerable<ConfigFile> files, ISimpleDic dic, bool exactMatch, IContext context);
         string getTranslatedName(CultureInfo culture);
-        string getTranslation(string name, string ifNoValue, CultureInfo culture);
+        string getTranslation(string name, string ifNoValue, CultureInfo culture = null);
         string getUserText(IContext ctx, IParamsHolder paramsHolder);
         bool isBlockTemplate();
         Dictionary<string, IBlockOverrideInfo> getContainedBlocksOverrides();

@@ -84,7 +84,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
         /// <summary>
         /// Label for a saved device; a null presentation type uses the stored setting.
         /// </summary>
-        public static string getDeviceUserName(ISavedInfos device, PresentationType? presentationType)
+        public static string getDeviceUserName(ISavedInfos device, PresentationType? presentationType = null)
         {
             if (presentationType == null)
             {
