@@ -1138,8 +1138,7 @@ namespace com.zalrenex.welrilio.view
             dockPaneStripToolWindowGradient1.InactiveTabGradient = tabGradient7;
             dockPaneStripSkin1.ToolWindowGradient = dockPaneStripToolWindowGradient1;
             dockPanelSkin1.DockPaneStripSkin = dockPaneStripSkin1;
-            this._dockPanel.Skin.AutoHideStripSkin = dockPanelSkin1.AutoHideStripSkin;
-            this._dockPanel.Skin.DockPaneStripSkin = dockPanelSkin1.DockPaneStripSkin;
+            // DockPanelSuite 3 takes its skin from the theme that the constructor sets.
             this._dockPanel.TabIndex = 2;
             // 
             // AvelourMain

@@ -71,7 +71,7 @@ namespace com.zalrenex.welrilio.view
             VS2012LightTheme theme = new VS2012LightTheme();
             _dockPanel.Theme = theme;
             // The tab font is set 1.3 times the form font, for example 9 pt becomes 11.7 pt.
-            _dockPanel.Skin.DockPaneStripSkin.TextFont = new Font(Font.FontFamily, Font.Size * 1.3f);
+            _dockPanel.Theme.Skin.DockPaneStripSkin.TextFont = new Font(Font.FontFamily, Font.Size * 1.3f);
             _dockPanel.ShowDocumentIcon = true;
             _dockPanel.ActiveDocumentChanged += activeDocumentChanged;
 

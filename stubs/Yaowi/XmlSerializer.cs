@@ -49,7 +49,12 @@ namespace Yaowi.Common.Serialization
             string text;
             if (XmlFormat.TryToText(value, out text))
             {
-                element.InnerText = text;
+                // An empty text stays an empty element: an empty text node would be saved as
+                // indentation and read back as white space.
+                if (text.Length > 0)
+                {
+                    element.InnerText = text;
+                }
                 return;
             }
             if (!type.IsValueType && !path.Add(value))
