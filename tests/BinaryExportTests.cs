@@ -41,14 +41,7 @@ namespace Avelour.Tests
 
         public BinaryExportTests()
         {
-            // No entry assembly under the test host: the data folder is the test folder.
-            string here = typeof(BinaryExportTests).Assembly.Location;
-            foreach (var f in new[] { "_applicationDataPath", "executablePath" })
-            {
-                var field = typeof(LocalDirectory).GetField(f, BindingFlags.NonPublic | BindingFlags.Static);
-                if (field.GetValue(null) == null)
-                    field.SetValue(null, f == "executablePath" ? here : Path.GetDirectoryName(here));
-            }
+            TestHost.UseTestFolder();
             if (UnitHelper.DefaultUnitsProvider == null)
                 UnitHelper.DefaultUnitsProvider = new NoUserUnits();
             _dir = Path.Combine(Path.GetTempPath(), "avelour-export-" + Guid.NewGuid().ToString("N"));

@@ -40,6 +40,7 @@ namespace Avelour.Tests
 
         public CoreTests()
         {
+            TestHost.UseTestFolder();
             _dir = Path.Combine(Path.GetTempPath(), "avelour-core-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(_dir);
         }

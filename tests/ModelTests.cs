@@ -27,10 +27,7 @@ namespace Avelour.Tests
             _dir = Path.Combine(Path.GetTempPath(), "avelour-model-" + Guid.NewGuid().ToString("N"));
             _saved = Path.Combine(_dir, "SavedSensors");
             DeviceUtilities.setSavedSensorsDataPath(_saved);
-            // No entry assembly under the test host: the executable's folder is the test folder.
-            FieldInfo exe = typeof(LocalDirectory).GetField("executablePath", BindingFlags.NonPublic | BindingFlags.Static);
-            if (exe.GetValue(null) == null)
-                exe.SetValue(null, typeof(ModelTests).Assembly.Location);
+            TestHost.UseTestFolder();
         }
 
         public void Dispose()

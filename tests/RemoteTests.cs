@@ -11,6 +11,11 @@ namespace Avelour.Tests
 {
     public class RemoteTests
     {
+        public RemoteTests()
+        {
+            TestHost.UseTestFolder();
+        }
+
         private class ExpertListener : IExpertChangeListener
         {
             public List<bool> Changes = new List<bool>();

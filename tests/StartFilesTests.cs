@@ -17,18 +17,11 @@ namespace Avelour.Tests
     [Collection("JsonConfigReader")]
     public class StartFilesTests
     {
-        /// <summary>
-        /// The test folder, where the shipped files are (the test host may run a shadow copy of
-        /// the assembly from elsewhere).
-        /// </summary>
-        private static readonly string Shipped = Path.GetDirectoryName(new System.Uri(typeof(StartFilesTests).Assembly.CodeBase).LocalPath);
+        private static readonly string Shipped = TestHost.Folder;
 
         public StartFilesTests()
         {
-            // No entry assembly under the test host: LocalDirectory cannot find the program folder.
-            var field = typeof(LocalDirectory).GetField("_applicationDataPath", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-            if (field.GetValue(null) == null)
-                field.SetValue(null, Shipped);
+            TestHost.UseTestFolder();
             // As Program.Main reads them, from the shipped folder.
             JsonConfigReader.Instance.ReadBoardsInfos(true, Path.Combine(Shipped, "HardwareConfig"));
             JsonConfigReader.Instance.ReadStateInfos(true, Path.Combine(Shipped, "StateConfig"));

@@ -14,11 +14,7 @@ namespace Avelour.Tests
     {
         public UnitsAndDataTests()
         {
-            // Under the test host there is no entry assembly, so LocalDirectory cannot find the
-            // program folder: the data folder (where units.xml would be) is set to the test folder.
-            var field = typeof(LocalDirectory).GetField("_applicationDataPath", BindingFlags.NonPublic | BindingFlags.Static);
-            if (field.GetValue(null) == null)
-                field.SetValue(null, Path.GetDirectoryName(typeof(UnitsAndDataTests).Assembly.Location));
+            TestHost.UseTestFolder();
         }
 
         [Fact]

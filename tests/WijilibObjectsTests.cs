@@ -22,11 +22,7 @@ namespace Avelour.Tests
     {
         public WijilibObjectsTests()
         {
-            // Under the test host there is no entry assembly, so LocalDirectory cannot find the
-            // program folder (where the translations are): it is set to the test folder.
-            var field = typeof(com.zalrenex.LocalDirectory).GetField("_applicationDataPath", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-            if (field.GetValue(null) == null)
-                field.SetValue(null, Path.GetDirectoryName(typeof(WijilibObjectsTests).Assembly.Location));
+            TestHost.UseTestFolder();
         }
 
         /// <summary>

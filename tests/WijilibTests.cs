@@ -102,11 +102,7 @@ namespace Avelour.Tests
         [Fact]
         public void JsonConfigReaderReadsBoardTypesAndATemplate()
         {
-            // Under the test host there is no entry assembly, so LocalDirectory cannot find the
-            // program folder (where the reader's default paths are): it is set to the test folder.
-            var field = typeof(LocalDirectory).GetField("_applicationDataPath", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-            if (field.GetValue(null) == null)
-                field.SetValue(null, Path.GetDirectoryName(typeof(WijilibTests).Assembly.Location));
+            TestHost.UseTestFolder();
             string root = Path.Combine(Path.GetTempPath(), "avelour-wijilib-" + Guid.NewGuid().ToString("N"));
             try
             {

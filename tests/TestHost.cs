@@ -1,0 +1,32 @@
+using System;
+using System.IO;
+using System.Reflection;
+using com.zalrenex;
+
+namespace Avelour.Tests
+{
+    /// <summary>
+    /// The test host has no entry assembly, so LocalDirectory cannot find the program's file and
+    /// folder (it would ask Windows): both are the test folder, where the shipped data files are.
+    /// </summary>
+    static class TestHost
+    {
+        /// <summary>The test folder (the host may run a shadow copy of the assembly from elsewhere).</summary>
+        public static readonly string Folder = Path.GetDirectoryName(new Uri(typeof(TestHost).Assembly.CodeBase).LocalPath);
+
+        public static void UseTestFolder()
+        {
+            setIfUnset("executablePath", Path.Combine(Folder, "Avelour.Tests.dll"));
+            setIfUnset("_applicationDataPath", Folder);
+        }
+
+        private static void setIfUnset(string name, string value)
+        {
+            FieldInfo field = typeof(LocalDirectory).GetField(name, BindingFlags.NonPublic | BindingFlags.Static);
+            if (field.GetValue(null) == null)
+            {
+                field.SetValue(null, value);
+            }
+        }
+    }
+}
