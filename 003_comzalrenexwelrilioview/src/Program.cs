@@ -3,6 +3,8 @@ using System.Globalization;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
+using com.zalrenex.binary.export;
+using com.zalrenex.binary.export.exporter.excel;
 using com.zalrenex.wijilib.comport;
 using com.zalrenex.welrilio.view.Forms;
 using com.zalrenex.wijilib;
@@ -21,6 +23,15 @@ namespace com.zalrenex.welrilio.view
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
+            Application.Run(Start());
+        }
+
+        /// <summary>
+        /// Everything before the message loop: settings, translations, web server, device
+        /// descriptions, exporters and device search, then the main window.
+        /// </summary>
+        internal static AvelourMain Start()
+        {
             Thread.CurrentThread.CurrentUICulture = new CultureInfo(Settings.Instance.CurrentCulture);
             SplashScreen.ShowSplash();
             SplashScreen.UpdateProgressSafe(10, "Step_ConfiguringLanguages");
@@ -37,13 +48,16 @@ namespace com.zalrenex.welrilio.view
             SplashScreen.UpdateProgressSafe(60, "Step_LoadingConfigTemplates");
             JsonConfigReader.Instance.ReadConfigTemplates(false);
             DeviceInformations.setBoardInfosReader(JsonConfigReader.Instance);
+            SplashScreen.UpdateProgressSafe(80, "Step_InitializingComponents");
+            // the Excel exporter (part 005) beside the CSV one that ExporterServices holds
+            ExporterServices.AddExporter(new ExcelExporterInformations());
             SplashScreen.UpdateProgressSafe(90, "Step_InitializingCommunication");
             FTDICom.StartSearchingWiji(true, false);
             SerialCom.StartSearchingWiji(true, false);
             SplashScreen.UpdateProgressSafe(100, "Step_Ready");
             AvelourMain main = ViewServices.getInstance().createApp();
             SplashScreen.CloseSplash();
-            Application.Run(main);
+            return main;
         }
     }
 }
