@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using com.zalrenex.welrilio.remote;
 using com.zalrenex.welrilio.view;
 using com.zalrenex.welrilio.view.RemoteConnection;
@@ -139,6 +143,41 @@ namespace Avelour.Tests
             Assert.Equal(ConfigUpdateStatus.Failed, RemoteConfigHistory.getStatusFromLog(log + "error A1B2: cfg has bad pwd\r\n", "A1B2", out message));
             Assert.Equal("error A1B2: cfg has bad pwd", message);
             Assert.Null(RemoteConfigHistory.getStatusFromLog(log, "FFFF", out message));
+        }
+
+        [Fact]
+        public void AFileSentThroughMqttComesBackOnTheSubscriptionOfAnotherConnection()
+        {
+            // a mosquitto of its own (it must be on PATH: .ci/run installs it) on a free loopback port
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            Process broker = Process.Start(new ProcessStartInfo("mosquitto", "-p " + port) { UseShellExecute = false });
+            try
+            {
+                for (int i = 0; ; i++)
+                {
+                    try { using (new TcpClient("127.0.0.1", port)) { } break; }
+                    catch (SocketException) when (i < 50) { System.Threading.Thread.Sleep(100); }
+                }
+                Func<string, MQTTSettings> settings = id => new MQTTSettings
+                {
+                    Server = "127.0.0.1", Port = port, DeviceId = "IJT3020-0001", TopicPrefix = "avelour", ClientId = id, Timeout = 5
+                };
+                byte[] file = Encoding.UTF8.GetBytes("a configuration zip");
+                using (MQTTRemoteConnection sender = new MQTTRemoteConnection(settings("tests_sender")))
+                using (MQTTRemoteConnection reader = new MQTTRemoteConnection(settings("tests_reader")))
+                {
+                    Assert.True(sender.SendFile(file, "m_cfg_240316120000.zip", "file"));
+                    Assert.Equal(file, reader.GetFile("m_cfg_240316120000.zip", "file"));
+                }
+            }
+            finally
+            {
+                broker.Kill();
+                broker.WaitForExit();
+            }
         }
     }
 }
