@@ -30,7 +30,7 @@ namespace Avelour.Tests
                 Assert.NotNull(DeviceInformations.getBoardInfosReader());
                 Assert.NotNull(ExporterServices.getExporterInformations("xls"));
                 // the program's own server answers (no page: the web pages are not shipped)
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + bs.Port + "/none.html");
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + com.zalrenex.welrilio.view.Avelour.Port + "/none.html");
                 HttpStatusCode status;
                 try
                 {
