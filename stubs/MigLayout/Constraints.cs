@@ -357,6 +357,18 @@ namespace Net.Miginfocom.Layout
                 else if (LayoutMath.startsWord(p, "gapbottom")) cc.GapBottom = UnitValue.parse(LayoutMath.words(p, "gapbottom")[0]);
                 else if (LayoutMath.startsWord(p, "gapleft")) cc.GapLeft = UnitValue.parse(LayoutMath.words(p, "gapleft")[0]);
                 else if (LayoutMath.startsWord(p, "gapright")) cc.GapRight = UnitValue.parse(LayoutMath.words(p, "gapright")[0]);
+                else if (LayoutMath.startsWord(p, "gapx"))
+                {
+                    string[] w = LayoutMath.words(p, "gapx");
+                    cc.GapLeft = UnitValue.parse(w[0]);
+                    if (w.Length > 1) cc.GapRight = UnitValue.parse(w[1]);
+                }
+                else if (LayoutMath.startsWord(p, "gapy"))
+                {
+                    string[] w = LayoutMath.words(p, "gapy");
+                    cc.GapTop = UnitValue.parse(w[0]);
+                    if (w.Length > 1) cc.GapBottom = UnitValue.parse(w[1]);
+                }
                 else if (LayoutMath.startsWord(p, "gap"))
                 {
                     string[] w = LayoutMath.words(p, "gap");

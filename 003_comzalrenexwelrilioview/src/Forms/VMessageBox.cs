@@ -444,8 +444,9 @@ namespace com.zalrenex.welrilio.view.Forms
             // it again when the form is shown, which is when the measure is meaningful.
             if (this.Visible)
             {
-                int height = 100, width = 200;
-                this.Size = new System.Drawing.Size(height, width);
+                // Starts at MinimumSize (400x200), which Windows clamps to and Mono does not.
+                int height = 200, width = 400;
+                this.Size = new System.Drawing.Size(width, height);
                 // Measuring goes through onResolveImage so that property: images are loaded and
                 // counted in the size. Width is limited to the current client width, so long text
                 // wraps there first.

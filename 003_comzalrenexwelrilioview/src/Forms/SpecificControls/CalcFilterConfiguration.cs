@@ -198,7 +198,10 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
             try
             {
                 _updatingUi++;
-                _cmbType.SelectedValue = _filter.OutputDataType == null ? null : _filter.OutputDataType.getDataTypeInfo();
+                // Mono refuses a null SelectedValue: no output type clears the selection.
+                object type = _filter.OutputDataType == null ? null : _filter.OutputDataType.getDataTypeInfo();
+                if (type == null) _cmbType.SelectedIndex = -1;
+                else _cmbType.SelectedValue = type;
                 // With no output type the channel resets to 0.
                 _txtProbe.Value = (decimal)(_filter.OutputDataType == null ? 0 : _filter.OutputDataType.getProbe());
                 _txtTable.Value = _filter.Table == null ? new double[0][] : _filter.Table;
