@@ -150,6 +150,8 @@ namespace com.zalrenex.Windows.Forms
             _host.Size = new Size(Width, h);
             _list.Size = _host.Size;
             _drop.Show(this, new Point(0, Height));
+            // Mono's host leaves the list lower than its top: it is put back at the top of the drop-down.
+            _list.Location = Point.Empty;
             _list.Focus();
         }
 
