@@ -34,8 +34,6 @@ namespace com.zalrenex.welrilio.view.Forms
 			// imageList1
 			// 
 			this.imageList1.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("imageList1.ImageStream")));
-			// No .resx ships the image stream (Mono cannot write one): the 4 named slots get blank images.
-			while (this.imageList1.Images.Count < 4) this.imageList1.Images.Add(new System.Drawing.Bitmap(16, 16));
 			this.localizer1.SetProperty(this.imageList1, null);
 			this.localizer1.SetResourceID(this.imageList1, null);
 			this.imageList1.TransparentColor = System.Drawing.Color.Transparent;

@@ -1751,8 +1751,6 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
             // _imgList
             // 
             this._imgList.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("_imgList.ImageStream")));
-            // No .resx ships the image stream (Mono cannot write one): the 10 named slots get blank images.
-            while (this._imgList.Images.Count < 10) this._imgList.Images.Add(new System.Drawing.Bitmap(16, 16));
             this._imgList.TransparentColor = System.Drawing.Color.Transparent;
             this._imgList.Images.SetKeyName(0, "chart");
             this._imgList.Images.SetKeyName(1, "disk");
