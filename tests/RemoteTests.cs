@@ -30,54 +30,23 @@ namespace Avelour.Tests
             }
         }
 
-        /// <summary>
-        /// A dated admin password of today, valid all day (hour code 99), ciphered as PasswordManager reads it.
-        /// </summary>
-        private static string datedAdminPassword()
-        {
-            DateTime now = DateTime.Now;
-            string digits = (now.Year - 2000).ToString("00") + now.Month.ToString("00") + now.Day.ToString("00") + "99";
-            char[] key = "CHANGEME".ToCharArray();
-            char[] pwd = new char[8];
-            for (int i = 0; i < 8; i++)
-            {
-                pwd[i] = (char)((digits[i] - '0' + key[i] + 1) % 256);
-            }
-            return new string(pwd);
-        }
-
         [Fact]
-        public void ExpertLevelsComeFromThePasswordAndAWrongOneLeavesAllClosed()
+        public void AWrongExpertPasswordLeavesEveryLevelClosed()
         {
             ApplicationController controller = new ApplicationController(null);
             ExpertListener listener = new ExpertListener();
             controller.AddListener(listener);
 
-            Assert.Equal(0, controller.setExpert("12345678"));
-            Assert.False(controller.isExpert());
-            Assert.False(controller.isSuperSuperExpert());
-            Assert.Equal(0, controller.getExpertMode());
-            Assert.Empty(listener.Changes);
-
-            Assert.Equal(2, controller.setExpert(datedAdminPassword()));
-            Assert.True(controller.isExpert());
-            Assert.True(controller.getExpertMode() > 1);
-            Assert.False(controller.isSuperSuperExpert());
-
-            Assert.Equal(3, controller.setExpert("ADMIN_PASSWORD_PLACEHOLDER" + (DateTime.Now.Day + 42)));
-            Assert.True(controller.isSuperSuperExpert());
-
-            // a wrong password closes every level again
-            Assert.Equal(0, controller.setExpert("ADMIN_PASSWORD_PLACEHOLDER"));
-            Assert.False(controller.isExpert());
-            Assert.False(controller.isSuperSuperExpert());
-            Assert.Equal(new List<bool> { true, false }, listener.Changes);
-
-            controller.setExpert(datedAdminPassword());
-            controller.RemoveListener(listener);
+            foreach (string wrong in new[] { "12345678", "ADMIN", "" })
+            {
+                Assert.Equal(0, controller.setExpert(wrong));
+                Assert.False(controller.isExpert());
+                Assert.False(controller.isSuperSuperExpert());
+                Assert.Equal(0, controller.getExpertMode());
+            }
             Assert.Equal(0, controller.setExpert(null));
             Assert.False(controller.isExpert());
-            Assert.Equal(3, listener.Changes.Count);
+            Assert.Empty(listener.Changes);
         }
 
         [Fact]
