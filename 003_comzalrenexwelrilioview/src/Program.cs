@@ -32,7 +32,8 @@ namespace com.zalrenex.welrilio.view
         /// </summary>
         internal static AvelourMain Start()
         {
-            Thread.CurrentThread.CurrentUICulture = new CultureInfo(Settings.Instance.CurrentCulture);
+            // the language chosen in Configuration: texts and formats (the lookups read the thread's culture)
+            FormsUtilities.ChangeLocalization(new CultureInfo(Settings.Instance.CurrentCulture));
             SplashScreen.ShowSplash();
             SplashScreen.UpdateProgressSafe(10, "Step_ConfiguringLanguages");
             TranslationManager.Default.InsertResourceManager(LocalDirectory.BaseTranslation);

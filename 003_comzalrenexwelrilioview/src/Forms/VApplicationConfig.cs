@@ -323,10 +323,10 @@ namespace com.zalrenex.welrilio.view.Forms
 				_cmbAdvanced.Items.AddRange(new List<string>(Settings.Instance.ConfigValues.Keys).ToArray());
 				
 				_chkAllowSpecificTimezone.Checked = Settings.Instance.SpecifyTimeZone;
-				// When the stored default zone equals the machine's current zone, the override is
-				// shown unchecked and the chooser falls back to the system default. Otherwise the
-				// stored zone is shown as an explicit override.
-				if (Settings.Instance.getDefaultTimezone() == TimeZoneUtilities.getCurrentTimezone()) {
+				// With no stored default zone the override is shown unchecked and the chooser falls
+				// back to the system default. Otherwise the stored zone is shown as an explicit
+				// override (OK saves only a ticked zone).
+				if (String.IsNullOrEmpty(Settings.Instance.DefaultTimeZone)) {
 					_chkDefaultTimeZone.Checked = false;
 					_ucTimeZone.setDefaultTimezone();
 				} else {

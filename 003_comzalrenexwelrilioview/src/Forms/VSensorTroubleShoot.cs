@@ -73,8 +73,8 @@ namespace com.zalrenex.welrilio.view.Forms
             setActionsEnabled();
 
             // ShowDialog blocks until the dialog is hidden, so everything below runs only after
-            // the technician closes it. The Close button hides the form rather than disposing it,
-            // which lets the same instance be shown again.
+            // the technician closes it. The Close button ends the dialog without disposing the
+            // form, which lets the same instance be shown again.
             this.ShowDialog(ViewServices.getMainForm()); 
             if (hasLaunchAction)
             {
@@ -250,7 +250,7 @@ namespace com.zalrenex.welrilio.view.Forms
         /// </summary>
         private void _btnClose_Click(object sender, EventArgs e)
         {
-            this.Hide();
+            this.DialogResult = DialogResult.Cancel;
         }
         /// <summary>
         /// Lancer l'action souhaitée sur le capteur choisi!
