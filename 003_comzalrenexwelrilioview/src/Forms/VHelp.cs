@@ -88,9 +88,17 @@ namespace com.zalrenex.welrilio.view.Forms {
 		        hash = "?id=" + parts[1];
 		    }
 
-		    // If the page has no document in any culture of the chain, fall back to the general
-		    // page. The URL can still be null if that page is missing too.
-		    string url = getLocalizedUrl(helpPage,false);
+		    // The page is a chain of control names, innermost first ("_lstDevice;VSensorList;...;
+		    // AvelourMain"): the first name with a document in the culture chain is shown. With
+		    // none, fall back to the general page.
+		    string url = null;
+		    foreach (string name in helpPage.Split(';')) {
+		        url = getLocalizedUrl(name, false);
+		        if (url != null) {
+		            helpPage = name;
+		            break;
+		        }
+		    }
             if (url == null) {
                 // fall back on general help
                 helpPage = MAIN_HELP_PAGE;
@@ -111,9 +119,8 @@ namespace com.zalrenex.welrilio.view.Forms {
 				_pnlAutoShow.Visible = autoShow;
 				this.webBrowser1.Invalidate();
 			}
-			// With no document found, the panel state has already been updated, but nothing is
-			// loaded and the window is not shown.
-			if (url == null) return;
+			// With no document found, the help viewer opens on its own start page.
+			if (url == null) url = bs.HelpBaseUrl;
 			_webBrowser.Load(url+hash);
 			_currentHelpPage = helpPage;
 			Owner = ViewServices.getMainForm();
