@@ -450,7 +450,8 @@ namespace com.zalrenex.wijilib
                     iComm= dbmTotal[0].Count-1;
                 for (int i = 1; i < dbmTotal.Count; i++)
                 {
-                    if (dbmTotal[i].Count >= 2)
+                    // A row without the mask column (a version line holding a comma) is no board.
+                    if (dbmTotal[i].Count >= 2 && dbmTotal[i].Count > iExtraMask)
                     {
                         int? num = StringUtilities.getIntValue(dbmTotal[i][0]);
                         if (!num.HasValue)
@@ -484,7 +485,7 @@ namespace com.zalrenex.wijilib
 
                         boardMask.Add(mask);
                         string comm = string.Empty;
-                        if (iComm >= 0)
+                        if (iComm >= 0 && dbmTotal[i].Count > iComm)
                             comm = dbmTotal[i][iComm];
                         boardExtra.Add(comm);
                         boardInfos.Add(cInfo);

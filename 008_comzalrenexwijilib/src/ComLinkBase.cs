@@ -294,6 +294,7 @@ namespace com.zalrenex.wijilib {
         /// waitSharp), one of waitedMessages (its index + 1) or the timeout: -2, or -4 when only
         /// the echo came back without waitSharp (the device waits for data). -1: line error.
         /// writeOnWait writes the text once more when nothing came back after half the timeout.
+        /// The text handed back on success is what follows the echo.
         /// </summary>
         public CommandResult SendText( string sensorName, string text, bool waitSharp, bool waitEcho, string[] waitedMessages, bool ignoreCase, int timeout, bool writeOnWait, bool autoAddCr, bool isPassword = false ) {
             _abort = false;
@@ -331,8 +332,8 @@ namespace com.zalrenex.wijilib {
                     if( waitedMessages != null )
                         for( var i = 0; i < waitedMessages.Length; i++ )
                             if( !string.IsNullOrEmpty( waitedMessages[ i ] ) && answer.IndexOf( waitedMessages[ i ], comparison ) >= 0 )
-                                return new CommandResult( s, i + 1 );
-                    if( waitSharp && isPrompt( answer ) ) return new CommandResult( s, 0 );
+                                return new CommandResult( answer, i + 1 );
+                    if( waitSharp && isPrompt( answer ) ) return new CommandResult( answer, 0 );
                 }
             } catch( Exception ) {
                 return new CommandResult( received.ToString(), -1 );

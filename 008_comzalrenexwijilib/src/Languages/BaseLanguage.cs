@@ -323,7 +323,8 @@ namespace com.zalrenex.wijilib.Languages
             commands[(int)Commands.File_SendFile] = null;
             commands[(int)Commands.UnknownCommand] = null;
             // Access point (register commands take " <value>" appended by the caller).
-            commands[(int)Commands.VERSION] = "GET VERSION INFO";
+            // The language's own version reply is read for the board table (BaseAction.GetSensorState).
+            commands[(int)Commands.VERSION] = "GET VERSION DB";
             commands[(int)Commands.getVersionShort] = "GET VERSION";
             commands[(int)Commands.getStatus1] = "GET STATUS";
             commands[(int)Commands.CONFIG] = "GET CONFIG";

@@ -1,0 +1,340 @@
+// Stand-in for a logger: its identity, clock, recording, processes and the console commands that read and change them.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+
+namespace Logger
+{
+    /// <summary>
+    /// The logger's state. Every answer is made from it: the identity given on the command line,
+    /// a clock (the computer's, shifted by what setdate set), the time zone, the recording, the
+    /// timer, the processes, and the files under Root (FileSystem).
+    /// </summary>
+    public partial class Device
+    {
+        public static bool Verbose;
+
+        public string Serial { get; }
+        public string Board { get; }
+        public string Firmware { get; }
+        public string Password { get; }
+        public string Root { get; }
+        public int Address { get; }
+        public bool IsAccessPoint => Serial.StartsWith("IJT200");
+
+        private readonly object _lock = new object();
+        private TimeSpan _clockShift = TimeSpan.Zero;
+        private string _timeZone = "Europe/Paris";
+        private bool _recording;
+        private DateTime _recordingSince;
+        private int _timer = 900;
+        private readonly List<Process> _processes = new List<Process>();
+        private int _nextPid = 100;
+        private readonly List<Device> _linked = new List<Device>();
+        private int _echoSeed = 1;
+
+        private class Process
+        {
+            public int Pid;
+            public string Name;
+            public DateTime Start;
+        }
+
+        public Device(string serial, string board, string firmware, string password, string root, string accessPoint, string[] sensors)
+        {
+            if (accessPoint != null)
+            {
+                // Played as an access point: the loggers it lists are reached through it.
+                Serial = accessPoint;
+                Board = "0073/01";
+                Firmware = firmware;
+                int address = 1;
+                foreach (string sensor in sensors)
+                    _linked.Add(new Device(sensor, board, firmware, null, Path.Combine(root, sensor), null, new string[0], address++));
+            }
+            else
+            {
+                Serial = serial;
+                Board = board;
+                Firmware = firmware;
+            }
+            Password = password;
+            Root = root;
+            initFiles();
+            startProcess("init");
+            startProcess("measured");
+            startProcess("modemd");
+        }
+
+        private Device(string serial, string board, string firmware, string password, string root, string accessPoint, string[] sensors, int address)
+            : this(serial, board, firmware, password, root, accessPoint, sensors)
+        {
+            Address = address;
+        }
+
+        internal Device LinkedDevice(int address)
+        {
+            return _linked.FirstOrDefault(d => d.Address == address);
+        }
+
+        internal void Log(string command)
+        {
+            if (Verbose) Console.WriteLine("{0} {1:HH:mm:ss.fff} < {2}", Serial, DateTime.Now, command);
+        }
+
+        private DateTime Now => DateTime.Now + _clockShift;
+
+        private void startProcess(string name)
+        {
+            _processes.Add(new Process { Pid = _nextPid++, Name = name, Start = Now });
+        }
+
+        private static string format(DateTime d) => d.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
+
+        /// <summary>
+        /// Runs one console command; its lines go to output.
+        /// </summary>
+        public void Execute(string command, Output output, Session session)
+        {
+            lock (_lock)
+            {
+                string[] words = command.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                string args = command.Substring(command.IndexOf(words[0], StringComparison.Ordinal) + words[0].Length).Trim();
+                string upper = command.ToUpperInvariant();
+                if (upper.StartsWith("GET "))
+                {
+                    get(upper.Substring(4).Trim(), output);
+                    return;
+                }
+                switch (words[0])
+                {
+                    case "sn":
+                        output.Line(Serial);
+                        return;
+                    case "+++":
+                        output.Line("To be continued application mode");
+                        return;
+                    case "date":
+                        date(args, output);
+                        return;
+                    case "setdate":
+                        setDate(args, output);
+                        return;
+                    case "timezone":
+                        if (args.Length > 0) _timeZone = args;
+                        output.Line("Timezone: " + _timeZone);
+                        return;
+                    case "rec":
+                        record(args, output);
+                        return;
+                    case "start":
+                        record("on", output);
+                        return;
+                    case "stop":
+                        record("off", output);
+                        return;
+                    case "timer":
+                        if (args.StartsWith("start")) args = args.Substring(5).Trim();
+                        if (args.Length > 0)
+                        {
+                            if (!int.TryParse(args, out int t) || t <= 0) { output.Line("argument: " + args); return; }
+                            _timer = t;
+                        }
+                        output.Line("Timer: " + _timer);
+                        return;
+                    case "reset":
+                        if (args == "board")
+                        {
+                            // The board restarts: no prompt until it is up again.
+                            _recording = false;
+                            output.Silent = true;
+                            output.PromptAfter = 1500;
+                            return;
+                        }
+                        break;
+                    case "ecart":
+                        ecart(args, output);
+                        return;
+                    case "us":
+                        ultrasound(output);
+                        return;
+                    case "ps":
+                        foreach (var p in _processes)
+                            output.Line(string.Format(CultureInfo.InvariantCulture, "{0,5} {1} {2}", p.Pid, format(p.Start), p.Name));
+                        return;
+                    case "kill":
+                        kill(args, output);
+                        return;
+                    case "vbat":
+                        output.Line("Battery: 3.61");
+                        return;
+                    case "temp":
+                        output.Line("Temperature: 21.5");
+                        return;
+                }
+                if (files(words[0], args, output, session))
+                    return;
+                output.Line(words[0] + " incorrect");
+            }
+        }
+
+        #region identity
+
+        private void get(string what, Output output)
+        {
+            switch (what)
+            {
+                case "VERSION INFO":
+                    versionLines(output);
+                    hardwareLines(output);
+                    return;
+                case "VERSION":
+                    versionLines(output);
+                    return;
+                case "STATUS":
+                    hardwareLines(output);
+                    return;
+                case "VERSION DB":
+                    boardTable(output);
+                    return;
+            }
+            output.Line("GET " + what + " incorrect");
+        }
+
+        private void versionLines(Output output)
+        {
+            output.Line("SERIAL NUMBER: " + Serial);
+            output.Line("FIRMWARE TYPE: " + Board + " 02");
+            output.Line("FIRMWARE VERSION: " + Firmware + ", built 2023 01 15");
+        }
+
+        private void hardwareLines(Output output)
+        {
+            output.Line("UID: " + uid());
+            output.Line("BOOTLOADER: 1.04");
+            output.Line("FILESYSTEM: LFS 2.5");
+            output.Line("RF: " + (IsAccessPoint ? "CC1200 1.2" : "NONE"));
+            output.Line("APPLICATION: " + (IsAccessPoint ? "ACCESSPOINT " : "GSMBOX ") + Firmware);
+        }
+
+        private string uid()
+        {
+            uint h = 2166136261;
+            foreach (char c in Serial) h = (h ^ c) * 16777619;
+            return h.ToString("X8") + (h * 31u).ToString("X8");
+        }
+
+        /// <summary>
+        /// The extension boards (0-based; the main board is the one of FIRMWARE TYPE).
+        /// </summary>
+        private void boardTable(Output output)
+        {
+            output.Line("Slot,Board,Mask,Comment");
+            output.Line(IsAccessPoint ? "0,0073/01,0x0001,radio" : "0,0073/01,0x0001,modem");
+        }
+
+        #endregion
+
+        #region clock, recording, measures
+
+        private void date(string args, Output output)
+        {
+            if (args == "-u")
+                output.Line("Date UTC: " + format(Now.ToUniversalTime()));
+            else if (args == "-d")
+                output.Line("Delta: " + ((int)_clockShift.TotalSeconds).ToString(CultureInfo.InvariantCulture));
+            else
+                output.Line("Date: " + format(Now));
+        }
+
+        private void setDate(string args, Output output)
+        {
+            bool utc = args.StartsWith("-u");
+            if (utc) args = args.Substring(2).Trim();
+            args = args.Trim('"');
+            DateTime d;
+            if (long.TryParse(args, out long unix))
+                d = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(unix).ToLocalTime();
+            else if (DateTime.TryParseExact(args, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out d))
+            {
+                if (utc) d = DateTime.SpecifyKind(d, DateTimeKind.Utc).ToLocalTime();
+            }
+            else
+            {
+                output.Line("argument: " + args);
+                return;
+            }
+            _clockShift = d - DateTime.Now;
+            output.Line("Date: " + format(Now));
+        }
+
+        private void record(string args, Output output)
+        {
+            if (args == "on" || args == "1" || args == "start")
+            {
+                if (!_recording) _recordingSince = Now;
+                _recording = true;
+            }
+            else if (args == "off" || args == "0" || args == "stop")
+                _recording = false;
+            else if (args.Length > 0)
+            {
+                output.Line("argument: " + args);
+                return;
+            }
+            // Recording: since when; stopped: how to start it.
+            if (_recording) output.Line("Recording since " + format(_recordingSince));
+            else output.Line("Usage: rec on|off");
+        }
+
+        private void kill(string args, Output output)
+        {
+            string pidText = args.Replace("-9", "").Trim();
+            var p = _processes.FirstOrDefault(x => x.Pid.ToString(CultureInfo.InvariantCulture) == pidText || x.Name == pidText);
+            if (p == null)
+            {
+                output.Line("kill: " + pidText + " incorrect");
+                return;
+            }
+            _processes.Remove(p);
+        }
+
+        /// <summary>
+        /// ecart reads the echo settings: EnabledFlag and MinimumDeviation.
+        /// </summary>
+        private void ecart(string args, Output output)
+        {
+            if (args.Equals("EnabledFlag", StringComparison.OrdinalIgnoreCase))
+                output.Line("1");
+            else if (args.Equals("MinimumDeviation", StringComparison.OrdinalIgnoreCase))
+                output.Line("5");
+            else
+                output.Line("argument: " + args);
+        }
+
+        /// <summary>
+        /// One ultrasound shot: the echo envelope, sampled, as a frame of hex bytes ending with a
+        /// checksum byte that brings the sum of all bytes to 0 (mod 256).
+        /// </summary>
+        private void ultrasound(Output output)
+        {
+            var rnd = new Random(_echoSeed++);
+            var frame = new List<byte>();
+            double distance = 40 + rnd.NextDouble() * 10; // samples to the echo
+            for (int i = 0; i < 128; i++)
+            {
+                double pulse = i < 6 ? 220 : 0;
+                double echo = 180 * Math.Exp(-Math.Pow((i - distance) / 3.0, 2));
+                double noise = rnd.NextDouble() * 6;
+                frame.Add((byte)Math.Min(255, pulse + echo + noise));
+            }
+            int sum = frame.Sum(b => b);
+            frame.Add((byte)((256 - sum % 256) % 256));
+            output.Line(string.Join(" ", frame.Select(b => b.ToString("X2"))));
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,248 @@
+// Stand-in for a logger: its file system (a folder on disk) and the console's file commands.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace Logger
+{
+    public partial class Device
+    {
+        internal const string FileNotFound = "Fichier introuvable";
+
+        /// <summary>
+        /// A new root is filled from the files/ folder beside Logger.exe.
+        /// </summary>
+        private void initFiles()
+        {
+            bool fresh = !Directory.Exists(Root) || !Directory.EnumerateFileSystemEntries(Root).Any();
+            Directory.CreateDirectory(Root);
+            if (!fresh) return;
+            // CodeBase: a test host may run a shadow copy of the assembly from elsewhere.
+            string seed = Path.Combine(Path.GetDirectoryName(new Uri(typeof(Device).Assembly.CodeBase).LocalPath), "files");
+            if (Directory.Exists(seed))
+                foreach (string file in Directory.GetFiles(seed, "*", SearchOption.AllDirectories))
+                {
+                    string target = Path.Combine(Root, file.Substring(seed.Length + 1));
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    File.Copy(file, target);
+                }
+            SeedMeasures.Write(this, Path.Combine(Root, "DATA"));
+        }
+
+        /// <summary>
+        /// The disk path of a device path; names match without regard to case, as on the logger's
+        /// FAT file system. A missing last part keeps the case given.
+        /// </summary>
+        internal string Resolve(string devicePath)
+        {
+            string path = Root;
+            foreach (string part in devicePath.Replace('\\', '/').Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                if (part == ".") continue;
+                if (part == "..")
+                {
+                    if (path.Length > Root.Length) path = Path.GetDirectoryName(path);
+                    continue;
+                }
+                string found = Directory.Exists(path)
+                    ? Directory.EnumerateFileSystemEntries(path).FirstOrDefault(e => string.Equals(Path.GetFileName(e), part, StringComparison.OrdinalIgnoreCase))
+                    : null;
+                path = found ?? Path.Combine(path, part);
+            }
+            return path;
+        }
+
+        /// <summary>
+        /// The files a pattern names: a path, or a path whose last part holds * or ?.
+        /// </summary>
+        internal List<string> Match(string pattern)
+        {
+            pattern = pattern.Trim('"');
+            string name = pattern.Replace('\\', '/');
+            int slash = name.LastIndexOf('/');
+            string last = name.Substring(slash + 1);
+            if (last.IndexOfAny(new[] { '*', '?' }) < 0)
+            {
+                string p = Resolve(pattern);
+                return File.Exists(p) ? new List<string> { p } : new List<string>();
+            }
+            string dir = Resolve(slash >= 0 ? name.Substring(0, slash) : "");
+            if (!Directory.Exists(dir)) return new List<string>();
+            var regex = new Regex("^" + Regex.Escape(last).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", RegexOptions.IgnoreCase);
+            return Directory.GetFiles(dir).Where(f => regex.IsMatch(Path.GetFileName(f))).OrderBy(f => f, StringComparer.OrdinalIgnoreCase).ToList();
+        }
+
+        internal string DevicePath(string diskPath)
+        {
+            return "/" + diskPath.Substring(Root.Length).TrimStart(Path.DirectorySeparatorChar).Replace(Path.DirectorySeparatorChar, '/');
+        }
+
+        /// <summary>
+        /// CRC-16 CCITT (polynomial 0x1021, from 0xFFFF) of a file, as the logger's crc command gives it.
+        /// </summary>
+        internal static ushort Crc16(byte[] data)
+        {
+            int c = 0xFFFF;
+            foreach (byte b in data)
+            {
+                c ^= b << 8;
+                for (int i = 0; i < 8; i++) c = (c & 0x8000) != 0 ? (c << 1) ^ 0x1021 : c << 1;
+                c &= 0xFFFF;
+            }
+            return (ushort)c;
+        }
+
+        private bool files(string command, string args, Output output, Session session)
+        {
+            switch (command)
+            {
+                case "ls":
+                    list(args, false, output);
+                    return true;
+                case "dir":
+                    list(args, true, output);
+                    return true;
+                case "cat":
+                    cat(args, output);
+                    return true;
+                case "crc":
+                    crc(args, output);
+                    return true;
+                case "rm":
+                    remove(args, output);
+                    return true;
+                case "mkdir":
+                    Directory.CreateDirectory(Resolve(args));
+                    return true;
+                case "mv":
+                    move(args, output);
+                    return true;
+                case "sx":
+                    YModem.Send(this, session, args, output);
+                    return true;
+                case "rx":
+                case "rb":
+                    YModem.Receive(this, session, args, output);
+                    return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Long lines: " YYYY/MM/DD HH:MM:SS" then the size in 8 columns from column 21 and the
+        /// name from column 30; short lines: a space and the name. Folders end with '/'.
+        /// </summary>
+        private void list(string args, bool shortForm, Output output)
+        {
+            bool withOptions = args.StartsWith("-");
+            if (withOptions) args = args.Substring(args.IndexOf(' ') < 0 ? args.Length : args.IndexOf(' ')).Trim();
+            string target = args.Length == 0 ? "/" : args;
+            string path = Resolve(target);
+            IEnumerable<string> entries;
+            if (Directory.Exists(path))
+                entries = Directory.EnumerateFileSystemEntries(path).OrderBy(e => Path.GetFileName(e), StringComparer.OrdinalIgnoreCase);
+            else if (target.IndexOfAny(new[] { '*', '?' }) >= 0)
+                entries = Match(target);
+            else if (File.Exists(path))
+                entries = new[] { path };
+            else
+            {
+                output.Line(FileNotFound + ": " + target);
+                return;
+            }
+            foreach (string e in entries)
+            {
+                bool isDir = Directory.Exists(e);
+                string name = Path.GetFileName(e) + (isDir ? "/" : "");
+                if (shortForm)
+                {
+                    output.Line(" " + name);
+                    continue;
+                }
+                DateTime date = isDir ? Directory.GetLastWriteTime(e) : File.GetLastWriteTime(e);
+                long size = isDir ? 0 : new FileInfo(e).Length;
+                output.Line(string.Format(CultureInfo.InvariantCulture, " {0} {1,8} {2}", format(date), size, name));
+            }
+        }
+
+        private void cat(string args, Output output)
+        {
+            string path = Resolve(args.Trim('"'));
+            if (!File.Exists(path))
+            {
+                output.Line(FileNotFound + ": " + args);
+                return;
+            }
+            output.Raw(Encoding.GetEncoding("ISO-8859-1").GetString(File.ReadAllBytes(path)));
+            output.Raw("\r\n");
+        }
+
+        /// <summary>
+        /// One file: its CRC in hex on a line. Several (a pattern): "CRC name" then
+        /// "4 digits: $XXXX" for each.
+        /// </summary>
+        private void crc(string args, Output output)
+        {
+            List<string> matches = Match(args);
+            if (matches.Count == 0)
+            {
+                output.Line(FileNotFound + ": " + args);
+                return;
+            }
+            if (args.IndexOfAny(new[] { '*', '?' }) < 0)
+            {
+                output.Line(Crc16(File.ReadAllBytes(matches[0])).ToString("X4"));
+                return;
+            }
+            foreach (string m in matches)
+            {
+                output.Line("CRC " + DevicePath(m));
+                output.Line("4 digits: $" + Crc16(File.ReadAllBytes(m)).ToString("X4"));
+            }
+        }
+
+        private void remove(string args, Output output)
+        {
+            if (args.StartsWith("-f ")) args = args.Substring(3).Trim();
+            foreach (string pattern in args.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                List<string> matches = Match(pattern);
+                string dir = Resolve(pattern);
+                if (matches.Count == 0 && Directory.Exists(dir) && dir.Length > Root.Length)
+                {
+                    Directory.Delete(dir, true);
+                    continue;
+                }
+                if (matches.Count == 0)
+                {
+                    output.Line(FileNotFound + ": " + pattern);
+                    continue;
+                }
+                foreach (string m in matches) File.Delete(m);
+            }
+        }
+
+        private void move(string args, Output output)
+        {
+            string[] parts = args.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length != 2)
+            {
+                output.Line("argument: " + args);
+                return;
+            }
+            string from = Resolve(parts[0]);
+            if (!File.Exists(from))
+            {
+                output.Line(FileNotFound + ": " + parts[0]);
+                return;
+            }
+            string to = Resolve(parts[1]);
+            if (Directory.Exists(to)) to = Path.Combine(to, Path.GetFileName(from));
+            File.Move(from, to);
+        }
+    }
+}

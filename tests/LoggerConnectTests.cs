@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using com.zalrenex;
+using com.zalrenex.wijilib;
+using com.zalrenex.wijilib.actions;
+using com.zalrenex.wijilib.comport;
+using com.zalrenex.wijilib.config;
+using com.zalrenex.wijilib.Languages;
+using Logger;
+using Xunit;
+
+namespace Avelour.Tests
+{
+    /// <summary>
+    /// Connect to a logger (the stand-in, started here on a free port) as the program does: the
+    /// FTDI device search finds and identifies it, then its state is read.
+    /// </summary>
+    [Collection("JsonConfigReader")]
+    public class LoggerConnectTests
+    {
+        public LoggerConnectTests()
+        {
+            TestHost.UseTestFolder();
+            JsonConfigReader.Instance.ReadBoardsInfos(true, Path.Combine(TestHost.Folder, "HardwareConfig"));
+            DeviceInformations.setBoardInfosReader(JsonConfigReader.Instance);
+        }
+
+        [Fact]
+        public void DeviceSearchFindsTheLoggerAndItsStateIsRead()
+        {
+            using (LoggerHost logger = LoggerHost.Start("--port", "0"))
+            {
+                Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "TESTFT01=" + logger.Port);
+                try
+                {
+                    FTDICom.StartSearchingWiji(false, false);
+                    for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
+                        Thread.Sleep(100);
+
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI TESTFT01");
+                    BaseState found = com.GetCurrentAccessPointState();
+                    Assert.Equal(logger.Serial, found.SerialNumber);
+                    Assert.IsType<T0203_21>(LanguageFactory.instance.getLanguage(found.getBaseState()));
+
+                    var state = (DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full);
+                    Assert.Equal(21.03m, state.FirmwareRevision);
+                    Assert.Equal(2, state.getBoardInfos().getBoards().Length);
+                    var box = (BridgeBoxState)state.InnerState;
+                    Assert.True(Math.Abs((box.DeviceDate - DateTime.Now).TotalSeconds) < 60);
+                    Assert.True(box.HasMainData);
+                }
+                finally
+                {
+                    foreach (WijiCom c in WijiManager.Instance.getCommunications().ToList())
+                        c.Dispose();
+                    Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", null);
+                }
+            }
+        }
+    }
+}
