@@ -230,7 +230,7 @@ namespace com.zalrenex.welrilio.view
             Settings.Instance.LightThemeChanged -= Instance_LightThemeChanged;
             var app = ControllerServices.getInstance().getApplication();
             app.RemoveListener(this);
-            if (!string.IsNullOrEmpty(_configId))
+            if (!string.IsNullOrEmpty(_configId) && ControllerServices.getInstance().getDeviceSocket(_configId) == this)
             {
                 ControllerServices.getInstance().removeWebSocket(_configId);
             }

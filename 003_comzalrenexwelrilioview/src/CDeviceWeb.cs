@@ -738,6 +738,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
         if (((IDevice)_deviceModel).getDeviceState().FirmwareRevision <= 3m)
         {
             _view.showInformations(TranslationManager.Default.t("CBridgeBox_NoGetSensors_Text"), TranslationManager.Default.t("CBridgeBox_NoGetSensors_Title"), false);
+            _propEnable = true;
         }
         else
         {

@@ -157,11 +157,13 @@ namespace com.zalrenex.welrilio.view
 
         /// <summary>
         /// The page may be driven from the socket thread, so closing is marshalled to the UI
-        /// thread. Calling getView here creates a page if none is live.
+        /// thread. Only a live page is closed; none is built here.
         /// </summary>
         public virtual void closePage(DialogResult dialogResult)
         {
-            VGenericPage view = getView();
+            VGenericPage view = tryGetLiveView();
+            if (view == null)
+                return;
             view.Invoke((MethodInvoker)delegate
             {
                 view.DialogResult = dialogResult;

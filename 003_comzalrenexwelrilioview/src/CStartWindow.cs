@@ -41,6 +41,14 @@ namespace com.zalrenex.welrilio.view
         private string[] _firstSerial;
 
         /// <summary>
+        /// The connected buttons follow the communications found or lost.
+        /// </summary>
+        public CStartWindow()
+        {
+            WijiManager.Instance.WijiListChanged += (sender, e) => updateActions(ControllerServices.getInstance().getApplication().getCommunications());
+        }
+
+        /// <summary>
         /// retourne la view
         /// </summary>
         /// <returns>IVStartWindow</returns>

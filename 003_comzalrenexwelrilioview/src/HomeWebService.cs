@@ -221,8 +221,9 @@ namespace com.zalrenex.welrilio.view
         {
             switch (wsp.Type) {
                 case IJIWebSocketProtocol.RType.ACTION:
-                    // Device-choice confirmation from an "IJT" id only opens the popup; every
-                    // other action goes to the controller. The base handler still runs in both
+                    // Device-choice confirmation from an "IJT" id only opens the popup; the
+                    // data "retrieveData" retrieves without opening; every other action goes to
+                    // the controller. The base handler still runs in both
                     // cases.
                     if (wsp.Id.StartsWith("IJT") && DeviceChoiceConfirmData.Equals(wsp.Data)) {
                         var jo = new JObject();
@@ -232,6 +233,8 @@ namespace com.zalrenex.welrilio.view
                         JsonUtilities.updateJPropertyString(jo, "id", "#DEVICE_CHOICE");
                         Send(jo.ToString() as string);
                     }
+                    else if ("retrieveData".Equals(wsp.Data))
+                        ((ICStartWindow)_baseController).retrieveData(wsp.Id);
                     else
                         ((ICStartWindow)_baseController).doAction(wsp.Id);
                     break;

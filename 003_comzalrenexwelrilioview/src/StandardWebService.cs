@@ -34,9 +34,10 @@ namespace com.zalrenex.welrilio.view {
 
         protected override void OnConnectionOpened() {
             base.OnConnectionOpened();
-            if (_baseController != null)
+            if (_baseController != null) {
                 OnConnectionOpenenedUiReplace();
-            updateMessages();
+                updateMessages();
+            }
         }
 
         public virtual void OnConnectionOpenenedUiReplace() {

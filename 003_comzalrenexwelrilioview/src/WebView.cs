@@ -258,11 +258,20 @@ namespace com.zalrenex.welrilio.view
 
         public void setState(IDictionary<string, object> value)
         {
-          
+            if (this.InvokeRequired)
+            {
+                this.BeginInvoke(new Act<IDictionary<string, object>>(this.setState), value); return;
+            }
+            this.Text = _controller.getDeviceId() + (string.IsNullOrEmpty(_controller.getDeviceName()) ? "" : " - " + _controller.getDeviceName()) + (_controller.isLoadedDevice() ? " - " + _controller.getDeviceModel().getDeviceLoadedDate().ToString() : "");
         }
 
         public void setEnabled(bool p)
         {
+            if (this.InvokeRequired)
+            {
+                this.Invoke(new Act<bool>(this.setEnabled), p); return;
+            }
+            foreach (var item in this.Controls) ((System.Windows.Forms.Control)item).Enabled = p;
         }
 
         public void printToPdf()
@@ -332,7 +341,15 @@ namespace com.zalrenex.welrilio.view
 
         public void showComponent(object component)
         {
-            
+            if (this.InvokeRequired)
+            { this.Invoke(new Act<object>(this.showComponent), component); return; }
+
+            if (component is System.Windows.Forms.Control c)
+            {
+                c.Dock = DockStyle.Fill;
+                this.Controls.Add(c);
+                c.BringToFront();
+            }
         }
 
         public void ForceClose()

@@ -13,7 +13,8 @@
 //   page.state                         INFO deltas deep-merged (null deletes a key).
 //   page.ui                            REPLACE data, then CHANGE deltas deep-merged.
 //   page.lang / page.t(key, fallback)  LANG texts (a missing key shows as itself).
-//   Avelour.merge(target, delta)       the deep merge used above.
+//   Avelour.merge(target, delta)       the deep merge used above; Avelour.isObj(v) a plain object?
+//   Avelour.query()                    the page query as an object (URL-decoded).
 //   Avelour.el(tag, attrs, children)   builds an element; attrs.on<event> become listeners.
 //   Avelour.notify(text, type)         a short notice at the bottom of the page.
 // MESSAGE_SHOW / MESSAGE_HIDE are shown in a bar at the top (element #av-messages, made if absent);
@@ -199,5 +200,5 @@
         return page;
     }
 
-    window.Avelour = { connect: connect, merge: merge, el: el, notify: notify, query: query };
+    window.Avelour = { connect: connect, merge: merge, el: el, notify: notify, query: query, isObj: isObj };
 })();
