@@ -3,6 +3,10 @@ using System.IO;
 using System.Reflection;
 using com.zalrenex;
 
+// The program's singletons (ControllerServices, the page sockets, LocalDirectory) are shared by
+// every test: the test classes run one after another.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Avelour.Tests
 {
     /// <summary>
