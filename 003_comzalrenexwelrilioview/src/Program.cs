@@ -5,6 +5,7 @@ using System.Threading;
 using System.Windows.Forms;
 using com.zalrenex.binary.export;
 using com.zalrenex.binary.export.exporter.excel;
+using com.zalrenex.units;
 using com.zalrenex.wijilib.comport;
 using com.zalrenex.welrilio.view.Forms;
 using com.zalrenex.wijilib;
@@ -33,6 +34,9 @@ namespace com.zalrenex.welrilio.view
         internal static AvelourMain Start()
         {
             Thread.CurrentThread.CurrentUICulture = new CultureInfo(Settings.Instance.CurrentCulture);
+            // the settings hold the user's units and time zone
+            UnitHelper.DefaultUnitsProvider = Settings.Instance;
+            UnitHelper.DefaultTimezoneProvider = Settings.Instance;
             SplashScreen.ShowSplash();
             SplashScreen.UpdateProgressSafe(10, "Step_ConfiguringLanguages");
             TranslationManager.Default.InsertResourceManager(LocalDirectory.BaseTranslation);

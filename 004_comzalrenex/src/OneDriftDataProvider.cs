@@ -248,7 +248,7 @@ namespace com.zalrenex
                     // The segment before the first point is zero. Each step value holds until 1 ms
                     // before the next point.
                     DateTime d = first.AddMilliseconds(-1);
-                    innerDrifts.Add(new InnerDrift(d, list[0].Key, 0, 0));
+                    innerDrifts.Add(new InnerDrift(d, list[0].Key.AddMilliseconds(-1), 0, 0));
 
                     d = list[0].Key;
                     double val = list[0].Value;

@@ -149,6 +149,7 @@ namespace Yaowi.Common.Serialization
         /// <summary>
         /// Public instance properties with a public getter and setter (or a getter giving a list or
         /// dictionary, filled in place on reading), and public writable fields; XmlIgnore excluded.
+        /// A type with none of these is written by all its instance fields.
         /// </summary>
         public static List<MemberInfo> Members(System.Type type)
         {
@@ -169,6 +170,21 @@ namespace Yaowi.Common.Serialization
                 if (!fi.IsInitOnly && !fi.IsLiteral && !Ignored(fi))
                 {
                     members.Add(fi);
+                }
+            }
+            if (members.Count == 0)
+            {
+                // a class holding its state behind get/set methods (ExportDefinition, its
+                // extenders, ExportFileName): its own fields, those of its base classes included
+                for (System.Type t = type; t != null && t != typeof(object); t = t.BaseType)
+                {
+                    foreach (FieldInfo fi in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        if (!fi.IsInitOnly && !fi.IsNotSerialized && !fi.Name.StartsWith("<") && !typeof(Delegate).IsAssignableFrom(fi.FieldType) && !Ignored(fi))
+                        {
+                            members.Add(fi);
+                        }
+                    }
                 }
             }
             return members;

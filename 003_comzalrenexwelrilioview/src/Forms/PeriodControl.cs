@@ -803,7 +803,8 @@ namespace com.zalrenex.welrilio.view.Forms {
 					setMinimumValue((DateTime)arr[0]);
 					setMaximumValue((DateTime)arr[1]);
 					setFirstLast((DateTime?)arr[2], (DateTime?)arr[3]);
-					updateFromTo((DateTime)arr[4], (DateTime)arr[5]);
+					// a range not set (null) is the whole restored span
+					updateFromTo((DateTime?)arr[4] ?? _minimum, (DateTime?)arr[5] ?? _maximum);
 					setType((int)arr[6]);
 					Text = (string)arr[7];
 					// Re-runs the mode handler to reapply visibility and recompute the range for

@@ -1299,7 +1299,8 @@ namespace com.zalrenex.welrilio.view.Forms
 			IExporter exporter = type.BeginExport((SensorDataProvidersExporter[])toExport.ToArray(), begin, !end.HasValue ? new DateTime?() : end.Value.AddSeconds(1));
 			// Write errors arrive through this handler while the worker thread runs and are
 			// collected into _writeErrors.
-			exporter.WriteError += cancelExport_handler;
+			if (exporter != null)
+				exporter.WriteError += cancelExport_handler;
 			return exporter;
 		}
 

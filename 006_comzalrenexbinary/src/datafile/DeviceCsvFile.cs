@@ -131,8 +131,8 @@ namespace com.zalrenex.binary.datafile {
             // wrong line.
             int i = readLine( _bytes, 0, out line );
             if ( i < 1 ) return;
-            // Expects a line with at least two columns; a line of one column throws at this index.
-            if ( line[1] != "UnitId" ) return;
+            // The header names column 1 "Version" (readHeader checks it); the rows hold the device there.
+            if ( line[1] != "Version" ) return;
             readLine( _bytes, i, out line );
             if ( line.Length <= 1 ) return;
             if ( line[1] == null ) return;

@@ -97,7 +97,7 @@ namespace com.zalrenex.binary.export.exporter
 
         /// <summary>
         /// Fills in the measure placeholders first, then the root placeholder, then adds the export
-        /// type as a final path part.
+        /// type as the file's extension.
         /// </summary>
         public static string getPartialPath(IExportFileName efn, DateTime? exportDate, DateTime? measureDate, string sensorSn, string sensorName, string userPath, int? count, string exportType)
         {
@@ -112,11 +112,11 @@ namespace com.zalrenex.binary.export.exporter
                 path = path.Replace(RootDicStrings[index], getRootDirectoryValueImpl((RootDirectory)index, userPath));
                 index++;
             }
-            // The export type is added as a last path part, joined by the platform's separator, so
-            // "a/b" with type "FFT" becomes "a/b" + separator + "FFT".
-            if (efn.getUseExportFileExtension() && !string.IsNullOrEmpty(exportType))
+            // The export type is the file's extension when the path has none: "a/b" with type
+            // "CSV" becomes "a/b.csv".
+            if (efn.getUseExportFileExtension() && !string.IsNullOrEmpty(exportType) && !string.IsNullOrEmpty(path) && !Path.HasExtension(path))
             {
-                path = path + Path.DirectorySeparatorChar + exportType;
+                path = path + "." + exportType.ToLowerInvariant();
             }
             return path;
 
