@@ -321,6 +321,16 @@ namespace Net.Miginfocom.Winforms
                     pref = designSize(c).Height;
                 }
                 min = pref;
+                // a user control filled by a layout panel (the filter settings panels) is as high
+                // as that panel's grid and borders
+                MigLayout inner = c.AutoSize && c.Controls.Count == 1 ? c.Controls[0] as MigLayout : null;
+                if (inner != null && inner.Dock == DockStyle.Fill)
+                {
+                    int border = c.Height - c.ClientSize.Height;
+                    MigSize s = inner.measureHeight(width - (c.Width - c.ClientSize.Width));
+                    min = Math.Max(s.Min, inner.MinimumSize.Height) + border;
+                    pref = Math.Max(s.Pref, inner.MinimumSize.Height) + border;
+                }
             }
             WinFormComponentWrapper w = WinFormContainerWrapper.getWrapper(c);
             if (w != null && width > 0)
