@@ -250,17 +250,18 @@ namespace com.zalrenex
                     DateTime d = first.AddMilliseconds(-1);
                     innerDrifts.Add(new InnerDrift(d, list[0].Key.AddMilliseconds(-1), 0, 0));
 
-                    d = list[0].Key;
+                    // segments begin (exclusive) 1 ms before their point, so each point is in its own step
+                    d = list[0].Key.AddMilliseconds(-1);
                     double val = list[0].Value;
 
                     for (int i = 1; i < list.Count; i++)
                     {
                         innerDrifts.Add(new InnerDrift(d, list[i].Key.AddMilliseconds(-1), val, val));
-                        d = list[i].Key;
+                        d = list[i].Key.AddMilliseconds(-1);
                         val = list[i].Value;
                     }
 
-                    innerDrifts.Add(new InnerDrift(list[list.Count - 1].Key, DateTime.MaxValue, val, val));
+                    innerDrifts.Add(new InnerDrift(d, DateTime.MaxValue, val, val));
                 }
                 else
                 {

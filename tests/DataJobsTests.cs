@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using com.zalrenex;
+using com.zalrenex.binary.Datafiles.export;
+using com.zalrenex.binary.export;
+using com.zalrenex.units;
+using com.zalrenex.welrilio.model;
+using com.zalrenex.welrilio.model.savedfiles;
+using com.zalrenex.welrilio.view;
+using SavedDefinitions = com.zalrenex.welrilio.view.exporter.ExporterServices;
+using Xunit;
+
+namespace Avelour.Tests
+{
+    /// <summary>
+    /// Data jobs on a saved device holding a type 5 binary file and a DV1 text file: the files
+    /// read through the saved-data folder, exported with a shipped definition, and a drift filter.
+    /// </summary>
+    public class DataJobsTests : IDisposable
+    {
+        private const string Sn = "IJT3020-00000042";
+        private static readonly DateTime T0 = new DateTime(2024, 3, 5, 10, 0, 0, DateTimeKind.Utc);
+        private readonly string _dir;
+
+        public DataJobsTests()
+        {
+            TestHost.UseTestFolder();
+            // as the program's start does
+            UnitHelper.DefaultUnitsProvider = Settings.Instance;
+            _dir = Path.Combine(Path.GetTempPath(), "avelour-jobs-" + Guid.NewGuid().ToString("N"));
+            DeviceUtilities.setSavedSensorsDataPath(Path.Combine(_dir, "SavedSensors"));
+            string device = Path.Combine(_dir, "SavedSensors", Sn + " Tank");
+            Directory.CreateDirectory(device);
+            // type 5: version, id (5 letters, number on 3 bytes), 2 fields, cycle ms, max, count,
+            // oldest, shift, creation, descriptors (id, size), then records (short height, float)
+            var ms = new MemoryStream();
+            var w = new BinaryWriter(ms);
+            w.Write((byte)5); w.Write(Encoding.ASCII.GetBytes("T3020")); w.Write(new byte[] { 42, 0, 0 });
+            w.Write((byte)2);
+            foreach (int v in new[] { 60000, 5, 5, 0, 0, (int)(T0 - new DateTime(1970, 1, 1)).TotalSeconds }) w.Write(v);
+            w.Write((byte)14); w.Write((short)2); w.Write((byte)26); w.Write((short)4);
+            for (int i = 0; i < 5; i++) { w.Write((short)(100 + i)); w.Write(20.5f + i); }
+            File.WriteAllBytes(Path.Combine(device, "m_20240305_1000.bin"), ms.ToArray());
+            // DV1: the header names the columns, each row holds date, device and values
+            File.WriteAllText(Path.Combine(device, "d_20240305_1200.csv"), "DV1\tVersion\t14[0\t11[0\r\n"
+                + "2024-03-05T12:00:00\t" + Sn + "\t200\t15.5\r\n2024-03-05T12:01:00\t" + Sn + "\t201\t16.5\r\n");
+        }
+
+        public void Dispose()
+        {
+            DeviceUtilities.setSavedSensorsDataPath(null);
+            try { Directory.Delete(_dir, true); } catch { }
+        }
+
+        private List<DataFileInfo> savedFiles()
+        {
+            string device = Directory.GetDirectories(DeviceUtilities.getSavedSensorsDataPath())[0];
+            var dir = (SavedFilesDirectory)SavedFilesManager.DEFAULT.findByPath(device);
+            return dir.updateList(false, true, false).getDataFiles();
+        }
+
+        [Fact]
+        public void TheDevicesFilesExportWithTheShippedDefinitionWhereTheUserChose()
+        {
+            List<DataFileInfo> files = savedFiles();
+            // both formats belong to the device (the DV1 file by the id its rows carry)
+            Assert.Equal(2, files.Count);
+            Assert.All(files, f => Assert.Equal(Sn, f.getDeviceSn()));
+
+            var sensor = new SensorDataProvidersExporter(Sn, Sn, "Tank", new Dictionary<string, string>());
+            foreach (DataFileInfo f in files)
+                sensor.AddDataProvider(f.getDataProvider(true));
+            IExportDefinition csv = SavedDefinitions.getInstance().getSavedDefinitions(TestHost.Folder).Single(d => d.getName() == "CSV");
+            string chosen = Path.Combine(_dir, "chosen");
+            Directory.CreateDirectory(chosen);
+            csv.setDirectory(chosen);
+            Assert.True(csv.export(new ISensorExportInfos[] { sensor }, null, null));
+
+            string[] lines = File.ReadAllLines(Path.Combine(chosen, Sn + ".csv"));
+            Assert.Equal(1 + 5 + 2, lines.Length);
+            // columns by data type: InternTemperature, Height, Conductivity
+            Assert.Equal("20240305100000,,100,20.5", lines[1]);
+            Assert.StartsWith("20240305120100,16.5,201", lines[7]);
+        }
+
+        [Fact]
+        public void AFixedDriftStepIsWhollyAppliedFromItsDate()
+        {
+            IOneDataProvider height = savedFiles().Select(f => f.getDataProvider(true))
+                .SelectMany(p => p.getOneDataProviders()).First(o => o.getDataTypeProbe().getImportNum() == 14);
+            var step = new List<Doublet<DateTime, double>> { new Doublet<DateTime, double>(height.getFirstDataDate().AddMinutes(2), 5) };
+            var drift = new OneDriftDataProvider("drift", height, new DriftFilterDefinition(step, true));
+            Assert.Equal(0, drift.getOffsetAt(height.getFirstDataDate().AddMinutes(1)), 6);
+            Assert.Equal(5, drift.getOffsetAt(height.getFirstDataDate().AddMinutes(2)), 6);
+        }
+    }
+}
