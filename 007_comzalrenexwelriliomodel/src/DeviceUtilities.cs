@@ -1694,13 +1694,6 @@ namespace com.zalrenex.welrilio.model
             try { 
                 FastZip zip = new FastZip();
                 zip.ExtractZip(path, getSavedSensorsDataPath(), null);
-                // the device folders join the saved list at once
-                foreach (String dir in Directory.GetDirectories(getSavedSensorsDataPath()))
-                {
-                    savedfiles.SavedFilesDirectory saved = savedfiles.SavedFilesManager.DEFAULT.findByPath(dir) as savedfiles.SavedFilesDirectory;
-                    if (saved != null)
-                        saved.updateList(true, false, true);
-                }
                 return true;
             }
             catch
