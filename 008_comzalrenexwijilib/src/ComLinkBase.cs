@@ -342,11 +342,8 @@ namespace com.zalrenex.wijilib {
             return new CommandResult( received.Length == 0 ? null : received.ToString(), -2 );
         }
 
-        private static bool isPrompt( string answer ) {
-            var t = answer.TrimEnd( ' ' );
-            if( !t.EndsWith( "#" ) ) return false;
-            return answer.EndsWith( "# " ) || t.Length == 1 || t[ t.Length - 2 ] == '\n' || t[ t.Length - 2 ] == '\r';
-        }
+        // The prompt ends with its space: stopping at the '#' would leave the space to the next answer.
+        private static bool isPrompt( string answer ) { return answer.EndsWith( "# " ); }
 
         /// <summary>
         /// Writes a binary command and reads the reply: it must begin with waitedMask and hold at

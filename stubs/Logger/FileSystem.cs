@@ -31,6 +31,16 @@ namespace Logger
                     File.Copy(file, target);
                 }
             SeedMeasures.Write(this, Path.Combine(Root, "DATA"));
+            // Its icon: 16 x 16 pixels of 16 bits (RGB 5-6-5), a white frame around blue.
+            var icon = new byte[16 * 16 * 2];
+            for (int i = 0; i < 256; i++)
+            {
+                bool frame = i % 16 == 0 || i % 16 == 15 || i < 16 || i >= 240;
+                icon[2 * i] = frame ? (byte)0xFF : (byte)0x1F;
+                icon[2 * i + 1] = frame ? (byte)0xFF : (byte)0x00;
+            }
+            Directory.CreateDirectory(Path.Combine(Root, "sys"));
+            File.WriteAllBytes(Path.Combine(Root, "sys", "icon.b16"), icon);
         }
 
         /// <summary>
@@ -96,6 +106,20 @@ namespace Logger
             return (ushort)c;
         }
 
+        /// <summary>
+        /// CRC-32 (IEEE, reflected) of a file.
+        /// </summary>
+        internal static uint Crc32(byte[] data)
+        {
+            uint c = 0xFFFFFFFF;
+            foreach (byte b in data)
+            {
+                c ^= b;
+                for (int i = 0; i < 8; i++) c = (c & 1) != 0 ? 0xEDB88320 ^ (c >> 1) : c >> 1;
+            }
+            return c ^ 0xFFFFFFFF;
+        }
+
         private bool files(string command, string args, Output output, Session session)
         {
             switch (command)
@@ -150,10 +174,7 @@ namespace Logger
             else if (File.Exists(path))
                 entries = new[] { path };
             else
-            {
-                output.Line(FileNotFound + ": " + target);
-                return;
-            }
+                return; // nothing of that name: an empty listing
             foreach (string e in entries)
             {
                 bool isDir = Directory.Exists(e);
@@ -182,26 +203,34 @@ namespace Logger
         }
 
         /// <summary>
-        /// One file: its CRC in hex on a line. Several (a pattern): "CRC name" then
-        /// "4 digits: $XXXX" for each.
+        /// One file: its CRC-16 alone on the first line, then labelled: "4 digits: $XXXX" (CRC-16)
+        /// and "8 digits: $XXXXXXXX" (CRC-32). A folder or a pattern: "CRC name" then
+        /// "8 digits: $XXXXXXXX" for each file.
         /// </summary>
         private void crc(string args, Output output)
         {
-            List<string> matches = Match(args);
-            if (matches.Count == 0)
+            string folder = Resolve(args);
+            bool several = Directory.Exists(folder) || args.IndexOfAny(new[] { '*', '?' }) >= 0;
+            List<string> matches = Directory.Exists(folder)
+                ? Directory.GetFiles(folder).OrderBy(f => f, StringComparer.OrdinalIgnoreCase).ToList()
+                : Match(args);
+            if (matches.Count == 0 && !Directory.Exists(folder))
             {
                 output.Line(FileNotFound + ": " + args);
                 return;
             }
-            if (args.IndexOfAny(new[] { '*', '?' }) < 0)
-            {
-                output.Line(Crc16(File.ReadAllBytes(matches[0])).ToString("X4"));
-                return;
-            }
             foreach (string m in matches)
             {
-                output.Line("CRC " + DevicePath(m));
-                output.Line("4 digits: $" + Crc16(File.ReadAllBytes(m)).ToString("X4"));
+                byte[] data = File.ReadAllBytes(m);
+                if (several)
+                {
+                    output.Line("CRC " + DevicePath(m));
+                    output.Line("8 digits: $" + Crc32(data).ToString("X8"));
+                    continue;
+                }
+                output.Line(Crc16(data).ToString("X4"));
+                output.Line("4 digits: $" + Crc16(data).ToString("X4"));
+                output.Line("8 digits: $" + Crc32(data).ToString("X8"));
             }
         }
 
