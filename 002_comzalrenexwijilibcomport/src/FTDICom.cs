@@ -539,6 +539,8 @@ namespace com.zalrenex.wijilib.comport
             {
                 data = new byte[length];
             }
+            // The driver waits for the bytes as long as its read timeout: the one of this read.
+            this._ftdi.SetTimeouts((uint)Math.Max(timeout, 0), 1000);
             if (this._ftdi.Read(data, (uint)length, ref read) != FTDI.FT_STATUS.FT_OK)
             {
                 return 0;

@@ -12,6 +12,8 @@ namespace Logger
     public partial class Device
     {
         internal const string FileNotFound = "Fichier introuvable";
+        internal const string YModemSendBegin = "Transmission Ymodem initialisee";
+        internal const string YModemReceiveBegin = "Reception Ymodem initialisee";
 
         /// <summary>
         /// A new root is filled from the files/ folder beside Logger.exe.

@@ -110,7 +110,7 @@ namespace Logger
             }
             Device.Verbose = true;
             Console.WriteLine("Logger {0} on 127.0.0.1:{1}, files in {2}", host.Serial, host.Port, host.Root);
-            Console.WriteLine("Start the program with AVELOUR_FTDI_PORTS=\"FT{0}={1}\"", host.Serial.Substring(host.Serial.Length - 6), host.Port);
+            Console.WriteLine("Start the program with AVELOUR_FTDI_PORTS=\"{0}={1}\"", host.Serial, host.Port);
             Thread.Sleep(Timeout.Infinite);
             return 0;
         }

@@ -8,9 +8,9 @@ using System.Threading;
 namespace Logger
 {
     /// <summary>
-    /// One opening of the line. Bytes come in as typed on the console: CR ends a command, LF is
-    /// dropped, the single control bytes (^C, ESC, CAN, ACK) are ignored. The device answers each
-    /// command with its echo, its output lines and the prompt. Frames of the access point dialog
+    /// One opening of the line. Bytes come in as typed on the console and are echoed: CR ends a
+    /// command, LF is dropped, the single control bytes (^C, ESC, CAN, ACK) are ignored. The device
+    /// answers each command with its output lines and the prompt. Frames of the access point dialog
     /// (FRAME_START .. FRAME_END) carry commands for a linked logger.
     /// </summary>
     public class Session
@@ -57,7 +57,9 @@ namespace Logger
                         continue;
                     if (b != '\r')
                     {
+                        // Typed characters are echoed as they come (not the password).
                         _line.Append((char)b);
+                        if (!_locked) writeBytes(new[] { (byte)b });
                         continue;
                     }
                     string line = _line.ToString();
@@ -97,13 +99,14 @@ namespace Logger
             var output = new Output();
             Device device = target ?? _device;
             string command = line.Trim();
+            if (target == null) write("\r\n");
             if (command.Length > 0)
             {
                 device.Log(command);
-                device.Execute(command, output, this);
+                device.Execute(command, output, target == null ? this : null);
             }
-            string text = line + "\r\n" + output.Text + (output.Silent ? "" : "# ");
-            if (target != null) writeFrame(target, text);
+            string text = output.Text + (output.Silent ? "" : "# ");
+            if (target != null) writeFrame(target, line + "\r\n" + text);
             else write(text);
             if (output.PromptAfter > 0)
             {
