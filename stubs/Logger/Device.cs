@@ -161,8 +161,12 @@ namespace Logger
                         ultrasound(output);
                         return;
                     case "ps":
+                        // Each process: its id, its running time (h:mm:ss) and its name, "pid" between.
                         foreach (var p in _processes)
-                            output.Line(string.Format(CultureInfo.InvariantCulture, "{0,5} {1} {2}", p.Pid, format(p.Start), p.Name));
+                        {
+                            TimeSpan run = Now - p.Start;
+                            output.Line(string.Format(CultureInfo.InvariantCulture, "{0,5} pid {1}:{2:mm\\:ss} pid {3}", p.Pid, (int)run.TotalHours, run, p.Name));
+                        }
                         return;
                     case "kill":
                         kill(args, output);
@@ -270,23 +274,25 @@ namespace Logger
             output.Line("Date: " + format(Now));
         }
 
+        /// <summary>
+        /// rec on|off (start / stop) changes the recording; rec alone tells since when it records,
+        /// or how to start it.
+        /// </summary>
         private void record(string args, Output output)
         {
-            if (args == "on" || args == "1" || args == "start")
+            if (args == "on" || args == "1" || args == "true" || args == "start")
             {
                 if (!_recording) _recordingSince = Now;
                 _recording = true;
             }
-            else if (args == "off" || args == "0" || args == "stop")
+            else if (args == "off" || args == "0" || args == "false" || args == "stop")
                 _recording = false;
             else if (args.Length > 0)
-            {
                 output.Line("argument: " + args);
-                return;
-            }
-            // Recording: since when; stopped: how to start it.
-            if (_recording) output.Line("Recording since " + format(_recordingSince));
-            else output.Line("Usage: rec on|off");
+            else if (_recording)
+                output.Line("Recording since " + format(_recordingSince));
+            else
+                output.Line("Usage: rec on|off");
         }
 
         private void kill(string args, Output output)
@@ -315,20 +321,31 @@ namespace Logger
         }
 
         /// <summary>
-        /// One ultrasound shot: the echo envelope, sampled, as a frame of hex bytes ending with a
-        /// checksum byte that brings the sum of all bytes to 0 (mod 256).
+        /// One ultrasound shot, as hex bytes: an 18-byte header (type, update period, frequency in
+        /// kHz, supply in mV, pulses, resolution, sample count, integration count / type /
+        /// threshold, temperature as a float, noise), the echo envelope (a pulse, then the echo of
+        /// the water surface at a distance that moves a little from shot to shot, over noise), and
+        /// a checksum byte that brings the sum of all bytes to 0 (mod 256).
         /// </summary>
         private void ultrasound(Output output)
         {
             var rnd = new Random(_echoSeed++);
-            var frame = new List<byte>();
-            double distance = 40 + rnd.NextDouble() * 10; // samples to the echo
-            for (int i = 0; i < 128; i++)
+            const int samples = 128;
+            const byte noise = 6;
+            var frame = new List<byte> { 3, 1 };
+            frame.AddRange(BitConverter.GetBytes((ushort)41));
+            frame.AddRange(BitConverter.GetBytes((ushort)3600));
+            frame.AddRange(new byte[] { 8, 10 });
+            frame.AddRange(BitConverter.GetBytes((ushort)samples));
+            frame.AddRange(new byte[] { 4, 0, 20 });
+            frame.AddRange(BitConverter.GetBytes(21.5f));
+            frame.Add(noise);
+            double distance = 40 + rnd.NextDouble() * 10;
+            for (int i = 0; i < samples; i++)
             {
                 double pulse = i < 6 ? 220 : 0;
                 double echo = 180 * Math.Exp(-Math.Pow((i - distance) / 3.0, 2));
-                double noise = rnd.NextDouble() * 6;
-                frame.Add((byte)Math.Min(255, pulse + echo + noise));
+                frame.Add((byte)Math.Min(255, pulse + echo + rnd.NextDouble() * noise));
             }
             int sum = frame.Sum(b => b);
             frame.Add((byte)((256 - sum % 256) % 256));
