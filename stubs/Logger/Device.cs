@@ -52,7 +52,7 @@ namespace Logger
                 Firmware = firmware;
                 int address = 1;
                 foreach (string sensor in sensors)
-                    _linked.Add(new Device(sensor, board, firmware, null, Path.Combine(root, sensor), null, new string[0], address++));
+                    _linked.Add(new Device(sensor, board, firmware, null, root + "-" + sensor, null, new string[0], address++));
             }
             else
             {
@@ -108,6 +108,8 @@ namespace Logger
                     get(upper.Substring(4).Trim(), output);
                     return;
                 }
+                if (IsAccessPoint && accessPoint(words, output, session))
+                    return;
                 switch (words[0])
                 {
                     case "sn":
@@ -204,7 +206,48 @@ namespace Logger
                     boardTable(output);
                     return;
             }
+            if (what == "CONNECTED")
+            {
+                // The loggers it hears: radio address, serial number, level.
+                foreach (Device d in _linked)
+                    output.Line(string.Format(CultureInfo.InvariantCulture, "{0,3} {1} -{2}dBm", d.Address, d.Serial, 60 + 3 * d.Address));
+                return;
+            }
             output.Line("GET " + what + " incorrect");
+        }
+
+        /// <summary>
+        /// The access point's own commands: CONNECT (a logger it lists, by serial number or
+        /// address: the line then goes to that logger until ^C / ESC), CANCEL and the network
+        /// settings (NETSTATUS, RFSTATUS, NETRESET, NETMODE, NETLEASE, NETPOWER, STAY, SAVE).
+        /// </summary>
+        private bool accessPoint(string[] words, Output output, Session session)
+        {
+            switch (words[0].ToUpperInvariant())
+            {
+                case "CONNECT":
+                    string who = words.Length > 1 ? words[1] : "";
+                    Device target = _linked.FirstOrDefault(d => d.Serial == who || d.Address.ToString(CultureInfo.InvariantCulture) == who);
+                    if (target == null)
+                    {
+                        output.Line("argument: " + who);
+                        return true;
+                    }
+                    output.Line("CONNECT");
+                    if (session != null) session.Bridge(target);
+                    return true;
+                case "CANCEL":
+                case "NETSTATUS":
+                case "RFSTATUS":
+                case "NETRESET":
+                case "NETMODE":
+                case "NETLEASE":
+                case "NETPOWER":
+                case "STAY":
+                case "SAVE":
+                    return true;
+            }
+            return false;
         }
 
         private void versionLines(Output output)

@@ -22,6 +22,8 @@ namespace Logger
         private readonly TcpClient _client;
         private readonly NetworkStream _stream;
         private bool _locked;
+        // The logger the access point links the line to (CONNECT), until ^C or ESC.
+        private Device _bridged;
         private readonly StringBuilder _line = new StringBuilder();
         private readonly byte[] _buffer = new byte[4096];
         private int _pos, _len;
@@ -53,6 +55,8 @@ namespace Logger
                         readFrame();
                         continue;
                     }
+                    if (b == 0x03 || b == 0x1B)
+                        _bridged = null;
                     if (b == 0x03 || b == 0x1B || b == CAN || b == ACK || b == '\n' || b == 0)
                         continue;
                     if (b != '\r')
@@ -97,7 +101,7 @@ namespace Logger
         private void execute(string line, Device target)
         {
             var output = new Output();
-            Device device = target ?? _device;
+            Device device = target ?? _bridged ?? _device;
             string command = line.Trim();
             if (target == null) write("\r\n");
             if (command.Length > 0)
@@ -113,6 +117,14 @@ namespace Logger
                 Thread.Sleep(output.PromptAfter);
                 write("\r\n# ");
             }
+        }
+
+        /// <summary>
+        /// The access point links the line to one of its loggers.
+        /// </summary>
+        internal void Bridge(Device target)
+        {
+            _bridged = target;
         }
 
         #region access point frames
