@@ -8,9 +8,9 @@ using System.Threading;
 namespace Logger
 {
     /// <summary>
-    /// One opening of the line. Bytes come in as typed on the console: CR ends a command, LF is
-    /// dropped, the single control bytes (^C, ESC, CAN, ACK) are ignored. The device answers each
-    /// command with its echo, its output lines and the prompt. Frames of the access point dialog
+    /// One opening of the line. Bytes come in as typed on the console and are echoed: CR ends a
+    /// command, LF is dropped, the single control bytes (^C, ESC, CAN, ACK) are ignored. The device
+    /// answers each command with its output lines and the prompt. Frames of the access point dialog
     /// (FRAME_START .. FRAME_END) carry commands for a linked logger.
     /// </summary>
     public class Session
@@ -22,6 +22,8 @@ namespace Logger
         private readonly TcpClient _client;
         private readonly NetworkStream _stream;
         private bool _locked;
+        // The logger the access point links the line to (CONNECT), until ^C or ESC.
+        private Device _bridged;
         private readonly StringBuilder _line = new StringBuilder();
         private readonly byte[] _buffer = new byte[4096];
         private int _pos, _len;
@@ -53,11 +55,15 @@ namespace Logger
                         readFrame();
                         continue;
                     }
+                    if (b == 0x03 || b == 0x1B)
+                        _bridged = null;
                     if (b == 0x03 || b == 0x1B || b == CAN || b == ACK || b == '\n' || b == 0)
                         continue;
                     if (b != '\r')
                     {
+                        // Typed characters are echoed as they come (not the password).
                         _line.Append((char)b);
+                        if (!_locked) writeBytes(new[] { (byte)b });
                         continue;
                     }
                     string line = _line.ToString();
@@ -95,21 +101,30 @@ namespace Logger
         private void execute(string line, Device target)
         {
             var output = new Output();
-            Device device = target ?? _device;
+            Device device = target ?? _bridged ?? _device;
             string command = line.Trim();
+            if (target == null) write("\r\n");
             if (command.Length > 0)
             {
                 device.Log(command);
-                device.Execute(command, output, this);
+                device.Execute(command, output, target == null ? this : null);
             }
-            string text = line + "\r\n" + output.Text + (output.Silent ? "" : "# ");
-            if (target != null) writeFrame(target, text);
+            string text = output.Text + (output.Silent ? "" : "# ");
+            if (target != null) writeFrame(target, line + "\r\n" + text);
             else write(text);
             if (output.PromptAfter > 0)
             {
                 Thread.Sleep(output.PromptAfter);
                 write("\r\n# ");
             }
+        }
+
+        /// <summary>
+        /// The access point links the line to one of its loggers.
+        /// </summary>
+        internal void Bridge(Device target)
+        {
+            _bridged = target;
         }
 
         #region access point frames
