@@ -20,6 +20,7 @@ namespace Logger
         private readonly Thread _acceptThread;
         private readonly List<Session> _sessions = new List<Session>();
         private volatile bool _stopped;
+        private bool _ownRoot;
 
         public int Port { get; }
         public string Serial => Device.Serial;
@@ -59,7 +60,7 @@ namespace Logger
                 Path.GetFullPath(root),
                 get("ap", null),
                 get("sensors", "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
-            return new LoggerHost(device, port);
+            return new LoggerHost(device, port) { _ownRoot = !options.ContainsKey("root") };
         }
 
         private void acceptLoop()
@@ -93,6 +94,9 @@ namespace Logger
             _listener.Stop();
             lock (_sessions)
                 foreach (var s in _sessions) s.Close();
+            // A temporary file system goes with the logger.
+            if (_ownRoot)
+                try { Directory.Delete(Root, true); } catch (IOException) { }
         }
 
         public static int Main(string[] args)
