@@ -86,6 +86,18 @@ namespace Logger
 
         private DateTime Now => DateTime.Now + _clockShift;
 
+        private readonly DateTime _started = DateTime.Now;
+
+        /// <summary>
+        /// The battery runs down slowly while the logger runs (from 3.65 V, 10 mV an hour).
+        /// </summary>
+        private double battery() => Math.Max(3.3, 3.65 - (DateTime.Now - _started).TotalHours * 0.01);
+
+        /// <summary>
+        /// The water temperature of the day, as in its measure files: 11.5 °C, ±2.5 °C over the day.
+        /// </summary>
+        private double temperature() => 11.5 + 2.5 * Math.Sin((Now.TimeOfDay.TotalHours - 8) / 24 * 2 * Math.PI);
+
         private void startProcess(string name)
         {
             _processes.Add(new Process { Pid = _nextPid++, Name = name, Start = Now });
@@ -174,10 +186,10 @@ namespace Logger
                         kill(args, output);
                         return;
                     case "vbat":
-                        output.Line("Battery: 3.61");
+                        output.Line(string.Format(CultureInfo.InvariantCulture, "Battery: {0:0.00}", battery()));
                         return;
                     case "temp":
-                        output.Line("Temperature: 21.5");
+                        output.Line(string.Format(CultureInfo.InvariantCulture, "Temperature: {0:0.0}", temperature()));
                         return;
                 }
                 if (files(words[0], args, output, session))
@@ -377,11 +389,11 @@ namespace Logger
             const byte noise = 6;
             var frame = new List<byte> { 3, 1 };
             frame.AddRange(BitConverter.GetBytes((ushort)41));
-            frame.AddRange(BitConverter.GetBytes((ushort)3600));
+            frame.AddRange(BitConverter.GetBytes((ushort)(battery() * 1000)));
             frame.AddRange(new byte[] { 8, 10 });
             frame.AddRange(BitConverter.GetBytes((ushort)samples));
             frame.AddRange(new byte[] { 4, 0, 20 });
-            frame.AddRange(BitConverter.GetBytes(21.5f));
+            frame.AddRange(BitConverter.GetBytes((float)temperature()));
             frame.Add(noise);
             double distance = 40 + rnd.NextDouble() * 10;
             for (int i = 0; i < samples; i++)
