@@ -15,7 +15,8 @@ namespace Avelour.Tests
 {
     /// <summary>
     /// Connect to a logger (the stand-in, started here on a free port) as the program does: the
-    /// FTDI device search finds and identifies it, then its state is read.
+    /// FTDI device search finds and identifies it, then its state is read. The device search, the
+    /// FTDI setting and the board descriptions are process-wide: tests using them run one at a time.
     /// </summary>
     [Collection("JsonConfigReader")]
     public class LoggerConnectTests
@@ -53,7 +54,7 @@ namespace Avelour.Tests
                 }
                 finally
                 {
-                    foreach (WijiCom c in WijiManager.Instance.getCommunications().ToList())
+                    foreach (WijiCom c in WijiManager.Instance.getCommunications().Where(c => c.CommunicationInterface.ToString() == "FTDI TESTFT01").ToList())
                         c.Dispose();
                     Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", null);
                 }

@@ -16,7 +16,7 @@ namespace Logger
     public class Session
     {
         internal const byte FRAME_START = 0x01, FRAME_END = 0x04, FRAME_ESC = 0x10;
-        internal const byte SOH = 0x01, STX = 0x02, EOT = 0x04, ACK = 0x06, NAK = 0x15, CAN = 0x18;
+        internal const byte ACK = 0x06, CAN = 0x18;
 
         private readonly Device _device;
         private readonly TcpClient _client;
