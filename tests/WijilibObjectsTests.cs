@@ -16,8 +16,9 @@ namespace Avelour.Tests
 {
     /// <summary>
     /// Parts 010 and 002: the params holder over a template, COM ports (FTDICom through the
-    /// FTD2XX stand-in).
+    /// FTD2XX stand-in). The FTDI setting is process-wide: with the logger tests, one at a time.
     /// </summary>
+    [Collection("JsonConfigReader")]
     public class WijilibObjectsTests
     {
         public WijilibObjectsTests()
