@@ -160,7 +160,7 @@ namespace Logger
 
         /// <summary>
         /// Long lines: " YYYY/MM/DD HH:MM:SS" then the size in 8 columns from column 21 and the
-        /// name from column 30; short lines: a space and the name. Folders end with '/'.
+        /// name from column 30; short lines: a space and the path. Folders end with '/'.
         /// </summary>
         private void list(string args, bool shortForm, Output output)
         {
@@ -169,21 +169,31 @@ namespace Logger
             string target = args.Length == 0 ? "/" : args;
             string path = Resolve(target);
             IEnumerable<string> entries;
+            // The short form names each entry with the folder as it was asked for ("data/m_1.bin").
+            string folder = target.Replace('\\', '/');
             if (Directory.Exists(path))
                 entries = Directory.EnumerateFileSystemEntries(path).OrderBy(e => Path.GetFileName(e), StringComparer.OrdinalIgnoreCase);
             else if (target.IndexOfAny(new[] { '*', '?' }) >= 0)
+            {
                 entries = Match(target);
+                folder = folder.Substring(0, folder.LastIndexOf('/') + 1);
+            }
             else if (File.Exists(path))
+            {
                 entries = new[] { path };
+                folder = folder.Substring(0, folder.LastIndexOf('/') + 1);
+            }
             else
                 return; // nothing of that name: an empty listing
+            if (folder == "/") folder = "";
+            else if (folder.Length > 0 && !folder.EndsWith("/")) folder += "/";
             foreach (string e in entries)
             {
                 bool isDir = Directory.Exists(e);
                 string name = Path.GetFileName(e) + (isDir ? "/" : "");
                 if (shortForm)
                 {
-                    output.Line(" " + name);
+                    output.Line(" " + folder + name);
                     continue;
                 }
                 DateTime date = isDir ? Directory.GetLastWriteTime(e) : File.GetLastWriteTime(e);

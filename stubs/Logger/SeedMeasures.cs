@@ -16,7 +16,7 @@ namespace Logger
         public static void Write(Device device, string folder)
         {
             Directory.CreateDirectory(folder);
-            DateTime day = DateTime.Today.AddDays(-3);
+            DateTime day = DateTime.Today.AddDays(-5);
             // A day at 15 minutes, a day at 30 minutes, then a long run at 5 minutes (over 5,000 bytes).
             write(Path.Combine(folder, "m_0001.bin"), day, 15, 96, 1);
             write(Path.Combine(folder, "m_0002.bin"), day.AddDays(1), 30, 48, 2);
