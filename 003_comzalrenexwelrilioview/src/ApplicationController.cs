@@ -81,7 +81,7 @@ namespace com.zalrenex.welrilio.view
         }
 
         /// <summary>
-        /// Firmware files (*.firmware) of the data folder's "firmware" folder and of the firmware
+        /// Firmware files (.hex, .wbxenc, .ifl) of the data folder's "firmware" folder and of the firmware
         /// folder chosen in the settings, read on first use.
         /// </summary>
         public FirmwareList getFirmwareList()

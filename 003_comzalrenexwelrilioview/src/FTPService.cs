@@ -59,6 +59,7 @@ namespace com.zalrenex.welrilio.view
 
         private static FTPService _instance = new FTPService();
         private String _server;
+        private int _port;
         private String _user;
         private String _pass;
         private String _dir;
@@ -98,6 +99,7 @@ namespace com.zalrenex.welrilio.view
             // The decrypted password is compared here, so changing the password in the settings
             // also reports a change.
             Boolean needsUpdate = (_server != Settings.Instance.FtpServer) ||
+                                  (_port != Settings.Instance.FtpPort) ||
                                   (_user != Settings.Instance.FtpUser) ||
                                   (_pass != Settings.Instance.GetDecryptedFtpPassword()) ||
                                   (_dir != Settings.Instance.FtpDirectory) ||
@@ -106,6 +108,7 @@ namespace com.zalrenex.welrilio.view
 
             //update the info
             _server = Settings.Instance.FtpServer;
+            _port = Settings.Instance.FtpPort;
             _user = Settings.Instance.FtpUser;
             _pass = Settings.Instance.GetDecryptedFtpPassword();
             _dir = Settings.Instance.FtpDirectory;
@@ -118,17 +121,21 @@ namespace com.zalrenex.welrilio.view
 
         public FtpClient getConnection()
         {
-            // A trailing ":port" is removed from _server only when it parses to a positive number,
-            // so after the first call _server is held without the port and later calls use port 0.
-            int pos = _server.LastIndexOf(':');
-            int port = 0;
+            // A trailing ":port" on the server overrides the FtpPort setting when it parses to a
+            // positive number.
+            String server = _server;
+            int pos = server.LastIndexOf(':');
+            int port = _port;
             if (pos > 0)
             {
-                port = StringUtilities.parseInt(_server, pos + 1, 100, 0);
-                if (port > 0)
-                    _server = _server.Substring(0, pos);
+                int serverPort = StringUtilities.parseInt(server, pos + 1, 100, 0);
+                if (serverPort > 0)
+                {
+                    port = serverPort;
+                    server = server.Substring(0, pos);
+                }
             }
-            FtpClient c = new FtpClient(_server, port, _user, _pass);
+            FtpClient c = new FtpClient(server, port, _user, _pass);
             c.ReadTimeout = c.DataConnectionReadTimeout = 5 * 60 * 1000;
             c.DownloadDataType = FtpDataType.Binary;
             c.DataConnectionType = _pasv ? FtpDataConnectionType.AutoPassive : FtpDataConnectionType.AutoActive;
@@ -171,7 +178,12 @@ namespace com.zalrenex.welrilio.view
                         path += "/IJ*";
                     }
                     m_files = c.GetListing(path, FtpListOption.ForceList);
-                    test = true;
+                    // An empty result is what the library gives for a 550 reply too, so only a
+                    // listing that found entries shows wildcard support.
+                    if (m_files.Length > 0)
+                        test = true;
+                    else
+                        m_files = null;
                 }
                 catch
                 {

@@ -257,7 +257,7 @@ namespace com.zalrenex.binary
             if (!Directory.Exists(path))
                 return -1;
             int added = 0;
-            string[] filez = Directory.GetFiles(path, "*.firmware");
+            string[] filez = Directory.GetFiles(path); // the parser keeps .hex, .wbxenc and .ifl
             for (var i = 0; i < filez.Length; i++)
             {
                 var filePath = filez[i];

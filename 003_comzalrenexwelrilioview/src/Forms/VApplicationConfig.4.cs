@@ -46,6 +46,19 @@ namespace com.zalrenex.welrilio.view.Forms
         {
             // The chosen protocol is also kept in the config values, where Ok stores it.
             Settings.Instance.setConfigValue("RemoteConfigType", protocol);
+            // The fields shown for the protocol are kept with it (only FTP can be chosen).
+            if (protocol != "FTP")
+                return;
+            Settings.Instance.FtpServer = _txtFtpServer.Text;
+            Settings.Instance.FtpUser = _txtFtpUser.Text;
+            if (_txtFtpPassword.Text != _loadedFtpPassword)
+                Settings.Instance.SetAndEncryptFtpPassword(_txtFtpPassword.Text);
+            Settings.Instance.FtpDirectory = _txtFtpDirectory.Text;
+            Settings.Instance.FTPPassive = _chkFtpPassive.Checked;
+            Settings.Instance.FTPAllowListWildcards = _chkFtpWildcards.Checked;
+            Settings.Instance.FtpPort = (int)_txtFtpPort.Value;
+            Settings.Instance.FtpSecure = _chkFtpSecure.Checked;
+            Settings.Instance.FtpIgnoreCertErrors = _chkFtpIgnoreCertErrors.Checked;
         }
 
         private void CleanupMqttTopics(ref com.zalrenex.welrilio.view.RemoteConnection.MQTTRemoteConnection mqttProtocol, ref System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>> filesToCleanup)

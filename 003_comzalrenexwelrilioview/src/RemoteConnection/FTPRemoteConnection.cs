@@ -832,7 +832,8 @@ namespace com.zalrenex.welrilio.view.RemoteConnection
 
 			FtpWebRequest request;
 			// Utiliser l'URI complète de l'équipement
-			request = (FtpWebRequest)WebRequest.Create(new Uri($"ftp://{_settings.Server}:{_settings.Port}/{GetDeviceRootPath()}/{path}"));
+			// Un chemin vide désigne le dossier de l'équipement lui-même (sans '/' final, refusé par MKD)
+			request = (FtpWebRequest)WebRequest.Create(new Uri($"ftp://{_settings.Server}:{_settings.Port}/{GetDeviceRootPath()}" + (string.IsNullOrEmpty(path) ? "" : "/" + path)));
 
 			request.Method = method;
 			request.UsePassive = _settings.Passive;
@@ -945,7 +946,7 @@ namespace com.zalrenex.welrilio.view.RemoteConnection
 				}
 				catch (WebException ex) when (ex.Response is FtpWebResponse ftpResponse)
 				{
-					// Gérer spécifiquement l'erreur 550 "No such file or directory" pour les fichiers de commande
+					// Gérer spécifiquement l'erreur 550 "No such file or directory" (dossier absent)
 					if (ftpResponse.StatusCode == FtpStatusCode.ActionNotTakenFileUnavailable)
 					{
 						// Extraire le nom du répertoire parent du chemin
@@ -954,9 +955,10 @@ namespace com.zalrenex.welrilio.view.RemoteConnection
 						if (!string.IsNullOrEmpty(parentDir))
 						{
 							// Convertir le chemin Windows en forme unix
-							parentDir = parentDir.Replace('\\', '/');
+							parentDir = parentDir.Replace('\\', '/').Trim('/');
 							Trace.TraceInformation($"Création du répertoire: {parentDir}");
-							var createSuccess = CreateDirectory(parentDir);
+							// Le dossier de l'équipement peut manquer lui aussi : il est créé d'abord
+							var createSuccess = CreateDirectory("") && (parentDir.Length == 0 || CreateDirectory(parentDir));
 							Trace.TraceInformation($"Création du répertoire {parentDir}: {(createSuccess ? "SUCCÈS" : "ÉCHEC")}");
 							if (createSuccess)
 							{

@@ -401,6 +401,8 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                             }
                         }
                         e.MenuStrip.Items.Add(getRightClickElement("exportZip", element, global::com.zalrenex.welrilio.view.Properties.Resources.eut));
+                        if (Settings.Instance.HasFtpConfigured)
+                            e.MenuStrip.Items.Add(getRightClickElement("ftpDiag", element));
 
                         if (Settings.Instance.HasRemoteConfigConfigured)
                         {
@@ -640,6 +642,18 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                         }
                         if (sn != null)
                             FTPConfigController.LaunchFTPWindow(sn);
+                    }
+                    return true;
+                }
+
+                if (item == "firmwareUpdate")
+                {
+                    FirmwareUpdateController fwController = ControllerServices.getInstance().GetGenericPageController("_FIRMWARE_UPDATE_") as FirmwareUpdateController;
+                    if (fwController != null)
+                    {
+                        fwController.setElements(new List<Element> { element });
+                        using (VGenericPage v = fwController.getView())
+                            v.ShowDialog();
                     }
                     return true;
                 }
