@@ -19,6 +19,9 @@ namespace com.zalrenex.welrilio.view
         // the user documentation, Docs/user beside the executable, routed "#/<lang>/<page>"
         public static readonly string HelpBaseUrl = BaseUrl + "Docs/user/";
 
+        // the template editor's own server (TemplateHttpServer), set at start
+        public static string TemplateBaseUrl;
+
         public static ResourceManager UITranslations
         {
             get { return Properties.Resources.ResourceManager; }

@@ -48,6 +48,9 @@ namespace com.zalrenex.welrilio.view
             SplashScreen.UpdateProgressSafe(60, "Step_LoadingConfigTemplates");
             JsonConfigReader.Instance.ReadConfigTemplates(false);
             DeviceInformations.setBoardInfosReader(JsonConfigReader.Instance);
+            // the template editor's server (TemplateHttpServer: the *.iji pages, POST /Save, /Refresh
+            // re-reading the descriptions as above), on a free loopback port
+            Avelour.TemplateBaseUrl = "http://127.0.0.1:" + new TemplateHttpServer(Application.StartupPath).Port + "/";
             SplashScreen.UpdateProgressSafe(80, "Step_InitializingComponents");
             // the Excel exporter (part 005) beside the CSV one that ExporterServices holds
             ExporterServices.AddExporter(new ExcelExporterInformations());

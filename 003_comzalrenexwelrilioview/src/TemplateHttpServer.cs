@@ -56,7 +56,7 @@ namespace com.zalrenex.welrilio.view
 								if (!first) sb2.Append(",");
 								string name = file.Substring(dir1.Length);
 								String content = File.ReadAllText(file, Encoding.UTF8);
-								if (content.IndexOf("�") >= 0)
+								if (content.IndexOf("�", StringComparison.Ordinal) >= 0)
 								{ // invalid encoding
 									content = File.ReadAllText(file, Encoding.GetEncoding("iso-8859-15"));
 								}
@@ -81,7 +81,7 @@ namespace com.zalrenex.welrilio.view
 							String lang = Path.GetFileNameWithoutExtension(file);
 							string file2 = file.Substring(dir1.Length);
 							String content = File.ReadAllText(file, Encoding.UTF8);
-							if (content.IndexOf("�") >= 0)
+							if (content.IndexOf("�", StringComparison.Ordinal) >= 0)
 							{ // invalid encoding
 								content = File.ReadAllText(file, Encoding.GetEncoding("iso-8859-15"));
 							}
@@ -101,7 +101,7 @@ namespace com.zalrenex.welrilio.view
 						if (File.Exists(cfg))
 						{
 							String cont = File.ReadAllText(cfg, Encoding.UTF8);
-							if (cont.IndexOf("�") >= 0)
+							if (cont.IndexOf("�", StringComparison.Ordinal) >= 0)
 							{ // invalid encoding
 								cont = File.ReadAllText(cfg, Encoding.GetEncoding("iso-8859-15"));
 							}
@@ -248,11 +248,11 @@ namespace com.zalrenex.welrilio.view
 			resp.ContentType = "application/json; charset=utf-8";
 			{
 				byte[] buf = Encoding.UTF8.GetBytes(sb.ToString());
+				context.Response.StatusCode = (int)status;
 				context.Response.ContentLength64 = buf.Length;
 				context.Response.AddHeader("Last-Modified", DateTime.Now.ToString("r"));
 				context.Response.AddHeader("Date", DateTime.Now.ToString("r"));
 				context.Response.OutputStream.Write(buf, 0, buf.Length);
-				context.Response.StatusCode = (int)status;
 				context.Response.OutputStream.Flush();
 			}
 			context.Response.OutputStream.Close();

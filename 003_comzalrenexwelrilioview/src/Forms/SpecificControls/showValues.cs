@@ -687,7 +687,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls {
 				if (File.Exists(path)) {
 					Process.Start(path);
 				} else { 
-					Process.Start(bs.BaseUrl + "treema_json.html.iji");
+					Process.Start(bs.TemplateBaseUrl + "treema_json.html.iji");
 				}
 			}
 		}
