@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using com.zalrenex.binary;
+using com.zalrenex.welrilio.remote;
 using com.zalrenex.welrilio.view;
 using com.zalrenex.welrilio.view.RemoteConnection;
 using FluentFTP;
@@ -110,6 +111,23 @@ namespace Avelour.Tests
                 Assert.Throws<RemoteConnectionException>(() => connection.SendConfiguration(new byte[] { 1 }, new byte[] { 2 }, "m_C3D4.zip"));
             }
             Assert.False(Directory.Exists(onServer("IJT3020-0000000B")));
+        }
+
+        [Fact]
+        public void TheStatusOfASentConfigurationFollowsTheDeviceLogOnTheServer()
+        {
+            string history = Path.Combine(_root, "history.jsc");
+            RemoteConfigHistory sent = new RemoteConfigHistory(history);
+            sent.addSentConfig(SN, "FTP", "A1B2");
+            Directory.CreateDirectory(onServer(SN, "LOG"));
+
+            File.WriteAllText(onServer(SN, "LOG", RemoteConfigHistory.LOG_FILE_NAME), "240315 142530 zip extract /TMP/mA1B2.zip\n240315 142531 launch cfg.sh A1B2\n");
+            sent.checkConfigStatusByProtocol(sent.getSentConfig(SN, "FTP"));
+            Assert.Equal(ConfigUpdateStatus.Started, sent.getSentConfig(SN, "FTP").Status);
+
+            File.AppendAllText(onServer(SN, "LOG", RemoteConfigHistory.LOG_FILE_NAME), "240315 142600 __update.sh ended A1B2\n");
+            sent.checkConfigStatusByProtocol(sent.getSentConfig(SN, "FTP"));
+            Assert.Equal(ConfigUpdateStatus.Completed, new RemoteConfigHistory(history).getSentConfig(SN, "FTP").Status);
         }
 
         [Fact]
