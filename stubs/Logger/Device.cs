@@ -52,7 +52,7 @@ namespace Logger
                 Firmware = firmware;
                 int address = 1;
                 foreach (string sensor in sensors)
-                    _linked.Add(new Device(sensor, board, firmware, null, Path.Combine(root, sensor), null, new string[0], address++));
+                    _linked.Add(new Device(sensor, board, firmware, null, root + "-" + sensor, null, new string[0], address++));
             }
             else
             {
@@ -86,6 +86,18 @@ namespace Logger
 
         private DateTime Now => DateTime.Now + _clockShift;
 
+        private readonly DateTime _started = DateTime.Now;
+
+        /// <summary>
+        /// The battery runs down slowly while the logger runs (from 3.65 V, 10 mV an hour).
+        /// </summary>
+        private double battery() => Math.Max(3.3, 3.65 - (DateTime.Now - _started).TotalHours * 0.01);
+
+        /// <summary>
+        /// The water temperature of the day, as in its measure files: 11.5 °C, ±2.5 °C over the day.
+        /// </summary>
+        private double temperature() => 11.5 + 2.5 * Math.Sin((Now.TimeOfDay.TotalHours - 8) / 24 * 2 * Math.PI);
+
         private void startProcess(string name)
         {
             _processes.Add(new Process { Pid = _nextPid++, Name = name, Start = Now });
@@ -108,6 +120,8 @@ namespace Logger
                     get(upper.Substring(4).Trim(), output);
                     return;
                 }
+                if (IsAccessPoint && accessPoint(words, output, session))
+                    return;
                 switch (words[0])
                 {
                     case "sn":
@@ -161,17 +175,21 @@ namespace Logger
                         ultrasound(output);
                         return;
                     case "ps":
+                        // Each process: its id, its running time (h:mm:ss) and its name, "pid" between.
                         foreach (var p in _processes)
-                            output.Line(string.Format(CultureInfo.InvariantCulture, "{0,5} {1} {2}", p.Pid, format(p.Start), p.Name));
+                        {
+                            TimeSpan run = Now - p.Start;
+                            output.Line(string.Format(CultureInfo.InvariantCulture, "{0,5} pid {1}:{2:mm\\:ss} pid {3}", p.Pid, (int)run.TotalHours, run, p.Name));
+                        }
                         return;
                     case "kill":
                         kill(args, output);
                         return;
                     case "vbat":
-                        output.Line("Battery: 3.61");
+                        output.Line(string.Format(CultureInfo.InvariantCulture, "Battery: {0:0.00}", battery()));
                         return;
                     case "temp":
-                        output.Line("Temperature: 21.5");
+                        output.Line(string.Format(CultureInfo.InvariantCulture, "Temperature: {0:0.0}", temperature()));
                         return;
                 }
                 if (files(words[0], args, output, session))
@@ -200,7 +218,48 @@ namespace Logger
                     boardTable(output);
                     return;
             }
+            if (what == "CONNECTED")
+            {
+                // The loggers it hears: radio address, serial number, level.
+                foreach (Device d in _linked)
+                    output.Line(string.Format(CultureInfo.InvariantCulture, "{0,3} {1} -{2}dBm", d.Address, d.Serial, 60 + 3 * d.Address));
+                return;
+            }
             output.Line("GET " + what + " incorrect");
+        }
+
+        /// <summary>
+        /// The access point's own commands: CONNECT (a logger it lists, by serial number or
+        /// address: the line then goes to that logger until ^C / ESC), CANCEL and the network
+        /// settings (NETSTATUS, RFSTATUS, NETRESET, NETMODE, NETLEASE, NETPOWER, STAY, SAVE).
+        /// </summary>
+        private bool accessPoint(string[] words, Output output, Session session)
+        {
+            switch (words[0].ToUpperInvariant())
+            {
+                case "CONNECT":
+                    string who = words.Length > 1 ? words[1] : "";
+                    Device target = _linked.FirstOrDefault(d => d.Serial == who || d.Address.ToString(CultureInfo.InvariantCulture) == who);
+                    if (target == null)
+                    {
+                        output.Line("argument: " + who);
+                        return true;
+                    }
+                    output.Line("CONNECT");
+                    if (session != null) session.Bridge(target);
+                    return true;
+                case "CANCEL":
+                case "NETSTATUS":
+                case "RFSTATUS":
+                case "NETRESET":
+                case "NETMODE":
+                case "NETLEASE":
+                case "NETPOWER":
+                case "STAY":
+                case "SAVE":
+                    return true;
+            }
+            return false;
         }
 
         private void versionLines(Output output)
@@ -270,23 +329,25 @@ namespace Logger
             output.Line("Date: " + format(Now));
         }
 
+        /// <summary>
+        /// rec on|off (start / stop) changes the recording; rec alone tells since when it records,
+        /// or how to start it.
+        /// </summary>
         private void record(string args, Output output)
         {
-            if (args == "on" || args == "1" || args == "start")
+            if (args == "on" || args == "1" || args == "true" || args == "start")
             {
                 if (!_recording) _recordingSince = Now;
                 _recording = true;
             }
-            else if (args == "off" || args == "0" || args == "stop")
+            else if (args == "off" || args == "0" || args == "false" || args == "stop")
                 _recording = false;
             else if (args.Length > 0)
-            {
                 output.Line("argument: " + args);
-                return;
-            }
-            // Recording: since when; stopped: how to start it.
-            if (_recording) output.Line("Recording since " + format(_recordingSince));
-            else output.Line("Usage: rec on|off");
+            else if (_recording)
+                output.Line("Recording since " + format(_recordingSince));
+            else
+                output.Line("Usage: rec on|off");
         }
 
         private void kill(string args, Output output)
@@ -315,20 +376,31 @@ namespace Logger
         }
 
         /// <summary>
-        /// One ultrasound shot: the echo envelope, sampled, as a frame of hex bytes ending with a
-        /// checksum byte that brings the sum of all bytes to 0 (mod 256).
+        /// One ultrasound shot, as hex bytes: an 18-byte header (type, update period, frequency in
+        /// kHz, supply in mV, pulses, resolution, sample count, integration count / type /
+        /// threshold, temperature as a float, noise), the echo envelope (a pulse, then the echo of
+        /// the water surface at a distance that moves a little from shot to shot, over noise), and
+        /// a checksum byte that brings the sum of all bytes to 0 (mod 256).
         /// </summary>
         private void ultrasound(Output output)
         {
             var rnd = new Random(_echoSeed++);
-            var frame = new List<byte>();
-            double distance = 40 + rnd.NextDouble() * 10; // samples to the echo
-            for (int i = 0; i < 128; i++)
+            const int samples = 128;
+            const byte noise = 6;
+            var frame = new List<byte> { 3, 1 };
+            frame.AddRange(BitConverter.GetBytes((ushort)41));
+            frame.AddRange(BitConverter.GetBytes((ushort)(battery() * 1000)));
+            frame.AddRange(new byte[] { 8, 10 });
+            frame.AddRange(BitConverter.GetBytes((ushort)samples));
+            frame.AddRange(new byte[] { 4, 0, 20 });
+            frame.AddRange(BitConverter.GetBytes((float)temperature()));
+            frame.Add(noise);
+            double distance = 40 + rnd.NextDouble() * 10;
+            for (int i = 0; i < samples; i++)
             {
                 double pulse = i < 6 ? 220 : 0;
                 double echo = 180 * Math.Exp(-Math.Pow((i - distance) / 3.0, 2));
-                double noise = rnd.NextDouble() * 6;
-                frame.Add((byte)Math.Min(255, pulse + echo + noise));
+                frame.Add((byte)Math.Min(255, pulse + echo + rnd.NextDouble() * noise));
             }
             int sum = frame.Sum(b => b);
             frame.Add((byte)((256 - sum % 256) % 256));

@@ -16,12 +16,14 @@ namespace Logger
     public class Session
     {
         internal const byte FRAME_START = 0x01, FRAME_END = 0x04, FRAME_ESC = 0x10;
-        internal const byte SOH = 0x01, STX = 0x02, EOT = 0x04, ACK = 0x06, NAK = 0x15, CAN = 0x18;
+        internal const byte ACK = 0x06, CAN = 0x18;
 
         private readonly Device _device;
         private readonly TcpClient _client;
         private readonly NetworkStream _stream;
         private bool _locked;
+        // The logger the access point links the line to (CONNECT), until ^C or ESC.
+        private Device _bridged;
         private readonly StringBuilder _line = new StringBuilder();
         private readonly byte[] _buffer = new byte[4096];
         private int _pos, _len;
@@ -53,6 +55,8 @@ namespace Logger
                         readFrame();
                         continue;
                     }
+                    if (b == 0x03 || b == 0x1B)
+                        _bridged = null;
                     if (b == 0x03 || b == 0x1B || b == CAN || b == ACK || b == '\n' || b == 0)
                         continue;
                     if (b != '\r')
@@ -97,7 +101,7 @@ namespace Logger
         private void execute(string line, Device target)
         {
             var output = new Output();
-            Device device = target ?? _device;
+            Device device = target ?? _bridged ?? _device;
             string command = line.Trim();
             if (target == null) write("\r\n");
             if (command.Length > 0)
@@ -113,6 +117,14 @@ namespace Logger
                 Thread.Sleep(output.PromptAfter);
                 write("\r\n# ");
             }
+        }
+
+        /// <summary>
+        /// The access point links the line to one of its loggers.
+        /// </summary>
+        internal void Bridge(Device target)
+        {
+            _bridged = target;
         }
 
         #region access point frames
