@@ -2501,6 +2501,15 @@ public partial class CDeviceWeb : CDevice, ICWsController
                 if (def.getType() == ConfigType.Report)
                 {
                     object value = getParams().getValue(actionName);
+                    // With a page the table is edited there: opened with its columns, its rows come back
+                    // with CLOSE_EDITABLE_TABLE.
+                    if (_webService != null)
+                    {
+                        var resource = new AdvancedResourceManager(def.getTemplate().getResourceManager());
+                        string[] titles = def.hasTags() ? def.getTags().getValueArrayOrByDelimiter("column", ",", def.getMathContext()) : new string[0];
+                        _webService.SendOpenTable(actionName, titles.Select(t => new TableControl.ColumnInfo(t, resource)).ToArray(), value?.ToString(), ackId);
+                        return true;
+                    }
                     object newValue = WebWForms.Instance.showVTable(def, value);
                     // An unchanged reference from the table editor means it was cancelled, and
                     // nothing is sent.

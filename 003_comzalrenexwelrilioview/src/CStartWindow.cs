@@ -41,11 +41,13 @@ namespace com.zalrenex.welrilio.view
         private string[] _firstSerial;
 
         /// <summary>
-        /// The connected buttons follow the communications found or lost.
+        /// The connected buttons follow the communications found or lost (those found before
+        /// this start page are there from the start).
         /// </summary>
         public CStartWindow()
         {
             WijiManager.Instance.WijiListChanged += (sender, e) => updateActions(ControllerServices.getInstance().getApplication().getCommunications());
+            updateActions(ControllerServices.getInstance().getApplication().getCommunications());
         }
 
         /// <summary>

@@ -541,6 +541,10 @@ namespace com.zalrenex.welrilio.view
             }
             else if (wsp.Type == IJIWebSocketProtocol.RType.CLOSE_EDITABLE_TABLE)
             {
+                // The rows edited in the page's table (none when it was cancelled) set the field.
+                if (wsp.Id != null && wsp.Data != null)
+                    _controller.doChange(wsp.Id, wsp.Data, wsp.AckId, false);
+                return true;
             }
             else if (wsp.Type == IJIWebSocketProtocol.RType.CHANGING)
             {
