@@ -115,6 +115,16 @@ namespace com.zalrenex.wijilib.config
 			} else if (s.Equals("filec") || s.Equals("filej") || s.Equals("jar") || s.Equals("exe")) {
 				_type = ConfigType.boolType;
 				set(FBase.defaultValue, true);
+			} else if (s.Equals("input")) {
+				_type = ConfigType.inputType;
+			} else if (s.Equals("output")) {
+				_type = ConfigType.outputType;
+			} else if (s.Equals(TYPE_LIST)) {
+				_type = ConfigType.listType;
+			} else if (s.Equals("cron")) {
+				_type = ConfigType.cronType;
+			} else if (s.Equals("timezone")) {
+				_type = ConfigType.timezoneType;
 			} else if(s.Length>1) {
 				double max = double.NaN;
 				double min = double.NaN;

@@ -11,7 +11,12 @@ namespace com.zalrenex.wijilib.config
         binFileType, inputType, outputType, modbusTableType, modbusCommandTableType,
         inheritType,
         // Appended: the kinds and element types named by the template readers and the views.
-        action, Block, BOOL, Boolean, booleanEncode, byteType, CertificateManagement, charType, checkX, command, cron, CRON, CT_STRING, dataLength, dataRangeLength, DATE, dateTime, DATETIME, Definition, DOUBLE, enumeration, enumType, fileC, Float, indexEnumType, Input, INT, interruptCondition, list, list_checkbox, longDate, OPTIONS, Output, read, Report, shortDate, STRING_ARRAY, TABLE, TIME, timeLength, timeRangeLength, TIMEZONE, timezone, tuType
+        action, Block, booleanEncode, byteType, CertificateManagement, charType, checkX, command, dataLength, dataRangeLength, Definition, enumeration, enumType, fileC, indexEnumType, interruptCondition, list_checkbox, longDate, OPTIONS, read, Report, shortDate, timeLength, timeRangeLength, tuType,
+        // Other names of the kinds above (the views and readers name them so).
+        BOOL = boolType, Boolean = boolType, CT_STRING = stringType, INT = intType, DOUBLE = floatType, Float = floatType,
+        DATE = dateType, DATETIME = dateTimeType, dateTime = dateTimeType, TIME = timeType, CRON = cronType, cron = cronType,
+        list = listType, TIMEZONE = timezoneType, timezone = timezoneType, TABLE = tabFileType, STRING_ARRAY = sensorType,
+        Input = inputType, Output = outputType
     };
     /// <summary>
     /// Marked as flags, but the values are plain codes grouped in ranges (0-3, 8-17, 32-34, 64-68),

@@ -516,7 +516,9 @@ namespace com.zalrenex.wijilib.config.paramsHolder
 		public FieldParamNodeType(IFieldNode parent) :
 			base(FViewExt.type, parent)
 		{
-			_currentValue = parent.getDefinition().getType().ToString();
+			ConfigType kind = parent.getDefinition().getType();
+			// A kind with several names is shown under its "...Type" name, the one cut below.
+			_currentValue = Array.Find(Enum.GetNames(typeof(ConfigType)), n => n.EndsWith("Type") && kind.Equals(Enum.Parse(typeof(ConfigType), n))) ?? kind.ToString();
 
 			if (_currentValue is String)
 			{

@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+using System.Windows.Forms;
+using com.zalrenex.Windows.Forms;
+using com.zalrenex.welrilio.view.Forms;
+using com.zalrenex.wijilib.config;
+using Xunit;
+
+namespace Avelour.Tests
+{
+    /// <summary>
+    /// Names added beside the first commit's ones reach the same values: the types the readers
+    /// give are the ones the classic configuration window and the parameter holders test.
+    /// </summary>
+    public class AliasesTests
+    {
+        private static Dictionary<string, IFieldInfo> readFields(string fields)
+        {
+            TestHost.UseTestFolder();
+            BlockInfo block = new JsonTemplateParser().parseString("{ \"ath\": \"T\", \"fst\": {" + fields + "} }", new BlockInfo(), "T.json");
+            return block.getFields();
+        }
+
+        [Fact]
+        public void TheTypeNamesTheReadersPassGiveTheirOwnKinds()
+        {
+            Dictionary<string, IFieldInfo> f = readFields(
+                "\"i\": { \"ndt\": \"input\" }, \"o\": { \"ndt\": \"output\" }, \"l\": { \"ndt\": \"list\" }," +
+                "\"c\": { \"ndt\": \"cron\" }, \"z\": { \"ndt\": \"timezone\" }, \"u\": { \"ndt\": \"u8\" }");
+            Assert.Equal(ConfigType.inputType, f["i"].getType());
+            Assert.Equal(ConfigType.outputType, f["o"].getType());
+            Assert.Equal(ConfigType.listType, f["l"].getType());
+            Assert.Equal(ConfigType.cronType, f["c"].getType());
+            Assert.Equal(ConfigType.timezoneType, f["z"].getType());
+            Assert.Equal(ConfigType.intType, f["u"].getType());
+        }
+
+        [Fact]
+        public void EachFieldKindGetsItsOwnControlInTheConfigurationWindow()
+        {
+            Dictionary<string, IFieldInfo> f = readFields(
+                "\"b\": { \"ndt\": \"boolean\" }, \"n\": { \"ndt\": \"u16\", \"minimum\": \"1\", \"maximum\": \"1440\" }," +
+                "\"d\": { \"ndt\": \"double\" }, \"c\": { \"ndt\": \"cron\" }, \"z\": { \"ndt\": \"timezone\" }, \"t\": { \"ndt\": \"string8\" }");
+            Control control(string name) => VConfigControlHelper.createBaseControl(null, new KeyValuePair<string, IFieldInfo>(name, f[name]), null, true, null);
+            Assert.IsType<CheckBoxToggle>(control("b"));
+            SelectAllUpDown n = Assert.IsType<SelectAllUpDown>(control("n"));
+            Assert.Equal(0, n.DecimalPlaces);
+            Assert.Equal(1440m, n.Maximum);
+            Assert.Equal(2, Assert.IsType<SelectAllUpDown>(control("d")).DecimalPlaces);
+            Assert.IsType<MultiCronTime>(control("c"));
+            Assert.IsType<TimezoneChooserUser>(control("z"));
+            Assert.IsType<SelectAllTextBox>(control("t"));
+        }
+    }
+}
