@@ -236,8 +236,7 @@ namespace com.zalrenex.welrilio.view
 
         public bool hasTimezone()
         {
-            // Only the V4 boxes keep a timezone (their /etc/timezone file, sent by SetBridgeBoxParams).
-            return DeviceInformations.isV4(_model.getDeviceId());
+            return BridgeBox.HasTimeZone(_model.getDeviceState());
         }
 
         public void setViewParams(String jsonConfig, Boolean replace)

@@ -409,6 +409,7 @@ namespace com.zalrenex.welrilio.view.Forms
                 if (_viewConfig == null)
                 {
                     _viewConfig = new VConfig(this);
+                    _viewConfig.ValuesChanged += valuesChanged;
                     
                     _viewConfig.Dock = DockStyle.Fill;
                     _viewConfig.Enabled = _isEnabled;

@@ -47,6 +47,8 @@ namespace com.zalrenex.welrilio.view.Forms
         private int _isSaving = 0;
         private IDictionary<string, System.Windows.Forms.Control> _controls;
         private VBridgeBox _principalView;
+        // Raised after an edited value is saved into the parameters.
+        public event EventHandler ValuesChanged;
         private System.Windows.Forms.Button _configButton;
         protected bool _uiCreated;
         private List<UIElement> _stateLinked;
@@ -550,6 +552,7 @@ namespace com.zalrenex.welrilio.view.Forms
             // returns without work.
             UIGroup g = null;
             save(g);
+            ValuesChanged?.Invoke(this, args);
             Control ctrl = sender as Control;
             if (ctrl?.Tag is UIElement element)
             {
