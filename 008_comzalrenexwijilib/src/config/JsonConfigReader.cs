@@ -155,7 +155,7 @@ namespace com.zalrenex.wijilib.config {
                         lastDate = fileChanged;
                     }
                 }
-                files = Directory.GetFiles(templatesDir, "*.json", SearchOption.AllDirectories);
+                files = Directory.GetFiles(templatesDir, "*", SearchOption.AllDirectories);
                 for(int i = 0; i < files.Length; i++) {
                     DateTime fileChanged = File.GetLastWriteTime(files[i]);
                     if(fileChanged > lastDate) {
@@ -192,7 +192,9 @@ namespace com.zalrenex.wijilib.config {
             } else if(File.Exists(Path.Combine(dir, "image.jpg"))) {
                 newblock.setImagePath(("Hardware/" + radioLib + "/image.jpg"));
             }
-            string[] files = Directory.GetFiles(templatesDir, "*.json", SearchOption.AllDirectories);
+            // Every file: the device files the templates stand for keep their own names and carry
+            // TemplateFile's suffixes (.ext, .part, ...), never ".json".
+            string[] files = Directory.GetFiles(templatesDir, "*", SearchOption.AllDirectories);
 
             for(int i = 0; i < files.Length; i++) {
                 string file = files[i];

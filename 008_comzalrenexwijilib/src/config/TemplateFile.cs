@@ -504,14 +504,15 @@ namespace com.zalrenex.wijilib.config
                 path = path.Substring(0, path.Length - extension.Length);
             }
             string configFilePath = Path.GetFileName(path);
-            // This climbs the directories up to the one named "templates", or until the remaining
-            // path is 5 characters or shorter, and joins the names with "//". For example
-            // ".../templates/a/b.lua" becomes "//a//b.lua".
-            for (string p = Path.GetDirectoryName(path); p.Length > 5 && Path.GetFileName(p) != ("templates"); p = Path.GetDirectoryName(p))
+            // This climbs the directories up to the one named "templates" (the readers' "Templates"
+            // folder), or until the remaining path is 5 characters or shorter, and joins the names
+            // with "/" as the device names its files. For example ".../Templates/a/b.lua" becomes
+            // "/a/b.lua".
+            for (string p = Path.GetDirectoryName(path); p.Length > 5 && !string.Equals(Path.GetFileName(p), "templates", StringComparison.OrdinalIgnoreCase); p = Path.GetDirectoryName(p))
             {
-                configFilePath = Path.GetFileName(p) + "//" + configFilePath;
+                configFilePath = Path.GetFileName(p) + "/" + configFilePath;
             }
-            configFilePath = "//" + configFilePath;
+            configFilePath = "/" + configFilePath;
             _path = configFilePath;
             _innerFile = ConfigFile.getConfigFile(configFilePath, _content, true);
             _helper = TemplateFileHelper.getTemplateFileHelper(this, _innerFile);
