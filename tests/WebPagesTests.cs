@@ -1,5 +1,7 @@
 using System;
 using System.Globalization;
+using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Net.WebSockets;
@@ -8,6 +10,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using com.zalrenex;
 using com.zalrenex.welrilio.view;
+using com.zalrenex.wijilib;
+using com.zalrenex.wijilib.comport;
+using com.zalrenex.wijilib.config;
+using Logger;
 using Newtonsoft.Json.Linq;
 using WebSockets.Common;
 using WebSockets.Server;
@@ -19,6 +25,7 @@ namespace Avelour.Tests
     /// The pages' jobs, driven as the pages drive them: a WebSocket to the program's own server,
     /// routed by the page's query, messages {type, id, ackId, confId, data}.
     /// </summary>
+    [Collection("JsonConfigReader")]
     public class WebPagesTests
     {
         public WebPagesTests()
@@ -26,6 +33,7 @@ namespace Avelour.Tests
             TestHost.UseTestFolder();
             // in the program the main window has read the translations before a page connects
             LocalDirectory.BaseTranslation.GetResourceSet(CultureInfo.InvariantCulture, true, true);
+            TranslationManager.Default.InsertResourceManager(LocalDirectory.BaseTranslation);
         }
 
         private static WebServer startServer(out int port)
@@ -70,6 +78,43 @@ namespace Avelour.Tests
                 JObject msg = JObject.Parse(Encoding.UTF8.GetString(buffer, 0, count));
                 if ((string)msg["type"] == type)
                     return msg;
+            }
+        }
+
+        [Fact]
+        public async Task TheHomePageListsTheLoggerFoundAndAClickConnectsIt()
+        {
+            JsonConfigReader.Instance.ReadBoardsInfos(true, Path.Combine(TestHost.Folder, "HardwareConfig"));
+            DeviceInformations.setBoardInfosReader(JsonConfigReader.Instance);
+            using (LoggerHost logger = LoggerHost.Start("--port", "0"))
+            using (WebServer server = startServer(out int port))
+            {
+                Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "TESTFT02=" + logger.Port);
+                try
+                {
+                    FTDICom.StartSearchingWiji(false, false);
+                    for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
+                        await Task.Delay(100);
+                    using (ClientWebSocket ws = await open(port, "home?confId=_HOME_"))
+                    {
+                        JObject info = await receive(ws, "INFO");
+                        Assert.NotNull(info["data"]["buttons"]["connected"][logger.Serial]);
+
+                        await send(ws, new JObject { ["type"] = "ACTION", ["id"] = logger.Serial, ["ackId"] = "h1", ["confId"] = "_HOME_" });
+                        for (int i = 0; i < 100 && ControllerServices.getInstance().getDevice(logger.Serial, false) == null; i++)
+                            await Task.Delay(100);
+                        CDevice device = ControllerServices.getInstance().getDevice(logger.Serial, false);
+                        Assert.NotNull(device);
+                        Assert.Equal(logger.Serial, device.getDeviceId());
+                    }
+                }
+                finally
+                {
+                    ControllerServices.getInstance().removeAvailableDevice(logger.Serial);
+                    foreach (WijiCom c in WijiManager.Instance.getCommunications().ToList())
+                        c.Dispose();
+                    Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", null);
+                }
             }
         }
 
