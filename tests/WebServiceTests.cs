@@ -15,6 +15,7 @@ using Xunit;
 
 namespace Avelour.Tests
 {
+    [Collection("JsonConfigReader")]
     public class WebServiceTests
     {
         public WebServiceTests()

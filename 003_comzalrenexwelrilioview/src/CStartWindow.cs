@@ -41,13 +41,11 @@ namespace com.zalrenex.welrilio.view
         private string[] _firstSerial;
 
         /// <summary>
-        /// The connected buttons follow the communications found or lost (those found before
-        /// this start page are there from the start).
+        /// The connected buttons follow the communications found or lost.
         /// </summary>
         public CStartWindow()
         {
             WijiManager.Instance.WijiListChanged += (sender, e) => updateActions(ControllerServices.getInstance().getApplication().getCommunications());
-            updateActions(ControllerServices.getInstance().getApplication().getCommunications());
         }
 
         /// <summary>
@@ -239,6 +237,8 @@ namespace com.zalrenex.welrilio.view
         public void setWebService(BaseWebService service)
         {
             _ws = (HomeWebService)service;
+            // a page that opens shows the communications of now
+            _firstSerial = ControllerServices.getInstance().getApplication().getCommunications();
         }
 
         /// <summary>
