@@ -14,7 +14,8 @@ namespace com.zalrenex.welrilio.view
 {
     public class CBridgeBox : CDevice, ICBridgeBox
 	{
-        private IJIDevice _model;
+        // The model setModel keeps (CDevice's).
+        private IJIDevice _model => _deviceModel;
         private IVBridgeBox _bbView;
 
         public CBridgeBox()

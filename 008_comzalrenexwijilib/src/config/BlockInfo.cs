@@ -1418,6 +1418,7 @@ namespace com.zalrenex.wijilib.config
                 FieldInfo ib = new FieldInfo("__pseudoGroup");
                 ib.set(FView.visible, false);
                 ib.setTypeName(BaseFieldInfo.TYPE_GROUP);
+                ib.setTemplate(ct);
                 ct.getFields()["__pseudoGroup"] = ib;
             }
             SortedDictionary<double, FieldInfo> sortedElements = new SortedDictionary<double, FieldInfo>();
