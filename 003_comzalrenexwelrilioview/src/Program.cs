@@ -33,6 +33,8 @@ namespace com.zalrenex.welrilio.view
         internal static AvelourMain Start()
         {
             Thread.CurrentThread.CurrentUICulture = new CultureInfo(Settings.Instance.CurrentCulture);
+            // the time zone chosen by the user: the default of the devices' time zone fields
+            com.zalrenex.units.UnitHelper.DefaultTimezoneProvider = Settings.Instance;
             SplashScreen.ShowSplash();
             SplashScreen.UpdateProgressSafe(10, "Step_ConfiguringLanguages");
             TranslationManager.Default.InsertResourceManager(LocalDirectory.BaseTranslation);
