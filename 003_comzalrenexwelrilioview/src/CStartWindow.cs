@@ -237,6 +237,8 @@ namespace com.zalrenex.welrilio.view
         public void setWebService(BaseWebService service)
         {
             _ws = (HomeWebService)service;
+            // a page that opens shows the communications of now
+            _firstSerial = ControllerServices.getInstance().getApplication().getCommunications();
         }
 
         /// <summary>
