@@ -86,6 +86,7 @@ namespace Avelour.Tests
         {
             JsonConfigReader.Instance.ReadBoardsInfos(true, Path.Combine(TestHost.Folder, "HardwareConfig"));
             DeviceInformations.setBoardInfosReader(JsonConfigReader.Instance);
+            JsonConfigReader.Instance.ReadConfigTemplates(true);
             using (LoggerHost logger = LoggerHost.Start("--port", "0"))
             using (WebServer server = startServer(out int port))
             {
