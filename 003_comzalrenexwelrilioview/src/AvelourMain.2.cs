@@ -299,9 +299,9 @@ namespace com.zalrenex.welrilio.view
                 // log list and entries do not pile up.
                 lireUnFichierDeLogToolStripMenuItem.DropDownItems.Clear();
                 ToolStripButton button = new ToolStripButton(TranslationManager.Default.t("Base_All"));
-                // This tag asks for every log at once. The buttons below it carry single file
-                // names.
-                button.Tag = "/log/*";
+                // This tag asks for every log at once, in the log folder the device's language
+                // names. The buttons below it carry single file names.
+                button.Tag = com.zalrenex.wijilib.Languages.LanguageFactory.instance.getLanguage(v7.getDeviceModel().getDeviceState()).getLogFilesName() + "/*";
                 button.Click += readLogFileToolStripButtonMenuItem_Click;
                 lireUnFichierDeLogToolStripMenuItem.DropDownItems.Add(button);
                 lireUnFichierDeLogToolStripMenuItem.DropDownItems.Add("-");
