@@ -299,16 +299,17 @@ namespace com.zalrenex.welrilio.view
                 // log list and entries do not pile up.
                 lireUnFichierDeLogToolStripMenuItem.DropDownItems.Clear();
                 ToolStripButton button = new ToolStripButton(TranslationManager.Default.t("Base_All"));
-                // This tag asks for every log at once, in the log folder the device's language
-                // names. The buttons below it carry single file names.
-                button.Tag = com.zalrenex.wijilib.Languages.LanguageFactory.instance.getLanguage(v7.getDeviceModel().getDeviceState()).getLogFilesName() + "/*";
+                // The logs are in the folder the device's language names. This tag asks for every
+                // log at once; the buttons below it carry single files of that folder.
+                string logFolder = com.zalrenex.wijilib.Languages.LanguageFactory.instance.getLanguage(v7.getDeviceModel().getDeviceState()).getLogFilesName();
+                button.Tag = logFolder + "/*";
                 button.Click += readLogFileToolStripButtonMenuItem_Click;
                 lireUnFichierDeLogToolStripMenuItem.DropDownItems.Add(button);
                 lireUnFichierDeLogToolStripMenuItem.DropDownItems.Add("-");
                 foreach (string logFile in logFiles)
                 {
                     button = new ToolStripButton(logFile);
-                    button.Tag = logFile;
+                    button.Tag = logFolder + "/" + logFile;
                     button.Click += readLogFileToolStripButtonMenuItem_Click;
                     lireUnFichierDeLogToolStripMenuItem.DropDownItems.Add(button);
                 }
