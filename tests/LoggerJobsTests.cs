@@ -104,5 +104,25 @@ namespace Avelour.Tests
                 Assert.True(File.Exists(Path.Combine(data, "a_0001.bin")));
             });
         }
+
+        [Fact]
+        public void EmptyRecycleBinEmptiesTheBinAndTheQueues()
+        {
+            withLogger((logger, com, device) =>
+            {
+                foreach (string dir in new[] { "TRASH", "TMP" })
+                    Directory.CreateDirectory(Path.Combine(logger.Root, dir));
+                File.WriteAllText(Path.Combine(logger.Root, "TRASH", "old_0001.txt"), "1");
+                File.WriteAllText(Path.Combine(logger.Root, "TRASH", "old_0002.txt"), "2");
+                File.WriteAllText(Path.Combine(logger.Root, "TMP", "q_0001.blk"), "q");
+                CDevice box = ControllerServices.getInstance().getDevice(logger.Serial, true);
+                box.getDeviceModel().getDeviceState().fromWijilibState(device.getDeviceState().getWijiState());
+                // the queue files the command also names (*.sms, *.lrwn, /LOG/*.bak) are missing: no error
+                com.runExtendedAction(logger.Serial, CommunicationServices.getInstance().GetAction_WijiBoxEmptySMSAndData(box));
+                Assert.Empty(Directory.GetFiles(Path.Combine(logger.Root, "TRASH")));
+                Assert.Empty(Directory.GetFiles(Path.Combine(logger.Root, "TMP")));
+                Assert.NotEmpty(Directory.GetFiles(Path.Combine(logger.Root, "DATA"), "m_*"));
+            });
+        }
     }
 }
