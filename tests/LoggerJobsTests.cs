@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using com.zalrenex;
 using com.zalrenex.welrilio.model;
@@ -122,6 +123,47 @@ namespace Avelour.Tests
                 Assert.Empty(Directory.GetFiles(Path.Combine(logger.Root, "TRASH")));
                 Assert.Empty(Directory.GetFiles(Path.Combine(logger.Root, "TMP")));
                 Assert.NotEmpty(Directory.GetFiles(Path.Combine(logger.Root, "DATA"), "m_*"));
+            });
+        }
+
+        [Fact]
+        public void CloseThenOpenTheComPortsDropsAndTakesBackTheLine()
+        {
+            withLogger((logger, com, device) =>
+            {
+                // Options > close / open the COM ports, as the menu does: opening the menu sets
+                // the item to close or open from the line's state, the click acts
+                var main = (AvelourMain)ViewServices.getMainForm();
+                MethodInfo opening = typeof(AvelourMain).GetMethod("modeExpertToolStripMenuItem_DropDownOpening", BindingFlags.NonPublic | BindingFlags.Instance);
+                MethodInfo click = typeof(AvelourMain).GetMethod("fermerLePortComToolStripMenuItem_Click", BindingFlags.NonPublic | BindingFlags.Instance);
+                opening.Invoke(main, new object[] { null, EventArgs.Empty });
+                click.Invoke(main, new object[] { null, EventArgs.Empty });
+                Assert.False(com.CommunicationInterface.IsConnected);
+                opening.Invoke(main, new object[] { null, EventArgs.Empty });
+                click.Invoke(main, new object[] { null, EventArgs.Empty });
+                Assert.True(com.CommunicationInterface.IsConnected);
+                var state = (DeviceState)com.runExtendedAction(logger.Serial, CommunicationServices.getInstance().GetAction_ReadState());
+                Assert.Equal(logger.Serial, state.SerialNumber);
+                // opening the ports started a search that keeps running in the background
+                FTDICom.CancelSearching();
+                for (int i = 0; i < 100 && !FTDICom.HasFinishedSearchingWiji(); i++)
+                    Thread.Sleep(100);
+            });
+        }
+
+        [Fact]
+        public void DeleteSmsEmptiesTheSmsQueue()
+        {
+            withLogger((logger, com, device) =>
+            {
+                string tmp = Path.Combine(logger.Root, "TMP");
+                Directory.CreateDirectory(tmp);
+                File.WriteAllText(Path.Combine(tmp, "s_0001.sms"), "level 1.25");
+                File.WriteAllText(Path.Combine(tmp, "s_0002.sms"), "level 1.26");
+                CDevice box = ControllerServices.getInstance().getDevice(logger.Serial, true);
+                box.getDeviceModel().getDeviceState().fromWijilibState(device.getDeviceState().getWijiState());
+                com.runExtendedAction(logger.Serial, CommunicationServices.getInstance().GetAction_WijiBoxDeleteSMS(box));
+                Assert.Empty(Directory.GetFiles(tmp));
             });
         }
     }
