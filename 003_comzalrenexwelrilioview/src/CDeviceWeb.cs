@@ -823,7 +823,6 @@ public partial class CDeviceWeb : CDevice, ICWsController
     public override void StateChanged(WijiCom com, ISensorLinkInfo sensor, IActionParameters action, ActionState state, object result)
     {
         bool isForMe = true;
-        Console.WriteLine("DBG17 " + action?.GetType().Name + " " + action?.getName() + " " + state + " " + (result == null ? "null" : result.GetType().Name) + " sensor=" + sensor?.SensorName);
         try
         {
             // An event concerns this device when it comes from the access point with this id (no
