@@ -116,7 +116,7 @@ namespace com.zalrenex.welrilio.model.savedfiles {
 
                 public override IDataProvider getDataProvider(bool allowCalculate) {
                         if(_dataCache==null) {
-                                _dataCache=BinaryFileDataProvider.fromFile(_filePath, getDeviceSn());
+                                _dataCache=BinaryFileDataProvider.fromFile(_filePath, findFirstDeviceSn());
                         }
                         return _dataCache;
                 }
