@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Threading;
 using com.zalrenex;
 using com.zalrenex.welrilio.model;
+using com.zalrenex.welrilio.model.savedfiles;
 using com.zalrenex.welrilio.view;
 using com.zalrenex.wijilib;
 using com.zalrenex.wijilib.actions;
@@ -77,6 +78,17 @@ namespace Avelour.Tests
                 var files = (MemoryFile[])com.runExtendedAction(logger.Serial, action);
                 string data = Path.Combine(logger.Root, "DATA");
                 assertSameFiles(data, files, Directory.GetFiles(data, "m_*.bin").Select(Path.GetFileName).ToArray());
+                // stored as the device's data (as CDevice.setMeasures does): in its folder, under its serial number
+                string folder = Path.Combine(DeviceUtilities.getSavedSensorsDataPath(), logger.Serial);
+                if (Directory.Exists(folder))
+                    Directory.Delete(folder, true);
+                DataFileInfo[] saved = SavedFilesManager.DEFAULT.resolveRetrievedDataFileInfos(files, logger.Serial, DateTime.Now);
+                Assert.Equal(files.Length, saved.Length);
+                foreach (DataFileInfo info in saved)
+                {
+                    Assert.Equal(logger.Serial, info.getDeviceSn());
+                    Assert.Equal(File.ReadAllBytes(Path.Combine(data, Path.GetFileName(info.getFilePath()))), File.ReadAllBytes(info.getFilePath()));
+                }
             });
         }
 
