@@ -49,6 +49,7 @@ namespace com.zalrenex.wijilib {
         protected MessageInfo _mi = new MessageInfo();
         private   byte[]      _outBuffer = new byte[1024];
         private   Queue<byte> _inDatas = new Queue<byte>();
+        private   List<byte>  _framePayload = new List<byte>();
         private   bool        _inEscape;
         private   int         _address = -1;
         private   bool        _canEncapsulate = true;
@@ -206,10 +207,12 @@ namespace com.zalrenex.wijilib {
                 _mi.init();
                 _mi.position = 1;
                 _inEscape = false;
+                _framePayload.Clear();
                 return;
             }
             if( _mi.position == 0 ) return;
             if( c == FRAME_END && _mi.position > _mi.msgSize ) {
+                treatSensorFrame();
                 _mi.init();
                 return;
             }
@@ -222,8 +225,21 @@ namespace com.zalrenex.wijilib {
                 _inEscape = false;
             }
             var payload = _mi.position > _mi.msgSize;
-            if( !readProtocolHeader( c ) && payload && ( _address <= 0 || _mi.ADS == 0 || _mi.ADS == _address ) )
-                _inDatas.Enqueue( (byte) c );
+            if( !readProtocolHeader( c ) && payload ) {
+                _framePayload.Add( (byte) c );
+                if( _address <= 0 || _mi.ADS == 0 || _mi.ADS == _address ) _inDatas.Enqueue( (byte) c );
+            }
+        }
+
+        /// <summary>
+        /// A frame that names its sensor (version 3 header) tells the sensor's link infos; one
+        /// outside the text and binary dialog ports holds data the sensor sent by itself.
+        /// </summary>
+        private void treatSensorFrame() {
+            if( _mi.id == 0 || _wijiCom == null ) return;
+            _wijiCom.AddSensorLinkInfos( _mi.id, Environment.TickCount, false, _mi.ADS, _mi.DBM, _mi.rfProtocol, _mi.net );
+            if( _mi.port != (int) RFPorts.Text && _mi.port != (int) RFPorts.Binary )
+                _wijiCom.AddSensorUnsolicitedData( _mi.id, _framePayload.ToArray(), 0, _framePayload.Count );
         }
 
         public int ReadByte( int timeout ) { return ReadByte( _address, RFPorts.Binary, timeout ); }
@@ -263,10 +279,13 @@ namespace com.zalrenex.wijilib {
 
         public int DataAvailable() { return _inDatas.Count + _com.DataAvailable(); }
 
+        /// <summary>
+        /// Drops what waits on the line; the frames in it still tell what their sensors sent.
+        /// </summary>
         public void FlushIn() {
+            int c;
+            while( _com.DataAvailable() > 0 && ( c = _com.ReadByte( 0 ) ) >= 0 ) readFrameByte( c );
             _inDatas.Clear();
-            _mi.init();
-            while( _com.DataAvailable() > 0 && _com.ReadByte( 0 ) >= 0 ) { }
         }
 
         /// <summary>
