@@ -19,7 +19,7 @@ namespace Logger
         public string Serial { get; }
         public string Board { get; }
         public string Firmware { get; }
-        public string Password { get; }
+        public string Password { get; private set; }
         public string Root { get; }
         public int Address { get; }
         public bool IsAccessPoint => Serial.StartsWith("IJT200");
@@ -62,6 +62,7 @@ namespace Logger
             }
             Password = password;
             Root = root;
+            RadioSensors = sensors;
             initFiles();
             startProcess("init");
             startProcess("measured");
@@ -174,6 +175,8 @@ namespace Logger
                         output.Line("Temperature: 21.5");
                         return;
                 }
+                if (maintenance(words[0], args, output))
+                    return;
                 if (files(words[0], args, output, session))
                     return;
                 output.Line(words[0] + " incorrect");

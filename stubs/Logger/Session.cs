@@ -13,7 +13,7 @@ namespace Logger
     /// command with its echo, its output lines and the prompt. Frames of the access point dialog
     /// (FRAME_START .. FRAME_END) carry commands for a linked logger.
     /// </summary>
-    public class Session
+    public partial class Session
     {
         internal const byte FRAME_START = 0x01, FRAME_END = 0x04, FRAME_ESC = 0x10;
         internal const byte SOH = 0x01, STX = 0x02, EOT = 0x04, ACK = 0x06, NAK = 0x15, CAN = 0x18;
@@ -37,11 +37,13 @@ namespace Logger
 
         public void Close()
         {
+            _closed = true;
             try { _client.Close(); } catch (Exception) { }
         }
 
         public void Run()
         {
+            startSensorMeasures();
             try
             {
                 while (true)
@@ -67,6 +69,7 @@ namespace Logger
                         login(line);
                         continue;
                     }
+                    if (codeLine(ref line)) continue;
                     execute(line, null);
                 }
             }
@@ -184,6 +187,7 @@ namespace Logger
                 return -2;
             _len = socket.Receive(_buffer);
             _pos = 0;
+            _lastActivity = Environment.TickCount;
             if (_len <= 0) return -1;
             return _buffer[_pos++];
         }
@@ -200,8 +204,11 @@ namespace Logger
 
         internal void writeBytes(byte[] bytes, int offset, int count)
         {
-            _stream.Write(bytes, offset, count);
-            _stream.Flush();
+            lock (_stream)
+            {
+                _stream.Write(bytes, offset, count);
+                _stream.Flush();
+            }
         }
 
         #endregion

@@ -461,11 +461,11 @@ namespace com.zalrenex.wijilib.Languages
             commands[(int)Commands.SetMeasureInterval] = "interval {0}";
             commands[(int)Commands.Timer] = "timer {0}";
             commands[(int)Commands.File_StartTimer] = "timer start {0}";
-            commands[(int)Commands.StartRecord] = "rec {0}";
+            commands[(int)Commands.StartRecord] = "rec {0:on;off}";
             commands[(int)Commands.StartRecordAfter] = "rec after {0}";
-            commands[(int)Commands.Rec] = "rec {0}";
-            commands[(int)Commands.Rec_Off] = "rec {0}";
-            commands[(int)Commands.SET_RECORDING] = "rec {0}";
+            commands[(int)Commands.Rec] = "rec {0:on;off}";
+            commands[(int)Commands.Rec_Off] = "rec {0:on;off}";
+            commands[(int)Commands.SET_RECORDING] = "rec {0:on;off}";
             commands[(int)Commands.RecPastAndFuture] = "rec past {0}";
             commands[(int)Commands.RecPastAndFuture2] = "rec future {0}";
             commands[(int)Commands.Set_AwakTime] = "set awaketime {0}";

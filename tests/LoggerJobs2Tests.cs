@@ -1,0 +1,188 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using com.zalrenex;
+using com.zalrenex.welrilio.view;
+using com.zalrenex.wijilib;
+using com.zalrenex.wijilib.actions;
+using com.zalrenex.wijilib.comport;
+using com.zalrenex.wijilib.config;
+using Logger;
+using Xunit;
+
+namespace Avelour.Tests
+{
+    /// <summary>
+    /// The logger jobs of the Actions menu, the device bar, the diagnostics window, the device
+    /// password and the asynchronous measures, each built as its handler builds it and run on the
+    /// line to a logger (the stand-in, started here) found by the program's device search.
+    /// </summary>
+    [Collection("JsonConfigReader")]
+    public class LoggerJobs2Tests
+    {
+        public LoggerJobs2Tests()
+        {
+            TestHost.UseTestFolder();
+            JsonConfigReader.Instance.ReadBoardsInfos(true, Path.Combine(TestHost.Folder, "HardwareConfig"));
+            DeviceInformations.setBoardInfosReader(JsonConfigReader.Instance);
+        }
+
+        private static void withLogger(Action<LoggerHost, WijiCom> job, params string[] args)
+        {
+            using (LoggerHost logger = LoggerHost.Start(new[] { "--port", "0" }.Concat(args).ToArray()))
+            {
+                try
+                {
+                    job(logger, search(logger));
+                }
+                finally
+                {
+                    foreach (WijiCom c in WijiManager.Instance.getCommunications().ToList())
+                        c.Dispose();
+                    Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", null);
+                }
+            }
+        }
+
+        private static WijiCom search(LoggerHost logger)
+        {
+            Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "TESTFT18=" + logger.Port);
+            FTDICom.StartSearchingWiji(false, false);
+            for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
+                Thread.Sleep(100);
+            return WijiManager.Instance.getCommunications().SingleOrDefault(c => c.CommunicationInterface.ToString() == "FTDI TESTFT18" && c.GetCurrentAccessPointState() != null);
+        }
+
+        private static CommunicationServices Services => CommunicationServices.getInstance();
+
+        [Fact]
+        public void SetDateSetsTheLoggerClock()
+        {
+            withLogger((logger, com) =>
+            {
+                logger.Device.Execute("setdate 01/01/2000 00:00:00", new Output(), null);
+                Assert.Equal(true, com.runExtendedAction(logger.Serial, Services.GetAction_SetDate()));
+                Assert.True(Math.Abs((logger.Device.Date - DateTime.Now).TotalSeconds) < 60);
+            });
+        }
+
+        [Fact]
+        public void StopAndStartRecording()
+        {
+            withLogger((logger, com) =>
+            {
+                logger.Device.Execute("rec on", new Output(), null);
+                com.runExtendedAction(logger.Serial, Services.GetAction_Rec(false, logger.Serial));
+                Assert.False(logger.Device.Recording);
+                com.runExtendedAction(logger.Serial, Services.GetAction_Rec(true, logger.Serial));
+                Assert.True(logger.Device.Recording);
+            });
+        }
+
+        [Fact]
+        public void QuickReinitAndResetSensorEraseTheMeasures()
+        {
+            withLogger((logger, com) =>
+            {
+                string data = Path.Combine(logger.Root, "DATA");
+                Assert.NotEmpty(Directory.GetFiles(data));
+                com.runExtendedAction(logger.Serial, Services.GetAction_Reinit(logger.Serial));
+                Assert.Empty(Directory.GetFiles(data));
+                Assert.False(logger.Device.CronStopped || logger.Device.ProcessesSuspended || logger.Device.ScannerStopped);
+
+                File.WriteAllText(Path.Combine(data, "m_0009.bin"), "x");
+                logger.Device.Execute("rec on", new Output(), null);
+                // Actions > reset sensor: recording stopped, then the quick format.
+                Assert.ThrowsAny<Exception>(() => com.runExtendedAction(logger.Serial, Services.GetAction_Format(true, logger.Serial, true)));
+                Assert.False(logger.Device.Recording);
+                Assert.Empty(Directory.GetFiles(data));
+            });
+        }
+
+        [Fact]
+        public void RestoreReadWriteClearsTheVoltageLimits()
+        {
+            withLogger((logger, com) =>
+            {
+                com.runExtendedAction(logger.Serial, Services.GetAction_RestoreReadWrite(false));
+                Assert.Equal("0", logger.Device.Setting("VMIN"));
+                Assert.Equal("0", logger.Device.Setting("SAFEMODE"));
+            });
+        }
+
+        [Fact]
+        public void DiagnosticsSendCommandGivesEachReplyAndAnEmptyOneForNothing()
+        {
+            withLogger((logger, com) =>
+            {
+                // Options > Diagnostics > send command, as CSensorTroubleShoot.Launch builds it.
+                var results = (string[])com.runExtendedAction(logger.Serial, new SendCommands("rec on\ntimer 600", true, -1, 300000, 0));
+                Assert.Equal(2, results.Length);
+                Assert.Contains("Recording", results[0]);
+                Assert.Contains("Timer: 600", results[1]);
+                Assert.True(logger.Device.Recording);
+                Assert.Empty((string[])com.runExtendedAction(logger.Serial, new SendCommands("", true, -1, 300000, 0)));
+            });
+        }
+
+        [Fact]
+        public void DevicePasswordIsAskedCheckedRememberedAndChanged()
+        {
+            var asked = new List<RequestType>();
+            string[] answers = { "wrong", "secret" };
+            EventHandler<PasswordRequestEventArgs> dialog = (s, e) =>
+            {
+                e.Password = answers[Math.Min(asked.Count, answers.Length - 1)];
+                e.RememberPassword = true;
+                asked.Add(e.Type);
+            };
+            DevicePasswordManager.PasswordRequested += dialog;
+            DevicePasswordManager.SetAllowPasswordSaving(true);
+            try
+            {
+                withLogger((logger, com) =>
+                {
+                    Assert.NotNull(com);
+                    Assert.Equal("Invite,Retry", string.Join(",", asked));
+                    Assert.True(DevicePasswordManager.IsRemembered(logger.Serial));
+
+                    foreach (WijiCom c in WijiManager.Instance.getCommunications().ToList())
+                        c.Dispose();
+                    Assert.NotNull(search(logger));
+                    Assert.Equal(2, asked.Count);
+
+                    Assert.Equal(PasswordAction.PasswordActionResult.SUCCESS,
+                        search(logger).runExtendedAction(logger.Serial, new PasswordAction(PasswordAction.PasswordOperation.Change, "s3cond")));
+                    Assert.Equal("s3cond", logger.Device.Password);
+                }, "--password", "secret");
+            }
+            finally
+            {
+                DevicePasswordManager.PasswordRequested -= dialog;
+                DevicePasswordManager.SetAllowPasswordSaving(false);
+                DevicePasswordManager.RemovePassword("IJA0102-00012345");
+            }
+        }
+
+        [Fact]
+        public void MeasuresTheSensorsSendAppearAsUnsolicitedData()
+        {
+            withLogger((logger, com) =>
+            {
+                var received = new List<BaseSensorUnsolicitedDataEvent>();
+                com.SensorUnsolicitedData += (s, e) => { lock (received) received.Add(e); };
+                for (int i = 0; i < 150 && received.Count < 2; i++)
+                    Thread.Sleep(100);
+                lock (received)
+                {
+                    Assert.Equal(new[] { "IJT3020-00000101", "IJT3020-00000102" }, received.Select(e => e.SensorName).OrderBy(n => n).Take(2));
+                    IMeasurement m = received[0].DataInterpreted;
+                    Assert.Equal(2, m.getDataTypes().Length);
+                    Assert.InRange(Convert.ToDouble(m.getValueAsObject(1)), 1000, 1030);
+                }
+            }, "--sensors", "IJT3020-00000101,IJT3020-00000102");
+        }
+    }
+}
