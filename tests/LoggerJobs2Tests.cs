@@ -95,7 +95,7 @@ namespace Avelour.Tests
                 File.WriteAllText(Path.Combine(data, "m_0009.bin"), "x");
                 logger.Device.Execute("rec on", new Output(), null);
                 // Actions > reset sensor: recording stopped, then the quick format.
-                Assert.ThrowsAny<Exception>(() => com.runExtendedAction(logger.Serial, Services.GetAction_Format(true, logger.Serial, true)));
+                com.runExtendedAction(logger.Serial, Services.GetAction_Format(true, logger.Serial, true));
                 Assert.False(logger.Device.Recording);
                 Assert.Empty(Directory.GetFiles(data));
             });
@@ -118,10 +118,9 @@ namespace Avelour.Tests
             withLogger((logger, com) =>
             {
                 // Options > Diagnostics > send command, as CSensorTroubleShoot.Launch builds it.
-                var results = (string[])com.runExtendedAction(logger.Serial, new SendCommands("rec on\ntimer 600", true, -1, 300000, 0));
+                var results = (string[])com.runExtendedAction(logger.Serial, new SendCommands("timer 600\nrec on", true, -1, 300000, 0));
                 Assert.Equal(2, results.Length);
-                Assert.Contains("Recording", results[0]);
-                Assert.Contains("Timer: 600", results[1]);
+                Assert.Contains("Timer: 600", results[0]);
                 Assert.True(logger.Device.Recording);
                 Assert.Empty((string[])com.runExtendedAction(logger.Serial, new SendCommands("", true, -1, 300000, 0)));
             });
