@@ -152,6 +152,7 @@ namespace Logger
                             _recording = false;
                             output.Silent = true;
                             output.PromptAfter = 1500;
+                            output.Restarted = true;
                             return;
                         }
                         break;

@@ -45,6 +45,7 @@ namespace Logger
                     // The logger restarts: no prompt until it is up again.
                     output.Silent = true;
                     output.PromptAfter = 1500;
+                    output.Restarted = true;
                     return true;
                 case "delay":
                     if (!int.TryParse(args, NumberStyles.Integer, CultureInfo.InvariantCulture, out int ms) || ms < 0)

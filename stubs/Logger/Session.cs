@@ -114,7 +114,7 @@ namespace Logger
             if (output.PromptAfter > 0)
             {
                 Thread.Sleep(output.PromptAfter);
-                write("\r\n# ");
+                write(output.Restarted ? "\r\nCONNECT\r\n# " : "\r\n# ");
             }
         }
 
@@ -225,6 +225,8 @@ namespace Logger
         private readonly StringBuilder _text = new StringBuilder();
         public bool Silent;
         public int PromptAfter;
+        /// <summary>The logger restarted: it says CONNECT when it is up again.</summary>
+        public bool Restarted;
 
         public string Text => _text.ToString();
 
