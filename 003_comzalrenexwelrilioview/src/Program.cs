@@ -57,7 +57,7 @@ namespace com.zalrenex.welrilio.view
             // the Excel exporter (part 005) beside the CSV one that ExporterServices holds
             ExporterServices.AddExporter(new ExcelExporterInformations());
             SplashScreen.UpdateProgressSafe(90, "Step_InitializingCommunication");
-            FTDICom.StartSearchingWiji(true, false);
+            FTDICom.StartSearchingWiji(true, Settings.Instance.BackgroundSearchWiji);
             SerialCom.StartSearchingWiji(true, false);
             SplashScreen.UpdateProgressSafe(100, "Step_Ready");
             AvelourMain main = ViewServices.getInstance().createApp();
