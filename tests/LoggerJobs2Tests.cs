@@ -183,5 +183,16 @@ namespace Avelour.Tests
                 }
             }, "--sensors", "IJT3020-00000101,IJT3020-00000102");
         }
+
+        [Fact]
+        public void Activate4DigitalInputsRestartsTheLoggerWithTheInputsMask()
+        {
+            withLogger((logger, com) =>
+            {
+                com.runExtendedAction(logger.Serial, Services.GetAction_Activate4DI());
+                Assert.Equal("0x3CEB37", logger.Device.BoardMask);
+                Assert.DoesNotContain("Mask", File.ReadAllText(Path.Combine(logger.Root, "system", "list.ini")));
+            });
+        }
     }
 }

@@ -240,7 +240,7 @@ namespace Logger
         private void boardTable(Output output)
         {
             output.Line("Slot,Board,Mask,Comment");
-            output.Line(IsAccessPoint ? "0,0073/01,0x0001,radio" : "0,0073/01,0x0001,modem");
+            output.Line(IsAccessPoint ? "0,0073/01,0x0001,radio" : "0,0073/01," + BoardMask + ",modem");
         }
 
         #endregion

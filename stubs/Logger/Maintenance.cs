@@ -42,6 +42,7 @@ namespace Logger
                 case "reboot":
                 case "reset":
                     if (command == "reset" && args.Length > 0) return false;
+                    if (args == "-s") softReset();
                     // The logger restarts: no prompt until it is up again.
                     output.Silent = true;
                     output.PromptAfter = 1500;
@@ -99,6 +100,18 @@ namespace Logger
             }
             output.Line("! " + args + " incorrect");
             return true;
+        }
+
+        /// <summary>The extension board's input mask, read from /SYSTEM/list.ini at a soft restart.</summary>
+        public string BoardMask { get; private set; } = "0x0001";
+
+        private void softReset()
+        {
+            string list = Resolve("/SYSTEM/list.ini");
+            if (!System.IO.File.Exists(list)) return;
+            foreach (string line in System.IO.File.ReadAllLines(list))
+                if (line.StartsWith("Mask=", StringComparison.OrdinalIgnoreCase))
+                    BoardMask = line.Substring(5).Trim();
         }
 
         private static bool toggle(string args, string stop, string start, ref bool stopped, string name, Output output)
