@@ -49,6 +49,9 @@ namespace Avelour.Tests
         private static WijiCom search(LoggerHost logger)
         {
             Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "TESTFT18=" + logger.Port);
+            // A search still winding down (cancelled by an earlier test) would swallow this one.
+            for (int i = 0; i < 50 && !FTDICom.HasFinishedSearchingWiji(); i++)
+                Thread.Sleep(100);
             FTDICom.StartSearchingWiji(false, false);
             for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
                 Thread.Sleep(100);
