@@ -52,7 +52,7 @@ namespace Logger
                 Firmware = firmware;
                 int address = 1;
                 foreach (string sensor in sensors)
-                    _linked.Add(new Device(sensor, board, firmware, null, Path.Combine(root, sensor), null, new string[0], address++));
+                    _linked.Add(new Device(sensor, board, firmware, null, root + "-" + sensor, null, new string[0], address++));
             }
             else
             {
@@ -87,6 +87,18 @@ namespace Logger
 
         private DateTime Now => DateTime.Now + _clockShift;
 
+        private readonly DateTime _started = DateTime.Now;
+
+        /// <summary>
+        /// The battery runs down slowly while the logger runs (from 3.65 V, 10 mV an hour).
+        /// </summary>
+        private double battery() => Math.Max(3.3, 3.65 - (DateTime.Now - _started).TotalHours * 0.01);
+
+        /// <summary>
+        /// The water temperature of the day, as in its measure files: 11.5 °C, ±2.5 °C over the day.
+        /// </summary>
+        private double temperature() => 11.5 + 2.5 * Math.Sin((Now.TimeOfDay.TotalHours - 8) / 24 * 2 * Math.PI);
+
         private void startProcess(string name)
         {
             _processes.Add(new Process { Pid = _nextPid++, Name = name, Start = Now });
@@ -109,6 +121,8 @@ namespace Logger
                     get(upper.Substring(4).Trim(), output);
                     return;
                 }
+                if (IsAccessPoint && accessPoint(words, output, session))
+                    return;
                 switch (words[0])
                 {
                     case "sn":
@@ -174,10 +188,10 @@ namespace Logger
                         kill(args, output);
                         return;
                     case "vbat":
-                        output.Line("Battery: 3.61");
+                        output.Line(string.Format(CultureInfo.InvariantCulture, "Battery: {0:0.00}", battery()));
                         return;
                     case "temp":
-                        output.Line("Temperature: 21.5");
+                        output.Line(string.Format(CultureInfo.InvariantCulture, "Temperature: {0:0.0}", temperature()));
                         return;
                 }
                 if (maintenance(words[0], args, output))
@@ -208,7 +222,48 @@ namespace Logger
                     boardTable(output);
                     return;
             }
+            if (what == "CONNECTED")
+            {
+                // The loggers it hears: radio address, serial number, level.
+                foreach (Device d in _linked)
+                    output.Line(string.Format(CultureInfo.InvariantCulture, "{0,3} {1} -{2}dBm", d.Address, d.Serial, 60 + 3 * d.Address));
+                return;
+            }
             output.Line("GET " + what + " incorrect");
+        }
+
+        /// <summary>
+        /// The access point's own commands: CONNECT (a logger it lists, by serial number or
+        /// address: the line then goes to that logger until ^C / ESC), CANCEL and the network
+        /// settings (NETSTATUS, RFSTATUS, NETRESET, NETMODE, NETLEASE, NETPOWER, STAY, SAVE).
+        /// </summary>
+        private bool accessPoint(string[] words, Output output, Session session)
+        {
+            switch (words[0].ToUpperInvariant())
+            {
+                case "CONNECT":
+                    string who = words.Length > 1 ? words[1] : "";
+                    Device target = _linked.FirstOrDefault(d => d.Serial == who || d.Address.ToString(CultureInfo.InvariantCulture) == who);
+                    if (target == null)
+                    {
+                        output.Line("argument: " + who);
+                        return true;
+                    }
+                    output.Line("CONNECT");
+                    if (session != null) session.Bridge(target);
+                    return true;
+                case "CANCEL":
+                case "NETSTATUS":
+                case "RFSTATUS":
+                case "NETRESET":
+                case "NETMODE":
+                case "NETLEASE":
+                case "NETPOWER":
+                case "STAY":
+                case "SAVE":
+                    return true;
+            }
+            return false;
         }
 
         private void versionLines(Output output)
@@ -338,11 +393,11 @@ namespace Logger
             const byte noise = 6;
             var frame = new List<byte> { 3, 1 };
             frame.AddRange(BitConverter.GetBytes((ushort)41));
-            frame.AddRange(BitConverter.GetBytes((ushort)3600));
+            frame.AddRange(BitConverter.GetBytes((ushort)(battery() * 1000)));
             frame.AddRange(new byte[] { 8, 10 });
             frame.AddRange(BitConverter.GetBytes((ushort)samples));
             frame.AddRange(new byte[] { 4, 0, 20 });
-            frame.AddRange(BitConverter.GetBytes(21.5f));
+            frame.AddRange(BitConverter.GetBytes((float)temperature()));
             frame.Add(noise);
             double distance = 40 + rnd.NextDouble() * 10;
             for (int i = 0; i < samples; i++)
