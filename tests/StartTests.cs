@@ -49,6 +49,9 @@ namespace Avelour.Tests
             {
                 FTDICom.CancelSearching();
                 SerialCom.CancelSearching();
+                // The start's background search ends before the next test starts its own.
+                for (int i = 0; i < 50 && !FTDICom.HasFinishedSearchingWiji(); i++)
+                    System.Threading.Thread.Sleep(100);
                 if (main != null)
                 {
                     main.Dispose();
