@@ -19,7 +19,7 @@ namespace Logger
         public string Serial { get; }
         public string Board { get; }
         public string Firmware { get; }
-        public string Password { get; }
+        public string Password { get; private set; }
         public string Root { get; }
         public int Address { get; }
         public bool IsAccessPoint => Serial.StartsWith("IJT200");
@@ -62,6 +62,7 @@ namespace Logger
             }
             Password = password;
             Root = root;
+            RadioSensors = sensors;
             initFiles();
             startProcess("init");
             startProcess("measured");
@@ -165,6 +166,7 @@ namespace Logger
                             _recording = false;
                             output.Silent = true;
                             output.PromptAfter = 1500;
+                            output.Restarted = true;
                             return;
                         }
                         break;
@@ -192,6 +194,8 @@ namespace Logger
                         output.Line(string.Format(CultureInfo.InvariantCulture, "Temperature: {0:0.0}", temperature()));
                         return;
                 }
+                if (maintenance(words[0], args, output))
+                    return;
                 if (files(words[0], args, output, session))
                     return;
                 output.Line(words[0] + " incorrect");
@@ -291,7 +295,7 @@ namespace Logger
         private void boardTable(Output output)
         {
             output.Line("Slot,Board,Mask,Comment");
-            output.Line(IsAccessPoint ? "0,0073/01,0x0001,radio" : "0,0073/01,0x0001,modem");
+            output.Line(IsAccessPoint ? "0,0073/01,0x0001,radio" : "0,0073/01," + BoardMask + ",modem");
         }
 
         #endregion

@@ -13,7 +13,7 @@ namespace Logger
     /// answers each command with its output lines and the prompt. Frames of the access point dialog
     /// (FRAME_START .. FRAME_END) carry commands for a linked logger.
     /// </summary>
-    public class Session
+    public partial class Session
     {
         internal const byte FRAME_START = 0x01, FRAME_END = 0x04, FRAME_ESC = 0x10;
         internal const byte ACK = 0x06, CAN = 0x18;
@@ -39,11 +39,13 @@ namespace Logger
 
         public void Close()
         {
+            _closed = true;
             try { _client.Close(); } catch (Exception) { }
         }
 
         public void Run()
         {
+            startSensorMeasures();
             try
             {
                 while (true)
@@ -73,6 +75,7 @@ namespace Logger
                         login(line);
                         continue;
                     }
+                    if (codeLine(ref line)) continue;
                     execute(line, null);
                 }
             }
@@ -115,7 +118,7 @@ namespace Logger
             if (output.PromptAfter > 0)
             {
                 Thread.Sleep(output.PromptAfter);
-                write("\r\n# ");
+                write(output.Restarted ? "\r\nCONNECT\r\n# " : "\r\n# ");
             }
         }
 
@@ -199,6 +202,7 @@ namespace Logger
                 return -2;
             _len = socket.Receive(_buffer);
             _pos = 0;
+            _lastActivity = Environment.TickCount;
             if (_len <= 0) return -1;
             return _buffer[_pos++];
         }
@@ -215,8 +219,11 @@ namespace Logger
 
         internal void writeBytes(byte[] bytes, int offset, int count)
         {
-            _stream.Write(bytes, offset, count);
-            _stream.Flush();
+            lock (_stream)
+            {
+                _stream.Write(bytes, offset, count);
+                _stream.Flush();
+            }
         }
 
         #endregion
@@ -230,6 +237,8 @@ namespace Logger
         private readonly StringBuilder _text = new StringBuilder();
         public bool Silent;
         public int PromptAfter;
+        /// <summary>The logger restarted: it says CONNECT when it is up again.</summary>
+        public bool Restarted;
 
         public string Text => _text.ToString();
 
