@@ -14,7 +14,8 @@ namespace com.zalrenex.welrilio.view
 {
     public class CBridgeBox : CDevice, ICBridgeBox
 	{
-        private IJIDevice _model;
+        // The model setModel keeps (CDevice's).
+        private IJIDevice _model => _deviceModel;
         private IVBridgeBox _bbView;
 
         public CBridgeBox()
@@ -236,8 +237,7 @@ namespace com.zalrenex.welrilio.view
 
         public bool hasTimezone()
         {
-            // Only the V4 boxes keep a timezone (their /etc/timezone file, sent by SetBridgeBoxParams).
-            return DeviceInformations.isV4(_model.getDeviceId());
+            return BridgeBox.HasTimeZone(_model.getDeviceState());
         }
 
         public void setViewParams(String jsonConfig, Boolean replace)
