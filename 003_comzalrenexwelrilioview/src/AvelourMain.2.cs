@@ -335,6 +335,8 @@ namespace com.zalrenex.welrilio.view
                                     CommunicationServices.getInstance().getCurrentAccessPoint()
                                                          .GetCurrentAccessPointState() != null;
             exportToPdfToolStripMenuItem.Visible = _dockPanel.ActiveDocument is WebView;
+            // a new configuration is built with the virtual logger builder of the Blocks V7 menu, at its level
+            nouvelleConfigurationToolStripMenuItem.Visible = _controller.getExpertMode() > 1;
             int netClientId = -1;
             int netAppId = -1;
             string[] communications = _controller.getCommunications();
