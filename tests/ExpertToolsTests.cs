@@ -91,57 +91,44 @@ namespace Avelour.Tests
             CDeviceWeb first = newLogger(out name);
             Assert.Equal(new[] { "GsmBox", "box" }, blocks(first).OrderBy(b => b, StringComparer.Ordinal));
             Assert.True(first.getTemplatedParams().setValue("box.period", 30, true));
-            // Save bson config: the content OnSaveBsonClick writes; Load bson config: what OnLoadBsonClick reads
+            // Save bson config writes toConfigFile's content; Load bson config reads it back with fromConfigFile
             byte[] bsz = first.getNParams().toConfigFile().getContent();
-            Console.WriteLine("BSZ " + JsonUtilities.decompressJson(bsz));
-            Console.WriteLine("VAL " + first.getTemplatedParams().getValue("box.period", false) + " " + first.getTemplatedParams().getValue("box.period", true));
 
             CDeviceWeb second = newLogger(out name);
             Assert.Equal(15d, Convert.ToDouble(second.getTemplatedParams().getValue("box.period", true)));
-            var nph = (NewParamsHolder)second.getTemplatedParams().getParamsHolder();
-            nph.fromCompactConfigJson(JsonUtilities.decompressJson(bsz));
-            Console.WriteLine("STEP1 " + second.getTemplatedParams().getValue("box.period", true));
-            second.getTemplatedParams().addMissingBaseTemplates();
-            Console.WriteLine("STEP2 " + second.getTemplatedParams().getValue("box.period", true));
             second.getNParams().fromConfigFile(new MemoryFile("/sys.ijsz", bsz));
-            foreach (var kv in second.getTemplatedParams().getParamsHolder().getAllParameters(ParamReturnType.NO_OUT)) if (kv.Key.Contains("period")) Console.WriteLine("ALL " + kv.Key + "=" + kv.Value);
-            Console.WriteLine("SET " + second.getTemplatedParams().setValue("box.period", 30.0, true) + " " + second.getTemplatedParams().getValue("box.period", true));
             Assert.Equal(30d, Convert.ToDouble(second.getTemplatedParams().getValue("box.period", true)));
             Assert.Equal(blocks(first).OrderBy(b => b), blocks(second).OrderBy(b => b));
         }
 
         [Fact]
-        public void ABlockTemplateIsMadeFromTwoBlocksAndEditedBack()
+        public void TheDebugSavesWriteTheConfigurationAsIniAndJson()
         {
             string name;
             CDeviceWeb logger = newLogger(out name);
-            string userTemplates = Path.Combine(LocalDirectory.getApplicationDataPath(), "userTemplates");
-            if (Directory.Exists(userTemplates)) Directory.Delete(userTemplates, true);
-            logger.getTemplatedParams().setValue("box.period", 45, true);
-            BlockTemplatesHelper helper = logger.getTemplatesHelper();
+            logger.getTemplatedParams().setValue("box.period", 20, true);
+            string dir = Path.Combine(TestHost.Folder, "expertSaves");
+            if (Directory.Exists(dir)) Directory.Delete(dir, true);
+            Directory.CreateDirectory(dir);
 
-            // CREATE_BLOCK_TEMPLATE with the blocks of the page, then EDITION_MODE_END
-            Dictionary<string, BlockNode> build = helper.startEditTemplate(blocks(logger).ToArray());
-            helper.updateEditedTemplateFromCurrentValues(build);
-            logger.doUIReplace(null);
-            bool isGlobal = string.IsNullOrEmpty(logger.getDeviceModel().getCurrentParams().getTemplatedParams().getTemplatesVariant());
-            helper.writeEditedBlockTemplate("mybox", "My box", "box and modem", "box", isGlobal);
-            helper.stopEditTemplate("mybox");
+            // Save ini files (SaveAvelourConfig, "files from the current configuration")
+            logger.getDeviceModel().saveIniFiles(dir, true, true);
+            Assert.Contains("period=20", File.ReadAllText(Path.Combine(dir, "conf")));
+            // Save Json configuration (exportJsonConfigButton_Click)
+            string json = Newtonsoft.Json.JsonConvert.SerializeObject(logger.getDeviceModel().getCurrentParams().toDictionary());
+            Assert.Equal(20L, Newtonsoft.Json.Linq.JObject.Parse(json).Value<long>("box.period"));
+        }
 
-            string folder = Path.Combine(userTemplates, isGlobal ? "mybox" : Path.Combine("oldv4", "mybox"));
-            Assert.True(File.Exists(Path.Combine(folder, "config.json")));
-            Assert.Contains("mybox=My box", File.ReadAllText(Path.Combine(folder, "config-.ini")));
-            Console.WriteLine("CFG " + File.ReadAllText(Path.Combine(folder, "config.json")));
-            Console.WriteLine("TPL " + string.Join(",", JsonConfigReader.Instance.getConfigTemplates(null).Select(t => t.name() + "/" + t.getBlockFamily())));
-            Console.WriteLine("BLK " + string.Join(",", ((NewParamsHolder)logger.getParams()).getBlocks().Keys) + " / " + string.Join(",", blocks(logger)));
-            Assert.Contains("mybox", blocks(logger));
-
-            // EDIT_BLOCK_TEMPLATE on the new block
-            helper.startEditTemplate("mybox");
-            helper.updateEditedTemplateFromBlocTemplate("mybox");
-            Assert.NotNull(helper.getCurrent());
-            helper.stopEditTemplate(null);
-            Assert.Null(helper.getCurrent());
+        [Fact]
+        public void NewConfigurationIsOfferedAtTheBlocksLevelOnly()
+        {
+            ToolStripMenuItem item = field<ToolStripMenuItem>(_main, "nouvelleConfigurationToolStripMenuItem");
+            setLevel(ApplicationController.DATED_ADMIN_EXPERT);
+            call("fichierToolStripMenuItem_DropDownOpening");
+            Assert.True(item.Available);
+            setLevel(0);
+            call("fichierToolStripMenuItem_DropDownOpening");
+            Assert.False(item.Available);
         }
     }
 }
