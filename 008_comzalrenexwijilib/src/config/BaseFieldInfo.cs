@@ -738,7 +738,8 @@ namespace com.zalrenex.wijilib.config
 		{
 			if (value == null)
 				return null;
-			return updateValueType(type, value, false) ?? value;
+			// a value PHU.correctValue cannot take (a time zone that is no zone name) stays as it is
+			try { return updateValueType(type, value, false) ?? value; } catch (ArgumentException) { return value; }
 		}
 
 		public bool equals(object val1, object val2)
