@@ -130,5 +130,33 @@ namespace Avelour.Tests
             call("fichierToolStripMenuItem_DropDownOpening");
             Assert.False(item.Available);
         }
+        [Fact]
+        public void ABlockTemplateIsMadeFromTwoLinkedBlocks()
+        {
+            string name;
+            CDeviceWeb logger = newLogger(out name);
+            string userTemplates = Path.Combine(LocalDirectory.getApplicationDataPath(), "userTemplates");
+            if (Directory.Exists(userTemplates)) Directory.Delete(userTemplates, true);
+            // two blocks of the page's "+" (NEW_BLOCK), the second fed by the first
+            NewParamsHolder holder = (NewParamsHolder)logger.getParams();
+            string a = holder.addBlock("Threshold"), b = holder.addBlock("Threshold");
+            logger.getTemplatedParams().setValue(a + ".level", 12, true);
+            logger.getTemplatedParams().setValue(b + ".in1", a + ".out1", true);
+
+            // CREATE_BLOCK_TEMPLATE with both blocks, then EDITION_MODE_END, as IjiWebSocketService runs them
+            BlockTemplatesHelper helper = logger.getTemplatesHelper();
+            Dictionary<string, BlockNode> build = helper.startEditTemplate(new[] { a, b });
+            helper.updateEditedTemplateFromCurrentValues(build);
+            bool isGlobal = string.IsNullOrEmpty(logger.getDeviceModel().getCurrentParams().getTemplatedParams().getTemplatesVariant());
+            helper.writeEditedBlockTemplate("twolevels", "Two levels", "two thresholds", "process", isGlobal);
+            helper.stopEditTemplate("twolevels");
+            Assert.Null(helper.getCurrent());
+
+            string folder = Path.Combine(userTemplates, isGlobal ? "twolevels" : Path.Combine("oldv4", "twolevels"));
+            Newtonsoft.Json.Linq.JObject config = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(folder, "config.json")));
+            Assert.Equal(12d, (double)config.SelectToken("options.Threshold0.options.level.default"));
+            Assert.Equal("='Threshold0|out1'", (string)config.SelectToken("options.Threshold1.options.in1.calc"));
+            Assert.Contains("twolevels=Two levels", File.ReadAllText(Path.Combine(folder, "config-.ini")));
+        }
     }
 }
