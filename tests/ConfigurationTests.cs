@@ -8,6 +8,7 @@ using com.zalrenex.welrilio.model;
 using com.zalrenex.welrilio.view;
 using com.zalrenex.wijilib;
 using com.zalrenex.wijilib.actions;
+using com.zalrenex.wijilib.actions.impl;
 using com.zalrenex.wijilib.comport;
 using com.zalrenex.wijilib.config;
 using Logger;
@@ -77,6 +78,40 @@ namespace Avelour.Tests
                 Assert.Equal(30d, p.getValue("box.period", false));
                 Assert.Equal(2.5, p.getValue("box.offset", false));
                 Assert.Equal("Europe/London", p.getValue("box.tz", false));
+            });
+        }
+        /// <summary>As the device page's CHANGED message does (CDeviceWeb.doChange).</summary>
+        private static void change(IJIDevice device, string name, string value)
+        {
+            ITemplatedParams p = device.getCurrentParams().getTemplatedParams();
+            p.getParamsHolder().beginTRansaction(default(TransactionOrigin));
+            p.setValue(name, value, true);
+            p.getParamsHolder().commitTransaction();
+        }
+
+        [Fact]
+        public void EditedParametersAreSentAndReadBackAndAValueOutsideItsLimitsIsNotTaken()
+        {
+            withLogger((logger, com, device) =>
+            {
+                reload(com, device);
+                change(device, "box.period", "45");
+                change(device, "box.tz", "Europe/London");
+                // The field's rule keeps a value in its limits (-100..100 mm): 250 is not taken.
+                change(device, "box.offset", "250");
+                Assert.Equal(100d, device.getCurrentParams().getTemplatedParams().getValue("box.offset", false));
+
+                // #SAVE: the changed files go to the logger.
+                BaseSendFile send = CommunicationServices.getInstance().GetAction_SetWijiBoxParams(false, device);
+                Assert.Contains("/conf", send.getFileNames());
+                com.runExtendedAction(device.getDeviceId(), send);
+                string conf = File.ReadAllText(Path.Combine(logger.Root, "conf"));
+                Assert.Contains("period=45\n", conf);
+                Assert.Contains("tz=Europe/London\n", conf);
+                Assert.Contains("offset=100\n", conf);
+
+                reload(com, device);
+                Assert.Equal(45d, device.getCurrentParams().getTemplatedParams().getValue("box.period", false));
             });
         }
     }
