@@ -11,6 +11,7 @@ namespace Avelour.Tests
     /// Names added beside the first commit's ones reach the same values: the types the readers
     /// give are the ones the classic configuration window and the parameter holders test.
     /// </summary>
+    [Collection("JsonConfigReader")]
     public class AliasesTests
     {
         private static Dictionary<string, IFieldInfo> readFields(string fields)
@@ -49,6 +50,31 @@ namespace Avelour.Tests
             Assert.IsType<MultiCronTime>(control("c"));
             Assert.IsType<TimezoneChooserUser>(control("z"));
             Assert.IsType<SelectAllTextBox>(control("t"));
+        }
+        private class PlainHelper : IParamsHolderHelper
+        {
+            public com.zalrenex.parser.ValueElement DoContextOperation(com.zalrenex.parser.ContextOperatorInfo operatorInfo, com.zalrenex.parser.MathElement[] op, com.zalrenex.parser.IContext context, IBlockInfo template) => null;
+            public IBoardInfosReader getBoardsInfoReader() => JsonConfigReader.Instance;
+            public string getTemplatesVariant() => "oldv4";
+            public string getTemplateEdit() => null;
+        }
+
+        [Fact]
+        public void AnUnsetParameterReadWithoutDefaultGivesNothing()
+        {
+            TestHost.UseTestFolder();
+            string shipped = System.IO.Path.Combine(TestHost.Folder, "HardwareConfig");
+            JsonConfigReader.Instance.ReadBoardsInfos(true, shipped);
+            JsonConfigReader.Instance.ReadConfigTemplates(true, shipped, System.IO.Path.Combine(TestHost.Folder, "UserHardwareConfig"));
+            var holder = new NewParamsHolder(new PlainHelper());
+            holder.setAvailableTemplates(JsonConfigReader.Instance.getConfigTemplates("oldv4"));
+            string block = holder.addBlock("LevelSensor");
+            // As NewTemplatedParams.getValue(name, returnDefault) and TemplatedParams.getValue ask.
+            Assert.Null(holder.getValue(block + ".gain", ParamReturnType.rawValue));
+            Assert.Null(holder.getValue(block + ".gain", ParamReturnType.value));
+            Assert.Null(holder.getValue(block + ".gain", ParamReturnType.VALUE));
+            Assert.Equal(50d, holder.getValue(block + ".gain", ParamReturnType.default_));
+            Assert.Equal(50d, holder.getValue(block + ".gain", ParamReturnType.VALUEORDEFAULT));
         }
     }
 }
