@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Threading;
 using com.zalrenex;
 using com.zalrenex.welrilio.model;
