@@ -74,9 +74,9 @@ namespace Avelour.Tests
                 File.WriteAllText(Path.Combine(logger.Root, "conf"), "period=30\npin=1234\napn=m2m\nserver=ftp.example.invalid\nsms=1\nroaming=1\noffset=2.5\nmode=2\ntz=Europe/London\nreport=120\n");
                 reload(com, device);
                 ITemplatedParams p = device.getCurrentParams().getTemplatedParams();
-                Assert.Equal(30d, p.getValue("box.period", false));
-                Assert.Equal(2.5, p.getValue("box.offset", false));
-                Assert.Equal("Europe/London", p.getValue("box.tz", false));
+                Assert.Equal(30d, p.getValue("Box.period", false));
+                Assert.Equal(2.5, p.getValue("Box.offset", false));
+                Assert.Equal("Europe/London", p.getValue("Box.tz", false));
             });
         }
         /// <summary>As the device page's CHANGED message does (CDeviceWeb.doChange).</summary>
@@ -94,11 +94,11 @@ namespace Avelour.Tests
             withLogger((logger, com, device) =>
             {
                 reload(com, device);
-                change(device, "box.period", "45");
-                change(device, "box.tz", "Europe/London");
+                change(device, "Box.period", "45");
+                change(device, "Box.tz", "Europe/London");
                 // The field's rule keeps a value in its limits (-100..100 mm): 250 is not taken.
-                change(device, "box.offset", "250");
-                Assert.Equal(100d, device.getCurrentParams().getTemplatedParams().getValue("box.offset", false));
+                change(device, "Box.offset", "250");
+                Assert.Equal(100d, device.getCurrentParams().getTemplatedParams().getValue("Box.offset", false));
 
                 // #SAVE: the changed files go to the logger.
                 BaseSendFile send = CommunicationServices.getInstance().GetAction_SetWijiBoxParams(false, device);
@@ -110,7 +110,59 @@ namespace Avelour.Tests
                 Assert.Contains("offset=100\n", conf);
 
                 reload(com, device);
-                Assert.Equal(45d, device.getCurrentParams().getTemplatedParams().getValue("box.period", false));
+                Assert.Equal(45d, device.getCurrentParams().getTemplatedParams().getValue("Box.period", false));
+            });
+        }
+        /// <summary>
+        /// Edit > save the current configuration as a user template (the zip of the device files
+        /// that makeTemplateButton_Click writes), then apply it (configButton_Click:
+        /// CDevice.ConfigureWithDefaultParameters) after the parameters were changed again.
+        /// </summary>
+        [Fact]
+        public void ASavedUserTemplateAppliedGivesBackItsParameters()
+        {
+            withLogger((logger, com, device) =>
+            {
+                reload(com, device);
+                change(device, "Box.period", "50");
+                string folder = Path.Combine(LocalDirectory.getApplicationDataPath(), "userTemplates");
+                Directory.CreateDirectory(folder);
+                string path = Path.Combine(folder, device.getDeviceState().getSensorIdString() + "+#test.ijcz");
+                using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Create(path)))
+                {
+                    zip.UseZip64 = ICSharpCode.SharpZipLib.Zip.UseZip64.Off;
+                    foreach (MemoryFile f in device.getCurrentParams().toFiles().Where(f => f.getContent() != null && f.getContent().Length > 0))
+                    {
+                        zip.PutNextEntry(new ICSharpCode.SharpZipLib.Zip.ZipEntry(ICSharpCode.SharpZipLib.Zip.ZipEntry.CleanName(f.getAbsoluteName())) { Size = f.getContent().Length });
+                        zip.Write(f.getContent(), 0, f.getContent().Length);
+                    }
+                }
+                change(device, "Box.period", "20");
+
+                new CDeviceWeb(device).ConfigureWithDefaultParameters(path);
+                File.Delete(path);
+                Assert.Equal(50d, device.getCurrentParams().getTemplatedParams().getValue("Box.period", false));
+            });
+        }
+
+        /// <summary>
+        /// Edit toggle: leaving edit mode with changed parameters saves the device to an .iau
+        /// (editToggleMenuItem_Click: DeviceUtilities.WriteDevice); read back as loaded, it holds
+        /// the configuration read from the logger.
+        /// </summary>
+        [Fact]
+        public void LeavingEditModeWithChangesSavesTheDeviceToAnIau()
+        {
+            withLogger((logger, com, device) =>
+            {
+                reload(com, device);
+                change(device, "Box.period", "40");
+                Assert.True(device.hasParametersChanged());
+                string path = Path.Combine(Path.GetTempPath(), device.getDeviceId() + DateTime.Now.ToString(" yyyy-MM-dd HHmmss") + ".iau");
+                DeviceUtilities.WriteDevice(device, path);
+                IJIDevice read = DeviceUtilities.ReadDevice(device.getDeviceId(), path, null, true);
+                File.Delete(path);
+                Assert.Equal("internet.m2m", read.getLoadedParams().getTemplatedParams().getValue("Box.apn", false));
             });
         }
     }
