@@ -32,32 +32,41 @@ namespace Avelour.Tests
         }
 
         /// <summary>
-        /// Connects as the device search does, reads the state and the configuration of the logger
-        /// into a device model (as CDevice does once V3GetConfig has finished), then runs the test.
+        /// Connects as the device search does, reads the state of each logger into a device model
+        /// (as CDevice does once GetSensorState has finished), then runs the test.
         /// </summary>
+        private static void withLoggers(string[] serials, Action<LoggerHost[], WijiCom[], IJIDevice[]> job)
+        {
+            LoggerHost[] loggers = serials.Select(sn => LoggerHost.Start("--port", "0", "--serial", sn)).ToArray();
+            Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", string.Join(",", loggers.Select((l, i) => "CFGFT0" + i + "=" + l.Port)));
+            try
+            {
+                FTDICom.StartSearchingWiji(false, false);
+                for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
+                    Thread.Sleep(100);
+                WijiCom[] coms = loggers.Select((l, i) => WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI CFGFT0" + i)).ToArray();
+                IJIDevice[] devices = loggers.Select((l, i) =>
+                {
+                    var state = (DeviceState)coms[i].runExtendedAction(l.Serial, GetSensorState.full);
+                    var device = new IJIDevice(l.Serial);
+                    device.getDeviceState().fromWijilibState(state.InnerState);
+                    return device;
+                }).ToArray();
+                job(loggers, coms, devices);
+            }
+            finally
+            {
+                foreach (WijiCom c in WijiManager.Instance.getCommunications().ToList())
+                    c.Dispose();
+                Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", null);
+                foreach (LoggerHost l in loggers)
+                    l.Dispose();
+            }
+        }
+
         private static void withLogger(Action<LoggerHost, WijiCom, IJIDevice> job)
         {
-            using (LoggerHost logger = LoggerHost.Start("--port", "0"))
-            {
-                Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "CFGFT01=" + logger.Port);
-                try
-                {
-                    FTDICom.StartSearchingWiji(false, false);
-                    for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
-                        Thread.Sleep(100);
-                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI CFGFT01");
-                    var state = (DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full);
-                    var device = new IJIDevice(logger.Serial);
-                    device.getDeviceState().fromWijilibState(state.InnerState);
-                    job(logger, com, device);
-                }
-                finally
-                {
-                    foreach (WijiCom c in WijiManager.Instance.getCommunications().ToList())
-                        c.Dispose();
-                    Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", null);
-                }
-            }
+            withLoggers(new[] { "IJA0102-00012345" }, (l, c, d) => job(l[0], c[0], d[0]));
         }
 
         private static void reload(WijiCom com, IJIDevice device)
@@ -163,6 +172,29 @@ namespace Avelour.Tests
                 IJIDevice read = DeviceUtilities.ReadDevice(device.getDeviceId(), path, null, true);
                 File.Delete(path);
                 Assert.Equal("internet.m2m", read.getLoadedParams().getTemplatedParams().getValue("Box.apn", false));
+            });
+        }
+        /// <summary>
+        /// Edit > send this configuration to another logger (copyConfigButton_Click), then #SAVE on
+        /// that logger: it stores the first logger's parameters.
+        /// </summary>
+        [Fact]
+        public void AConfigurationCopiedToAnotherLoggerIsSentToIt()
+        {
+            withLoggers(new[] { "IJA0102-00012345", "IJA0102-00054321" }, (loggers, coms, devices) =>
+            {
+                reload(coms[0], devices[0]);
+                reload(coms[1], devices[1]);
+                change(devices[0], "Box.period", "33");
+                change(devices[0], "Box.apn", "other.apn");
+
+                devices[1].getCurrentParams().clearConfiguration(false);
+                devices[1].getCurrentParams().fromFiles(new System.Collections.Generic.List<MemoryFile>(), devices[0].getCurrentParams(), false);
+                coms[1].runExtendedAction(devices[1].getDeviceId(), CommunicationServices.getInstance().GetAction_SetWijiBoxParams(false, devices[1]));
+
+                string conf = File.ReadAllText(Path.Combine(loggers[1].Root, "conf"));
+                Assert.Contains("period=33\n", conf);
+                Assert.Contains("apn=other.apn\n", conf);
             });
         }
     }
