@@ -197,5 +197,21 @@ namespace Avelour.Tests
                 Assert.Contains("apn=other.apn\n", conf);
             });
         }
+        /// <summary>Export the configuration to zip (OnSaveFileClick): the device files, edited values included.</summary>
+        [Fact]
+        public void TheExportedConfigurationZipHoldsTheEditedParameters()
+        {
+            withLogger((logger, com, device) =>
+            {
+                reload(com, device);
+                change(device, "Box.period", "36");
+                string path = Path.Combine(Path.GetTempPath(), string.Format("cfg_{0}-{1:yyyyMMddHHmmss}.zip", device.getDeviceId(), DateTime.Now));
+                MemoryFile[] files = global::com.zalrenex.Encryption.CryptoUtilities.GetFilesToWrite(((IDeviceParams)device.getCurrentParams()).toFiles(), device, false);
+                DeviceUtilities.writeZipContent(path, files);
+                MemoryFile conf = DeviceUtilities.getZipContent(path).Single(f => f.getAbsoluteName() == "/conf");
+                File.Delete(path);
+                Assert.Contains("period=36\n", System.Text.Encoding.ASCII.GetString(conf.getContent()));
+            });
+        }
     }
 }
