@@ -89,15 +89,15 @@ namespace Avelour.Tests
 
             string name;
             CDeviceWeb first = newLogger(out name);
-            Assert.Equal(new[] { "GsmBox", "box" }, blocks(first).OrderBy(b => b, StringComparer.Ordinal));
-            Assert.True(first.getTemplatedParams().setValue("box.period", 30, true));
+            Assert.Equal(new[] { "Box", "GsmBox" }, blocks(first).OrderBy(b => b, StringComparer.Ordinal));
+            Assert.True(first.getTemplatedParams().setValue("Box.period", 30, true));
             // Save bson config writes toConfigFile's content; Load bson config reads it back with fromConfigFile
             byte[] bsz = first.getNParams().toConfigFile().getContent();
 
             CDeviceWeb second = newLogger(out name);
-            Assert.Equal(15d, Convert.ToDouble(second.getTemplatedParams().getValue("box.period", true)));
+            Assert.Equal(15d, Convert.ToDouble(second.getTemplatedParams().getValue("Box.period", true)));
             second.getNParams().fromConfigFile(new MemoryFile("/sys.ijsz", bsz));
-            Assert.Equal(30d, Convert.ToDouble(second.getTemplatedParams().getValue("box.period", true)));
+            Assert.Equal(30d, Convert.ToDouble(second.getTemplatedParams().getValue("Box.period", true)));
             Assert.Equal(blocks(first).OrderBy(b => b), blocks(second).OrderBy(b => b));
         }
 
@@ -106,7 +106,7 @@ namespace Avelour.Tests
         {
             string name;
             CDeviceWeb logger = newLogger(out name);
-            logger.getTemplatedParams().setValue("box.period", 20, true);
+            logger.getTemplatedParams().setValue("Box.period", 20, true);
             string dir = Path.Combine(TestHost.Folder, "expertSaves");
             if (Directory.Exists(dir)) Directory.Delete(dir, true);
             Directory.CreateDirectory(dir);
@@ -116,7 +116,7 @@ namespace Avelour.Tests
             Assert.Contains("period=20", File.ReadAllText(Path.Combine(dir, "conf")));
             // Save Json configuration (exportJsonConfigButton_Click)
             string json = Newtonsoft.Json.JsonConvert.SerializeObject(logger.getDeviceModel().getCurrentParams().toDictionary());
-            Assert.Equal(20L, Newtonsoft.Json.Linq.JObject.Parse(json).Value<long>("box.period"));
+            Assert.Equal(20L, Newtonsoft.Json.Linq.JObject.Parse(json).Value<long>("Box.period"));
         }
 
         [Fact]
