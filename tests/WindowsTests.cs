@@ -103,6 +103,14 @@ namespace Avelour.Tests
         }
 
         [Fact]
+        public void TheDockPanelThemeTakesTheMainWindowsSkin()
+        {
+            DockPanelSkin skin = field<DockPanel>(_main, "_dockPanel").Theme.Skin;
+            Assert.Equal(System.Drawing.SystemColors.ControlDarkDark, skin.AutoHideStripSkin.TabGradient.TextColor);
+            Assert.Equal(System.Drawing.SystemColors.ControlLight, skin.DockPaneStripSkin.ToolWindowGradient.DockStripGradient.StartColor);
+        }
+
+        [Fact]
         public void TheTimeZoneChooserListsTheCitiesOfARegion()
         {
             Dictionary<string, string> zones = TimeZoneUtilities.getTimezones("Europe", null);

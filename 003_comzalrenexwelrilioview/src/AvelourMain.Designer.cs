@@ -1138,7 +1138,11 @@ namespace com.zalrenex.welrilio.view
             dockPaneStripToolWindowGradient1.InactiveTabGradient = tabGradient7;
             dockPaneStripSkin1.ToolWindowGradient = dockPaneStripToolWindowGradient1;
             dockPanelSkin1.DockPaneStripSkin = dockPaneStripSkin1;
-            // DockPanelSuite 3 takes its skin from the theme that the constructor sets.
+            // DockPanelSuite 3 takes its skin from its theme: the skin built above goes to the theme
+            // (the constructor keeps it).
+            this._dockPanel.Theme = new WeifenLuo.WinFormsUI.Docking.VS2012LightTheme();
+            this._dockPanel.Theme.Skin.AutoHideStripSkin = dockPanelSkin1.AutoHideStripSkin;
+            this._dockPanel.Theme.Skin.DockPaneStripSkin = dockPanelSkin1.DockPaneStripSkin;
             this._dockPanel.TabIndex = 2;
             // 
             // AvelourMain

@@ -68,7 +68,7 @@ namespace com.zalrenex.welrilio.view
             // Double buffering together with AllPaintingInWmPaint keeps the large docked area from
             // flickering on repaint.
             SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.DoubleBuffer | ControlStyles.OptimizedDoubleBuffer, true);
-            VS2012LightTheme theme = new VS2012LightTheme();
+            VS2012LightTheme theme = (VS2012LightTheme)_dockPanel.Theme;
             _dockPanel.Theme = theme;
             // The tab font is set 1.3 times the form font, for example 9 pt becomes 11.7 pt.
             _dockPanel.Theme.Skin.DockPaneStripSkin.TextFont = new Font(Font.FontFamily, Font.Size * 1.3f);
