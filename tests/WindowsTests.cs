@@ -29,6 +29,11 @@ namespace Avelour.Tests
         {
             TestHost.UseTestFolder();
             TranslationManager.Default.InsertResourceManager(LocalDirectory.BaseTranslation);
+            // keys an earlier test asked for before the translations were in are remembered as missing
+            foreach (string misses in new[] { "_neverExistsTranslations", "_neverExistsTranslationsAdded" })
+            {
+                ((HashSet<string>)typeof(TranslationManager).GetField(misses, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(TranslationManager.Default)).Clear();
+            }
             _main = ViewServices.getInstance().createApp();
         }
 
