@@ -144,8 +144,17 @@ namespace Avelour.Tests
             }
         }
 
+        /// <summary>The dialog's own showing is run; its button is pressed once it is shown.</summary>
+        private void answer(Form dialog, string button, Action show)
+        {
+            dialog.Shown += (s, e) => field<Button>(dialog, button).PerformClick();
+            show();
+            Assert.False(dialog.Visible);
+            Assert.True(_main.Enabled);
+        }
+
         [Fact]
-        public void DiagnosticsCloseEndsTheDialog()
+        public void DialogsEndedByTheirButtonsGiveTheMainWindowBack()
         {
             string zone = Settings.Instance.DefaultTimeZone;
             Settings.Instance.DefaultTimeZone = "Etc/UTC"; // no time zone chooser over the main window
@@ -153,18 +162,16 @@ namespace Avelour.Tests
             {
                 _main.Show();
                 Application.DoEvents();
-                VSensorTroubleShoot view = new VSensorTroubleShoot();
-                view.Shown += (s, e) => field<Button>(view, "_btnClose").PerformClick();
-                bool locked = false;
-                System.Windows.Forms.Timer guard = new System.Windows.Forms.Timer { Interval = 10000 };
-                guard.Tick += (s, e) => { guard.Stop(); locked = true; view.Visible = true; view.DialogResult = DialogResult.Abort; };
-                guard.Start();
-                view.Show();
-                guard.Stop();
-                Assert.False(locked);
-                Assert.False(view.Visible);
-                Assert.True(_main.Enabled);
-                view.Dispose();
+                using (VSensorTroubleShoot diagnostics = new VSensorTroubleShoot())
+                {
+                    answer(diagnostics, "_btnClose", diagnostics.Show);
+                }
+                using (VAskGetMeasures measures = new VAskGetMeasures())
+                {
+                    AskGetMeasuresResponses choice = AskGetMeasuresResponses.Nothing;
+                    answer(measures, "_btnGetBack", () => choice = measures.askGetMeasures(3, 0, 0, false));
+                    Assert.Equal(AskGetMeasuresResponses.GetBack, choice);
+                }
             }
             finally
             {
