@@ -39,6 +39,9 @@ namespace Avelour.Tests
 
         public void Dispose()
         {
+            // the window answers the password requests of the later tests' loggers otherwise
+            for (int i = 0; i < 10; i++)
+                DevicePasswordManager.PasswordRequested -= _main.OnPasswordRequested;
             _main.Dispose();
         }
 
