@@ -377,34 +377,58 @@ namespace Logger
 
         /// <summary>
         /// One ultrasound shot, as hex bytes: an 18-byte header (type, update period, frequency in
-        /// kHz, supply in mV, pulses, resolution, sample count, integration count / type /
+        /// kHz, emission voltage, pulses, resolution, sample count, integration count / type /
         /// threshold, temperature as a float, noise), the echo envelope (a pulse, then the echo of
         /// the water surface at a distance that moves a little from shot to shot, over noise), and
-        /// a checksum byte that brings the sum of all bytes to 0 (mod 256).
+        /// a checksum byte that brings the sum of all bytes to 0 (mod 256). The shot is taken with
+        /// the level sensor's parameters the logger holds.
         /// </summary>
         private void ultrasound(Output output)
         {
             var rnd = new Random(_echoSeed++);
-            const int samples = 128;
+            int voltage = usParameter("voltage", 70, 1, 255);
+            int pulses = usParameter("pulseNumber", 14, 1, 255);
+            int resolution = usParameter("resolution", 10, 1, 255);
+            int samples = usParameter("sampleNumber", 128, 16, 4096);
             const byte noise = 6;
             var frame = new List<byte> { 3, 1 };
             frame.AddRange(BitConverter.GetBytes((ushort)41));
-            frame.AddRange(BitConverter.GetBytes((ushort)(battery() * 1000)));
-            frame.AddRange(new byte[] { 8, 10 });
+            frame.AddRange(BitConverter.GetBytes((ushort)voltage));
+            frame.AddRange(new byte[] { (byte)pulses, (byte)resolution });
             frame.AddRange(BitConverter.GetBytes((ushort)samples));
             frame.AddRange(new byte[] { 4, 0, 20 });
             frame.AddRange(BitConverter.GetBytes((float)temperature()));
             frame.Add(noise);
-            double distance = 40 + rnd.NextDouble() * 10;
+            // The water surface lies 400 to 500 mm away; the stronger the shot, the higher its echo.
+            double distance = (400 + rnd.NextDouble() * 100) / resolution;
+            double height = Math.Min(235, 40 + voltage * pulses / 6.0);
             for (int i = 0; i < samples; i++)
             {
                 double pulse = i < 6 ? 220 : 0;
-                double echo = 180 * Math.Exp(-Math.Pow((i - distance) / 3.0, 2));
+                double echo = height * Math.Exp(-Math.Pow((i - distance) / 3.0, 2));
                 frame.Add((byte)Math.Min(255, pulse + echo + rnd.NextDouble() * noise));
             }
             int sum = frame.Sum(b => b);
             frame.Add((byte)((256 - sum % 256) % 256));
             output.Line(string.Join(" ", frame.Select(b => b.ToString("X2"))));
+        }
+
+        /// <summary>
+        /// A parameter of the level sensor's script (/system/conf/us.sh, name=value lines as the
+        /// program writes them), kept within the shot's limits; the default when it is not set.
+        /// </summary>
+        private int usParameter(string name, int byDefault, int minimum, int maximum)
+        {
+            string path = Resolve("/system/conf/us.sh");
+            if (!File.Exists(path))
+                return byDefault;
+            foreach (string line in File.ReadAllLines(path))
+            {
+                if (line.StartsWith(name + "=", StringComparison.Ordinal)
+                    && double.TryParse(line.Substring(name.Length + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out double value))
+                    return (int)Math.Max(minimum, Math.Min(maximum, Math.Round(value)));
+            }
+            return byDefault;
         }
 
         #endregion

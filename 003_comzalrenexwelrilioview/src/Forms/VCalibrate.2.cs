@@ -271,7 +271,7 @@ namespace com.zalrenex.welrilio.view.Forms
 						IsBackground = true
 					}.Start();
 					
-                    var v_visible = !this._isExpert && this.isPowerModified();
+                    var v_visible = !this._isExpert && this.isNormalCalibration();
                     this._lblExpertParamsForSimpleMode.Visible = this._btnDefault.Visible = v_visible;
 
                     this._lblMeasured.Text = string.Format(TranslationManager.Default.t("VCalibrate_RawMeasure_Text"), this._controller.calculateValue(0));

@@ -507,6 +507,15 @@ namespace com.zalrenex.welrilio.view.Forms
             return false;
         }
 
+        /// <summary>
+        /// The values match the normal calibration: none of the parameters compared with the
+        /// defaults differs from its default.
+        /// </summary>
+        private bool isNormalCalibration()
+        {
+            return !isPowerModified();
+        }
+
         private List<string> getModifiedParams()
         {
             List<string> ret = new List<string>();

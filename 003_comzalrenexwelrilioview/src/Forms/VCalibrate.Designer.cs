@@ -362,6 +362,8 @@ namespace com.zalrenex.welrilio.view.Forms
             Controls.Add(panel1);
             Controls.Add(_echoSplitter);
             Controls.Add(_pnlGraph);
+            // The dialog that hosts the window takes this size (until the user's own is kept).
+            Size = new Size(1000, 720);
 
             // Handlers
             _txtH2.ValueChanged += _txtH2_ValueChanged;
@@ -410,6 +412,7 @@ namespace com.zalrenex.welrilio.view.Forms
             _btnParametresDefaut.Click += _btnResetResample_Click;
             _btnRadarDefault.Click += _btnRadarDefaults_Click;
             _btnImportEchoes.Click += loadSavedEchoFiles;
+            _sensorEcho.EchoChanged += _sensorEcho_EchoChanged;
             _btnStopMeasures.Click += NeedToRecOff;
 
             // Texts

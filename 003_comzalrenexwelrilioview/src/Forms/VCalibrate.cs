@@ -595,8 +595,8 @@ namespace com.zalrenex.welrilio.view.Forms
 
                             ShowInfos();
                             // The simple-mode hint and the default button appear only outside
-                            // expert mode and when the values differ from the defaults.
-                            bool normalValuesSet = !_isExpert && isPowerModified();
+                            // expert mode and when the values match the normal calibration.
+                            bool normalValuesSet = !_isExpert && isNormalCalibration();
                             _lblExpertParamsForSimpleMode.Visible = normalValuesSet;
                             _btnDefault.Visible = normalValuesSet;
                             _chkImmersionDetection_CheckedChanged(null, EventArgs.Empty);

@@ -30,6 +30,11 @@ namespace com.zalrenex.welrilio.view.Forms
         // the echo as received from sensor
         private IOneDataProvider _originalDistance;
         private EchoRecalc _currentRecalc;
+        /// <summary>
+        /// Raised when the view takes a new echo from the frames it was given (a file opened or
+        /// dropped in, a saved echo imported): the calibration window follows its power.
+        /// </summary>
+        public event EventHandler EchoChanged;
         public VSensorEcho()
         {
             InitializeComponent();
@@ -475,6 +480,7 @@ namespace com.zalrenex.welrilio.view.Forms
             {
                 this.vSensorEchoGraph1.setEcho(null);
             }
+            EchoChanged?.Invoke(this, EventArgs.Empty);
         }
 
         private List<String> getRecalcsNamesList()
