@@ -849,7 +849,11 @@ namespace com.zalrenex.welrilio.view
 
                     if (dialog)
                     {
-                        return this._dialogForm.ShowDialog((IWin32Window)getMainForm()) == DialogResult.OK;
+                        bool ok = this._dialogForm.ShowDialog((IWin32Window)getMainForm()) == DialogResult.OK;
+                        // Mono destroys a modal form's handle when it closes (.NET keeps it): it is
+                        // made again, so the callers' threads still read the hosted control's values.
+                        IntPtr handle = this._dialogForm.Handle;
+                        return ok;
                     }
                     else
                     {
