@@ -1,0 +1,84 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using com.zalrenex;
+using com.zalrenex.welrilio.model;
+using com.zalrenex.welrilio.view;
+using com.zalrenex.wijilib;
+using com.zalrenex.wijilib.actions;
+using com.zalrenex.wijilib.comport;
+using com.zalrenex.wijilib.config;
+using Logger;
+using Xunit;
+
+namespace Avelour.Tests
+{
+    /// <summary>
+    /// The ultrasound calibration against a logger (the stand-in, a GSM box whose board carries the
+    /// level sensor), as CCalibrate joins it: the parameters written, held by the logger and its next echo taken with them.
+    /// </summary>
+    [Collection("JsonConfigReader")]
+    public class CalibrationTests
+    {
+        public CalibrationTests()
+        {
+            TestHost.UseTestFolder();
+            JsonConfigReader.Instance.ReadBoardsInfos(true, Path.Combine(TestHost.Folder, "HardwareConfig"));
+            JsonConfigReader.Instance.ReadConfigTemplates(true, Path.Combine(TestHost.Folder, "HardwareConfig"), Path.Combine(TestHost.Folder, "UserHardwareConfig"));
+            DeviceInformations.setBoardInfosReader(JsonConfigReader.Instance);
+            com.zalrenex.units.UnitHelper.DefaultTimezoneProvider = Settings.Instance;
+        }
+
+        private static void reload(WijiCom com, IJIDevice device)
+        {
+            device.setLoadedParams((MemoryFile[])com.runExtendedAction(device.getDeviceId(), V3GetConfig.instance), true, true, true);
+        }
+
+        [Fact]
+        public void CalibratedParametersAreWrittenToTheLoggerAndReadBackAndItsShotFollowsThem()
+        {
+            using (LoggerHost logger = LoggerHost.Start("--port", "0", "--board", "0011/01"))
+            {
+                Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "CALFT01=" + logger.Port);
+                try
+                {
+                    FTDICom.StartSearchingWiji(false, false);
+                    for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
+                        Thread.Sleep(100);
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI CALFT01");
+                    var state = (DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full);
+                    var device = new IJIDevice(logger.Serial);
+                    device.getDeviceState().fromWijilibState(state.InnerState);
+                    reload(com, device);
+                    // The device page's calibration field names the level sensor's block (CDeviceWeb "VCalibrate").
+                    IUsCapabilities us = new USCapabilities(device, "LevelSensor");
+
+                    // The window's values (VCalibrate.getParams) taken by CCalibrate.saveParams; the
+                    // filter coefficient is beyond its limit (0..100) and is not taken as typed.
+                    us.fromDictionary(new Dictionary<string, object> { ["voltage"] = 100, ["pulseNumber"] = 20, ["OrdonneeFiltre"] = 40, ["CoefFiltre"] = 250 });
+                    us.setEchoFilter(new byte[0]);
+                    IActionParameters write = CommunicationServices.getInstance().LaunchWriteUsParamsAction(us, false, true);
+                    com.runExtendedAction(logger.Serial, write);
+                    string[] script = File.ReadAllLines(Path.Combine(logger.Root, "system", "conf", "us.sh"));
+                    Assert.Contains("voltage=100", script);
+                    Assert.Contains("slopeFilterHeight=40", script);
+                    Assert.Contains("slopeFilterCoef=100", script);
+
+                    // The next shot (GetEchoAction) is taken with them.
+                    byte[] frame = (byte[])com.runExtendedAction(logger.Serial, CommunicationServices.getInstance().GetAction_GetEcho(us, false));
+                    var echo = new EchoInfo(frame, -1);
+                    Assert.Equal(100, echo.getVAlim());
+                    Assert.Equal(20, echo.getNbPulses());
+                }
+                finally
+                {
+                    foreach (WijiCom c in WijiManager.Instance.getCommunications().ToList())
+                        c.Dispose();
+                    Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", null);
+                }
+            }
+        }
+    }
+}
