@@ -96,5 +96,26 @@ namespace Avelour.Tests
             Assert.Equal(0, drift.getOffsetAt(height.getFirstDataDate().AddMinutes(1)), 6);
             Assert.Equal(5, drift.getOffsetAt(height.getFirstDataDate().AddMinutes(2)), 6);
         }
+
+        [Fact]
+        public void AnImportedBackupsDeviceJoinsTheSavedDevicesAtOnce()
+        {
+            // a backup holding another device, as File > export all to zip writes it
+            string other = Path.Combine(_dir, "other");
+            Directory.CreateDirectory(Path.Combine(other, "IJT3020-00000077 Well"));
+            File.Copy(Directory.GetFiles(Directory.GetDirectories(DeviceUtilities.getSavedSensorsDataPath())[0], "*.bin")[0],
+                Path.Combine(other, "IJT3020-00000077 Well", "m_20240305_1000.bin"));
+            string zip = Path.Combine(_dir, "backup.zip");
+            new ICSharpCode.SharpZipLib.Zip.FastZip().CreateZip(zip, other, true, null);
+            Assert.Single(SavedFilesManager.DEFAULT.getDirectories());
+            var notices = new List<string>();
+            EventHandler<GEventArgs2<string, object>> saved = (s, e) => notices.Add(e.Value);
+            SavedFilesManager.DEFAULT.SomethingSaved += saved;
+            Assert.True(DeviceUtilities.LoadAsZip(zip));
+            SavedFilesManager.DEFAULT.SomethingSaved -= saved;
+
+            Assert.Single(SavedFilesManager.DEFAULT.getDirectories("IJT3020-00000077"));
+            Assert.Contains("IJT3020-00000077", notices);
+        }
     }
 }

@@ -1694,6 +1694,9 @@ namespace com.zalrenex.welrilio.model
             try { 
                 FastZip zip = new FastZip();
                 zip.ExtractZip(path, getSavedSensorsDataPath(), null);
+                // the saved list learns of the restored device folders
+                foreach (string dir in Directory.GetDirectories(getSavedSensorsDataPath()))
+                    SavedFilesManager.DEFAULT.onSomethingSaved(SavedFilesManager.DEFAULT.findByPath(dir).getDeviceSn(), null);
                 return true;
             }
             catch

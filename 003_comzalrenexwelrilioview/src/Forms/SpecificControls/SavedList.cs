@@ -1455,6 +1455,9 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                     if (_lstObjects.GetItemCount() > 0)
                     {
                         List<DeviceElement> foundDevices = findDevices(null, (string)sn, null, true, null);
+                        // a device the list does not show yet comes with a full update
+                        if (foundDevices == null || foundDevices.Count == 0)
+                            updateList();
                         if (foundDevices != null)
                         {
                             foreach (DeviceElement dev in foundDevices)
