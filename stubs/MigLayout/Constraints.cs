@@ -305,8 +305,9 @@ namespace Net.Miginfocom.Layout
                 if (LayoutMath.startsWord(p, "cell"))
                 {
                     string[] w = LayoutMath.words(p, "cell");
-                    cc.CellX = int.Parse(w[0]);
-                    cc.CellY = w.Length > 1 ? int.Parse(w[1]) : 0;
+                    // a cell before the first (the drift rows' add button with no row left) takes the first
+                    cc.CellX = Math.Max(0, int.Parse(w[0]));
+                    cc.CellY = w.Length > 1 ? Math.Max(0, int.Parse(w[1])) : 0;
                     if (w.Length > 2) cc.SpanX = int.Parse(w[2]);
                     if (w.Length > 3) cc.SpanY = int.Parse(w[3]);
                 }

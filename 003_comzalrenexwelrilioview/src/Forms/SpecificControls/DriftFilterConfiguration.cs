@@ -59,7 +59,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
 
             this._cmbDriftType.SelectedIndex = 0;
 
-            if (this.DesignMode)
+            if (!this.DesignMode)
             {
                 this.Filter = this.createFilter();
             }
