@@ -117,5 +117,24 @@ namespace Avelour.Tests
             Assert.Single(SavedFilesManager.DEFAULT.getDirectories("IJT3020-00000077"));
             Assert.Contains("IJT3020-00000077", notices);
         }
+
+        [Fact]
+        public void TheFilterWindowBuildsADriftFilterOfTheDevicesHeight()
+        {
+            // the window's texts, as the main window has read them
+            LocalDirectory.BaseTranslation.GetResourceSet(System.Globalization.CultureInfo.InvariantCulture, true, true);
+            TranslationManager.Default.InsertResourceManager(LocalDirectory.BaseTranslation);
+            // as the device list's "create a filter" on a data row, then the drift kind chosen
+            ISavedInfos device = SavedFilesManager.DEFAULT.getDevicesBySn(false)[Sn];
+            var form = new com.zalrenex.welrilio.view.Forms.FilterCreation();
+            form.newFilter(device, savedFiles()[0]);
+            var window = (com.zalrenex.welrilio.view.Forms.SpecificControls.FilterConfiguration)form.Controls.Find("filterConfiguration1", true)[0];
+            var type = (System.Windows.Forms.ComboBox)window.Controls.Find("_cmbFilterType", true)[0];
+            type.SelectedValue = window.availableFilters.OfType<com.zalrenex.welrilio.view.Forms.SpecificControls.DriftFilterConfiguration>().Single();
+
+            // what Show hands to the graph
+            Assert.IsType<DriftFilterDefinition>(window.Filter.Definition);
+            Assert.NotNull(window.Filter.getProvider(device));
+        }
     }
 }
