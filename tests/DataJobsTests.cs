@@ -136,5 +136,22 @@ namespace Avelour.Tests
             Assert.IsType<DriftFilterDefinition>(window.Filter.Definition);
             Assert.NotNull(window.Filter.getProvider(device));
         }
+
+        [Fact]
+        public void ADroppedCsvJoinsItsDeviceAndAnUnknownFileIsRefused()
+        {
+            // as the device list's drop (SavedList.dropFileIn): the file's type by its name, its device by its rows
+            string dropped = Path.Combine(_dir, "d_20240306_0800.csv");
+            File.WriteAllText(dropped, "DV1\tVersion\t14[0\r\n2024-03-06T08:00:00\tIJT3020-00000099\t300\r\n");
+            Assert.False(SavedFilesDirectory.isValidDataFileName("notes.txt"));
+            Assert.True(SavedFilesDirectory.isValidDataFileName(Path.GetFileName(dropped)));
+            IDataProvider provider = com.zalrenex.binary.datafile.BinaryFileDataProvider.fromFile(dropped, "");
+
+            DataFileInfo[] saved = SavedFilesManager.DEFAULT.saveData(new[] { new MemoryFile(dropped, File.ReadAllBytes(dropped)) }, provider.getDeviceSn(), null);
+
+            Assert.Equal("IJT3020-00000099", provider.getDeviceSn());
+            Assert.Equal(File.ReadAllBytes(dropped), File.ReadAllBytes(saved.Single().getFilePath()));
+            Assert.Single(SavedFilesManager.DEFAULT.getDirectories("IJT3020-00000099"));
+        }
     }
 }
