@@ -96,5 +96,62 @@ namespace Avelour.Tests
             Assert.Equal(0, drift.getOffsetAt(height.getFirstDataDate().AddMinutes(1)), 6);
             Assert.Equal(5, drift.getOffsetAt(height.getFirstDataDate().AddMinutes(2)), 6);
         }
+
+        [Fact]
+        public void AnImportedBackupsDeviceJoinsTheSavedDevicesAtOnce()
+        {
+            // a backup holding another device, as File > export all to zip writes it
+            string other = Path.Combine(_dir, "other");
+            Directory.CreateDirectory(Path.Combine(other, "IJT3020-00000077 Well"));
+            File.Copy(Directory.GetFiles(Directory.GetDirectories(DeviceUtilities.getSavedSensorsDataPath())[0], "*.bin")[0],
+                Path.Combine(other, "IJT3020-00000077 Well", "m_20240305_1000.bin"));
+            string zip = Path.Combine(_dir, "backup.zip");
+            new ICSharpCode.SharpZipLib.Zip.FastZip().CreateZip(zip, other, true, null);
+            Assert.Single(SavedFilesManager.DEFAULT.getDirectories());
+            var notices = new List<string>();
+            EventHandler<GEventArgs2<string, object>> saved = (s, e) => notices.Add(e.Value);
+            SavedFilesManager.DEFAULT.SomethingSaved += saved;
+            Assert.True(DeviceUtilities.LoadAsZip(zip));
+            SavedFilesManager.DEFAULT.SomethingSaved -= saved;
+
+            Assert.Single(SavedFilesManager.DEFAULT.getDirectories("IJT3020-00000077"));
+            Assert.Contains("IJT3020-00000077", notices);
+        }
+
+        [Fact]
+        public void TheFilterWindowBuildsADriftFilterOfTheDevicesHeight()
+        {
+            // the window's texts, as the main window has read them
+            LocalDirectory.BaseTranslation.GetResourceSet(System.Globalization.CultureInfo.InvariantCulture, true, true);
+            TranslationManager.Default.InsertResourceManager(LocalDirectory.BaseTranslation);
+            // as the device list's "create a filter" on a data row, then the drift kind chosen
+            ISavedInfos device = SavedFilesManager.DEFAULT.getDevicesBySn(false)[Sn];
+            var form = new com.zalrenex.welrilio.view.Forms.FilterCreation();
+            form.newFilter(device, savedFiles()[0]);
+            var window = (com.zalrenex.welrilio.view.Forms.SpecificControls.FilterConfiguration)form.Controls.Find("filterConfiguration1", true)[0];
+            var type = (System.Windows.Forms.ComboBox)window.Controls.Find("_cmbFilterType", true)[0];
+            type.SelectedValue = window.availableFilters.OfType<com.zalrenex.welrilio.view.Forms.SpecificControls.DriftFilterConfiguration>().Single();
+
+            // what Show hands to the graph
+            Assert.IsType<DriftFilterDefinition>(window.Filter.Definition);
+            Assert.NotNull(window.Filter.getProvider(device));
+        }
+
+        [Fact]
+        public void ADroppedCsvJoinsItsDeviceAndAnUnknownFileIsRefused()
+        {
+            // as the device list's drop (SavedList.dropFileIn): the file's type by its name, its device by its rows
+            string dropped = Path.Combine(_dir, "d_20240306_0800.csv");
+            File.WriteAllText(dropped, "DV1\tVersion\t14[0\r\n2024-03-06T08:00:00\tIJT3020-00000099\t300\r\n");
+            Assert.False(SavedFilesDirectory.isValidDataFileName("notes.txt"));
+            Assert.True(SavedFilesDirectory.isValidDataFileName(Path.GetFileName(dropped)));
+            IDataProvider provider = com.zalrenex.binary.datafile.BinaryFileDataProvider.fromFile(dropped, "");
+
+            DataFileInfo[] saved = SavedFilesManager.DEFAULT.saveData(new[] { new MemoryFile(dropped, File.ReadAllBytes(dropped)) }, provider.getDeviceSn(), null);
+
+            Assert.Equal("IJT3020-00000099", provider.getDeviceSn());
+            Assert.Equal(File.ReadAllBytes(dropped), File.ReadAllBytes(saved.Single().getFilePath()));
+            Assert.Single(SavedFilesManager.DEFAULT.getDirectories("IJT3020-00000099"));
+        }
     }
 }
