@@ -121,9 +121,9 @@ namespace com.zalrenex.binary
                         }
                     }
 
-                    // The card field is read from index 6 onward, so this assumes the type took
-                    // six characters plus a separator.
+                    // The card field starts after the type's separator.
                     i++;
+                    var cardStart = i;
                     var hyphenPos = 0;
 
                     for (; !isSeparator(fileName[i]); i++)
@@ -141,7 +141,7 @@ namespace com.zalrenex.binary
 
                     // The card needs 3 to 7 characters, at most one non-digit, which must not be
                     // the last one.
-                    if (i - 6 < 3 || i - 6 > 7 || i - hyphenPos < 1)
+                    if (i - cardStart < 3 || i - cardStart > 7 || i - hyphenPos < 1)
                     {
                         return null;
                     }
@@ -149,15 +149,15 @@ namespace com.zalrenex.binary
                     string card;
                     if (hyphenPos > 0)
                     {
-                        // With a letter the card becomes two digits, the letter, two digits, e.g.
-                        // "3A5" gives "03A05"; without one the last two digits are the minor, e.g.
+                        // With a letter the card becomes four digits, the letter, two digits, e.g.
+                        // "3A5" gives "0003A05"; without one the last two digits are the minor, e.g.
                         // "0305" gives "0305".
-                        card = $"{StringUtilities.getIntValue(fileName, 6, hyphenPos - 6),2:00}{fileName[hyphenPos]}{StringUtilities.getIntValue(fileName, hyphenPos + 1, i - hyphenPos - 1),2:00}";
+                        card = $"{StringUtilities.getIntValue(fileName, cardStart, hyphenPos - cardStart):0000}{fileName[hyphenPos]}{StringUtilities.getIntValue(fileName, hyphenPos + 1, i - hyphenPos - 1),2:00}";
                     }
                     else
                     {
                         card =
-                            $"{StringUtilities.getIntValue(fileName, 6, i - 6 - 2),2:00}{StringUtilities.getIntValue(fileName, i - 2, 2),2:00}";
+                            $"{StringUtilities.getIntValue(fileName, cardStart, i - cardStart - 2),2:00}{StringUtilities.getIntValue(fileName, i - 2, 2),2:00}";
                     }
 
                     // A parse failure leaves i negative or off a separator and rejects the name.

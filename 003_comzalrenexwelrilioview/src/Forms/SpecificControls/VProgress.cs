@@ -142,10 +142,16 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls {
 				return _actionParameters;
 			}
 
-			/** <summary>step manager of the action now running, kept until getActionParameters fetches new parameters</summary> */
+			/** <summary>steps of an action made from the action parameters (none without parameters), kept until getActionParameters fetches new parameters</summary> */
 			protected StepsManager getStepManager() {
 				if (_stepManager == null) {
-					_stepManager = CommunicationManager.Instance.getCurrentWijiCom().getCurrentStepManager();
+					IActionParameters parameters = getActionParameters(false);
+					IExtendedAction action = parameters?.getNewAction();
+					if (action != null) {
+						action.WijiCom = CommunicationManager.Instance.getCurrentWijiCom();
+						action.setParameters(parameters);
+					}
+					_stepManager = (action as ExtendedAction)?.getStepManager() ?? new StepsManager(null, new List<StepInfos>());
 				}
 				return _stepManager;
 			}
