@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using com.zalrenex.binary;
+using com.zalrenex.wijilib;
+using com.zalrenex.wijilib.actions;
+using com.zalrenex.wijilib.comport;
+using com.zalrenex.wijilib.config;
+using Logger;
+using Xunit;
+
+namespace Avelour.Tests
+{
+    /// <summary>
+    /// The firmware update over the line is offered (Actions menu, connect) when the firmware list
+    /// holds a newer file for the connected logger's type, board and software type.
+    /// </summary>
+    [Collection("JsonConfigReader")]
+    public class FirmwareTests
+    {
+        public FirmwareTests()
+        {
+            TestHost.UseTestFolder();
+            JsonConfigReader.Instance.ReadBoardsInfos(true, Path.Combine(TestHost.Folder, "HardwareConfig"));
+            DeviceInformations.setBoardInfosReader(JsonConfigReader.Instance);
+        }
+
+        [Fact]
+        public void TheFirmwareListOffersANewerFileForTheConnectedLogger()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "avelour-fw-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "IJA0102_0011A01_2_22_00.hex"), ":00000001FF\n");
+            File.WriteAllText(Path.Combine(folder, "IJA0102_0012A01_2_23_00.hex"), ":00000001FF\n");
+            using (LoggerHost logger = LoggerHost.Start("--port", "0", "--board", "0011/01", "--firmware", "21.03"))
+            {
+                Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "TESTFW01=" + logger.Port);
+                try
+                {
+                    FTDICom.StartSearchingWiji(false, false);
+                    for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
+                        Thread.Sleep(100);
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI TESTFW01");
+                    var state = (DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full);
+
+                    FirmwareInfo offered = new FirmwareList(folder).getFirmware(state, false);
+
+                    Assert.NotNull(offered);
+                    Assert.Equal("IJA0102_0011A01_2_22_00.hex", Path.GetFileName(offered.GetFilePath()));
+                    Assert.Equal(22m, offered.FirmwareRevision);
+                }
+                finally
+                {
+                    foreach (WijiCom c in WijiManager.Instance.getCommunications().Where(c => c.CommunicationInterface.ToString() == "FTDI TESTFW01").ToList())
+                        c.Dispose();
+                    Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", null);
+                    Directory.Delete(folder, true);
+                }
+            }
+        }
+    }
+}
