@@ -364,8 +364,9 @@ namespace com.zalrenex.welrilio.view.Forms
 					configType = "FTP";
 					Settings.Instance.RemoteConfigType = "FTP";
 				}
-				_cmbRemoteConfigType.SelectedItem = configType;
+				// The fields are filled before the type is selected: its change handler keeps the shown fields.
 				LoadFtpSettings(configType);
+				_cmbRemoteConfigType.SelectedItem = configType;
 				FillHttpTab(configType);
 				labelAllowPasswordSaving.Visible = ControllerServices.getInstance().getApplication().getExpertMode() > 2;
 				_checkBoxAllowPasswordSaving.Visible = ControllerServices.getInstance().getApplication().getExpertMode() > 2;
