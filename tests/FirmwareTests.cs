@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using com.zalrenex.binary;
+using com.zalrenex.welrilio.view;
+using com.zalrenex.welrilio.view.Forms.SpecificControls;
 using com.zalrenex.wijilib;
 using com.zalrenex.wijilib.actions;
 using com.zalrenex.wijilib.comport;
@@ -49,6 +51,12 @@ namespace Avelour.Tests
                     Assert.NotNull(offered);
                     Assert.Equal("IJA0102_0011A01_2_22_00.hex", Path.GetFileName(offered.GetFilePath()));
                     Assert.Equal(22m, offered.FirmwareRevision);
+
+                    // The update dialog counts down the device's restart from the steps of the update it would launch.
+                    CommunicationManager.Instance.setCurrentWijiCom(com);
+                    var update = new VProgress.ProgressInfos(CommunicationServices.getInstance().GetAction_UpdateFirmware(offered, true), null, false, null)
+                        .addElement("restart", true, false, "reset");
+                    Assert.True(update.getElements()[0].getCountDownValue() > 0);
                 }
                 finally
                 {
