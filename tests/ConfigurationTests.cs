@@ -213,5 +213,23 @@ namespace Avelour.Tests
                 Assert.Contains("period=36\n", System.Text.Encoding.ASCII.GetString(conf.getContent()));
             });
         }
+        /// <summary>
+        /// Edit toggle: the .iau written on leaving edit mode, reopened from the saved list
+        /// (Element: SavedList.showSavedConfig, not as loaded), gives back the edited values.
+        /// </summary>
+        [Fact]
+        public void AnIauSavedOnLeavingEditModeReopensWithTheEditedValues()
+        {
+            withLogger((logger, com, device) =>
+            {
+                reload(com, device);
+                change(device, "Box.period", "40");
+                string path = Path.Combine(Path.GetTempPath(), device.getDeviceId() + DateTime.Now.ToString(" yyyy-MM-dd HHmmss") + ".iau");
+                DeviceUtilities.WriteDevice(device, path);
+                IJIDevice read = DeviceUtilities.ReadDevice(device.getDeviceId(), path, null, false, true);
+                File.Delete(path);
+                Assert.Equal(40d, read.getCurrentParams().getTemplatedParams().getValue("Box.period", false));
+            });
+        }
     }
 }

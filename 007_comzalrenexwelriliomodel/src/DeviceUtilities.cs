@@ -224,9 +224,9 @@ namespace com.zalrenex.welrilio.model
                 // with 3 bytes takes 1+2+1+4+3 = 11 bytes.
                 astream.Write((byte)7); // files to write
 
-                // Explicit configFiles take priority. Otherwise the loaded parameters are turned
-                // into files.
-                MemoryFile[] filesToPutIn = CryptoUtilities.GetFilesToWrite(configFiles ?? device.getLoadedParams().toFiles(), device);
+                // Explicit configFiles take priority. Otherwise the current (edited) parameters are
+                // turned into files; record 10 keeps the files as loaded.
+                MemoryFile[] filesToPutIn = CryptoUtilities.GetFilesToWrite(configFiles ?? device.getCurrentParams().toFiles(), device);
                 MemoryStream memoryStream = new MemoryStream();
                 foreach (MemoryFile memfile in filesToPutIn)
                 {
