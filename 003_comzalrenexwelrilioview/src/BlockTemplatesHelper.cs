@@ -1389,7 +1389,7 @@ namespace com.zalrenex.welrilio.view
                 // The saved folder is reloaded as a template so it can be used right away. Any
                 // exception anywhere in this method is swallowed, so a failed save leaves no
                 // trace.
-                JsonConfigReader.Instance.UpdateOneConfigTemplate(null, path4, null, com.zalrenex.parser.IncludeProvider.getIncludeProvider(path4));
+                JsonConfigReader.Instance.UpdateOneConfigTemplate(isNewConfig ? null : "oldv4", path4, null, com.zalrenex.parser.IncludeProvider.getIncludeProvider(path4));
 
             }
             catch (Exception)
