@@ -6,6 +6,7 @@ using System.Threading;
 using com.zalrenex;
 using com.zalrenex.welrilio.model;
 using com.zalrenex.welrilio.view;
+using com.zalrenex.welrilio.view.Forms;
 using com.zalrenex.wijilib;
 using com.zalrenex.wijilib.actions;
 using com.zalrenex.wijilib.comport;
@@ -25,10 +26,12 @@ namespace Avelour.Tests
         public CalibrationTests()
         {
             TestHost.UseTestFolder();
+            TranslationManager.Default.InsertResourceManager(LocalDirectory.BaseTranslation);
             JsonConfigReader.Instance.ReadBoardsInfos(true, Path.Combine(TestHost.Folder, "HardwareConfig"));
             JsonConfigReader.Instance.ReadConfigTemplates(true, Path.Combine(TestHost.Folder, "HardwareConfig"), Path.Combine(TestHost.Folder, "UserHardwareConfig"));
             DeviceInformations.setBoardInfosReader(JsonConfigReader.Instance);
             com.zalrenex.units.UnitHelper.DefaultTimezoneProvider = Settings.Instance;
+            com.zalrenex.units.UnitHelper.DefaultUnitsProvider = Settings.Instance;
         }
 
         private static void reload(WijiCom com, IJIDevice device)
@@ -71,6 +74,67 @@ namespace Avelour.Tests
                     var echo = new EchoInfo(frame, -1);
                     Assert.Equal(100, echo.getVAlim());
                     Assert.Equal(20, echo.getNbPulses());
+                }
+                finally
+                {
+                    foreach (WijiCom c in WijiManager.Instance.getCommunications().ToList())
+                        c.Dispose();
+                    Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", null);
+                }
+            }
+        }
+    
+
+        [Fact]
+        public void AnEchoFileOpenedInTheEchoViewShowsTheEdgesOfItsRecalculationAndReachesTheCalibration()
+        {
+            using (LoggerHost logger = LoggerHost.Start("--port", "0", "--board", "0011/01"))
+            {
+                Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "CALFT02=" + logger.Port);
+                try
+                {
+                    FTDICom.StartSearchingWiji(false, false);
+                    for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
+                        Thread.Sleep(100);
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI CALFT02");
+                    var state = (DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full);
+                    var device = new IJIDevice(logger.Serial);
+                    device.getDeviceState().fromWijilibState(state.InnerState);
+                    reload(com, device);
+                    IUsCapabilities us = new USCapabilities(device, "LevelSensor");
+                    byte[] frame = (byte[])com.runExtendedAction(logger.Serial, CommunicationServices.getInstance().GetAction_GetEcho(us, false));
+                    // An obstacle half way to the water surface (the highest point after the shot's own pulse).
+                    int surface = Enumerable.Range(30, frame.Length - 31).OrderByDescending(i => frame[i]).First();
+                    for (int i = -4; i <= 4; i++)
+                        frame[(surface + 18) / 2 + i] = (byte)(200 - 20 * Math.Abs(i));
+                    // The echo kept as the calibration keeps it (DeviceUtilities.WriteEcho), opened in the echo view.
+                    string file = Path.Combine(TestHost.Folder, DateTime.Now.ToString("yyyyMMddHHmmss") + ".echo");
+                    DeviceUtilities.WriteEcho(file, frame);
+                    var view = new VSensorEcho();
+                    var form = new System.Windows.Forms.Form();
+                    form.Controls.Add(view);
+                    form.Show();
+                    view.setParameters(us);
+                    int changes = 0;
+                    view.EchoChanged += (s, e) => changes++;
+                    view.addFiles(new[] { file });
+                    var combo = view.Controls.Find("_cmbFrames", true).OfType<ComboAndButtons>().Single();
+                    // The frame the list shows first, handed on as its selection handler does.
+                    view.setFrameInfo(combo.SelectedItem);
+                    Assert.True(changes > 0);
+                    VSensorEchoGraph graph = view.Controls.Find("vSensorEchoGraph1", true).OfType<VSensorEchoGraph>().Single();
+                    Assert.Equal(frame, graph.getEcho().getFrame());
+                    // The edges drawn are those the echo classes find again on the same frame for the same sensor.
+                    var again = new EchoInfo(frame, 66);
+                    us.updateEchoInfo(again);
+                    again.setSensor(us);
+                    again.setEchoFilter(us.getEchoFilter(), new byte[0]);
+                    double[] expected = again.getEdges().Where(e => !e.ContainsValue).Select(e => e.EdgeDistance).ToArray();
+                    string obstacles = TranslationManager.Default.t("VSensorEchoGraph_Curve_Obstacles_Title");
+                    double[] drawn = graph.GraphPane.CurveList.Where(c => c.Label.Text == obstacles).Select(c => c.Points[0].X).ToArray();
+                    Assert.NotEmpty(drawn);
+                    Assert.Equal(expected, drawn);
+                    form.Dispose();
                 }
                 finally
                 {

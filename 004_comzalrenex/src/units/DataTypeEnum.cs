@@ -5,7 +5,7 @@ namespace com.zalrenex.units
     /// </summary>
     public enum DataTypeEnum : byte
     {
-        ENERGY = 66,
+        ENERGY = 69,
         MULTIMEASURE = 67,
         MULTYPULSE = 68
     }

@@ -393,6 +393,12 @@ namespace com.zalrenex.units
                     return 40;
                 case DataTypes.ZalrenexId:
                     return 64;
+                case DataTypes.SAMPLE:
+                    return 66;
+                case DataTypes.CALCULATED_ECHO_POSITION:
+                    return 70;
+                case DataTypes.FORMATTED_EDGE_DISTANCE:
+                    return 71;
                 default:
                     return 255;
             }

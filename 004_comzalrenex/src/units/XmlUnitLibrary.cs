@@ -210,9 +210,12 @@ namespace com.zalrenex.units
   <datatype name=""Altitude"" unit=""m""><import id=""41"" type=""real"" size=""4""/></datatype>
   <datatype name=""ZalrenexId""><import id=""64"" type=""sn"" size=""8""/></datatype>
   <datatype name=""Frame""><import id=""65"" type=""a""/></datatype>
-  <datatype name=""Energy"" unit=""Wh""><import id=""66"" type=""real"" size=""4""/></datatype>
+  <datatype name=""Sample""><import id=""66"" type=""a""/></datatype>
   <datatype name=""MultiMeasure"" unit=""""><import id=""67"" type=""real"" size=""4""/></datatype>
   <datatype name=""MultiPulse"" unit=""""><import id=""68"" type=""u"" size=""4""/></datatype>
+  <datatype name=""Energy"" unit=""Wh""><import id=""69"" type=""real"" size=""4""/></datatype>
+  <datatype name=""EchoPosition"" unit=""""><import id=""70"" type=""u"" size=""2""/></datatype>
+  <datatype name=""EdgeDistance"" unit=""""><import id=""71"" type=""real"" size=""4""/></datatype>
 </units>";
     }
 }
