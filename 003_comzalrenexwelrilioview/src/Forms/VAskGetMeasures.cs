@@ -30,7 +30,7 @@ namespace com.zalrenex.welrilio.view.Forms {
                     .Invoke(new askGetMeasuresDelegate(askGetMeasures), nbMeasures, nbSurverses, nbFrames, onlyFrames);
 
                 // Keeps the calling thread from returning while the dialog is still shown; the
-                // button handlers call Hide, which ends both the modal loop and this wait.
+                // button handlers end the dialog, which ends both the modal loop and this wait.
                 while (Visible) {
                     System.Threading.Thread.Sleep(100);
                 }
@@ -102,18 +102,18 @@ namespace com.zalrenex.welrilio.view.Forms {
 
         private void _btnGetBackAndDelete_Click(object sender, EventArgs e) {
             _choice = AskGetMeasuresResponses.GetBackAndDelete;
-            Hide();
+            DialogResult = System.Windows.Forms.DialogResult.Cancel;
         }
 
         private void _btnGetBack_Click(object sender, EventArgs e) {
             _choice = AskGetMeasuresResponses.GetBack;
-            Hide();
+            DialogResult = System.Windows.Forms.DialogResult.Cancel;
         }
 
         private void _btnClose_Click(object sender, EventArgs e) {
             try {
                 _choice = AskGetMeasuresResponses.Nothing;
-                Hide();
+                DialogResult = System.Windows.Forms.DialogResult.Cancel;
             } catch {
 
             }
@@ -122,7 +122,7 @@ namespace com.zalrenex.welrilio.view.Forms {
         private void _btnDelete_Click(object sender, EventArgs e) {
             try {
                 _choice = AskGetMeasuresResponses.Delete;
-                Hide();
+                DialogResult = System.Windows.Forms.DialogResult.Cancel;
             } catch {
 
             }
