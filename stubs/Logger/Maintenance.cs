@@ -1,4 +1,4 @@
-// Stand-in for a logger: its maintenance commands (settings, restart, delay, cron / process / scanner, password).
+// Stand-in for a logger: its maintenance commands (settings, restart, delay, cron / process / scanner, password, environment, crontab count).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -70,10 +70,41 @@ namespace Logger
                     return toggle(args, "--suspend", "--resume", ref _processesSuspended, "Processes", output);
                 case "pwd":
                     return password(args, output);
+                case "env":
+                    return env(args, output);
+                case "crontab":
+                    if (args != "-n") return false;
+                    output.Line("Crontabs: " + HardwareCrons);
+                    return true;
                 case "!":
                     return code(args, output);
             }
             return false;
+        }
+
+        /// <summary>The crontabs the logger runs (crontab0, crontab1, ...), as `crontab -n` counts them.</summary>
+        public const int HardwareCrons = 4;
+
+        private readonly SortedDictionary<string, string> _env = new SortedDictionary<string, string>(StringComparer.Ordinal);
+
+        /// <summary>A variable of the logger's environment (env set NAME VALUE), null when unset.</summary>
+        public string Env(string name) => _env.TryGetValue(name, out string v) ? v : null;
+
+        /// <summary>
+        /// env (lists the variables), env set NAME VALUE, env unset NAME.
+        /// </summary>
+        private bool env(string args, Output output)
+        {
+            string[] w = args.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+            if (w.Length == 0)
+                foreach (var kv in _env) output.Line(kv.Key + "=" + kv.Value);
+            else if (w[0] == "set" && w.Length == 3)
+                _env[w[1]] = w[2];
+            else if (w[0] == "unset" && w.Length == 2)
+                _env.Remove(w[1]);
+            else
+                return false;
+            return true;
         }
 
         /// <summary>

@@ -1,0 +1,84 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using com.zalrenex.welrilio.view;
+using com.zalrenex.welrilio.view.Forms;
+using com.zalrenex.wijilib;
+using com.zalrenex.wijilib.actions;
+using com.zalrenex.wijilib.comport;
+using com.zalrenex.wijilib.config;
+using Logger;
+using Xunit;
+
+namespace Avelour.Tests
+{
+    /// <summary>
+    /// What the logger jobs left: the connect's measures question, the reset of the cache.
+    /// </summary>
+    [Collection("JsonConfigReader")]
+    public class LoggerJobs3Tests
+    {
+        public LoggerJobs3Tests()
+        {
+            TestHost.UseTestFolder();
+            JsonConfigReader.Instance.ReadBoardsInfos(true, Path.Combine(TestHost.Folder, "HardwareConfig"));
+            DeviceInformations.setBoardInfosReader(JsonConfigReader.Instance);
+        }
+
+        [Fact]
+        public void MeasuresQuestionGivesTheMainWindowBack()
+        {
+            // The connect asks as CDeviceWeb does; the user answers "do not delete".
+            Form main = ViewServices.getMainForm();
+            Form question = null;
+            var timer = new System.Windows.Forms.Timer { Interval = 300 };
+            timer.Tick += (s, e) =>
+            {
+                question = Application.OpenForms.OfType<VAskGetMeasures>().FirstOrDefault(f => f.Visible);
+                if (question == null)
+                    return;
+                timer.Stop();
+                ((Button)typeof(VAskGetMeasures).GetField("_btnClose", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(question)).PerformClick();
+            };
+            timer.Start();
+            Assert.Equal(AskGetMeasuresResponses.Nothing, ViewServices.getInstance().AskGetMeasures(-1, 0, 0, false));
+            // ended, not only hidden: under Mono a hidden modal leaves its owner disabled
+            Assert.Equal(DialogResult.Cancel, question.DialogResult);
+            Assert.True(main.Enabled);
+        }
+
+        [Fact]
+        public void ResetCacheSetsTheCronVariables()
+        {
+            using (LoggerHost logger = LoggerHost.Start("--port", "0"))
+            {
+                Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "JOBS3FT1=" + logger.Port);
+                try
+                {
+                    for (int i = 0; i < 50 && !FTDICom.HasFinishedSearchingWiji(); i++)
+                        Thread.Sleep(100);
+                    FTDICom.StartSearchingWiji(false, false);
+                    for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
+                        Thread.Sleep(100);
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI JOBS3FT1");
+                    // Actions > reset the cache with /system/crontab0 and /system/_crontab1 in the
+                    // configuration: the first runs, the second is switched off
+                    Assert.Equal(true, com.runExtendedAction(logger.Serial, new InitVar(new[] { 0 }, new[] { 1 })));
+                    Assert.Equal("1", logger.Device.Env("CRON0"));
+                    Assert.Equal("0", logger.Device.Env("CRON1"));
+                    // more crontabs than the logger runs: refused
+                    Assert.ThrowsAny<Exception>(() => com.runExtendedAction(logger.Serial, new InitVar(new[] { Device.HardwareCrons }, new int[0])));
+                }
+                finally
+                {
+                    foreach (WijiCom c in WijiManager.Instance.getCommunications().ToList())
+                        c.Dispose();
+                    Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", null);
+                }
+            }
+        }
+    }
+}
