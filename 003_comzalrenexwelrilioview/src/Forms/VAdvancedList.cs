@@ -1092,11 +1092,12 @@ namespace com.zalrenex.welrilio.view.Forms
 		private int[] getColumnOrder()
 		{
 			int[] order = new int[Columns.Count];
-			// Display order differs from Columns order once headers are dragged. A failure throws
-			// here instead of returning null.
+			// Display order differs from Columns order once headers are dragged. Where the list
+			// does not answer the message (Mono), the order is read from the columns themselves.
 			int r = SendMessage( this.Handle, (int)LVM.LVM_GETCOLUMNORDERARRAY, order.Length, order );
 			if ( r <= 0 )
-				throw new Exception( "GetColumnOrder failed" );
+				foreach ( ColumnHeader c in Columns )
+					order[c.DisplayIndex] = c.Index;
 			return order;
 		}
 
