@@ -19,7 +19,7 @@
     function fieldLabel(name, f) { return text(f.label) || name; }
 
     function isButton(f) {
-        return f.action === true || f.action === 'True' || /^(DoProcess|TestLora|LoraAction|DoClick|DoAction|ModemDiag|TestRetrieve|SmsTest|V2GetMeasure|GCalibrate|VCalibrate|pin|apn|rat_apn_pin|rat|activate_password|deactivate_password|change_password|button|Report|CertificateManagement)$/.test(text(f.ui)) ||
+        return f.action === true || f.action === 'True' || /^(DoProcess|TestLora|LoraAction|DoClick|DoAction|ModemDiag|TestRetrieve|SmsTest|V2GetMeasure|GCalibrate|VCalibrate|pin|apn|rat_apn_pin|rat|activate_password|deactivate_password|change_password|button|Report|CertificateManagement|cert-\w+)$/.test(text(f.ui)) ||
             /^(Report|CertificateManagement|button|action)$/i.test(text(f.type));
     }
 

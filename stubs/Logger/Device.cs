@@ -194,6 +194,8 @@ namespace Logger
                         output.Line(string.Format(CultureInfo.InvariantCulture, "Temperature: {0:0.0}", temperature()));
                         return;
                 }
+                if (actions(words[0], args, output))
+                    return;
                 if (maintenance(words[0], args, output))
                     return;
                 if (files(words[0], args, output, session))
