@@ -26,8 +26,72 @@ namespace Logger
                     output.Line(Serial + " : " + Now.ToString("yy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture));
                     output.Line(string.Format(CultureInfo.InvariantCulture, "1=0: {0:0.0}", 1200 + 100 * Math.Sin(Now.TimeOfDay.TotalHours)));
                     return true;
+                case "lora":
+                    lora(args, output);
+                    return true;
+                case "modem":
+                    modem(args, output);
+                    return true;
+                case "cert":
+                    certificates(args, output);
+                    return true;
             }
             return false;
+        }
+
+        private bool _loraOn, _modemOn;
+        private string _apn = "";
+
+        /// <summary>The LoRa radio: on / off ("lora True|on|False|off"), "lora test" joins, "lora state".</summary>
+        private void lora(string args, Output output)
+        {
+            string[] a = args.Split(' ');
+            if (a[0] == "test")
+            {
+                output.Line(_loraOn ? "LORA_JOINED" : "LORA_NOT_JOINED");
+                return;
+            }
+            if (a[0] == "state")
+            {
+                output.Line(_loraOn ? "Lora joined" : "Lora off");
+                return;
+            }
+            _loraOn = a[0].Equals("true", StringComparison.OrdinalIgnoreCase) || a[0] == "on";
+            output.Line(_loraOn ? "Lora on" : "Lora off");
+        }
+
+        /// <summary>The modem: "modem power True|False", "modem apn [APN]", "modem config", "modem sms-test NUMBER".</summary>
+        private void modem(string args, Output output)
+        {
+            string[] a = args.Split(new[] { ' ' }, 2);
+            string rest = a.Length > 1 ? a[1].Trim() : "";
+            switch (a[0])
+            {
+                case "power":
+                    _modemOn = rest.Equals("true", StringComparison.OrdinalIgnoreCase) || rest == "on";
+                    output.Line(_modemOn ? "Modem on" : "Modem off");
+                    return;
+                case "apn":
+                    if (rest.Length > 0) _apn = rest;
+                    output.Line("APN: " + _apn);
+                    return;
+                case "config":
+                    output.Line(_modemOn ? "OK" : "ERROR");
+                    return;
+                case "sms-test":
+                    output.Line(_modemOn ? "SMS sent to " + rest : "ERROR");
+                    return;
+            }
+            output.Line("modem " + a[0] + " incorrect");
+        }
+
+        /// <summary>The certificates ("cert info", "cert verify LIST", "cert clean LIST", "cert key create|check"): none is held.</summary>
+        private void certificates(string args, Output output)
+        {
+            if (args == "info" || args.StartsWith("verify") || args.StartsWith("clean") || args.StartsWith("key"))
+                output.Line("Certificates: 0");
+            else
+                output.Line("cert " + args + " incorrect");
         }
     }
 }
