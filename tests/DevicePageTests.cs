@@ -1,0 +1,147 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Net.WebSockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using com.zalrenex;
+using com.zalrenex.welrilio.view;
+using com.zalrenex.wijilib;
+using com.zalrenex.wijilib.actions;
+using com.zalrenex.wijilib.actions.impl;
+using com.zalrenex.wijilib.comport;
+using com.zalrenex.wijilib.config;
+using Logger;
+using Newtonsoft.Json.Linq;
+using WebSockets.Common;
+using WebSockets.Server;
+using Xunit;
+
+namespace Avelour.Tests
+{
+    /// <summary>
+    /// The device page's jobs against the logger, driven as the pages drive them: a WebSocket to
+    /// the program's own server, messages {type, id, ackId, confId, data}.
+    /// </summary>
+    [Collection("JsonConfigReader")]
+    public class DevicePageTests
+    {
+        public DevicePageTests()
+        {
+            TestHost.UseTestFolder();
+            LocalDirectory.BaseTranslation.GetResourceSet(CultureInfo.InvariantCulture, true, true);
+            TranslationManager.Default.InsertResourceManager(LocalDirectory.BaseTranslation);
+        }
+
+        private static WebServer startServer(out int port)
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            WebSocketLogger logger = new WebSocketLogger();
+            IServiceFactory factory = (IServiceFactory)Activator.CreateInstance(typeof(HomeWebService).Assembly.GetType("com.zalrenex.welrilio.view.ServiceFactory"), TestHost.Folder, logger);
+            WebServer server = new WebServer(factory, logger);
+            server.Listen(port);
+            return server;
+        }
+
+        private static async Task<ClientWebSocket> open(int port, string pathAndQuery)
+        {
+            ClientWebSocket ws = new ClientWebSocket();
+            await ws.ConnectAsync(new Uri("ws://127.0.0.1:" + port + "/" + pathAndQuery), new CancellationTokenSource(15000).Token);
+            return ws;
+        }
+
+        /// <summary>The next message of the given type (the others are skipped).</summary>
+        private static async Task<JObject> receive(ClientWebSocket ws, string type)
+        {
+            byte[] buffer = new byte[4 * 1024 * 1024];
+            while (true)
+            {
+                int count = 0;
+                WebSocketReceiveResult r;
+                do
+                {
+                    r = await ws.ReceiveAsync(new ArraySegment<byte>(buffer, count, buffer.Length - count), new CancellationTokenSource(30000).Token);
+                    count += r.Count;
+                } while (!r.EndOfMessage);
+                Assert.NotEqual(WebSocketMessageType.Close, r.MessageType);
+                JObject msg = JObject.Parse(Encoding.UTF8.GetString(buffer, 0, count));
+                if ((string)msg["type"] == type)
+                    return msg;
+            }
+        }
+
+        /// <summary>
+        /// A logger found on its line, its state and configuration read into its device as the
+        /// connection does (GetSensorState, V3GetConfig), without the connection's questions.
+        /// </summary>
+        private static CDevice connect(LoggerHost logger)
+        {
+            JsonConfigReader.Instance.ReadBoardsInfos(true, Path.Combine(TestHost.Folder, "HardwareConfig"));
+            DeviceInformations.setBoardInfosReader(JsonConfigReader.Instance);
+            JsonConfigReader.Instance.ReadConfigTemplates(true, Path.Combine(TestHost.Folder, "HardwareConfig"), Path.Combine(TestHost.Folder, "UserHardwareConfig"));
+            global::com.zalrenex.units.UnitHelper.DefaultTimezoneProvider = Settings.Instance;
+            Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "TESTFT03=" + logger.Port);
+            FTDICom.StartSearchingWiji(false, false);
+            for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
+                Thread.Sleep(100);
+            WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI TESTFT03");
+            var state = (DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full);
+            CDevice device = ControllerServices.getInstance().getDevice(logger.Serial, true);
+            device.getDeviceModel().getDeviceState().fromWijilibState(state.InnerState);
+            device.getDeviceModel().setLoadedParams((MemoryFile[])com.runExtendedAction(logger.Serial, V3GetConfig.instance), true, true, true);
+            return device;
+        }
+
+        /// <summary>Waits for a task while the windows' messages are handled (the program's calls to its windows).</summary>
+        private static T pump<T>(Task<T> task, int ms = 60000)
+        {
+            for (int end = Environment.TickCount + ms; !task.IsCompleted && Environment.TickCount < end; Thread.Sleep(10))
+                System.Windows.Forms.Application.DoEvents();
+            Assert.True(task.IsCompleted);
+            return task.Result;
+        }
+
+        private static void disconnect(LoggerHost logger)
+        {
+            ControllerServices.getInstance().removeAvailableDevice(logger.Serial);
+            foreach (WijiCom c in WijiManager.Instance.getCommunications().ToList())
+                c.Dispose();
+            Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", null);
+        }
+
+        [Fact]
+        public void TheInformationPageShowsTheStateOfTheShownDevice()
+        {
+            using (LoggerHost logger = LoggerHost.Start("--port", "0"))
+            using (WebServer server = startServer(out int port))
+            {
+                try
+                {
+                    CDevice device = connect(logger);
+                    Assert.NotNull(device);
+                    // Windows > Sensor properties, with the device's window in front
+                    CDeviceState.Instance.setDevice(device);
+                    CDeviceState.Instance.getView();
+                    using (ClientWebSocket ws = pump(open(port, "information?confId=_STATE_")))
+                    {
+                        JObject replace = pump(receive(ws, "REPLACE"));
+                        JToken state = replace["data"]["blocks"]["state"];
+                        Assert.Equal(-1, (int)state["DiskSpaceFree"]["value"]);
+                    }
+                }
+                finally
+                {
+                    CDeviceState.Instance.setDevice(null);
+                    disconnect(logger);
+                }
+            }
+        }
+    }
+}
