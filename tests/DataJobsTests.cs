@@ -153,5 +153,20 @@ namespace Avelour.Tests
             Assert.Equal(File.ReadAllBytes(dropped), File.ReadAllBytes(saved.Single().getFilePath()));
             Assert.Single(SavedFilesManager.DEFAULT.getDirectories("IJT3020-00000099"));
         }
+
+        [Fact]
+        public void ADeletedFileLeavesTheDevicesListAtOnce()
+        {
+            DataFileInfo file = savedFiles().Single(f => f.getFileName().EndsWith(".bin"));
+            var notices = new List<string>();
+            EventHandler<GEventArgs2<string, object>> saved = (s, e) => notices.Add(e.Value);
+            SavedFilesManager.DEFAULT.SomethingSaved += saved;
+            // as the device list's "delete" on a data row
+            file.moveTo(null);
+            SavedFilesManager.DEFAULT.SomethingSaved -= saved;
+
+            Assert.Contains(Sn, notices);
+            Assert.DoesNotContain(SavedFilesManager.DEFAULT.getDevicesBySn(false)[Sn].getDataFiles(), f => f.getFileName().EndsWith(".bin"));
+        }
     }
 }

@@ -146,19 +146,23 @@ namespace BrightIdeasSoftware
                 toggle(item.RowObject);
                 return;
             }
-            int x = item.GetBounds(ItemBoundsPortion.Label).Left;
+            // the first cell's text starts where the renderer writes it: after the row image, if any
+            int x = item.GetBounds(ItemBoundsPortion.Entire).Left;
+            object image = GetColumn(0) == null || SmallImageList == null ? null : GetColumn(0).GetImage(item.RowObject);
+            int index = image is int ? (int)image : image == null ? -1 : SmallImageList.Images.IndexOfKey(image.ToString());
+            if (index >= 0 && index < SmallImageList.Images.Count) x += SmallImageList.ImageSize.Width + 4;
             int prefixWidth = TextRenderer.MeasureText(rowPrefix(item.Index), Font).Width;
             if (p.X < x + prefixWidth && p.X >= x + prefixWidth - TextRenderer.MeasureText("\u25B8 ", Font).Width - 4)
                 toggle(item.RowObject);
         }
 
-        /// <summary>Right opens the focused node, Left closes it.</summary>
+        /// <summary>Right or keypad + opens the focused node, Left or keypad - closes it.</summary>
         protected override void OnKeyDown(KeyEventArgs e)
         {
             OLVListItem item = FocusedItem as OLVListItem;
-            if (item != null && (e.KeyCode == Keys.Right || e.KeyCode == Keys.Left))
+            if (item != null && (e.KeyCode == Keys.Right || e.KeyCode == Keys.Left || e.KeyCode == Keys.Add || e.KeyCode == Keys.Subtract))
             {
-                if (e.KeyCode == Keys.Right) Expand(item.RowObject);
+                if (e.KeyCode == Keys.Right || e.KeyCode == Keys.Add) Expand(item.RowObject);
                 else collapse(item.RowObject);
                 e.Handled = true;
                 return;

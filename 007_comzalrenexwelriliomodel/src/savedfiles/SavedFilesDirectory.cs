@@ -144,14 +144,14 @@ namespace com.zalrenex.welrilio.model.savedfiles
 		/// </summary>
 		/// <param name="withArchive">also rescan the archive folder</param>
 		/// <param name="force">forget what was read and read every file again</param>
-		/// <param name="notify">tell the manager listeners that something was saved here</param>
+		/// <param name="notify">tell the manager listeners even when nothing changed (a change is always told)</param>
 		public SavedFilesDirectory updateList(bool withArchive, bool force, bool notify)
 		{
+			bool changed = false;
 			lock (this)
 			{
 				if (_configs == null || force)
 					readInfos(force);
-				bool changed = false;
 				if (Directory.Exists(_filePath))
 				{
 					HashSet<string> known = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
@@ -197,7 +197,7 @@ namespace com.zalrenex.welrilio.model.savedfiles
 				if (arc != null)
 					arc.updateList(false, force, false);
 			}
-			if (notify && _manager != null)
+			if ((notify || changed) && _manager != null)
 				_manager.onSomethingSaved(getDeviceSn(), this);
 			return this;
 		}
