@@ -88,6 +88,10 @@ namespace Avelour.Tests
             JsonConfigReader.Instance.ReadConfigTemplates(true, Path.Combine(TestHost.Folder, "HardwareConfig"), Path.Combine(TestHost.Folder, "UserHardwareConfig"));
             global::com.zalrenex.units.UnitHelper.DefaultTimezoneProvider = Settings.Instance;
             Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "TESTFT03=" + logger.Port);
+            // a search still winding down (cancelled by an earlier test) would swallow this one
+            for (int i = 0; i < 50 && !FTDICom.HasFinishedSearchingWiji(); i++)
+                Thread.Sleep(100);
+            ControllerServices.getInstance().removeAvailableDevice(logger.Serial);
             FTDICom.StartSearchingWiji(false, false);
             for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
                 Thread.Sleep(100);

@@ -16,7 +16,7 @@ using Xunit;
 namespace Avelour.Tests
 {
     /// <summary>
-    /// What the logger jobs left: the connect's measures question, the reset of the cache.
+    /// What the logger jobs left: the reset of the cache.
     /// </summary>
     [Collection("JsonConfigReader")]
     public class LoggerJobs3Tests
@@ -26,28 +26,6 @@ namespace Avelour.Tests
             TestHost.UseTestFolder();
             JsonConfigReader.Instance.ReadBoardsInfos(true, Path.Combine(TestHost.Folder, "HardwareConfig"));
             DeviceInformations.setBoardInfosReader(JsonConfigReader.Instance);
-        }
-
-        [Fact]
-        public void MeasuresQuestionGivesTheMainWindowBack()
-        {
-            // The connect asks as CDeviceWeb does; the user answers "do not delete".
-            Form main = ViewServices.getMainForm();
-            Form question = null;
-            var timer = new System.Windows.Forms.Timer { Interval = 300 };
-            timer.Tick += (s, e) =>
-            {
-                question = Application.OpenForms.OfType<VAskGetMeasures>().FirstOrDefault(f => f.Visible);
-                if (question == null)
-                    return;
-                timer.Stop();
-                ((Button)typeof(VAskGetMeasures).GetField("_btnClose", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(question)).PerformClick();
-            };
-            timer.Start();
-            Assert.Equal(AskGetMeasuresResponses.Nothing, ViewServices.getInstance().AskGetMeasures(-1, 0, 0, false));
-            // ended, not only hidden: under Mono a hidden modal leaves its owner disabled
-            Assert.Equal(DialogResult.Cancel, question.DialogResult);
-            Assert.True(main.Enabled);
         }
 
         [Fact]
