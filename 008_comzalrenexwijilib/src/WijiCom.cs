@@ -1866,7 +1866,12 @@ namespace com.zalrenex.wijilib {
                 // application-mode banner.
                 this.CommunicationInterface.Disconnect();
                 this.Sleep(50);
-                this.CommunicationInterface.Connect();
+                // A line that does not open has no access point to wait for: its state query
+                // would come back here at once, over and over, until the stack overflows.
+                if (!this.CommunicationInterface.Connect())
+                {
+                    return;
+                }
                 this.Sleep(50);
                 this.SendToAccessPoint("+++", 8000, false, 1, "To be continued application mode");
                 this.Sleep(100);
