@@ -60,5 +60,32 @@ namespace Avelour.Tests
                 }
             }
         }
+
+        [Fact]
+        public void ALoggerGoneFromItsLineIsNoLongerConnected()
+        {
+            LoggerHost logger = LoggerHost.Start("--port", "0");
+            Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "TESTFT02=" + logger.Port);
+            try
+            {
+                for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
+                    Thread.Sleep(100);
+                FTDICom.StartSearchingWiji(false, false);
+                for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
+                    Thread.Sleep(100);
+                WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI TESTFT02");
+                Assert.True(com.TestConnected());
+
+                logger.Dispose();
+                Assert.False(com.TestConnected());
+            }
+            finally
+            {
+                logger.Dispose();
+                foreach (WijiCom c in WijiManager.Instance.getCommunications().Where(c => c.CommunicationInterface.ToString() == "FTDI TESTFT02").ToList())
+                    c.Dispose();
+                Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", null);
+            }
+        }
     }
 }
