@@ -9,7 +9,7 @@ namespace com.zalrenex.welrilio.model.savedfiles
 {
 	/// <summary>
 	/// One folder of saved files: a device folder "&lt;sn&gt; &lt;name&gt;" under the saved-data folder, or
-	/// its ARC_DIR subfolder. It lists the configurations (.iaz), data files (.bin, .csv) and user
+	/// its ARC_DIR subfolder. It lists the configurations (.iaz, and the .iau the edit toggle saves), data files (.bin, .csv) and user
 	/// filters it holds, and keeps what was read from them in INFOS_FILE so that files are read
 	/// again only when they change.
 	/// </summary>
@@ -49,7 +49,7 @@ namespace com.zalrenex.welrilio.model.savedfiles
 
 		public static bool isValidConfigFileName(string name)
 		{
-			return name != null && name.EndsWith(".iaz", StringComparison.OrdinalIgnoreCase);
+			return name != null && (name.EndsWith(".iaz", StringComparison.OrdinalIgnoreCase) || name.EndsWith(".iau", StringComparison.OrdinalIgnoreCase));
 		}
 
 		public static bool isValidDataFileName(string name)
