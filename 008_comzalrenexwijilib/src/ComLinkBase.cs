@@ -313,7 +313,8 @@ namespace com.zalrenex.wijilib {
         /// waitSharp), one of waitedMessages (its index + 1) or the timeout: -2, or -4 when only
         /// the echo came back without waitSharp (the device waits for data). -1: line error.
         /// writeOnWait writes the text once more when nothing came back after half the timeout.
-        /// The text handed back on success is what follows the echo.
+        /// The text handed back on success is what follows the echo. A null sensorName talks to
+        /// the access point itself (unframed), whatever device address is set.
         /// </summary>
         public CommandResult SendText( string sensorName, string text, bool waitSharp, bool waitEcho, string[] waitedMessages, bool ignoreCase, int timeout, bool writeOnWait, bool autoAddCr, bool isPassword = false ) {
             _abort = false;
@@ -322,20 +323,21 @@ namespace com.zalrenex.wijilib {
             var echoText = text == null ? null : text.TrimEnd( '\r', '\n' );
             var echoSeen = !waitEcho || string.IsNullOrEmpty( echoText );
             var answerStart = 0;
+            var address = sensorName == null ? -1 : _address;
             try {
-                if( text != null && !WriteText( _address, text, autoAddCr ) ) return new CommandResult( -1 );
+                if( text != null && !WriteText( address, text, autoAddCr ) ) return new CommandResult( -1 );
                 var start = Environment.TickCount;
                 var rewritten = false;
                 while( true ) {
                     if( _abort ) return new CommandResult( WijiCom.Cancel_Info, -1 );
                     var left = start + timeout - Environment.TickCount;
                     if( left < 0 ) break;
-                    var c = ReadByte( _address, RFPorts.Text, left < 50 ? left : 50 );
+                    var c = ReadByte( address, RFPorts.Text, left < 50 ? left : 50 );
                     if( c < 0 ) {
                         if( writeOnWait && !rewritten && text != null && received.Length == 0 &&
                             Environment.TickCount - start > timeout / 2 ) {
                             rewritten = true;
-                            WriteText( _address, text, autoAddCr );
+                            WriteText( address, text, autoAddCr );
                         }
                         continue;
                     }

@@ -31,7 +31,10 @@ namespace Logger
                     if (_locked || Environment.TickCount - next < 0 || Environment.TickCount - _lastActivity < QuietBefore) continue;
                     next = Environment.TickCount + MeasurePeriod;
                     for (int i = 0; i < _device.RadioSensors.Length; i++)
-                        writeBytes(sensorFrame(i + 1, _device.RadioSensors[i], measure(rnd)));
+                    {
+                        byte[] frame = sensorFrame(i + 1, _device.RadioSensors[i], measure(rnd));
+                        writeRaw(frame, 0, frame.Length);
+                    }
                 }
             }) { IsBackground = true, Name = "Logger radio sensors" }.Start();
         }

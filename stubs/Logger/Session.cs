@@ -1,5 +1,6 @@
 // Stand-in for a logger: one connection of the line (console: echo, output lines, "# " prompt; YModem transfers).
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net.Sockets;
 using System.Text;
@@ -24,6 +25,9 @@ namespace Logger
         private bool _locked;
         // The logger the access point links the line to (CONNECT), until ^C or ESC.
         private Device _bridged;
+        // While a command that came in a frame runs, its dialog (YModem) goes in frames too.
+        private Device _frameTarget;
+        private readonly Queue<byte> _framed = new Queue<byte>();
         private readonly StringBuilder _line = new StringBuilder();
         private readonly byte[] _buffer = new byte[4096];
         private int _pos, _len;
@@ -50,7 +54,7 @@ namespace Logger
             {
                 while (true)
                 {
-                    int b = readByte(-1);
+                    int b = readLineByte(-1);
                     if (b < 0) break;
                     if (b == FRAME_START && _device.IsAccessPoint)
                     {
@@ -110,7 +114,9 @@ namespace Logger
             if (command.Length > 0)
             {
                 device.Log(command);
-                device.Execute(command, output, target == null ? this : null);
+                _frameTarget = target;
+                try { device.Execute(command, output, this); }
+                finally { _frameTarget = null; _framed.Clear(); }
             }
             string text = output.Text + (output.Silent ? "" : "# ");
             if (target != null) writeFrame(target, line + "\r\n" + text);
@@ -118,7 +124,9 @@ namespace Logger
             if (output.PromptAfter > 0)
             {
                 Thread.Sleep(output.PromptAfter);
+                _frameTarget = target;
                 write(output.Restarted ? "\r\nCONNECT\r\n# " : "\r\n# ");
+                _frameTarget = null;
             }
         }
 
@@ -134,23 +142,13 @@ namespace Logger
 
         /// <summary>
         /// A frame to a linked logger: version, address (2 bytes), port; the payload, escaped.
-        /// The answer goes back in frames from that address.
+        /// The answer goes back in frames from that address (header version 2: to address, net,
+        /// from address, port, signal level, size).
         /// </summary>
         private void readFrame()
         {
-            var frame = new MemoryStream();
-            bool esc = false;
-            while (true)
-            {
-                int b = readByte(2000);
-                if (b < 0) return;
-                if (b == FRAME_END) break;
-                if (b == FRAME_ESC) { esc = true; continue; }
-                if (esc) { b ^= 0x40; esc = false; }
-                frame.WriteByte((byte)b);
-            }
-            byte[] f = frame.ToArray();
-            if (f.Length < 4) return;
+            byte[] f = readFrameBytes();
+            if (f == null) return;
             int address = f[1] | f[2] << 8;
             Device target = _device.LinkedDevice(address);
             if (target == null) return;
@@ -167,9 +165,34 @@ namespace Logger
             }
         }
 
+        /// <summary>
+        /// The rest of a frame (after FRAME_START), unescaped; null when cut or too short.
+        /// </summary>
+        private byte[] readFrameBytes()
+        {
+            var frame = new MemoryStream();
+            bool esc = false;
+            while (true)
+            {
+                int b = readLineByte(2000);
+                if (b < 0) return null;
+                if (b == FRAME_END) break;
+                if (b == FRAME_ESC) { esc = true; continue; }
+                if (esc) { b ^= 0x40; esc = false; }
+                frame.WriteByte((byte)b);
+            }
+            return frame.Length < 4 ? null : frame.ToArray();
+        }
+
         private void writeFrame(Device from, string text)
         {
             byte[] payload = Encoding.GetEncoding("ISO-8859-1").GetBytes(text);
+            writeFrame(from, payload, 0, payload.Length);
+        }
+
+        private void writeFrame(Device from, byte[] bytes, int offset, int count)
+        {
+            var payload = new ArraySegment<byte>(bytes, offset, count);
             var frame = new MemoryStream();
             frame.WriteByte(FRAME_START);
             void put(int b)
@@ -178,13 +201,15 @@ namespace Logger
                 if (b == FRAME_START || b == FRAME_END || b == FRAME_ESC) { frame.WriteByte(FRAME_ESC); frame.WriteByte((byte)(b ^ 0x40)); }
                 else frame.WriteByte((byte)b);
             }
-            put(0x81);
+            put(0x82);
+            put(0); put(0); put(0); put(0);
             put(from.Address); put(from.Address >> 8);
-            put(0);
-            put(payload.Length); put(payload.Length >> 8);
+            put(0x3C);
+            foreach (byte b in BitConverter.GetBytes(-60f - from.Address)) put(b);
+            put(count); put(count >> 8);
             foreach (byte b in payload) put(b);
             frame.WriteByte(FRAME_END);
-            writeBytes(frame.ToArray());
+            writeRaw(frame.ToArray(), 0, (int)frame.Length);
         }
 
         #endregion
@@ -192,9 +217,28 @@ namespace Logger
         #region line
 
         /// <summary>
-        /// Next byte of the line, -1 at its end or after timeoutMs (-1: no limit).
+        /// Next byte of the dialog: of the line, or, while a command that came in a frame runs,
+        /// of the frames' payloads (other bytes are dropped). -1 at its end, -2 after timeoutMs.
         /// </summary>
         internal int readByte(int timeoutMs)
+        {
+            if (_frameTarget == null) return readLineByte(timeoutMs);
+            int end = Environment.TickCount + timeoutMs;
+            while (_framed.Count == 0)
+            {
+                int b = readLineByte(timeoutMs < 0 ? -1 : Math.Max(0, end - Environment.TickCount));
+                if (b < 0) return b;
+                byte[] f = b == FRAME_START ? readFrameBytes() : null;
+                if (f != null)
+                    for (int i = 4; i < f.Length; i++) _framed.Enqueue(f[i]);
+            }
+            return _framed.Dequeue();
+        }
+
+        /// <summary>
+        /// Next byte of the line, -1 at its end or -2 after timeoutMs (-1: no limit).
+        /// </summary>
+        private int readLineByte(int timeoutMs)
         {
             if (_pos < _len) return _buffer[_pos++];
             Socket socket = _client.Client;
@@ -218,6 +262,12 @@ namespace Logger
         }
 
         internal void writeBytes(byte[] bytes, int offset, int count)
+        {
+            if (_frameTarget != null) writeFrame(_frameTarget, bytes, offset, count);
+            else writeRaw(bytes, offset, count);
+        }
+
+        internal void writeRaw(byte[] bytes, int offset, int count)
         {
             lock (_stream)
             {

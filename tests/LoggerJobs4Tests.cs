@@ -1,0 +1,71 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using com.zalrenex;
+using com.zalrenex.welrilio.model;
+using com.zalrenex.welrilio.view;
+using com.zalrenex.wijilib;
+using com.zalrenex.wijilib.actions;
+using com.zalrenex.wijilib.comport;
+using com.zalrenex.wijilib.config;
+using Logger;
+using Xunit;
+
+namespace Avelour.Tests
+{
+    /// <summary>
+    /// Issue 17, what was left: a logger reached through an access point (File > connect to a
+    /// sensor), run as CommunicationServices.LoadDevice runs it on the chosen sensor.
+    /// </summary>
+    [Collection("JsonConfigReader")]
+    public class LoggerJobs4Tests
+    {
+        public LoggerJobs4Tests()
+        {
+            TestHost.UseTestFolder();
+            JsonConfigReader.Instance.ReadBoardsInfos(true, Path.Combine(TestHost.Folder, "HardwareConfig"));
+            JsonConfigReader.Instance.ReadConfigTemplates(true, Path.Combine(TestHost.Folder, "HardwareConfig"), Path.Combine(TestHost.Folder, "UserHardwareConfig"));
+            DeviceInformations.setBoardInfosReader(JsonConfigReader.Instance);
+        }
+
+        [Fact]
+        public void SensorThroughTheAccessPointIsLoadedAndGivesItsMeasures()
+        {
+            const string sensor = "IJA0102-00012346";
+            using (LoggerHost ap = LoggerHost.Start("--port", "0", "--ap", "IJT2000-00000017", "--sensors", "IJA0102-00012345," + sensor))
+            {
+                Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "JOBS4FT1=" + ap.Port);
+                try
+                {
+                    for (int i = 0; i < 50 && !FTDICom.HasFinishedSearchingWiji(); i++)
+                        Thread.Sleep(100);
+                    FTDICom.StartSearchingWiji(false, false);
+                    for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
+                        Thread.Sleep(100);
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI JOBS4FT1");
+                    // the sensor choice lists the loggers the access point hears
+                    for (int i = 0; i < 150 && !com.GetConnectedSensors().Contains(sensor); i++)
+                        Thread.Sleep(100);
+                    Assert.Contains(sensor, com.GetConnectedSensors());
+                    var state = (DeviceState)com.runExtendedAction(sensor, CommunicationServices.getInstance().GetAction_ReadState());
+                    Assert.Equal(sensor, state.SerialNumber);
+                    var device = new IJIDevice(sensor);
+                    device.getDeviceState().fromWijilibState(state.InnerState);
+                    var files = (MemoryFile[])com.runExtendedAction(sensor, CommunicationServices.getInstance().GetAction_RetrieveDataFiles(device, true, false, true));
+                    string data = Path.Combine(ap.Root + "-" + sensor, "DATA");
+                    // m_0003.bin is large enough to come by YModem
+                    Assert.Equal(new[] { "m_0001.bin", "m_0002.bin", "m_0003.bin" }, files.Select(f => f.getFileNameOnly()).OrderBy(n => n));
+                    foreach (MemoryFile f in files)
+                        Assert.Equal(File.ReadAllBytes(Path.Combine(data, f.getFileNameOnly())), f.getContent());
+                }
+                finally
+                {
+                    foreach (WijiCom c in WijiManager.Instance.getCommunications().ToList())
+                        c.Dispose();
+                    Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", null);
+                }
+            }
+        }
+    }
+}
