@@ -16,7 +16,8 @@ namespace Avelour.Tests
 {
     /// <summary>
     /// Issue 17, what was left: a logger reached through an access point (File > connect to a
-    /// sensor), run as CommunicationServices.LoadDevice runs it on the chosen sensor.
+    /// sensor), run as CommunicationServices.LoadDevice runs it on the chosen sensor; the reset of
+    /// the cache on the crontabs of the configuration read at connection.
     /// </summary>
     [Collection("JsonConfigReader")]
     public class LoggerJobs4Tests
@@ -27,6 +28,7 @@ namespace Avelour.Tests
             JsonConfigReader.Instance.ReadBoardsInfos(true, Path.Combine(TestHost.Folder, "HardwareConfig"));
             JsonConfigReader.Instance.ReadConfigTemplates(true, Path.Combine(TestHost.Folder, "HardwareConfig"), Path.Combine(TestHost.Folder, "UserHardwareConfig"));
             DeviceInformations.setBoardInfosReader(JsonConfigReader.Instance);
+            com.zalrenex.units.UnitHelper.DefaultTimezoneProvider = Settings.Instance;
         }
 
         [Fact]
@@ -58,6 +60,43 @@ namespace Avelour.Tests
                     Assert.Equal(new[] { "m_0001.bin", "m_0002.bin", "m_0003.bin" }, files.Select(f => f.getFileNameOnly()).OrderBy(n => n));
                     foreach (MemoryFile f in files)
                         Assert.Equal(File.ReadAllBytes(Path.Combine(data, f.getFileNameOnly())), f.getContent());
+                }
+                finally
+                {
+                    foreach (WijiCom c in WijiManager.Instance.getCommunications().ToList())
+                        c.Dispose();
+                    Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", null);
+                }
+            }
+        }
+
+        [Fact]
+        public void ResetCacheSetsTheCronsOfTheConfigurationRead()
+        {
+            using (LoggerHost logger = LoggerHost.Start("--port", "0"))
+            {
+                Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "JOBS4FT2=" + logger.Port);
+                try
+                {
+                    for (int i = 0; i < 50 && !FTDICom.HasFinishedSearchingWiji(); i++)
+                        Thread.Sleep(100);
+                    FTDICom.StartSearchingWiji(false, false);
+                    for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
+                        Thread.Sleep(100);
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI JOBS4FT2");
+                    var state = (DeviceState)com.runExtendedAction(logger.Serial, CommunicationServices.getInstance().GetAction_ReadState());
+                    var device = new IJIDevice(logger.Serial);
+                    device.getDeviceState().fromWijilibState(state.InnerState);
+                    // the configuration as the connection reads it (LoadDevice)
+                    device.setLoadedParams((MemoryFile[])com.runExtendedAction(logger.Serial, CommunicationServices.getInstance().GetAction_GetWijiBoxParams(true)), true, true, true);
+                    // Actions > reset the cache takes the crontab numbers of its files: the GSM
+                    // box's measure cron runs, its report cron (the aux one) is off
+                    string[] names = device.getLoadedParams().toFiles().Select(f => f.getAbsoluteName()).ToArray();
+                    Assert.Contains("/system/crontab0", names);
+                    Assert.Contains("/system/_crontab1", names);
+                    Assert.Equal(true, com.runExtendedAction(logger.Serial, new InitVar(new[] { 0 }, new[] { 1 })));
+                    Assert.Equal("1", logger.Device.Env("CRON0"));
+                    Assert.Equal("0", logger.Device.Env("CRON1"));
                 }
                 finally
                 {

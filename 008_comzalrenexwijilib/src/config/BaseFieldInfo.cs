@@ -123,6 +123,8 @@ namespace com.zalrenex.wijilib.config
 				_type = ConfigType.listType;
 			} else if (s.Equals("cron")) {
 				_type = ConfigType.cronType;
+			} else if (s.Equals("command")) {
+				_type = ConfigType.command;
 			} else if (s.Equals("timezone")) {
 				_type = ConfigType.timezoneType;
 			} else if(s.Length>1) {
