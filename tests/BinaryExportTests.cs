@@ -230,7 +230,11 @@ namespace Avelour.Tests
             Assert.Equal(3, lines[0].Split('\t').Length);
             Assert.Equal("2024-03-05 10:00\t1.5\t20", lines[1]);
 
-            // Lern: no header, ';' separated, one file a day under the data folder.
+            // Lern: no header, ';' separated, one file a day under the data folder (a day's file already
+            // there is not written again, so one left by an earlier run goes first).
+            string lernFolder = Path.Combine(LocalDirectory.getApplicationDataPath(), "Lern");
+            if (Directory.Exists(lernFolder))
+                Directory.Delete(lernFolder, true);
             var lern = definition("LERN", new DataColumn(Height), new DataColumn(Temp));
             lines = exportLines(lern, sensor(new[] { 1.5, 2.5 }, new[] { 20.0, 21.0 }));
             Assert.Equal(new[] { "2024-03-05 10:00;1.5;20", "2024-03-05 10:20;2.5;21" }, lines);
