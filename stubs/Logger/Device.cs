@@ -64,6 +64,8 @@ namespace Logger
             Root = root;
             RadioSensors = sensors;
             initFiles();
+            // At boot, as at a soft restart, the board takes the input mask of its list.ini.
+            softReset();
             startProcess("init");
             startProcess("measured");
             startProcess("modemd");
