@@ -1,0 +1,165 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using com.zalrenex;
+using com.zalrenex.welrilio.model;
+using com.zalrenex.welrilio.view;
+using com.zalrenex.wijilib;
+using com.zalrenex.wijilib.actions;
+using com.zalrenex.wijilib.comport;
+using com.zalrenex.wijilib.config;
+using Logger;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Avelour.Tests
+{
+    /// <summary>
+    /// The Actions menu items of a connected GSM box (stop measures, notify the battery change,
+    /// activate the 4 digital inputs, block / template mode) as the menu's opening shows them, and
+    /// the action each handler builds run on the line to the logger (the stand-in, started here).
+    /// </summary>
+    [Collection("JsonConfigReader")]
+    public class LoggerJobs5Tests
+    {
+        public LoggerJobs5Tests()
+        {
+            TestHost.UseTestFolder();
+            TranslationManager.Default.InsertResourceManager(LocalDirectory.BaseTranslation);
+            JsonConfigReader.Instance.ReadBoardsInfos(true, Path.Combine(TestHost.Folder, "HardwareConfig"));
+            JsonConfigReader.Instance.ReadConfigTemplates(true, Path.Combine(TestHost.Folder, "HardwareConfig"), Path.Combine(TestHost.Folder, "UserHardwareConfig"));
+            DeviceInformations.setBoardInfosReader(JsonConfigReader.Instance);
+            com.zalrenex.units.UnitHelper.DefaultUnitsProvider = Settings.Instance;
+            com.zalrenex.units.UnitHelper.DefaultTimezoneProvider = Settings.Instance;
+        }
+
+        /// <summary>
+        /// The logger found by the device search, its state and parameters read into the active
+        /// device as the connect leaves it (editing), and the main window whose menus act on it.
+        /// </summary>
+        private static void withBox(Action<LoggerHost, WijiCom, CDeviceWeb, AvelourMain> job, params string[] args)
+        {
+            using (LoggerHost logger = LoggerHost.Start(new[] { "--port", "0" }.Concat(args).ToArray()))
+            using (AvelourMain main = ViewServices.getInstance().createApp())
+            {
+                Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "TESTFT05=" + logger.Port);
+                try
+                {
+                    for (int i = 0; i < 50 && !FTDICom.HasFinishedSearchingWiji(); i++)
+                        Thread.Sleep(100);
+                    FTDICom.StartSearchingWiji(false, false);
+                    for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
+                        Thread.Sleep(100);
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI TESTFT05");
+                    var device = new IJIDevice(logger.Serial);
+                    device.getDeviceState().fromWijilibState(((DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full)).InnerState);
+                    device.setLoadedParams((MemoryFile[])com.runExtendedAction(logger.Serial, V3GetConfig.instance), true, true, true);
+                    var box = new CDeviceWeb(device);
+                    ControllerServices.getInstance().addAvailableDevice(logger.Serial, box);
+                    ControllerServices.getInstance().setActiveDevice(logger.Serial, false);
+                    box.setIsEditing(true);
+                    job(logger, com, box, main);
+                }
+                finally
+                {
+                    ControllerServices.getInstance().setActiveDevice(null, false);
+                    ControllerServices.getInstance().removeAvailableDevice(logger.Serial);
+                    foreach (WijiCom c in WijiManager.Instance.getCommunications().ToList())
+                        c.Dispose();
+                    Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", null);
+                }
+            }
+        }
+
+        private static bool shown(AvelourMain main, string item)
+        {
+            typeof(AvelourMain).GetMethod("menuStripActions_DropDownOpening", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, new object[] { null, EventArgs.Empty });
+            return ((ToolStripMenuItem)typeof(AvelourMain).GetField(item, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(main)).Available;
+        }
+
+        private static CommunicationServices Services => CommunicationServices.getInstance();
+
+        [Fact]
+        public void StopMeasuresIsOfferedForABoxConfiguredToRecordAndStopsIt()
+        {
+            withBox((logger, com, box, main) =>
+            {
+                logger.Device.Execute("rec on", new Output(), null);
+                Assert.True(shown(main, "arrêterLesMesuresToolStripMenuItem"));
+                // StopRecordingOnDevice: the recording action of the active device
+                com.runExtendedAction(logger.Serial, Services.GetAction_Rec(false, box.getDeviceId()));
+                Assert.False(logger.Device.Recording);
+            });
+        }
+
+        [Fact]
+        public void BatteryChangeIsOfferedAndRestoresTheVoltageLimits()
+        {
+            withBox((logger, com, box, main) =>
+            {
+                logger.Device.Execute("set VMIN 3.4", new Output(), null);
+                Assert.True(shown(main, "notifierLeChangementDePileToolStripMenuItem"));
+                // ReinitializeCalibration: the restore of the read / write mode
+                com.runExtendedAction(logger.Serial, Services.GetAction_RestoreReadWrite(false));
+                Assert.Equal("0", logger.Device.Setting("VMIN"));
+            });
+        }
+
+        [Fact]
+        public void FourInputsAreOfferedForABoxWithTwoAndGoneOnceActivated()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "logger-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(root, "system"));
+            // the two-input board's mask, which the board takes from its list.ini at boot
+            File.WriteAllText(Path.Combine(root, "system", "list.ini"), "[Settings]\r\nBoards=0073/01\r\nMask=0xCEB37\r\n");
+            try
+            {
+                withBox((logger, com, box, main) =>
+                {
+                    Assert.True(shown(main, "activate4DIMenuItem"));
+                    com.runExtendedAction(logger.Serial, Services.GetAction_Activate4DI());
+                    box.getDeviceModel().getDeviceState().fromWijilibState(((DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full)).InnerState);
+                    Assert.False(shown(main, "activate4DIMenuItem"));
+                }, "--serial", "IJH0102-00054321", "--root", root);
+            }
+            finally
+            {
+                Directory.Delete(root, true);
+            }
+        }
+
+        [Fact]
+        public void BlockModeIsOfferedToTheTopExpertAndReachesTheLoggersConfigFile()
+        {
+            System.Reflection.FieldInfo level = typeof(ApplicationController).GetField("_expertMode", BindingFlags.NonPublic | BindingFlags.Instance);
+            withBox((logger, com, box, main) =>
+            {
+                ApplicationController controller = ControllerServices.getInstance().getApplication();
+                try
+                {
+                    // a block-mode firmware (21.03) on the old templates: nothing without the level
+                    Assert.False(shown(main, "upgradeToBlockModeToolStripMenuItem") || shown(main, "downgradeToTemplateModeToolStripMenuItem"));
+                    // behind the password: the level is set on the controller, as a good password would
+                    level.SetValue(controller, ApplicationController.SUPER_SUPER_EXPERT);
+                    Assert.True(shown(main, "upgradeToBlockModeToolStripMenuItem"));
+                    typeof(AvelourMain).GetMethod("isponible2Btn_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, new object[] { null, EventArgs.Empty });
+                    level.SetValue(controller, 0);
+                    // now in block mode, the way back is offered to anyone
+                    Assert.True(shown(main, "downgradeToTemplateModeToolStripMenuItem"));
+                    Assert.False(shown(main, "upgradeToBlockModeToolStripMenuItem"));
+
+                    com.runExtendedAction(logger.Serial, Services.GetAction_SetWijiBoxParams(false, box.getDeviceModel()));
+                    JObject config = JsonUtilities.decompressJson(File.ReadAllBytes(Path.Combine(logger.Root, "sys.ijsz")));
+                    Assert.Null(config["$tv"]);
+                }
+                finally
+                {
+                    level.SetValue(controller, 0);
+                }
+            });
+        }
+    }
+}
