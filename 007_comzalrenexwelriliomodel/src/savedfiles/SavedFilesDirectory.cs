@@ -137,6 +137,8 @@ namespace com.zalrenex.welrilio.model.savedfiles
 			else
 				add(file);
 			writeInfos();
+			if (_manager != null)
+				_manager.onSomethingSaved(getDeviceSn(), this);
 		}
 
 		/// <summary>

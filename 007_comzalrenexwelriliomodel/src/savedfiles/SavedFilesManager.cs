@@ -200,7 +200,8 @@ namespace com.zalrenex.welrilio.model.savedfiles
 
 		/// <summary>
 		/// Saved infos by serial number, each a DeviceSavedInfos gathering the files of all the
-		/// folders of that serial number.
+		/// folders of that serial number; their archive folders too unless withArchive is false (the
+		/// device list hands null to show the archived files).
 		/// </summary>
 		public Dictionary<string, ISavedInfos> getDevicesBySn(bool? withArchive)
 		{
@@ -209,7 +210,7 @@ namespace com.zalrenex.welrilio.model.savedfiles
 			{
 				dir.updateList(false, false, false);
 				addTo(res, dir);
-				if (withArchive == true)
+				if (withArchive != false)
 				{
 					SavedFilesDirectory arc = dir.getArchive(false);
 					if (arc != null)
