@@ -631,7 +631,7 @@ namespace com.zalrenex.welrilio.view.Forms
 			}
 
 			try {
-				int sensors = 0, errSensor = 0;
+				int sensors = exported.Count, errSensor = 0;
 
 				CheckExport();
 				
