@@ -342,8 +342,9 @@ namespace com.zalrenex.welrilio.view.Forms
             // Every table, group and flow panel sizes itself to its content.
             foreach (Control c in new Control[] { tableLayoutPanel1, tableLayoutPanel2, tableLayoutPanel3, _radarTableLayout, _tlpEchoFilter, _gbParametresMesure, _gbParametresTraitement, _grpRadar, _gbEchoFilter, _flpHauteurCollecteur, _flpZ, _flpH, _pnlOffset, flowLayoutPanel1, flowLayoutPanel2, flowLayoutPanel3, flowLayoutPanel4, _pnlButtons, panel2 })
                 c.AutoSize = true;
+            // Top, not Fill: a filling table in a group that sizes itself to it grows at each layout (Mono).
             foreach (Control c in new Control[] { tableLayoutPanel2, tableLayoutPanel3, _radarTableLayout, _tlpEchoFilter })
-                c.Dock = DockStyle.Fill;
+                c.Dock = DockStyle.Top;
             foreach (Control c in new Control[] { _gbParametresMesure, _gbParametresTraitement, _grpRadar, _gbEchoFilter })
                 c.Dock = DockStyle.Fill;
 

@@ -347,9 +347,10 @@ namespace com.zalrenex.welrilio.view.Forms
         /// <summary>
         /// Re-posts to the UI thread when needed. Setting the same echo again returns at once. A
         /// null echo is replaced by an empty EchoInfo so the rest of the method can dereference
-        /// _currentEcho.
+        /// _currentEcho. The edges are drawn where the axes are reset: an echo chosen among the
+        /// frames (one argument) resets them, or its edges would not be shown.
         /// </summary>
-        public void setEcho(EchoInfo value, bool resetAxis = false)
+        public void setEcho(EchoInfo value, bool resetAxis = true)
         {
             if (value == _currentEcho) return;
 
