@@ -145,7 +145,7 @@ namespace com.zalrenex.welrilio.view
 		
 		private void OpenConfigFolder(object sender, EventArgs e)
 		{
-			System.Diagnostics.Process.Start(LocalDirectory.getApplicationDataPath());
+			FormsUtilities.OpenWithShell(LocalDirectory.getApplicationDataPath());
 		}
 		
 		private void initAvelour(object sender, EventArgs e)
@@ -213,7 +213,7 @@ namespace com.zalrenex.welrilio.view
 			                                  "Save current configuration",
 			                                  MessageBoxButtons.YesNo) == DialogResult.No);
 			dev.getDeviceModel().saveIniFiles(_lastIniSave, !saveFiles, true);
-			Process.Start(_lastIniSave);
+			FormsUtilities.OpenWithShell(_lastIniSave);
 		}
 		
 
@@ -285,11 +285,14 @@ namespace com.zalrenex.welrilio.view
 
 		/// <summary>
 		/// Redirects mouse-wheel messages to the control under the cursor instead of the focused
-		/// one; returning true stops the original message from being dispatched.
+		/// one; returning true stops the original message from being dispatched. Windows only: Mono
+		/// has no user32 WindowFromPoint (the wheel threw EntryPointNotFoundException and closed the
+		/// program), its SendMessage stand-in does nothing and its wheel LParam is not in screen
+		/// coordinates, so there the wheel stays with the focused control.
 		/// </summary>
 		public bool PreFilterMessage(ref Message m)
 		{
-			if (m.Msg == 0x20A /*WM_MOUSEWHEEL*/)
+			if (m.Msg == 0x20A /*WM_MOUSEWHEEL*/ && Environment.OSVersion.Platform == PlatformID.Win32NT)
 			{
 				// WM_MOUSEWHEEL carries screen coordinates in LParam: low 16 bits are X, high bits
 				// Y. Example: LParam 0x012C00C8 gives X=200, Y=300.
@@ -328,7 +331,7 @@ namespace com.zalrenex.welrilio.view
 			String json = JsonConvert.SerializeObject(cfg);
 			File.WriteAllBytes(Path.Combine(fd.SelectedPath, s), Encoding.UTF8.GetBytes(json));
 			
-			Process.Start(fd.SelectedPath);
+			FormsUtilities.OpenWithShell(fd.SelectedPath);
 		}
 		
 		void makeTemplateButton_Click(object sender, EventArgs e)
@@ -394,7 +397,7 @@ namespace com.zalrenex.welrilio.view
 				// Makes Close also close the underlying file stream created by File.Create.
 				s.IsStreamOwner = true;
 				s.Close();
-				Process.Start(path);
+				FormsUtilities.OpenWithShell(path);
 			} while (false);
 		}
 		

@@ -276,7 +276,7 @@ namespace com.zalrenex.welrilio.view
                 o.IsStreamOwner = true;
                 o.Close();
               }
-              Process.Start(Path.GetDirectoryName(dialog.FileName));
+              FormsUtilities.OpenWithShell(Path.GetDirectoryName(dialog.FileName));
             }
           }
           

@@ -206,7 +206,7 @@ namespace com.zalrenex.welrilio.view
                                     // by File.Create.
                                     zos.IsStreamOwner = true;
                                     zos.Close();
-                                    Process.Start(Path.GetDirectoryName(sfd.FileName));
+                                    FormsUtilities.OpenWithShell(Path.GetDirectoryName(sfd.FileName));
                                 }
                             }
                         }

@@ -649,7 +649,7 @@ namespace com.zalrenex.welrilio.view
                         // folder and exists. A "..\" in the command cannot reach files outside.
                         if (IsInsideFolder(JsonConfigReader.Instance.TemplatesPath, path) && File.Exists(path))
                         {
-                            Process.Start(path);
+                            Forms.FormsUtilities.OpenWithShell(path);
                         }
                         isExped = true;
                     }

@@ -155,7 +155,7 @@ namespace com.zalrenex.welrilio.view
                 {
                     if (_viewInBrowser)
                     {
-                        System.Diagnostics.Process.Start(_url);
+                        FormsUtilities.OpenWithShell(_url);
                     }
                 }
             }
@@ -312,7 +312,7 @@ namespace com.zalrenex.welrilio.view
                         // both end in the error message, and the file is opened only on success.
                         if (printTask.Wait(10000) && printTask.Result)
                         {
-                            System.Diagnostics.Process.Start(saveFileDialog.FileName);
+                            FormsUtilities.OpenWithShell(saveFileDialog.FileName);
                         } else
                         {
                             MessageBox.Show(TranslationManager.Default.t("export.pdf.error.message"), TranslationManager.Default.t("export.pdf.error.title"));

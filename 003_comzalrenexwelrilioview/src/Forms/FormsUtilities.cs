@@ -587,6 +587,18 @@ namespace com.zalrenex.welrilio.view.Forms
         }
 
         /// <summary>
+        /// Opens a folder, document or address with the desktop's handler, as Process.Start(path)
+        /// does on Windows. Mono's shell start looks up xdg-open but never runs it (it fails with
+        /// "Cannot find the specified file"), so on Linux xdg-open is started itself.
+        /// </summary>
+        public static System.Diagnostics.Process OpenWithShell(string path)
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                return System.Diagnostics.Process.Start("xdg-open", "\"" + path + "\"");
+            return System.Diagnostics.Process.Start(path);
+        }
+
+        /// <summary>
         /// Switches culture and UI culture for the calling thread only, then for resources and
         /// process defaults. Resource strings are refreshed even if setting the culture threw.
         /// </summary>

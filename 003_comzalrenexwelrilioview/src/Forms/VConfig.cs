@@ -1039,7 +1039,7 @@ namespace com.zalrenex.welrilio.view.Forms
                                 }
                                 else
                                 {
-                                    System.Diagnostics.Process.Start(p);
+                                    FormsUtilities.OpenWithShell(p);
                                 }
                             }
                         }

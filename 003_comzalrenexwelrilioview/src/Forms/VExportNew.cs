@@ -1321,7 +1321,7 @@ namespace com.zalrenex.welrilio.view.Forms
 			IExportDefinition tty = _type;
 			// Double-clicking the summary opens the export directory with the shell.
 			if (tty != null && _type.getDirectory() != null) {
-				Process.Start(_type.getDirectory());
+				FormsUtilities.OpenWithShell(_type.getDirectory());
 			}
 		}
 		

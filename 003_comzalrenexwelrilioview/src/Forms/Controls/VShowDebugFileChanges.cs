@@ -209,7 +209,7 @@ namespace com.zalrenex.welrilio.view.Forms.Controls
 
         private void _btnDir_Click(object sender, EventArgs e)
         {
-            Process.Start(Path.Combine(Path.GetTempPath(), "iji_changed"));
+            FormsUtilities.OpenWithShell(Path.Combine(Path.GetTempPath(), "iji_changed"));
         }
 
         public void Launch(ISavedInfos savedInfo)

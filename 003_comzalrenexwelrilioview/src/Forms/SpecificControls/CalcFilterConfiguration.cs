@@ -351,7 +351,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
             // constructor tested it.
             if (File.Exists(path))
             {
-                System.Diagnostics.Process.Start(path);
+                FormsUtilities.OpenWithShell(path);
             }
         }
     }

@@ -687,7 +687,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls {
 				if (File.Exists(path)) {
 					Process.Start(path);
 				} else { 
-					Process.Start(bs.TemplateBaseUrl + "treema_json.html.iji");
+					FormsUtilities.OpenWithShell(bs.TemplateBaseUrl + "treema_json.html.iji");
 				}
 			}
 		}
@@ -727,7 +727,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls {
 					var currentDir = Path.Combine(dir, "current");
 					Directory.CreateDirectory(currentDir);
 					item.getDeviceModel().saveIniFiles(currentDir, true, false);
-					Process.Start(currentDir);
+					FormsUtilities.OpenWithShell(currentDir);
 				}
 			}
 		}
