@@ -488,7 +488,7 @@ namespace com.zalrenex.welrilio.view
                         {
                             try
                             {
-                                System.Diagnostics.Process.Start("explorer.exe", devicelogsPath);
+                                Forms.FormsUtilities.OpenWithShell(devicelogsPath);
                             }
                             catch (Exception ex)
                             {
@@ -705,7 +705,7 @@ namespace com.zalrenex.welrilio.view
                         {
                             try
                             {
-                                System.Diagnostics.Process.Start("explorer.exe", devicePath);
+                                Forms.FormsUtilities.OpenWithShell(devicePath);
                             }
                             catch (Exception ex)
                             {
@@ -783,7 +783,7 @@ namespace com.zalrenex.welrilio.view
                         {
                             try
                             {
-                                System.Diagnostics.Process.Start("explorer.exe", dlPath);
+                                Forms.FormsUtilities.OpenWithShell(dlPath);
                             }
                             catch (Exception ex)
                             {

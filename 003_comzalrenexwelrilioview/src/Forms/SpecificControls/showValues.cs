@@ -759,7 +759,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls {
 
 					var WinMergePath = getWinMergePath();
 					if(string.IsNullOrEmpty(WinMergePath)) {
-						Process.Start("explorer", "\"" + currentDir + "\"");
+						FormsUtilities.OpenWithShell(currentDir);
 					} else {
 						Process.Start(WinMergePath, "/r \"" + oldDir + "\" \"" + currentDir + "\"");
 					}
