@@ -296,10 +296,7 @@ namespace com.zalrenex.welrilio.view
 			{
 				// WM_MOUSEWHEEL carries screen coordinates in LParam: low 16 bits are X, high bits
 				// Y. Example: LParam 0x012C00C8 gives X=200, Y=300.
-				IntPtr mouseWhere;
-				// Where user32 has no WindowFromPoint (Mono), the message goes on as it came.
-				try { mouseWhere = WindowFromPoint(new System.Drawing.Point(m.LParam.ToInt32() & 0xFFFF, m.LParam.ToInt32() >> 16)); }
-				catch (EntryPointNotFoundException) { return false; }
+				IntPtr mouseWhere = WindowFromPoint(new System.Drawing.Point(m.LParam.ToInt32() & 0xFFFF, m.LParam.ToInt32() >> 16));
 				// Only forwards when the target is a different window owned by this process as a
 				// WinForms control, so the same window never receives its message twice.
 				if (mouseWhere != IntPtr.Zero && mouseWhere != m.HWnd && System.Windows.Forms.Control.FromHandle(mouseWhere) != null)
