@@ -15,6 +15,7 @@ namespace Logger
     public partial class Device
     {
         public static bool Verbose;
+        public const int DiskSize = 64 * 1024 * 1024;
 
         public string Serial { get; }
         public string Board { get; }
@@ -223,6 +224,15 @@ namespace Logger
                 case "VERSION DB":
                     boardTable(output);
                     return;
+            }
+            if (what == "DISKFREE")
+            {
+                // Its disk: a 64 MiB card. The columns as the program's reader takes them: the
+                // size under "available", the free bytes under "used", the reserved under "navailable".
+                long used = new DirectoryInfo(Root).EnumerateFiles("*", SearchOption.AllDirectories).Sum(f => f.Length);
+                output.Line("available used navailable");
+                output.Line(string.Format(CultureInfo.InvariantCulture, "{0} {1} 0", DiskSize, Math.Max(0, DiskSize - used)));
+                return;
             }
             if (what == "CONNECTED")
             {

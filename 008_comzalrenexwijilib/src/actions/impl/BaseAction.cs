@@ -421,6 +421,17 @@ namespace com.zalrenex.wijilib.actions.impl
 
 
                 }
+                // The box's free disk space (BridgeBoxState.FreeMemory), which the firmware update
+                // weighs against the firmware's size.
+                if (DeviceInformations.isBridgeBox(state.DeviceType) && !String.IsNullOrEmpty(sensorInfos.Language.getCommand(Commands.GetStorageInfo)))
+                {
+                    result = _wijiCom.SendAndGetResult(sensorInfos.Language.getCommand(Commands.GetStorageInfo), 3500, true).ReceivedMessage;
+                    if (!String.IsNullOrEmpty(result))
+                    {
+                        state.interpretDatas(sensorInfos.Language.getCommand(Commands.GetStorageInfo), result);
+                        sensorInfos.interpretDatas(sensorInfos.Language.getCommand(Commands.GetStorageInfo), result);
+                    }
+                }
                 if (!String.IsNullOrEmpty(sensorInfos.Language.getCommand(Commands.SENSITIVITY)))
                 {
                     result = _wijiCom.SendAndGetResult(sensorInfos.Language.getCommand(Commands.SENSITIVITY), 4000, true).ReceivedMessage;

@@ -1,0 +1,70 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using com.zalrenex.binary;
+using com.zalrenex.welrilio.view;
+using com.zalrenex.wijilib;
+using com.zalrenex.wijilib.actions;
+using com.zalrenex.wijilib.comport;
+using com.zalrenex.wijilib.config;
+using Logger;
+using Xunit;
+
+namespace Avelour.Tests
+{
+    /// <summary>
+    /// The GSM box's firmware update over the line: the update dialog offers it only when the box's
+    /// free disk space (read with its state) holds the firmware and 200 KiB more.
+    /// </summary>
+    [Collection("JsonConfigReader")]
+    public class Firmware2Tests
+    {
+        public Firmware2Tests()
+        {
+            TestHost.UseTestFolder();
+            JsonConfigReader.Instance.ReadBoardsInfos(true, Path.Combine(TestHost.Folder, "HardwareConfig"));
+            DeviceInformations.setBoardInfosReader(JsonConfigReader.Instance);
+        }
+
+        [Fact]
+        public void TheGsmBoxStateHoldsItsFreeDiskSpaceAndTheFirmwareIsSent()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "avelour-fw2-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string hex = Path.Combine(folder, "IJA0102_0011A01_2_22_00.hex");
+            File.WriteAllText(hex, string.Concat(Enumerable.Repeat(":10000000000102030405060708090A0B0C0D0E0F78\n", 64)) + ":00000001FF\n");
+            using (LoggerHost logger = LoggerHost.Start("--port", "0", "--board", "0011/01", "--firmware", "21.03"))
+            {
+                Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "TESTFW02=" + logger.Port);
+                try
+                {
+                    FTDICom.StartSearchingWiji(false, false);
+                    for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
+                        Thread.Sleep(100);
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI TESTFW02");
+                    var state = (DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full);
+                    FirmwareInfo offered = new FirmwareList(folder).getFirmware(state, false);
+
+                    // AskUpdateFirmware's check: free space below the firmware size + 200 KiB takes the launch button away
+                    BridgeBoxState box = (BridgeBoxState)state.InnerState;
+                    Assert.True(box.TotalMemory > 0);
+                    Assert.InRange(box.FreeMemory, offered.GetFirmwareContent().Length + 1024 * 200, box.TotalMemory);
+
+                    // "Start the update" launches the update action on the box
+                    CommunicationManager.Instance.setCurrentWijiCom(com);
+                    com.runExtendedAction(logger.Serial, CommunicationServices.getInstance().GetAction_UpdateFirmware(offered, true));
+                    byte[] sent = File.ReadAllBytes(hex);
+                    Assert.Contains(Directory.GetFiles(logger.Root), f => File.ReadAllBytes(f).SequenceEqual(sent));
+                }
+                finally
+                {
+                    foreach (WijiCom c in WijiManager.Instance.getCommunications().Where(c => c.CommunicationInterface.ToString() == "FTDI TESTFW02").ToList())
+                        c.Dispose();
+                    Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", null);
+                    Directory.Delete(folder, true);
+                }
+            }
+        }
+    }
+}
