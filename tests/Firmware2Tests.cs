@@ -2,7 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using com.zalrenex;
 using com.zalrenex.binary;
+using com.zalrenex.welrilio.model;
 using com.zalrenex.welrilio.view;
 using com.zalrenex.wijilib;
 using com.zalrenex.wijilib.actions;
@@ -24,7 +26,9 @@ namespace Avelour.Tests
         {
             TestHost.UseTestFolder();
             JsonConfigReader.Instance.ReadBoardsInfos(true, Path.Combine(TestHost.Folder, "HardwareConfig"));
+            JsonConfigReader.Instance.ReadConfigTemplates(true, Path.Combine(TestHost.Folder, "HardwareConfig"), Path.Combine(TestHost.Folder, "UserHardwareConfig"));
             DeviceInformations.setBoardInfosReader(JsonConfigReader.Instance);
+            com.zalrenex.units.UnitHelper.DefaultTimezoneProvider = Settings.Instance;
         }
 
         [Fact]
@@ -63,6 +67,38 @@ namespace Avelour.Tests
                         c.Dispose();
                     Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", null);
                     Directory.Delete(folder, true);
+                }
+            }
+        }
+            /// <summary>
+        /// The saved list offers the remote firmware update (by FTP) for a device whose configuration
+        /// sends by GPRS: its "send.sendGprs" parameter is 1.
+        /// </summary>
+        [Fact]
+        public void AGsmBoxConfigurationReadFromTheLoggerSendsByGprs()
+        {
+            using (LoggerHost logger = LoggerHost.Start("--port", "0"))
+            {
+                Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "TESTFW03=" + logger.Port);
+                try
+                {
+                    FTDICom.StartSearchingWiji(false, false);
+                    for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
+                        Thread.Sleep(100);
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI TESTFW03");
+                    var state = (DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full);
+                    var device = new IJIDevice(logger.Serial);
+                    device.getDeviceState().fromWijilibState(state.InnerState);
+                    device.setLoadedParams((MemoryFile[])com.runExtendedAction(logger.Serial, V3GetConfig.instance), true, true, true);
+
+                    // SavedList._lstObjects_CellRightClick: the "firmwareUpdate" entry needs a double 1.0
+                    Assert.Equal(1.0, device.getLoadedParams().getTemplatedParams().getValue("send.sendGprs", true));
+                }
+                finally
+                {
+                    foreach (WijiCom c in WijiManager.Instance.getCommunications().Where(c => c.CommunicationInterface.ToString() == "FTDI TESTFW03").ToList())
+                        c.Dispose();
+                    Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", null);
                 }
             }
         }
