@@ -1110,12 +1110,9 @@ namespace com.zalrenex.wijilib.config
                 var arlangs = new List<string>();
                 foreach (var fil in files)
                 {
-                    // Substring(7) drops the "strings" prefix, and it assumes names of the form
-                    // "strings.<lang>". For "strings.fr.ini" the name without extension is
-                    // "strings.fr", which yields ".fr" including the dot, so these entries do not
-                    // match the "strings." + lng pattern used below unless the file is named
-                    // exactly "strings.ini".
-                    var l = Path.GetFileNameWithoutExtension(fil).Substring(7);
+                    // Substring(8) drops the "strings." prefix of the names written below
+                    // ("strings." + lng + ".ini"): "strings.fr.ini" gives "fr", "strings..ini" "".
+                    var l = Path.GetFileNameWithoutExtension(fil).Substring(8);
                     if (!arlangs.Contains(l))
                         arlangs.Add(l);
                 }
