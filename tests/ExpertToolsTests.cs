@@ -89,7 +89,7 @@ namespace Avelour.Tests
 
             string name;
             CDeviceWeb first = newLogger(out name);
-            Assert.Equal(new[] { "Box", "GsmBox" }, blocks(first).OrderBy(b => b, StringComparer.Ordinal));
+            Assert.Equal(new[] { "Box", "GsmBox", "send" }, blocks(first).OrderBy(b => b, StringComparer.Ordinal));
             Assert.True(first.getTemplatedParams().setValue("Box.period", 30, true));
             // Save bson config writes toConfigFile's content; Load bson config reads it back with fromConfigFile
             byte[] bsz = first.getNParams().toConfigFile().getContent();
