@@ -42,6 +42,7 @@ namespace CefSharp.WinForms
         {
             _link.Dock = DockStyle.Top;
             _link.AutoSize = true;
+            _link.UseMnemonic = false;
             _link.Padding = new Padding(8);
             _link.LinkClicked += OnLinkClicked;
             Controls.Add(_link);
@@ -69,7 +70,11 @@ namespace CefSharp.WinForms
         {
             if (!string.IsNullOrEmpty(_address))
             {
-                Process.Start(_address);
+                // Mono's shell start finds no opener: the desktop's opener is started by name there.
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                    Process.Start("xdg-open", "\"" + _address + "\"");
+                else
+                    Process.Start(_address);
             }
         }
 
