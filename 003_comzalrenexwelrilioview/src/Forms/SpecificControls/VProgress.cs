@@ -950,9 +950,10 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls {
 					_asyncResult.Key = false;
 					_asyncResult.Value = "close";
 				}
-				// Closing is always turned into hiding. The command is cancelled and the listeners
-				// are removed, so the form can be shown again.
-				e.Cancel = true;
+				// Closing is turned into hiding; shown as a dialog, closing ends it (a dialog is not
+				// disposed on closing). The command is cancelled and the listeners are removed, so
+				// the form can be shown again.
+				e.Cancel = !Modal;
 				try {
 					CommunicationManager.Instance.getCurrentWijiCom().CancelCurrentCommand();
 				} catch (Exception) { }
