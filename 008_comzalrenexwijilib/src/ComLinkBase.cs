@@ -166,7 +166,7 @@ namespace com.zalrenex.wijilib {
 
         public bool WriteText( int ADC, string datas, bool autoAddCr ) {
             if( autoAddCr ) datas += "\r";
-            var b = Encoding.ASCII.GetBytes( datas );
+            var b = StringUtilities.get8BitEncoding().GetBytes( datas );
             return Write( ADC, RFPorts.Text, b, 0, b.Length );
         }
 

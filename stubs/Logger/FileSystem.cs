@@ -136,7 +136,14 @@ namespace Logger
                     cat(args, output);
                     return true;
                 case "crc":
-                    crc(args, output);
+                    if (args.StartsWith("-c ")) receiveChecked(args.Substring(3), output, session);
+                    else crc(args, output);
+                    return true;
+                case "r4":
+                    // the file check of the 19.x languages (File_Crc, no file named): the CRC-16 of
+                    // the file last taken by crc -c, after the marker of a chained answer
+                    if (_lastChecked == null) output.Line(FileNotFound);
+                    else output.Line("OK: 0x" + _lastChecked.Value.ToString("X4"));
                     return true;
                 case "rm":
                     remove(args, output);
@@ -244,6 +251,46 @@ namespace Logger
                 output.Line("4 digits: $" + Crc16(data).ToString("X4"));
                 output.Line("8 digits: $" + Crc32(data).ToString("X8"));
             }
+        }
+
+        private ushort? _lastChecked;
+
+        /// <summary>
+        /// crc -c FILE[; COMMAND...]: the content of FILE comes as it is typed (echoed, no prompt)
+        /// until the command's own text "crc -c" ends it (what follows on that line is dropped);
+        /// the file is stored, then the chained commands run and answer on the next line.
+        /// </summary>
+        private void receiveChecked(string args, Output output, Session session)
+        {
+            string[] parts = args.Split(';');
+            string name = parts[0].Trim().Trim('"');
+            if (session == null || name.Length == 0)
+            {
+                output.Line("argument: " + args);
+                return;
+            }
+            const string end = "crc -c";
+            var data = new List<byte>();
+            while (true)
+            {
+                int b = session.readByte(10000);
+                if (b < 0) return; // the line was cut or stayed quiet: nothing is stored
+                session.writeBytes(new[] { (byte)b });
+                data.Add((byte)b);
+                if (data.Count >= end.Length && Encoding.ASCII.GetString(data.GetRange(data.Count - end.Length, end.Length).ToArray()) == end)
+                    break;
+            }
+            data.RemoveRange(data.Count - end.Length, end.Length);
+            for (int b; (b = session.readByte(100)) >= 0;)
+                session.writeBytes(new[] { (byte)b });
+            output.Raw("\r\n");
+            string path = Resolve(name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllBytes(path, data.ToArray());
+            _lastChecked = Crc16(data.ToArray());
+            Log(name + ": " + data.Count + " bytes");
+            for (int i = 1; i < parts.Length; i++)
+                if (parts[i].Trim().Length > 0) Execute(parts[i].Trim(), output, session);
         }
 
         private void remove(string args, Output output)
