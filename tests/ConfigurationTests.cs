@@ -64,12 +64,12 @@ namespace Avelour.Tests
             }
         }
 
-        private static void withLogger(Action<LoggerHost, WijiCom, IJIDevice> job)
+        internal static void withLogger(Action<LoggerHost, WijiCom, IJIDevice> job)
         {
             withLoggers(new[] { "IJA0102-00012345" }, (l, c, d) => job(l[0], c[0], d[0]));
         }
 
-        private static void reload(WijiCom com, IJIDevice device)
+        internal static void reload(WijiCom com, IJIDevice device)
         {
             var files = (MemoryFile[])com.runExtendedAction(device.getDeviceId(), V3GetConfig.instance);
             device.setLoadedParams(files, true, true, true);
@@ -89,7 +89,7 @@ namespace Avelour.Tests
             });
         }
         /// <summary>As the device page's CHANGED message does (CDeviceWeb.doChange).</summary>
-        private static void change(IJIDevice device, string name, string value)
+        internal static void change(IJIDevice device, string name, string value)
         {
             ITemplatedParams p = device.getCurrentParams().getTemplatedParams();
             p.getParamsHolder().beginTRansaction(default(TransactionOrigin));
