@@ -88,7 +88,16 @@ namespace Logger
         /// <summary>The certificates ("cert info", "cert verify LIST", "cert clean LIST", "cert key create|check"): none is held.</summary>
         private void certificates(string args, Output output)
         {
-            if (args == "info" || args.StartsWith("verify") || args.StartsWith("clean") || args.StartsWith("key"))
+            if (args == "info")
+            {
+                // each space (root, intermediate, client) told as the program's reader takes it
+                foreach (string space in new[] { "Root", "Intermediate", "Client" })
+                {
+                    output.Line(space + " certificate space memory");
+                    output.Line("Certificate space is empty");
+                }
+            }
+            else if (args.StartsWith("verify") || args.StartsWith("clean") || args.StartsWith("key"))
                 output.Line("Certificates: 0");
             else
                 output.Line("cert " + args + " incorrect");
