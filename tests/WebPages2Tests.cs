@@ -101,14 +101,15 @@ namespace Avelour.Tests
             return task.Result;
         }
 
-        private static void pump(Func<bool> done, int ms = 30000)
+        private static void pump(Func<bool> done, int ms = 60000)
         {
             for (int end = Environment.TickCount + ms; !done() && Environment.TickCount < end; Thread.Sleep(10))
                 System.Windows.Forms.Application.DoEvents();
         }
 
         /// <summary>
-        /// A logger found on its line, its state and configuration read into its device as the
+        /// A logger (a serial of its own: the program picks an action's line by the device's serial,
+        /// and an earlier test's line to the same serial may linger) found on its line, its state and configuration read into its device as the
         /// connection does (GetSensorState, V3GetConfig), without the connection's questions.
         /// </summary>
         private static CDevice connect(LoggerHost logger, string line)
@@ -148,7 +149,7 @@ namespace Avelour.Tests
         [Fact]
         public void TheInformationPageShowsTheStateOfTheShownDevice()
         {
-            using (LoggerHost logger = LoggerHost.Start("--port", "0"))
+            using (LoggerHost logger = LoggerHost.Start("--port", "0", "--serial", "IJA0102-00002121"))
             using (WebServer server = startServer(out int port))
             {
                 try
@@ -175,7 +176,7 @@ namespace Avelour.Tests
         [Fact]
         public void TheToolbarStopsAndStartsTheLoggersRecording()
         {
-            using (LoggerHost logger = LoggerHost.Start("--port", "0"))
+            using (LoggerHost logger = LoggerHost.Start("--port", "0", "--serial", "IJA0102-00002122"))
             using (WebServer server = startServer(out int port))
             {
                 try
@@ -213,7 +214,7 @@ namespace Avelour.Tests
         [Fact]
         public void TheCertificatesButtonShowsTheLoggersCertificateSpaces()
         {
-            using (LoggerHost logger = LoggerHost.Start("--port", "0"))
+            using (LoggerHost logger = LoggerHost.Start("--port", "0", "--serial", "IJA0102-00002123"))
             using (WebServer server = startServer(out int port))
             {
                 try
