@@ -162,7 +162,7 @@ namespace Avelour.Tests
                     {
                         JObject replace = pump(receive(ws, "REPLACE", "\"blocks\""));
                         JToken state = replace["data"]["blocks"]["state"];
-                        Assert.Equal(-1, (int)state["DiskSpaceFree"]["value"]);
+                        Assert.True((long)state["DiskSpaceFree"]["value"] > 0); // the logger's GET DISKFREE
                     }
                 }
                 finally
