@@ -255,8 +255,8 @@ namespace com.zalrenex.welrilio.model
 
         /// <summary>
         /// A cached array from setEchoFilter or clone wins over the stored parameter. A string
-        /// parameter is turned into bytes one char per byte with ISO-8859-15, and an empty string
-        /// reads as no filter.
+        /// parameter is turned into bytes one char per byte with the 8-bit encoding it was kept in,
+        /// and an empty string reads as no filter.
         /// </summary>
         public byte[] getEchoFilter()
         {
@@ -267,7 +267,7 @@ namespace com.zalrenex.welrilio.model
             object echo = getValue("echoFilter");
             if (echo is String && ((String)echo).Length > 0)
             {
-                return Encoding.GetEncoding("iso-8859-15").GetBytes((String)echo);
+                return StringUtilities.get8BitEncoding().GetBytes((String)echo);
             }
             if (echo is byte[])
             {

@@ -127,6 +127,8 @@ namespace com.zalrenex.wijilib.config
 				_type = ConfigType.command;
 			} else if (s.Equals("timezone")) {
 				_type = ConfigType.timezoneType;
+			} else if (s.Equals("binfile")) {
+				_type = ConfigType.binFileType;
 			} else if(s.Length>1) {
 				double max = double.NaN;
 				double min = double.NaN;

@@ -748,8 +748,9 @@ namespace com.zalrenex.wijilib.config
             {
                 if (value is byte[])
                 {
-                    // Binary content is kept as a string with one char per byte under ISO-8859-15.
-                    value = Encoding.GetEncoding("iso-8859-15").GetString((byte[])value);
+                    // Binary content is kept as a string with one char per byte, in the 8-bit
+                    // encoding the file writers turn it back into bytes with.
+                    value = StringUtilities.get8BitEncoding().GetString((byte[])value);
                     return true;
                 }
                 else if (value is String)
