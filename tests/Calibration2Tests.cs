@@ -56,8 +56,8 @@ namespace Avelour.Tests
                     com.runExtendedAction(logger.Serial, CommunicationServices.getInstance().LaunchWriteUsParamsAction(us, true, true));
                     Assert.Equal(filter, File.ReadAllBytes(Path.Combine(logger.Root, "system", "us.echo")));
 
-
-                    // Read back: the logger's file, as the program's reading hands files to the device.
+                    // Read back: the configuration read lists /system/conf by checksum only, so the two
+                    // files are read (GetFile) and handed to the device with it.
                     var again = new IJIDevice(logger.Serial);
                     again.getDeviceState().fromWijilibState(state.InnerState);
                     var files = ((MemoryFile[])com.runExtendedAction(logger.Serial, V3GetConfig.instance)).ToList();
