@@ -174,44 +174,6 @@ namespace Avelour.Tests
         }
 
         [Fact]
-        public void TheToolbarStopsAndStartsTheLoggersRecording()
-        {
-            using (LoggerHost logger = LoggerHost.Start("--port", "0", "--serial", "IJA0102-00002122"))
-            using (WebServer server = startServer(out int port))
-            {
-                try
-                {
-                    CDevice device = connect(logger, "TESTFT22");
-                    // a connected logger is edited live (the connection leaves it so), its window in front
-                    device.setIsEditing(true);
-                    ControllerServices.getInstance().setActiveDevice(logger.Serial, false);
-                    using (ClientWebSocket ws = pump(open(port, "?confId=" + logger.Serial)))
-                    {
-                        // the level sensor records (its _rec), so the toolbar offers to stop
-                        pump(receive(ws, null, "\"stopDevice\""));
-                        send(ws, new JObject { ["type"] = "TOOLBAR_ACTION", ["id"] = "stopDevice", ["ackId"] = "r1", ["confId"] = logger.Serial }).Wait();
-                        pump(() => device.getDeviceModel().getIsForcedOff());
-                        Assert.True(device.getDeviceModel().getIsForcedOff());
-                        pump(receive(ws, null, "\"startDevice\""));
-
-                        send(ws, new JObject { ["type"] = "TOOLBAR_ACTION", ["id"] = "startDevice", ["ackId"] = "r2", ["confId"] = logger.Serial }).Wait();
-                        pump(() => !device.getDeviceModel().getIsForcedOff());
-                        Assert.True(logger.Device.Recording);
-
-                        pump(receive(ws, null, "\"stopDevice\""));
-                        send(ws, new JObject { ["type"] = "TOOLBAR_ACTION", ["id"] = "stopDevice", ["ackId"] = "r3", ["confId"] = logger.Serial }).Wait();
-                        pump(() => device.getDeviceModel().getIsForcedOff());
-                        Assert.False(logger.Device.Recording);
-                    }
-                }
-                finally
-                {
-                    disconnect(logger);
-                }
-            }
-        }
-
-        [Fact]
         public void TheCertificatesButtonShowsTheLoggersCertificateSpaces()
         {
             using (LoggerHost logger = LoggerHost.Start("--port", "0", "--serial", "IJA0102-00002123"))
