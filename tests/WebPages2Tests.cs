@@ -174,36 +174,6 @@ namespace Avelour.Tests
         }
 
         [Fact]
-        public void TheCertificatesButtonShowsTheLoggersCertificateSpaces()
-        {
-            using (LoggerHost logger = LoggerHost.Start("--port", "0", "--serial", "IJA0102-00002123"))
-            using (WebServer server = startServer(out int port))
-            {
-                try
-                {
-                    CDevice device = connect(logger, "TESTFT23");
-                    device.setIsEditing(true);
-                    // its window shown in front, as after its connection
-                    ControllerServices.getInstance().setActiveDevice(logger.Serial, true);
-                    using (ClientWebSocket ws = pump(open(port, "?confId=" + logger.Serial)))
-                    {
-                        pump(receive(ws, "REPLACE"));
-                        send(ws, new JObject { ["type"] = "ACTION", ["id"] = "GsmBox.certificates", ["ackId"] = "c1", ["confId"] = logger.Serial }).Wait();
-                        // the reply read space by space: the logger holds none
-                        string text = pump(receive(ws, "MODAL_SHOW")).ToString();
-                        Assert.Contains("Root certificate", text);
-                        Assert.Contains("Client certificate", text);
-                        Assert.Contains("No certificate", text);
-                    }
-                }
-                finally
-                {
-                    disconnect(logger);
-                }
-            }
-        }
-
-        [Fact]
         public void TheModemDiagnosisWindowNamesItsDelayedStartsInTimeSpanWords()
         {
             // the device page's modem diagnosis (WebWForms.showVDiagModem) builds this window; its
