@@ -47,9 +47,7 @@ namespace Avelour.Tests
                 Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "CALFT01=" + logger.Port);
                 try
                 {
-                    FTDICom.StartSearchingWiji(false, false);
-                    for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
-                        Thread.Sleep(100);
+                    TestHost.SearchLines();
                     WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI CALFT01");
                     var state = (DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full);
                     var device = new IJIDevice(logger.Serial);
@@ -93,9 +91,7 @@ namespace Avelour.Tests
                 Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "CALFT02=" + logger.Port);
                 try
                 {
-                    FTDICom.StartSearchingWiji(false, false);
-                    for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
-                        Thread.Sleep(100);
+                    TestHost.SearchLines();
                     WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI CALFT02");
                     var state = (DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full);
                     var device = new IJIDevice(logger.Serial);

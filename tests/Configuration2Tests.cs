@@ -53,9 +53,7 @@ namespace Avelour.Tests
                 Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "CFG2FT=" + logger.Port);
                 try
                 {
-                    FTDICom.StartSearchingWiji(false, false);
-                    for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
-                        Thread.Sleep(100);
+                    TestHost.SearchLines();
                     WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI CFG2FT");
                     var device = new IJIDevice(logger.Serial);
                     device.getDeviceState().fromWijilibState(((DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full)).InnerState);

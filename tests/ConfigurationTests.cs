@@ -41,9 +41,7 @@ namespace Avelour.Tests
             Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", string.Join(",", loggers.Select((l, i) => "CFGFT0" + i + "=" + l.Port)));
             try
             {
-                FTDICom.StartSearchingWiji(false, false);
-                for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
-                    Thread.Sleep(100);
+                TestHost.SearchLines();
                 WijiCom[] coms = loggers.Select((l, i) => WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI CFGFT0" + i)).ToArray();
                 IJIDevice[] devices = loggers.Select((l, i) =>
                 {

@@ -40,9 +40,7 @@ namespace Avelour.Tests
                 Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "TESTFW01=" + logger.Port);
                 try
                 {
-                    FTDICom.StartSearchingWiji(false, false);
-                    for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
-                        Thread.Sleep(100);
+                    TestHost.SearchLines();
                     WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI TESTFW01");
                     var state = (DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full);
 

@@ -36,9 +36,7 @@ namespace Avelour.Tests
                 Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "TESTFT01=" + logger.Port);
                 try
                 {
-                    FTDICom.StartSearchingWiji(false, false);
-                    for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
-                        Thread.Sleep(100);
+                    TestHost.SearchLines();
 
                     WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI TESTFT01");
                     BaseState found = com.GetCurrentAccessPointState();
@@ -68,11 +66,7 @@ namespace Avelour.Tests
             Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "TESTFT02=" + logger.Port);
             try
             {
-                for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
-                    Thread.Sleep(100);
-                FTDICom.StartSearchingWiji(false, false);
-                for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
-                    Thread.Sleep(100);
+                TestHost.SearchLines();
                 WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI TESTFT02");
                 Assert.True(com.TestConnected());
 

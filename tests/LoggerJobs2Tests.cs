@@ -50,11 +50,7 @@ namespace Avelour.Tests
         {
             Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "TESTFT18=" + logger.Port);
             // A search still winding down (cancelled by an earlier test) would swallow this one.
-            for (int i = 0; i < 50 && !FTDICom.HasFinishedSearchingWiji(); i++)
-                Thread.Sleep(100);
-            FTDICom.StartSearchingWiji(false, false);
-            for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
-                Thread.Sleep(100);
+            TestHost.SearchLines();
             return WijiManager.Instance.getCommunications().SingleOrDefault(c => c.CommunicationInterface.ToString() == "FTDI TESTFT18" && c.GetCurrentAccessPointState() != null);
         }
 

@@ -36,11 +36,7 @@ namespace Avelour.Tests
                 Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "JOBS3FT1=" + logger.Port);
                 try
                 {
-                    for (int i = 0; i < 50 && !FTDICom.HasFinishedSearchingWiji(); i++)
-                        Thread.Sleep(100);
-                    FTDICom.StartSearchingWiji(false, false);
-                    for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
-                        Thread.Sleep(100);
+                    TestHost.SearchLines();
                     WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI JOBS3FT1");
                     // Actions > reset the cache with /system/crontab0 and /system/_crontab1 in the
                     // configuration: the first runs, the second is switched off

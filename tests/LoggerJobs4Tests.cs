@@ -40,11 +40,7 @@ namespace Avelour.Tests
                 Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "JOBS4FT1=" + ap.Port);
                 try
                 {
-                    for (int i = 0; i < 50 && !FTDICom.HasFinishedSearchingWiji(); i++)
-                        Thread.Sleep(100);
-                    FTDICom.StartSearchingWiji(false, false);
-                    for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
-                        Thread.Sleep(100);
+                    TestHost.SearchLines();
                     WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI JOBS4FT1");
                     // the sensor choice lists the loggers the access point hears
                     for (int i = 0; i < 150 && !com.GetConnectedSensors().Contains(sensor); i++)
@@ -78,11 +74,7 @@ namespace Avelour.Tests
                 Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "JOBS4FT2=" + logger.Port);
                 try
                 {
-                    for (int i = 0; i < 50 && !FTDICom.HasFinishedSearchingWiji(); i++)
-                        Thread.Sleep(100);
-                    FTDICom.StartSearchingWiji(false, false);
-                    for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
-                        Thread.Sleep(100);
+                    TestHost.SearchLines();
                     WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI JOBS4FT2");
                     var state = (DeviceState)com.runExtendedAction(logger.Serial, CommunicationServices.getInstance().GetAction_ReadState());
                     var device = new IJIDevice(logger.Serial);

@@ -48,11 +48,7 @@ namespace Avelour.Tests
                 Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "TESTFT05=" + logger.Port);
                 try
                 {
-                    for (int i = 0; i < 50 && !FTDICom.HasFinishedSearchingWiji(); i++)
-                        Thread.Sleep(100);
-                    FTDICom.StartSearchingWiji(false, false);
-                    for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
-                        Thread.Sleep(100);
+                    TestHost.SearchLines();
                     WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI TESTFT05");
                     var device = new IJIDevice(logger.Serial);
                     device.getDeviceState().fromWijilibState(((DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full)).InnerState);

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using com.zalrenex;
+using com.zalrenex.wijilib.comport;
 
 // The program's singletons (ControllerServices, the page sockets, LocalDirectory) are shared by
 // every test: the test classes run one after another.
@@ -22,6 +24,19 @@ namespace Avelour.Tests
         {
             setIfUnset("executablePath", Path.Combine(Folder, "Avelour.Tests.dll"));
             setIfUnset("_applicationDataPath", Folder);
+        }
+
+        /// <summary>
+        /// The program's FTDI device search over the lines of AVELOUR_FTDI_PORTS, after the one an
+        /// earlier test may have left running (its cancel takes a while), as far as its end.
+        /// </summary>
+        public static void SearchLines()
+        {
+            for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
+                Thread.Sleep(100);
+            FTDICom.StartSearchingWiji(false, false);
+            for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
+                Thread.Sleep(100);
         }
 
         private static void setIfUnset(string name, string value)

@@ -123,9 +123,7 @@ namespace Avelour.Tests
             for (int i = 0; i < 50 && !FTDICom.HasFinishedSearchingWiji(); i++)
                 Thread.Sleep(100);
             ControllerServices.getInstance().removeAvailableDevice(logger.Serial);
-            FTDICom.StartSearchingWiji(false, false);
-            for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
-                Thread.Sleep(100);
+            TestHost.SearchLines();
             WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI " + line);
             var state = (DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full);
             // the line the program's actions run on (the connection makes it current)
