@@ -1,6 +1,7 @@
-// Stand-in for a logger: the commands of the device page's actions (a measure run in the background).
+// Stand-in for a logger: the commands of the device page's actions (a measure run in the background) and its SMS and modem diagnoses.
 using System;
 using System.Globalization;
+using System.Linq;
 
 namespace Logger
 {
@@ -35,11 +36,34 @@ namespace Logger
                 case "cert":
                     certificates(args, output);
                     return true;
+                case "19913311":
+                    // the SMS diagnosis, under the box language's command (Get_SmsDiag of T0203_2 and later)
+                    output.Line("SmsQueueCount: " + (Match("/TMP/*.sms").Count + Match("/SMS/*").Count));
+                    output.Line("SmsSentCount: " + _smsSent);
+                    if (_smsSent > 0) output.Line("SmsLastSent: " + format(_smsLastSent));
+                    return true;
             }
             return false;
         }
 
+        /// <summary>GET DIAG MODEM: the modem as its daemon (the process modemd) keeps it; "[reg" ends it.</summary>
+        private void modemDiag(Output output)
+        {
+            bool up = _processes.Any(p => p.Name == "modemd");
+            output.Line("ModemState: " + (up ? "Idle" : "Off"));
+            output.Line(string.Format(CultureInfo.InvariantCulture, "ModemRSSI: {0:0}", up ? -75 + 4 * Math.Sin(Now.TimeOfDay.TotalMinutes) : -113));
+            output.Line("ModemSimStatus: " + (up ? "READY" : "ERROR"));
+            output.Line("ModemServiceProvider: " + (up ? "20801" : ""));
+            output.Line("ModemService: " + (up ? "1" : "0"));
+            output.Line("ModemBand: " + (up ? "LTE BAND 20" : ""));
+            output.Line("ModemTechnology: LTE-M");
+            output.Line("ModemExternalAntenna: no");
+            output.Line(up ? "[registered]" : "[reg failed]");
+        }
+
         private bool _loraOn, _modemOn;
+        private int _smsSent;
+        private DateTime _smsLastSent;
         private string _apn = "";
 
         /// <summary>The LoRa radio: on / off ("lora True|on|False|off"), "lora test" joins, "lora state".</summary>
@@ -79,6 +103,7 @@ namespace Logger
                     output.Line(_modemOn ? "OK" : "ERROR");
                     return;
                 case "sms-test":
+                    if (_modemOn) { _smsSent++; _smsLastSent = Now; }
                     output.Line(_modemOn ? "SMS sent to " + rest : "ERROR");
                     return;
             }

@@ -236,6 +236,11 @@ namespace Logger
                 output.Line(string.Format(CultureInfo.InvariantCulture, "{0} {1} 0", DiskSize, Math.Max(0, DiskSize - used)));
                 return;
             }
+            if (what == "DIAG MODEM")
+            {
+                modemDiag(output);
+                return;
+            }
             if (what == "CONNECTED")
             {
                 // The loggers it hears: radio address, serial number, level.

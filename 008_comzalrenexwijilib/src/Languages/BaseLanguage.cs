@@ -727,6 +727,28 @@ namespace com.zalrenex.wijilib.Languages
                 {
                     AddTwoIntValue(l, '-', "Bitrate", "Parity", value);
                 }
+                // The box's SMS and modem diagnoses give the bridge box state's own keys
+                // (BridgeBoxState.KEY_SMS_*, KEY_MODEM_*, WijiSystemMessages.KEY_MODST / KEY_MODRSSI),
+                // typed as its treatValue casts them: counts as int, the sent dates as dates, the
+                // modem state as a TaskState, the RSSI as a number, the rest as text.
+                else if (key.StartsWith("Sms", StringComparison.Ordinal) && key.EndsWith("Count", StringComparison.Ordinal))
+                    AddIntValue(l, key, value);
+                else if (key.StartsWith("Sms", StringComparison.Ordinal))
+                {
+                    DateTime sent;
+                    if (DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.None, out sent))
+                        l.Add(new KeyValuePair<string, object>(key, sent));
+                }
+                else if (key == WijiSystemMessages.KEY_MODST)
+                {
+                    TaskState modemState;
+                    if (Enum.TryParse(value, true, out modemState))
+                        l.Add(new KeyValuePair<string, object>(key, modemState));
+                }
+                else if (key == WijiSystemMessages.KEY_MODRSSI)
+                    AddDecimalValue(l, key, value);
+                else if (key.StartsWith("Modem", StringComparison.Ordinal))
+                    l.Add(new KeyValuePair<string, object>(key, value));
                 else
                     return false;
             }

@@ -186,6 +186,11 @@ namespace com.zalrenex.wijilib.Languages
                 {
                     l.Add(new KeyValuePair<string, object>("设备SN号", value));
                 }
+                // the modem diagnosis (GET DIAG MODEM) is read by the base
+                else if (!base.TreatDiagLine(l, key, value, command))
+                {
+                    return false;
+                }
             }
             else if (command.Contains("BUTTON"))
             {

@@ -422,14 +422,18 @@ namespace com.zalrenex.wijilib.actions.impl
 
                 }
                 // The box's free disk space (BridgeBoxState.FreeMemory), which the firmware update
-                // weighs against the firmware's size.
-                if (DeviceInformations.isBridgeBox(state.DeviceType) && !String.IsNullOrEmpty(sensorInfos.Language.getCommand(Commands.GetStorageInfo)))
+                // weighs against the firmware's size; its queued SMS (SMSQueueCount, which enables
+                // Actions > delete SMS) and its modem's diagnosis (the modem diagnosis window).
+                foreach (Commands info in new[] { Commands.GetStorageInfo, Commands.Get_SmsDiag, Commands.GetModemDiag })
                 {
-                    result = _wijiCom.SendAndGetResult(sensorInfos.Language.getCommand(Commands.GetStorageInfo), 3500, true).ReceivedMessage;
-                    if (!String.IsNullOrEmpty(result))
+                    if (DeviceInformations.isBridgeBox(state.DeviceType) && !String.IsNullOrEmpty(sensorInfos.Language.getCommand(info)))
                     {
-                        state.interpretDatas(sensorInfos.Language.getCommand(Commands.GetStorageInfo), result);
-                        sensorInfos.interpretDatas(sensorInfos.Language.getCommand(Commands.GetStorageInfo), result);
+                        result = _wijiCom.SendAndGetResult(sensorInfos.Language.getCommand(info), 3500, true).ReceivedMessage;
+                        if (!String.IsNullOrEmpty(result))
+                        {
+                            state.interpretDatas(sensorInfos.Language.getCommand(info), result);
+                            sensorInfos.interpretDatas(sensorInfos.Language.getCommand(info), result);
+                        }
                     }
                 }
                 if (!String.IsNullOrEmpty(sensorInfos.Language.getCommand(Commands.SENSITIVITY)))
