@@ -423,7 +423,8 @@ namespace com.zalrenex.wijilib.actions.impl
                 }
                 // The box's free disk space (BridgeBoxState.FreeMemory), which the firmware update
                 // weighs against the firmware's size; its queued SMS (SMSQueueCount, which enables
-                // Actions > delete SMS) and its modem's diagnosis (the modem diagnosis window).
+                // Actions > delete SMS) and its modem diagnosis (the information page, the modem
+                // diagnosis window).
                 foreach (Commands info in new[] { Commands.GetStorageInfo, Commands.Get_SmsDiag, Commands.GetModemDiag })
                 {
                     if (DeviceInformations.isBridgeBox(state.DeviceType) && !String.IsNullOrEmpty(sensorInfos.Language.getCommand(info)))
