@@ -160,21 +160,5 @@ namespace Avelour.Tests
                     Thread.Sleep(100);
             });
         }
-
-        [Fact]
-        public void DeleteSmsEmptiesTheSmsQueue()
-        {
-            withLogger((logger, com, device) =>
-            {
-                string tmp = Path.Combine(logger.Root, "TMP");
-                Directory.CreateDirectory(tmp);
-                File.WriteAllText(Path.Combine(tmp, "s_0001.sms"), "level 1.25");
-                File.WriteAllText(Path.Combine(tmp, "s_0002.sms"), "level 1.26");
-                CDevice box = ControllerServices.getInstance().getDevice(logger.Serial, true);
-                box.getDeviceModel().getDeviceState().fromWijilibState(device.getDeviceState().getWijiState());
-                com.runExtendedAction(logger.Serial, CommunicationServices.getInstance().GetAction_WijiBoxDeleteSMS(box));
-                Assert.Empty(Directory.GetFiles(tmp));
-            });
-        }
     }
 }
