@@ -1376,10 +1376,10 @@ namespace com.zalrenex.wijilib.config
                 if (ct is BlockOverrideInfo)
                 {
                     foreach (var kv in fi.map())
-                        ((BlockOverrideInfo)ct).addOverrideInfo(fi.name() + "#" + kv.Value.type(), kv.Value);
+                        ((BlockOverrideInfo)ct).addOverrideInfo(fi.name() + ":" + kv.Value.type(), kv.Value);
                     if (fi.hasTags())
                         foreach (KeyValuePair<string, FieldParamInfoObject> kv in fi.getTags())
-                            ((BlockOverrideInfo)ct).addOverrideInfo(fi.name() + "$" + kv.Key, kv.Value);
+                            ((BlockOverrideInfo)ct).addOverrideInfo(fi.name() + ":tags." + kv.Key, kv.Value);
                 }
 
                 if (ct is BlockInfo)
