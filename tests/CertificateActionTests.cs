@@ -129,6 +129,29 @@ namespace Avelour.Tests
             }
         }
 
+        /// <summary>The result of the next action of the given kind, at its end (a listener of the actions' states, as the device is).</summary>
+        private static Task<object> ended<T>()
+        {
+            var listener = new EndListener { Type = typeof(T) };
+            CommunicationManager.Instance.addStateChangeListener(listener);
+            return listener.Done.Task;
+        }
+
+        private sealed class EndListener : IStateChangeListener
+        {
+            public Type Type;
+            public readonly TaskCompletionSource<object> Done = new TaskCompletionSource<object>();
+
+            public void StateChanged(WijiCom com, ISensorLinkInfo sensor, IActionParameters action, ActionState state, object result)
+            {
+                if (Type.IsInstanceOfType(action) && CommunicationManager.IsActionEnded(state))
+                {
+                    CommunicationManager.Instance.removeStateChangeListener(this);
+                    Done.TrySetResult(result);
+                }
+            }
+        }
+
         /// <summary>
         /// The logger's page open after its connection: its line found, its state and configuration
         /// read into its device (GetSensorState, V3GetConfig), the device shown and active (the
@@ -152,6 +175,9 @@ namespace Avelour.Tests
             CommunicationManager.Instance.addStateChangeListener(device);
             ControllerServices.getInstance().setActiveDevice(logger.Serial, true);
             device.setIsEditing(true);
+            // its window made on the UI thread, as the main window's dock shows it
+            var view = (Control)typeof(CDevice).GetField("_view", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(device);
+            Ui.Invoke(new MethodInvoker(() => view.Handle.ToString()));
 
             var ws = new ClientWebSocket();
             wait(ws.ConnectAsync(new Uri("ws://127.0.0.1:" + port + "/?confId=" + logger.Serial), CancellationToken.None));
@@ -236,6 +262,39 @@ namespace Avelour.Tests
                         wait(receive(ws, "DELETE_BLOCK", "LevelSensor"));
                         Assert.Null(device.getTemplatedParams().getValue("LevelSensor.height", false));
                         Assert.NotNull(device.getTemplatedParams().getValue("GsmBox.period", false));
+                    }
+                }
+                finally
+                {
+                    disconnect(logger);
+                }
+            }
+        }
+
+        [Fact]
+        public void TheMeasureButtonRunsTheLoggersMeasureAndTellsItsValue()
+        {
+            using (LoggerHost logger = LoggerHost.Start("--port", "0", "--serial", "IJA0102-00002134"))
+            using (WebServer server = startServer(out int port))
+            {
+                try
+                {
+                    using (ClientWebSocket ws = openPage(logger, "TESTFT34", port))
+                    {
+                        // DoProcess: the run's measure command, its reply read as the field's level (mm)
+                        Task<object> measured = ended<DoProcess>();
+                        send(ws, "ACTION", "GsmBox.process", logger.Serial);
+                        var measures = (IMeasurement[])wait(measured);
+                        Assert.InRange(Convert.ToDouble(measures[0].getValueAsObject(0)), 1100d, 1300d);
+                        // the message box telling it (WebView.showInformations, made before this end was heard), answered
+                        string title = null;
+                        Ui.Invoke(new MethodInvoker(() =>
+                        {
+                            Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+                            title = box?.Text;
+                            box?.Close();
+                        }));
+                        Assert.Equal(TranslationManager.Default.t("CBridgeBox_DoProcess_Title"), title);
                     }
                 }
                 finally
