@@ -2543,7 +2543,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
                     double slaveId = (double)getParams().getValue(blockName + ".ModbusSlaveId", default(ParamReturnType));
                     double address = double.Parse(registerInfo[2]);
                     double registerCount = ((registerInfo[3] == "f" || registerInfo[3] == "s32" || registerInfo[3] == "u32") ? 2 : 1);
-                    bool supplyUse = (bool)getParams().getValue(blockName + ".Supply_Use", default(ParamReturnType));
+                    bool supplyUse = PHU.asBool(getParams().getValue(blockName + ".Supply_Use", default(ParamReturnType)), false);
                     double supplyPeriph = (double)getParams().getValue(blockName + ".Supply_Periph", default(ParamReturnType));
                     double supplyDuration = (double)getParams().getValue(blockName + ".Supply_Duration", default(ParamReturnType));
                     LaunchModbusRead(valueType, byteOrder, slaveId, address, registerCount, supplyUse, supplyPeriph, supplyDuration, functionCode);

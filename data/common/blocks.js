@@ -4,7 +4,7 @@
 // HTML. Needs avelour.js.
 //   Avelour.renderBlocks(container, blocks, page, options) -> draws every block in container.
 //   options.editable: edits send CHANGED "<block>#<field>" with the value as text; buttons (action
-//   fields) send ACTION "<block>.<field>". options.blockTools(name, block) -> extra header elements.
+//   fields) send ACTION "<block>.<field>", a rows table's buttons ACTION "<block>.<field>:<row>". options.blockTools(name, block) -> extra header elements.
 (function () {
     'use strict';
     var el = Avelour.el;
@@ -20,13 +20,28 @@
 
     function isButton(f) {
         return f.action === true || f.action === 'True' || /^(DoProcess|TestLora|LoraAction|DoClick|DoAction|ModemDiag|TestRetrieve|SmsTest|V2GetMeasure|GCalibrate|VCalibrate|pin|apn|rat_apn_pin|rat|activate_password|deactivate_password|change_password|button|Report|CertificateManagement|cert-\w+)$/.test(text(f.ui)) ||
-            /^(Report|CertificateManagement|button|action)$/i.test(text(f.type));
+            /^(Re|button|action)$/i.test(text(f.type));
+    }
+
+    // A table of tab-separated rows whose buttons act on one row (type CertificateManage: a Modbus
+    // block's registers, each read by ACTION "<block>.<field>:<row>"). The types as the program
+    // sends them: the kind's name less its last four letters (Report: "Re").
+    function isRowsTable(f) { return /^CertificateManage$/.test(text(f.type)); }
+
+    function rowsTable(blockName, name, f, page) {
+        var t = el('table', { className: 'av-table', id: 'f-' + blockName + '#' + name });
+        text(f.value).split(/\r?\n/).filter(Boolean).forEach(function (row) {
+            t.appendChild(el('tr', {}, row.split('\t').map(function (c) { return el('td', { text: c }); }).concat([el('td', {}, [
+                el('button', { text: page.t('read', 'Read'), disabled: f.enabled === false, onclick: function () { page.action(blockName + '.' + name + ':' + row); } })])])));
+        });
+        return t;
     }
 
     function input(blockName, name, f, page, editable) {
         var id = blockName + '#' + name, v = f.value;
         var disabled = !editable || f.enabled === false;
         function send(value) { page.send('CHANGED', id, value); }
+        if (isRowsTable(f)) return rowsTable(blockName, name, f, page);
         if (isButton(f)) {
             return el('button', { id: 'f-' + blockName + '.' + name, text: fieldLabel(name, f), disabled: f.enabled === false,
                 title: text(f.tooltip), onclick: function () { page.action(blockName + '.' + name); } });

@@ -35,6 +35,9 @@ namespace Logger
                 case "cert":
                     certificates(args, output);
                     return true;
+                case "modbus":
+                    modbus(args, output);
+                    return true;
             }
             return false;
         }

@@ -67,6 +67,7 @@ namespace Logger
             initFiles();
             // At boot, as at a soft restart, the board takes the input mask of its list.ini.
             softReset();
+            initRegisters();
             startProcess("init");
             startProcess("measured");
             startProcess("modemd");

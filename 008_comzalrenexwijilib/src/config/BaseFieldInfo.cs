@@ -129,6 +129,10 @@ namespace com.zalrenex.wijilib.config
 				_type = ConfigType.timezoneType;
 			} else if (s.Equals("binfile")) {
 				_type = ConfigType.binFileType;
+			} else if (s.Equals("report")) {
+				_type = ConfigType.Report;
+			} else if (s.Equals("certificatemanagement")) {
+				_type = ConfigType.CertificateManagement;
 			} else if(s.Length>1) {
 				double max = double.NaN;
 				double min = double.NaN;
