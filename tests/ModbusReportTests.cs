@@ -10,7 +10,6 @@ using System.Net.WebSockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using com.zalrenex;
 using com.zalrenex.welrilio.view;
 using com.zalrenex.wijilib;

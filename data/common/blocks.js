@@ -4,7 +4,8 @@
 // HTML. Needs avelour.js.
 //   Avelour.renderBlocks(container, blocks, page, options) -> draws every block in container.
 //   options.editable: edits send CHANGED "<block>#<field>" with the value as text; buttons (action
-//   fields) send ACTION "<block>.<field>", a rows table's buttons ACTION "<block>.<field>:<row>". options.blockTools(name, block) -> extra header elements.
+//   fields) send ACTION "<block>.<field>". options.blockTools(name, block) -> extra header elements.
+//   A rows table's buttons send ACTION "<block>.<field>:<row>".
 (function () {
     'use strict';
     var el = Avelour.el;
