@@ -36,6 +36,9 @@ namespace Logger
                 case "cert":
                     certificates(args, output);
                     return true;
+                case "modbus":
+                    modbus(args, output);
+                    return true;
                 case "19913311":
                     // the SMS diagnosis, under the box language's command (Get_SmsDiag of T0203_2 and later)
                     output.Line("SmsQueueCount: " + (Match("/TMP/*.sms").Count + Match("/SMS/*").Count));
