@@ -47,7 +47,7 @@ namespace Avelour.Tests
             IBoardInfos boxBoard = DeviceInformations.getBoardInfosReader().getBoardInfo(box.FirmwareCardVersion);
             IBoardInfos sensorBoard = DeviceInformations.getBoardInfosReader().getBoardInfo(sensor.FirmwareCardVersion);
             Assert.NotNull(boxBoard);
-            Assert.Equal(new[] { "inputs/level", "inputs/temp" }, ((BoardInfos)sensorBoard).getInputs(false));
+            Assert.Equal(new[] { "level", "temp" }, ((BoardInfos)sensorBoard).getInputs(false));
 
             // Each template of the "old" variant applies to its own device's boards only.
             List<IBlockInfo> old = JsonConfigReader.Instance.getConfigTemplates("old");

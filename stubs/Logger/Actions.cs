@@ -84,7 +84,7 @@ namespace Logger
             output.Line(_loraOn ? "Lora on" : "Lora off");
         }
 
-        /// <summary>The modem: "modem power True|False", "modem apn [APN]", "modem config", "modem sms-test NUMBER".</summary>
+        /// <summary>The modem: "modem power True|False", "modem apn [APN]" (the board table, then the APN), "modem config", "modem sms-test NUMBER".</summary>
         private void modem(string args, Output output)
         {
             string[] a = args.Split(new[] { ' ' }, 2);
@@ -97,6 +97,8 @@ namespace Logger
                     return;
                 case "apn":
                     if (rest.Length > 0) _apn = rest;
+                    // The state read takes this reply as the board table (GET VERSION DB) as well.
+                    boardTable(output);
                     output.Line("APN: " + _apn);
                     return;
                 case "config":

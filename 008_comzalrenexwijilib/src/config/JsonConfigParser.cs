@@ -322,11 +322,11 @@ namespace com.zalrenex.wijilib.config
                         // An array value defines the entry only by its links, which are resolved
                         // once every entry has been read.
                         links[iName.ToLower()] = readStringList(depth, true);
-                        newIo = new InOutInfos(_root + "/" + iName);
+                        newIo = new InOutInfos(_root + "." + iName);
                     }
                     else if (reader.TokenType == JsonToken.StartObject)
                     {
-                        newIo = new InOutInfos(_root + "/" + iName);
+                        newIo = new InOutInfos(_root + "." + iName);
                         readInOutConfig(reader.Depth, newIo, links);
                     }
                     if (newIo != null)
