@@ -368,6 +368,10 @@ namespace com.zalrenex.welrilio.view {
                 if (_oldVisible != Visible || !Visible)
                     ViewTopForm(!Visible);
                 _oldVisible = Visible;
+                // Mono starts the modal loop (wait) of a box shown and hidden before with the box
+                // itself disabled (.NET does not), so its Close could not be pressed.
+                if (Visible && Modal && !Enabled)
+                    Enabled = true;
             }
             catch { }
 		}
