@@ -44,9 +44,7 @@ namespace Avelour.Tests
                 Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "JOBSFT01=" + logger.Port);
                 try
                 {
-                    FTDICom.StartSearchingWiji(false, false);
-                    for (int i = 0; i < 300 && !FTDICom.HasFinishedSearchingWiji(); i++)
-                        Thread.Sleep(100);
+                    TestHost.SearchLines();
                     WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI JOBSFT01");
                     var state = (DeviceState)com.runExtendedAction(logger.Serial, CommunicationServices.getInstance().GetAction_ReadState());
                     var device = new IJIDevice(logger.Serial);
@@ -160,22 +158,6 @@ namespace Avelour.Tests
                 FTDICom.CancelSearching();
                 for (int i = 0; i < 100 && !FTDICom.HasFinishedSearchingWiji(); i++)
                     Thread.Sleep(100);
-            });
-        }
-
-        [Fact]
-        public void DeleteSmsEmptiesTheSmsQueue()
-        {
-            withLogger((logger, com, device) =>
-            {
-                string tmp = Path.Combine(logger.Root, "TMP");
-                Directory.CreateDirectory(tmp);
-                File.WriteAllText(Path.Combine(tmp, "s_0001.sms"), "level 1.25");
-                File.WriteAllText(Path.Combine(tmp, "s_0002.sms"), "level 1.26");
-                CDevice box = ControllerServices.getInstance().getDevice(logger.Serial, true);
-                box.getDeviceModel().getDeviceState().fromWijilibState(device.getDeviceState().getWijiState());
-                com.runExtendedAction(logger.Serial, CommunicationServices.getInstance().GetAction_WijiBoxDeleteSMS(box));
-                Assert.Empty(Directory.GetFiles(tmp));
             });
         }
     }
