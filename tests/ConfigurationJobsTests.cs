@@ -1,0 +1,77 @@
+using System;
+using System.Reflection;
+using System.Windows.Forms;
+using com.zalrenex;
+using com.zalrenex.welrilio.view;
+using com.zalrenex.wijilib.actions;
+using Xunit;
+
+namespace Avelour.Tests
+{
+    /// <summary>
+    /// Issue 19: the send of the changed parameters asked for before another device is connected
+    /// (ViewServices.SaveIfParamsDifferentsOnBridgeBox) waits in the action's waiting box.
+    /// </summary>
+    [Collection("JsonConfigReader")]
+    public class ConfigurationJobsTests : IDisposable
+    {
+        private readonly AvelourMain _main;
+
+        public ConfigurationJobsTests()
+        {
+            TestHost.UseTestFolder();
+            _main = ViewServices.getInstance().createApp();
+        }
+
+        public void Dispose()
+        {
+            for (int i = 0; i < 10; i++)
+                DevicePasswordManager.PasswordRequested -= _main.OnPasswordRequested;
+            _main.Dispose();
+        }
+
+        /// <summary>
+        /// As the handler runs it: LaunchAction shows the box, the send ends, wait() holds the box
+        /// modal until its Close is pressed (under Mono the box stayed disabled: nothing went on).
+        /// </summary>
+        [Fact]
+        public void TheWaitingBoxOfTheSendIsClosedByItsButton()
+        {
+            string zone = Settings.Instance.DefaultTimeZone;
+            Settings.Instance.DefaultTimeZone = "Etc/UTC"; // no time zone chooser over the main window
+            Timer timer = new Timer { Interval = 200 };
+            try
+            {
+                _main.Show();
+                Application.DoEvents();
+                ICSimpleWaitingBox box = ControllerServices.getInstance().GetSimpleWaitingBox();
+                box.setAction(V3GetConfig.instance);
+                box.StateChanged(null, null, V3GetConfig.instance, ActionState.Finished, null);
+
+                VSimpleWaitingBox view = (VSimpleWaitingBox)ViewServices.getInstance().GetSimpleWaitingBox();
+                Button close = (Button)typeof(VSimpleWaitingBox).GetField("_btnClose", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view);
+                bool enabled = false, clicked = false;
+                close.Click += (s, e) => clicked = true;
+                int ticks = 0;
+                timer.Tick += (s, e) =>
+                {
+                    if (!view.Modal) return;
+                    enabled = view.Enabled;
+                    close.PerformClick();
+                    if (!clicked && ++ticks > 5) view.Hide(); // a disabled box: end the test's wait
+                };
+                timer.Start();
+                Assert.True(box.wait());
+                Assert.True(enabled);
+                Assert.True(clicked);
+                Assert.False(view.Visible);
+                Assert.True(_main.Enabled);
+            }
+            finally
+            {
+                timer.Dispose();
+                Settings.Instance.DefaultTimeZone = zone;
+            }
+        }
+    }
+}
