@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using com.zalrenex;
@@ -48,23 +49,26 @@ namespace Avelour.Tests
                 box.setAction(V3GetConfig.instance);
                 box.StateChanged(null, null, V3GetConfig.instance, ActionState.Finished, null);
 
-                VSimpleWaitingBox view = (VSimpleWaitingBox)ViewServices.getInstance().GetSimpleWaitingBox();
-                Button close = (Button)typeof(VSimpleWaitingBox).GetField("_btnClose", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view);
                 bool enabled = false, clicked = false;
-                close.Click += (s, e) => clicked = true;
                 int ticks = 0;
                 timer.Tick += (s, e) =>
                 {
-                    if (!view.Modal) return;
-                    enabled = view.Enabled;
+                    VSimpleWaitingBox view = Application.OpenForms.OfType<VSimpleWaitingBox>().FirstOrDefault(f => f.Modal);
+                    if (view == null) return;
+                    Button close = (Button)typeof(VSimpleWaitingBox).GetField("_btnClose", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view);
+                    if (ticks++ == 0)
+                    {
+                        enabled = view.Enabled;
+                        close.Click += (s2, e2) => clicked = true;
+                    }
                     close.PerformClick();
-                    if (!clicked && ++ticks > 5) view.Hide(); // a disabled box: end the test's wait
+                    if (!clicked && ticks > 5) view.Hide(); // a disabled box: end the test's wait
                 };
                 timer.Start();
                 Assert.True(box.wait());
                 Assert.True(enabled);
                 Assert.True(clicked);
-                Assert.False(view.Visible);
+                Assert.DoesNotContain(Application.OpenForms.OfType<VSimpleWaitingBox>(), f => f.Visible);
                 Assert.True(_main.Enabled);
             }
             finally
