@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -161,8 +162,34 @@ namespace Logger
                 case "rb":
                     YModem.Receive(this, session, args, output);
                     return true;
+                case "F/unzip":
+                    unzip(args, output);
+                    return true;
             }
             return false;
+        }
+
+        /// <summary>
+        /// F/unzip [/OPTIONS] ZIP: each entry of the archive (a configuration sent zipped by YModem)
+        /// is written to the path it names.
+        /// </summary>
+        private void unzip(string args, Output output)
+        {
+            string name = args.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).LastOrDefault(a => !a.StartsWith("/")) ?? "";
+            string path = Resolve(name);
+            if (name.Length == 0 || !File.Exists(path))
+            {
+                output.Line(FileNotFound + ": " + name);
+                return;
+            }
+            using (var zip = new ZipArchive(File.OpenRead(path), ZipArchiveMode.Read))
+                foreach (ZipArchiveEntry entry in zip.Entries.Where(e => e.Name.Length > 0))
+                {
+                    string target = Resolve(entry.FullName);
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    entry.ExtractToFile(target, true);
+                    Log(entry.FullName + ": " + entry.Length + " bytes");
+                }
         }
 
         /// <summary>

@@ -334,7 +334,7 @@ namespace com.zalrenex.wijilib.actions.impl
 
                 if (trySendZipYmodemDone)
                 {
-                    FileContainer fct = getDeviceZip("Transient.zip", l);
+                    FileContainer fct = getDeviceZip("xw0_.zip", l);
                     l = new List<FileContainer>();
                     l.Add(fct);
                 }
