@@ -2719,7 +2719,8 @@ public partial class CDeviceWeb : CDevice, ICWsController
                         }
                     case "V2GetMeasure":
                         {
-                            IUsCapabilities uSCapabilities = new USCapabilities(_deviceModel, actionName);
+                            // The sensor's settings are its block's, as the calibration's: "b1.m" gives "b1".
+                            IUsCapabilities uSCapabilities = new USCapabilities(_deviceModel, actionName.Split('.')[0]);
                             LaunchV2GetUsMeasurement(uSCapabilities);
                             return true;
                         }
