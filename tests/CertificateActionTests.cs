@@ -61,6 +61,12 @@ namespace Avelour.Tests
             TestHost.UseTestFolder();
             LocalDirectory.BaseTranslation.GetResourceSet(CultureInfo.InvariantCulture, true, true);
             TranslationManager.Default.InsertResourceManager(LocalDirectory.BaseTranslation);
+            UseUiThread();
+        }
+
+        /// <summary>The main window and the actions' waiting box on the one UI thread (for every test whose actions show the box).</summary>
+        internal static void UseUiThread()
+        {
             Ui.Invoke(new MethodInvoker(() =>
             {
                 ViewServices.getInstance().createApp().CreateControl();

@@ -17,11 +17,29 @@ namespace Avelour.Tests
     public class ConfigurationJobsTests : IDisposable
     {
         private readonly AvelourMain _main;
+        private readonly object _application, _box, _boxView;
+        private static readonly FieldInfo Application_ = typeof(ViewServices).GetField("_application", BindingFlags.NonPublic | BindingFlags.Instance);
+        private static readonly FieldInfo Box = typeof(ViewServices).GetField("_swb", BindingFlags.NonPublic | BindingFlags.Instance);
 
         public ConfigurationJobsTests()
         {
             TestHost.UseTestFolder();
+            // the main window and the waiting box of the earlier tests, put back at the end
+            ICSimpleWaitingBox controller = ControllerServices.getInstance().GetSimpleWaitingBox();
+            FieldInfo view = controller.GetType().GetField("_view", BindingFlags.NonPublic | BindingFlags.Instance);
+            _application = Application_.GetValue(ViewServices.getInstance());
+            _box = Box.GetValue(ViewServices.getInstance());
+            _boxView = view.GetValue(controller);
             _main = ViewServices.getInstance().createApp();
+            // the box on this test's thread, as the program has it on the main window's (Mono's windows
+            // hang when shown from another thread than theirs)
+            if (((Control)ViewServices.getInstance().GetSimpleWaitingBox()).InvokeRequired)
+            {
+                Box.SetValue(ViewServices.getInstance(), null);
+                IVSimpleWaitingBox box = ViewServices.getInstance().GetSimpleWaitingBox();
+                view.SetValue(controller, box);
+                box.setController(controller);
+            }
         }
 
         public void Dispose()
@@ -29,6 +47,11 @@ namespace Avelour.Tests
             for (int i = 0; i < 10; i++)
                 DevicePasswordManager.PasswordRequested -= _main.OnPasswordRequested;
             _main.Dispose();
+            Application_.SetValue(ViewServices.getInstance(), _application);
+            Box.SetValue(ViewServices.getInstance(), _box);
+            ICSimpleWaitingBox controller = ControllerServices.getInstance().GetSimpleWaitingBox();
+            controller.GetType().GetField("_view", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, _boxView);
+            ((IVSimpleWaitingBox)_boxView)?.setController(controller);
         }
 
         /// <summary>

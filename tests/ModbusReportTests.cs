@@ -29,13 +29,31 @@ namespace Avelour.Tests
     /// box's report times) against the logger, reached as the page's ACTION reaches them.
     /// </summary>
     [Collection("JsonConfigReader")]
-    public class ModbusReportTests
+    public class ModbusReportTests : IDisposable
     {
+        private readonly object _application, _box, _boxView;
+
         public ModbusReportTests()
         {
+            // the main window and the waiting box of the earlier tests, put back at the end
+            _application = typeof(ViewServices).GetField("_application", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ViewServices.getInstance());
+            _box = typeof(ViewServices).GetField("_swb", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ViewServices.getInstance());
+            ICSimpleWaitingBox controller = ControllerServices.getInstance().GetSimpleWaitingBox();
+            _boxView = controller.GetType().GetField("_view", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(controller);
             TestHost.UseTestFolder();
             LocalDirectory.BaseTranslation.GetResourceSet(CultureInfo.InvariantCulture, true, true);
             TranslationManager.Default.InsertResourceManager(LocalDirectory.BaseTranslation);
+            // the Modbus read is launched as an action (its waiting box shown on the UI thread)
+            CertificateActionTests.UseUiThread();
+        }
+
+        public void Dispose()
+        {
+            typeof(ViewServices).GetField("_application", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ViewServices.getInstance(), _application);
+            typeof(ViewServices).GetField("_swb", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ViewServices.getInstance(), _box);
+            ICSimpleWaitingBox controller = ControllerServices.getInstance().GetSimpleWaitingBox();
+            controller.GetType().GetField("_view", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, _boxView);
+            ((IVSimpleWaitingBox)_boxView)?.setController(controller);
         }
 
         /// <summary>
