@@ -1,9 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using com.zalrenex.welrilio.model;
 using com.zalrenex.welrilio.view;
+using com.zalrenex.welrilio.view.Forms.SpecificControls;
 using com.zalrenex.wijilib;
+using com.zalrenex.wijilib.actions;
 using com.zalrenex.wijilib.config;
 using com.zalrenex.wijilib.objects;
 using Logger;
@@ -83,7 +86,8 @@ namespace Avelour.Tests
 
         /// <summary>
         /// Issue 21: the box's modem diagnosis (GET DIAG MODEM, whose "DIAG" lines the box language
-        /// reads first) fills the modem values the information page and the modem diagnosis window show.
+        /// reads first) fills the modem values the information page shows; the box has its modem (the
+        /// boards' in/out names as the periph search cuts them) and the modem diagnosis window reads it.
         /// </summary>
         [Fact]
         public void TheStateReadGivesTheModemDiagnosis()
@@ -96,6 +100,19 @@ namespace Avelour.Tests
                     Assert.Equal("1", state.ModemService);
                     Assert.Equal(TaskState.Idle, state.ModemState);
                     Assert.InRange(state.ModemRSSI, -113, -1);
+                    Assert.True(box.getDeviceModel().HasModem());
+                    Assert.NotEmpty(box.getDeviceModel().getDeviceState().getPeriphIdsFromStringDesc(new[] { "level" }, 0, out bool one));
+
+                    // the device page's modem diagnosis (WebWForms.showVDiagModem): the window's reading
+                    using (var diag = new VDiagModem())
+                    {
+                        diag.setAction(null, true);
+                        var action = (IActionParameters)typeof(VDiagModem).GetField("_action", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(diag);
+                        object result = com.runExtendedAction(logger.Serial, action);
+                        VDiagModem.ModemDiagResult reading = VDiagModem.ModemDiagResult.get(result, com.getSensorInfoState(logger.Serial));
+                        Assert.InRange(reading.RssiValue, -113, -1);
+                        Assert.Equal("20801", reading.Operator);
+                    }
                 });
             }
         }
