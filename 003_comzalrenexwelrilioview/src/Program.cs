@@ -29,7 +29,7 @@ namespace com.zalrenex.welrilio.view
 
         /// <summary>
         /// Everything before the message loop: settings, translations, web server, device
-        /// descriptions, exporters and device search, then the main window.
+        /// descriptions, exporters, then the main window, whose showing starts the device search.
         /// </summary>
         internal static AvelourMain Start()
         {
@@ -60,10 +60,15 @@ namespace com.zalrenex.welrilio.view
             // the Excel exporter (part 005) beside the CSV one that ExporterServices holds
             ExporterServices.AddExporter(new ExcelExporterInformations());
             SplashScreen.UpdateProgressSafe(90, "Step_InitializingCommunication");
-            FTDICom.StartSearchingWiji(true, Settings.Instance.BackgroundSearchWiji);
-            SerialCom.StartSearchingWiji(true, false);
-            SplashScreen.UpdateProgressSafe(100, "Step_Ready");
             AvelourMain main = ViewServices.getInstance().createApp();
+            // the device search starts once the main window is shown: a locked device's password is
+            // asked through the window, which takes the requests from its showing on (OnVisibleChanged)
+            main.Shown += delegate
+            {
+                FTDICom.StartSearchingWiji(true, Settings.Instance.BackgroundSearchWiji);
+                SerialCom.StartSearchingWiji(true, false);
+            };
+            SplashScreen.UpdateProgressSafe(100, "Step_Ready");
             SplashScreen.CloseSplash();
             return main;
         }
