@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -7,10 +8,12 @@ using System.Windows.Forms;
 using com.zalrenex;
 using com.zalrenex.welrilio.model;
 using com.zalrenex.welrilio.view;
+using com.zalrenex.welrilio.view.Forms;
 using com.zalrenex.wijilib;
 using com.zalrenex.wijilib.actions;
 using com.zalrenex.wijilib.comport;
 using com.zalrenex.wijilib.config;
+using com.zalrenex.wijilib.objects;
 using Logger;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -154,6 +157,47 @@ namespace Avelour.Tests
                 finally
                 {
                     level.SetValue(controller, 0);
+                }
+            });
+        }
+
+        /// <summary>The program's message box, answering No and keeping the text it was asked to show.</summary>
+        private class Questions : IVMessageBox
+        {
+            public string Text;
+            public DialogResult showMessage(string title, string text) => showMessage(title, text, MessageBoxButtons.OK);
+            public DialogResult showMessage(string title, string text, MessageBoxButtons buttons) => showMessage(title, text, buttons, MessageBoxIcon.None);
+            public DialogResult showMessage(string title, string text, MessageBoxButtons buttons, MessageBoxIcon icon) => showMessage(title, text, buttons, icon, MessageBoxDefaultButton.Button1);
+            public DialogResult showMessage(string title, string text, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defaultButton) { Text = text; return DialogResult.No; }
+            public void displayMessage(string title, string text) => Text = text;
+            public void displayMessage(string title, string text, MessageBoxButtons? buttons, MessageBoxIcon icon, MessageBoxDefaultButton defaultButton) => Text = text;
+        }
+
+        [Fact]
+        public void TheDateQuestionOfTheConnectGivesTheComputersDateAndHowFarTheLoggerIsLate()
+        {
+            withBox((logger, com, box, main) =>
+            {
+                logger.Device.Execute("setdate " + DateTime.Now.AddHours(-2).AddSeconds(-30).ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture), new Output(), null);
+                var state = (DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full);
+                System.Reflection.FieldInfo messageBox = typeof(ViewServices).GetField("_mb", BindingFlags.NonPublic | BindingFlags.Instance);
+                object before = messageBox.GetValue(ViewServices.getInstance());
+                CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+                var questions = new Questions();
+                messageBox.SetValue(ViewServices.getInstance(), questions);
+                Thread.CurrentThread.CurrentCulture = CultureInfo.GetCultureInfo("en-US");
+                try
+                {
+                    // the connect's first step ended with the state read (the line is not used before the question)
+                    var connect1 = new CompositeActionParameters();
+                    connect1.setTag("connect1");
+                    typeof(CDeviceWeb).GetMethod("treatConnectSequence", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { null, null, connect1, ActionState.Finished, new object[] { state } });
+                    Assert.Equal("Computer's date: " + ((IDeviceStateDate)state.InnerState).StateDate + ". Device's clock: - 2 hours (late). Set it to the computer's date?", questions.Text);
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = culture;
+                    messageBox.SetValue(ViewServices.getInstance(), before);
                 }
             });
         }
