@@ -40,6 +40,8 @@
 
     function input(blockName, name, f, page, editable) {
         var id = blockName + '#' + name, v = f.value;
+        // a date is sent as the seconds of its wall clock since 1970 (the device's or the computer's time as read)
+        if (/^dateTime$/i.test(text(f.type)) && typeof v === 'number') v = new Date(v * 1000).toISOString().slice(0, 19).replace('T', ' ');
         var disabled = !editable || f.enabled === false;
         function send(value) { page.send('CHANGED', id, value); }
         if (isRowsTable(f)) return rowsTable(blockName, name, f, page);
