@@ -13,7 +13,9 @@ namespace com.zalrenex.welrilio.view.Forms
 	{
 		public ActionButton()
 		{
-			AutoSize = true;
+			// the designer's 23 pixels kept in the dialogs' 25-pixel rows (Mono fits a control to its
+			// cell less its margins and draws no text on a button under 22 pixels)
+			Margin = new Padding(3, 1, 3, 1);
 			FlatAppearance.BorderColor = SystemColors.Highlight;
 			FlatAppearance.MouseOverBackColor = SystemColors.GradientInactiveCaption;
 			FlatAppearance.MouseDownBackColor = SystemColors.GradientActiveCaption;
