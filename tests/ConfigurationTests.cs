@@ -86,6 +86,27 @@ namespace Avelour.Tests
                 Assert.Equal("Europe/London", p.getValue("Box.tz", false));
             });
         }
+
+        /// <summary>
+        /// The files of /system/conf, which the read lists by checksum, reach the parameters; the
+        /// icon read with them is the box's: interpreted, and a Save does not delete it.
+        /// </summary>
+        [Fact]
+        public void ReloadReadsTheFilesOfSystemConfAndKeepsTheIcon()
+        {
+            withLogger((logger, com, device) =>
+            {
+                File.WriteAllText(Path.Combine(logger.Root, "system", "conf", "gsm.sh"), "period=45\r\npin=\r\napn=my.apn\r\n");
+                int logged = TemplateReadingInfo.LIST.Count;
+                reload(com, device);
+                ITemplatedParams p = device.getCurrentParams().getTemplatedParams();
+                Assert.Equal(45d, p.getValue("GsmBox.period", false));
+                Assert.Equal("my.apn", p.getValue("GsmBox.apn", false));
+                // the data window's red "can't be loaded: Files not interpreted" message
+                Assert.DoesNotContain(TemplateReadingInfo.LIST.Skip(logged), i => i.Level == System.Diagnostics.TraceLevel.Error);
+                Assert.DoesNotContain(device.changedFiles(), f => f.getAbsoluteName() == "/sys/icon.b16");
+            });
+        }
         /// <summary>As the device page's CHANGED message does (CDeviceWeb.doChange).</summary>
         internal static void change(IJIDevice device, string name, string value)
         {

@@ -159,6 +159,12 @@ namespace com.zalrenex.wijilib.actions.impl
                             MemoryFile[] files = getFiles(new string[] { newForlName }, false, 5000);
                             MemoryFile[] orgFilesConf = getDirectoryCrc(com.zalrenex.DEVUT.SysPath("/conf"), true);
                             MemoryFile[] orgFilesConfOff = getDirectoryCrc(com.zalrenex.DEVUT.SysOffPath("/conf"), true);
+                            // The entries known by their checksum take their content as getFiles gives it: the
+                            // program's copy of the device's file of that checksum (its cache), else the file read
+                            if (orgFilesConf != null && orgFilesConf.Length > 0)
+                                orgFilesConf = getFiles(MemoryFile.getPaths(orgFilesConf), false, 5000);
+                            if (orgFilesConfOff != null && orgFilesConfOff.Length > 0)
+                                orgFilesConfOff = getFiles(MemoryFile.getPaths(orgFilesConfOff), false, 5000);
                             MemoryFile[] orgFilesIcon = getFiles(new string[] { "/sys/icon.b16" }, false, 5000);
                             if (files != null && files.Length > 0 && orgFilesConf != null && orgFilesConf.Length > 0)
                             {

@@ -1,0 +1,3 @@
+period=60
+pin=
+apn=internet.m2m
