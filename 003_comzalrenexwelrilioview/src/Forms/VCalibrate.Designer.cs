@@ -415,6 +415,8 @@ namespace com.zalrenex.welrilio.view.Forms
             _btnImportEchoes.Click += loadSavedEchoFiles;
             _sensorEcho.EchoChanged += _sensorEcho_EchoChanged;
             _btnStopMeasures.Click += NeedToRecOff;
+            // A new echo, read on its own thread as when the window is shown (OnVisibleChanged).
+            _btnMeasure.Click += (s, e) => new System.Threading.Thread(_controller.getEcho) { Name = "VCalibrate GetEcho", IsBackground = true }.Start();
 
             // Texts
             foreach (Control c in new Control[] { _lblH2, label15, label1, _lblH, label6, _lblH_unit, _lblPlus, _lblEqual, _lblMeasured, _gbParametresMesure, _gbParametresTraitement, _lblResolution, _lblNombrePulses, _lblNombrePoints, _lblNombreIntegrations, _lblZoneExclusion, _lblSeuilBruit, _lblOrdonneeFiltre, _lblCoefFiltre, _lblZoneMorteMaxi, _lblSeuilDetection, _btnMeasure, _lblRemonteeZoneMorte, _lblEchoInfo, _lblNEAttention, _lblNEEdges, _lblMeasuredOffset, _lblExpertParamsForSimpleMode, _gbEchoFilter, label22, label23, label24, label25, _btnEchoFilter, _lblEchoFilterType, label27, _lblHDesc, _lblH1Desc, _lblH2Desc, _ckbAdvancedMode, _btnEchoFilterExpert, label3, _lblLoadedSensor, _lblTypeIntegrations, _lblCantModify, _btnStopMeasures, _btnExpert, _lblZ, label4, _lblZDesc, _chkSelectZero, _lblZ2, _lblTypeTreatment, _lblPower, _lblRealPower, _lblRealPulseNumber, _chkAdvancedPower, _btnImportEchoes, _lblAutoPower, _lblRadarGain, _grpRadar, _lblRadarStart, _lblRadarAvgFact, _lblDownSamplingFactor, _lblRadarHwaas, _lblRadarMaxSignalAtt, _lblRadarNoiseLevelNorm, _lblRadarProfile, label2, _lblScaleRatio, _lblRadarOffset, _lblAutoScale, _lblImmersionDetection })
