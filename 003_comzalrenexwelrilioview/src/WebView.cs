@@ -385,6 +385,9 @@ namespace com.zalrenex.welrilio.view
                 // Unsubscribe before disposing so the dying browser cannot trigger a reload into a
                 // closed view.
                 browser.Terminated -= crash_recovery;
+                // A load the view's showing queued (delayedLoad, 500 ms) would tick on the disposed browser.
+                t.Stop();
+                tr.Stop();
                 browser.Load("about:blank");
                 this.Controls.Remove(browser.Control);
                 browser.Stop();
