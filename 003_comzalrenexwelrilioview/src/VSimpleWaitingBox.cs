@@ -66,8 +66,12 @@ namespace com.zalrenex.welrilio.view {
 		
 		private void showNonModal(bool async) {
 			lock (_showLock) {
-				if (Visible)
+				// Shown again, a box already open comes to the front: without a window manager (X)
+				// an owned window is not kept above its owner, and the main window covered it.
+				if (Visible) {
+					BringToFront();
 					return;
+				}
 				
 				if (!Created || IsDisposed)
 					return;
@@ -78,6 +82,7 @@ namespace com.zalrenex.welrilio.view {
 					Visible = true;
 				
 				Owner = ViewServices.getMainForm();
+				BringToFront();
 			}
 		}
 		
