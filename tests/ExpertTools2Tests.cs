@@ -77,5 +77,115 @@ namespace Avelour.Tests
                 JsonConfigReader.Instance.ReadConfigTemplates(true, Path.Combine(TestHost.Folder, "HardwareConfig"), Path.Combine(TestHost.Folder, "UserHardwareConfig"));
             }
         }
+            /// <summary>
+        /// Issue 32: from the shipped data the item writes the translation file of the base level's
+        /// template, and in a language file already there it comments out a key the template lacks.
+        /// </summary>
+        [Fact]
+        public void TemplateTranslationsAreWrittenForTheShippedBaseTemplate()
+        {
+            string dir = Path.Combine(TestHost.Folder, "HardwareConfig", "Threshold");
+            File.WriteAllText(Path.Combine(dir, "strings.fr.ini"), "$level=Niveau\n$oldlevel=Ancien niveau\n");
+            try
+            {
+                call("refeshJson");
+                Assert.Contains("$out1=", File.ReadAllLines(Path.Combine(dir, "strings..ini")));
+                string[] fr = File.ReadAllLines(Path.Combine(dir, "strings.fr.ini"));
+                Assert.Contains("$level=Niveau", fr);
+                Assert.Contains("#$oldlevel=Ancien niveau", fr);
+            }
+            finally
+            {
+                foreach (string file in Directory.GetFiles(dir, "strings*"))
+                    File.Delete(file);
+            }
+        }
+
+        /// <summary>
+        /// Issue 32: Debug > Save changes to zip on a connected logger takes the files where the
+        /// configuration shown differs from the one read from the logger.
+        /// </summary>
+        [Fact]
+        public void TheChangesToZipAreTheFilesThatDifferFromTheLoggersConfiguration()
+        {
+            using (Logger.LoggerHost logger = Logger.LoggerHost.Start("--port", "0", "--serial", "IJA0102-00003203"))
+            {
+                Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "DIFFT32=" + logger.Port);
+                try
+                {
+                    TestHost.SearchLines();
+                    var line = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI DIFFT32");
+                    var state = (DeviceState)line.runExtendedAction(logger.Serial, com.zalrenex.wijilib.actions.GetSensorState.full);
+                    var device = (CDeviceWeb)ControllerServices.getInstance().getDevice(logger.Serial, true);
+                    device.getDeviceModel().getDeviceState().fromWijilibState(state.InnerState);
+                    device.getDeviceModel().setLoadedParams((MemoryFile[])line.runExtendedAction(logger.Serial, com.zalrenex.wijilib.actions.V3GetConfig.instance), true, true, true);
+                    Assert.True(device.getTemplatedParams().setValue("Box.period", 20, true));
+                    MemoryFile conf = device.getDeviceModel().changedFiles().Single(f => f.getAbsoluteName() == "/conf");
+                    Assert.Contains("period=20", com.zalrenex.StringUtilities.bytes2String(conf.getContent()));
+                    Assert.Contains("period=15", File.ReadAllText(Path.Combine(logger.Root, "conf")));
+                }
+                finally
+                {
+                    ControllerServices.getInstance().removeAvailableDevice(logger.Serial);
+                    foreach (var c in WijiManager.Instance.getCommunications().ToList())
+                        c.Dispose();
+                    Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", null);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Issue 32: the data window's Edit button (offered with the data folder's web folder) hands
+        /// the template editor page of the template server to the desktop's opener.
+        /// </summary>
+        [Fact]
+        public void TheDataWindowsEditOpensTheTemplateEditor()
+        {
+            string bin = Path.Combine(Path.GetTempPath(), "avelour-opener-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(bin);
+            string opened = Path.Combine(bin, "opened.txt");
+            File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\nprintf '%s' \"$1\" > '" + opened + "'\n");
+            System.Diagnostics.Process.Start("chmod", "+x \"" + Path.Combine(bin, "xdg-open") + "\"").WaitForExit();
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+            // the template server as the program's start opens it
+            using (var server = new TemplateHttpServer(TestHost.Folder))
+            using (var values = new com.zalrenex.welrilio.view.Forms.SpecificControls.showValues())
+            {
+                try
+                {
+                    com.zalrenex.welrilio.view.Avelour.TemplateBaseUrl = "http://127.0.0.1:" + server.Port + "/";
+                    var edit = (System.Windows.Forms.Button)values.GetType().GetField("_btnEdit", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(values);
+                    // its own visibility, not that of the tab it sits on
+                    edit.Parent.Controls.Remove(edit);
+                    Assert.True(edit.Visible);
+                    edit.PerformClick();
+                    for (int i = 0; i < 100 && !File.Exists(opened); i++)
+                        System.Threading.Thread.Sleep(100);
+                    Assert.Contains("Template", new System.Net.WebClient().DownloadString(File.ReadAllText(opened)));
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("PATH", path);
+                    Directory.Delete(bin, true);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Issue 32: Help > Show Progress window (VShow(true)) shows the waiting box once an action has made it.
+        /// </summary>
+        [Fact]
+        public void ShowProgressWindowShowsTheWaitingBox()
+        {
+            using (var box = new VSimpleWaitingBox())
+            {
+                // an action's wait shows it once
+                box.Show();
+                box.Hide();
+                box.VShow(true);
+                Assert.True(box.Visible);
+            }
+        }
     }
 }

@@ -60,10 +60,10 @@ namespace Avelour.Tests
         }
 
         /// <summary>The first logger of the Blocks V7 list, opened as OnAddBlockInList opens it (without its window).</summary>
-        private static CDeviceWeb newLogger(out string name)
+        private static CDeviceWeb newLogger(out string name, ModemType modem = ModemType.None)
         {
             int next;
-            VirtualLoggerEntry entry = VirtualLoggerCatalog.GetQuickMenuEntries(0, out next).First(e => !e.IsSeparator);
+            VirtualLoggerEntry entry = VirtualLoggerCatalog.GetQuickMenuEntries(0, out next).First(e => !e.IsSeparator && e.Modem == modem);
             name = entry.DisplayName;
             IJIDevice d = IJIDevice.createFromDescUid(entry.FullDescUid);
             d.setDeviceLoaded(DateTime.Now, null);
@@ -99,6 +99,27 @@ namespace Avelour.Tests
             second.getNParams().fromConfigFile(new MemoryFile("/sys.ijsz", bsz));
             Assert.Equal(30d, Convert.ToDouble(second.getTemplatedParams().getValue("Box.period", true)));
             Assert.Equal(blocks(first).OrderBy(b => b), blocks(second).OrderBy(b => b));
+        }
+
+        /// <summary>
+        /// Issue 32: every logger of the Blocks V7 list builds (the boards it names are described),
+        /// and one with an LTE modem is saved as .bsz and loaded back into another.
+        /// </summary>
+        [Fact]
+        public void EachBlocksV7LoggerBuildsAndOneWithAModemIsSavedAsBszAndLoadedBack()
+        {
+            int next;
+            foreach (VirtualLoggerEntry entry in VirtualLoggerCatalog.GetQuickMenuEntries(0, out next).Where(e => !e.IsSeparator))
+                Assert.True(IJIDevice.createFromDescUid(entry.FullDescUid) != null, entry.DisplayName);
+
+            string name;
+            CDeviceWeb first = newLogger(out name, ModemType.LTE);
+            Assert.Equal("BLUE-LTE", name);
+            Assert.True(first.getTemplatedParams().setValue("Box.apn", "lte.m2m", true));
+            byte[] bsz = first.getNParams().toConfigFile().getContent();
+            CDeviceWeb second = newLogger(out name, ModemType.LTE);
+            second.getNParams().fromConfigFile(new MemoryFile("/sys.ijsz", bsz));
+            Assert.Equal("lte.m2m", second.getTemplatedParams().getValue("Box.apn", true));
         }
 
         [Fact]

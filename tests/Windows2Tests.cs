@@ -64,5 +64,30 @@ namespace Avelour.Tests
             Message wheel = Message.Create(_main.Handle, 0x20A, new IntPtr(-120 << 16), new IntPtr((300 << 16) | 200));
             Assert.False(_main.PreFilterMessage(ref wheel));
         }
+
+        /// <summary>
+        /// Issue 32: a page closed right after its showing queued its load (delayedLoad, 500 ms) does
+        /// not load into its disposed browser (the tick ended the program).
+        /// </summary>
+        [Fact]
+        public void APageClosedRightAfterItsShowingKeepsNoLoadQueued()
+        {
+            string zone = Settings.Instance.DefaultTimeZone;
+            Settings.Instance.DefaultTimeZone = "Etc/UTC"; // no time zone chooser over the main window
+            try
+            {
+                _main.Show();
+                WebView page = ViewServices.getInstance().CreateWebView();
+                _main.ShowView(page);
+                Application.DoEvents();
+                page.delayedLoad();
+                page.Close();
+                Assert.False(((System.Windows.Forms.Timer)typeof(WebView).GetField("t", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page)).Enabled);
+            }
+            finally
+            {
+                Settings.Instance.DefaultTimeZone = zone;
+            }
+        }
     }
 }
