@@ -54,12 +54,12 @@ namespace Avelour.Tests
                     com.runExtendedAction(logger.Serial, CommunicationServices.getInstance().LaunchWriteUsParamsAction(us, true, true));
                     Assert.Equal(filter, File.ReadAllBytes(Path.Combine(logger.Root, "system", "us.echo")));
 
-                    // Read back: the configuration read lists /system/conf by checksum only, so the two
-                    // files are read (GetFile) and handed to the device with it.
+                    // Read back: the configuration read gives /system/conf/us.sh; the echo file, outside the
+                    // folders it reads, is read (GetFile) and handed to the device with it.
                     var again = new IJIDevice(logger.Serial);
                     again.getDeviceState().fromWijilibState(state.InnerState);
                     var files = ((MemoryFile[])com.runExtendedAction(logger.Serial, V3GetConfig.instance)).ToList();
-                    files.AddRange((MemoryFile[])com.runExtendedAction(logger.Serial, CommunicationServices.getInstance().GetAction_ReadFiles(new[] { "/system/conf/us.sh", "/system/us.echo" })));
+                    files.AddRange((MemoryFile[])com.runExtendedAction(logger.Serial, CommunicationServices.getInstance().GetAction_ReadFiles(new[] { "/system/us.echo" })));
                     again.setLoadedParams(files, true, true, true);
                     Assert.Equal(filter, new USCapabilities(again, "LevelSensor").getEchoFilter());
                 }
