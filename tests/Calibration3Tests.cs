@@ -44,7 +44,7 @@ namespace Avelour.Tests
 
         /// <summary>
         /// The calibration window on the level sensor of a logger (the stand-in's board carries it),
-        /// driven by steps run in its message loop; a step returns the window's result when done.
+        /// driven by steps run in its message loop while the window is enabled; a step returns the window's result when done.
         /// </summary>
         private static void calibrate(string serial, Func<VCalibrate, CCalibrate, DialogResult?> step, Action<LoggerHost> after)
         {
@@ -74,7 +74,8 @@ namespace Avelour.Tests
                     {
                         timer.Tick += (s, e) =>
                         {
-                            DialogResult? end = ++ticks > 300 ? DialogResult.Cancel : step(view, cal);
+                            // a step acts as a user can: while no waiting box keeps the window disabled
+                            DialogResult? end = ++ticks > 300 ? DialogResult.Cancel : view.ParentForm.Enabled ? step(view, cal) : null;
                             if (end.HasValue)
                             {
                                 timer.Stop();
