@@ -37,6 +37,16 @@ namespace Avelour.Tests
             return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
         }
 
+        /// <summary>An action queued or running, or one whose end the actions' waiting box has not been told yet.</summary>
+        private static bool busy()
+        {
+            CommunicationManager manager = CommunicationManager.Instance;
+            lock (field<object>(manager, "_globalLock"))
+                if (field<System.Collections.ICollection>(manager, "_nextActions").Count > 0 || manager.isRunning())
+                    return true;
+            return !CommunicationManager.IsActionEnded(field<ActionState>(ControllerServices.getInstance().GetSimpleWaitingBox(), "_actionState"));
+        }
+
         private static void click(VCalibrate view, string handler)
         {
             typeof(VCalibrate).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { null, EventArgs.Empty });
@@ -90,6 +100,13 @@ namespace Avelour.Tests
                 }
                 finally
                 {
+                    // OK's writes (the parameters, then /sys.ijsz) go on after the window closes: the line and the
+                    // logger stay, and the program's messages run, until the waiting box has seen the last one end
+                    for (int i = 0; i < 300 && busy(); i++)
+                    {
+                        Application.DoEvents();
+                        Thread.Sleep(100);
+                    }
                     ControllerServices.getInstance().setActiveDevice(null, false);
                     ControllerServices.getInstance().removeAvailableDevice(logger.Serial);
                     foreach (WijiCom c in WijiManager.Instance.getCommunications().ToList())
