@@ -67,6 +67,7 @@ namespace Logger
             initFiles();
             // At boot, as at a soft restart, the board takes the input mask of its list.ini.
             softReset();
+            writeInfo();
             initRegisters();
             startProcess("init");
             startProcess("measured");
@@ -300,6 +301,17 @@ namespace Logger
             output.Line("FILESYSTEM: LFS 2.5");
             output.Line("RF: " + (IsAccessPoint ? "CC1200 1.2" : "NONE"));
             output.Line("APPLICATION: " + (IsAccessPoint ? "ACCESSPOINT " : "GSMBOX ") + Firmware);
+        }
+
+        /// <summary>
+        /// Its identity file /info (ini, written at start): uid= the serial number, its boards
+        /// (the main board, then the board table's with its mask in decimal; '/' written X) and its
+        /// firmware (v&amp;software type&amp;version), as the program reads a configuration zip's info.
+        /// </summary>
+        private void writeInfo()
+        {
+            string boards = Board.Replace('/', 'X') + "+0073X01&" + (IsAccessPoint ? 1 : Convert.ToInt32(BoardMask, 16));
+            File.WriteAllText(Resolve("/info"), "uid=" + Serial + "+" + boards + "+v&2&" + Firmware + "\r\n");
         }
 
         private string uid()
