@@ -110,7 +110,10 @@ namespace Logger
             var output = new Output();
             Device device = target ?? _bridged ?? _device;
             string command = line.Trim();
+            // The line is echoed before the command runs (a framed line in a frame of its own), as
+            // the console echoes what is typed: a command that then reads data (crc -c) is seen waiting.
             if (target == null) write("\r\n");
+            else writeFrame(target, line + "\r\n");
             if (command.Length > 0)
             {
                 device.Log(command);
@@ -119,7 +122,7 @@ namespace Logger
                 finally { _frameTarget = null; _framed.Clear(); }
             }
             string text = output.Text + (output.Silent ? "" : "# ");
-            if (target != null) writeFrame(target, line + "\r\n" + text);
+            if (target != null) writeFrame(target, text);
             else write(text);
             if (output.PromptAfter > 0)
             {
