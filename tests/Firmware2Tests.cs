@@ -6,6 +6,7 @@ using com.zalrenex;
 using com.zalrenex.binary;
 using com.zalrenex.welrilio.model;
 using com.zalrenex.welrilio.view;
+using com.zalrenex.welrilio.view.Forms.SpecificControls;
 using com.zalrenex.wijilib;
 using com.zalrenex.wijilib.actions;
 using com.zalrenex.wijilib.comport;
@@ -68,6 +69,57 @@ namespace Avelour.Tests
                 }
             }
         }
+        /// <summary>
+        /// The update of a logger reached through an access point: the firmware lands on it, then the
+        /// update window's reconfiguration (ActionParametersForFirmware on the device shown) writes its
+        /// configuration back, which reads back as it was before.
+        /// </summary>
+        [Fact]
+        public void AnUpdateThroughTheAccessPointEndsWithTheLoggersConfigurationWrittenBack()
+        {
+            const string sensor = "IJA0102-00012346";
+            string folder = Path.Combine(Path.GetTempPath(), "avelour-fw4-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string hex = Path.Combine(folder, "IJA0102_0011A01_2_22_00.hex");
+            File.WriteAllText(hex, string.Concat(Enumerable.Repeat(":10000000000102030405060708090A0B0C0D0E0F78\n", 64)) + ":00000001FF\n");
+            using (LoggerHost ap = LoggerHost.Start("--port", "0", "--ap", "IJT2000-00000017", "--sensors", sensor))
+            {
+                Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "TESTFW04=" + ap.Port);
+                try
+                {
+                    TestHost.SearchLines();
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI TESTFW04");
+                    for (int i = 0; i < 150 && !com.GetConnectedSensors().Contains(sensor); i++)
+                        Thread.Sleep(100);
+                    var state = (DeviceState)com.runExtendedAction(sensor, CommunicationServices.getInstance().GetAction_ReadState());
+                    var device = new IJIDevice(sensor);
+                    device.getDeviceState().fromWijilibState(state.InnerState);
+                    device.setLoadedParams((MemoryFile[])com.runExtendedAction(sensor, V3GetConfig.instance), true, true, true);
+                    string root = ap.Root + "-" + sensor;
+
+                    FirmwareInfo offered = new FirmwareList(folder).getFirmware(state, false);
+                    CommunicationManager.Instance.setCurrentWijiCom(com);
+                    com.runExtendedAction(sensor, CommunicationServices.getInstance().GetAction_UpdateFirmware(offered, true));
+                    Assert.Contains(Directory.GetFiles(root), f => File.ReadAllBytes(f).SequenceEqual(File.ReadAllBytes(hex)));
+
+                    com.runExtendedAction(sensor, new VProgress.ActionParametersForFirmware(new CDeviceWeb(device), offered.FirmwareRevision).getActionParametersGetter()());
+                    // each file taken whole (none empty, none named after the ending crc -c's placeholder)
+                    Assert.DoesNotContain(Directory.GetFiles(root, "*", SearchOption.AllDirectories), f => new FileInfo(f).Length == 0 || f.Contains("{0}"));
+                    var after = new IJIDevice(sensor);
+                    after.getDeviceState().fromWijilibState(state.InnerState);
+                    after.setLoadedParams((MemoryFile[])com.runExtendedAction(sensor, V3GetConfig.instance), true, true, true);
+                    Assert.Equal(device.getLoadedParams().toDictionary(), after.getLoadedParams().toDictionary());
+                }
+                finally
+                {
+                    foreach (WijiCom c in WijiManager.Instance.getCommunications().Where(c => c.CommunicationInterface.ToString() == "FTDI TESTFW04").ToList())
+                        c.Dispose();
+                    Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", null);
+                    Directory.Delete(folder, true);
+                }
+            }
+        }
+
             /// <summary>
         /// The saved list offers the remote firmware update (by FTP) for a device whose configuration
         /// sends by GPRS: its "send.sendGprs" parameter is 1.

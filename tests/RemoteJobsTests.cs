@@ -4,12 +4,23 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Net.WebSockets;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using com.zalrenex.binary;
+using com.zalrenex.welrilio.model;
 using com.zalrenex.welrilio.remote;
 using com.zalrenex.welrilio.view;
 using com.zalrenex.welrilio.view.RemoteConnection;
+using com.zalrenex.wijilib;
+using com.zalrenex.wijilib.actions;
+using com.zalrenex.wijilib.comport;
+using com.zalrenex.wijilib.config;
 using FluentFTP;
+using Logger;
+using Newtonsoft.Json.Linq;
+using WebSockets.Server;
 using Xunit;
 
 namespace Avelour.Tests
@@ -19,6 +30,7 @@ namespace Avelour.Tests
     /// installed by .ci/run) on a free loopback port, serving a temporary folder. The settings point
     /// the program at it, as the configuration dialog would.
     /// </summary>
+    [Collection("JsonConfigReader")]
     public class RemoteJobsTests : IDisposable
     {
         private const string SN = "IJT3020-0000000A";
@@ -29,6 +41,10 @@ namespace Avelour.Tests
         public RemoteJobsTests()
         {
             TestHost.UseTestFolder();
+            JsonConfigReader.Instance.ReadBoardsInfos(true, Path.Combine(TestHost.Folder, "HardwareConfig"));
+            JsonConfigReader.Instance.ReadConfigTemplates(true, Path.Combine(TestHost.Folder, "HardwareConfig"), Path.Combine(TestHost.Folder, "UserHardwareConfig"));
+            DeviceInformations.setBoardInfosReader(JsonConfigReader.Instance);
+            com.zalrenex.units.UnitHelper.DefaultTimezoneProvider = Settings.Instance;
             Directory.CreateDirectory(Path.Combine(_root, "avelour"));
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
@@ -67,6 +83,105 @@ namespace Avelour.Tests
         private string onServer(params string[] path)
         {
             return Path.Combine(new[] { _root, "avelour" }.Concat(path).ToArray());
+        }
+
+        /// <summary>
+        /// The configuration zip a logger leaves on the server, as the program's script has it made
+        /// (zip add -o --root=/ /DATA/m_cfg.zip /SYSTEM/* /info /_nfo /sys.ijsz /epmf.ijsz).
+        /// </summary>
+        private void zipAsTheLoggerDoes(LoggerHost logger, string name)
+        {
+            Directory.CreateDirectory(onServer(logger.Serial, "DATA"));
+            string[] files = Directory.GetFiles(Path.Combine(logger.Root, "system"), "*", SearchOption.AllDirectories)
+                .Concat(new[] { "info", "_nfo", "sys.ijsz", "epmf.ijsz" }.Select(f => Path.Combine(logger.Root, f)).Where(File.Exists)).ToArray();
+            using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Create(onServer(logger.Serial, "DATA", name))))
+                foreach (string f in files)
+                {
+                    zip.PutNextEntry(new ICSharpCode.SharpZipLib.Zip.ZipEntry(f.Substring(logger.Root.Length + 1)));
+                    byte[] content = File.ReadAllBytes(f);
+                    zip.Write(content, 0, content.Length);
+                }
+        }
+
+        [Fact]
+        public void TheFtpDiagnosticReadsTheDeviceOfTheLastConfigurationTheLoggerZipped()
+        {
+            using (LoggerHost logger = LoggerHost.Start("--port", "0"))
+            {
+                zipAsTheLoggerDoes(logger, "m_cfg_261214120000.zip");
+
+                // the device list's FTP diagnostics (FTPConfigController.LaunchFTPWindow)
+                FTPConfigController diagnostics = new FTPConfigController(logger.Serial);
+                Assert.True(diagnostics.doFTPRetrieval());
+
+                IJIDevice read = diagnostics.getFtpLastConfigObject();
+                Assert.NotNull(read);
+                Assert.Equal(logger.Serial, read.getDeviceId());
+                Assert.True(read.HasModem());
+            }
+        }
+
+        /// <summary>
+        /// Actions > configure a device remotely on a box read from its logger, a value edited on its
+        /// page: the remote configuration page sends it (cmd.sh and the zip it fetches) to the
+        /// device's folder on the server.
+        /// </summary>
+        [Fact]
+        public async Task AValueEditedOnABoxIsSentByTheRemoteConfigurationPage()
+        {
+            using (LoggerHost logger = LoggerHost.Start("--port", "0"))
+            {
+                zipAsTheLoggerDoes(logger, "m_cfg_261214120000.zip");
+                Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "REMOTE01=" + logger.Port);
+                try
+                {
+                    TestHost.SearchLines();
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI REMOTE01");
+                    var state = (DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full);
+                    var device = new IJIDevice(logger.Serial);
+                    device.getDeviceState().fromWijilibState(state.InnerState);
+                    ConfigurationTests.reload(com, device);
+                    ConfigurationTests.change(device, "Box.period", "25");
+
+                    RemoteConfigController controller = (RemoteConfigController)ControllerServices.getInstance().GetGenericPageController("_REMOTE_CONFIG_");
+                    // as the menu handler on the UI thread: the controls it makes leave their synchronization
+                    // context, which this thread has no message loop for
+                    SynchronizationContext context = SynchronizationContext.Current;
+                    controller.setDevice(new CDeviceWeb(device));
+                    SynchronizationContext.SetSynchronizationContext(context);
+                    using (WebServer server = WebPagesTests.startServer(out int port))
+                    using (ClientWebSocket ws = await WebPagesTests.open(port, "remote-config?confId=_REMOTE_CONFIG_"))
+                    {
+                        // the page's state once the connection test, the device check and the dates are done
+                        JObject page;
+                        do page = await WebPagesTests.receive(ws, "REFRESHED");
+                        while ((string)page["data"]["lastLogStatus"] == "unknown" || (string)page["data"]["lastLogStatus"] == "loading");
+                        // the box has a modem and sends its data: no "The configuration sends no data"
+                        Assert.True((bool)page["data"]["canSend"]);
+
+                        // the modem files differ from the last configuration's: the page's "Force the modem configuration"
+                        await WebPagesTests.send(ws, new JObject { ["type"] = "ACTION", ["id"] = "send-config", ["ackId"] = "r1", ["confId"] = "_REMOTE_CONFIG_",
+                            ["data"] = "{\"forceModem\":true}" });
+                        JObject done = await WebPagesTests.receive(ws, "ACTION_DONE");
+                        Assert.Equal("SUCCESS", (string)done["status"]["type"]);
+
+                        await WebPagesTests.send(ws, new JObject { ["type"] = "ACTION", ["id"] = "close", ["ackId"] = "r2", ["confId"] = "_REMOTE_CONFIG_" });
+                        Assert.Equal("r2", (string)(await WebPagesTests.receive(ws, "ACTION_DONE"))["ackId"]);
+                    }
+                    string zip = Directory.GetFiles(onServer(logger.Serial), "m*.zip").Single();
+                    string hash = Path.GetFileNameWithoutExtension(zip).Substring(1);
+                    Assert.Contains("ftp get avelour/$ID/m" + hash + ".zip", File.ReadAllText(onServer(logger.Serial, "cmd.sh")));
+                    using (var z = new ICSharpCode.SharpZipLib.Zip.ZipFile(zip))
+                    using (var conf = new StreamReader(z.GetInputStream(z.GetEntry("conf"))))
+                        Assert.Contains("period=25\n", conf.ReadToEnd());
+                }
+                finally
+                {
+                    foreach (WijiCom c in WijiManager.Instance.getCommunications().ToList())
+                        c.Dispose();
+                    Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", null);
+                }
+            }
         }
 
         [Fact]

@@ -36,7 +36,7 @@ namespace Avelour.Tests
             TranslationManager.Default.InsertResourceManager(LocalDirectory.BaseTranslation);
         }
 
-        private static WebServer startServer(out int port)
+        internal static WebServer startServer(out int port)
         {
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
@@ -49,20 +49,20 @@ namespace Avelour.Tests
             return server;
         }
 
-        private static async Task<ClientWebSocket> open(int port, string pathAndQuery)
+        internal static async Task<ClientWebSocket> open(int port, string pathAndQuery)
         {
             ClientWebSocket ws = new ClientWebSocket();
             await ws.ConnectAsync(new Uri("ws://127.0.0.1:" + port + "/" + pathAndQuery), new CancellationTokenSource(15000).Token);
             return ws;
         }
 
-        private static Task send(ClientWebSocket ws, JObject msg)
+        internal static Task send(ClientWebSocket ws, JObject msg)
         {
             return ws.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(msg.ToString())), WebSocketMessageType.Text, true, CancellationToken.None);
         }
 
         /// <summary>The next message of the given type (the others are skipped).</summary>
-        private static async Task<JObject> receive(ClientWebSocket ws, string type)
+        internal static async Task<JObject> receive(ClientWebSocket ws, string type)
         {
             byte[] buffer = new byte[1024 * 1024];
             while (true)
