@@ -139,7 +139,8 @@ namespace com.zalrenex.welrilio.model.savedfiles
 				return res;
 			foreach (SavedFilesDirectory dir in getDirectories())
 			{
-				if (string.Equals(dir.getDeviceSn(), sn, StringComparison.OrdinalIgnoreCase))
+				// a folder removed since it was listed holds nothing more and takes nothing
+				if (string.Equals(dir.getDeviceSn(), sn, StringComparison.OrdinalIgnoreCase) && Directory.Exists(dir.getFilePath()))
 					res.Add(dir);
 			}
 			res.Sort((a, b) => Directory.GetLastWriteTime(b.getFilePath()).CompareTo(Directory.GetLastWriteTime(a.getFilePath())));
