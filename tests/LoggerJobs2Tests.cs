@@ -148,11 +148,13 @@ namespace Avelour.Tests
 
                     foreach (WijiCom c in WijiManager.Instance.getCommunications().ToList())
                         c.Dispose();
-                    Assert.NotNull(search(logger));
+                    // a search of its own disposes the lines found before, so the line found is kept
+                    WijiCom again = search(logger);
+                    Assert.NotNull(again);
                     Assert.Equal(2, asked.Count);
 
                     Assert.Equal(PasswordAction.PasswordActionResult.SUCCESS,
-                        search(logger).runExtendedAction(logger.Serial, new PasswordAction(PasswordAction.PasswordOperation.Change, "s3cond")));
+                        again.runExtendedAction(logger.Serial, new PasswordAction(PasswordAction.PasswordOperation.Change, "s3cond")));
                     Assert.Equal("s3cond", logger.Device.Password);
                 }, "--password", "secret");
             }
