@@ -2,10 +2,9 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Net.WebSockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using com.zalrenex.binary;
@@ -46,21 +45,18 @@ namespace Avelour.Tests
             DeviceInformations.setBoardInfosReader(JsonConfigReader.Instance);
             com.zalrenex.units.UnitHelper.DefaultTimezoneProvider = Settings.Instance;
             Directory.CreateDirectory(Path.Combine(_root, "avelour"));
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            _port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            _server = Process.Start(new ProcessStartInfo("/usr/bin/python3", $"-m pyftpdlib -i 127.0.0.1 -p {_port} -w -d {_root} -u dev -P secret")
+            // The server takes a free port itself and names it once it listens (a port taken free
+            // beforehand may be taken again by then); its log is drained by a thread of its own.
+            _server = Process.Start(new ProcessStartInfo("/usr/bin/python3", $"-m pyftpdlib -i 127.0.0.1 -p 0 -w -d {_root} -u dev -P secret")
             {
-                UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true
+                UseShellExecute = false, RedirectStandardError = true
             });
-            _server.BeginErrorReadLine();
-            _server.BeginOutputReadLine();
-            for (int i = 0; ; i++)
-            {
-                try { using (new TcpClient("127.0.0.1", _port)) { } break; }
-                catch (SocketException) when (i < 50) { System.Threading.Thread.Sleep(100); }
-            }
+            Match started = Match.Empty;
+            for (string line; !started.Success && (line = _server.StandardError.ReadLine()) != null;)
+                started = Regex.Match(line, @">>> starting FTP server on 127\.0\.0\.1:(\d+),");
+            Assert.True(started.Success, "pyftpdlib did not start");
+            _port = int.Parse(started.Groups[1].Value);
+            new Thread(() => { while (_server.StandardError.ReadLine() != null) { } }) { IsBackground = true }.Start();
             Settings.Instance.RemoteConfigType = "FTP";
             Settings.Instance.FtpServer = "127.0.0.1";
             Settings.Instance.FtpPort = _port;
