@@ -253,7 +253,14 @@ namespace uPLibrary.Networking.M2Mqtt
             }
             body.Write(message, 0, message.Length);
             byte type = (byte)(PUBLISH | (qosLevel << 1) | (retain ? 1 : 0));
-            write(packet(type, body.ToArray()));
+            byte[] publish = packet(type, body.ToArray());
+            if (_stream == null)
+            {
+                throw new MqttCommunicationException("Not connected to the broker");
+            }
+            // As the library's own, the message goes out from its queue: its id is handed back
+            // before its acknowledgement can be told.
+            raise(() => write(publish));
             if (qosLevel == 0)
             {
                 raise(() => MqttMsgPublished?.Invoke(this, new MqttMsgPublishedEventArgs(id)));
