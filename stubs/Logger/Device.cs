@@ -375,6 +375,18 @@ namespace Logger
             {
                 if (!_recording) _recordingSince = Now;
                 _recording = true;
+                // the configuration written while stopped (/system.off, where the program writes a stopped box's files) is taken on
+                string off = Resolve("/system.off");
+                if (Directory.Exists(off))
+                {
+                    foreach (string f in Directory.GetFiles(off, "*", SearchOption.AllDirectories))
+                    {
+                        string on = Resolve("/system/" + f.Substring(off.Length + 1).Replace('\\', '/'));
+                        Directory.CreateDirectory(Path.GetDirectoryName(on));
+                        File.Copy(f, on, true);
+                    }
+                    Directory.Delete(off, true);
+                }
             }
             else if (args == "off" || args == "0" || args == "false" || args == "stop")
                 _recording = false;
