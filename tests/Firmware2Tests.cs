@@ -95,7 +95,10 @@ namespace Avelour.Tests
                     var device = new IJIDevice(sensor);
                     device.getDeviceState().fromWijilibState(state.InnerState);
                     device.setLoadedParams((MemoryFile[])com.runExtendedAction(sensor, V3GetConfig.instance), true, true, true);
+                    var before = device.getLoadedParams().toDictionary();
                     string root = ap.Root + "-" + sensor;
+                    // a sensor heard through the access point that does not record is forced off (CommunicationServices' state update)
+                    device.setIsForcedOff(true);
 
                     FirmwareInfo offered = new FirmwareList(folder).getFirmware(state, false);
                     CommunicationManager.Instance.setCurrentWijiCom(com);
@@ -105,10 +108,14 @@ namespace Avelour.Tests
                     com.runExtendedAction(sensor, new VProgress.ActionParametersForFirmware(new CDeviceWeb(device), offered.FirmwareRevision).getActionParametersGetter()());
                     // each file taken whole (none empty, none named after the ending crc -c's placeholder)
                     Assert.DoesNotContain(Directory.GetFiles(root, "*", SearchOption.AllDirectories), f => new FileInfo(f).Length == 0 || f.Contains("{0}"));
+                    // the window's last step starts the measures: the logger runs on the configuration written while it was off
+                    com.runExtendedAction(sensor, CommunicationServices.getInstance().GetAction_Rec(true, sensor));
+                    foreach (MemoryFile f in device.getCurrentParams().toFiles().Where(f => f.getFullName().StartsWith(DEVUT.D_SYSTEM) && f.getContent()?.Length > 0))
+                        Assert.Equal(f.getContent(), File.ReadAllBytes(Path.Combine(root, DEVUT.fileNameToOn(f.getFullName()).Substring(1))));
                     var after = new IJIDevice(sensor);
                     after.getDeviceState().fromWijilibState(state.InnerState);
                     after.setLoadedParams((MemoryFile[])com.runExtendedAction(sensor, V3GetConfig.instance), true, true, true);
-                    Assert.Equal(device.getLoadedParams().toDictionary(), after.getLoadedParams().toDictionary());
+                    Assert.Equal(before, after.getLoadedParams().toDictionary());
                 }
                 finally
                 {
