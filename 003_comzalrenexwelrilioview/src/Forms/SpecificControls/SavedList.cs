@@ -1403,6 +1403,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
         #region IU
         private void _somethingSaved(object sender, GEventArgs2<string, Object> args)
         {
+            lock (_somethingSavedTimers)
             try
             {
                 Timer timer;
@@ -1420,10 +1421,11 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
             // Each device key gets a one-shot timer: 1500 ms delay, and a period of -1 means it
             // never repeats. A burst of saves for the same device therefore causes a single
             // refresh.
-            _somethingSavedTimers[args.Value] = new System.Threading.Timer(_somethingSavedDelayed, args.Value, 1500, -1);
+            lock (_somethingSavedTimers) _somethingSavedTimers[args.Value] = new System.Threading.Timer(_somethingSavedDelayed, args.Value, 1500, -1);
         }
         private void _somethingSavedDelayed(Object sn)
         {
+            lock (_somethingSavedTimers)
             try
             {
                 Timer timer;
