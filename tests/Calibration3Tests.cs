@@ -29,7 +29,14 @@ namespace Avelour.Tests
             TestHost.UseTestFolder();
             TranslationManager.Default.InsertResourceManager(LocalDirectory.BaseTranslation);
             // the echo comes back through the main window's thread: this test's, which runs the window
-            ViewServices.getInstance().createApp();
+            ViewServices views = ViewServices.getInstance();
+            views.createApp();
+            // and so does the actions' waiting box, which the program makes once: one made by an earlier test's thread
+            // (which runs no messages) got its events and Invokes there, so this thread, showing it, waited for good
+            typeof(ViewServices).GetField("_swb", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(views, null);
+            object box = ControllerServices.getInstance().GetSimpleWaitingBox();
+            box.GetType().GetField("_view", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(box, views.GetSimpleWaitingBox());
+            views.GetSimpleWaitingBox().setController((ICSimpleWaitingBox)box);
         }
 
         private static T field<T>(object o, string name)
