@@ -69,6 +69,7 @@ namespace Avelour.Tests
                 }
             }
         }
+
         /// <summary>
         /// The update of a logger reached through an access point: the firmware lands on it, then the
         /// update window's reconfiguration (ActionParametersForFirmware on the device shown) writes its
@@ -127,7 +128,7 @@ namespace Avelour.Tests
             }
         }
 
-            /// <summary>
+        /// <summary>
         /// The saved list offers the remote firmware update (by FTP) for a device whose configuration
         /// sends by GPRS: its "send.sendGprs" parameter is 1.
         /// </summary>
