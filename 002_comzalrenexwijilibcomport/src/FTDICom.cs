@@ -71,9 +71,9 @@ namespace com.zalrenex.wijilib.comport
                     try
                     {
                         WijiCom wijicom = comToRemove[comToRemove.Count - 1];
+                        comToRemove.RemoveAt(comToRemove.Count - 1);
                         wijicom.CommunicationInterface.Disconnect();
                         wijicom.Dispose();
-                        comToRemove.RemoveAt(comToRemove.Count - 1);
                     }
                     catch { }
                 }
@@ -311,6 +311,14 @@ namespace com.zalrenex.wijilib.comport
                                         wijiCom.Dispose();
                                     }
                                 }
+                            }
+                            else if (!wasConnected)
+                            {
+                                try
+                                {
+                                    if (com.IsConnected) com.Disconnect();
+                                }
+                                catch { }
                             }
                             #endregion
                         }
