@@ -107,6 +107,7 @@ namespace com.zalrenex.wijilib.comport
                 while ((i = this._socket.GetStream().Read(buffer, 0, bufferSize)) == bufferSize)
                 {
                     readed.Write(buffer, 0, i);
+                    i = 0;
                 }
             }
             catch
