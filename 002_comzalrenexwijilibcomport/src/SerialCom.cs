@@ -206,7 +206,7 @@ namespace com.zalrenex.wijilib.comport
                     memoryStream.Write(bytes, 0, read);
                 }
             }
-            catch (TimeoutException) { }
+            catch (TimeoutException) { read = 0; }
 
             if (read > 0)
             {
@@ -407,6 +407,7 @@ namespace com.zalrenex.wijilib.comport
 
                 portNames = SerialPort.GetPortNames();
                 int searsl = _searchingLoopsFinished;
+                Interlocked.Increment(ref _isSearchingWiji);
                 foreach (var portName in portNames)
                 {
                     ICom c = WijiManager.Instance.getComPortFromName(portName);
@@ -426,7 +427,8 @@ namespace com.zalrenex.wijilib.comport
                             // decrease it to zero while other ports in this pass are still being
                             // queued.
                             Interlocked.Increment(ref _isSearchingWiji);
-                            t.Start(c);
+                            try { t.Start(c); }
+                            catch { Interlocked.Decrement(ref _isSearchingWiji); throw; }
                             Threads.threads.Add(t);
                         }
                         catch
@@ -434,6 +436,12 @@ namespace com.zalrenex.wijilib.comport
                         }
                     }
 
+                }
+                if (Interlocked.Decrement(ref _isSearchingWiji) == 0)
+                {
+                    if (!_waitForConnections)
+                        _isSearchingWiji = -1;
+                    _searchingLoopsFinished++;
                 }
                 // In waiting mode, block until every probe thread from this pass has finished (the
                 // loop counter moves past searsl), or until the search is cancelled.
@@ -565,6 +573,13 @@ namespace com.zalrenex.wijilib.comport
                                 wc.GetCurrentAccessPointState();
                             }
                         }
+                        else
+                        {
+                            if (handleCom.IsConnected)
+                                handleCom.Disconnect();
+                            if (handleCom is IDisposable)
+                                ((IDisposable)handleCom).Dispose();
+                        }
                     }
                 }
             }
@@ -582,7 +597,7 @@ namespace com.zalrenex.wijilib.comport
             }
             finally
             {
-                // The last probe thread to finish closes one search pass. With waiting off, it
+                // The last to finish, a probe thread or the pass itself, closes one search pass. With waiting off, it
                 // also marks the search as idle (-1), which lets StartSearchingWiji start a new
                 // thread.
                 if (Interlocked.Decrement(ref _isSearchingWiji) == 0)
