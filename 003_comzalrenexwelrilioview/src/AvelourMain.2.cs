@@ -513,7 +513,7 @@ namespace com.zalrenex.welrilio.view
                 // entries. Fixed menu items are skipped.
                 if (toolStripItem.Tag is string text2 && toolStripItem is ToolStripButton)
                 {
-                    if (Array.IndexOf(communications, text2) < 0)
+                    if (communications == null || Array.IndexOf(communications, text2) < 0)
                     {
                         // An entry whose serial number is no longer in the current list stays in
                         // the menu but is hidden and disabled.
