@@ -542,7 +542,7 @@ namespace com.zalrenex.welrilio.view
             JObject devices = _lastSentDevices;
             if (devices != null && devices.TryGetValue(sli.SensorName, out JToken xold))
             {
-                oldSli = xold as JObject;
+                oldSli = (xold as JObject)?.DeepClone() as JObject;
             }
             if (oldSli == null)
             {
@@ -561,9 +561,12 @@ namespace com.zalrenex.welrilio.view
                 Send(msg.ToString());
                 // The stored state is only updated once a full list has been sent, so a single
                 // update never creates a partial baseline.
-                if (_lastSentDevices != null)
+                JObject lastSent = _lastSentDevices;
+                if (lastSent != null)
                 {
-                    _lastSentDevices[sli.SensorName] = theSli;
+                    JObject copy = (JObject)lastSent.DeepClone();
+                    copy[sli.SensorName] = theSli;
+                    _lastSentDevices = copy;
                 }
             }
         }
