@@ -1132,7 +1132,7 @@ namespace com.zalrenex.welrilio.view
                                     var array2 = StringUtilities.replaceInString(
                                         StringUtilities.replaceInString(System.Text.Encoding.UTF8.GetString(configFile3.getContent()), sortedList2, 3),
                                         sortedList,
-                                        StringUtilities.RIF_ID_PART).Split();
+                                        StringUtilities.RIF_ID_PART).Split(new char[] { '\r', '\n' });
                                     foreach (var text13 in array2)
                                         if (text13.Trim().Length != 0)
                                         {
