@@ -387,9 +387,10 @@ namespace com.zalrenex.welrilio.view
             {
                 if (echoChanged
                     || !_save.Equals(_currentUsParams, true)
-                    || _currentEcho.getNbPoints() != _currentUsParams.getNombrePoints()
+                    || (_currentEcho != null
+                    && (_currentEcho.getNbPoints() != _currentUsParams.getNombrePoints()
                     || (_currentUsParams.getHauteurCapteur() > _currentUsParams.calculateMaxHeight(_currentEcho.getNbPoints(), (int)_currentEcho.getResolution()) * 1.05)
-                    || _currentUsParams.getIntValue("pulseNumber") != _currentEcho.getNbPulses())
+                    || _currentUsParams.getIntValue("pulseNumber") != _currentEcho.getNbPulses())))
                 {
                     IActionParameters p;
                     if (showCalibrate)
