@@ -340,6 +340,7 @@ namespace com.zalrenex.welrilio.view
                                     fileNames = new Dictionary<string, int>();
                                 if (!fileNames.TryGetValue(autre_sensor, out isReceived))
                                     isReceived = 0;
+                                fileNames[autre_sensor] = isReceived;
                             }
                         }
                     }
@@ -1304,8 +1305,7 @@ namespace com.zalrenex.welrilio.view
                     if (next.getActionParameters().Length != 0) {
                         CommunicationServices.getInstance().LaunchAction(next);
                     } else {
-                        CommunicationServices.getInstance().AskUpdateFirmwareAsync(getDeviceModel().getDeviceState());
-                        // The memory check runs before the second firmware call. A V3 device under
+                        // The memory check runs before the firmware call. A V3 device under
                         // 5 % free storage shows its warning and skips the default template. The
                         // template is otherwise applied only when the firmware prompt returns
                         // false.
@@ -1313,7 +1313,6 @@ namespace com.zalrenex.welrilio.view
                             ApplyDefaultConfigurationIfExists(false);
                     }
                 } else if (tag == "connect2") {
-                    CommunicationServices.getInstance().AskUpdateFirmwareAsync(getDeviceModel().getDeviceState());
                     if (testFreeMemoryBeforeUpgrade() && !CommunicationServices.getInstance().AskUpdateFirmwareAsync(getDeviceModel().getDeviceState()))
                         ApplyDefaultConfigurationIfExists(false);
                 }
