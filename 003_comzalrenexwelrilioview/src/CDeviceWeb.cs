@@ -1445,6 +1445,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
             return;
         }
 
+        getWebService()?.SetIsLoading(value: false);
         refreshStateView();
         refreshParamsView();
     }
@@ -2209,7 +2210,6 @@ public partial class CDeviceWeb : CDevice, ICWsController
                             {
                                 IActionParameters ?actionParameters = CommunicationServices.getInstance().GetAction_RetrieveDataFiles(_deviceModel, true, false, true);
                                 actionParameters.setName("GetMeasures");
-                                compositeActionParameters.addActionParameters(actionParameters);
                                 compositeActionParameters.addActionParameters(actionParameters);
                                 if (deleteAfter)
                                 {
