@@ -118,10 +118,10 @@ namespace com.zalrenex.welrilio.view
                         } else {
                             foreach (SensorLinkInfo sli in CommunicationManager.Instance.getCurrentWijiCom().GetSensorLinkInfos())
                             {
-                                // With filtering on every sensor passes; with it off, only bridge
+                                // With filtering off every sensor passes; with it on, only bridge
                                 // boxes, level sensors and data loggers that are not access points
                                 // do.
-                                if (_filterSensors || (!DeviceInformations.isAccessPoint(sli.SensorName)
+                                if (!_filterSensors || (!DeviceInformations.isAccessPoint(sli.SensorName)
                                         && (
                                         DeviceInformations.isBridgeBox(sli.SensorName)
                                          || DeviceInformations.isLevelSensor(sli.SensorName)
