@@ -309,7 +309,7 @@ namespace com.zalrenex.welrilio.view
                                     if (cid.HasValue && aid.HasValue)
                                     {
                                         finded = true;
-                                        CommunicationServices.getInstance().LaunchAction(new SensorsCidProblem(cid.Value, aid.Value, File.ReadAllBytes("update.dll")), target, wijiCom);
+                                        CommunicationServices.getInstance().LaunchAction(new SensorsCidProblem(cid.Value, aid.Value, File.ReadAllBytes(Path.Combine(LocalDirectory.ExecutablePathOnly, "update.dll"))), target, wijiCom);
                                     }
                                 }
                             }
@@ -337,7 +337,7 @@ namespace com.zalrenex.welrilio.view
                                     if (sid.HasValue && aid.HasValue)
                                     {
                                         finded = true;
-                                        CommunicationServices.getInstance().LaunchAction(new APCidProblem(sid.Value, aid.Value, File.ReadAllBytes("update.dll")), target, wijiCom);
+                                        CommunicationServices.getInstance().LaunchAction(new APCidProblem(sid.Value, aid.Value, File.ReadAllBytes(Path.Combine(LocalDirectory.ExecutablePathOnly, "update.dll"))), target, wijiCom);
                                     }
                                 }
                             }
