@@ -809,7 +809,7 @@ namespace com.zalrenex.welrilio.view
 							_r = null;
 
 
-							_launchStateChangeEvent(_currentWijiCom, this._currentWijiCom.CurrentConnectedSensor, this._currentAction, ActionState.Connecting, null);
+							_launchStateChangeEvent(_currentWijiCom, this._currentWijiCom == null ? null : this._currentWijiCom.CurrentConnectedSensor, this._currentAction, ActionState.Connecting, null);
 
 
 							_r = this._currentWijiCom.runExtendedAction(this._currentSensor, this._currentAction);
@@ -825,11 +825,11 @@ namespace com.zalrenex.welrilio.view
 							// ComErrorOccured, CommunicationCanceledException gives Aborted, and
 							// any other exception gives ErrorOccured.
 							if (e is ComException)
-								_launchStateChangeEvent(_currentWijiCom, this._currentWijiCom.CurrentConnectedSensor, this._currentAction, ActionState.ComErrorOccured, _r);
+								_launchStateChangeEvent(_currentWijiCom, this._currentWijiCom == null ? null : this._currentWijiCom.CurrentConnectedSensor, this._currentAction, ActionState.ComErrorOccured, _r);
 							else if (e is CommunicationCanceledException)
-								_launchStateChangeEvent(_currentWijiCom, this._currentWijiCom.CurrentConnectedSensor, this._currentAction, ActionState.Aborted, _r);
+								_launchStateChangeEvent(_currentWijiCom, this._currentWijiCom == null ? null : this._currentWijiCom.CurrentConnectedSensor, this._currentAction, ActionState.Aborted, _r);
 							else
-								_launchStateChangeEvent(_currentWijiCom, this._currentWijiCom.CurrentConnectedSensor, this._currentAction, ActionState.ErrorOccured, _r);
+								_launchStateChangeEvent(_currentWijiCom, this._currentWijiCom == null ? null : this._currentWijiCom.CurrentConnectedSensor, this._currentAction, ActionState.ErrorOccured, _r);
 						}
 
 						// The action is kept locally before _currentAction is cleared, so the
@@ -962,7 +962,7 @@ namespace com.zalrenex.welrilio.view
 				// Each connected link is cancelled, its sensor is put to sleep, it is sent
 				// "exit\n", and it is disconnected; a failed write is ignored so the disconnect
 				// still runs.
-				if (com.CommunicationInterface.IsConnected)
+				if (com.CommunicationInterface != null && com.CommunicationInterface.IsConnected)
 				{
 					com.CancelCurrentCommand();
 					com.SleepSensor();
