@@ -83,7 +83,9 @@ namespace com.zalrenex.welrilio.view {
 		}
 
 		public void RemoveOpenedGraph(string graphId) {
-			_openedGraphs.Remove(graphId);
+			lock(_instance) {
+				_openedGraphs.Remove(graphId);
+			}
 		}
 
 		public CGraphWindow GetGraphWindow(string graphId) {
@@ -226,6 +228,8 @@ namespace com.zalrenex.welrilio.view {
 		}
 
 		public void clearOpenDevices(bool onlyConnectedOnes) {
+			string[] ids = new string[_openDevices.Count];
+			_openDevices.Keys.CopyTo(ids, 0);
 			CDevice[] devices = getOpenedDevices();
 			for(int i = 0; i < devices.Length; i++) {
 				CDevice device = devices[i];
@@ -233,7 +237,7 @@ namespace com.zalrenex.welrilio.view {
 					if(device.getDeviceModel() != null && device.hasDevice()) { 
 						// Loaded devices and ones without a connected model stay open.
 						if(!device.isLoadedDevice()) {
-							removeAvailableDevice(device.getDeviceId());
+							removeAvailableDevice(ids[i]);
 						}
 					}
 				}
