@@ -354,7 +354,7 @@ namespace com.zalrenex.welrilio.view
             bool includeFlashBackup = _deviceObject != null && DeviceInformations.supportsFlashConfigBackup(_deviceSn, _deviceObject.getDeviceState())
                 && (deviceLanguage as BaseLanguage)?.hasFlashConfigBackupCommands() == true;
             string startupFirst = getStartupFirst(hasStartupSh, doConfDiff, reconnectSeconds, _masterSn, deviceLanguage as BaseLanguage, includeFlashBackup);
-            filesCreated.Add(new MemoryFile("/cfg_" + _configHash + "/startup.first", StringUtilities.string2Bytes(startupFirst)));
+            filesCreated.Add(new MemoryFile((doConfDiff ? "/system" : "/cfg_" + _configHash) + "/startup.first", StringUtilities.string2Bytes(startupFirst)));
 
             // sendOnce99999.sh runs one transfer from a cron entry and then deletes its own
             // crontab and itself, so a reconnect delay of zero or less skips both the script and
@@ -1229,14 +1229,14 @@ namespace com.zalrenex.welrilio.view
                         _errors.Add(new FTPConfigError(4, true, info("oldConnect",(int)(DateTime.Now - _ftpLastLogFileDate).TotalDays) + "\n"+"Last log file is : "+logs[logs.Length - 1].Name
                         , null, "viewLog"));
                     }
-                    else if (type == 0)
+                    else if (type == 0 && logs.Length > 0)
                     {
-                        // Type 0 can be set from data files alone, so logs may be empty here. The
-                        // resulting exception is caught below.
+                        // Type 0 can be set from data files alone, so logs may be empty. The log
+                        // entry is added only when a log file exists.
                         _errors.Add(new FTPConfigError(1, true, info("lastLog", logs[logs.Length - 1].Name, StringUtilities.getTimeSpanString(DateTime.Now - _ftpLastLogFileDate, null, false, true))
                         , null, "viewLog"));
                     }
-                    else
+                    else if (type == 1)
                     {
                         addErrorFtp(4, info("noDeviceConnection"));
                     }
