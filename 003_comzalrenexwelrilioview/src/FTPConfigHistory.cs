@@ -435,16 +435,19 @@ namespace com.zalrenex.welrilio.view
 
 		public void addSentConfig(string device, string master, string hash)
 		{
-			string sn = device;
-			// Without a master the device is its own master and slave stays null; with one, the
-			// device becomes the slave. A new send for the same device replaces the pending one.
-			this._sentConfigs[sn] = new FTPSentInfos(master == null ? device : master, master == null ? null : device, hash);
-			if (!this._deviceInfos.ContainsKey(sn))
-				this._deviceInfos[sn] = new FTPDeviceInfos(sn);
-			this._deviceInfos[sn].addSentInfos(this._sentConfigs[sn]);
-			// This date shortens the verify interval to one minute for the next hour.
-			_lastSentConfigAddedDate = DateTime.Now;
-			Save();
+			lock (_lock)
+			{
+				string sn = device;
+				// Without a master the device is its own master and slave stays null; with one, the
+				// device becomes the slave. A new send for the same device replaces the pending one.
+				this._sentConfigs[sn] = new FTPSentInfos(master == null ? device : master, master == null ? null : device, hash);
+				if (!this._deviceInfos.ContainsKey(sn))
+					this._deviceInfos[sn] = new FTPDeviceInfos(sn);
+				this._deviceInfos[sn].addSentInfos(this._sentConfigs[sn]);
+				// This date shortens the verify interval to one minute for the next hour.
+				_lastSentConfigAddedDate = DateTime.Now;
+				Save();
+			}
 		}
 
 		public bool addDataRetrieved(string sn, string dataFileName)
@@ -554,7 +557,10 @@ namespace com.zalrenex.welrilio.view
 							con.Connect();
 							// Iterate over a copy so entries can be removed later without breaking
 							// the enumeration.
-							foreach (var it in new Dictionary<string, FTPSentInfos>(SentConfigs))
+							Dictionary<string, FTPSentInfos> pending;
+							lock (_lock)
+								pending = new Dictionary<string, FTPSentInfos>(SentConfigs);
+							foreach (var it in pending)
 							{
 								Doublet<ConfigUpdatingStatus, DateTime> status = FTPConfigController.updateConfigStatus(con, Settings.Instance.FtpDirectory, it.Key, it.Value.Master, it.Value.Hash, it.Value.status());
 								it.Value.updateStatus(status);
@@ -574,11 +580,14 @@ namespace com.zalrenex.welrilio.view
 
 						// Move finished entries only after the connection is closed, outside the
 						// enumeration.
-						foreach (var it in done)
-						{
-							_olddeviceInfos.Add(it.Value);
-							_sentConfigs.Remove(it.Key);
-						}
+						lock (_lock)
+							foreach (var it in done)
+							{
+								_olddeviceInfos.Add(it.Value);
+								FTPSentInfos current;
+								if (_sentConfigs.TryGetValue(it.Key, out current) && current == it.Value)
+									_sentConfigs.Remove(it.Key);
+							}
 
 						Trace.TraceWarning("Verify FTP done : {0}/{1}", done.Count, SentConfigs.Count);
 						if (done.Count > 0)
