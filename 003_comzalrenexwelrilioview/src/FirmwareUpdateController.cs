@@ -831,9 +831,9 @@ rm /TMP/fwr.sh";
             // Déterminer la taille du chunk selon le protocole
             int chunkSize = getChunkSizeByProtocol(protocol);
 
-            // A chunk size of zero (FTP) or a firmware no larger than one chunk is sent whole
-            // under its own name, without an index suffix.
-            if (chunkSize == 0 || firmwareContent.Length <= chunkSize)
+            // A chunk size of zero (FTP) sends the firmware whole under its own name, without an
+            // index suffix.
+            if (chunkSize == 0)
             {
                 chunks.Add(new FirmwareChunk(firmwareName, firmwareContent));
                 return chunks;
