@@ -243,6 +243,12 @@ namespace com.zalrenex.welrilio.view.Forms
             }
         }
 
+        protected override void OnFontChanged(EventArgs e)
+        {
+            _maximumTextSize.Width = -1f;
+            base.OnFontChanged(e);
+        }
+
         protected SizeF getTextSize(string s)
         {
             bool useCompatibleTextRenderingDefault = this.UseCompatibleTextRendering;
