@@ -80,6 +80,7 @@ namespace com.zalrenex.welrilio.view.Forms.Controls
             // Closing the window cancels a running check so the worker stops feeding a closed
             // view.
             _btnCancel_Click(null, EventArgs.Empty);
+            SavedFilesManager.DEFAULT.TestConfigChanged -= DEFAULT_TestConfigChanged;
             base.OnClosed(e);
         }
 
@@ -107,8 +108,8 @@ namespace com.zalrenex.welrilio.view.Forms.Controls
             _btnLaunch.Enabled = false;
 
             infos = new SavedFilesManager.TestEventChangeInfos();
-            // The handler is added on every launch and never removed here, so repeated launches
-            // add it again.
+            // The handler is removed before being added so repeated launches keep a single one.
+            SavedFilesManager.DEFAULT.TestConfigChanged -= DEFAULT_TestConfigChanged;
             SavedFilesManager.DEFAULT.TestConfigChanged += DEFAULT_TestConfigChanged;
 
             // Background thread so a running check does not keep the process alive on exit.
