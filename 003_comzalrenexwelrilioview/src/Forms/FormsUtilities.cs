@@ -142,7 +142,9 @@ namespace com.zalrenex.welrilio.view.Forms
             if (c is DateTimePicker)
             {
                 DateTimePicker dateTimePicker = (DateTimePicker)c;
-                DateTime val = (DateTime)Convert.ToDateTime(value);
+                DateTime val = (value is string && ((string)value).Length == 14)
+                    ? DateTime.ParseExact((string)value, "yyyyMMddHHmmss", null)
+                    : Convert.ToDateTime(value);
                 // A stored date the picker cannot show always counts as a change, because
                 // setValues would have put a different date there.
                 if (val < dateTimePicker.MinDate || val > dateTimePicker.MaxDate)
@@ -156,6 +158,11 @@ namespace com.zalrenex.welrilio.view.Forms
             }
             else if (c is CheckBox)
             {
+                decimal? dv;
+                if (value is string && (dv = StringUtilities.getDecimalValue((string)value)) != null)
+                {
+                    value = (double)dv.Value;
+                }
                 valueChange = ((CheckBox)c).Checked != Convert.ToBoolean(value);
             }
             else if (c is NumericUpDown)
