@@ -220,13 +220,14 @@ namespace com.zalrenex.welrilio.view.Forms
 
     /// <summary>
     /// Runs on the worker thread; it reads list views and forms from there. Any exception is
-    /// swallowed and the form then stays disabled.
+    /// shown to the user and the form is enabled again.
     /// </summary>
     protected void applyModificationsAsync()
     {
       try
       {
         List<IOneDataProvider> modified = new List<IOneDataProvider>();
+        Dictionary<GraphConfigElement, GraphConfigElement> replacements = new Dictionary<GraphConfigElement, GraphConfigElement>();
 
         foreach (GraphConfigElement ce in _elements)
         {
@@ -251,6 +252,7 @@ namespace com.zalrenex.welrilio.view.Forms
               }
 
               _createdList.Add(newElement);
+              replacements[ce] = newElement;
             }
           }
           else if (ce.SaveUnit())
@@ -298,7 +300,13 @@ namespace com.zalrenex.welrilio.view.Forms
         int numberOfMeasure = 0;
         foreach (object ln in theList)
         {
-          newOrder.Add(((GraphConfigElement)ln)._provider);
+          GraphConfigElement orderElement = (GraphConfigElement)ln;
+          GraphConfigElement replacement;
+          if (replacements.TryGetValue(orderElement, out replacement))
+          {
+            orderElement = replacement;
+          }
+          newOrder.Add(orderElement._provider);
           numberOfMeasure++;
         }
 
@@ -322,8 +330,18 @@ namespace com.zalrenex.welrilio.view.Forms
 
         OnModificationsApplied();
       }
-      catch (Exception)
+      catch (Exception ex)
       {
+        // A window closed meanwhile has no handle to post to.
+        try
+        {
+          BeginInvoke((MethodInvoker)delegate
+          {
+            Enabled = true;
+            MessageBox.Show(this, ex.Message);
+          });
+        }
+        catch { }
       }
       finally
       {
@@ -346,6 +364,7 @@ namespace com.zalrenex.welrilio.view.Forms
         Enabled = true;
         // Docked MDI instances stay open after apply; floating or standalone ones close.
         if (IsFloat || !IsMdiChild) Close();
+        else initFromGraph();
       }
     }
 
@@ -620,7 +639,7 @@ namespace com.zalrenex.welrilio.view.Forms
       {
         // regenerate color
         GraphConfigElement selectedElement = _lstMeasures.SelectedObject as GraphConfigElement;
-        if (selectedElement != null)
+        if (selectedElement != null && selectedElement._presentation != null)
         {
           DrawImages(selectedElement._name, selectedElement._presentation.Color);
         }
