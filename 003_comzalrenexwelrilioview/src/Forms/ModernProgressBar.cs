@@ -31,8 +31,9 @@ namespace com.zalrenex.welrilio.view.Forms
 				int width = (int)((double)Value / Maximum * rect.Width);
 				Rectangle barRect = new Rectangle(rect.X, rect.Y, width, rect.Height);
 
-				using (LinearGradientBrush brush = new LinearGradientBrush(barRect, barColor, Color.FromArgb(80, 180, 240), LinearGradientMode.Vertical))
-					e.Graphics.FillRectangle(brush, barRect);
+				if (width > 0)
+					using (LinearGradientBrush brush = new LinearGradientBrush(barRect, barColor, Color.FromArgb(80, 180, 240), LinearGradientMode.Vertical))
+						e.Graphics.FillRectangle(brush, barRect);
 			}
 		}
 
