@@ -52,6 +52,7 @@ namespace com.zalrenex.welrilio.view.Forms
                 sc = new SimpleCronTime { Padding = new Padding(0) };
                 sc.Margin = sc.Padding;
 
+                sc.setCanBeComplexCron(_canBeComplexCron);
                 sc.setForcedHours(_forcedHours);
                 sc.setForcedSeconds(_forcedSeconds);
                 sc.setForcedMinutes(_forcedMinutes);
@@ -173,7 +174,7 @@ namespace com.zalrenex.welrilio.view.Forms
                         bool found = false;
                         for (int i = 0; i < lines.Length; i++)
                         {
-                            string line = lines[i].Trim();
+                            string line = lines[i] != null ? lines[i].Trim() : null;
                             if (!string.IsNullOrEmpty(line) && text == line)
                             {
                                 found = true;
@@ -342,6 +343,9 @@ namespace com.zalrenex.welrilio.view.Forms
                 _btnAdd.Enabled = true;
             }
             OnTextChanged(e);
+            EventHandler handler = ValueChanged;
+            if (handler != null)
+                handler(this, e);
         }
         private double[] _possibleValues;
         private double[] _possibleValuesForOther;
