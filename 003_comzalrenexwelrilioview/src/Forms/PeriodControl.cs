@@ -695,7 +695,7 @@ namespace com.zalrenex.welrilio.view.Forms {
 			if (_maximum < v) {
 				_maximum = v;
 			}
-			if (_minimum < v) {
+			if (_minimum != v) {
 				_minimum = v;
 				DateTime f = _from;
 				DateTime t = _to;
@@ -739,7 +739,7 @@ namespace com.zalrenex.welrilio.view.Forms {
 			if (_minimum > v) {
 				_minimum = v;
 			}
-			if (_maximum > v) {
+			if (_maximum != v) {
 				_maximum = v;
 				DateTime f = _from;
 				DateTime t = _to;
@@ -817,7 +817,7 @@ namespace com.zalrenex.welrilio.view.Forms {
 		}
 
 		public void setType(int type) {
-			if( type > 0 && type < _cmbPeriodType.Items.Count ) {
+			if( type >= 0 && type < _cmbPeriodType.Items.Count ) {
 				_cmbPeriodType.SelectedIndex = type;
 			}
 		}
