@@ -271,11 +271,12 @@ namespace com.zalrenex.welrilio.view.Forms
                     return _currentValue.ToString();
                 }
 
-                // These parse calls throw if a box holds non-numeric or empty text. The boxes are
+                // A box holding non-numeric or empty text counts as 0. The boxes are
                 // numeric-only and start at "0" or "00".
-                int seconds = int.Parse(_txtSecond.Text);
-                int minute = int.Parse(_txtMinute.Text);
-                int hour = int.Parse(_txtHour.Text);
+                int seconds, minute, hour;
+                int.TryParse(_txtSecond.Text, out seconds);
+                int.TryParse(_txtMinute.Text, out minute);
+                int.TryParse(_txtHour.Text, out hour);
                 if (hasForcedSeconds())
                 {
                     seconds = getForcedSeconds().Value;
@@ -362,11 +363,11 @@ namespace com.zalrenex.welrilio.view.Forms
                 if (value != null)
                 {
                     CronLine col = CronLine.parseLine(value);
-                    col.Command = string.Empty;
                     _currentValue = col;
 
                     if (col != null)
                     {
+                        col.Command = string.Empty;
                         bool couldSimpleParse = setWeekElement(col.WeekDay);
                         couldSimpleParse =
                             ((col.Seconds == null) ||
