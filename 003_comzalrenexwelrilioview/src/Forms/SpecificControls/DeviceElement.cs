@@ -277,8 +277,8 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                 CommunicationServices.getInstance().LoadDevice("//" + this._device, false);
                 return true;
             }
-            // If children were never built or were cleared, _children is null and this throws.
-            foreach (Element current in this._children)
+            // Children are rebuilt if they were cleared; with no saved data there are none to search.
+            foreach (Element current in this.getChildren() ?? new ArrayList())
             {
                 if (current.getType() == ElementType.GroupConfigurations)
                 {
