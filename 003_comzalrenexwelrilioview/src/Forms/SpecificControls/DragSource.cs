@@ -40,7 +40,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
             else
             {
                 Element item1 = (Element)olv.GetModelObject(olv.SelectedIndex);
-                check = DragSource.isDataTypes.Contains(item1.getType());
+                check = item1 != null && DragSource.isDataTypes.Contains(item1.getType());
             }
             OLVColumn tmprProperties = null;
             OLVColumn etype = null;
