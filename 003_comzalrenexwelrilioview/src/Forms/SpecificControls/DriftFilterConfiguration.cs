@@ -145,13 +145,13 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                     // add button.
                     newButtons[i].Visible = i < lstOldTab.Count - 1;
                 }
-                // _currentRow is set to the last row index here, while add() treats it as the next
-                // free row. The next add() therefore uses the cell of the current last row.
-                this._currentRow = lstOldTab.Count - 1;
+                // _currentRow is set to the next free row index here, as add() expects, and the
+                // add button goes on the last row.
+                this._currentRow = lstOldTab.Count;
 
                 if (this._currentBtnAdd != null)
                 {
-                    this._currentLayout.add(this._currentBtnAdd, ("cell " + 2 + " " + this._currentRow));
+                    this._currentLayout.add(this._currentBtnAdd, ("cell " + 2 + " " + (this._currentRow - 1)));
                 }
 
                 if (this._driftType == 0)
@@ -596,7 +596,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
 
             // The row counter of the type being left is saved before the counter of the new type
             // is loaded. -1 is the state before the first switch.
-            if (this._driftType != newDriftType)
+            if (this._driftType >= 0)
             {
                 switch (this._driftType)
                 {
