@@ -126,7 +126,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                 }
 
             }
-            else if (_type == ElementType.OneSensor && this is DeviceElement)
+            else if (_type == ElementType.OneSensor && this is DeviceElement && ((DeviceElement)this).getInnerDevice() != null)
             {
                 ((DeviceElement)this).getInnerDevice().setArchived(value);
             }
@@ -166,11 +166,11 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
             this.parent = parent;
             this._type = type;
             this._name = name;
-            updateTag(tag);
             if (this.parent != null)
             {
                 this._sensor = parent._sensor;
             }
+            updateTag(tag);
         }
 
         protected void updateTag(Object tag)
@@ -398,7 +398,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                     {
                         if (el.getTag() is Element)
                         {
-                            return findParentDevice(el.parent);
+                            return findParentDevice((Element)el.getTag());
                         }
                     }
                 }
@@ -890,6 +890,10 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                         IDataProvider[] allDataProviders = this.getDataProviders();
                         foreach (IDataProvider foo in allDataProviders)
                         {
+                            if (foo == null)
+                            {
+                                continue;
+                            }
                             // A provider is kept only if at least one non-null probe is not raw.
                             // Providers whose probes are all raw or null are left out of the
                             // graph.
