@@ -109,8 +109,8 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls {
                 _cmbVisibility.SelectedValue = _model.Side;
                 // With no fixed minimum, this shows the current data minimum, or 0 while that is
                 // NaN (unknown); e.g. Min null and _currentMin 12.5 shows 12.5.
-                _txtMin.Value = (decimal) (_model.Min ?? (double.IsNaN(_currentMin) ? 0 : _currentMin));
-                _txtMax.Value = (decimal) (_model.Max ?? (double.IsNaN(_currentMax) ? 100 : _currentMax));
+                setBoxValue(_txtMin, (decimal) (_model.Min ?? (double.IsNaN(_currentMin) ? 0 : _currentMin)));
+                setBoxValue(_txtMax, (decimal) (_model.Max ?? (double.IsNaN(_currentMax) ? 100 : _currentMax)));
                 // The values are set before the toggles. Each toggle's handler enables or disables
                 // its box, and the guard above keeps those handlers from writing back into the
                 // model.
@@ -120,6 +120,15 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls {
             } finally {
                 _updatingUi--;
             }           
+        }
+
+        private static void setBoxValue(com.zalrenex.Windows.Forms.SelectAllUpDown box, decimal value) {
+            // The box range is widened when needed so the value can be shown.
+            if (value < box.Minimum)
+                box.Minimum = value;
+            if (value > box.Maximum)
+                box.Maximum = value;
+            box.Value = value;
         }
 
         private void somethingChanged(object sender, EventArgs e) {
