@@ -164,11 +164,11 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                         // A one-sided range is completed from this group's own dates.
                         if (deviceElement.getFirstDataDate() == null && deviceElement.getLastDataDate() != null)
                         {
-                            deviceElement.setFirstDataDate(this._lastDataDate);
+                            deviceElement.setFirstDataDate(this._firstDataDate);
                         }
                         if (deviceElement.getFirstDataDate() != null && deviceElement.getLastDataDate() == null)
                         {
-                            deviceElement.setLastDataDate(this._firstDataDate);
+                            deviceElement.setLastDataDate(this._lastDataDate);
                         }
                         if (text != null)
                         {
