@@ -224,6 +224,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
 				if (e.KeyData == (Keys.Space | Keys.Control))
 				{
 					//show autocomplete menu
+					if (popupMenu == null) createPopupMenu();
 					popupMenu.Show(true);
 					e.Handled = true;
 				}
