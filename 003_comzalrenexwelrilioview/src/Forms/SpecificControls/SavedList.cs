@@ -406,7 +406,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
 
                         if (Settings.Instance.HasRemoteConfigConfigured)
                         {
-                            IJIDevice device = ((BaseDataFileInfo)getConfigSavedInfos(element)[0]).getDeviceConfig(false);
+                            IJIDevice device = ((BaseDataFileInfo)getConfigSavedInfos(element).FirstOrDefault())?.getDeviceConfig(false);
                             object send = device?.getLoadedParams().getTemplatedParams().getValue("send.sendGprs", true);
                             object protocol = device?.getLoadedParams().getTemplatedParams().getValue("send.protocol", true);
                             object ftpConfig = device?.getLoadedParams().getTemplatedParams().getValue("send.ftpConfig", true);
