@@ -69,11 +69,14 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                 if ((!withConfig.HasValue || (withConfig.Value && current.getConfigurations().Count > 0) || (!withConfig.Value && current.getConfigurations().Count == 0)) && (!withData.HasValue || (withData.Value && current.getDataFiles().Count > 0) || (!withData.Value && current.getDataFiles().Count == 0)) && (!withFilter.HasValue || (withFilter.Value && current.getFilters().Count > 0) || (!withFilter.Value && current.getFilters().Count == 0)))
                 {
                     string deviceUserName = SavedListHelper.getDeviceUserName(current, ((type != null) ? type.Value : PresentationType.BySensorOnly));
-                    // Two devices producing the same label make Add throw, since the result is
-                    // keyed by label.
+                    // The result is keyed by label, so only the first device producing a given
+                    // label is kept.
                     if (search == null || (deviceUserName != null && ((string)deviceUserName).IndexOf(search, StringComparison.OrdinalIgnoreCase) >= 0))
                     {
-                        result.Add(deviceUserName, current);
+                        if (!result.ContainsKey(deviceUserName))
+                        {
+                            result.Add(deviceUserName, current);
+                        }
                     }
                 }
             }
@@ -130,13 +133,13 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                     // value an empty string.
                     return ((sn != null) ? sn : "") + ((name != null && name != sn) ? (" (" + name + ")") : "");
                 case PresentationType.ByNameAndSensor:
-                    // When the name equals the sn, or is absent, only the sn is shown, which may
-                    // be null.
+                    // When the name equals the sn, or is absent, only the sn is shown, or the
+                    // unknown label when there is no sn.
                     if (name != null && name != sn)
                     {
                         return name + " (" + sn + ")";
                     }
-                    return sn;
+                    return sn ?? TranslationManager.Default.t("Base_Unknown");
 
                 case PresentationType.ByNameOnly:
                     if (name != null)
