@@ -1207,7 +1207,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
             // and is shown as is.
             if (!_readOnlyMode) return;
 
-            var list = _cmbSave.SelectedValue as TranslatedValue<List<ModemDiagResult>>;
+            var list = _cmbSave.SelectedItem as TranslatedValue<List<ModemDiagResult>>;
             if (list != null)
             {
                 _values = list.Value;
