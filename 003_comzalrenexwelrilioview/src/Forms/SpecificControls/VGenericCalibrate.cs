@@ -151,9 +151,12 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                             _measureFromSensor -= _valueToRemove;
                         }
                         setMeasure();
-                        _btnCancel.Enabled = true;
-                        _btnValidate.Enabled = true;
-                        _txtH.Enabled = true;
+                        this.Invoke(new Act(() =>
+                        {
+                            _btnCancel.Enabled = true;
+                            _btnValidate.Enabled = true;
+                            _txtH.Enabled = true;
+                        }));
                     }
                 }
             }
