@@ -165,6 +165,11 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
             // Doc\fr-FR\x.html, then Doc\fr\x.html, then the invariant culture's folder.
             var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
 
+            if (_baseDirectory == null)
+            {
+                return null;
+            }
+
             while(culture != null)
             {
                 string localizedFile = Path.Combine(Path.Combine(_baseDirectory, culture.Name), file);
