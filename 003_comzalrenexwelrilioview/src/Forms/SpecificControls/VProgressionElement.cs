@@ -177,6 +177,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
             }
 
             Color textColor;
+            State previousState = _state;
             _state = state;
             switch (state)
             {
@@ -194,9 +195,9 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                     initCountdown();
                     break;
                 case State.running:
-                    // Comparing the icon detects entering running, so repeated running calls do
+                    // Comparing the previous state detects entering running, so repeated running calls do
                     // not restart the clock or reset the bar.
-                    if (_imgInfo.Image != Resources.dyn)
+                    if (previousState != State.running)
                     {
                         _imgInfo.Image = Resources.dyn;
                         _pgProgress.Value = 0;
