@@ -301,13 +301,13 @@ namespace com.zalrenex.welrilio.view.Forms
                         _columnsInfos[i].nc.Text = _columnsInfos[i]._localisedName + (String.IsNullOrEmpty(_columnsInfos[i]._unitHelper.getUserUnitString()) ? "" : " (" + _columnsInfos[i]._unitHelper.getUserUnitString() + ")");
                     }
                 }
-                // Yes clears the table first, so the snapshot replaces the data. OK appends the
-                // snapshot to the existing rows instead.
+                // Yes (validate and convert) replaces the data with the snapshot converted into
+                // the new units. OK (validate without converting) keeps the numbers shown.
                 if (d == DialogResult.Yes)
                 {
                     Clear();
+                    fromCsv("\t", str, System.Globalization.CultureInfo.InvariantCulture, true);
                 }
-                fromCsv("\t", str, System.Globalization.CultureInfo.InvariantCulture, true);
             }
         }
 
@@ -318,7 +318,7 @@ namespace com.zalrenex.welrilio.view.Forms
         {
 
             var f = _table.FocusedCell;
-            if (_table.RowCount > 1)
+            if (_table.RowCount > 1 && f.Row >= 0)
             {
                 _table.TableModel.Rows.RemoveAt(_table.FocusedCell.Row);
             }
