@@ -329,14 +329,15 @@ namespace com.zalrenex.welrilio.view.Forms
 						Commands commandType = Commands.UnknownCommand;
 						List<string> csg = new List<string>();
 						// "Type#arg#arg" with a known Commands name builds a typed command.
-						// Clearing vParts[0] marks this case for the branch below. The whole
-						// cmdNames array, type name included, is passed on.
+						// Clearing vParts[0] marks this case for the branch below. Only the
+						// arguments after the type name are passed on.
 						string[] cmdNames = vParts[0].Split('#');
 						if (cmdNames.Length > 1 && Array.IndexOf(cnames, cmdNames[0]) >= 0)
 						{
 							commandType = (Commands)Enum.Parse(typeof(Commands), cmdNames[0]);
 							string[] _cmdNames = new string[cmdNames.Length - 1];
 							Array.Copy(cmdNames, 1, _cmdNames, 0, cmdNames.Length - 1);
+							cmdNames = _cmdNames;
 							vParts[0] = null;
 						}
 
@@ -584,7 +585,7 @@ namespace com.zalrenex.welrilio.view.Forms
 				// is appended at the end so that it is restored after the test. It is only
 				// appended when the stored value is a non-NaN double, which is truncated to int,
 				// e.g. 3.7 becomes 3.
-				if(this._command.Contains("config log"))
+				if(command != null && command.Contains("config log"))
 				{
 					object val = this._controller.getDeviceModel().getCurrentParams().getTemplatedParams().getValue("system.sysloglevel", true);
 					if(val is double && ! double.IsNaN((double)val))
