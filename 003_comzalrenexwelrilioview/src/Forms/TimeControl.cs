@@ -325,13 +325,12 @@ namespace com.zalrenex.welrilio.view.Forms
             // 4 + 3*60 + 2*3600 + 1*86400 = 93784.
             string newValue = (seconds + minutes * 60 + hours * 3600 + days * 3600 * 24) + "";
 
-            // When the total has not changed, _timespanValue is left as it is and no event is
-            // raised.
-            if (newValue == _value)
-                return;
             // If days are fixed, hours can be 24 or more here, and TimeSpan carries the excess
             // into days.
             _timespanValue = new TimeSpan(days, hours, minutes, seconds);
+            // When the total has not changed, no event is raised.
+            if (newValue == _value)
+                return;
             this._value = newValue;
 
             if (throwEvent)
@@ -354,7 +353,7 @@ namespace com.zalrenex.welrilio.view.Forms
             int val = valVal.GetValueOrDefault();
             // This splits the total in seconds back into parts: 93784 gives 1 day, 2 h, 3 mn and 4
             // s.
-            int days = (val / 3600) / 24;
+            int days = _fixedDays < 0 ? (val / 3600) / 24 : _fixedDays;
             int hour = (val - (days * 24 * 3600)) / 3600;
             int min = (val - (days * 24 * 3600) - (hour * 3600)) / 60;
             int sec = val - (days * 24 * 3600) - (hour * 3600) - (min * 60);
