@@ -172,6 +172,8 @@ namespace com.zalrenex.welrilio.view.Forms
             System.Windows.Forms.Timer timer = new Timer();
             timer.Interval = 1000;
             timer.Tick += Timer_Tick;
+            this.Disposed += (s, e) => timer.Dispose();
+            timer.Start();
             this.AutoSizeMode = AutoSizeMode.GrowAndShrink;
             
 
@@ -228,7 +230,10 @@ namespace com.zalrenex.welrilio.view.Forms
         {
             DateTime now = DateTime.Now;
             if (now.Minute != _previousTimerMinute)
+            {
+                _previousTimerMinute = now.Minute;
                 setTimeDisplay();
+            }
         }
 
         /// <summary>
