@@ -105,7 +105,7 @@ namespace com.zalrenex.welrilio.view.Forms
 			}
 			if (_parent == null)
 			{
-				return _parent;
+				return this;
 			}
 			IBlockInfo template = _template;
 			UIGroup parent = _parent;
