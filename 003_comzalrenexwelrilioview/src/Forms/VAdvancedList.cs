@@ -879,7 +879,7 @@ namespace com.zalrenex.welrilio.view.Forms
 				{
 					_cantHaveCompareValue = true;
 					for ( int i = 0; i < this._compareValues.Length; i++ )
-						this._compareValues[ i ] = value.ToString();
+						this._compareValues[ i ] = this._values[ i ].ToString();
 					return false;
 				}
 				return true;
