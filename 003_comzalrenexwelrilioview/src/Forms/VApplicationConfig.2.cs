@@ -589,9 +589,13 @@ namespace com.zalrenex.welrilio.view.Forms
             {
                 // When wildcards could not be used, the tested credentials are remembered and the
                 // wildcard option is cleared so the saved setting reflects the test.
-                _lastTestDone = _txtFtpServer.Text + "\0" + _txtFtpUser.Text + "\0" + Settings.Instance.GetDecryptedFtpPassword();
+                _lastTestDone = _txtFtpServer.Text + "\0" + _txtFtpUser.Text + "\0" + _txtFtpPassword.Text;
                 _chkFtpWildcards.Checked = false;
             }
+            else
+                _lastTestDone = _txtFtpServer.Text + "\0" + _txtFtpUser.Text + "\0" + _txtFtpPassword.Text;
+            if (_testResult is string && ((string)_testResult).Length > 0)
+                MessageBox.Show(this, (string)_testResult, TranslationManager.Default.t("_.remote.config.appTest.ftp.configTitle"), MessageBoxButtons.OK, MessageBoxIcon.Information);
             _btnFtpTest.Enabled = true;
 		}
 		
