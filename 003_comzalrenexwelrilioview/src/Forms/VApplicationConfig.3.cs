@@ -147,8 +147,8 @@ namespace com.zalrenex.welrilio.view.Forms
             {
                 string testServer = "";
                 string testUser = "";
-                // Port, security and API key are fixed here and overwritten with the same values
-                // inside the Invoke, so the form never changes them.
+                // Port and security are fixed here and overwritten with the same values inside
+                // the Invoke, so the form never changes them. The API key is read from the form.
                 int testPort = 443;
                 bool testSecure = true;
                 string testApiKey = "";
@@ -164,7 +164,7 @@ namespace com.zalrenex.welrilio.view.Forms
                     testUser = _txtHttpUser.Text.Trim();
                     testPort = 443;
                     testSecure = true;
-                    testApiKey = "";
+                    testApiKey = _txtHttpApiKey.Text.Trim();
                 });
                 
                 // Get mTLS settings
