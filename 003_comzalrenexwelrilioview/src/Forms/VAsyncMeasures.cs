@@ -191,6 +191,7 @@ namespace com.zalrenex.welrilio.view.Forms
         /// </summary>
         protected override void OnVisibleChanged(EventArgs e)
         {
+            base.OnVisibleChanged(e);
             try
             {
                 if (this.Visible)
