@@ -14,6 +14,10 @@ namespace com.zalrenex.welrilio.view.Forms
     public partial class VBridgeBoxAddSensor : Form
     {
         /// <summary>
+        /// Access points offered in the current dialog
+        /// </summary>
+        private string[] _offeredAccessPoints = new string[0];
+        /// <summary>
         /// Constructor
         /// </summary>
         public VBridgeBoxAddSensor()
@@ -41,6 +45,8 @@ namespace com.zalrenex.welrilio.view.Forms
         /// <param name="accessPoints">Access points</param>
         protected void updateAccessPoints(string[] accessPoints)
         {
+            // Remember the offered access points
+            this._offeredAccessPoints = accessPoints;
             // ########################################
             // Remove some components
             // ########################################
@@ -224,7 +230,7 @@ namespace com.zalrenex.welrilio.view.Forms
 
 
                     // Is it a checkbox and found
-                    if (cntrl is CheckBox && ((CheckBox)cntrl).Checked)
+                    if (cntrl is CheckBox && ((CheckBox)cntrl).Checked && this._offeredAccessPoints.Contains(cntrl.Tag as string))
                     {
                         // Append it
                         apList.Add(cntrl.Tag as string);
