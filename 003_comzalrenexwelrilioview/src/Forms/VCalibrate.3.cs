@@ -200,7 +200,7 @@ namespace com.zalrenex.welrilio.view.Forms
         private void _chkFiltre_Click(object sender, EventArgs e)
         {
             _txtOrdonneeFiltre_ValueChanged(sender, e);
-            _sensorEcho.showFiltre( true);
+            _sensorEcho.showFiltre( _chkFiltre.Checked);
             _chkFiltre.Image = _chkFiltre.Checked ? Properties.Resources.ekq : Properties.Resources.ekp;
         }
 
