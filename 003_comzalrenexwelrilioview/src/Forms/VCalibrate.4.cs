@@ -156,13 +156,13 @@ namespace com.zalrenex.welrilio.view.Forms
         }
 
         /// <summary>
-        /// Scans column 1 (mask), not column 0, from row 2 up to but not including the last row.
+        /// Scans column 1 (mask), not column 0, from row 2 up to and including the last row.
         /// With all set, every tagged checkbox is returned; otherwise only the checked ones.
         /// </summary>
         private List<CheckBox> getEchoFilterEdges_MeasureChkbox(bool all)
         {
             List<CheckBox> retour = new List<CheckBox>();
-            for (int i = 2; i < _tlpEchoFilter.RowCount - 1; i++)
+            for (int i = 2; i < _tlpEchoFilter.RowCount; i++)
             {
                 Control ctrl = _tlpEchoFilter.GetControlFromPosition(1, i);
                 if (ctrl is CheckBox)
