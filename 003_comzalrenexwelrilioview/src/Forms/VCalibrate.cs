@@ -303,11 +303,9 @@ namespace com.zalrenex.welrilio.view.Forms
                             relatedControl = null;
                             foreach (KeyValuePair<string, Control> pair2 in allControls)
                             {
-                                // Only the outer button's own name is tested against the suffix,
-                                // never pair2's, so the first control of allControls is taken
-                                // whenever the button name ends with the key, which holds for
-                                // every button reaching this loop.
-                                if (kv.Value.Name != null && kv.Value.Name.EndsWith(key))
+                                // The first other control of allControls whose name ends with
+                                // the key is taken.
+                                if (pair2.Value != kv.Value && pair2.Value.Name != null && pair2.Value.Name.EndsWith(key))
                                 {
                                     relatedControl = pair2.Value;
                                     break;
@@ -576,9 +574,12 @@ namespace com.zalrenex.welrilio.view.Forms
                             // Met à jour la valeur de l'hauteur cible.
                             _lblHValue.Text = (_txtHZ.Value - (decimal)getH1Value()).ToString();
 
-                            // H is written again here without the lower bound of zero applied in
-                            // _txtH_ValueChanged; setHValue still clamps it to the control range.
-                            setHValue(_txtH2.Value - (decimal)getH1Value());
+                            // H is written again here with the same zero-point rule and lower
+                            // bound of zero as in _txtH2_ValueChanged.
+                            if (!_canDefineZero || !_chkSelectZero.Checked)
+                            {
+                                setHValue(Math.Max(0m, _txtH2.Value - (decimal)getH1Value()));
+                            }
 
                             if (echo.getEchoFilter() == null || echo.getEchoFilter().Length == 0)
                             {
