@@ -306,6 +306,10 @@ namespace com.zalrenex.welrilio.view.Forms
                     foreach (KeyValuePair<string, List<KeyValuePair<string, IFieldInfo>>> kvp in infos)
                     {
                         UIGroup g = createGroup(kvp.Key, kvp.Value, false, false, false);
+                        if (g == null)
+                        {
+                            continue;
+                        }
                         reloads.Add(g);
                         migLayout.add(g._layout, "wrap 0");
                     }
@@ -1411,6 +1415,10 @@ namespace com.zalrenex.welrilio.view.Forms
                 if (config.Value.getControlType() != "html") //html is full page label
                 {
                     label = addControlLabel(newLayout, config, newGroup.getCell());
+                    if (label == null)
+                    {
+                        label = new Label();
+                    }
                     newGroup.newColumn();
                 }
                 else
@@ -2570,6 +2578,10 @@ namespace com.zalrenex.welrilio.view.Forms
                         setVisible(lbl, false);
                     }
                     lbl.Text = txt;
+                }
+                if ((el != null) && !string.IsNullOrEmpty(txt))
+                {
+                    setVisible(lbl, true);
                 }
             }
         }
