@@ -721,8 +721,8 @@ namespace com.zalrenex.welrilio.view.Forms
 							}
 						}
 						if (index > 0) {
-							temp = new double[index];
-							Array.Copy(possibleValues, 0,temp, 0, index);
+							temp = new double[index + 1];
+							Array.Copy(possibleValues, 0,temp, 0, index + 1);
 							possibleValues = temp;
 						}
 					}
@@ -951,7 +951,7 @@ namespace com.zalrenex.welrilio.view.Forms
 				{
 					// Only reached when the control was actually built; a hidden field may already
 					// have returned null above.
-					if (infos.Value.getIsEnabled(context) && infos.Value.getIsEnabled(context) == false) {
+					if (infos.Value.getIsEnabled(context) == false) {
 						c.Enabled = false;
 					}
 					c.Name = infos.Key;
