@@ -86,7 +86,7 @@ namespace com.zalrenex.welrilio.view.Forms
                     {
                         type = "combo{";
                         for (int i=3; i<splittedKey.Length; i++)
-                            type += splittedKey[i].Trim();
+                            type += (i > 3 ? "," : "") + splittedKey[i].Trim();
                         type += "}";
                     }
                 }
