@@ -288,7 +288,7 @@ System.Threading.Interlocked.Decrement(ref _updating);
         {
             // Reference point for the new range: the current begin, else the current end, else
             // now.
-            ExportDateType type = (ExportDateType)_cmbDateType.SelectedItem;
+            ExportDateType type = (ExportDateType)_cmbDateType.SelectedValue;
             DateTime now = DateTime.Now;
             DateTime visible;
             if(_begin != null) visible = (DateTime)_begin;
@@ -385,7 +385,7 @@ System.Threading.Interlocked.Decrement(ref _updating);
             if (_cmbDateType.BindingContext == null) _cmbDateType.BindingContext = new BindingContext();
             // Month names follow the current culture. List order keeps index + 1 equal to the
             // month number.
-            _cmbMonth.DataSource = new System.Collections.Generic.List<string>(System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.MonthNames);
+            _cmbMonth.DataSource = new System.Collections.Generic.List<string>(System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.MonthNames).GetRange(0, 12);
             ExportDateType[] array = (ExportDateType[])Enum.GetValues(typeof(ExportDateType));
             // Display and value members are set before DataSource so the list binds with them from
             // the start.
