@@ -141,7 +141,7 @@ namespace com.zalrenex.welrilio.view.Forms {
 				if (e.Url != null && !string.IsNullOrEmpty(e.Url.OriginalString))
 				{
 					if (e.Url.OriginalString.IndexOf('#') > 0)
-						webBrowser1.Url = new Uri(e.Url.OriginalString.Substring(e.Url.OriginalString.IndexOf('#')));
+						webBrowser1.Url = new Uri(e.Url, e.Url.OriginalString.Substring(e.Url.OriginalString.IndexOf('#')));
 				}
 			}
 			if (_updateHeightOnCompleted) {
