@@ -370,6 +370,7 @@ namespace com.zalrenex.welrilio.view.Forms
             {
                 _currentEcho = new EchoInfo(new byte[0], 0);
             }
+            value = _currentEcho;
             _selectionMoveStart = double.NaN;
             _selectionBox.Location.Width = 0;
             _powerHelperPoints.Clear();
@@ -512,6 +513,8 @@ namespace com.zalrenex.welrilio.view.Forms
             GraphPane.ZoomStack.Clear();
             _realEchoFilter.Clear();
             _echoLine.Clear();
+            _echo = new FilteredPointList(new double[] { }, new double[] { });
+            _echoLine.Points = _echo;
             drawEdges(new List<EdgeInfo>());
             Invalidate();
         }
