@@ -265,7 +265,7 @@ namespace com.zalrenex.welrilio.view.Forms
                     if (rf > 0 && rf < 7)
                     {
                         // keep the mayor dBm
-                        if (_showMaxDbm && origin != item.SubItems[4].Tag && (float)item.SubItems[0].Tag >= rssiLevel)
+                        if (_showMaxDbm && !object.Equals(origin, item.SubItems.Count > 4 ? item.SubItems[4].Tag : null) && (float)item.SubItems[0].Tag >= rssiLevel)
                             return;
                         bool wasInList = true; 
                         // The filter result is taken before the update so it can be compared with
@@ -316,6 +316,8 @@ namespace com.zalrenex.welrilio.view.Forms
                         int cpci = _communicationPortColumn.Index;
                         if (_showOrigin && cpci >= 0)
                         {
+                            while (item.SubItems.Count <= cpci)
+                                item.SubItems.Add(string.Empty);
                             item.SubItems[cpci].Tag = origin; 
                             item.SubItems[cpci].Text = origin == null? string.Empty: origin.ToString();
                             // The origin occupies subitem 4 here, so extras shift to 5, matching
