@@ -470,7 +470,7 @@ namespace com.zalrenex.welrilio.view.Forms
 				List<IOneDataProvider> changed = new List<IOneDataProvider>();
 				while (_toAddAsync.Count > 0)
 				{
-					otheradd = _toAddAsync.Pop();
+					lock (_toAddAsync) otheradd = _toAddAsync.Pop();
 					String device = otheradd.getDevice();
 					if (device == null)
 						device = String.Empty;
@@ -621,6 +621,13 @@ namespace com.zalrenex.welrilio.view.Forms
 				// Clearing the thread reference reopens refreshDataAsync. It also makes
 				// removeProviderInternal act at once instead of queueing.
 				_refreshAsyncThread = null;
+				if (this.IsDisposed || this.Disposing)
+				{
+					var t = _loadingPanelTimer;
+					_loadingPanelTimer = null;
+					if (t != null)
+						t.Dispose();
+				}
 			}
 			if (this.IsDisposed || this.Disposing)
 			{
@@ -725,6 +732,8 @@ namespace com.zalrenex.welrilio.view.Forms
 				// refresh re-expands it.
 				if (_sensorProviders[providerGroup].Key.getDataProviders().Length == 0)
 				{
+					if (_sensorProviders[providerGroup].Value != null)
+						_oneDataProvidersToRemove.AddRange(_sensorProviders[providerGroup].Value);
 					_sensorProviders.Remove(providerGroup);
 				}
 				else
@@ -774,7 +783,7 @@ namespace com.zalrenex.welrilio.view.Forms
 					// sent.
 					if (dp.getDataTypesProbes()[0].isSameDataType(DataTypes.RAWDATA))
 					{
-						_toAddAsync.Push(dp);
+						lock (_toAddAsync) _toAddAsync.Push(dp);
 					}
 					else
 					{
@@ -782,7 +791,7 @@ namespace com.zalrenex.welrilio.view.Forms
 					}
 				}
 				else
-					_toAddAsync.Push(dp);
+					lock (_toAddAsync) _toAddAsync.Push(dp);
 		}
 		public void clearMeasures()
 		{
@@ -1019,7 +1028,7 @@ namespace com.zalrenex.welrilio.view.Forms
 					if (dp.getChildsDataProviders() == null || dp.getChildsDataProviders().Length == 0)
 						break;
 					dp = dp.getChildsDataProviders()[0];
-					sn = dp.getDevice();
+					sn = dp.getDevice() ?? string.Empty;
 				}
 				double d = Double.NaN;
 				if (r != null && r.Value != null)
@@ -1098,7 +1107,16 @@ namespace com.zalrenex.welrilio.view.Forms
 			{
 				int wai = 100;
 				System.Threading.Thread.Sleep(wai);
-				Invoke(new Act(fillDataTableReload));
+				try
+				{
+					Invoke(new Act(fillDataTableReload));
+				}
+				catch (ObjectDisposedException)
+				{
+				}
+				catch (InvalidOperationException)
+				{
+				}
 				return;
 			}
 			// This guards against a reload that is already in progress. A marker of zero means
@@ -1274,7 +1292,7 @@ namespace com.zalrenex.welrilio.view.Forms
 			String str = String.Empty;
 			foreach (Doublet<CombinedDataProvider, IOneDataProvider[]> p in _sensorProviders.Values)
 			{
-				IOneDataProvider[] pp = p.Value;
+				IOneDataProvider[] pp = p.Value ?? p.Key.getOneDataProviders();
 				// p.Value can still be null for a device that has not yet been expanded.
 				for (int i = 0; i < pp.Length; i++)
 				{
