@@ -360,8 +360,8 @@ namespace com.zalrenex.welrilio.view.Forms
                     ((_action == TroubleShootAction.RetrieveLostSensors) && _chkAccessPoint.Checked && DeviceInformations.isAccessPoint(this._sensorName)) ||
                     ((_action == TroubleShootAction.SendCommand) && !String.IsNullOrEmpty(this._txtCommand.Text)) ||
                     ((_action == TroubleShootAction.GetFile) && !String.IsNullOrEmpty(this._txtFileName.Text) && !String.IsNullOrEmpty(this._directory)) ||
-                    ((_action == TroubleShootAction.UpdateFirmware) && !String.IsNullOrEmpty(this._firmwareFile))) ||
-                ((_action == TroubleShootAction.SendFile) && !String.IsNullOrEmpty(this._txtSendFileName.Text) && !String.IsNullOrEmpty(this._fileToSend));
+                    ((_action == TroubleShootAction.UpdateFirmware) && !String.IsNullOrEmpty(this._firmwareFile)) ||
+                    ((_action == TroubleShootAction.SendFile) && !String.IsNullOrEmpty(this._txtSendFileName.Text) && !String.IsNullOrEmpty(this._fileToSend)));
         }
 
         private void _chkDeleteFilter_CheckedChanged(object sender, EventArgs e)
