@@ -1062,7 +1062,7 @@ namespace com.zalrenex.welrilio.view.Forms
                                 }
                                 else
                                 {
-                                    cbActivate.Tag = eltInfos.NameParameters[0];
+                                    cbActivate.Tag = eltInfos.NameParameters.Length > 0 ? eltInfos.NameParameters[0] : null;
                                 }
                                 cbActivate.Checked = true;
                                 cbActivate.CheckedChanged += CbActivate_CheckedChanged;
@@ -1178,7 +1178,7 @@ namespace com.zalrenex.welrilio.view.Forms
                             }
                             if (unitLabel != null && (flp == null | addFlowPanel))
                             {
-                                AddTableControl(tlp, unitLabel, row, column++, currentColSpan, rowHeight);
+                                AddTableControl(tlp, unitLabel, row, column - 1 + Math.Max(currentColSpan, 1), currentColSpan, rowHeight);
                             }
                         }
 
@@ -1238,7 +1238,7 @@ namespace com.zalrenex.welrilio.view.Forms
                 tlp.Tag = tests;
 
                 //On supprime les lignes inutilisées
-                while (tlp.RowCount > row)
+                while (tlp.RowCount > row + (flp != null ? 1 : 0))
                 {
                     tlp.RowStyles.RemoveAt(tlp.RowStyles.Count - 1);
                     tlp.RowCount--;
