@@ -129,7 +129,7 @@ namespace com.zalrenex.welrilio.view
 
                     // The fill alpha is derived from the line alpha. For example, with A = 255 it
                     // is (255 - 100) % 100 = 55, so the fill is mostly transparent.
-                    System.Drawing.Color newColor = System.Drawing.Color.FromArgb((color.A - 100) % 100, color);
+                    System.Drawing.Color newColor = System.Drawing.Color.FromArgb(((color.A - 100) % 100 + 100) % 100, color);
                     line = new GraphLine();
                     line.fill = true;
                     line.fillingColor = new float[] { newColor.R, newColor.G, newColor.B, newColor.A / 255f };
