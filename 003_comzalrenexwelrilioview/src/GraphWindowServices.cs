@@ -21,7 +21,7 @@ namespace com.zalrenex.welrilio.view
         public bool GetProviderVisibilityById(int providerId)
         {
             var visibility = _graph.GraphInfos.Find(a => a.DataProviderIndex == providerId).isVisible;
-            return true;
+            return visibility != false;
         }
 
         /// <summary>
