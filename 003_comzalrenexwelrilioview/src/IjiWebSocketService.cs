@@ -119,7 +119,7 @@ namespace com.zalrenex.welrilio.view
 
             // When there is neither a message nor an upgrade, every message kind is hidden at the
             // end of the method.
-            bool hasMessage = !_controller.isEditing() || _controller.isErrorStopped() || _controller.getIsForcedOff();
+            bool hasMessage = !_controller.isEditing() || _controller.isErrorStopped() || _controller.isReadOnlyFs() || _controller.getIsForcedOff();
 
             if (hasMessage || canUpgrade)
             {
