@@ -88,8 +88,8 @@ namespace com.zalrenex.welrilio.view
                         // Once the firmware step finishes, a bridge box with no further update
                         // pending gets its date and parameters set before the retrieval goes on.
                         // The early return skips the rest of this event.
-                        bool isDeviceUpdateStarted = CommunicationServices.getInstance().AskUpdateFirmware(((SensorLinkInfo)sensor).CurrentState);
-                        if (!(isDeviceUpdateStarted) && DeviceInformations.isBridgeBox(sensor.SensorName))
+                        bool isDeviceUpdateStarted = CommunicationServices.getInstance().AskUpdateFirmware((sensor != null) ? ((SensorLinkInfo)sensor).CurrentState : com.GetCurrentAccessPointState());
+                        if (!(isDeviceUpdateStarted) && DeviceInformations.isBridgeBox(_retrieveDevice.getDeviceId()))
                         {
                             // Send composite action for WijiBox set date/params
                             CompositeActionParameters cap = new CompositeActionParameters();
@@ -283,8 +283,9 @@ namespace com.zalrenex.welrilio.view
                                         DateTime lastData = dp.getLastDataDate();
                                         // The measure count per type is the total divided by the
                                         // number of probes, so 1200 values over 3 probes gives
-                                        // 400. No probes would divide by zero.
-                                        length = dp.getDataCount() / dp.getDataTypesProbes().Length;
+                                        // 400. With no probes the count stays 0 and is not shown.
+                                        if (dp.getDataTypesProbes().Length > 0)
+                                            length = dp.getDataCount() / dp.getDataTypesProbes().Length;
                                         if (length > 0)
                                             message = message + string.Format(TranslationManager.Default.t("CStartWindow_DataRetrieval_Text_MeasuresInfo"), firstData, lastData, length);
                                     }
@@ -339,7 +340,7 @@ namespace com.zalrenex.welrilio.view
             finally
             {
                 // Remove this object as a listener if it is not needed
-                if (CommunicationManager.IsActionEnded(state) && (!isRetrieveCompleted))
+                if (CommunicationManager.IsActionEnded(state) && (!isRetrieveCompleted) && (isChangedRetrieveData || (sensor == null)) && (action != null) && "LoadWithoutDisplay".Equals(action.getTag()))
                 {
                     CommunicationManager.Instance.removeStateChangeListener(this);
                     CDevice cdev = ControllerServices.getInstance().getDevice(_retrieveDevice.getDeviceId(), false);
