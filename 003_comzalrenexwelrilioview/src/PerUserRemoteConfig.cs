@@ -129,7 +129,7 @@ namespace com.zalrenex.welrilio.view
         /// <summary>
         /// Indica se i certificati MQTT devono essere ignorati.
         /// </summary>
-        public bool MqttIgnoreCertErrors { get; set; } = true;
+        public bool MqttIgnoreCertErrors { get; set; }
         /// <summary>
         /// Utente MQTT.
         /// </summary>
