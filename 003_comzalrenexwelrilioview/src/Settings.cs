@@ -203,7 +203,7 @@ namespace com.zalrenex.welrilio.view
 
 	private List<PerUserEncryptedPassword> _mqttPasswordsEncrypted = new List<PerUserEncryptedPassword>();
 
-	private bool _mqttIgnoreCertErrors = true;
+	private bool _mqttIgnoreCertErrors;
 
 	private bool _mqttUseMutualTls;
 
@@ -2438,7 +2438,7 @@ namespace com.zalrenex.welrilio.view
 		_mqttTimeout = 2;
 		_mqttQos = 2;
 		_mqttUsername = null;
-		_mqttIgnoreCertErrors = true;
+		_mqttIgnoreCertErrors = false;
 		_mqttUseMutualTls = false;
 		_mqttClientCertificatePath = null;
 		_mqttClientCertificatePasswordEncrypted = null;
@@ -3043,6 +3043,7 @@ namespace com.zalrenex.welrilio.view
 			{
 				string ftpPassword = FtpPassword;
 				FtpPassword = EncryptPassword(ftpPassword);
+				UpsertStoredPasswordForUser(FtpPasswordsEncrypted, GetWindowsUserSettingKey(), FtpPassword);
 				Save();
 				System.Diagnostics.Trace.TraceInformation("Mot de passe FTP migré vers ProtectedData");
 			}
