@@ -222,7 +222,7 @@ namespace com.zalrenex.welrilio.view
 					string title = key2;
 					IBlockInfo t2 = JsonConfigReader.Instance.getConfigTemplate(title, this._currentTemplatesVariant);
 					if (t2 != null) title = t2.getTranslatedName(null);
-					sb.Append("<option value='" + key + "'" + sd + ">" + title + "</option>");
+					sb.Append("<option value='" + WebUtility.HtmlEncode(key) + "'" + sd + ">" + WebUtility.HtmlEncode(title) + "</option>");
 				}
 				val = sb.ToString();
 				return val;
