@@ -157,7 +157,7 @@ namespace com.zalrenex.welrilio.view {
             this._cmbMeasures.AutoSize = true;
             this._cmbMeasures.AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
             this._cmbMeasures.DataSource = null;
-            this._cmbMeasures.DisplayMember = TranslationManager.Default.t("VBridgeBox_Label_SmsReceverPhoneNumber");
+            this._cmbMeasures.DisplayMember = "";
             this._cmbMeasures.Location = new System.Drawing.Point(465, 3);
             this._cmbMeasures.Margin = new System.Windows.Forms.Padding(0, 3, 0, 3);
             this._cmbMeasures.Name = "_cmbMeasures";
@@ -166,7 +166,7 @@ namespace com.zalrenex.welrilio.view {
             this._cmbMeasures.SelectedValue = null;
             this._cmbMeasures.Size = new System.Drawing.Size(322, 22);
             this._cmbMeasures.TabIndex = 3;
-            this._cmbMeasures.ValueMember = TranslationManager.Default.t("VBridgeBox_Label_SmsReceverPhoneNumber");
+            this._cmbMeasures.ValueMember = "";
             this._cmbMeasures.Visible = false;
             // 
             // _lblEnreg1
