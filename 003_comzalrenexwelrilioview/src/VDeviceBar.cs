@@ -197,7 +197,6 @@ namespace com.zalrenex.welrilio.view {
                     _loading--;
                     cmbMeasures_SelectedIndexChanged(_cmbMeasures, EventArgs.Empty);
                 }
-                _lastLoadedSensor = _controller.getDeviceId();
             }
         }
 
