@@ -598,6 +598,8 @@ namespace com.zalrenex.welrilio.view
                 {
                     IOneDataProvider dp = (IOneDataProvider) _lines[i].Tag;
                     PointPairListProxy ppl = new PointPairListProxy(_lines[i].Points);
+                    if (ppl.Count == 0)
+                        continue;
                     // istart and iend bracket the visible X range. A negative result means no
                     // match, so the range falls back to the start or the end of the series.
                     int istart = ArrayUtilities.BinarySearchGL<PointPair>(ppl, 
@@ -1056,6 +1058,8 @@ namespace com.zalrenex.welrilio.view
             double heightpixel = Math.Abs(rectf.Height/25);
 
             double ppixel = Math.Abs(axis.Scale.Max - axis.Scale.Min)/heightpixel;
+            if (double.IsInfinity(ppixel) || double.IsNaN(ppixel) || ppixel <= 0)
+                return;
             
               double factor = 1;
               int i = 0;
@@ -1264,7 +1268,7 @@ namespace com.zalrenex.welrilio.view
                     _objectsLegends.Add(dp, li);
                 }
 
-                double lastp = GraphPane.YAxis.Scale.Max;
+                double lastp = 1.0;
 
                 for (int ir = 0; ir < rels.Length; ++ir)
                 {
@@ -1296,13 +1300,13 @@ namespace com.zalrenex.welrilio.view
                                     continue;
                                 }
 
-                                BoxObj box = new BoxObj(lastdt.ToOADate(), lastp,
+                                BoxObj box = new BoxObj(lastdt.ToOADate(), 0,
                                     dt.ToOADate() - lastdt.ToOADate(), lastp, fillC, fillC);
                                 box.Border.IsVisible = true;
                                 box.Border.Width = 2;
                                 // X is in date units and Y is a fraction of the chart, so lastp is
-                                // the chart fraction used for the box's top and height, not a
-                                // value on the Y scale.
+                                // the chart fraction used for the box's height from the chart top,
+                                // not a value on the Y scale.
                                 box.Location.CoordinateFrame = CoordType.XScaleYChartFraction;
                                 os.Add(box);
                                 box.Fill.IsVisible = true;
@@ -1340,7 +1344,7 @@ namespace com.zalrenex.welrilio.view
                 {
                     try
                     {
-                        BoxObj box = new BoxObj(lastdt.ToOADate(), lastp, dt.ToOADate() - lastdt.ToOADate(), lastp,
+                        BoxObj box = new BoxObj(lastdt.ToOADate(), 0, dt.ToOADate() - lastdt.ToOADate(), lastp,
                             fillC, fillC);
                         box.Border.IsVisible = true;
                         box.Border.Width = 2;
@@ -1940,7 +1944,13 @@ namespace com.zalrenex.welrilio.view
                 if (! ax)
                 {
                     if (GraphPane.YAxisList.Count > 1)
+                    {
                         GraphPane.YAxisList.Remove(GraphPane.YAxisList[j]);
+                        foreach (CurveItem ci in GraphPane.CurveList)
+                            if (!ci.IsY2Axis && ci.YAxisIndex > j)
+                                ci.YAxisIndex--;
+                        j--;
+                    }
                 }
                 else if (!vis)
                 {
@@ -1979,7 +1989,13 @@ namespace com.zalrenex.welrilio.view
                 if (! ax)
                 {
                     if (GraphPane.Y2AxisList.Count > 1)
+                    {
                         GraphPane.Y2AxisList.Remove(GraphPane.Y2AxisList[j]);
+                        foreach (CurveItem ci in GraphPane.CurveList)
+                            if (ci.IsY2Axis && ci.YAxisIndex > j)
+                                ci.YAxisIndex--;
+                        j--;
+                    }
                 }
                 else if (!vis)
                 {
