@@ -413,7 +413,7 @@ namespace com.zalrenex.welrilio.view {
 				
 				// Shows the message, the outer exception text, then every stack trace down the
 				// inner exception chain, separated by dashed lines.
-				MessageBox.Show(_lblMessage.Text + "\n" + _lastException.Message + "\n\n" + exceptionDetail, _lastState.ToString());
+				MessageBox.Show(_lblMessage.Text + "\n" + (_lastException != null ? _lastException.Message : string.Empty) + "\n\n" + exceptionDetail, _lastState.ToString());
 			}
 		}
 		#endregion
