@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using com.zalrenex.wijilib.config;
 using Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
 using com.zalrenex.wijilib.config.paramsHolder;
 using com.zalrenex.welrilio.model;
 using System.Linq;
@@ -559,11 +560,11 @@ namespace com.zalrenex.welrilio.view
             DataIdController dataIds = getDataIds();
             blockEls.Add("recOptHeaderBlank", JObject.Parse("{'ui': 'none','type': 'bool','uiWeight':" + (weight).ToString() + ",'tags':{'colNumber':'col-5'},'label':''}"));
             weight++;
-            blockEls.Add("recOptHeaderRec", JObject.Parse("{'ui': 'none','type': 'bool','uiWeight':" + (weight).ToString() + ",'tags':{'colNumber':'col-2'},'label':'" + getTranslation("options.recOptHeaderRec", "-") + "'}"));
+            blockEls.Add("recOptHeaderRec", JObject.Parse("{'ui': 'none','type': 'bool','uiWeight':" + (weight).ToString() + ",'tags':{'colNumber':'col-2'},'label':" + JsonConvert.ToString(getTranslation("options.recOptHeaderRec", "-")) + "}"));
             weight++;
-            blockEls.Add("recOptHeaderRf", JObject.Parse("{'ui': 'none','type': 'bool','uiWeight':" + (weight).ToString() + ",'tags':{'colNumber':'col-2'},'label':'" + getTranslation("options.recOptHeaderRf", "-") + "'}"));
+            blockEls.Add("recOptHeaderRf", JObject.Parse("{'ui': 'none','type': 'bool','uiWeight':" + (weight).ToString() + ",'tags':{'colNumber':'col-2'},'label':" + JsonConvert.ToString(getTranslation("options.recOptHeaderRf", "-")) + "}"));
             weight++;
-            blockEls.Add("recOptHeaderCh", JObject.Parse("{'ui': 'none','type': 'bool','uiWeight':" + (weight).ToString() + ",'tags':{'colNumber':'col-3'},'label':'" + getTranslation("options.recOptHeaderCh", "-") + "'}"));
+            blockEls.Add("recOptHeaderCh", JObject.Parse("{'ui': 'none','type': 'bool','uiWeight':" + (weight).ToString() + ",'tags':{'colNumber':'col-3'},'label':" + JsonConvert.ToString(getTranslation("options.recOptHeaderCh", "-")) + "}"));
             weight++;
 
             List<IFieldNode> createdGroups = new List<IFieldNode >();
@@ -594,7 +595,7 @@ namespace com.zalrenex.welrilio.view
                                 // contiguous run.
                                 if (prevBlock!=pair.Value._block.getTopBlock() && groupByBlock)
                                 {
-                                    prevBlock = pair.Value._block;
+                                    prevBlock = pair.Value._block.getTopBlock();
                                     jT = new JObject();
                                     jT.Add("label", PHU.asString(prevBlock.getBlockInfo().getParamValue("label")));
                                    
