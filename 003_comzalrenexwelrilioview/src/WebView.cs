@@ -412,7 +412,16 @@ namespace com.zalrenex.welrilio.view
             if (_isForcingClosing)
             {
                 e.Cancel = false;
-                return;
+                try
+                {
+                    if (this._controller != null)
+                    {
+                        ControllerServices.getInstance().removeAvailableDevice(this._controller.getUniqueViewId());
+                    }
+                }
+                catch
+                {
+                }
             }
             else
             {
