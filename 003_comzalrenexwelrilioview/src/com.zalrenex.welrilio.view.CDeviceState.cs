@@ -32,16 +32,16 @@ namespace com.zalrenex.welrilio.view
         public static CDeviceState getInstance(string name, bool create)
         {
             CDeviceState ret;
-            // The lookup key is the name as given, but instances are stored under "_STATE_" plus
-            // the name, so a plain name finds only an instance whose given name already carried
-            // that prefix; otherwise create=true builds a new one.
+            // The lookup takes the instance name (getName(), "_STATE_" plus the name given at
+            // creation), as a page socket's confId names it; create=true looks up the name given
+            // with that prefix before building a new one.
             if (_specificInstances.TryGetValue(name, out ret)) return ret;
             if (!create) return null;
             lock (_specificInstances)
             {
                 // Checks again under the lock so two callers cannot both build an instance for the
                 // same name.
-                ret = getInstance(name, false);
+                ret = getInstance("_STATE_" + name, false);
                 if (ret == null)
                 {
                     ret = new CDeviceState(name);
