@@ -75,22 +75,26 @@ namespace com.zalrenex
                 case AggregationFunction.SUM:
                     for (int i = 0; i < l.Count; ++i)
                     {
-                        // Every entry is summed; a null entry is not skipped here.
-                        if (l != null) doubVal += l[i].Value;
+                        // Every non-null entry is summed; a null entry is skipped.
+                        if (l[i] != null) doubVal += l[i].Value;
                     }
-                    return new Doublet<DateTime, double>(getDateFor(l[0].Key), doubVal);
+                    int first = firstNonNull(l);
+                    if (first < 0) return null;
+                    return new Doublet<DateTime, double>(getDateFor(l[first].Key), doubVal);
                 case AggregationFunction.AVG:
                     int count = 0;
                     for (int i = 0; i < l.Count; ++i)
                     {
-                        if (l != null)
+                        if (l[i] != null)
                         {
                             count++;
                             doubVal += l[i].Value;
                         }
                     }
-                    // Divides by the number of entries, e.g. readings 2, 4 and 9 give 15 / 3 = 5.
-                    return new Doublet<DateTime, double>(getDateFor(l[0].Key), doubVal / count);
+                    // Divides by the number of non-null entries, e.g. readings 2, 4 and 9 give 15 / 3 = 5.
+                    if (count == 0) return null;
+                    first = firstNonNull(l);
+                    return new Doublet<DateTime, double>(getDateFor(l[first].Key), doubVal / count);
                 case AggregationFunction.MIN:
                     // NaN marks "no value taken yet", so the first non-null reading always becomes
                     // the starting minimum.
@@ -127,21 +131,23 @@ namespace com.zalrenex
                     // Ties keep the earliest reading because only a strictly larger value replaces
                     // the current one.
                     return new Doublet<DateTime, double>(getDateFor(dateVal), doubVal);
-                // Median of the sorted values; the date is always taken from the first reading,
-                // not from the median reading.
+                // Median of the sorted values; the date is always taken from the first non-null
+                // reading, not from the median reading.
                 case AggregationFunction.MED:
-                    if (l.Count == 1) return new Doublet<DateTime, double>(getDateFor(l[0].Key), l[0].Value);
+                    if (l.Count == 1 && l[0] != null) return new Doublet<DateTime, double>(getDateFor(l[0].Key), l[0].Value);
                     List<double> temp = new List<double>();
                     for (int i = 0; i < l.Count; i++)
                     {
                         if (l[i] != null) temp.Add(l[i].Value);
                     }
                     temp.Sort();
+                    if (temp.Count == 0) return null;
+                    first = firstNonNull(l);
                     if (temp.Count % 2 == 1)
-                        return new Doublet<DateTime, double>(getDateFor(l[0].Key), temp[(temp.Count - 1) / 2]);
+                        return new Doublet<DateTime, double>(getDateFor(l[first].Key), temp[(temp.Count - 1) / 2]);
                     // Even count averages the two middle values, e.g. 1, 3, 5, 7 gives (3 + 5) / 2
                     // = 4.
-                    return new Doublet<DateTime, double>(getDateFor(l[0].Key), (temp[temp.Count / 2 - 1] + temp[temp.Count / 2]) / 2.0);
+                    return new Doublet<DateTime, double>(getDateFor(l[first].Key), (temp[temp.Count / 2 - 1] + temp[temp.Count / 2]) / 2.0);
                 case AggregationFunction.FIRST:
                     for (int i = 0; i < l.Count; ++i)
                     {
@@ -157,6 +163,15 @@ namespace com.zalrenex
             }
             // Reached only when FIRST or LAST finds no non-null reading.
             return null;
+        }
+
+        private static int firstNonNull(List<Doublet<DateTime, double>> l)
+        {
+            for (int i = 0; i < l.Count; ++i)
+            {
+                if (l[i] != null) return i;
+            }
+            return -1;
         }
 
         public override IDataFilterProvider createProvider(IOneDataProvider baseProvider)
