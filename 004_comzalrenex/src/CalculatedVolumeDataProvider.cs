@@ -6,8 +6,8 @@ namespace com.zalrenex
 {
     /// <summary>
     /// Wraps one base provider and exposes the running volume of its readings as a single value
-    /// channel. The result is built lazily on first use and cached, so getDateAfter needs
-    /// getAsMeasurementArray to have run first, because _createdDp stays null until then.
+    /// channel. The result is built lazily on first use and cached, so each query that uses
+    /// _createdDp calls getAsMeasurementArray first, because _createdDp stays null until then.
     /// </summary>
     public class CalculatedVolumeDataProvider : IOneDataProvider, IDataFilterProvider
     {
@@ -172,6 +172,7 @@ namespace com.zalrenex
 
         public DateTime getDateAfter(DateTime date)
         {
+            getAsMeasurementArray();
             return _createdDp.getDateAfter(date);
         }
 
