@@ -588,12 +588,13 @@ namespace com.zalrenex
                     d2 = actualValues.Key;
                     if (nRecordsCount == 0)
                         d1 = actualValues.Key;
-                    // Counts every slot of the record, whatever its value, so this total can
-                    // differ from the sum of the children's getDataCount values that getDataCount
-                    // uses when it fills the cache first.
+                    // Counts only the slots of the record that hold a value other than null or NaN.
                     foreach (var val in actualValues.Value)
                         {
-                        nDataCount++;
+                        if (val != null
+                            && !(val is double && double.IsNaN((double)val))
+                            && !(val is float && float.IsNaN((float)val)))
+                            nDataCount++;
                         }
                     nRecordsCount++;
                     }
@@ -676,7 +677,7 @@ namespace com.zalrenex
 
                 for (int np = 0; np < _providers.Length; np++)
                     {
-                    if (_providers[np] != null)
+                    if (_providers[np] != null && _providers[np].getDataTypesProbes() != null)
                         {
                         int x = Array.IndexOf(_providers[np].getDataTypesProbes(), dtp[n]);
                         if (x >= 0)
@@ -696,7 +697,7 @@ namespace com.zalrenex
             {
             // Maps each child's probe index to every matching slot of the merged list:
             // _optProvidersDtpToDtp[child][childIndex] holds the merged indices. Entries for null
-            // children stay null.
+            // children and children without a probe list stay null.
             _optProvidersDtpToDtp = new int[_providers.Length][][];
             IDataTypeProbe[] adtp = getDataTypesProbes();
             // One scratch buffer sized for the merged list is reused for every child probe,
@@ -705,7 +706,7 @@ namespace com.zalrenex
 
             for (int np = 0; np < _providers.Length; np++)
                 {
-                if (_providers[np] != null)
+                if (_providers[np] != null && _providers[np].getDataTypesProbes() != null)
                     {
                     IDataTypeProbe[] dtp = _providers[np].getDataTypesProbes();
                     _optProvidersDtpToDtp[np] = new int[dtp.Length][];
@@ -744,11 +745,11 @@ namespace com.zalrenex
 
                 object[] ret = new object[adtp.Length];
 
-                // Children are written in array order, so where two children give the same slot,
-                // the later child's value overwrites the earlier one, including with null.
+                // Children are read in array order, so where two children give the same slot,
+                // the first non-null value is kept.
                 for (int np = 0; np < _providers.Length; np++)
                     {
-                    if (_providers[np] != null)
+                    if (_providers[np] != null && _optProvidersDtpToDtp[np] != null)
                         {
                         object[] values = _providers[np].getValuesAt(date);
                         if (values != null)
@@ -757,7 +758,8 @@ namespace com.zalrenex
                                 {
                                 for (int nt = 0; nt < _optProvidersDtpToDtp[np][n].Length; nt++)
                                     {
-                                    ret[_optProvidersDtpToDtp[np][n][nt]] = values[n];
+                                    if (ret[_optProvidersDtpToDtp[np][n][nt]] == null)
+                                        ret[_optProvidersDtpToDtp[np][n][nt]] = values[n];
                                     }
                                 }
                             }
