@@ -33,11 +33,7 @@ namespace com.zalrenex
             int hash = (dataType << 9) + (probe & 511);
 
             DataTypeProbe obj = null;
-            // This first lookup happens outside the lock to make hits fast. The check is repeated
-            // inside the lock so that only one instance is stored per key.
-            if (_cache.TryGetValue(hash, out obj))
-                return obj;
-
+            // The lookup and the store both take the lock, so only one instance is stored per key.
             lock (_cacheLock)
             {
                 if (_cache.TryGetValue(hash, out obj))
@@ -436,7 +432,7 @@ namespace com.zalrenex
 		public override int GetHashCode()
 		{
 			// NB: Assuming probe < 255 (< 2^9)
-			return (getDataType() << 16) | _probe;
+			return (getDataType() << 16) | (_probe & 511);
 		}
 
 		/// <summary>
