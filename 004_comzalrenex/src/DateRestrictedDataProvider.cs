@@ -234,10 +234,9 @@ namespace com.zalrenex
             {
             if (_firstData == null)
                 {
-                // If the wrapped provider starts after from, its first date is used; otherwise the
-                // first record after from is used. A record exactly at from is found only if
-                // getDateAfter includes its argument.
-                if ( _dataProvider.getFirstDataDate() > _from )
+                // If the wrapped provider starts at or after from, its first date is used; otherwise
+                // the first record after from is used.
+                if ( _dataProvider.getFirstDataDate() >= _from )
                     _firstData = _dataProvider.getFirstDataDate();
                 else
                     _firstData = _dataProvider.getDateAfter(_from);
@@ -256,9 +255,8 @@ namespace com.zalrenex
             {
             if (Array.IndexOf(getDataTypesProbes(), dtp) < 0) return DateTime.MinValue;
             DateTime ret = _dataProvider.getFirstDataDate(dtp);
-            // A strict comparison is used, so a first date equal to from goes through
-            // getDateAfter.
-            if (ret > _from) return ret;
+            // A first date equal to from is returned directly.
+            if (ret >= _from) return ret;
             return _dataProvider.getDateAfter(_from, dtp);
             }
 
@@ -278,6 +276,7 @@ namespace com.zalrenex
                     // the first date for the records in the window.
                     int nRecordCount = 0;
                     var oldestDate = DateTime.MinValue;
+                    _lastData = DateTime.MinValue;
                     foreach (var values in _dataProvider.getValuesEnumerator())
                         {
                         // The walk stops at the first record on or after to, so records at to are
@@ -329,7 +328,7 @@ namespace com.zalrenex
         /// <returns>Number of Records of this Data Provider</returns>
         public int getRecordsCount()
             {
-            if (_recordsCount < 0 && _recordsCount < 0)
+            if (_recordsCount < 0 || _dataCount < 0)
                 {
                 int nRecordCount = 0, nDataCount = 0;
                 var firstDate = DateTime.MinValue;
@@ -346,7 +345,8 @@ namespace com.zalrenex
                             firstDate = values.Key;
                         foreach (var val in values.Value)
                             {
-                            nDataCount++;
+                            if (val != null && !(val is double && double.IsNaN((double)val)))
+                                nDataCount++;
                             }
                         nRecordCount++;
                         }
@@ -533,28 +533,31 @@ namespace com.zalrenex
                 IMeasurement[] ret = _dataProvider.getAsMeasurementArray();
                 if (ret == null) return null;
 
-                int nFirst = -1, nLast = -1;
+                int nFirst = -1, nLast = ret.Length - 1;
+                bool bEndFound = false;
 
                 // nLast becomes the index just before the first measurement at or after to; the
-                // loop stops once it is found.
-                for (int n = 0; n < ret.Length && nLast < 0; n++)
+                // loop stops once it is found. Otherwise nLast stays the last index.
+                for (int n = 0; n < ret.Length && !bEndFound; n++)
                     {
                         if (nFirst < 0 && ret[n].getTime() >= _from)
                             nFirst = n;
-                        if (nLast < 0 && ret[n].getTime() >= _to)
+                        if (ret[n].getTime() >= _to)
+                            {
                             nLast = n - 1;
+                            bEndFound = true;
+                            }
                     }
 
-                // When no measurement reaches to, nLast stays -1 and the result is empty, even if
-                // some measurements fall inside the window.
-                if (nFirst < 0 || nLast < 0 || nFirst >= nLast)
+                // When no measurement falls inside the window, the result is empty.
+                if (nFirst < 0 || nLast < 0 || nFirst > nLast)
                     return new IMeasurement[0];
                 else
                     {
-                    // The copy has nLast - nFirst elements, so the element at nLast is not
-                    // included; for example nFirst = 2 and nLast = 5 copy indices 2 to 4.
-                    IMeasurement[] ret2 = new IMeasurement[nLast - nFirst];
-                    Array.Copy(ret, nFirst, ret2, 0, nLast - nFirst);
+                    // The copy has nLast - nFirst + 1 elements, so the element at nLast is
+                    // included; for example nFirst = 2 and nLast = 5 copy indices 2 to 5.
+                    IMeasurement[] ret2 = new IMeasurement[nLast - nFirst + 1];
+                    Array.Copy(ret, nFirst, ret2, 0, nLast - nFirst + 1);
                     _measurementCache = ret2;
                     }
                 }
