@@ -31,7 +31,8 @@ namespace com.zalrenex
             // The due time is taken from the local wall clock, so a clock change moves it. The
             // delay is in milliseconds. Parameters are passed to DynamicInvoke and must match the
             // delegate signature.
-            delayedDelegates.Add(new KeyValuePair<Delegate, KeyValuePair<DateTime, object[]>>(method, new KeyValuePair<DateTime, object[]>(DateTime.Now + TimeSpan.FromMilliseconds(delay), parameters)));
+            lock (delayedDelegates)
+                delayedDelegates.Add(new KeyValuePair<Delegate, KeyValuePair<DateTime, object[]>>(method, new KeyValuePair<DateTime, object[]>(DateTime.Now + TimeSpan.FromMilliseconds(delay), parameters)));
         }
 
         static void RunDelegates(object sender, EventArgs e)
@@ -56,8 +57,9 @@ namespace com.zalrenex
                     List<KeyValuePair<Delegate, KeyValuePair<DateTime, object[]>>> toRun = null;
                     try
                     {
-                        // Add does not take this lock, so the list can change during the scan. The
-                        // empty catch drops that scan, and the entry is picked up on a later tick.
+                        // Add takes the list lock too, so the list cannot change during the scan. The
+                        // empty catch drops a failed scan, and due entries are picked up on a later tick.
+                        lock (delayedDelegates)
                         foreach (KeyValuePair<Delegate, KeyValuePair<DateTime, object[]>> kvp in delayedDelegates)
                         {
                             if (DateTime.Now >= kvp.Value.Key)
@@ -79,7 +81,8 @@ namespace com.zalrenex
                         {
                             // The entry is removed before it is invoked, so a delegate that throws
                             // is not retried.
-                            delayedDelegates.Remove(kvp);
+                            lock (delayedDelegates)
+                                delayedDelegates.Remove(kvp);
                             try
                             {
                                 kvp.Key.DynamicInvoke(kvp.Value.Value);
