@@ -199,7 +199,7 @@ namespace com.zalrenex
         private string GetPasswordInternal(string key, bool askAgain, bool ignoreAsk, RequestType? requestType = null)
         {
             // Is login failed
-            askAgain |= IsLoginFailed(key);
+            askAgain |= !ignoreAsk && IsLoginFailed(key);
 
             lock (_lock)
             {
@@ -210,7 +210,7 @@ namespace com.zalrenex
                     LoginFailedInternal(key);
                     HandleFailedLoginAttempt(key);
                 }
-                else
+                else if (!ignoreAsk)
                 {
                     // Any normal lookup resets the counter, so the limit applies only to
                     // consecutive forced re-asks.
@@ -219,7 +219,7 @@ namespace com.zalrenex
             }
 
             // Check for max failed attempts
-            if (_failedAttempts.ContainsKey(key) && _failedAttempts[key] >= MaxFailedAttempts)
+            if (!ignoreAsk && _failedAttempts.ContainsKey(key) && _failedAttempts[key] >= MaxFailedAttempts)
             {
                 // From the third consecutive forced ask, the call throws instead of prompting. The
                 // counter is cleared only by a call with askAgain false and no Failed state.
@@ -467,11 +467,11 @@ namespace com.zalrenex
             lock (_lock)
             {
                 // The state was removed above, but without the lock held in between, so a
-                // concurrent request for the same key can make this Add throw.
-                _requestPasswordStates.Add(key,
+                // concurrent request for the same key may have set it again; it is overwritten.
+                _requestPasswordStates[key] =
                     password == null 
                     ? RequestPasswordState.Canceled 
-                    : RequestPasswordState.Done);
+                    : RequestPasswordState.Done;
             }
             return password;
         }
@@ -485,9 +485,12 @@ namespace com.zalrenex
         private void LoginFailedInternal(string key)
         {
             RemovePasswordInternal(key);
-            // RemovePasswordInternal has just cleared the state, so Add does not find a duplicate
-            // key.
-            _requestPasswordStates.Add(key, RequestPasswordState.Failed);
+            // The state is overwritten under the lock, so a concurrent writer cannot cause a
+            // duplicate key.
+            lock (_lock)
+            {
+                _requestPasswordStates[key] = RequestPasswordState.Failed;
+            }
         }
 
         // Informe que le login a une erreur
@@ -499,7 +502,10 @@ namespace com.zalrenex
         private void LoginErrorInternal(string key)
         {
             RemovePasswordInternal(key);
-            _requestPasswordStates.Add(key, RequestPasswordState.Error);
+            lock (_lock)
+            {
+                _requestPasswordStates[key] = RequestPasswordState.Error;
+            }
         }
 
         // Vérifie si le failed est signalé
