@@ -134,9 +134,9 @@ namespace com.zalrenex
         {
             if (LE(value, now))
             {
-                // For a value at or before now, the elapsed time is added and not subtracted, so
-                // the date lies in the future; later values use the same sign.
-                return DateTime.Now.AddMilliseconds((UInt32)(now - value));
+                // For a value at or before now, the elapsed time is subtracted, so the date lies
+                // in the past; later values add their distance ahead of now.
+                return DateTime.Now.AddMilliseconds(-(double)(UInt32)(now - value));
             }
             else
             {
