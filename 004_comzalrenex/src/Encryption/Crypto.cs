@@ -235,7 +235,12 @@ namespace com.zalrenex.Encryption
             /* If decryption failed, try to decrypt with a password */
             if (decryptedContent == null)
             {
-                string salt = GetCryptoImplByVersion(encryptionVersion.Value).GetSalt();
+                ICryptoImpl passwordCryptoImpl = GetCryptoImplByVersion(encryptionVersion.Value);
+                if (passwordCryptoImpl == null)
+                {
+                    return null;
+                }
+                string salt = passwordCryptoImpl.GetSalt();
 
                 string encryptionKey = GetPasswordManagerKey(deviceId, filePath);
 
