@@ -420,7 +420,7 @@ namespace com.zalrenex
             List<string> remove = new List<string>();
             foreach (var prop in jo.Properties())
             {
-                if (prop.Value == null)
+                if (prop.Value == null || prop.Value.Type == JTokenType.Null)
                 {
                     remove.Add(prop.Name);
                 }
