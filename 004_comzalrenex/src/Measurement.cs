@@ -130,7 +130,7 @@ namespace com.zalrenex {
 
         public int fillObjectArray(object[] arr)
         {
-            if (arr == null || arr.Length == 0) {
+            if (arr == null || arr.Length == 0 || _values == null) {
                 return 0;
             }
             // Copies at most the shorter of the two lengths and returns how many items were
@@ -144,7 +144,7 @@ namespace com.zalrenex {
             var res = new System.Text.StringBuilder("[Releve] ").Append(getTime().ToString() + " ");
             // The loop goes over the provider's type count, not the values, so it needs at least
             // as many values as types.
-            for (int i = 0; i < _provider.getDataTypesProbes().Length; ++i)
+            for (int i = 0; i < getDataTypes().Length; ++i)
             {
                 if (_values[i] != null) res.Append("(").Append(_provider.getDataTypesProbes()[i]).Append("=").Append(_values[i]).Append(")");
             }
