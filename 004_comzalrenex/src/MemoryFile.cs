@@ -124,8 +124,11 @@ namespace com.zalrenex
                 // null, the code falls through to the raw byte comparison.
                 if (f2.getEncryptionParameters() != null)
                 {
-                    var encoded = Encryption.Crypto.Encrypt(f1.getContent(), f2.getEncryptionParameters());
-                    if (encoded != null) return ByteUtilities.CRC32_Calc(encoded) == f2.getCRC32();
+                    if (f2.hasRetrievedCRC32())
+                    {
+                        var encoded = Encryption.Crypto.Encrypt(f1.getContent(), f2.getEncryptionParameters());
+                        if (encoded != null) return ByteUtilities.CRC32_Calc(encoded) == f2.getCRC32();
+                    }
                 }
                 else
                 {
@@ -545,6 +548,8 @@ namespace com.zalrenex
         /// </summary>
         public MemoryFile(MemoryFile model, byte[] newContent, bool ignoreEncryption) : this(model._name, model)
         {
+            _crc32 = null;
+            _encryptedContent = null;
             setContent(newContent, ignoreEncryption);
         }
 
