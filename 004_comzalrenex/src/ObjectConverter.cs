@@ -200,7 +200,7 @@ namespace com.zalrenex
                     case TypeCode.String:
                         // Strings are read as hexadecimal, so "10" gives 16.0. Only these hex
                         // styles are accepted here.
-                        return Double.Parse((String)value, System.Globalization.NumberStyles.HexNumber);
+                        return convertToInt64(value);
 
                     case TypeCode.Byte:
                         return (byte)value;
@@ -310,7 +310,7 @@ namespace com.zalrenex
                             UInt64 vu = 0;
                             // Reads the bytes big-endian: {0x01, 0x02} gives 258. Bytes beyond the
                             // last 8 are shifted out and lost.
-                            for (int i = b.Length - 1; i >= 0; --i)
+                            for (int i = b.Length - 1; i >= Math.Max(0, b.Length - 8); --i)
                                 vu += ((UInt64)b[i]) << ((b.Length - i-1) * 8);
                             return vu;
                         }
