@@ -199,7 +199,7 @@ namespace com.zalrenex
         /// <summary>efface le mot de passe courant</summary>
         public static void Logout()
         {
-           _currentPassword = null;
+           CurrentPassword = null;
         }
     }
 }
