@@ -97,6 +97,7 @@ namespace com.zalrenex {
 						// Repeats while the widened span picked up new members, since a wider span
 						// can take in providers that failed before.
 						do {
+							lastDoneCount = done.Count;
 							foreach(var p2 in providers) {
 								if (p != p2 &&!done.Contains(p2) && acceptInDates(p2,beginEnd.Key,beginEnd.Value)) {
 									done.Add(p2);
