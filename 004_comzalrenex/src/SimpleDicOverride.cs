@@ -112,6 +112,10 @@ namespace com.zalrenex
                 }
                 return new p.ValueElement(value.ToString());
             }
+            else if (_baseDic is p.IContext)
+            {
+                return ((p.IContext)_baseDic).getValue(name);
+            }
             else if (_baseContext == null)
             {
                 return p.ValueElement.NullElement;
