@@ -129,7 +129,7 @@ namespace com.zalrenex
             // Checks that the date is one of this provider's own value dates before computing.
             if (getDateAfter(date.AddSeconds(-1)) == date)
             {
-                if (_currentValue.Key == date) return _currentValue.Value;
+                if ((_currentValue != null) && (_currentValue.Key == date)) return _currentValue.Value;
                 if (calculateValueAt(date))
                 {
                     if (date == _currentValue.Key) return _currentValue.Value;
@@ -575,6 +575,8 @@ namespace com.zalrenex
             _currentNext = default(DateTime?);
             _currentPrev = default(DateTime?);
             _currentValue = null;
+            _prevValueDate = null;
+            _dateAfterCache = new Doublet<DateTime, DateTime>(DateTime.MinValue, DateTime.MinValue);
             _versionNumber++;
             return this;
         }
