@@ -259,11 +259,11 @@ namespace com.zalrenex {
     public static int[] updateBeginEnd(int[] res, int max)
     {
       if (res[0] < 0)
-        res[0] = max + 1 - res[0];
+        res[0] = max + 1 + res[0];
       if (res[1] > max)
         res[1] = max;
       if (res[1] < 0)
-        res[1] = max + 1 - res[1];
+        res[1] = max + 1 + res[1];
       if (res[0] < 0 && res[1] < 0)
         return (int[]) null;
       if (res[0] < 0)
@@ -861,9 +861,9 @@ namespace com.zalrenex {
       {
         int digitsBegin = -1;
         int digitsLength = -1;
-        for (int position = index; position < s.Length; ++position)
+        for (int position = index; position <= s.Length; ++position)
         {
-          if (char.IsDigit(s, position))
+          if (position < s.Length && char.IsDigit(s, position))
           {
             if (digitsBegin < 0)
               digitsBegin = position;
@@ -2179,6 +2179,12 @@ namespace com.zalrenex {
             if (matched >= toFind.Length)
               return index - toFind.Length + 1;
           }
+          else if (matched > 0)
+          {
+            index -= matched;
+            matched = 0;
+            continue;
+          }
           if (s[index] == '"')
           {
             inQuotes = true;
@@ -2409,7 +2415,11 @@ namespace com.zalrenex {
             }
           }
           else
+          {
             matched = 0;
+            if ((int) file[fileIndex] == (int) str[0] || type == StringUtilities.RIF_FILE && (int) file[fileIndex] >= 65 && (int) file[fileIndex] <= 90 && (int) file[fileIndex] + 32 == (int) str[0])
+              matched = 1;
+          }
           matchedCounts[findIndex] = matched;
         }
       }
@@ -2443,11 +2453,11 @@ namespace com.zalrenex {
           for (int index2 = 0; index2 < findResults[index1].Count; ++index2)
           {
             int position = findResults[index1][index2];
-            int positionEnd = position + toReplace[index1].Length;
+            int positionEnd = position + toFind[index1].Length;
             int insertIndex = 0;
             for (; insertIndex < intArrayList.Count && position >= intArrayList[insertIndex][0]; ++insertIndex)
               ;
-            if (insertIndex == 0 || intArrayList[insertIndex - 1][0] + toReplace[intArrayList[insertIndex - 1][1]].Length <= position)
+            if (insertIndex == 0 || intArrayList[insertIndex - 1][0] + toFind[intArrayList[insertIndex - 1][1]].Length <= position)
             {
               if (insertIndex >= intArrayList.Count || positionEnd <= intArrayList[insertIndex][0])
               {
