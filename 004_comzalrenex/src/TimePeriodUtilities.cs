@@ -188,7 +188,7 @@ namespace com.zalrenex
 					break;
 				
 				case TimePeriod.Month:
-					dt = new DateTime(forDate.Year, forDate.Month, referenceDate.Day, referenceDate.Hour, referenceDate.Minute, referenceDate.Second);
+					dt = new DateTime(forDate.Year, forDate.Month, Math.Min(referenceDate.Day, DateTime.DaysInMonth(forDate.Year, forDate.Month)), referenceDate.Hour, referenceDate.Minute, referenceDate.Second);
 					while (dt.AddDays(-1) < forDate)
 					{
 						dt = dt.AddMonths(1);
