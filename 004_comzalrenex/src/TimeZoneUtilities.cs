@@ -511,9 +511,11 @@ namespace com.zalrenex {
             foreach (string[] v in CONTINENTS_ID) {
                 string continent = v[1];
                 if (land != null) {
-                    // When the code is not localised, TryGetValue sets continent to null. The
-                    // value stored is then null, not the English name.
-                    land.TryGetValue(v[0],out continent);
+                    // When the code is not localised, the English name is kept.
+                    string localisedContinent;
+                    if (land.TryGetValue(v[0],out localisedContinent)) {
+                        continent = localisedContinent;
+                    }
                 }
                 continents[v[1]] = continent;
             }
