@@ -186,12 +186,14 @@ namespace com.zalrenex
         public string getTranslationBase(string name, string elseValue,CultureInfo culture) {
             try {
                 savedNeverExists();
-                if (_neverExistsTranslations.Contains(name)) {
-                    // we've never seen this translation, it doesn't exists and never will
-                    return elseValue;
-                }
-                if (_neverExistsTranslationsAdded.Contains(name)) {
-                    return elseValue;
+                lock (_lockNeverExists) {
+                    if (_neverExistsTranslations.Contains(name)) {
+                        // we've never seen this translation, it doesn't exists and never will
+                        return elseValue;
+                    }
+                    if (_neverExistsTranslationsAdded.Contains(name)) {
+                        return elseValue;
+                    }
                 }
 
                 List<string> alreadyDone = null;
@@ -201,17 +203,23 @@ namespace com.zalrenex
 						if(!(rm==null)){
 							// A manager that has already thrown for this key is skipped for it
 							// from then on.
-							if (rm==null || !_notExistingTranslations.TryGetValue(rm, out alreadyDone) || !alreadyDone.Contains(name)) {
+							bool skip;
+							lock (_lockNeverExists) {
+								skip = _notExistingTranslations.TryGetValue(rm, out alreadyDone) && alreadyDone.Contains(name);
+							}
+							if (rm==null || !skip) {
 								try {
 									String ret = rm.GetString(name, localCulture);
 									if (ret != null) {
 										return ret;
 									}
 								} catch {
-									if (alreadyDone==null) {
-										_notExistingTranslations[rm]=alreadyDone=new List<string>();
+									lock (_lockNeverExists) {
+										if (alreadyDone==null) {
+											_notExistingTranslations[rm]=alreadyDone=new List<string>();
+										}
+										alreadyDone.Add(name); 
 									}
-									alreadyDone.Add(name); 
 								}
 							}
 						}
@@ -220,17 +228,23 @@ namespace com.zalrenex
                     // don't wanna throw an argument exception about culture
                     foreach (ResourceManager rm in ResourceManagers) {
 						if(!(rm==null)){
-							if (rm==null || !_notExistingTranslations.TryGetValue(rm, out alreadyDone) || !alreadyDone.Contains(name)) {
+							bool skip;
+							lock (_lockNeverExists) {
+								skip = _notExistingTranslations.TryGetValue(rm, out alreadyDone) && alreadyDone.Contains(name);
+							}
+							if (rm==null || !skip) {
 								try {
 									String ret = rm.GetString(name);
 									if (ret != null) {
 										return ret;
 									}
 								} catch {
-									if (alreadyDone==null) {
-										_notExistingTranslations[rm]=alreadyDone=new List<string>();
+									lock (_lockNeverExists) {
+										if (alreadyDone==null) {
+											_notExistingTranslations[rm]=alreadyDone=new List<string>();
+										}
+										alreadyDone.Add(name); 
 									}
-									alreadyDone.Add(name); 
 								}
 							}
 						}
