@@ -44,7 +44,7 @@ namespace com.zalrenex
                 }
                 else if (format.StartsWith("yyyyMMdd"))
                 {
-                    return ((DateTime)arg).ToString(format);
+                    return ((DateTime)arg).ToString(format, CultureInfo.InvariantCulture);
                 }
             }
             else if (arg is TimeSpan && !string.IsNullOrEmpty(format))
@@ -180,7 +180,7 @@ namespace com.zalrenex
             {
                 if (string.IsNullOrEmpty(arg))
                     return null;
-                // Only text starting with a digit or '-' is parsed. "-30" gives the current time
+                // Only text starting with a digit or '-' is parsed. "30" gives the current time
                 // minus 30 seconds, which mirrors the "seconds" format that writes elapsed time as
                 // now minus the value.
                 if ((arg[0] >= '0' && arg[0] <= '9') || arg[0] == '-')
@@ -188,7 +188,7 @@ namespace com.zalrenex
                     int? i = StringUtilities.getIntValue(arg);
                     if (i.HasValue)
                     {
-                        return DateTime.Now.AddSeconds(i.Value);
+                        return DateTime.Now.AddSeconds(-i.Value);
                     }
                 }
                 return null;
