@@ -236,10 +236,11 @@ namespace com.zalrenex
             if (version != 0 && originalStreamPosition > 20) {
                 timeSize = 8;
             }
-            // These two seeks skip the 15 reserved bytes and the first two counts of the header,
-            // so those counts are never read.
+            // The seek skips the 15 reserved bytes; the first two counts give the sizes of the
+            // UT and standard indicator blocks.
             stream.Seek(15, SeekOrigin.Current);
-            stream.Seek(8, SeekOrigin.Current);
+            int numIsUt = ZoneInfoFile.readInt(stream);
+            int numIsStd = ZoneInfoFile.readInt(stream);
 
             // The four counts are read in header order; the first is used as the leap-second
             // count.
@@ -286,6 +287,7 @@ namespace com.zalrenex
                 leapSecs[j++] = ZoneInfoFile.readTime(stream, timeSize);
                 leapSecs[j++] = ZoneInfoFile.readInt(stream);
             }
+            stream.Seek(numIsStd + numIsUt, SeekOrigin.Current);
 
             // For a versioned file the first pass reads the 32-bit block and then recurses, which
             // puts the stream past offset 20 and makes the second pass replace every field with
@@ -554,9 +556,10 @@ namespace com.zalrenex
         /// </summary>
         public DateTime getLocalTime(DateTime utcTime) {
             // Seconds are counted from 1970-01-01 and cast to int, so dates past 2038 overflow.
+            if (utcTime.Kind == DateTimeKind.Unspecified) utcTime = DateTime.SpecifyKind(utcTime, DateTimeKind.Utc);
             TZType tz = getChangeAtUtcTime((int)(utcTime - new DateTime(1970, 1, 1)).TotalSeconds);
             if (tz != null) {
-                // ToUniversalTime treats an Unspecified or Local kind as local time and shifts it
+                // An Unspecified kind is taken as UTC; ToUniversalTime shifts only a Local kind
                 // before the offset is added.
                 return utcTime.ToUniversalTime().AddSeconds(tz.getOffset());
             }
