@@ -453,6 +453,10 @@ namespace com.zalrenex.parser
 
         public bool isComplex()
         {
+            if (_elements == null)
+            {
+                return false;
+            }
             foreach (CronLineTimeElement cle in _elements)
             {
                 if ((cle != null) && cle.isComplex())
@@ -877,7 +881,7 @@ namespace com.zalrenex.parser
                 }
             }
 
-            DateTime timeResult = new DateTime(nextYears, nextMonths, nextDays, nextHours, nextMinutes, 0, 0, baseTime.Kind);
+            DateTime timeResult = new DateTime(nextYears, nextMonths, nextDays, nextHours, nextMinutes, nextSeconds, 0, baseTime.Kind);
             // endTime doubles as the answer for no run before the deadline, and the result never
             // lies after it.
             if (timeResult >= endTime)
@@ -892,10 +896,10 @@ namespace com.zalrenex.parser
                 return timeResult;
             }
 
-            // Retrying from 23:59 of the rejected day moves the search to the next day. Each
+            // Retrying from 23:59:59 of the rejected day moves the search to the next day. Each
             // rejected day adds one recursion level, until a matching day or the deadline is
             // reached.
-            return GetNextOccurrence(new DateTime(nextYears, nextMonths, nextDays, 23, 59, 0, 0, baseTime.Kind), endTime);
+            return GetNextOccurrence(new DateTime(nextYears, nextMonths, nextDays, 23, 59, 59, 0, baseTime.Kind), endTime);
         }
 
         /// <summary>
