@@ -221,6 +221,10 @@ namespace com.zalrenex.parser
             for (int i = 0; i < _subElements.Count; i++)
             {
                 int res = _subElements[i].GetFirst();
+                if (res < min && _subElements[i].isContinuous)
+                {
+                    res = _subElements[i].GetNext(min - 1);
+                }
                 if ((res >= min) && (res < max))
                 {
                     if ((result == -1) || (result > res))
@@ -361,7 +365,7 @@ namespace com.zalrenex.parser
                 p = cronLineSubElement.IndexOf('/');
                 if (p >= 0)
                 {
-                    iValue = StringUtilities.getIntValue(cronLineSubElement, p, lastPosition - p);
+                    iValue = StringUtilities.getIntValue(cronLineSubElement, p + 1, lastPosition - p - 1);
                     if (!iValue.HasValue)
                     {
                         return false;
