@@ -72,7 +72,7 @@ namespace com.zalrenex.parser
                 {
                     if (prevC == '\r' || prevC == '\n')
                     {
-                        if (c == '\r' || c == '\n')
+                        if (c != prevC && (c == '\r' || c == '\n'))
                         {
                             result._lineSeparator = "" + (char)prevC + (char)c;
                         }
