@@ -293,6 +293,8 @@ namespace com.zalrenex.parser
             if (!append)
             {
                 _sections.Clear();
+                _currentSection = null;
+                _currentComments = null;
                 // Default line separators and other characters
                 _lineSeparator = null;
                 _commentChar = null;
@@ -433,7 +435,7 @@ namespace com.zalrenex.parser
                     }
                     _currentComments = null;
 
-                    tmpKeyName = _currentSection.Name.ToLower();
+                    tmpKeyName = getKeyName(_currentSection.Name);
                     if (!_sections.ContainsKey(tmpKeyName))
                     {
                         _sections.Add(tmpKeyName, _currentSection);
@@ -521,7 +523,8 @@ namespace com.zalrenex.parser
                     {
                         valor = valor.Replace("\\r", "\r").Replace("\\n", "\n");
                     }
-                    ent = new IniValue(_currentSection, line.Substring(status, posEqual - status).Trim(),
+                    int nameStart = (status == 1 && !string.IsNullOrEmpty(_commentedKeys)) ? Math.Min(_commentedKeys.Length, posEqual) : status;
+                    ent = new IniValue(_currentSection, line.Substring(nameStart, posEqual - nameStart).Trim(),
                         valor);
 
                     ent.OriginalLine = lineCount;
@@ -535,7 +538,7 @@ namespace com.zalrenex.parser
                     }
                     _currentComments = null;
 
-                    tmpKeyName = ent.Name.ToLower();
+                    tmpKeyName = getKeyName(ent.Name);
                     if (_currentSection != null)
                     {
                         if (!_currentSection.Keys.ContainsKey(tmpKeyName))
