@@ -140,7 +140,7 @@ namespace com.zalrenex.parser
                 // negative.
                 bi++;
                 doInclude(includeLine, sb, path, startEndIndexes);
-                ic = content.IndexOf("//#include", bi);
+                ic = content.IndexOf("//#include", Math.Min(bi, content.Length));
             }
             ic = content.Length;
             if (ic - bi > 0)
@@ -181,10 +181,10 @@ namespace com.zalrenex.parser
 
 
                     //end of included block
-                    startComma = getLastMeaningCharacter(sb, startEndIndexes[i].Value1 + correctionIndex);
+                    startComma = getLastMeaningCharacter(sb, startEndIndexes[i].Value1 - 1 + correctionIndex);
                     // The same repair is done at the end boundary: the last character inside the
                     // block is compared with the first character after it.
-                    endComma = getNextMeaningCharacter(sb, startEndIndexes[i].Value1 + 1 + correctionIndex);
+                    endComma = getNextMeaningCharacter(sb, startEndIndexes[i].Value1 + correctionIndex);
 
                     //remove previous comma
                     if (startComma.Key == ',')
@@ -197,7 +197,7 @@ namespace com.zalrenex.parser
                         }
                     }
                     //add comma
-                    else if (startComma.Value >= 0 && startComma.Key != '{' && startComma.Key != '[' && endComma.Key != ']' && endComma.Key != '}' && endComma.Key != ',' && endComma.Key != ':')
+                    else if (startComma.Value >= 0 && endComma.Value >= 0 && startComma.Key != '{' && startComma.Key != '[' && endComma.Key != ']' && endComma.Key != '}' && endComma.Key != ',' && endComma.Key != ':')
                     {
                         // At the end boundary the comma goes right before the next meaningful
                         // character, not directly after the block.
@@ -512,7 +512,7 @@ namespace com.zalrenex.parser
                     if (content[i] == '/' && chars[0] == '/' && chars[1] == '/')
                     {
                         //first create the string and add it to the related blocks
-                        createString(i - 3, cIndex, content, currentBlock);
+                        createString(i - 1, cIndex, content, currentBlock);
                         // skip comment
                         while (i++ < content.Length - 1 && content[i] != '\n') ;
                         //skip all empty lines
@@ -532,7 +532,7 @@ namespace com.zalrenex.parser
                     if (content[i] == '*' && chars[0] == '*' && chars[1] == '/')
                     {
                         //first create the string and add it to the related blocks
-                        createString(i - 3, cIndex, content, currentBlock);
+                        createString(i - 1, cIndex, content, currentBlock);
                         // skip comment
                         var c = 0;
                         while (c < 3 && i++ < content.Length)
@@ -1036,11 +1036,13 @@ namespace com.zalrenex.parser
                 // branches stay siblings instead of nesting.
                 if (b is ElifBlock)
                 {
+                    ((ElifBlock)b)._parent = _parent;
                     _parent.add(b); //keep it as one block
                     return (LogicalBlock)b;
                 }
                 if (b is ElseBlock)
                 {
+                    b = new ElseBlock(_parent);
                     _parent.add(b); //keep it as one block
                     return (LogicalBlock)b;
                 }
