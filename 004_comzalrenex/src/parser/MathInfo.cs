@@ -97,7 +97,7 @@ namespace com.zalrenex.parser
       if (obj == null) return 0;
       // The shifts discard low bits, so small priorities and counts add nothing to the hash; the
       // name decides it in practice.
-      return obj.getName().GetHashCode() + (obj.getPriority() >> 26) + (obj.getMinOperandsCount() >> 20) + (obj.getMaxOperandsCount() >> 16);
+      return (obj.getName()?.GetHashCode() ?? 0) + (obj.getPriority() >> 26) + (obj.getMinOperandsCount() >> 20) + (obj.getMaxOperandsCount() >> 16);
     }
 
     public bool Equals(MathInfo other)
@@ -316,7 +316,7 @@ namespace com.zalrenex.parser
       if (operatorCanBeginWith(s, index, length))
       {
         int end = (index + length) < s.Length ? (index + length) : s.Length;
-        if (_block != null && s.IndexOf(_block.getBegin(), 0) >= 0 && s.LastIndexOf(_block.getEnd(), end, end - index) != (end - _block.getEnd().Length))
+        if (_block != null && s.IndexOf(_block.getBegin(), index, end - index) >= 0 && s.LastIndexOf(_block.getEnd(), end, end - index) != (end - _block.getEnd().Length))
           return false;
         return true;
       }
