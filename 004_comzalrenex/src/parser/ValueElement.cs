@@ -254,7 +254,7 @@ namespace com.zalrenex.parser
     }
 
     /// <summary>
-    /// Flattens indexes in row order using the previous dimension as stride, e.g. dimensions {3,4}
+    /// Flattens indexes in row order using the product of the earlier dimensions as stride, e.g. dimensions {3,4}
     /// and indexes {2,1} give 2 + 3*1 = 5. Returns -1 on a rank mismatch or when the result is
     /// beyond the element count.
     /// </summary>
@@ -267,7 +267,7 @@ namespace com.zalrenex.parser
       for (int i = 0; i < dim.Length; i++)
       {
         result += prev * dim[i];
-        prev = _dimensions[i];
+        prev *= _dimensions[i];
       }
       if (result > _elements.Length)
         return -1;
