@@ -69,7 +69,7 @@ namespace com.zalrenex.parser
         internalSetValue(value.getDoubleValue(context));
       else if (value.hasStringValue(context))
         internalSetValue(value.getStringValue(context));
-      _hasValue = hasStringValue(context);
+      _hasValue = hasDoubleValue(context) || hasStringValue(context);
     }
 
     /// <summary>
