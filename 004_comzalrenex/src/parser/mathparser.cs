@@ -118,7 +118,7 @@ namespace com.zalrenex.parser
             formulas.Add(new OperatorInfo(">=", 2, 12, delegate (MathElement[] op, IContext context) { return new ValueElement(op[0].getDoubleValue(context) >= op[1].getDoubleValue(context) ? 1 : 0); }));
             formulas.Add(new OperatorInfo("<", 2, 12, delegate (MathElement[] op, IContext context) { return new ValueElement(op[0].getDoubleValue(context) < op[1].getDoubleValue(context) ? 1 : 0); }));
             formulas.Add(new OperatorInfo("<=", 2, 12, delegate (MathElement[] op, IContext context) { return new ValueElement(op[0].getDoubleValue(context) <= op[1].getDoubleValue(context) ? 1 : 0); }));
-            formulas.Add(new OperatorInfo("%", 2, 2, delegate (MathElement[] op, IContext context) { return new ValueElement(op[0].getDoubleValue(context) % op[1].getDoubleValue(context)); }));
+            formulas.Add(new OperatorInfo("%", 2, 15, delegate (MathElement[] op, IContext context) { return new ValueElement(op[0].getDoubleValue(context) % op[1].getDoubleValue(context)); }));
             formulas.Add(new OperatorInfo("-", 2, 14, delegate (MathElement[] op, IContext context) { return new ValueElement(op[0].getDoubleValue(context) - op[1].getDoubleValue(context)); }));
             formulas.Add(new OperatorInfo("*", 2, 15, delegate (MathElement[] op, IContext context) { return new ValueElement(op[0].getDoubleValue(context) * op[1].getDoubleValue(context)); }));
             formulas.Add(new OperatorInfo("/", 2, 15, delegate (MathElement[] op, IContext context) { return new ValueElement(op[0].getDoubleValue(context) / op[1].getDoubleValue(context)); }));
@@ -1754,7 +1754,7 @@ namespace com.zalrenex.parser
 						    }
 						    res = arr.getElementAt(idx, context).getDoubleValue(context);
 
-						    if (res >= dist)
+						    if (arr.getElementAt(arr.getIndex(new int[2] { i, p_x}), context).getDoubleValue(context) >= dist)
 							    break;
 					    }
 
@@ -1780,7 +1780,7 @@ namespace com.zalrenex.parser
 			// binary minus. index goes back to just after the "-" so that "3" is read next as its
 			// own token.
 			if (espace && moment == MathParser.ParsingMoment.Number && s [0] == '-') {
-				index = previousIndex+1;
+				index = index - s.Length + 1;
 				s = "-";
 				moment = MathParser.ParsingMoment.Operator;
 			}
@@ -2435,15 +2435,19 @@ namespace com.zalrenex.parser
             for (; i < sz; i++)
             {
                 char c = str[i];
-                // A quote opens a string only from the None state or just after a backslash.
+                if (moment == ParsingMoment.StringEscape)
+                {
+                    moment = ParsingMoment.String;
+                    continue;
+                }
+                // A quote opens a string only from the None state.
                 // Inside a string, only the same quote character that opened it closes it, so
                 // "it's" keeps its apostrophe. A quote met inside a number or operator ends that
                 // token.
                 if (c == '\"' || c == '\'')
                 {
-                    // The StringEscape branch means a quote right after a backslash starts a new
-                    // string instead of being kept as a literal. The escape flag is never reset
-                    // back to String for other characters.
+                    // A character right after a backslash, a quote included, is kept in the
+                    // string and the escape flag goes back to String before reaching here.
                     if (moment == ParsingMoment.StringEscape || moment == ParsingMoment.None)
                     {
                         moment = ParsingMoment.String;
