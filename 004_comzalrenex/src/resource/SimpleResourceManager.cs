@@ -200,7 +200,7 @@ namespace com.zalrenex.resource{
                     // Includes resolve against this manager's Path. An absolute include replaces
                     // it, following Path.Combine.
                     manager = getOrCreate(System.IO.Path.Combine(this.Path, subresource),true);
-                    if (manager != null){
+                    if (manager != null && !ret.Contains(manager)){
                         ret.Add(manager);
                         if (recursive)
                             manager.resolveIncludes(ret, true);
