@@ -342,14 +342,14 @@ namespace com.zalrenex.units
                 {
                     return 0 + Offset;
                 }
-                double answer = float.MaxValue;
+                double answer = -float.MaxValue;
                 if (_type == DataTypeImportTypes.SIGNED)
                 {
                     // Size 1 and 2 use 8- and 16-bit limits; any other size uses the 32-bit
                     // limits. Example: signed, size 2, factor 0.1, offset 0 gives -3276.8.
                     answer = _size == 1 ? -128 : (_size == 2 ? -32768 : int.MinValue);
                 }
-                return answer * _factor - _offset;
+                return answer * _factor + _offset;
             }
 
             public double getMax()
@@ -369,7 +369,7 @@ namespace com.zalrenex.units
                 {
                     answer = _size == 1 ? 127 : (_size == 2 ? 32767 : int.MaxValue);
                 }
-                return answer * _factor - _offset;
+                return answer * _factor + _offset;
             }
 
             /// <summary>
