@@ -55,7 +55,7 @@ namespace com.zalrenex.units
 
         public virtual bool Equals(QuantityTransformation other)
         {
-            return TargetUnit.Equals(other.TargetUnit);
+            return SourceUnit.Equals(other.SourceUnit) && TargetUnit.Equals(other.TargetUnit);
         }
 
         public override String ToString()
