@@ -97,7 +97,7 @@ namespace com.zalrenex.units
 
                 // Keyed by the normalized definition string, so unit strings that parse to the
                 // same definition share one helper.
-                if (cache.TryGetValue(def.ToString(), out uh)) return uh;
+                lock (_cacheLock) { if (cache.TryGetValue(def.ToString(), out uh)) return uh; }
                 //Make a local thread lock, to avoid that more than 1 threads create this helper
                 lock (_cacheLock)
                 {
@@ -544,7 +544,7 @@ namespace com.zalrenex.units
                 if (def.getRealBaseUnit() != null)
                     baseUnit = def.getRealBaseUnit();
 
-                update(baseUnit, dti, def);
+                success = update(baseUnit, dti, def);
                 return success;
 
             }
