@@ -25,8 +25,7 @@ namespace com.zalrenex.binary.Datafiles.export
         public DateTime getCreationDate() => _dp.getFileCreatedDate();
 
         /// <summary>
-        /// The converted copy is stored in _baseDtps, but the method returns a fresh call to the
-        /// provider, so callers get whatever the provider returns, not the converted array.
+        /// The converted copy is stored in _baseDtps and returned on this and every later call.
         /// </summary>
         public IDataTypeProbe[] getDataTypes()
         {
@@ -43,7 +42,7 @@ namespace com.zalrenex.binary.Datafiles.export
                 }
                 _baseDtps = dtps;
             }
-            return _dp.getDataTypesProbes();
+            return _baseDtps;
         }
 
         public int getDataIndice(IDataTypeProbe dtp)
