@@ -726,7 +726,7 @@ namespace com.zalrenex.binary
                         }
                         // At index 0, or on an exact x match, no left neighbour is used. This
                         // avoids reading curve[-1].
-                        if (currentOriginalXvalue == newValue || currentIndice == 0)
+                        if (currentOriginalXvalue <= newValue || currentIndice == 0)
                         {
                             newCurve[newIndice] = curve[currentIndice];
                         }
@@ -1399,13 +1399,15 @@ namespace com.zalrenex.binary
             }
             this._echoFilter = tmp;
             this._fakeEchoFilter = tmp2;
+            this._echoFilterYValues = null;
+            this._fakeEchoFilterYValues = null;
 
 
         }
         /// <summary>
         /// Raises the filter to 10 above the curve across one edge's span and leaves other points
-        /// as they are. A null edge does nothing. A missing filter is first allocated at the
-        /// echo-filter axis length.
+        /// as they are. A null edge does nothing. A missing filter is first allocated at this
+        /// frame's sample count.
         /// </summary>
         public void MaskEdge(EdgeInfo edge)
         {
@@ -1416,7 +1418,8 @@ namespace com.zalrenex.binary
             double[] xvalues = this.getEchoFilterXValues();
             if (this._echoFilter == null || this._echoFilter.Length == 0)
             {
-                this._echoFilter = new byte[xvalues.Length];
+                this.setEchoFilter(new byte[this._points.Length], this._fakeEchoFilter);
+                xvalues = this.getEchoFilterXValues();
                 {
 
                     int margin = 10;
@@ -1425,8 +1428,8 @@ namespace com.zalrenex.binary
 
 
 
-                    int currentIndex = this.getXValueIndex(edge.EdgeBeginIndice);
-                    int currentEndIndex = this.getXValueIndex(edge.EdgeEndIndice);
+                    int currentIndex = this.getXValueIndex(edge.EdgeBegin);
+                    int currentEndIndex = this.getXValueIndex(edge.EdgeEnd);
                     for (int i = currentIndex; i < xvalues.Length && i <= currentEndIndex; i++)
                     {
                         while (xvalues[i] > this._xValues[currentIndice + 1] && currentIndice < this._xValues.Length - 2)
@@ -1491,8 +1494,8 @@ namespace com.zalrenex.binary
 
 
 
-                    int currentIndex = this.getXValueIndex(edge.EdgeBeginIndice);
-                    int currentEndIndex = this.getXValueIndex(edge.EdgeEndIndice);
+                    int currentIndex = this.getXValueIndex(edge.EdgeBegin);
+                    int currentEndIndex = this.getXValueIndex(edge.EdgeEnd);
                     for (int i = currentIndex; i < xvalues.Length && i <= currentEndIndex; i++)
                     {
                         while (xvalues[i] > this._xValues[currentIndice + 1] && currentIndice < this._xValues.Length - 2)
@@ -1546,6 +1549,7 @@ namespace com.zalrenex.binary
                 }
 
             }
+            this._echoFilterYValues = null;
         }
 
         /// <summary>
