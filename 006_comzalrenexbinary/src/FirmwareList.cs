@@ -516,7 +516,7 @@ namespace com.zalrenex.binary
                             }
                             // Keyed by getName, so entries sort by the "type_rev" string.
                             // createForUpgrade depends on this order.
-                            m[FirmwareMetaInfo.getName(type, rev)] = new FirmwareMetaInfo(family, type, rev, reset, format, auto_min, auto_max, texts, _metaTranslations, After_command, Before_command);
+                            m[FirmwareMetaInfo.getName(type, rev)] = new FirmwareMetaInfo(family, type, rev, reset, format, auto_min, auto_max, texts, _metaTranslations, Before_command, After_command);
                         }
                     }
                 }
