@@ -731,12 +731,15 @@ namespace com.zalrenex.binary {
 
                         fileLength = 0;
                         // Only decimal digits are used, and other characters are skipped. The
-                        // length stops growing once one more digit could overflow a long; for
-                        // example, "1234 567" still gives 1234567.
+                        // length stops growing once one more digit could overflow a long. A space
+                        // after the first character ends the length; for example, "1234 567"
+                        // gives 1234.
                         while (sendBufferIndex + lastBadNumber < packetEnd && sendBuffer[sendBufferIndex + lastBadNumber] != 0) {
                             if (sendBuffer[sendBufferIndex + lastBadNumber] >= '0' && sendBuffer[sendBufferIndex + lastBadNumber] <= '9'
                                 && fileLength <= (ulong) (long.MaxValue - 9) / 10) 
                                 fileLength = fileLength * 10 + (ulong) (sendBuffer[sendBufferIndex + lastBadNumber] - '0');
+                            else if (sendBuffer[sendBufferIndex + lastBadNumber] == ' ' && lastBadNumber > 0)
+                                break;
                             lastBadNumber++;
                         }
 
