@@ -235,9 +235,8 @@ namespace com.zalrenex.binary.datafile
         {
             IMeasurement[] _releves = null;
 
-            // Array size is the header count bounded by the slots left in the buffer, with a
-            // trailing partial slot included, so a count larger than the data cannot overrun the
-            // array.
+            // Array size is the header count bounded by the complete slots left in the buffer, so
+            // a count larger than the data cannot overrun the array.
             _releves = new IMeasurement[boundRecordCount(_releveCount, bytes.Length, offset, _releveSize)];
             DateTime previousDate = DateTime.MinValue;
             _relevesReadCount = 0;
@@ -246,8 +245,8 @@ namespace com.zalrenex.binary.datafile
             {
                 // ignore incomplete last releve
                 if ((i - offset) / _releveSize >= _releveCount) break;
-                // A partial last slot can still reach this read, which may fail if the timestamp
-                // itself runs past the buffer.
+                if (i + _releveSize > bytes.Length) break;
+                // Only complete slots reach this read.
                 DateTime date = Utilities.getDateTimestamp(bytes, i);
                 if (previousDate > DateTime.MinValue)
                 {
@@ -267,8 +266,8 @@ namespace com.zalrenex.binary.datafile
         private static uint boundRecordCount(uint count, int dataLength, int offset, int recordSize)
         {
             if (recordSize <= 0 || offset >= dataLength) return 0;
-            // Rounds up: 25 bytes left with 10-byte records gives 3 slots.
-            long slots = ((long)dataLength - offset + recordSize - 1) / recordSize;
+            // Whole slots only: 25 bytes left with 10-byte records gives 2 slots.
+            long slots = ((long)dataLength - offset) / recordSize;
             return count < slots ? count : (uint)slots;
         }
 
