@@ -475,12 +475,13 @@ namespace com.zalrenex.binary.datafile
             {
                 int maxCount = 0, secondCount=0;
                 int maxCycle = -1, secondCycle = -1;
-                // Picks the most frequent gap, and the next most frequent, which is taken only
-                // when it follows a larger count.
+                // Picks the most frequent gap, and the next most frequent one.
                 foreach(var c in _existingCycles)
                 {
                     if ( c.Value > maxCount)
                     {
+                        secondCount = maxCount;
+                        secondCycle = maxCycle;
                         maxCount = c.Value;
                         maxCycle = c.Key;
                     }
