@@ -289,7 +289,7 @@ namespace com.zalrenex.binary.datafile
                             // The kept share is 1 minus the ratio of the span from creation to the
                             // wanted end date over the span from creation to the last record; e.g.
                             // 100 records with a ratio of 0.75 gives 25.
-                            int wantedEvaluatedMeasuresNumber = (int)((1.0 - (double)(waitedEndDate.Ticks - file.getCreationDate().Ticks) / (double)(measures[measures.Length - 1].getTime().Ticks - file.getCreationDate().Ticks)) * measures.Length);
+                            int wantedEvaluatedMeasuresNumber = Math.Max(0, (int)((1.0 - (double)(waitedEndDate.Ticks - file.getCreationDate().Ticks) / (double)(measures[measures.Length - 1].getTime().Ticks - file.getCreationDate().Ticks)) * measures.Length));
                             // A wanted count of zero makes this factor infinite, and the count
                             // recomputed from it is then 0.
                             double compressionFactor = ((double)measures.Length / (double)wantedEvaluatedMeasuresNumber);
