@@ -116,6 +116,7 @@ namespace com.zalrenex.binary.datafile {
             _bytes = bytes;
             _beginOffset = offset;
             _dataOffset = readHeader( _bytes, offset );
+            if ( _dataOffset > 0 ) _dataOffset += _beginOffset;
             return _dataOffset > 0;
         }
 
@@ -127,9 +128,8 @@ namespace com.zalrenex.binary.datafile {
             if ( _dataInfos.Length == 0 ) return;
 
             String[] line;
-            // This rereads from index 0, not from the begin offset, so a nonzero offset reads the
-            // wrong line.
-            int i = readLine( _bytes, 0, out line );
+            // This rereads from the begin offset, where the header line starts.
+            int i = readLine( _bytes, _beginOffset, out line );
             if ( i < 1 ) return;
             // The header names column 1 "Version" (readHeader checks it); the rows hold the device there.
             if ( line[1] != "Version" ) return;
@@ -244,11 +244,10 @@ namespace com.zalrenex.binary.datafile {
                         // Lines whose first field is not an ISO date are skipped without being
                         // counted.
                         if ( DateTime.TryParseExact( line[ 0 ], StringUtilities.dateIsoFormat, null, System.Globalization.DateTimeStyles.AssumeLocal, out currentDate ) ) {
-                            if ( currentDate < firstDate ) {
+                            if ( currentDate < firstDate )
                                 firstDate = currentDate;
-                                if ( !first )
-                                    dateInversion = true;
-                            }
+                            if ( !first && currentDate < lastDate )
+                                dateInversion = true;
                             updateCycles( currentDate - lastDate );
 
                             String device = line[ 1 ];
