@@ -53,9 +53,11 @@ public class FakeBinaryFile : IBinaryFile
 		{
 			if (_bytes != null)
 			{
-				// The return value is not stored, so _measurements stays null and this method
-				// returns null even when records exist.
-				readReleves(_bytes, _dataOffset);
+				_measurements = readReleves(_bytes, _dataOffset);
+			}
+			else
+			{
+				_measurements = _records;
 			}
 			_bytes = null;
 		}
@@ -136,12 +138,12 @@ public class FakeBinaryFile : IBinaryFile
 
 	public uint getReleveMax()
 	{
-		return (uint)_records.Length;
+		return _records == null ? 0u : (uint)_records.Length;
 	}
 
 	public uint getReleveCount()
 	{
-		return (uint)_records.Length;
+		return _records == null ? 0u : (uint)_records.Length;
 	}
 
 	public DateTime getCreationDate()
