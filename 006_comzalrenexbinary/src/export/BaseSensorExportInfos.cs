@@ -80,9 +80,8 @@ namespace com.zalrenex.binary.export
                 if (previousTime > DateTime.MinValue)
                     break; //found one in this file, see no other
             }
-            // Measurement.Empty is taken to carry DateTime.MaxValue as its time, which marks
-            // "nothing found".
-            if (previousRecord.getTime() != DateTime.MaxValue)
+            // previousTime still at DateTime.MinValue marks "nothing found".
+            if (previousTime > DateTime.MinValue)
             {
                 return previousRecord;
             }
@@ -120,9 +119,8 @@ namespace com.zalrenex.binary.export
                 if (nextTime < DateTime.MaxValue)
                     break; //found one in this file, see no other
             }
-            // Here Measurement.Empty is taken to carry DateTime.MinValue as its time, which marks
-            // "nothing found".
-            if (nextRecord.getTime() > DateTime.MinValue)
+            // nextTime still at DateTime.MaxValue marks "nothing found".
+            if (nextTime < DateTime.MaxValue)
                 return nextRecord;
             return null;
         }
