@@ -71,7 +71,7 @@ namespace com.zalrenex.binary.export
 
             // Compression changes what is read, so cached measurements and the cached text are
             // dropped to force a fresh read.
-            if (_statements != null)
+            if (_statements != null && _filePath != null)
             {
                 _statements = null;
 
@@ -85,7 +85,7 @@ namespace com.zalrenex.binary.export
 
             // Same as for compression: the offset applies at read time, so the cache must be
             // rebuilt.
-            if (_statements != null)
+            if (_statements != null && _filePath != null)
             {
                 _statements = null;
 
