@@ -36,6 +36,9 @@ namespace com.zalrenex.binary.export
         /// </summary>
         protected DateTime _periodReference = new DateTime(1, 1, 1, 0, 0, 0);
 
+        [NonSerialized]
+        private int? _monthReferenceDay;
+
         protected List<IDataTypeProbe> _dataToNotDuplicate = new List<IDataTypeProbe>();
 
         protected List<IDataTypeProbe> _dataToCreateChangeLines = new List<IDataTypeProbe>();
@@ -105,6 +108,7 @@ namespace com.zalrenex.binary.export
         public PeriodExportDefinition setPeriodReference(DateTime value)
         {
             _periodReference = value;
+            _monthReferenceDay = null;
             return calculateReferenceDate();
         }
 
@@ -183,9 +187,10 @@ namespace com.zalrenex.binary.export
                     break;
                 case TimePeriod.Month:
                     now = now.AddMonths(-1 * (_timePeriodCount - 1));
+                    _monthReferenceDay = _monthReferenceDay ?? _periodReference.Day;
                     // The day of month is capped to the month's length, e.g. a reference on the
                     // 31st becomes 28 or 29 February.
-                    _periodReference = new DateTime(now.Year, now.Month, Math.Min(_periodReference.Day, DateTime.DaysInMonth(now.Year, now.Month)), _periodReference.Hour, _periodReference.Minute, _periodReference.Second);
+                    _periodReference = new DateTime(now.Year, now.Month, Math.Min(_monthReferenceDay.Value, DateTime.DaysInMonth(now.Year, now.Month)), _periodReference.Hour, _periodReference.Minute, _periodReference.Second);
                     break;
             }
 
