@@ -179,9 +179,9 @@ public class RecordsEnumeratorElement : IRecordsEnumerator
 								return _currentReleve;
 						}
 					}
-					// The key is nextSensorId, which can differ from the uid tested above when the
-					// previous record came from another sensor.
-					_isBeforeRealRecords[nextSensorId] = false;
+					// The key is the uid tested above, even when the previous record came from
+					// another sensor.
+					_isBeforeRealRecords[bestFileIndex.Key.getSensorUid()] = false;
 				}
 			}
 
