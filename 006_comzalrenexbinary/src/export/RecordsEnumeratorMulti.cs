@@ -792,13 +792,15 @@ namespace com.zalrenex.binary.export
         protected FileExportInfo createFakeValues(ISensorExportInfos sensor, IMeasurement firstStatement)
         {
             List<IMeasurement> fakeExportStatements = new List<IMeasurement>();
-            int period = _usedPeriods[sensor.getUniqueId()];
+            _usedPeriods.TryGetValue(sensor.getUniqueId(), out int period);
             DateTime beginTime = firstStatement.getTime();
             // Start of the placeholder series: the gap from the start date to the first record,
             // rounded down to whole periods, is stepped back from the first record. Example: the
             // gap is 125 s and the period is 60 s; 125 / 60 * 60 = 120, so the series starts 120 s
             // before the first record, at from + 5 s.
-            DateTime time = beginTime.Add(TimeSpan.FromSeconds(-((int)(firstStatement.getTime() - _exporter.getFrom().Value).TotalSeconds / period * period)));
+            DateTime time = period > 0
+                ? beginTime.Add(TimeSpan.FromSeconds(-((int)(firstStatement.getTime() - _exporter.getFrom().Value).TotalSeconds / period * period)))
+                : beginTime;
             // period > 0 guards against a zero period, whose step would never reach the first
             // record's time. The loop body runs at most once because the inner loop pushes time
             // past the first record.
