@@ -98,9 +98,9 @@ namespace com.zalrenex.binary.export.columns
                         val /= sensor.Key;
                     //prepare
                     sensor.Key = 0;
-                    // Resetting to 0 rather than NaN means a later period with no samples returns
-                    // 0, or NaN for MOY, not an empty string.
-                    sensor.Value = 0;
+                    // SUM and MOY reset to 0 rather than NaN, so a later period with no samples
+                    // returns 0, or NaN for MOY, not an empty string; MIN and MAX reset to NaN.
+                    sensor.Value = (_type == AggregationType.MIN || _type == AggregationType.MAX) ? double.NaN : 0;
                 }
                 return val;
             }
@@ -143,7 +143,13 @@ namespace com.zalrenex.binary.export.columns
                         if (p.getDataTypes()[n].equals(getDataType(), getProbe()))
                         {
                             count++;
-                            sum += p.getDataAsDouble(n);
+                            double d = p.getDataAsDouble(n);
+                            if (_type == AggregationType.MIN)
+                                sum = count == 1 ? d : Math.Min(sum, d);
+                            else if (_type == AggregationType.MAX)
+                                sum = count == 1 ? d : Math.Max(sum, d);
+                            else
+                                sum += d;
                             // Only the first matching slot of each measurement is counted, so a
                             // duplicated type and probe pair is not summed twice.
                             break;
