@@ -69,8 +69,7 @@ namespace com.zalrenex.binary.export.columns
 
         public string getStringValue(IExportElement file, IMeasurement rel)
         {
-            // In this branch the value is looked up but neither cached nor returned, so the method
-            // ends by returning null.
+            // In this branch the value is looked up, cached and returned.
             if (_createLines && rel.getTime() != _nextCreatedLineDate)//father element asking (time consuming)
             {
                 KeyValuePair<IExportElement, string> exp;
@@ -85,7 +84,9 @@ namespace com.zalrenex.binary.export.columns
                     if (file.getInformations() == null || !file.getInformations().TryGetValue(_infoName, out val))
                         if (file.getSensorExportInfos().getInformations() == null || !file.getSensorExportInfos().getInformations().TryGetValue(_infoName, out val))
                             val = null;
+                    _sensorInformationCache[file.getSensorUid()] = exp = new KeyValuePair<IExportElement, string>(file, val);
                 }
+                return exp.Value;
             }
             else//we are using it to create (or not) a line or just reading data
             {
