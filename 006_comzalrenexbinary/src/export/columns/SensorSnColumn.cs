@@ -68,11 +68,12 @@ namespace com.zalrenex.binary.export.columns
         }
 
         /// <summary>
-        /// Unlike SensorNameColumn, the cache is not cleared here; a change of export infos
-        /// reference still refreshes it.
+        /// Like SensorNameColumn, the cache is cleared here; a change of export infos
+        /// reference also refreshes it.
         /// </summary>
         public void init()
         {
+            _lastExportInfos = null;
         }
 
         public object getValue(IExportElement file, IMeasurement rel)
