@@ -82,8 +82,8 @@ namespace Avelour.Tests
             string[] lines = File.ReadAllLines(Path.Combine(chosen, Sn + ".csv"));
             Assert.Equal(1 + 5 + 2, lines.Length);
             // columns by data type: InternTemperature, Height, Conductivity
-            Assert.Equal("20240305100000,,100,20.5", lines[1]);
-            Assert.StartsWith("20240305120100,16.5,201", lines[7]);
+            Assert.Equal("2024-03-05 10:00:00,,100,20.5", lines[1]);
+            Assert.StartsWith("2024-03-05 12:01:00,16.5,201", lines[7]);
         }
 
         [Fact]

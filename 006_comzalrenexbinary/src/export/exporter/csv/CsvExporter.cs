@@ -328,6 +328,7 @@ namespace com.zalrenex.binary.export.exporter.csv{
 					}
 					else
 					{
+						_doNotWriteBefore = DateTime.MinValue;
 						if (!Directory.Exists(Path.GetDirectoryName(filename)))
 						{
 							Directory.CreateDirectory(Path.GetDirectoryName(filename));
@@ -411,9 +412,8 @@ namespace com.zalrenex.binary.export.exporter.csv{
 				_exportDate = DateTime.Now;
 				_fileNameGenerator = getExtender().getExportFileName().getComputedFileName(exportDefinition.getDirectory(), exportDefinition.getFileType(), getExportDate());
 				_changeFileOnSensor = (_fileNameGenerator.isDeviceSnDependant() || _fileNameGenerator.isDeviceNameDependant());
-				// Only month and year dependence turns date checks on; a file name that depends
-				// only on the day never enables _changeFileOnDate.
-				_changeFileOnDate = (_fileNameGenerator.isMeasureYearDependant() || _fileNameGenerator.isMeasureMonthDependant());
+				// Day, month or year dependence turns date checks on.
+				_changeFileOnDate = (_fileNameGenerator.isMeasureYearDependant() || _fileNameGenerator.isMeasureMonthDependant() || _fileNameGenerator.isMeasureDayDependant());
 				if (_changeFileOnSensor)
 				{
 					_separateSensors = true;
@@ -441,7 +441,7 @@ namespace com.zalrenex.binary.export.exporter.csv{
 				}
 				while (_dateFormat == "yyyy-MM-dd HH:mm:ss")
 				{
-					_useStandardDateFormat2 = true;
+					_useStandardDateFormat = true;
 					return postInitExport();
 				}
 				return postInitExport();
@@ -489,6 +489,10 @@ namespace com.zalrenex.binary.export.exporter.csv{
 				{
 					bufferSize = bufferSize + (int)position;
 					position = 0L;
+				}
+				if (bufferSize == 0)
+				{
+					return string.Empty;
 				}
 				fs.Seek(position, SeekOrigin.Begin);
 				byte[] buffer = new byte[bufferSize];
