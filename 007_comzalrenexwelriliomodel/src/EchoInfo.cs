@@ -159,15 +159,14 @@ namespace com.zalrenex.welrilio.model
             double a = (curve.Key.Y - curve.Value.Y) / (curve.Value.X - curve.Key.X);
             double v = a * point.X;
 
-            // The sign follows line direction so that a positive result means the point is above
-            // the line.
+            // A positive result means the point is above the line, whatever its direction.
             if (curve.Key.Y > curve.Value.Y) // b > 0 // courbe descendante
             {
                 v = (curve.Key.Y + a * curve.Key.X) - v;
             }
             else // courbe ascendante
             {
-                v = (curve.Key.Y + a * curve.Key.X) + v;
+                v = (curve.Key.Y + a * curve.Key.X) - v;
             }
 
             return point.Y - v;
@@ -937,6 +936,10 @@ namespace com.zalrenex.welrilio.model
         public void setSoundSpeed(double value)
         {
             _soundSpeed = value;
+            if (!_isRadar)
+            {
+                _decallageEchelle = -1;
+            }
 
             _xValues = null;
             _echoFilterXValues = null;
@@ -1929,12 +1932,13 @@ namespace com.zalrenex.welrilio.model
             int sindex = 0;
             // The mask range comes from index lookups on the edge bounds, then each point is
             // checked against the edge distances.
-            int istart = getXValueIndex(edge.EdgeBeginIndice);
-            int iend = getXValueIndex(edge.EdgeEndIndice);
+            getXValues();
+            int istart = Math.Max(0, getIndiceFromValue(edge.EdgeBegin, _echoFilterDecallage, _echofilterResolution) - 1);
+            int iend = getIndiceFromValue(edge.EdgeEnd, _echoFilterDecallage, _echofilterResolution) + 1;
 
             uindex = istart;
 
-            while (uindex <= iend && uindex < _xValues.Length)
+            while (uindex <= iend && uindex < xcoords.Length)
             {
 
                 while (_xValues[sindex + 1] < xcoords[uindex]
@@ -1997,6 +2001,7 @@ namespace com.zalrenex.welrilio.model
         public byte getYValueAt(double distance, bool max)
         {
             int index;
+            getYValues();
             if ((index = getXValueIndex(distance)) == -1)
             {
                 // Before the first distance the first height is returned.
@@ -2014,7 +2019,7 @@ namespace com.zalrenex.welrilio.model
                 }
                 // Interpolates between the two samples around the distance.
                 return (byte)Math.Round(_yValues[index - 1] + (_yValues[index] - _yValues[index - 1])
-                        / ((_xValues[index] - _xValues[index - 1]) / (_xValues[index] - distance)));
+                        / ((_xValues[index] - _xValues[index - 1]) / (distance - _xValues[index - 1])));
             }
             return (byte)_yValues[index];
         }
@@ -2022,6 +2027,7 @@ namespace com.zalrenex.welrilio.model
         public double getYValueAt(double distance)
         {
             int index;
+            getYValues();
             if ((index = getXValueIndex(distance)) == -1)
             {
                 return _yValues[0];
