@@ -638,7 +638,7 @@ namespace com.zalrenex.welrilio.model
             if (_isForcedOff != value)
             {
                 _isForcedOff = value;
-                if (DeviceInformations.isBridgeBox(getDeviceType()))
+                if (DeviceInformations.isBridgeBox(getDeviceType()) && _loadedFiles != null)
                 {
                     Dictionary<string, MemoryFile> files1 = new Dictionary<string, MemoryFile>();
                     foreach (KeyValuePair<string, MemoryFile> file in _loadedFiles)
