@@ -658,7 +658,7 @@ namespace com.zalrenex.welrilio.model
                         {
                             return null;
                         }
-                        if (foundBoard && inv2)
+                        if (foundBoard && inv2 && param.Length < 2)
                         {
                             return null;
                         }
