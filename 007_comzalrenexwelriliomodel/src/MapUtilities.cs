@@ -291,7 +291,7 @@ namespace com.zalrenex.welrilio.model {
 					return ((decimal)value).ToString (NumberFormatInfo.InvariantInfo);
 				} else if (type == typeof(DateTime)) {
 					return ((DateTime)value).ToString ("yyyyMMddHHmmss", DateTimeFormatInfo.InvariantInfo);
-				} else if (type == typeof(Array)) {
+				} else if (typeof(Array).IsAssignableFrom (type)) {
 					// If it's an Array we convert the elements
 					Array arr = (Array)value;
 					// Elements are joined by commas, and commas inside an element are escaped as
