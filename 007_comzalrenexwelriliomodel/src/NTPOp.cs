@@ -182,8 +182,8 @@ namespace com.zalrenex.welrilio.model
                     {
                         // On va chercher un bloc spécifique
                         if (parts[0].Length == 0) parts[0] = blockContext(c).getBlock().name();
-                        // Naming a single field keeps only the block part, so any field after the
-                        // dot does not reach the evaluation.
+                        // Naming a single field keeps it with its block, so the field after the
+                        // dot reaches the evaluation.
                         if (parts.Length > 1)
                         {
                             if (parts[1] == "*" || parts[1] == "*+")
@@ -196,7 +196,7 @@ namespace com.zalrenex.welrilio.model
                                 }
                             }
                             else
-                                finalList.Add(parts[0]);
+                                finalList.Add(parts[0] + "." + parts[1]);
                         }
                         else finalList.Add(parts[0]);  // Pas de champ, on prend le bloc
                     }
@@ -1792,6 +1792,7 @@ namespace com.zalrenex.welrilio.model
                     bool isId = false;
                     string[] descs = pname.Substring("//periph/".Length).Split(new char[] { ',' });
                     int[] ids = _device.getDeviceState().getPeriphIdsFromStringDesc(descs, 0, out isId);
+                    if (ids == null) ids = new int[0];
                     if (isId)
                     {
                         if (ids.Length == 1) val = (double)ids[0];
@@ -1990,7 +1991,7 @@ namespace com.zalrenex.welrilio.model
                         bool isId;
                         // Answers 1 when the field value is among the peripheral ids matching the
                         // description list after "#p=".
-                        if (Array.IndexOf(_device.getDeviceState().getPeriphIdsFromStringDesc(periphs.Split(new char[] { ',' }), 0, out isId), (int)(double)val) >= 0)
+                        if (Array.IndexOf(_device.getDeviceState().getPeriphIdsFromStringDesc(periphs.Split(new char[] { ',' }), 0, out isId) ?? new int[0], (int)(double)val) >= 0)
                             e.setNewValue(1.0);
                         else
                             e.setNewValue(0.0);
