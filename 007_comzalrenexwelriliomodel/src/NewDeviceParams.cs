@@ -331,6 +331,13 @@ namespace com.zalrenex.welrilio.model
                 }
             }
 
+            // init cleared the tracked files, so the supplied files are recorded again.
+            if (cloneFrom != null && files != null)
+            {
+                foreach (MemoryFile f in files)
+                    _filesLoaded[f.getAbsoluteName().ToLowerInvariant()] = f;
+            }
+
             var configFileLoaded = false;
             if (fileConfigFile != null)
             {
