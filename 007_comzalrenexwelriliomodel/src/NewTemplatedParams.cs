@@ -1069,6 +1069,7 @@ namespace com.zalrenex.welrilio.model
                     catch (Exception)
                     {
                         Console.WriteLine(@"Error in resolveRenumFilenames");
+                        throw;
                     }
             }
         }
