@@ -99,6 +99,10 @@ namespace com.zalrenex.welrilio.model
             if (!(res is int[]))
             {
                 DataTypes[] tmp = (DataTypes[])readElement(name, SavedDeviceInfos.MEASURESINFOS_DATATYPES);
+                if (tmp == null)
+                {
+                    return new int[0];
+                }
                 int[] res2 = new int[tmp.Length];
                 for (int i = 0; i < tmp.Length; i++)
                 {
@@ -138,8 +142,8 @@ namespace com.zalrenex.welrilio.model
         public Boolean setTimeOffset(long timeOffset)
         {
             Boolean created = false;
-            // The caller's stream position is put back afterwards so reads and appends keep their
-            // place.
+            // The caller's stream position is put back afterwards, or moved past a newly appended
+            // block, so reads and appends keep their place.
             int tmpPos = (int)_infosStream.Position;
             if (_generalPosition >= 0)
             {
@@ -162,7 +166,7 @@ namespace com.zalrenex.welrilio.model
             byte[] offsetTab = BitConverter.GetBytes(timeOffset);
             _infosStream.Write(offsetTab, 0, 8);
 
-            _infosStream.Position = tmpPos;
+            _infosStream.Position = created ? _infosStream.Length : tmpPos;
 
             return created;
         }
