@@ -374,7 +374,7 @@ namespace com.zalrenex.welrilio.model
                     // last measure and the latest retrieval date are kept, counts are summed, and
                     // data types are concatenated, duplicates included.
                     IEnumerable<string> infosName = _infos.getNames();
-                    _measuresNumber = 0;
+                    _measuresNumber = null;
                     _retrievalDate = null;
                     _beginningDate = null;
                     _lastDate = null;
@@ -403,7 +403,7 @@ namespace com.zalrenex.welrilio.model
                         }
                         if (measureCount != null)
                         {
-                            _measuresNumber = _measuresNumber + measureCount;
+                            _measuresNumber = (_measuresNumber ?? 0) + measureCount;
                         }
                         if (retrievalDate != null)
                         {
@@ -421,7 +421,10 @@ namespace com.zalrenex.welrilio.model
                 }
                 catch
                 {
-                    // Do nothing
+                    if (_dataTypes == null)
+                    {
+                        _dataTypes = new int[0];
+                    }
                 }
             }
             #endregion
@@ -1054,11 +1057,10 @@ namespace com.zalrenex.welrilio.model
             {
                 return x.getBeginningDateWithOffset().CompareTo(y.getBeginningDateWithOffset());
             }
-            // Two unexported recordings compare as -1 both ways, so their relative order is not
-            // stable.
+            // Two unexported recordings compare as equal.
             if (!x.isExported(_type))
             {
-                return -1;
+                return y.isExported(_type) ? -1 : 0;
             }
             return 1;
         }
