@@ -1365,8 +1365,10 @@ namespace com.zalrenex.welrilio.model {
                 // delete the crontab
                 if (fi.gets(FBase.command, null)!=null && fi.getType()== ConfigType.cronType) {
                     removeAllCronLines(fi.gets(FBase.command, null), null);
-                    foreach (var oldComm in fi.getOldCommands()) {
-                        removeAllCronLines(oldComm, null);
+                    if (fi.getOldCommands() != null) {
+                        foreach (var oldComm in fi.getOldCommands()) {
+                            removeAllCronLines(oldComm, null);
+                        }
                     }
                 }
             }
@@ -1540,7 +1542,7 @@ namespace com.zalrenex.welrilio.model {
             Dictionary<string, IBlockInfo> usedTemplates = getUsedTemplates();
             if (usedTemplates != null) {
                 foreach (var kv in usedTemplates) {
-                    string optPrefix = getTemplatePrefix(kv.Value, true);
+                    string optPrefix = kv.Key;
                     if (optPrefix != null) {
                         rc.Add(!String.IsNullOrEmpty(optPrefix) ? optPrefix : "<base>", new ParamsHolder.PrefixedMathContext(getParamsHolder(), optPrefix));
                     }
@@ -1856,9 +1858,10 @@ namespace com.zalrenex.welrilio.model {
                         string cr = lcron[k];
                         if (cr != null) {
                             CronLine cl = CronLine.parseLine(cr +" " + cronCommand);
-                            cl.Parser = ((ConfigCronFile)actualFile).getParser();
-                            rc.getParser().Lines[i] = cl;
                             lcron[k] = null;
+                            if (cl == null) continue;
+                            cl.Parser = rc.getParser();
+                            rc.getParser().Lines[i] = cl;
                             found = false;
                             break;
                         }
