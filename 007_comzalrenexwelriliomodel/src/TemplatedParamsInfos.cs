@@ -65,9 +65,8 @@ namespace com.zalrenex.welrilio.model
 				{
 					for (int i = 0; i < variants.Count; i++)
 					{
-						// Variants equal to the preferred one are skipped, even when the stored
-						// variant differed from it.
-						if (variants[i] != _prefferedVariant)
+						// The variant already tried above is skipped.
+						if (variants[i] != otherVariant)
 						{
 							List<IBlockInfo> blocks2 = getTemplatesBase(variants[i]);
 							if (blocks2.Count > blocks.Count)
