@@ -193,8 +193,8 @@ namespace com.zalrenex.welrilio.model
         }
 
         /// <summary>
-        /// A missing value gives NaN. The cast assumes the stored object is a boxed double, so an
-        /// int or a string stored under the name would throw here.
+        /// A missing value gives NaN. The cast assumes the stored object is a boxed double or int,
+        /// so a string stored under the name would throw here.
         /// </summary>
         public Double getDoubleValue(String name, bool useDefault)
         {
@@ -206,6 +206,10 @@ namespace com.zalrenex.welrilio.model
             if (obj == null)
             {
                 return double.NaN;
+            }
+            if (obj is int)
+            {
+                return (int)obj;
             }
             return (double)obj;
         }
