@@ -35,6 +35,7 @@ namespace com.zalrenex.welrilio.model.savedfiles
 						DateTime retr = dp.getRetrievalDate();
 						List<T> cur = new List<T>();
 						cur.Add(dp);
+						done.Add(dp);
 
 						int startCount;
 						// Repeats the pass while new members were added in the previous pass.
