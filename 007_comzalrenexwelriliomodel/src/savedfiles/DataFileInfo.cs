@@ -84,6 +84,7 @@ namespace com.zalrenex.welrilio.model.savedfiles {
                                 _creationDate=provider.getFileCreatedDate();
                                 _dataCount=provider.getDataCount();
                                 _dataTypeCount=provider.getDataTypesProbes().Length;
+                                _dataTypes=null;
                                 getDataTypes(true);
                         }
                         else {
@@ -96,8 +97,8 @@ namespace com.zalrenex.welrilio.model.savedfiles {
                 public override List<DataFileDataTypeInfo> getDataTypes(bool allowCalculate) {
                         if(_dataTypes==null) {
                                 try {
-                                        IDataProvider provider=getDataProvider(allowCalculate);
                                         _dataTypes=new List<DataFileDataTypeInfo>();
+                                        IDataProvider provider=getDataProvider(allowCalculate);
                                         setDirty(true);
                                         if(provider!=null) {
                                                 foreach(IOneDataProvider one in provider.getOneDataProviders()) {
