@@ -105,6 +105,7 @@ namespace com.zalrenex.welrilio.model.savedfiles
             set => _baseData = value;
         }
 
+        [JsonIgnore]
         public ISavedInfos ReferenceDevice
         {
             get => _referenceDevice;
@@ -276,7 +277,7 @@ namespace com.zalrenex.welrilio.model.savedfiles
             // The device is remembered even when no base is found, so later calls without a device
             // argument use this one.
             _referenceDevice = referenceDevice;
-            if (basedata != null)
+            if (basedata != null && _definition != null)
             {
                 // Restores the parent link before building, since clone and deserialization set
                 // the definition without going through the Definition setter.
@@ -359,7 +360,7 @@ namespace com.zalrenex.welrilio.model.savedfiles
             if (withDefinition)
             {
                 // The cloned definition gets no parent here; getProvider sets it later.
-                res._definition = _definition.clone(false);
+                res._definition = _definition?.clone(false);
             }
 
             if (withReferenceDevice)
