@@ -101,10 +101,10 @@ namespace com.zalrenex.wijilib
             {
                 try
                 {
-                    // The snapshot is refreshed only after Add or Remove, so the scan runs
-                    // unlocked against listLock; an empty list makes _rand.Next(0, 0) return 0 and
-                    // the loops do nothing.
-                    if (listChanged)
+                    // The snapshot is taken at start and refreshed after Add or Remove, so the scan
+                    // runs unlocked against listLock; an empty list makes _rand.Next(0, 0) return 0
+                    // and the loops do nothing.
+                    if (listChanged || _array == null)
                         lock (listLock)
                         {
                             _array = _list.ToArray();
@@ -304,7 +304,7 @@ namespace com.zalrenex.wijilib
                 if (waitTime > 0)
                     Thread.Sleep(_rand.Next(waitTime / 2, waitTime));
                 waitTime = 100;
-            } while (_searchActionsToLaunchThread != null);
+            } while (_searchActionsToLaunchThread == Thread.CurrentThread);
         }
 
         internal void suspendAction(ulong sensor, TempAction action)
