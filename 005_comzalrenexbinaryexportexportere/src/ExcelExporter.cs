@@ -820,10 +820,10 @@ namespace com.zalrenex.binary.export.exporter.excel
 				_sheetNameGenerator = getExtender().getExportSheetName().getComputedFileName();
 
 				_changeFileOnSensor = _fileNameGenerator.isDeviceSnDependant() || _fileNameGenerator.isDeviceNameDependant() || _sheetNameGenerator.isDeviceSnDependant() || _sheetNameGenerator.isDeviceNameDependant();
-				_changeFileOnDate = _fileNameGenerator.isMeasureYearDependant() || _fileNameGenerator.isMeasureMonthDependant() || _sheetNameGenerator.isMeasureYearDependant() || _sheetNameGenerator.isMeasureMonthDependant();
+				_changeFileOnDate = _fileNameGenerator.isMeasureYearDependant() || _fileNameGenerator.isMeasureMonthDependant() || _fileNameGenerator.isMeasureDayDependant() || _sheetNameGenerator.isMeasureYearDependant() || _sheetNameGenerator.isMeasureMonthDependant();
 
 				_changeSheetOnSensor = _sheetNameGenerator.isDeviceSnDependant() || _sheetNameGenerator.isDeviceNameDependant() || _sheetNameGenerator.isDeviceSnDependant() || _sheetNameGenerator.isDeviceNameDependant();
-				_changeSheetOnDate = _sheetNameGenerator.isMeasureYearDependant() || _sheetNameGenerator.isMeasureMonthDependant() || _sheetNameGenerator.isMeasureYearDependant() || _sheetNameGenerator.isMeasureMonthDependant();
+				_changeSheetOnDate = _sheetNameGenerator.isMeasureYearDependant() || _sheetNameGenerator.isMeasureMonthDependant() || _sheetNameGenerator.isMeasureDayDependant() || _sheetNameGenerator.isMeasureYearDependant() || _sheetNameGenerator.isMeasureMonthDependant();
 
 
 				if (_changeFileOnSensor)
