@@ -390,9 +390,9 @@ namespace com.zalrenex.wijilib.comport
                     try
                     {
                         WijiCom wjcc = ccs[ccs.Count - 1];
+                        ccs.RemoveAt(ccs.Count - 1);
                         wjcc.CommunicationInterface.Disconnect();
                         wjcc.Dispose();
-                        ccs.RemoveAt(ccs.Count - 1);
                     }
                     catch { }
                 }
