@@ -103,8 +103,8 @@ namespace com.zalrenex.wijilib.comport
                                 Thread thread = new Thread(TestComPort);
                                 thread.Name = "TestComPort " + com.ToString() + " Thread";
                                 thread.IsBackground = true;
-                                _isSearchingWiji++;
                                 thread.Start(com);
+                                _isSearchingWiji++;
                                 Threads.threads.Add(thread);
                             }
                             catch { }
