@@ -166,6 +166,46 @@ namespace Avelour.Tests
             Assert.Equal(DataTypeProbe.get(14, 0), file.getDataTypes(null)[0]);
         }
 
+        [Fact]
+        public void ATruncatedFileKeepsItsCompleteRecords()
+        {
+            // a format 4 file whose last record was cut short (the header still counts three)
+            byte[] whole = dataFile(4);
+            byte[] bytes = new byte[whole.Length - 3];
+            Array.Copy(whole, bytes, bytes.Length);
+
+            DateTime created;
+            IMeasurement[] m = BinaryFiles.readBinaryFile(bytes, 0, out created, "IJABCDE-00000001");
+
+            Assert.Equal(2, m.Length);
+            Assert.Equal(11.0, Convert.ToDouble(m[1].getValueAsObject(0)), 3);
+        }
+
+        [Fact]
+        public void DroppingRecordsUpToALaterEndKeepsThemAll()
+        {
+            byte[] bytes = dataFile(4);
+            DateTime created;
+            int longer, shorter;
+            IMeasurement[] m = BinaryFiles.readBinaryFile(bytes, 0, RecordsCompressionType.DropRecords, T0.AddHours(1), 0, null,
+                out created, out longer, out shorter, "IJABCDE-00000001");
+
+            Assert.Equal(3, m.Length);
+        }
+
+        [Fact]
+        public void TheDeviceTextFileSortsARowThatStepsBack()
+        {
+            string text = "DV1\tVersion\t14[0\r\n"
+                + "2024-03-05T10:00:00\tIJABCDE-00000001\t10\r\n"
+                + "2024-03-05T10:02:00\tIJABCDE-00000001\t12\r\n"
+                + "2024-03-05T10:01:00\tIJABCDE-00000001\t11\r\n";
+            IBinaryFile file = BinaryFiles.createBinaryFile(Encoding.ASCII.GetBytes(text), 0, null, null);
+            IMeasurement[] m = file.getRecords();
+
+            Assert.Equal(new[] { T0, T0.AddMinutes(1), T0.AddMinutes(2) }, m.Select(r => r.getTime()));
+        }
+
         // ---- exports ---------------------------------------------------------------------
 
         private static readonly IDataTypeProbe Height = DataTypeProbe.get(14, 0);
@@ -297,6 +337,51 @@ namespace Avelour.Tests
                 "2024-03-05 11:40,6,,,,",
                 "2024-03-05 11:59,,5,6,5,",
             }, lines.Skip(1));
+        }
+
+        [Fact]
+        public void AMinimumColumnGivesEachHoursOwnMinimum()
+        {
+            var def = definition("CSV", new DataColumn(Height),
+                new AggregationColumn(14, 0, AggregationColumn.AggregationType.MIN));
+            ((CsvExportDefinitionExtender)def.getExtension()).getExportFileName().setTemplatePath("{root:userSelect}/{sn}.csv");
+
+            string[] lines = exportLines(def, sensor(new double[] { 1, 2, 3, 4, 5, 6 }, new double[] { 0, 0, 0, 0, 0, 0 }), T0, T0.AddHours(2));
+
+            Assert.Contains("2024-03-05 10:59,,1", lines);
+            Assert.Contains("2024-03-05 11:59,,4", lines);
+        }
+
+        [Fact]
+        public void ACsvExportNamedByTheDayWritesAFileADay()
+        {
+            var def = definition("CSV", new DataColumn(Height), new DataColumn(Temp));
+            ((CsvExportDefinitionExtender)def.getExtension()).getExportFileName().setTemplatePath("{root:userSelect}/{sn}_{day}.csv");
+            IDataTypeProbe[] dtps = { Height, Temp };
+            var dp = new SimpleDataProvider("d", "IJABCDE-00000001", dtps, new IMeasurement[] {
+                new Measurement(T0, dtps, new object[] { 1.5, 20.0 }),
+                new Measurement(T0.AddDays(1), dtps, new object[] { 2.5, 21.0 }) }, T0, T0);
+            var s = new SensorDataProvidersExporter("IJABCDE-00000001", "IJABCDE-00000001", "Tank", new Dictionary<string, string>());
+            s.AddDataProvider(dp);
+
+            Assert.True(def.export(new ISensorExportInfos[] { s }, null, null));
+
+            Assert.Equal("2024-03-05 10:00,1.5,20", File.ReadAllLines(Path.Combine(_dir, "IJABCDE-00000001_05.csv")).Last());
+            Assert.Equal("2024-03-06 10:00,2.5,21", File.ReadAllLines(Path.Combine(_dir, "IJABCDE-00000001_06.csv")).Last());
+        }
+
+        [Fact]
+        public void ACsvExportAppendsToAnEmptyFile()
+        {
+            var def = definition("CSV", new DataColumn(Height), new DataColumn(Temp));
+            var ext = (CsvExportDefinitionExtender)def.getExtension();
+            ext.getExportFileName().setTemplatePath("{root:userSelect}/{sn}.csv");
+            ext.setOverwriteFiles(false);
+            File.WriteAllBytes(Path.Combine(_dir, "IJABCDE-00000001.csv"), new byte[0]);
+
+            string[] lines = exportLines(def, sensor(new[] { 1.5 }, new[] { 20.0 }));
+
+            Assert.Equal("2024-03-05 10:00,1.5,20", lines.Last());
         }
     }
 }
