@@ -41,5 +41,40 @@ namespace Avelour.Tests
 
             Assert.Throws<ParsingException>(() => parser.parseInfix("sqrt 4", 0));
         }
+
+        [Fact]
+        public void SubtractionWrittenWithABlankBeforeTheMinusSubtracts()
+        {
+            MathParser parser = MathParser.createDefaultInfixParser();
+            DictionaryContext context = new DictionaryContext();
+            context.setValue("level", 3.5);
+
+            Assert.Equal(1.5, parser.parseInfix("${level} -2", 0).getDoubleValue(context));
+            Assert.Equal(5.0, parser.parseInfix("10 -3 -2", 0).getDoubleValue(context));
+        }
+
+        [Fact]
+        public void ModuloBindsTighterThanAddition()
+        {
+            MathParser parser = MathParser.createDefaultInfixParser();
+            DictionaryContext context = new DictionaryContext();
+
+            Assert.Equal(2.0, parser.parseInfix("7 % 3 + 1", 0).getDoubleValue(context));
+        }
+
+        [Fact]
+        public void TemplateWithIfElifElsePrintsTheElseBranch()
+        {
+            string path = System.IO.Path.Combine(TestHost.Folder, "parser-elif-template.txt");
+            System.IO.File.WriteAllText(path, "a[&if ${x}==1 &]one[&elif ${x}==2 &]two[&else &]three[&fi &]b");
+            DictionaryContext context = new DictionaryContext();
+            context.setValue("x", 3.0);
+
+            IncludeProvider.IncludeFile template = new IncludeProvider.IncludeFile(path);
+            System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            template.print(sb, context);
+
+            Assert.Equal("athreeb", sb.ToString().Trim());
+        }
     }
 }
