@@ -950,6 +950,10 @@ namespace com.zalrenex.welrilio.model
         public void setSoundSpeedTempMultiplier(double value)
         {
             _soundSpeedTempMultiplier = value;
+            if (!_isRadar)
+            {
+                _decallageEchelle = -1;
+            }
 
             _xValues = null;
             _echoFilterXValues = null;
