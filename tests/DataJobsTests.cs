@@ -168,5 +168,25 @@ namespace Avelour.Tests
             Assert.Contains(Sn, notices);
             Assert.DoesNotContain(SavedFilesManager.DEFAULT.getDevicesBySn(false)[Sn].getDataFiles(), f => f.getFileName().EndsWith(".bin"));
         }
+
+        [Fact]
+        public void AChangedFileShowsItsNewDataTypesInTheDevicesList()
+        {
+            DataFileInfo file = savedFiles().Single(f => f.getFileName().EndsWith(".bin"));
+            Assert.Equal(2, file.getDataTypes(true).Count);
+            // the device's file written again with its height alone
+            var ms = new MemoryStream();
+            var w = new BinaryWriter(ms);
+            w.Write((byte)5); w.Write(Encoding.ASCII.GetBytes("T3020")); w.Write(new byte[] { 42, 0, 0 });
+            w.Write((byte)1);
+            foreach (int v in new[] { 60000, 5, 5, 0, 0, (int)(T0 - new DateTime(1970, 1, 1)).TotalSeconds }) w.Write(v);
+            w.Write((byte)14); w.Write((short)2);
+            for (int i = 0; i < 5; i++) w.Write((short)(100 + i));
+            File.WriteAllBytes(file.getFilePath(), ms.ToArray());
+            File.SetLastWriteTime(file.getFilePath(), DateTime.Now.AddMinutes(1));
+
+            Assert.True(file.update());
+            Assert.Single(file.getDataTypes(true));
+        }
     }
 }
