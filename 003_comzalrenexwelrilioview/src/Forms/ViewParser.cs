@@ -712,7 +712,7 @@ namespace com.zalrenex.welrilio.view.Forms
                                 }
                                 else
                                 {
-                                    cbActivate.Tag = eltInfos.NameParameters[0];
+                                    cbActivate.Tag = eltInfos.NameParameters.Length > 0 ? eltInfos.NameParameters[0] : null;
                                 }
                                 cbActivate.Checked = true;
                                 cbActivate.CheckedChanged += CbActivate_CheckedChanged;
