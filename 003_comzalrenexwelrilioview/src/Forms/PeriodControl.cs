@@ -176,7 +176,7 @@ namespace com.zalrenex.welrilio.view.Forms {
 			this._cmbMonth = new LookupComboBox();
 			this._cmbMonth.AllowTypeAllSymbols = false;
 			// The selected index is month - 1 everywhere it is read.
-			this._cmbMonth.Items.AddRange(CultureInfo.CurrentCulture.DateTimeFormat.MonthNames);
+			this._cmbMonth.Items.AddRange(CultureInfo.CurrentCulture.DateTimeFormat.MonthNames.Take(12).ToArray());
 			this._cmbMonth.SelectedIndex = 0;
 			this._cmbMonth.SelectedIndexChanged += new System.EventHandler(this.dynamicControls_ValueChanged);
 			this._cmbMonth.Visible = false;
