@@ -817,13 +817,13 @@ namespace com.zalrenex.welrilio.view
             blockEls.Add("$block", _virtUiwBlocInfo);
             blockEls.Add("recOptHeaderBlank", JObject.Parse("{'ui': 'none','type': 'bool','uiWeight':" + (weight).ToString() + ",'tags':{'colNumber':'col-3'},'label':''}"));
             weight++;
-            blockEls.Add("recOptHeaderGroup", JObject.Parse("{'ui': 'none','type': 'bool','uiWeight':" + (weight).ToString() + ",'tags':{'colNumber':'col-3'},'label':'" + getTranslation("options.recOptHeaderGroup", "-") + "'}"));
+            blockEls.Add("recOptHeaderGroup", JObject.Parse("{'ui': 'none','type': 'bool','uiWeight':" + (weight).ToString() + ",'tags':{'colNumber':'col-3'},'label':" + JsonConvert.ToString(getTranslation("options.recOptHeaderGroup", "-")) + "}"));
             weight++;
-            blockEls.Add("recOptHeaderUiWeight", JObject.Parse("{'ui': 'none','type': 'bool','uiWeight':" + (weight).ToString() + ",'tags':{'colNumber':'col-2'},'label':'" + getTranslation("options.recOptHeaderWeight", "-") + "'}"));
+            blockEls.Add("recOptHeaderUiWeight", JObject.Parse("{'ui': 'none','type': 'bool','uiWeight':" + (weight).ToString() + ",'tags':{'colNumber':'col-2'},'label':" + JsonConvert.ToString(getTranslation("options.recOptHeaderWeight", "-")) + "}"));
             weight++;
-            blockEls.Add("recOptHeaderVisible", JObject.Parse("{'ui': 'none','type': 'bool','uiWeight':" + (weight).ToString() + ",'tags':{'colNumber':'col-1'},'label':'" + getTranslation("options.recOptHeaderVisible", "-") + "'}"));
+            blockEls.Add("recOptHeaderVisible", JObject.Parse("{'ui': 'none','type': 'bool','uiWeight':" + (weight).ToString() + ",'tags':{'colNumber':'col-1'},'label':" + JsonConvert.ToString(getTranslation("options.recOptHeaderVisible", "-")) + "}"));
             weight++;
-            blockEls.Add("recOptHeaderExists", JObject.Parse("{'ui': 'none','type': 'bool','uiWeight':" + (weight).ToString() + ",'tags':{'colNumber':'col-3'},'label':'" + getTranslation("options.recOptHeaderExists", "-") + "'}"));
+            blockEls.Add("recOptHeaderExists", JObject.Parse("{'ui': 'none','type': 'bool','uiWeight':" + (weight).ToString() + ",'tags':{'colNumber':'col-3'},'label':" + JsonConvert.ToString(getTranslation("options.recOptHeaderExists", "-")) + "}"));
             weight++;
             SortedInfo sortedInfo = new SortedInfo(this);
             sortedInfo.populate();
