@@ -254,5 +254,27 @@ namespace Avelour.Tests
 
             Assert.Equal(2, list.FirmwareCount);
         }
+
+        /// <summary>
+        /// A first start with the FTP password kept in plain text by an older version: its move to
+        /// the protected store keeps it for the remote jobs.
+        /// </summary>
+        [Fact]
+        public void AnOldPlainFtpPasswordIsKeptByItsProtection()
+        {
+            string basePath = com.zalrenex.SettingsLoaderSaver.getBasePath();
+            com.zalrenex.SettingsLoaderSaver.setBasePath(Directory.CreateDirectory(Path.Combine(_root, "settings")).FullName);
+            try
+            {
+                Settings.Instance.SetAndEncryptFtpPassword(null);
+                Settings.Instance.FtpPassword = "secret";
+                Settings.Instance.MigrateFTPPasswordsToEncrypted();
+                Assert.Equal("secret", Settings.Instance.GetDecryptedFtpPassword());
+            }
+            finally
+            {
+                com.zalrenex.SettingsLoaderSaver.setBasePath(basePath);
+            }
+        }
     }
 }
