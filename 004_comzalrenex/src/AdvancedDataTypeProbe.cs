@@ -20,9 +20,12 @@ namespace com.zalrenex
             // group share one instance. The filter clone stored is the first one made.
             string hash = filter.getGroup() + ":" + baseDtp.id();
 
-            if (!_cache.TryGetValue(hash, out res))
+            lock (_cache)
             {
-                _cache[hash] = res = new AdvancedDataTypeProbe(baseDtp, filter.clone(true));
+                if (!_cache.TryGetValue(hash, out res))
+                {
+                    _cache[hash] = res = new AdvancedDataTypeProbe(baseDtp, filter.clone(true));
+                }
             }
             return res;
         }
