@@ -93,5 +93,36 @@ namespace Avelour.Tests
             Assert.Equal(3.0, measures[2].getDataAsDouble(0), 9);
             Assert.Equal(2.0, shifted.getDoubleValueAt(start.AddHours(1).AddMinutes(10)), 9);
         }
+
+        [Fact]
+        public void ADateRangeKeepsEveryMeasureInsideIt()
+        {
+            DateTime start = new DateTime(2024, 5, 1, 10, 0, 0);
+            // 10:00 10:20 10:40 11:00, the range 10:10 to 10:50 holds 10:20 and 10:40
+            IOneDataProvider baseProvider = hourlyTemperatures(start, new double[] { 1, 2, 3, 4 }, 20);
+
+            IMeasurement[] inRange = new DateRestrictedDataProvider(baseProvider, start.AddMinutes(10), start.AddMinutes(50)).getAsMeasurementArray();
+            IMeasurement[] toTheEnd = new DateRestrictedDataProvider(baseProvider, start.AddMinutes(10), start.AddHours(2)).getAsMeasurementArray();
+
+            Assert.Equal(2, inRange.Length);
+            Assert.Equal(3.0, inRange[1].getDataAsDouble(0), 9);
+            Assert.Equal(3, toTheEnd.Length);
+            Assert.Equal(4.0, toTheEnd[2].getDataAsDouble(0), 9);
+        }
+
+        [Fact]
+        public void AVolumeFilterAnswersItsFirstDateBeforeAnyOtherQuery()
+        {
+            DateTime start = new DateTime(2024, 5, 1, 10, 0, 0);
+            IDataTypeProbe[] dtps = new IDataTypeProbe[] { DataTypeProbe.fromDataType(DataTypes.FlowRate) };
+            List<IMeasurement> measures = new List<IMeasurement>();
+            for (int i = 0; i < 3; i++)
+                measures.Add(new Measurement(start.AddMinutes(i * 10), dtps, new object[] { 1.0 }));
+            IOneDataProvider flow = new RestrictToOneDataProvider("flow", new SimpleDataProvider("flow", "dev", dtps, measures.ToArray(), DateTime.MinValue, DateTime.MinValue), 0);
+
+            IDataFilterProvider volume = new VolumeFilterDefinition().createProvider(flow);
+
+            Assert.NotEqual(DateTime.MinValue, volume.getDateAfter(DateTime.MinValue));
+        }
     }
 }
