@@ -140,6 +140,16 @@ namespace Avelour.Tests
         }
 
         [Fact]
+        public void ContentOfANewerEncryptionVersionIsNotDecrypted()
+        {
+            // a file written by a later firmware: its signature names an encryption this program lacks
+            byte[] encrypted = Crypto.Encrypt(Encoding.UTF8.GetBytes("secret settings"), Crypto.CreateKey(DeviceId), 23m, null);
+            encrypted[Crypto.BaseEncryptionSignature.Length] = (byte)'1';
+
+            Assert.Null(Crypto.Decrypt(encrypted, DeviceId, Path.Combine(_dir, "cfg.zip")));
+        }
+
+        [Fact]
         public void PasswordEncryptedContentRoundTripsThroughDevicePassword()
         {
             byte[] content = Encoding.UTF8.GetBytes("secret settings");
