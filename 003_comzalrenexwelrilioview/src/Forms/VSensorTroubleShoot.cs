@@ -66,9 +66,9 @@ namespace com.zalrenex.welrilio.view.Forms
             hasLaunchAction = false;
             setEnabled(true);
             _chkDontRefresh.Checked = false;
-            // The lost-device recovery options appear only when update.dll sits in the working
-            // directory.
-            _chkRetrieveLostSensors.Visible = _chkRetrieveLostAP.Visible = File.Exists("update.dll");
+            // The lost-device recovery options appear only when update.dll sits in the executable
+            // folder.
+            _chkRetrieveLostSensors.Visible = _chkRetrieveLostAP.Visible = File.Exists(Path.Combine(LocalDirectory.ExecutablePathOnly, "update.dll"));
             this._chkLogCom.Checked = ComLogger.logEnabled;
             setActionsEnabled();
 
