@@ -341,7 +341,7 @@ namespace com.zalrenex.welrilio.view
                 // The end marker carries the hash so the log can be matched to this configuration.
                 commands.Add("echo $LOGDATE __update.sh ended " + _configHash + " >> /LOG/cfg.log");
                 commands.Add("rm /tmp/__update.sh");
-                filesCreated.Add(new MemoryFile("/cfg_" + _configHash + "/__update.sh", StringUtilities.string2Bytes(commands.Join("\r\n") + "\r\n")));
+                filesCreated.Add(new MemoryFile((doConfDiff ? "/system" : "/cfg_" + _configHash) + "/__update.sh", StringUtilities.string2Bytes(commands.Join("\r\n") + "\r\n")));
             }
 
 
@@ -366,7 +366,7 @@ namespace com.zalrenex.welrilio.view
                 {
                     moreCommands1 = "rm /system/crontab99999\r\nrf dialog --command=\"sh /system/xfer.sh\" " + _masterSn + "\r\ncron -u\r\nrm /system/sendOnce99999.sh\r\n";
                 }
-                filesCreated.Add(new MemoryFile("/cfg_" + _configHash + "/sendOnce99999.sh", StringUtilities.string2Bytes(moreCommands1)));
+                filesCreated.Add(new MemoryFile((doConfDiff ? "/system" : "/cfg_" + _configHash) + "/sendOnce99999.sh", StringUtilities.string2Bytes(moreCommands1)));
             }
 
             // The files are passed through CryptoUtilities before zipping and use the live device
