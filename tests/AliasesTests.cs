@@ -51,6 +51,40 @@ namespace Avelour.Tests
             Assert.IsType<TimezoneChooserUser>(control("z"));
             Assert.IsType<SelectAllTextBox>(control("t"));
         }
+        private static MultiCronTime cronField()
+        {
+            Dictionary<string, IFieldInfo> f = readFields("\"c\": { \"ndt\": \"cron\" }");
+            return (MultiCronTime)VConfigControlHelper.createBaseControl(null, new KeyValuePair<string, IFieldInfo>("c", f["c"]), null, true, null);
+        }
+
+        [Fact]
+        public void ACronFieldKeepsItsFirstTimeAndTakesANewSecondOne()
+        {
+            MultiCronTime field = cronField();
+            field.Text = "0\t0\t12\t*\t*\t*\r\n0\t0\t18\t*\t*\t*";
+            string[] lines = field.Text.Split(new[] { "\r\n" }, System.StringSplitOptions.None);
+            Assert.Equal(2, lines.Length);
+            // the configuration window sets the field again: its first time kept, the second one changed
+            field.Text = lines[0] + "\r\n0\t0\t6\t*\t*\t*";
+            MultiCronTime expected = cronField();
+            expected.Text = lines[0] + "\r\n0\t0\t6\t*\t*\t*";
+            Assert.Equal(expected.Text, field.Text);
+        }
+
+        [Fact]
+        public void ACronFieldWhoseHourIsClearedStillGivesItsValue()
+        {
+            MultiCronTime field = cronField();
+            field.Text = "0\t0\t12\t*\t*\t*";
+            var rows = (SortedList<int, SimpleCronTime>)typeof(MultiCronTime).GetField("_innerCrons", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(field);
+            var hour = (TextBox)typeof(SimpleCronTime).GetField("_txtHour", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(rows.Values[0]);
+            // the user empties the hour box: the field's change reads its value
+            hour.Text = "";
+            MultiCronTime midnight = cronField();
+            midnight.Text = "0\t0\t0\t*\t*\t*";
+            Assert.Equal(midnight.Text, field.Text);
+        }
+
         private class PlainHelper : IParamsHolderHelper
         {
             public com.zalrenex.parser.ValueElement DoContextOperation(com.zalrenex.parser.ContextOperatorInfo operatorInfo, com.zalrenex.parser.MathElement[] op, com.zalrenex.parser.IContext context, IBlockInfo template) => null;
