@@ -180,6 +180,50 @@ namespace Avelour.Tests
             }
         }
 
+        /// <summary>
+        /// The FTP configuration window's send with "test the configuration diff" checked, on a box
+        /// read from its logger whose last configuration is on the server: cfg.sh takes the startup
+        /// script from /system, so the zip must hold it there.
+        /// </summary>
+        [Fact]
+        public void AConfigurationSentAsADiffHoldsTheStartupScriptWhereCfgShTakesIt()
+        {
+            using (LoggerHost logger = LoggerHost.Start("--port", "0"))
+            {
+                zipAsTheLoggerDoes(logger, "m_cfg_261214120000.zip");
+                Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "REMOTE02=" + logger.Port);
+                try
+                {
+                    TestHost.SearchLines();
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI REMOTE02");
+                    var state = (DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full);
+                    var device = new IJIDevice(logger.Serial);
+                    device.getDeviceState().fromWijilibState(state.InnerState);
+                    ConfigurationTests.reload(com, device);
+
+                    FTPConfigController controller = new FTPConfigController(device);
+                    Assert.True(controller.doFTPRetrieval());
+                    Assert.NotNull(controller.getFtpLastConfigObject());
+                    controller.setForceConfigDiff(true);
+                    using (var z = new ICSharpCode.SharpZipLib.Zip.ZipFile(new MemoryStream(controller.createConfigZip())))
+                    {
+                        string[] names = z.Cast<ICSharpCode.SharpZipLib.Zip.ZipEntry>().Select(e => "/" + e.Name.TrimStart('/')).ToArray();
+                        string cfgSh;
+                        using (var r = new StreamReader(z.GetInputStream(z.GetEntry(names.Single(n => n.EndsWith("/cfg.sh")).Substring(1)))))
+                            cfgSh = r.ReadToEnd();
+                        Assert.Contains("mv /system/startup.first /system/startup.sh", cfgSh);
+                        Assert.Contains("/system/startup.first", names, StringComparer.OrdinalIgnoreCase);
+                    }
+                }
+                finally
+                {
+                    foreach (WijiCom c in WijiManager.Instance.getCommunications().ToList())
+                        c.Dispose();
+                    Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", null);
+                }
+            }
+        }
+
         [Fact]
         public void TheFtpDiagnosticFindsTheLastConfigurationAtThePortOfTheSettings()
         {
