@@ -85,6 +85,20 @@ namespace Avelour.Tests
             Assert.Equal(midnight.Text, field.Text);
         }
 
+        [Fact]
+        public void ATimeFieldWithItsDaysFixedKeepsTheWholeTimeOfItsValue()
+        {
+            // as the window's time field with a forcedDays tag of 0: the hours box holds whole days
+            TimeControl time = new TimeControl();
+            time.MinimumValue = 0;
+            time.MaximumValue = int.MaxValue;
+            time.FixedDays = 0;
+            // 1 day, 2 h, 3 mn and 4 s, as read from the device
+            time.Text = "93784";
+            Assert.Equal("93784", time.Text);
+            Assert.Equal(System.TimeSpan.FromSeconds(93784), time.Value);
+        }
+
         private class PlainHelper : IParamsHolderHelper
         {
             public com.zalrenex.parser.ValueElement DoContextOperation(com.zalrenex.parser.ContextOperatorInfo operatorInfo, com.zalrenex.parser.MathElement[] op, com.zalrenex.parser.IContext context, IBlockInfo template) => null;

@@ -138,6 +138,30 @@ namespace Avelour.Tests
         }
 
         [Fact]
+        public void TheDriftWindowShowsTheRowsOfTheFilterItEdits()
+        {
+            LocalDirectory.BaseTranslation.GetResourceSet(System.Globalization.CultureInfo.InvariantCulture, true, true);
+            TranslationManager.Default.InsertResourceManager(LocalDirectory.BaseTranslation);
+            // as the filter window's drift kind: a fixed drift of two steps opened in it
+            var window = new com.zalrenex.welrilio.view.Forms.SpecificControls.DriftFilterConfiguration();
+            var steps = new List<Doublet<DateTime, double>> { new Doublet<DateTime, double>(T0, 1), new Doublet<DateTime, double>(T0.AddHours(1), 2) };
+            window.Filter = new DriftFilterDefinition(steps, true);
+
+            var shown = new List<com.zalrenex.welrilio.view.Forms.SpecificControls.DriftFilterConfiguration.OneDriftElement>();
+            var controls = new Stack<System.Windows.Forms.Control>(new[] { (System.Windows.Forms.Control)window });
+            while (controls.Count > 0)
+                foreach (System.Windows.Forms.Control c in controls.Pop().Controls)
+                {
+                    if (c is com.zalrenex.welrilio.view.Forms.SpecificControls.DriftFilterConfiguration.OneDriftElement d && d.Parent.Visible)
+                        shown.Add(d);
+                    controls.Push(c);
+                }
+            // no row of the window's first empty rows is left beside the filter's
+            Assert.Equal(2, shown.Count);
+            Assert.Equal(2, ((DriftFilterDefinition)window.Filter).Offset.Count);
+        }
+
+        [Fact]
         public void ADroppedCsvJoinsItsDeviceAndAnUnknownFileIsRefused()
         {
             // as the device list's drop (SavedList.dropFileIn): the file's type by its name, its device by its rows
