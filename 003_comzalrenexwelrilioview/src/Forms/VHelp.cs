@@ -316,6 +316,7 @@ ci.Name.Equals("") ? "en" : ci.Name;
 		}
 
 		protected override void OnVisibleChanged(EventArgs e) {
+			base.OnVisibleChanged(e);
 			if (!Visible) {
 				bool checkedChecked = _chkDontShow.Checked;
 				// The page is added once and saved immediately, so a repeated hide does not
