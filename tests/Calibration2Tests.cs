@@ -41,7 +41,7 @@ namespace Avelour.Tests
                 try
                 {
                     TestHost.SearchLines();
-                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI CALFT03");
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface?.ToString() == "FTDI CALFT03");
                     var state = (DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full);
                     var device = new IJIDevice(logger.Serial);
                     device.getDeviceState().fromWijilibState(state.InnerState);

@@ -76,7 +76,7 @@ namespace Avelour.Tests
                 try
                 {
                     TestHost.SearchLines();
-                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI CALFT32");
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface?.ToString() == "FTDI CALFT32");
                     var state = (DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full);
                     CommunicationManager.Instance.setCurrentWijiCom(com);
                     CDevice device = ControllerServices.getInstance().getDevice(logger.Serial, true);

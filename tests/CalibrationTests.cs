@@ -48,7 +48,7 @@ namespace Avelour.Tests
                 try
                 {
                     TestHost.SearchLines();
-                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI CALFT01");
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface?.ToString() == "FTDI CALFT01");
                     var state = (DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full);
                     var device = new IJIDevice(logger.Serial);
                     device.getDeviceState().fromWijilibState(state.InnerState);
@@ -92,7 +92,7 @@ namespace Avelour.Tests
                 try
                 {
                     TestHost.SearchLines();
-                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI CALFT02");
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface?.ToString() == "FTDI CALFT02");
                     var state = (DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full);
                     var device = new IJIDevice(logger.Serial);
                     device.getDeviceState().fromWijilibState(state.InnerState);
@@ -150,7 +150,7 @@ namespace Avelour.Tests
                 try
                 {
                     TestHost.SearchLines();
-                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI CALFT03");
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface?.ToString() == "FTDI CALFT03");
                     var state = (DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full);
                     var device = new IJIDevice(logger.Serial);
                     device.getDeviceState().fromWijilibState(state.InnerState);

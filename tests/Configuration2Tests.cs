@@ -54,7 +54,7 @@ namespace Avelour.Tests
                 try
                 {
                     TestHost.SearchLines();
-                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI CFG2FT");
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface?.ToString() == "FTDI CFG2FT");
                     var device = new IJIDevice(logger.Serial);
                     device.getDeviceState().fromWijilibState(((DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full)).InnerState);
                     device.setLoadedParams((MemoryFile[])com.runExtendedAction(logger.Serial, V3GetConfig.instance), true, true, true);

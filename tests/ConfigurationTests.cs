@@ -42,7 +42,7 @@ namespace Avelour.Tests
             try
             {
                 TestHost.SearchLines();
-                WijiCom[] coms = loggers.Select((l, i) => WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI CFGFT0" + i)).ToArray();
+                WijiCom[] coms = loggers.Select((l, i) => WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface?.ToString() == "FTDI CFGFT0" + i)).ToArray();
                 IJIDevice[] devices = loggers.Select((l, i) =>
                 {
                     var state = (DeviceState)coms[i].runExtendedAction(l.Serial, GetSensorState.full);

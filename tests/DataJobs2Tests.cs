@@ -81,7 +81,7 @@ namespace Avelour.Tests
                 try
                 {
                     TestHost.SearchLines();
-                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI ECHO2T");
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface?.ToString() == "FTDI ECHO2T");
                     var state = (DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full);
                     var device = new IJIDevice(logger.Serial);
                     device.getDeviceState().fromWijilibState(state.InnerState);

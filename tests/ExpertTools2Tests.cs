@@ -114,7 +114,7 @@ namespace Avelour.Tests
                 try
                 {
                     TestHost.SearchLines();
-                    var line = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI DIFFT32");
+                    var line = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface?.ToString() == "FTDI DIFFT32");
                     var state = (DeviceState)line.runExtendedAction(logger.Serial, com.zalrenex.wijilib.actions.GetSensorState.full);
                     var device = (CDeviceWeb)ControllerServices.getInstance().getDevice(logger.Serial, true);
                     device.getDeviceModel().getDeviceState().fromWijilibState(state.InnerState);

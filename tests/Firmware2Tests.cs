@@ -45,7 +45,7 @@ namespace Avelour.Tests
                 try
                 {
                     TestHost.SearchLines();
-                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI TESTFW02");
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface?.ToString() == "FTDI TESTFW02");
                     var state = (DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full);
                     FirmwareInfo offered = new FirmwareList(folder).getFirmware(state, false);
 
@@ -62,7 +62,7 @@ namespace Avelour.Tests
                 }
                 finally
                 {
-                    foreach (WijiCom c in WijiManager.Instance.getCommunications().Where(c => c.CommunicationInterface.ToString() == "FTDI TESTFW02").ToList())
+                    foreach (WijiCom c in WijiManager.Instance.getCommunications().Where(c => c.CommunicationInterface?.ToString() == "FTDI TESTFW02").ToList())
                         c.Dispose();
                     Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", null);
                     Directory.Delete(folder, true);
@@ -89,7 +89,7 @@ namespace Avelour.Tests
                 try
                 {
                     TestHost.SearchLines();
-                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI TESTFW04");
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface?.ToString() == "FTDI TESTFW04");
                     for (int i = 0; i < 150 && !com.GetConnectedSensors().Contains(sensor); i++)
                         Thread.Sleep(100);
                     var state = (DeviceState)com.runExtendedAction(sensor, CommunicationServices.getInstance().GetAction_ReadState());
@@ -120,7 +120,7 @@ namespace Avelour.Tests
                 }
                 finally
                 {
-                    foreach (WijiCom c in WijiManager.Instance.getCommunications().Where(c => c.CommunicationInterface.ToString() == "FTDI TESTFW04").ToList())
+                    foreach (WijiCom c in WijiManager.Instance.getCommunications().Where(c => c.CommunicationInterface?.ToString() == "FTDI TESTFW04").ToList())
                         c.Dispose();
                     Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", null);
                     Directory.Delete(folder, true);
@@ -141,7 +141,7 @@ namespace Avelour.Tests
                 try
                 {
                     TestHost.SearchLines();
-                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI TESTFW03");
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface?.ToString() == "FTDI TESTFW03");
                     var state = (DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full);
                     var device = new IJIDevice(logger.Serial);
                     device.getDeviceState().fromWijilibState(state.InnerState);
@@ -152,7 +152,7 @@ namespace Avelour.Tests
                 }
                 finally
                 {
-                    foreach (WijiCom c in WijiManager.Instance.getCommunications().Where(c => c.CommunicationInterface.ToString() == "FTDI TESTFW03").ToList())
+                    foreach (WijiCom c in WijiManager.Instance.getCommunications().Where(c => c.CommunicationInterface?.ToString() == "FTDI TESTFW03").ToList())
                         c.Dispose();
                     Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", null);
                 }

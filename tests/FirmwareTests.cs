@@ -41,7 +41,7 @@ namespace Avelour.Tests
                 try
                 {
                     TestHost.SearchLines();
-                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI TESTFW01");
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface?.ToString() == "FTDI TESTFW01");
                     var state = (DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full);
 
                     FirmwareInfo offered = new FirmwareList(folder).getFirmware(state, false);
@@ -58,7 +58,7 @@ namespace Avelour.Tests
                 }
                 finally
                 {
-                    foreach (WijiCom c in WijiManager.Instance.getCommunications().Where(c => c.CommunicationInterface.ToString() == "FTDI TESTFW01").ToList())
+                    foreach (WijiCom c in WijiManager.Instance.getCommunications().Where(c => c.CommunicationInterface?.ToString() == "FTDI TESTFW01").ToList())
                         c.Dispose();
                     Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", null);
                     Directory.Delete(folder, true);

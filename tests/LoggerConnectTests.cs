@@ -38,7 +38,7 @@ namespace Avelour.Tests
                 {
                     TestHost.SearchLines();
 
-                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI TESTFT01");
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface?.ToString() == "FTDI TESTFT01");
                     BaseState found = com.GetCurrentAccessPointState();
                     Assert.Equal(logger.Serial, found.SerialNumber);
                     Assert.IsType<T0203_21>(LanguageFactory.instance.getLanguage(found.getBaseState()));
@@ -52,7 +52,7 @@ namespace Avelour.Tests
                 }
                 finally
                 {
-                    foreach (WijiCom c in WijiManager.Instance.getCommunications().Where(c => c.CommunicationInterface.ToString() == "FTDI TESTFT01").ToList())
+                    foreach (WijiCom c in WijiManager.Instance.getCommunications().Where(c => c.CommunicationInterface?.ToString() == "FTDI TESTFT01").ToList())
                         c.Dispose();
                     Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", null);
                 }
@@ -67,7 +67,7 @@ namespace Avelour.Tests
             try
             {
                 TestHost.SearchLines();
-                WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI TESTFT02");
+                WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface?.ToString() == "FTDI TESTFT02");
                 Assert.True(com.TestConnected());
 
                 logger.Dispose();
@@ -76,7 +76,7 @@ namespace Avelour.Tests
             finally
             {
                 logger.Dispose();
-                foreach (WijiCom c in WijiManager.Instance.getCommunications().Where(c => c.CommunicationInterface.ToString() == "FTDI TESTFT02").ToList())
+                foreach (WijiCom c in WijiManager.Instance.getCommunications().Where(c => c.CommunicationInterface?.ToString() == "FTDI TESTFT02").ToList())
                     c.Dispose();
                 Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", null);
             }

@@ -51,7 +51,7 @@ namespace Avelour.Tests
             Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "TESTFT18=" + logger.Port);
             // A search still winding down (cancelled by an earlier test) would swallow this one.
             TestHost.SearchLines();
-            return WijiManager.Instance.getCommunications().SingleOrDefault(c => c.CommunicationInterface.ToString() == "FTDI TESTFT18" && c.GetCurrentAccessPointState() != null);
+            return WijiManager.Instance.getCommunications().SingleOrDefault(c => c.CommunicationInterface?.ToString() == "FTDI TESTFT18" && c.GetCurrentAccessPointState() != null);
         }
 
         private static CommunicationServices Services => CommunicationServices.getInstance();

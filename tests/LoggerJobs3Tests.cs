@@ -37,7 +37,7 @@ namespace Avelour.Tests
                 try
                 {
                     TestHost.SearchLines();
-                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI JOBS3FT1");
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface?.ToString() == "FTDI JOBS3FT1");
                     // Actions > reset the cache with /system/crontab0 and /system/_crontab1 in the
                     // configuration: the first runs, the second is switched off
                     Assert.Equal(true, com.runExtendedAction(logger.Serial, new InitVar(new[] { 0 }, new[] { 1 })));

@@ -41,7 +41,7 @@ namespace Avelour.Tests
                 try
                 {
                     TestHost.SearchLines();
-                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI JOBS4FT1");
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface?.ToString() == "FTDI JOBS4FT1");
                     // the sensor choice lists the loggers the access point hears
                     for (int i = 0; i < 150 && !com.GetConnectedSensors().Contains(sensor); i++)
                         Thread.Sleep(100);
@@ -75,7 +75,7 @@ namespace Avelour.Tests
                 try
                 {
                     TestHost.SearchLines();
-                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI JOBS4FT2");
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface?.ToString() == "FTDI JOBS4FT2");
                     var state = (DeviceState)com.runExtendedAction(logger.Serial, CommunicationServices.getInstance().GetAction_ReadState());
                     var device = new IJIDevice(logger.Serial);
                     device.getDeviceState().fromWijilibState(state.InnerState);

@@ -52,7 +52,7 @@ namespace Avelour.Tests
                 try
                 {
                     TestHost.SearchLines();
-                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI TESTFT05");
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface?.ToString() == "FTDI TESTFT05");
                     var device = new IJIDevice(logger.Serial);
                     device.getDeviceState().fromWijilibState(((DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full)).InnerState);
                     device.setLoadedParams((MemoryFile[])com.runExtendedAction(logger.Serial, V3GetConfig.instance), true, true, true);

@@ -132,7 +132,7 @@ namespace Avelour.Tests
                 try
                 {
                     TestHost.SearchLines();
-                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI REMOTE01");
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface?.ToString() == "FTDI REMOTE01");
                     var state = (DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full);
                     var device = new IJIDevice(logger.Serial);
                     device.getDeviceState().fromWijilibState(state.InnerState);
@@ -195,7 +195,7 @@ namespace Avelour.Tests
                 try
                 {
                     TestHost.SearchLines();
-                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI REMOTE02");
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface?.ToString() == "FTDI REMOTE02");
                     var state = (DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full);
                     var device = new IJIDevice(logger.Serial);
                     device.getDeviceState().fromWijilibState(state.InnerState);

@@ -50,7 +50,7 @@ namespace Avelour.Tests
             try
             {
                 TestHost.SearchLines();
-                WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI " + line);
+                WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface?.ToString() == "FTDI " + line);
                 job(com, ControllerServices.getInstance().getDevice(logger.Serial, true));
             }
             finally

@@ -81,7 +81,7 @@ namespace Avelour.Tests
                     {
                         Application.DoEvents();
                         Thread.Sleep(50);
-                        com = WijiManager.Instance.getCommunications().FirstOrDefault(c => c.CommunicationInterface.ToString() == "FTDI TESTFT31" && c.GetCurrentAccessPointState() != null);
+                        com = WijiManager.Instance.getCommunications().FirstOrDefault(c => c.CommunicationInterface?.ToString() == "FTDI TESTFT31" && c.GetCurrentAccessPointState() != null);
                     }
                     Assert.Equal("Invite,Retry", string.Join(",", asked));
                     Assert.Equal(logger.Serial, com.GetCurrentAccessPointState().SerialNumber);
@@ -94,7 +94,7 @@ namespace Avelour.Tests
                 // The start's background search ends before the next test starts its own.
                 for (int i = 0; i < 50 && !FTDICom.HasFinishedSearchingWiji(); i++)
                     System.Threading.Thread.Sleep(100);
-                foreach (WijiCom c in WijiManager.Instance.getCommunications().Where(c => c.CommunicationInterface.ToString() == "FTDI TESTFT31").ToList())
+                foreach (WijiCom c in WijiManager.Instance.getCommunications().Where(c => c.CommunicationInterface?.ToString() == "FTDI TESTFT31").ToList())
                     c.Dispose();
                 logger.Dispose();
                 Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", null);

@@ -124,7 +124,7 @@ namespace Avelour.Tests
                 Thread.Sleep(100);
             ControllerServices.getInstance().removeAvailableDevice(logger.Serial);
             TestHost.SearchLines();
-            WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface.ToString() == "FTDI " + line);
+            WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface?.ToString() == "FTDI " + line);
             var state = (DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full);
             // the line the program's actions run on (the connection makes it current)
             CommunicationManager.Instance.setCurrentWijiCom(com);
