@@ -55,6 +55,10 @@ namespace Avelour.Tests
                     reload(com, device);
                     // The device page's calibration field names the level sensor's block (CDeviceWeb "VCalibrate").
                     IUsCapabilities us = new USCapabilities(device, "LevelSensor");
+                    // The copy CCalibrate keeps (clone) given the values of toDictionary, which hands its numbers on as ints.
+                    IUsCapabilities copy = us.clone();
+                    copy.fromDictionary(us.toDictionary());
+                    Assert.Equal(Math.Truncate(us.getResolution()), copy.getResolution());
 
                     // The window's values (VCalibrate.getParams) taken by CCalibrate.saveParams; the
                     // filter coefficient is beyond its limit (0..100) and is not taken as typed.
@@ -131,35 +135,6 @@ namespace Avelour.Tests
                     Assert.NotEmpty(drawn);
                     Assert.Equal(expected, drawn);
                     form.Dispose();
-                }
-                finally
-                {
-                    foreach (WijiCom c in WijiManager.Instance.getCommunications().ToList())
-                        c.Dispose();
-                    Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", null);
-                }
-            }
-        }
-
-        [Fact]
-        public void ACopyOfTheLevelSensorsParametersGivenTheirValuesBackReadsItsResolution()
-        {
-            using (LoggerHost logger = LoggerHost.Start("--port", "0", "--board", "0011/01"))
-            {
-                Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "CALFT03=" + logger.Port);
-                try
-                {
-                    TestHost.SearchLines();
-                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface?.ToString() == "FTDI CALFT03");
-                    var state = (DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full);
-                    var device = new IJIDevice(logger.Serial);
-                    device.getDeviceState().fromWijilibState(state.InnerState);
-                    reload(com, device);
-                    IUsCapabilities us = new USCapabilities(device, "LevelSensor");
-                    // The copy CCalibrate keeps (clone) given the values of toDictionary, which hands its numbers on as ints.
-                    IUsCapabilities copy = us.clone();
-                    copy.fromDictionary(us.toDictionary());
-                    Assert.Equal(Math.Truncate(us.getResolution()), copy.getResolution());
                 }
                 finally
                 {
