@@ -528,6 +528,9 @@ namespace com.zalrenex.wijilib.comport
         public byte[] Read(int timeout)
         {
             uint read = 0;
+            // As SerialCom, the read waits up to its timeout for the first bytes to come.
+            for (int end = Environment.TickCount + timeout; DataAvailable() <= 0 && ETCU.GT(end, Environment.TickCount); )
+                Thread.Sleep(10);
             byte[] bytes = new byte[DataAvailable()];
             if (this._ftdi.Read(bytes, (uint)bytes.Length, ref read) != FTDI.FT_STATUS.FT_OK)
             {
