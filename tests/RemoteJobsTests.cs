@@ -118,6 +118,23 @@ namespace Avelour.Tests
         }
 
         /// <summary>
+        /// A box whose last configuration is on the server, found by the device search on its line
+        /// and read from its logger (state and configuration), as the device page has it.
+        /// </summary>
+        private IJIDevice boxReadFromItsLine(LoggerHost logger, string line)
+        {
+            zipAsTheLoggerDoes(logger, "m_cfg_261214120000.zip");
+            Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", line + "=" + logger.Port);
+            TestHost.SearchLines();
+            WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface?.ToString() == "FTDI " + line);
+            var state = (DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full);
+            var device = new IJIDevice(logger.Serial);
+            device.getDeviceState().fromWijilibState(state.InnerState);
+            ConfigurationTests.reload(com, device);
+            return device;
+        }
+
+        /// <summary>
         /// Actions > configure a device remotely on a box read from its logger, a value edited on its
         /// page: the remote configuration page sends it (cmd.sh and the zip it fetches) to the
         /// device's folder on the server.
@@ -127,16 +144,9 @@ namespace Avelour.Tests
         {
             using (LoggerHost logger = LoggerHost.Start("--port", "0"))
             {
-                zipAsTheLoggerDoes(logger, "m_cfg_261214120000.zip");
-                Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "REMOTE01=" + logger.Port);
                 try
                 {
-                    TestHost.SearchLines();
-                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface?.ToString() == "FTDI REMOTE01");
-                    var state = (DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full);
-                    var device = new IJIDevice(logger.Serial);
-                    device.getDeviceState().fromWijilibState(state.InnerState);
-                    ConfigurationTests.reload(com, device);
+                    IJIDevice device = boxReadFromItsLine(logger, "REMOTE01");
                     ConfigurationTests.change(device, "Box.period", "25");
 
                     RemoteConfigController controller = (RemoteConfigController)ControllerServices.getInstance().GetGenericPageController("_REMOTE_CONFIG_");
@@ -190,16 +200,9 @@ namespace Avelour.Tests
         {
             using (LoggerHost logger = LoggerHost.Start("--port", "0"))
             {
-                zipAsTheLoggerDoes(logger, "m_cfg_261214120000.zip");
-                Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "REMOTE02=" + logger.Port);
                 try
                 {
-                    TestHost.SearchLines();
-                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface?.ToString() == "FTDI REMOTE02");
-                    var state = (DeviceState)com.runExtendedAction(logger.Serial, GetSensorState.full);
-                    var device = new IJIDevice(logger.Serial);
-                    device.getDeviceState().fromWijilibState(state.InnerState);
-                    ConfigurationTests.reload(com, device);
+                    IJIDevice device = boxReadFromItsLine(logger, "REMOTE02");
 
                     FTPConfigController controller = new FTPConfigController(device);
                     Assert.True(controller.doFTPRetrieval());
