@@ -166,13 +166,14 @@ namespace com.zalrenex.wijilib
                     {
                         Trace.TraceInformation("AsyncWorker.Run " + Environment.TickCount + "     : Connect to " + logicalname);
                         connectOk = _wijiCom.connectToSensor(logicalname, _asyncConnectTimeout, _actionToLaunch._testLaunch);
-                        // Comparing against sensorBefore, not the last tried sensor, means a
-                        // redirect back to the first sensor ends the loop.
+                        // sensorBefore holds the last tried sensor, so the loop ends unless the
+                        // sensor was redirected again during the failed connect.
                         if (connectOk || sensorBefore == _actionToLaunch.sensor || (_actionToLaunch.sensor) <= 0 || _actionToLaunch.action == TempAction.None)
                         {
                             break;
                         }
 
+                        sensorBefore = _actionToLaunch.sensor;
                         logicalname = Utilities.getIdCapteur(_actionToLaunch.sensor);
                         Trace.TraceInformation("AsyncWorker.Run " + Environment.TickCount + "     : Try to connect to redirected sensor " + logicalname);
                     }
@@ -650,16 +651,17 @@ namespace com.zalrenex.wijilib
             // even if the list is then empty.
             if (sa != null && hasActionFinished())
             {
-                // This locks on this, while add and remove lock on the list, so they do not
-                // exclude each other.
-                lock (this)
+                // The list is copied under its lock, as add and remove take it, so they exclude
+                // each other; the receivers are called outside it, so a receiver that takes its
+                // own lock (AsyncManager) cannot deadlock against its add or remove.
+                IActionFinishedReceiver[] receivers;
+                lock (_receiverList)
+                    receivers = _receiverList.ToArray();
+                foreach (IActionFinishedReceiver receiver in receivers)
                 {
-                    foreach (IActionFinishedReceiver receiver in _receiverList)
-                    {
-                        receiver.ActionFinished(WijiCom, eventToLaunch as BaseSensorActionFinishedEvent);
-                    }
-                    return true;
+                    receiver.ActionFinished(WijiCom, eventToLaunch as BaseSensorActionFinishedEvent);
                 }
+                return true;
             }
 
             return false;
