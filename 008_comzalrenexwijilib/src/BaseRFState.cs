@@ -206,7 +206,7 @@ namespace com.zalrenex.wijilib
                 case 8:
                     return -20;
                 case 9:
-                    return -25;
+                    return -30;
             }
             return null;
         }
