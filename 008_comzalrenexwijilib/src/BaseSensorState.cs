@@ -140,8 +140,8 @@ namespace com.zalrenex.wijilib
 				return 1;
 			}
 
-            // Configuration lines for keys other than these three are never passed to the base
-            // class and return 0.
+            // Configuration lines for keys other than these three are passed to the base
+            // class.
             int dash;
 			if ((dash = val.Key.IndexOf(WijiDialog.CONFIG_TIMER, StringComparison.Ordinal)) == 0)
 			{
@@ -156,7 +156,7 @@ namespace com.zalrenex.wijilib
 				// recording off.
 				_isConfigRecording = val.Value.IndexOf(WijiDialog.CONFIG_ON, dash, StringComparison.Ordinal) >= 0;
 			}
-			else return 0;
+			else return base.interpretConfigLine(val);
 
 			return 1;
 		}
