@@ -440,6 +440,7 @@ namespace com.zalrenex.wijilib
             int removeFrom = -1;
             // Features read from earlier replies are dropped, and only board inputs are kept.
             _featuresInput.Clear(); // remove all local ones
+            _inputTypes = null;
             if (dbmTotal.Count > 0)
             {
                 int iExtraMask = removeFrom;
