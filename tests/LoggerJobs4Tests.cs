@@ -98,5 +98,34 @@ namespace Avelour.Tests
                 }
             }
         }
+
+        [Fact]
+        public void SensorChoiceShowsWhenTheSensorWasLastHeard()
+        {
+            const string sensor = "IJA0102-00012346";
+            using (LoggerHost ap = LoggerHost.Start("--port", "0", "--ap", "IJT2000-00000017", "--sensors", sensor))
+            {
+                Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "JOBS4FT3=" + ap.Port);
+                try
+                {
+                    TestHost.SearchLines();
+                    WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface?.ToString() == "FTDI JOBS4FT3");
+                    // CSensorChoice lists each sensor with its LastSeen; this one sends every 5 s
+                    ISensorLinkInfo sli = null;
+                    for (int i = 0; i < 150 && (sli == null || sli.LastSeenInt == 0 || Environment.TickCount - sli.LastSeenInt < 1500); i++)
+                    {
+                        Thread.Sleep(100);
+                        sli = com.GetSensorLinkInfos().FirstOrDefault(s => s.SensorName == sensor);
+                    }
+                    Assert.InRange((DateTime.Now - sli.LastSeen).TotalMilliseconds, 1400, 4000);
+                }
+                finally
+                {
+                    foreach (WijiCom c in WijiManager.Instance.getCommunications().ToList())
+                        c.Dispose();
+                    Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", null);
+                }
+            }
+        }
     }
 }

@@ -413,8 +413,7 @@ namespace com.zalrenex.wijilib {
 
         public  DateTime LastSeen {
             get {
-                ETCU.getDate( _lastSeen, Environment.TickCount );
-                return DateTime.Now;
+                return ETCU.getDate( _lastSeen, Environment.TickCount );
             }
         }
         public  int      LastSeenInt => _lastSeen;
@@ -595,12 +594,12 @@ namespace com.zalrenex.wijilib {
                     _timeElapsed = _nextPollTime = 0;
                 }
                 if( _forcedTimer > 0 ) {
-                    _timeElapsed = _forcedTimer;
+                    _timeElapsed = _forcedTimer * 1000;
                     var ms = _timeElapsed;
                     while( ETCU.LT( _nextPollTime + ms, lastseen +1000 ) ) {
                         ms += _timeElapsed;
                     }
-                    _nextPollTime = _lastSeen + _forcedTimer;
+                    _nextPollTime = _lastSeen + ms;
                 }
                 // A report without poll set is recorded as the last join, which getNextJoinTime
                 // uses with the lease in seconds.
