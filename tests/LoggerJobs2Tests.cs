@@ -195,5 +195,31 @@ namespace Avelour.Tests
                 Assert.DoesNotContain("Mask", File.ReadAllText(Path.Combine(logger.Root, "system", "list.ini")));
             });
         }
+
+        [Fact]
+        public void DiagnosticsLogOfTheLineIsWrittenToItsFileUpToTheLastEntry()
+        {
+            string dir = Path.GetFullPath("LogData");
+            ComLogger.logEnabled = true; // the diagnostics window's LogComPort box
+            try
+            {
+                withLogger((logger, com) =>
+                {
+                    com.runExtendedAction(logger.Serial, new SendCommands("timer 600", true, -1, 300000, 0));
+                    ComLogger.log("FTDI TESTFT18", "last entry");
+                    ComLogger.doWriteLog();
+                    Assert.True(ComLogger.logEnabled);
+                    string file = Directory.GetFiles(dir, "wijiFTDI_TESTFT18.log*").Single();
+                    using (var r = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                        Assert.Contains("last entry", r.ReadToEnd());
+                });
+            }
+            finally
+            {
+                ComLogger.logEnabled = false;
+                ComLogger.endLog();
+                Directory.Delete(dir, true);
+            }
+        }
     }
 }

@@ -15,7 +15,7 @@ namespace com.zalrenex.wijilib
         /// Format slot {0} takes the normalized port name and {1} the current DateTime, so the file
         /// name holds whatever the path pattern formats from the time.
         /// </summary>
-        private static string path = "LogData"+Path.DirectorySeparatorChar+"wiji{0}.log{1}";
+        private static string path = "LogData"+Path.DirectorySeparatorChar+"wiji{0}.log{1:yyyyMMdd_HHmmss}";
 
         /// <summary>
         /// Bytes per dump line in both the hex and the text column; with 32, a 40-byte entry gives
@@ -279,7 +279,7 @@ namespace com.zalrenex.wijilib
             lock (lockObject)
             {
                 offset = getNextElementOffset(_elementOffset);
-                if (offset >= 0) _elementOffset = offset;
+                if (offset >= 0) { _elementOffset = offset; _elements[offset] = e; }
             }
             if (offset < 0)
             {
@@ -287,16 +287,11 @@ namespace com.zalrenex.wijilib
                 lock (lockObject)
                 {
                     offset = getNextElementOffset(_elementOffset);
-                    if (offset >= 0) _elementOffset = offset;
+                    if (offset >= 0) { _elementOffset = offset; _elements[offset] = e; }
                 }
             }
             else
                 doPeriodicWrite();
-            if (offset < 0) return;
-
-            // The slot is filled outside the lock, after its index has already been published in
-            // _elementOffset.
-            _elements[offset] = e;
         }
 
 
@@ -327,9 +322,11 @@ namespace com.zalrenex.wijilib
                     for (int i = _elementBegin; i >= 0; i = getNextElementOffset(i))
                     {
                         if (_elementOffset >= _elementBegin)
-                        { if (i >= _elementOffset || i < _elementBegin) break; }
+                        { if (i > _elementOffset || i < _elementBegin) break; }
                         else
                         { if (i > _elementOffset) break; }
+
+                        if (_elements[i].time == 0) continue;
 
                         // Selects the port's writer into _sw, which is shared state, so this must
                         // stay under the lock.
@@ -494,14 +491,14 @@ namespace com.zalrenex.wijilib
         public static void discardAll() { lock (lockObject) _elementOffset = 0; }
         public static void discardBeforeSeconds(int s) { discardBefore(Environment.TickCount - (s * 1000)); }
         /// <summary>
-        /// Marks entries older than ticks by setting their time to 0; nothing is removed, and only
-        /// slots below _elementOffset are checked.
+        /// Marks entries older than ticks by setting their time to 0, so the next flush skips them;
+        /// the slots up to _elementOffset, the last one filled, are checked.
         /// </summary>
         public static void discardBefore(int ticks)
         {
             lock (lockObject)
             {
-                for (int i = 0; i < 1024 && i < _elementOffset; i++)
+                for (int i = 0; i < 1024 && i <= _elementOffset; i++)
                     if (_elements[i].time != 0)
                         if (_elements[i].time < ticks)
                             _elements[i].time = 0;
