@@ -800,7 +800,7 @@ namespace com.zalrenex.wijilib.Languages
             }
             else if (key.IndexOf("Intervalle de temps", StringComparison.OrdinalIgnoreCase) == 0)
             {
-                AddTwoIntValue(l, '-', "Intervalie de temps", "Temps d'enregistrement", value);
+                AddTwoIntValue(l, '-', "Intervalle de temps", "Temps d'enregistrement", value);
             }
             else if (key.IndexOf("Allocation", StringComparison.OrdinalIgnoreCase) == 0)
             {
@@ -1200,8 +1200,10 @@ namespace com.zalrenex.wijilib.Languages
                     return false;
                 var name = getName(dir.isShortDir, dir, begin, end);
                 var text = name;
-                // getName returns null for a line that isn't a file line, and text is used below
-                // without a null check.
+                // getName returns null for a line that isn't a file line, and such a line is not
+                // a data file.
+                if (text == null)
+                    return false;
                 if (_language != null && _language.isCorrectDataFile(sensorName, text, FilesTypeInfos.Everything))
                 {
                     return true;
@@ -1325,6 +1327,8 @@ namespace com.zalrenex.wijilib.Languages
                     return false;
                 var name = getName(dir.isShortDir, dir, begin, end);
                 var text = name;
+                if (text == null)
+                    return false;
                 if (_language != null && _language.isCorrectDataFile(sensorName, text, FilesTypeInfos.Everything))
                 {
                     return true;

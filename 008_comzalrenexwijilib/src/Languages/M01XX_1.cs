@@ -313,8 +313,11 @@ namespace com.zalrenex.wijilib.Languages
             {
                 if (isDir(dir.isShortDir, dir, begin, end))
                     return false;
-                // The name is never null here, since isDir has already confirmed a file line.
+                // getName returns null for a line that isn't a file line, and such a line is not
+                // a data file.
                 string name = getName(dir.isShortDir, dir, begin, end);
+                if (name == null)
+                    return false;
                 if (_language != null && _language.isCorrectDataFile(sensorName, name, FilesTypeInfos.Everything))
                 {
                     return true;
