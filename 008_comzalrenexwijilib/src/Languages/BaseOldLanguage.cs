@@ -220,7 +220,7 @@ namespace com.zalrenex.wijilib.Languages
             else if (key.IndexOf(Res.w_mb3040_voltageVBAT, StringComparison.OrdinalIgnoreCase) == 0) AddTwoIntValue(l, '/', Res.w_mb3040_actualVBAT, Res.w_mb3040_minVBAT, value);
             else if (key.IndexOf(Res.w_mb3040_voltage, StringComparison.OrdinalIgnoreCase) == 0) AddTwoIntValue(l, '/', Res.w_mb3040_actualVoltage, Res.w_mb3040_minVoltage, value);
             else if (key.IndexOf(Res.w_mb01XX_voltageLowV, StringComparison.OrdinalIgnoreCase) == 0) AddTwoIntValue(l, '/', Res.w_mb01XX_actualLowVoltage, Res.w_mb01XX_min1LowVoltage, value);
-            else if (key.IndexOf(Res.w_stabTimeFrequency, StringComparison.OrdinalIgnoreCase) == 0 && key.Length == 2) l.Add(new KeyValuePair<string, Object>(Res.w_stabTimeWTime, (value.IndexOf(Res.w_yes, StringComparison.Ordinal) >= 0)));
+            else if (key.IndexOf(Res.w_stabTimeFrequency, StringComparison.OrdinalIgnoreCase) == 0 && key.Length == 2) l.Add(new KeyValuePair<string, Object>(Res.w_stabTimeFrequency, (value.IndexOf(Res.w_yes, StringComparison.Ordinal) >= 0)));
             else
                 return false;
             return true;
@@ -285,7 +285,7 @@ namespace com.zalrenex.wijilib.Languages
             else if (key.IndexOf(Res.w_mb01XX_voltage, StringComparison.OrdinalIgnoreCase) == 0) AddTwoIntValue(l, '/', Res.w_mb01XX_actualVoltage, Res.w_mb01XX_minVoltage, value);
             else if (key.IndexOf(Res.w_mb1020_2030_isPressureRecChecking, StringComparison.OrdinalIgnoreCase) == 0) l.Add(new KeyValuePair<string, Object>(Res.w_mb1020_2030_isPressureRecChecking, value.IndexOf(Res.w_yes, StringComparison.Ordinal) >= 0));
             else if (key.IndexOf(Res.w_mb1020_2030_isOverPressureChecking, StringComparison.OrdinalIgnoreCase) == 0) l.Add(new KeyValuePair<string, Object>(Res.w_mb1020_2030_isOverPressureChecking, value.IndexOf(Res.w_yes, StringComparison.Ordinal) >= 0));
-            else if (key.IndexOf(Res.w_stabTimeFrequency, StringComparison.OrdinalIgnoreCase) == 0 && key.Length == 2) l.Add(new KeyValuePair<string, Object>(Res.w_stabTimeWTime, value.IndexOf(Res.w_yes, StringComparison.Ordinal) >= 0));
+            else if (key.IndexOf(Res.w_stabTimeFrequency, StringComparison.OrdinalIgnoreCase) == 0 && key.Length == 2) l.Add(new KeyValuePair<string, Object>(Res.w_stabTimeFrequency, value.IndexOf(Res.w_yes, StringComparison.Ordinal) >= 0));
             else if (key.IndexOf(Res.w_stabTimeWTime, StringComparison.OrdinalIgnoreCase) == 0 && key.Length == 8) l.Add(new KeyValuePair<string, Object>(Res.w_stabTimeWTime, value.IndexOf(Res.w_yes, StringComparison.Ordinal) >= 0));
             else if (key.IndexOf(Res.w_oscillator, StringComparison.OrdinalIgnoreCase) == 0) l.Add(new KeyValuePair<string, Object>(Res.w_oscillator, value.IndexOf(Res.w_yes, StringComparison.Ordinal) >= 0));
             else
@@ -295,7 +295,7 @@ namespace com.zalrenex.wijilib.Languages
         protected override bool TreatConfigLine(List<KeyValuePair<string, Object>> l, string key, String value, String command)
         {
             if (base.TreatConfigLine(l, key, value, command))
-            { return false; }
+            { return true; }
 
             // The setup keys below are recognised only for the reply to the command whose text
             // contains "(ShowCurrentSetup)", and only when that marker is not at position 0.
@@ -548,11 +548,11 @@ namespace com.zalrenex.wijilib.Languages
                 else if (s.Contains("Absolute=") && t == 0)
                 {
                     // The first value is read from the text before the "Absolute=" marker and the
-                    // second from one character past the start of that marker.
+                    // second from the text after that marker.
                     int n = s.IndexOf("Absolute=");
                     Decimal? d = Utilities.getDecimalValue(s, 0, n);
                     if (d!=null && d != null) ret[t++] = (double)d.Value;
-                    d = Utilities.getDecimalValue(s, n + 1, s.Length);
+                    d = Utilities.getDecimalValue(s, n + "Absolute=".Length, s.Length);
                     if (d != null && d != null) ret[t++] = (double)d.Value;
                     // Returns only when both parts of the "Absolute=" line parsed; otherwise the
                     // loop goes on with the partial count kept.
