@@ -100,7 +100,10 @@ namespace com.zalrenex.wijilib.Languages
             if ((i = key.IndexOf(@"TXPower", StringComparison.OrdinalIgnoreCase)) == 0)
             {
                 int? s = com.zalrenex.Utilities.getIntValue(value);
-                l.Add(new KeyValuePair<String, Object>("TXPower", BaseRFState.getPowerAsInt(s.Value)));
+                if (s != null && s.HasValue)
+                {
+                    l.Add(new KeyValuePair<String, Object>("TXPower", BaseRFState.getPowerAsInt(s.Value)));
+                }
             }
             else if (base.TreatConfigLine(l, key, value, command))
             {
@@ -271,7 +274,7 @@ namespace com.zalrenex.wijilib.Languages
             }
             else if (key.IndexOf(@"LOCK_INFO", StringComparison.OrdinalIgnoreCase) == 0)
             {
-                AddIntValue(l, "TaskTimesComplete", value);
+                AddIntValue(l, "LOCK_INFO", value);
             }
             else if (!base.TreatDiagLine(l, key, value, command))
             {
@@ -316,7 +319,7 @@ namespace com.zalrenex.wijilib.Languages
             }
             else if ((i = key.IndexOf(@"PowerValue", StringComparison.OrdinalIgnoreCase)) == 0)
             {
-                l.Add(new KeyValuePair<string, object>("SensorOnOffTemp", (i = value.IndexOf("ON", StringComparison.Ordinal)) >= 0));
+                l.Add(new KeyValuePair<string, object>("PowerValue", (i = value.IndexOf("ON", StringComparison.Ordinal)) >= 0));
             }
             else if ((i = key.IndexOf(@"Downtime", StringComparison.OrdinalIgnoreCase)) == 0)
             {
