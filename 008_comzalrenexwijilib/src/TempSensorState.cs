@@ -179,9 +179,8 @@ namespace com.zalrenex.wijilib {
             if(kvp.Key == "NetLeaseRequest") {
                 this._netLeaseRequest = Convert.ToInt32(kvp.Value);
             } else if(kvp.Key == "Resolution") {
-                // Convert.ToInt32 rounds to a whole number, so a fractional step such as 0.0625 is
-                // stored as 0.
-                this._resolution = Convert.ToInt32(kvp.Value);
+                // Convert.ToSingle keeps a fractional step such as 0.0625 as it is.
+                this._resolution = Convert.ToSingle(kvp.Value);
             } else if(kvp.Key == "RecordingIsLooping") {
                 this._fifo = Convert.ToBoolean(kvp.Value);
             } else {
