@@ -251,9 +251,8 @@ namespace com.zalrenex.wijilib
         
         public IEnumerable<WijiCom> getCommunications()
         {
-            WijiCom[] wa = new WijiCom[_communications.Count];
-            _communications.Values.CopyTo(wa, 0);
-            return wa;
+            lock (_communicationsLock)
+                return new List<WijiCom>(_communications.Values).ToArray();
         }
 		/// <summary>
 		/// Starts from tc and msli and never returns a board equal to tc from the loop. When msli
@@ -267,7 +266,7 @@ namespace com.zalrenex.wijilib
 			SensorLinkInfo rli = msli;
 			IEnumerable<WijiCom> boards;
 			lock (_communicationsLock)
-				boards = _communications.Values;
+				boards = new List<WijiCom>(_communications.Values);
 			foreach (WijiCom w in boards)
 				if (w != tc)
 				{
