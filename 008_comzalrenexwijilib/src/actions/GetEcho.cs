@@ -40,7 +40,7 @@ namespace com.zalrenex.wijilib.actions
         /// <summary>
         /// Auto power with no radar choice given and no file.
         /// </summary>
-        public static readonly GetEcho instanceAutoPower = new GetEcho(false, null, true);
+        public static readonly GetEcho instanceAutoPower = new GetEcho(null, null, true);
         /// <summary>
         /// The Off instances name a fixed file under the SysOffPath folder and leave auto power
         /// off.
