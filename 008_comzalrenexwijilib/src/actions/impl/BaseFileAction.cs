@@ -290,12 +290,15 @@ namespace com.zalrenex.wijilib.actions.impl
                         // part is a view over the same buffer, not a copy.
                         for (count = 0; ((count * firmwareSendMultiPart) < buffer.Length); count++)
                         {
-                            l.Add(new FileContainer("S/1/" + count.ToString() + ".tmp", new System.IO.MemoryStream(buffer, (count * firmwareSendMultiPart), (((count + 1) * firmwareSendMultiPart) > buffer.Length) ? (buffer.Length - (count * firmwareSendMultiPart)) : firmwareSendMultiPart)));
-                            // The manifest names parts as FirmwareSendMulti<n>.tmp while the
-                            // containers above are named <n>.tmp; the two lists are built in step
+                            l.Add(new FileContainer("S/1/FirmwareSendMulti" + count.ToString() + ".tmp", new System.IO.MemoryStream(buffer, (count * firmwareSendMultiPart), (((count + 1) * firmwareSendMultiPart) > buffer.Length) ? (buffer.Length - (count * firmwareSendMultiPart)) : firmwareSendMultiPart)));
+                            // The manifest and the containers above both name parts as
+                            // FirmwareSendMulti<n>.tmp; the two lists are built in step
                             // so the manifest has one entry per part.
                             sb.Append("{\"n\":\"S/1/FirmwareSendMulti" + count.ToString() + ".tmp\",\"d\":\"S/1/FirmwareSendMulti" + count.ToString() + ".tmp\"},");
                         }
+                        if (sb.Length > 0 && sb[sb.Length - 1] == ',')
+                            sb.Length--;
+                        sb.Append("]}");
 
                         // Records where the manifest sits in the list; a value of zero or more
                         // later selects the multipart firmware flow.
