@@ -68,9 +68,9 @@ namespace com.zalrenex.wijilib.actions.impl
                         // may match the data file rule.
                         if ((getCurrentLanguage().isCorrectDataFile(this._sensorName, file.getName(), _parameters.DataFilesTypeInfos)) || (getCurrentLanguage().isCorrectDataFile(this._sensorName, System.IO.Path.GetFileName(file.getName()), _parameters.DataFilesTypeInfos)))
                         {
-                            // The name is lowercased in this command, but the error message uses
-                            // the original case.
-                            result = _wijiCom.SendAndGetResult(getCurrentLanguage().getCommand(Commands.delete, file.getName().ToLower()), _wijiCom.ComTimeout, true, errorsOccurences);
+                            // The name keeps its original case in this command, as in the error
+                            // message.
+                            result = _wijiCom.SendAndGetResult(getCurrentLanguage().getCommand(Commands.delete, file.getName()), _wijiCom.ComTimeout, true, errorsOccurences);
                             if (result.MessageNumber == 0)
                                 deletedFiles.Add(file.getName());
                             if (_parameters.WaitErrors && result.MessageNumber != 0)
