@@ -9,6 +9,7 @@ using com.zalrenex.comport;
 using com.zalrenex.wijilib;
 using com.zalrenex.wijilib.config;
 using com.zalrenex.wijilib.Languages;
+using com.zalrenex.wijilib.actions.impl;
 using Xunit;
 
 namespace Avelour.Tests
@@ -249,6 +250,17 @@ namespace Avelour.Tests
                 }
                 return (ushort)crc;
             }
+        }
+
+        [Fact]
+        public void AWildcardReadOfTwoFilesWithoutSizesAndItsCrcReplySplitIntoBothFiles()
+        {
+            // As getOneFileWithRead splits a "cat *.txt" reply and reads the "crc *.txt" reply
+            // whose last line has no line break.
+            var files = GetFileAction.FileInfo.getFilesInfos("%%%   a.txt\r\nhello\r\nEND\r\n%%%   b.txt\r\nworld\r\nEND\r\n");
+            Assert.Equal(new[] { "a.txt", "b.txt" }, files.Select(f => f.filename));
+            Assert.Equal(new[] { "hello\r\n", "world\r\n" }, files.Select(f => f.content));
+            Assert.True(GetFileAction.FileInfo.setCrcs(files, "crc *.txt\na.txt\n CRC01:7E1D0F\nb.txt\n CRC01:7E2C3A"));
         }
     }
 }

@@ -254,9 +254,9 @@ namespace com.zalrenex.wijilib.actions.impl
                             }
                         }
 
-                        // num3 can become -1 above. IndexOf with a -1 start would throw, so this
-                        // check alone does not end the loop in every case.
-                        if (num3 > crcResult.Length)
+                        // num3 can become -1 above. IndexOf with a -1 start would throw, so a
+                        // negative value also ends the loop.
+                        if (num3 < 0 || num3 > crcResult.Length)
                         {
                             break;
                         }
@@ -340,13 +340,13 @@ namespace com.zalrenex.wijilib.actions.impl
                                 if (!newValue.HasValue)
                                 {
                                     int value = catResult.IndexOf("%%%", num3);
-                                    int num5 = catResult.IndexOf("END");
+                                    int num5 = catResult.IndexOf("END", num3);
                                     if (value < 0 && num5 < 0)
                                     {
                                         value = catResult.LastIndexOf("END:");
                                     }
 
-                                    if (num5 > 0 && num5 < value)
+                                    if (num5 > 0 && (value < 0 || num5 < value))
                                     {
                                         value = num5;
                                     }
@@ -846,6 +846,7 @@ namespace com.zalrenex.wijilib.actions.impl
                             List<MemoryFile> memoryFiles2 = getOneFileWithRead(item, null, computeCatReadTimeout(100));
                             if (memoryFiles2 != null)
                             {
+                                memoryFiles.RemoveAll(m => m != null && string.Equals(m.getFullName(), item, StringComparison.OrdinalIgnoreCase));
                                 memoryFiles.AddRange(memoryFiles2);
                                 continue;
                             }
@@ -1211,7 +1212,7 @@ namespace com.zalrenex.wijilib.actions.impl
             }
             finally
             {
-                if (flag4)
+                if (pendingSave != null)
                 {
                     // Saves anything still pending before EndRetrieval, also when an exception
                     // occurred.
@@ -1434,7 +1435,7 @@ namespace com.zalrenex.wijilib.actions.impl
                         {
                             string name = file2.getName();
                             int size2 = file2.getSize();
-                            if (string.IsNullOrEmpty(directoryName2))
+                            if (!string.IsNullOrEmpty(directoryName2))
                             {
                                 name = DirStruct.Combine(directoryName2, name);
                             }
