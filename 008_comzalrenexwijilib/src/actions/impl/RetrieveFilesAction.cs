@@ -154,7 +154,13 @@ namespace com.zalrenex.wijilib.actions.impl
                             // Plain names are added as they are; wildcard patterns are replaced by
                             // what they match.
                             if (isEmpty)
+                            {
+                                if (_out == null)
+                                {
+                                    _out = new List<string>();
+                                }
                                 _out.Add(_parameters.getFileNames()[i]);
+                            }
                         }
                     }
                 }
