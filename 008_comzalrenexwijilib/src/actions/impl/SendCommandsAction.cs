@@ -156,6 +156,7 @@ namespace com.zalrenex.wijilib.actions.impl
                         {
                             sendCommandWithReconnect(cstring, cstring, cstring + " can't send reply from wiji_metP");
                             results[i] = string.Empty;
+                            break;
                         }
                         else
                         {
