@@ -155,8 +155,8 @@ namespace com.zalrenex.wijilib.actions.impl
                 if (!string.IsNullOrEmpty(fn) && fn.EndsWith("_etc_timezone"))
                 {
                     // An empty timezone file means the timezone is to be removed; the first
-                    // matching name decides. A null content here throws.
-                    return _parameters.getContents()[i].Length == 0;
+                    // matching name decides. A null content also means removal.
+                    return _parameters.getContents()[i] == null || _parameters.getContents()[i].Length == 0;
                 }
             }
             return false;
