@@ -48,7 +48,7 @@ namespace com.zalrenex.wijilib.actions.impl
 					StartStep("Deleting unwanted files (2)");
 					DelDatas(null, bs.getDir(), FilesTypeInfos.ProblematicDatas);
 				}
-				foreach (byte[] newparams in _parameters.Parameters)
+				foreach (byte[] newparams in _parameters.Parameters ?? Array.Empty<byte[]>())
 				{
 					if (newparams is not null && newparams.Length != 0)
 					{
