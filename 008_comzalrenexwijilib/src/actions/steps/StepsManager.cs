@@ -113,8 +113,8 @@ namespace com.zalrenex.wijilib.actions.steps {
 						return i;
 					}
 					else {
-						if (i == _steps.Count && firstStep > 0) {
-							i = 0;
+						if (i == _steps.Count - 1 && firstStep > 0) {
+							i = -1;
 						}
 						else if (firstStep > 0 && i == firstStep - 1) {
 							break;
@@ -134,8 +134,8 @@ namespace com.zalrenex.wijilib.actions.steps {
 						return i;
 					}
 					else {
-						if (i == _steps.Count && firstStep > 0) {
-							i = 0;
+						if (i == _steps.Count - 1 && firstStep > 0) {
+							i = -1;
 						}
 						else if (firstStep > 0 && i == firstStep - 1) {
 							break;
@@ -260,10 +260,13 @@ namespace com.zalrenex.wijilib.actions.steps {
 			int index = oldIndex;
 			if (index < 0) {
 				index = _steps.Count;
+				_steps.Insert(index, new StepInfos(timeout, (double)percent, message, errorMessage, actionName, null));
+				CalcTimeouts();
+				return;
 		    }
 			// The new step is inserted after the old one and the old one is then removed, so the
-			// replacement takes the old step's position. When the name is not found, the step at
-			// Count is removed.
+			// replacement takes the old step's position. When the name is not found, the step is
+			// appended.
 			_steps.Insert(index + 1, new StepInfos(timeout, (double)percent, message, errorMessage, actionName, null));
 			_steps.RemoveAt(index);
 			CalcTimeouts();
