@@ -156,6 +156,7 @@ namespace com.zalrenex.wijilib.config
                 _fieldIO.Add(name, new FieldParamInfoObject(option, null, readDouble()));
                 break;
               case JsonToken.String:
+              case JsonToken.Date:
                 _fieldIO.Add(name, new FieldParamInfoObject(option, null, readString(true)));
                 break;
               case JsonToken.StartArray:
