@@ -262,5 +262,23 @@ namespace Avelour.Tests
             Assert.Equal(new[] { "hello\r\n", "world\r\n" }, files.Select(f => f.content));
             Assert.True(GetFileAction.FileInfo.setCrcs(files, "crc *.txt\na.txt\n CRC01:7E1D0F\nb.txt\n CRC01:7E2C3A"));
         }
-    }
+    
+
+        /// <summary>
+        /// Issue 38: a text template "list(name:text,...)" (TemplateFileTextHelper) defines one
+        /// field per entry by its bare name, reads a file of its lines and writes them back.
+        /// </summary>
+        [Fact]
+        public void AListTemplateReadsAndWritesItsLines()
+        {
+            AdvancedFormatter list = AdvancedFormatter.getFormatter("list(a#bool:Alpha,b:Beta,c:Gamma)", AdvancedFormatter.TYPE_NORMAL);
+            var fields = new Dictionary<string, IFieldInfo>();
+            list.updateConfigInfos(fields, true, null);
+            Assert.Contains("a", fields.Keys);
+            var dic = new SimpleDicImpl();
+            Assert.True(list.UnFormat(dic, "Alpha\nGamma"));
+            Assert.Equal(new object[] { true, false, true }, new[] { dic.get("a"), dic.get("b"), dic.get("c") });
+            Assert.Equal("Alpha\nGamma", list.Format(dic));
+        }
+}
 }

@@ -28,11 +28,11 @@ namespace com.zalrenex.wijilib.config
 
         public bool parseList(string value)
         {
-            if (value.StartsWith("list:", StringComparison.InvariantCultureIgnoreCase))
+            if (value.StartsWith("list(", StringComparison.InvariantCultureIgnoreCase))
             {
                 _matchingDic = new Dictionary<string, string>();
                 _fragments = new List<KeyValuePair<string, string>>();
-                value = value.Substring(7);
+                value = value.Substring(5);
                 value = value.Substring(0, value.Length - 1);
                 foreach (string s in value.Split(','))
                 {
@@ -46,8 +46,8 @@ namespace com.zalrenex.wijilib.config
                     // then keyed with ":1" appended.
                     if (to > 0)
                     {
-                        _matchingDic[from] = from.Substring(to);
-                        from = from.Substring(to);
+                        _matchingDic[from] = from.Substring(0, to);
+                        from = from.Substring(0, to);
                     }
                     else
                     {
@@ -82,7 +82,7 @@ namespace com.zalrenex.wijilib.config
 
         public override bool UnFormat(ISimpleDic dic, string value)
         {
-            String[] dd = value.Split(_altSeparator, StringSplitOptions.None);
+            String[] dd = value.Split(_altSeparator.Concat(new string[] { _separator }).ToArray(), StringSplitOptions.None);
             // A single blank or whitespace-only line skips the matching pass, so every entry is
             // then stored as false.
             if (dd.Length > 1 || (dd.Length == 1 && dd[0].Trim().Length > 0))
