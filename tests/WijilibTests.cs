@@ -280,5 +280,32 @@ namespace Avelour.Tests
             Assert.Equal(new object[] { true, false, true }, new[] { dic.get("a"), dic.get("b"), dic.get("c") });
             Assert.Equal("Alpha\nGamma", list.Format(dic));
         }
+
+        /// <summary>
+        /// Issue 38: a template file with fixed text content and an encoding (TemplateInfos.json
+        /// "files": "nxx", "ixb") writes that text in its encoding, accents included.
+        /// </summary>
+        [Fact]
+        public void FixedTemplateContentIsWrittenInTheFilesEncoding()
+        {
+            TestHost.UseTestFolder();
+            string root = Path.Combine(Path.GetTempPath(), "avelour-wijilib-" + Guid.NewGuid().ToString("N"));
+            string notes = Path.Combine(root, "Notes");
+            try
+            {
+                Directory.CreateDirectory(Path.Combine(notes, "Templates"));
+                File.WriteAllText(Path.Combine(notes, "TemplateInfos.json"),
+                    "{ \"ath\": \"Notes\", \"aio\": \"process\", \"files\": { \"/notes.txt\": { \"nxx\": \"txt:Relevé\", \"ixb\": \"utf-8\" } } }");
+                File.WriteAllText(Path.Combine(notes, "localinfostranslations-.ini"), "");
+                JsonConfigReader.Instance.ReadConfigTemplates(true, root, Path.Combine(root, "User"));
+                var block = (BlockInfo)JsonConfigReader.Instance.getConfigTemplates((string)null).Single(b => b.name() == "Notes");
+                Assert.Equal("Relevé", Encoding.UTF8.GetString(block.getFilesInfos()["/notes.txt"].getContent(null)));
+            }
+            finally
+            {
+                Directory.Delete(root, true);
+                JsonConfigReader.Instance.ReadConfigTemplates(true, Path.Combine(TestHost.Folder, "HardwareConfig"), Path.Combine(TestHost.Folder, "UserHardwareConfig"));
+            }
+        }
 }
 }

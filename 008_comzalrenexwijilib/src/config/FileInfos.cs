@@ -426,7 +426,8 @@ namespace com.zalrenex.wijilib.config
 
         /// <summary>
         /// Returns null when no content is set. Otherwise the first string is decoded: "file:"
-        /// reads that path, "base64:" decodes, and "txt:" or a bare string is encoded as ASCII.
+        /// reads that path, "base64:" decodes, and "txt:" or a bare string is encoded with the file
+        /// encoding, or as ASCII when none is set.
         /// Failures give an empty array.
         /// </summary>
         public byte[] getContent(IContext context)
@@ -465,7 +466,7 @@ namespace com.zalrenex.wijilib.config
                         {
                             s = s.Substring(4);
                         }
-                        return Encoding.ASCII.GetBytes(s);
+                        return (getEncoding() ?? Encoding.ASCII).GetBytes(s);
                     }
                 }
                 return new byte[0];
