@@ -307,5 +307,37 @@ namespace Avelour.Tests
                 JsonConfigReader.Instance.ReadConfigTemplates(true, Path.Combine(TestHost.Folder, "HardwareConfig"), Path.Combine(TestHost.Folder, "UserHardwareConfig"));
             }
         }
+
+    
+
+        /// <summary>
+        /// Issue 38: BoardTypes.json with its inputs before its boards, a peripheral named in capitals
+        /// and an input linked to another by "data": the boards are read and each peripheral gets
+        /// its input definition.
+        /// </summary>
+        [Fact]
+        public void BoardTypesLinksPeripheralsToTheirInputsInAnyOrder()
+        {
+            TestHost.UseTestFolder();
+            string root = Path.Combine(Path.GetTempPath(), "avelour-wijilib-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                Directory.CreateDirectory(root);
+                File.WriteAllText(Path.Combine(root, "BoardTypes.json"),
+                    "{ \"inputs\": { \"level\": { \"period\": 1, \"data\": [ \"temp\" ] }, \"temp\": { \"period\": 2 } },\n"
+                    + "  \"boards\": { \"0011/01\": { \"periphs\": [ \"Level\" ] } } }");
+                File.WriteAllText(Path.Combine(root, "localboardinfostranslations-.ini"), "");
+                JsonConfigReader.Instance.ReadBoardsInfos(true, root);
+                IInOutInfos io = JsonConfigReader.Instance.getBoardInfo("0011/01").getPeripherals()[0].getInOutInfos();
+                Assert.Equal(new[] { 1 }, io.getDataIds());
+                Assert.Equal(new[] { 2 }, io.getLinks().Select(l => l.getDataIds()[0]).ToArray());
+            }
+            finally
+            {
+                Directory.Delete(root, true);
+                JsonConfigReader.Instance.ReadBoardsInfos(true, Path.Combine(TestHost.Folder, "HardwareConfig"));
+            }
+        }
+}
 }
 }

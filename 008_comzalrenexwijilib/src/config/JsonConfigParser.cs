@@ -61,6 +61,7 @@ namespace com.zalrenex.wijilib.config
                         _root = readed != null ? readed : "";
                         reader.Read();
                         readedInOuts = readInOuts(reader.Depth + 1);
+                        _root = "";
                     }
                 }
             }
@@ -72,13 +73,12 @@ namespace com.zalrenex.wijilib.config
             foreach (BoardInfos board in readedBoards)
             {
                 IBoardPeriph[] perifs = board.getPeripherals();
-                // A peripheral is joined to the I/O entry whose key equals its name exactly.
-                // readInOuts lower-cases its keys, so a peripheral name with upper-case letters
-                // finds no match and stays unlinked.
+                // A peripheral is joined to the I/O entry whose key equals its lower-cased name,
+                // matching the lower-cased keys built by readInOuts.
                 for (int p = 0; p < perifs.Length; p++)
                 {
                     IInOutInfos io = null;
-                    if (readedInOuts.TryGetValue(perifs[p].name(), out io))
+                    if (readedInOuts.TryGetValue(perifs[p].name().ToLower(), out io))
                     {
                         ((BoardPeriph)perifs[p]).setInOut(io);
                     }
