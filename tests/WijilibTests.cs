@@ -338,6 +338,66 @@ namespace Avelour.Tests
                 JsonConfigReader.Instance.ReadBoardsInfos(true, Path.Combine(TestHost.Folder, "HardwareConfig"));
             }
         }
+
+        /// <summary>
+        /// Issue 38: a variant folder without templates gives an empty list, and the reload of the
+        /// changed templates (showValues' reload button) leaves a shipped template that a user
+        /// template replaces replaced.
+        /// </summary>
+        [Fact]
+        public void TemplateReloadKeepsUserReplacementsAndEmptyVariants()
+        {
+            TestHost.UseTestFolder();
+            string shipped = Path.Combine(TestHost.Folder, "HardwareConfig"), user = Path.Combine(TestHost.Folder, "UserHardwareConfig");
+            string variant = Path.Combine(shipped, "EmptyVariant"), replacing = Path.Combine(user, "Threshold");
+            Directory.CreateDirectory(variant);
+            File.WriteAllText(Path.Combine(variant, "TemplateVariant.json"), "{ }");
+            Directory.CreateDirectory(Path.Combine(replacing, "Templates"));
+            foreach (string file in new[] { "TemplateInfos.json", "localinfostranslations-.ini" })
+                File.Copy(Path.Combine(shipped, "Threshold", file), Path.Combine(replacing, file));
+            try
+            {
+                JsonConfigReader.Instance.ReadConfigTemplates(true, shipped, user);
+                Assert.Empty(JsonConfigReader.Instance.getConfigTemplates("EmptyVariant"));
+                JsonConfigReader.Instance.UpdateChangedConfigs();
+                Assert.Equal(new[] { replacing }, JsonConfigReader.Instance.getConfigTemplates((string)null)
+                    .Where(b => b.name() == "Threshold").Select(b => b.getDirectory()).ToArray());
+            }
+            finally
+            {
+                Directory.Delete(variant, true);
+                Directory.Delete(replacing, true);
+                JsonConfigReader.Instance.ReadConfigTemplates(true, shipped, user);
+            }
+        }
+
+        /// <summary>
+        /// Issue 38: an entry of an application list saved from a page (the DB message) on a first
+        /// start, without a user folder: it is stored with its id, and its value is found by id and
+        /// its id by value.
+        /// </summary>
+        [Fact]
+        public void ACustomAppDbEntryIsStoredAndFoundByItsIdAndValue()
+        {
+            TestHost.UseTestFolder();
+            string user = JsonConfigReader.Instance.UserTemplatesPath, kept = user + ".kept";
+            if (Directory.Exists(user))
+                Directory.Move(user, kept);
+            try
+            {
+                var entry = new Newtonsoft.Json.Linq.JObject { ["label"] = "Home mail", ["value"] = "home@example.com" };
+                string id = (string)JsonConfigReader.setCustomAppDbValue("testApps", entry)["id"];
+                Assert.Equal("home@example.com", JsonConfigReader.findAppValue("testApps", id));
+                Assert.Equal(id, JsonConfigReader.findAppIdNameByValue("testApps", "home@example.com").Key);
+            }
+            finally
+            {
+                if (Directory.Exists(user))
+                    Directory.Delete(user, true);
+                if (Directory.Exists(kept))
+                    Directory.Move(kept, user);
+            }
+        }
 }
 }
 }

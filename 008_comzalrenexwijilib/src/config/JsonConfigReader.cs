@@ -506,7 +506,8 @@ namespace com.zalrenex.wijilib.config {
             foreach(var dirModif in dirModifications) {
                 bool isnew = false;
                 // A directory is reread when its newest file is newer than the stored date, or
-                // when no loaded template has that directory (new template).
+                // when no loaded template has that directory (new template) and no user template
+                // of the same name and family replaces it.
                 foreach(IBlockInfo attemplate in baseTemplateList) {
                     if(attemplate.getDirectory() == dirModif.Key) {
                         // Directory strings are compared exactly, so a path spelled differently
@@ -521,8 +522,23 @@ namespace com.zalrenex.wijilib.config {
                 }
                 // Base template not found
                 if(!isnew) {
-                    Console.WriteLine("Template ajouté : " + dirModif.Key);
-                    dirChangedBeforeList.Add(dirModif.Key);
+                    bool overridden = false;
+                    if(!dirModif.Key.StartsWith(userDirectory)) {
+                        BlockInfo probe = ReadConfigTemplate(dirModif.Key, null, new JsonTemplateParser(), null,
+                            IncludeProvider.getIncludeProvider(directory));
+                        if(probe != null) {
+                            foreach(IBlockInfo bt in baseTemplateList) {
+                                if(bt.name() == probe.name() && bt.getBlockFamily() == probe.getBlockFamily()) {
+                                    overridden = true;
+                                    break;
+                                }
+                            }
+                        }
+                    }
+                    if(!overridden) {
+                        Console.WriteLine("Template ajouté : " + dirModif.Key);
+                        dirChangedBeforeList.Add(dirModif.Key);
+                    }
                 }
             }
             return updateMultiConfigTemplates(variant, dirChangedBeforeList.ToArray(), 
@@ -539,9 +555,9 @@ namespace com.zalrenex.wijilib.config {
                 string variant = Path.GetFileName(subFolder);
                 List<IBlockInfo> vTemplates = ReadConfigTemplateDirectory(subFolder,
                                                                         Path.Combine(userDirectory, variant), null);
-                // Runs once per template but writes the same entry each time, so a variant
-                // directory that yields no templates gets no key and later lookups by that variant
-                // name find nothing.
+                // The entry is written even when the variant yields no templates; the loop below
+                // writes the same entry again once per template.
+                variantConfTemplates[variant] = vTemplates;
                 for(int i = vTemplates.Count; i-->0; ) {
                     variantConfTemplates[variant] = vTemplates;
                 }
@@ -758,9 +774,9 @@ namespace com.zalrenex.wijilib.config {
 						proval.Add("label", LocalDirectory
 							.getBaseTranslation(dbName+".custom:"+jp.Name,jp.Name,null));
 					}
-					// Each entry's "value" is forced to its property name, so findAppIdNameByValue
-					// and findAppValue compare against keys, not stored values.
-					proval["value"] = jp.Name;
+					// Entries without a "value" get their property name as value.
+					if(proval.Property("value") == null)
+						proval["value"] = jp.Name;
 				}
             }
             _appDbs[dbName] = dbRet;
@@ -869,10 +885,10 @@ namespace com.zalrenex.wijilib.config {
                 }
                 jret["id"] = id;
                 JObject userdb = new JObject();
+                jogt["id"] = id;
                 userdb[id] = jogt;
                 Instance.writeToJsonDic(dbName, userdb);
                 _appDbs.Remove(dbName);
-                jogt["id"] = id;
                 if(AppDbChanged != null) {
                     AppDbChanged(dbName, new GEventArgs2<string, JObject>(dbName,userdb));
                 }
@@ -891,6 +907,7 @@ namespace com.zalrenex.wijilib.config {
                     jo[val.Name] = val.Value;
                 }
             }
+            Directory.CreateDirectory(UserTemplatesPath);
             File.WriteAllText(Path.Combine(UserTemplatesPath, name + ".json"), jo.ToString());
             return jo;
         }
