@@ -216,7 +216,7 @@ namespace com.zalrenex.wijilib.config
         public bool getDontUseTemplate()
         {
             if(_fileExtraInfos != null && _fileExtraInfos.getParse() != null)
-                return _fileExtraInfos.getParse().Value;
+                return !_fileExtraInfos.getParse().Value;
             if(_dontUseTemplate)
                 return true;
             return !_hasFormatting;
