@@ -74,9 +74,8 @@ namespace com.zalrenex.wijilib.config
 			{
 				try
 				{
-					// IndexOf finds the leading '=' at 0, so pos stays 0 and no target is split
-					// off unless this is adjusted.
-					int pos = existsKeyName.StartsWith("=") ? existsKeyName.IndexOf('=') : -1;
+					// The search starts after the leading '=', so pos marks the end of the target.
+					int pos = existsKeyName.StartsWith("=") ? existsKeyName.IndexOf('=', 1) : -1;
 					string targetName = null;
 					if (pos > 0)
 					{
@@ -555,9 +554,8 @@ namespace com.zalrenex.wijilib.config
 						{
 							Dictionary<int, int> numberedNameDic;
 							int dest = -1;
-							// Unlike the other lookups, the prefix is used here without
-							// lower-casing.
-							if (regroupNumberedNamesDic.TryGetValue(source.Key, out numberedNameDic) && 
+							// Like the other lookups, the prefix is lower-cased here.
+							if (regroupNumberedNamesDic.TryGetValue(source.Key.ToLower(), out numberedNameDic) && 
                                 SearchNumberDictionary(numberedNameDic, source.Value, out dest, inverse))
 							{
 								found = true;
@@ -573,8 +571,8 @@ namespace com.zalrenex.wijilib.config
 			}
 			if (found)
 			{
-				// Changed words are rejoined with tabs, not the spaces they were split on.
-				return string.Join("\t", tab);
+				// Changed words are rejoined with the spaces they were split on.
+				return string.Join(" ", tab);
 			}
 			return value;
 		}
