@@ -422,6 +422,8 @@ namespace com.zalrenex.wijilib.config
         TemplateFileUnitInfoEnumerator iteratorForEachBlock = null;
         for (int valueIdx = 0; valueIdx < kvpiniiter.Value.Keys.Count; valueIdx++)
         {
+          // A key that fails is logged and left out; the keys after it are still written.
+          try {
           KeyValuePair<string, IniValue> kvp2 = kvpiniiter.Value.Keys.GetByIndex(valueIdx);
           valueiter = kvp2.Value;
           TemplateFileUnitInfo sectioninfo = (TemplateFileUnitInfo)valueiter.Tag;
@@ -561,6 +563,10 @@ namespace com.zalrenex.wijilib.config
               ip.setValue(outSectionName, forcedName.Substring(forcedName.IndexOf(':') + 1), updatedValue, new bool?(false), false);
             else
               TemplateReadingInfo.AddError("Name:" + getTemplate().name() + " Filename:" + getPath() + "." + kvpiniiter.Value.Name + "." + valueiter.Name, getPath(), "Unknown reference to numbered value " + kvpiniiter.Value.Name +"."+ valueiter.Name +" in :" + valueiter.Value, valueiter.OriginalLine, 0, null);
+          }
+          } catch (Exception e) {
+            TemplateReadingInfo.AddError("Name:" + getTemplate().name() + " Filename:" + getPath() + "." + kvpiniiter.Value.Name, getPath(), "Key " + valueIdx + " not written: " + e.Message, 0, 0, e);
+            iteratorForEachBlock = null;
           }
 
         }
@@ -1189,6 +1195,7 @@ namespace com.zalrenex.wijilib.config
       {
         SimpleDicImpl dic_line = new SimpleDicImpl();
 
+        int countBefore = listObj.Count;
         bool res = MatchSimpleIni(file, dic_line, exactMatch, listObj);
 
         if (!res)
@@ -1198,6 +1205,9 @@ namespace com.zalrenex.wijilib.config
             return null;
           break;
         }
+
+        if (idx > 0 && listObj.Count == countBefore)
+          break;
 
         // Values of each repetition are stored under sPrefixedKey + index + '.' + name, so key
         // "name" of the second match (index 1) goes under sPrefixedKey + "1.name".
