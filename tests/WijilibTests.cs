@@ -262,10 +262,9 @@ namespace Avelour.Tests
             Assert.Equal(new[] { "hello\r\n", "world\r\n" }, files.Select(f => f.content));
             Assert.True(GetFileAction.FileInfo.setCrcs(files, "crc *.txt\na.txt\n CRC01:7E1D0F\nb.txt\n CRC01:7E2C3A"));
         }
-    
 
         /// <summary>
-        /// Issue 38: a text template "list(name:text,...)" (TemplateFileTextHelper) defines one
+        /// A text template "list(name:text,...)" (TemplateFileTextHelper) defines one
         /// field per entry by its bare name, reads a file of its lines and writes them back.
         /// </summary>
         [Fact]
@@ -282,7 +281,7 @@ namespace Avelour.Tests
         }
 
         /// <summary>
-        /// Issue 38: a template file with fixed text content and an encoding (TemplateInfos.json
+        /// A template file with fixed text content and an encoding (TemplateInfos.json
         /// "files": "nxx", "ixb") writes that text in its encoding, accents included.
         /// </summary>
         [Fact]
@@ -308,10 +307,8 @@ namespace Avelour.Tests
             }
         }
 
-    
-
         /// <summary>
-        /// Issue 38: BoardTypes.json with its inputs before its boards, a peripheral named in capitals
+        /// BoardTypes.json with its inputs before its boards, a peripheral named in capitals
         /// and an input linked to another by "data": the boards are read and each peripheral gets
         /// its input definition.
         /// </summary>
@@ -340,7 +337,7 @@ namespace Avelour.Tests
         }
 
         /// <summary>
-        /// Issue 38: a variant folder without templates gives an empty list, and the reload of the
+        /// A variant folder without templates gives an empty list, and the reload of the
         /// changed templates (showValues' reload button) leaves a shipped template that a user
         /// template replaces replaced.
         /// </summary>
@@ -372,7 +369,7 @@ namespace Avelour.Tests
         }
 
         /// <summary>
-        /// Issue 38: an entry of an application list saved from a page (the DB message) on a first
+        /// An entry of an application list saved from a page (the DB message) on a first
         /// start, without a user folder: it is stored with its id, and its value is found by id and
         /// its id by value.
         /// </summary>
@@ -398,6 +395,38 @@ namespace Avelour.Tests
                     Directory.Move(kept, user);
             }
         }
-}
-}
+
+        /// <summary>
+        /// A repeated (.multi) shell template whose lines all carry a condition, read as the
+        /// program reads a device's files: the file's one repetition is matched and the match ends
+        /// (a later pass that takes no line stops it), it does not pass again forever.
+        /// </summary>
+        [Fact]
+        public void AMultiShellTemplateWithConditionalLinesEndsItsMatch()
+        {
+            TestHost.UseTestFolder();
+            string root = Path.Combine(Path.GetTempPath(), "avelour-wijilib-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                string logger = Path.Combine(root, "Templates", "Logger");
+                Directory.CreateDirectory(Path.Combine(logger, "Templates"));
+                Directory.CreateDirectory(Path.Combine(root, "User"));
+                File.WriteAllText(Path.Combine(logger, "TemplateInfos.json"), "{ }");
+                File.WriteAllText(Path.Combine(logger, "localinfostranslations-.ini"), "");
+                File.WriteAllText(Path.Combine(logger, "Templates", "alarm.sh.multi"), "<<<on\nlevel={level}\n<<<\n");
+                JsonConfigReader reader = JsonConfigReader.Instance;
+                reader.ReadConfigTemplates(true, Path.Combine(root, "Templates"), Path.Combine(root, "User"));
+                IBlockInfo block = reader.getConfigTemplates((string)null).Single(b => b.getDirectory() == logger);
+                ConfigFile[] files = { ConfigFile.getConfigFile("/alarm.sh", Encoding.ASCII.GetBytes("level=12\n")) };
+                SimpleDicImpl dic = new SimpleDicImpl();
+                var match = System.Threading.Tasks.Task.Run(() => block.Match(files, dic, true, null));
+                Assert.True(match.Wait(20000), "the match of the repeated template never ends");
+                Assert.NotNull(match.Result);
+            }
+            finally
+            {
+                Directory.Delete(root, true);
+            }
+        }
+    }
 }

@@ -187,6 +187,7 @@ namespace com.zalrenex.wijilib.config
                 int j = 0;
                 for (; ; )
                 {
+                    int passStart = linenum;
                     // In multi mode, each pass gets its own dictionary. Values from one repetition
                     // then don't mix with the values from the next.
                     if (getIsMulti())
@@ -300,7 +301,7 @@ namespace com.zalrenex.wijilib.config
                             ConfigFile.LOG.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, msg);
                             return null;
                         }
-                        else if (linenum >= 0)
+                        else if (linenum >= 0 && linenum != passStart)
                         {
                             // Values from pass n are stored under the prefix "_n_", for example
                             // "_0_" and then "_1_". The next pass continues after the last matched
@@ -416,7 +417,7 @@ namespace com.zalrenex.wijilib.config
                                         string newLine = getFileContentLine((tabTFUwithLine != null) ? tabTFUwithLine[i + blocklines] : null, dic, context, _innerFile.getLines()[i + blocklines]);
                                         if (newLine != null)
                                         {
-                                            _innerFile.getLines()[i] = newLine;
+                                            _innerFile.getLines()[i + blocklines] = newLine;
                                             newContent.Add(newLine);
                                         }
 
