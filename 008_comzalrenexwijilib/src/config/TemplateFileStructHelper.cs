@@ -599,7 +599,7 @@ namespace com.zalrenex.wijilib.config
                         }
                         else if (_l._elements[i]._type == 'u' && _l._elements[i]._length == 32)
                         {
-                            Utilities.writeInt32(_content, _innerSize / 8, (int)((int)(double)_value & 0xffffffff));
+                            Utilities.writeInt32(_content, _innerSize / 8, (int)(uint)(long)(double)_value);
                         }
                         else if (_l._elements[i]._type == 'i' && _l._elements[i]._length == 32)
                         {
@@ -620,7 +620,7 @@ namespace com.zalrenex.wijilib.config
                         if (_l._elements[i]._hasFixedValue)
                             _value2 = _l._elements[i]._fixedValue;
                         if (_l._elements[i]._isSize)
-                            _value = (double)(_content.Length - (_innerSize / 8));
+                            _value2 = _content.Length - (_innerSize + _l._elements[i]._length) / 8;
                         if (_l._elements[i]._type == 'b')
                             _value2 = _value2 == 0 ? 0 : 1;
                         Utilities.setByteBits(_content, _innerSize / 8, markRest, _l._elements[i]._length, _value2);
