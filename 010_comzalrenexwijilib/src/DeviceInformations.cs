@@ -144,11 +144,11 @@ namespace com.zalrenex.wijilib
                     else
                         return 4;
                 }
-                else if (isStandAloneOverflow(state.DeviceType)) // IJM6102
+                else if (isStandAloneOverflow(deviceType)) // IJM6102
                 {
                     return 4;
                 }
-                else if (isDataLogger(state.DeviceType))
+                else if (isDataLogger(deviceType))
                 {
                     return 4;
                 }
