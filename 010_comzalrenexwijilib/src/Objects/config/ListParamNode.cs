@@ -43,7 +43,7 @@ namespace com.zalrenex.wijilib.Objects.config
                         return true;
                     }
                     // sinon chercher le prochain caractère ou '*' dans testWith
-                    for (int j = withFrom; j < testWith.Length; j++)
+                    for (int j = wi; j < testWith.Length; j++)
                     {
                         if (testStars(name, i + 1, to, testWith, j))
                             return true;
@@ -55,14 +55,12 @@ namespace com.zalrenex.wijilib.Objects.config
                     if (wi < testWith.Length)
                     {
                         wi++;
-                        // After a '?' the loop exits and returns true, so any characters that
-                        // follow in the pattern are not compared.
-                        break;
+                        // A '?' consumes exactly one character, then the pattern comparison goes on.
                     }
                     else
                         return false;
                 }
-                else if (name[i] != testWith[wi])
+                else if (wi >= testWith.Length || name[i] != testWith[wi])
                 {// différence de caractère
                     return false;
                 }
@@ -71,7 +69,7 @@ namespace com.zalrenex.wijilib.Objects.config
                     wi++;
                     if (wi == testWith.Length)
                     {// on a atteind la limite de testWith si c'est asez on pass à la suite
-                        if (i + 1 == to - 1 && name[i + 1] == '*')
+                        if (i + 1 == to || (i + 1 == to - 1 && name[i + 1] == '*'))
                         {
                             return true;
                         }
@@ -216,7 +214,7 @@ namespace com.zalrenex.wijilib.Objects.config
                 nodes = new List<IParamNode>();
             }
 
-            IParamNode r = findNode(name, nodes);
+            IParamNode r = findNode(name, from, nodes);
             if (node == null && r != null)
             {
                 if (nodes != null)
