@@ -174,5 +174,18 @@ public class TestEdgeRecalc : EchoRecalc {
             Assert.Equal(120, result.CalculatedDistance);
             Assert.Equal(120, recalc.getDistance(echo));
         }
+
+        /// <summary>
+        /// A test command (CDevice.LaunchTestRetrieve) for a device forced off (stopped, its files
+        /// in /system.off) names the files of /system.off.
+        /// </summary>
+        [Fact]
+        public void ACommandForADeviceForcedOffNamesItsOffFiles()
+        {
+            var device = new IJIDevice("IJA0102-00012346");
+            Assert.Equal("sh /system/retrieve.sh", device.updateCommandToSend("sh /system/retrieve.sh"));
+            device.setIsForcedOff(true);
+            Assert.Equal("sh /system.off/retrieve.sh", device.updateCommandToSend("sh /system/retrieve.sh"));
+        }
     }
 }

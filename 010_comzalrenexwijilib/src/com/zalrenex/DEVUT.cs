@@ -83,7 +83,7 @@ namespace com.zalrenex
                 return command;
 
             Regex r = new Regex(SysPath("") + @"(([_]?crontab[0-9]*)|([\w\-]+\.[\w\-]+))",RegexOptions.IgnoreCase);
-            return r.Replace(command, SysPath(("$1")));
+            return r.Replace(command, SysOffPath(("$1")));
         }
 
         /// <summary>
