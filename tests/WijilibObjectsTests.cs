@@ -175,5 +175,25 @@ namespace Avelour.Tests
             Assert.Equal(255d, holder.getValue(block + ".level", ParamReturnType.ALL));
             Assert.Equal("slow", holder.getValue(block + ".mode", ParamReturnType.ALL));
         }
+
+        [Fact]
+        public void BackChangesOfTwoDevicesBothCommitLater()
+        {
+            string block;
+            NewParamsHolder first = holderWithLogger(out block), second = holderWithLogger(out block);
+            var firstDone = new ManualResetEvent(false);
+            var secondDone = new ManualResetEvent(false);
+            first.beginTRansaction(TransactionOrigin.BACK);
+            ((CommitLaterTransaction)first.getTransaction()).TimeElapsed += (s, e) => firstDone.Set();
+            second.beginTRansaction(TransactionOrigin.BACK);
+            ((CommitLaterTransaction)second.getTransaction()).TimeElapsed += (s, e) => secondDone.Set();
+
+            // The second device goes on changing until the first one's quiet time ends, then
+            // stops: its own quiet time must end too.
+            for (int i = 0; i < 100 && !firstDone.WaitOne(50); i++)
+                second.beginTRansaction(TransactionOrigin.BACK);
+            Assert.True(firstDone.WaitOne(0));
+            Assert.True(secondDone.WaitOne(3000));
+        }
     }
 }

@@ -23,6 +23,8 @@ namespace com.zalrenex.wijilib.config
         /// polls for the quiet period.
         /// </summary>
         private static System.Timers.Timer t = new Timer(200);
+        private static int _subscribers;
+        private bool _subscribed;
 
         public CommitLaterTransaction(TransactionOrigin origin, ITransaction parent, int msTime)
             : base(origin, parent)
@@ -42,9 +44,17 @@ namespace com.zalrenex.wijilib.config
 
                 // Removing before adding keeps a single subscription per instance, however many
                 // times Continue is called.
-                t.Enabled = true;
-                t.Elapsed -= T_Elapsed;
-                t.Elapsed += T_Elapsed;
+                lock (t)
+                {
+                    if (!_subscribed)
+                    {
+                        _subscribed = true;
+                        _subscribers++;
+                    }
+                    t.Enabled = true;
+                    t.Elapsed -= T_Elapsed;
+                    t.Elapsed += T_Elapsed;
+                }
             }
         }
 
@@ -89,10 +99,19 @@ namespace com.zalrenex.wijilib.config
         /// </summary>
         private void OnTimeElapsed()
         {
-            // Detaches and stops the shared timer before raising, so the event fires once per
-            // schedule.
-            t.Elapsed -= T_Elapsed;
-            t.Enabled = false;
+            // Detaches from the shared timer before raising, so the event fires once per
+            // schedule, and stops the timer when no instance is still waiting.
+            lock (t)
+            {
+                t.Elapsed -= T_Elapsed;
+                if (_subscribed)
+                {
+                    _subscribed = false;
+                    _subscribers--;
+                }
+                if (_subscribers == 0)
+                    t.Enabled = false;
+            }
             var copy = TimeElapsed;
             if (copy != null)
                 TimeElapsed(this, EventArgs.Empty);
