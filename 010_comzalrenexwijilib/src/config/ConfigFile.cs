@@ -176,7 +176,7 @@ namespace com.zalrenex.wijilib.config
 						{
 							isProcessFile = isProcessFile + 5;
 						}
-						else if (key.StartsWith("task") && key.Length >= 4 && Char.IsDigit(key[3]))
+						else if (key.StartsWith("task") && key.Length >= 5 && Char.IsDigit(key[4]))
 						{
 							isProcessFile = isProcessFile + 5;
 						}
