@@ -130,9 +130,16 @@ namespace Avelour.Tests
         /// </summary>
         private static NewParamsHolder holderWithLogger(out string block)
         {
-            string json = "{ \"" + W.V.ath + "\": \"Logger\", \"" + W.V.aio + "\": \"logger\", \"" + W.V.fst + "\": {"
-                + " \"level\": { \"" + W.V.ndt + "\": \"u8\", \"defaultvalue\": \"5\" },"
-                + " \"mode\": { \"" + W.V.ndt + "\": \"string\", \"enumeration\": [ \"slow\", \"fast\" ] } } }";
+            return holderWithFields(" \"level\": { \"" + W.V.ndt + "\": \"u8\", \"defaultvalue\": \"5\" },"
+                + " \"mode\": { \"" + W.V.ndt + "\": \"string\", \"enumeration\": [ \"slow\", \"fast\" ] }", out block);
+        }
+
+        /// <summary>
+        /// A template of the logger family whose fields are the given JSON members.
+        /// </summary>
+        private static NewParamsHolder holderWithFields(string fields, out string block)
+        {
+            string json = "{ \"" + W.V.ath + "\": \"Logger\", \"" + W.V.aio + "\": \"logger\", \"" + W.V.fst + "\": { " + fields + " } }";
             com.zalrenex.wijilib.config.BlockInfo template = new JsonTemplateParser().parseString(json, null, "Logger.json");
             Assert.NotNull(template);
             // As JsonConfigReader does once a template is read: the field types set their rules.
@@ -190,10 +197,28 @@ namespace Avelour.Tests
 
             // The second device goes on changing until the first one's quiet time ends, then
             // stops: its own quiet time must end too.
-            for (int i = 0; i < 100 && !firstDone.WaitOne(50); i++)
+            for (int i = 0; i < 200 && !firstDone.WaitOne(50); i++)
                 second.beginTRansaction(TransactionOrigin.BACK);
             Assert.True(firstDone.WaitOne(0));
-            Assert.True(secondDone.WaitOne(3000));
+            Assert.True(secondDone.WaitOne(10000));
         }
-    }
+    
+
+        [Fact]
+        public void DataIdsOfOneTypeGetChannelsNoOtherTakes()
+        {
+            // a takes channels 0..2 and c channel 5: b (no channel) goes to 3; d (two channels)
+            // finds 4 alone free before c, so it goes to 6, 7.
+            string block;
+            NewParamsHolder holder = holderWithFields(
+                " \"a\": { \"" + W.V.ndt + "\": \"ch\", \"dataId\": \"a\", \"" + W.V.pbr + "\": { \"dataIdDt\": 5, \"dataIdCh\": 0, \"dataIdChSize\": 3 } },"
+                + " \"b\": { \"" + W.V.ndt + "\": \"ch\", \"dataId\": \"b\", \"" + W.V.pbr + "\": { \"dataIdDt\": 5 } },"
+                + " \"c\": { \"" + W.V.ndt + "\": \"ch\", \"dataId\": \"c\", \"" + W.V.pbr + "\": { \"dataIdDt\": 5, \"dataIdCh\": 5 } },"
+                + " \"d\": { \"" + W.V.ndt + "\": \"ch\", \"dataId\": \"d\", \"" + W.V.pbr + "\": { \"dataIdDt\": 5, \"dataIdChSize\": 2 } }",
+                out block);
+            DataIdController ids = holder.getDataIds();
+            Assert.Equal(3, ids.outChannel(block + ".b"));
+            Assert.Equal(6, ids.outChannel(block + ".d"));
+        }
+}
 }

@@ -579,7 +579,7 @@ namespace com.zalrenex.wijilib.config
 
             /// <summary>
             /// The numeric suffix after the last '_' selects the n-th row that starts with 'r',
-            /// counting from zero. An empty row would throw on the index access.
+            /// counting from zero. Empty rows are dropped by the split.
             /// </summary>
             public string[] getModbusCommandTableLine(string value)
             {
@@ -593,7 +593,7 @@ namespace com.zalrenex.wijilib.config
                 {
                     return null;
                 }
-                string[] rows = value.Split(StringUtilities.CRLN);
+                string[] rows = value.Split(StringUtilities.CRLN, StringSplitOptions.RemoveEmptyEntries);
                 int i = 0;
                 for (int ii = 0; ii < rows.Length; ii++)
                 {
@@ -642,9 +642,10 @@ namespace com.zalrenex.wijilib.config
         /// <summary>
         /// Sort key layout: "a" for ids starting with in, "z" for those starting with out, and "l"
         /// for the rest. Then three digits of depth, three digits of block number, and finally
-        /// either the UI weight times 1000 or the data id. For example, depth 1, block 7 and weight
-        /// 0.5 give l001007500. Entries with equal keys overwrite each other, which can happen with
-        /// equal weights.
+        /// either the UI weight times 1000, '_' and the data id, or the data id alone. For example,
+        /// depth 1, block 7, weight 0.5 and id t give l001007500_t. The data id keeps entries of
+        /// equal weight apart; the '_' sorts before the digits, so weight 100 still comes before
+        /// weight 1000 as it did without the id.
         /// </summary>
         private IDictionary<string, DataIdInfos> createAllSorted(bool uiweight)
         {
@@ -668,7 +669,7 @@ namespace com.zalrenex.wijilib.config
                 k += pair.Value._block.getBlockNumber().ToString("000");
                 if (uiweight == true)
                 {
-                    k += ((int)(pair.Value.getUiWeight() * 1000)).ToString();
+                    k += ((int)(pair.Value.getUiWeight() * 1000)).ToString() + "_" + pair.Value._dataId;
                 }
                 else
                 {
@@ -928,12 +929,12 @@ namespace com.zalrenex.wijilib.config
                     }
                     channels.Add(c);
 
-                    // A multi-channel entry only adds c + 1 again for each extra channel, not c +
-                    // 2 and beyond. For c = 4 with a count of 3 the list gets 4, 5, 5, and the
-                    // duplicate 5 is passed over in the scan once fchan has moved past it.
-                    for (int nb = 1; nb < l[i].getChannelCount(); nb++)
+                    // A multi-channel entry adds c + 1, c + 2 and so on for each extra channel.
+                    // For c = 4 with a count of 3 the list gets 4, 5, 6. An entry without a
+                    // channel (c < 0) reserves none.
+                    for (int nb = 1; c >= 0 && nb < l[i].getChannelCount(); nb++)
                     {
-                        channels.Add(c + 1); //ensure that further tests will directly pass for +1
+                        channels.Add(c + nb); //ensure that further tests will directly pass for +1
                     }
                 }
             }
@@ -964,7 +965,8 @@ namespace com.zalrenex.wijilib.config
                     // With channelCount of 1 the first gap wins at once. Otherwise the run must
                     // reach rangeStart + channelCount - 1 before the scan stops. For example, with
                     // used channels 2 and 5, minChannel 0 and a count of 3, the run 0, 1 ends when
-                    // it reaches 2, and the free channel then found is 3.
+                    // it reaches 2, the run 3, 4 ends when it reaches 5, and the free channel then
+                    // found is 6.
                     if ((channelCount <= 1) || ((rangeStart != -1) && (rangeStart + channelCount - 1 <= fchan)))
                     {
                         break;
@@ -974,7 +976,6 @@ namespace com.zalrenex.wijilib.config
                         rangeStart = fchan;
                     }
                     fchan++;
-                    pos++;
                     continue;
                 }
             }
@@ -1036,7 +1037,7 @@ namespace com.zalrenex.wijilib.config
                                 if (fn.getDefinition().getType() == ConfigType.modbusCommandTableType)
                                 {
                                     int j = 0;
-                                    string[] rows = dataId.Split(StringUtilities.CRLN, StringSplitOptions.RemoveEmptyEntries);
+                                    string[] rows = (PHU.asString(fn.getValue()) ?? "").Split(StringUtilities.CRLN, StringSplitOptions.RemoveEmptyEntries);
                                     for (int i = 0; i < rows.Length; i++)
                                     {
                                         string[] sp = rows[i].Split('\t');
@@ -1776,7 +1777,7 @@ namespace com.zalrenex.wijilib.config
             {
                 foreach (var p2 in this._parent.getBlocks())
                 {
-                    if ((p2.Value.getTemplate().getUse() != null) && (Array.IndexOf(p2.Value.getTemplate().getUse(), "cron") >= 0))
+                    if ((p2.Value.getTemplate() != null) && (p2.Value.getTemplate().getUse() != null) && (Array.IndexOf(p2.Value.getTemplate().getUse(), "cron") >= 0))
                     {
                         //the template has the cron fixed
                         actualCronRefs[p2.Key] = p2.Key;
