@@ -481,7 +481,7 @@ namespace com.zalrenex.wijilib.config
 					
 					if (Int32.TryParse(strVal, out intVal))
 					{
-						lid.AddRange(getPeriphIds(intVal, external, interrupt)) ;
+						lid.AddRange(getPeriphIds(intVal, external, interrupt) ?? new int[0]) ;
 					} else {
 						int[] rid = getPeriphIds(strVal, external, interrupt) ;
 						/* backward compatibility with replacement of '-' and '_' and revert */
@@ -493,7 +493,7 @@ namespace com.zalrenex.wijilib.config
 						{
 							rid = getPeriphIds(strVal.Replace('-', '_'), external, interrupt) ;
 						}
-						lid.AddRange(rid) ;
+						lid.AddRange(rid ?? new int[0]) ;
 					}
 				}
 			}
