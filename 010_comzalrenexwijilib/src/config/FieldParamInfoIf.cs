@@ -72,7 +72,7 @@ namespace com.zalrenex.wijilib.config
 
         public override bool isLangDependant()
         {
-            return _ifTrue.isLangDependant();
+            return _ifTrue.isLangDependant() || _ifFalse.isLangDependant();
         }
 
         /// <summary>
