@@ -220,5 +220,19 @@ namespace Avelour.Tests
             Assert.Equal(3, ids.outChannel(block + ".b"));
             Assert.Equal(6, ids.outChannel(block + ".d"));
         }
+
+        [Fact]
+        public void AListMixingAnExpressionAndPlainItemsKeepsThemAll()
+        {
+            string block;
+            NewParamsHolder holder = holderWithFields(
+                " \"mode\": { \"" + W.V.ndt + "\": \"string\", \"enumeration\": [ \"='slow'\", \"fast\" ] }", out block);
+
+            holder.beginTRansaction(TransactionOrigin.UI);
+            holder.setValue(block + ".mode", "fast", true, false);
+            holder.commitTransaction();
+
+            Assert.Equal("fast", holder.getValue(block + ".mode", ParamReturnType.ALL));
+        }
 }
 }

@@ -44,7 +44,7 @@ namespace com.zalrenex.wijilib.config
 					MathElement[] tmpElements = new MathElement[value.Length];
 					for (int i = 0; i < value.Length; i++)
 					{
-						// Items without "=" stay null in tmpElements; an expression that fails to
+						// Items without "=" are kept as literal values; an expression that fails to
 						// parse is kept as its literal text instead.
 						if (value[i].StartsWith("="))
 						{
@@ -53,6 +53,10 @@ namespace com.zalrenex.wijilib.config
 							{
 								tmpElements[i] = new ValueElement(value[i]);
 							}
+						}
+						else
+						{
+							tmpElements[i] = new ValueElement(value[i]);
 						}
 					}
 					this._calculatedValue = new ArrayValueElement(tmpElements);
