@@ -41,7 +41,7 @@ namespace com.zalrenex.wijilib.config
             {
                 return new ValueElement((double)o);
             }
-            if (o is MathInfo)
+            if (o is MathElement)
             {
                 return ((MathElement)o).getValue(this);
             }
