@@ -234,5 +234,15 @@ namespace Avelour.Tests
 
             Assert.Equal("fast", holder.getValue(block + ".mode", ParamReturnType.ALL));
         }
+
+        [Fact]
+        public void PrefixedNameReadsTheField()
+        {
+            string block;
+            NewParamsHolder holder = holderWithLogger(out block);
+
+            // A text placeholder may name a field with a return-type prefix, e.g. "{~Logger1.level}".
+            Assert.Equal(5d, holder.getValue("~" + block + ".level", ParamReturnType.ALL));
+        }
 }
 }

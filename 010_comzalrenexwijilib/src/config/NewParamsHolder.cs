@@ -199,7 +199,7 @@ namespace com.zalrenex.wijilib.config {
 				int p1 = name.IndexOf('\'');
 				int p2 = name.IndexOf(':');
 				if (p1 < 0 && Array.IndexOf(PHU.RETURN_TYPE_PREFIX, name[0]) >= 0) {
-					p1 = 1;
+					p1 = 0;
 				}
 				if (p1 >= 0 || p2 >= 0) {
 					if (p1 < 0) {
@@ -1019,6 +1019,14 @@ namespace com.zalrenex.wijilib.config {
 				IFieldNode node = getOptionNode(name);
 				transformedValue = value;
 				if (node != null) {
+					string param = getDefinitionPostfix(name);
+					if (!string.IsNullOrEmpty(param)) {
+						INodeBlock pr = node.getParam(param);
+						if (pr != null) {
+							pr.setValue(value);
+							return true;
+						}
+					}
 					if (fromUi) {
 						value = node.updateValueFromUi(value);
 						transformedValue = value;
@@ -1196,7 +1204,7 @@ namespace com.zalrenex.wijilib.config {
 						for (int i = 0; i < nums.Length; i++) {
 							int ov = int.MinValue;
 							object val = lst[i].getValue(ParamReturnType.ONLY_CURRENT);
-							if ((lst[i].getType() == ConfigType.intType) && (val != null && val is double)) {
+							if ((lst[i].getType() == ConfigType.intType || lst[i].getDefinition().isEnum()) && (val != null && val is double)) {
 								ov = (int) (double) val;
 							}
 							if (i > 0) {
@@ -1408,6 +1416,11 @@ namespace com.zalrenex.wijilib.config {
 		public IParamsHolder clone() {
 			NewParamsHolder ret = new NewParamsHolder(_helper);
 			ret.setAvailableTemplates(new List<IBlockInfo>(_availableTemplates));
+			foreach (BlockNode b in _values.Values) {
+				if (b.blockName().IndexOf("|") < 0) {
+					ret.addBlockAdvanced(b.getTemplate(), b.blockName(), b.getBlockNumber(), false);
+				}
+			}
 			foreach (KeyValuePair<string, object> v in getAllParameters(ParamReturnType.NO_OUT)) {
 				ret.setValue(v.Key, v.Value, false, false);
 			}
