@@ -83,7 +83,7 @@ namespace com.zalrenex.wijilib.config
                     else if (crochet + 1 < end)
                     {
                         if (lastEnd > 0 && lastEnd + 1 < name.Length && name[lastEnd + 1] != '.')
-                            toReturn = toReturn + "]." + name.Substring(lastEnd + 1, crochet);
+                            toReturn = toReturn + "]." + name.Substring(lastEnd + 1, crochet - lastEnd);
                         else
                             toReturn += name.Substring(lastEnd, crochet + 1 - lastEnd);
 
