@@ -123,8 +123,7 @@ namespace com.zalrenex.wijilib.config
                 // extended search
                 int lastIndexOfDot = 0;
                 // Several "[]" groups: shorter suffixes after each dot are tried, moving back
-                // toward the start. Every branch here returns null, including a match, so these
-                // names never resolve to a definition.
+                // toward the start. The first suffix that matches a definition is returned.
                 do
                 {
                     lastIndexOfDot = name.LastIndexOf('.', lastIndexOfBrackets);
@@ -134,7 +133,7 @@ namespace com.zalrenex.wijilib.config
                     lastIndexOfBrackets = lastIndexOfDot - 1;
                     if (_defDic.TryGetValue(sub, out result))
                     {
-                        return null;
+                        return result;
                     }
                 } while (lastIndexOfDot > 0);
             }
@@ -738,14 +737,17 @@ namespace com.zalrenex.wijilib.config
                         // element passes its own BeforeUpdateIntermediate event.
                         while (list.Count <= indexPointer)
                         {
-                            // If that event is cancelled, the count does not change, so this loop
-                            // repeats the same request.
+                            // If that event is cancelled, nothing is added and the set fails.
                             String size = list.Count.ToString();
                             var toSet = new Dictionary<String, Object>();
                             if (OnBeforeUpdateIntermediate(name.Substring(0, lastIndexOfBrackets + 1) + size + name.Substring(i), lastBegin, i + size.Length, list, null, toSet))
                             {
                                 list.Add(toSet);
                                 OnAfterUpdateIntermediate(name.Substring(0, lastIndexOfBrackets + 1) + size + name.Substring(i), lastBegin, i + size.Length, list, null, toSet);
+                            }
+                            else
+                            {
+                                return false;
                             }
                         }
                         if (list[indexPointer] == null)
@@ -1039,11 +1041,11 @@ namespace com.zalrenex.wijilib.config
                                 for (int i = 0; i < ls.Count; i++)
                                 {
                                     // "#emptyslot" is the first null or empty element. Past the
-                                    // end it is the count, which is allowed up to and including
-                                    // the maximum.
+                                    // end it is the count, which is allowed only below the
+                                    // maximum.
                                     if (ls[i] == null || ls[i].Count == 0) return new Doublet<String, Object>(name + lastPart, (double)i);
                                 }
-                                if (Double.IsNaN(ci.getMaximum(_context)) || ci.getMaximum(_context) >= ls.Count) return new Doublet<String, Object>(name + lastPart, (double)ls.Count);
+                                if (Double.IsNaN(ci.getMaximum(_context)) || ci.getMaximum(_context) > ls.Count) return new Doublet<String, Object>(name + lastPart, (double)ls.Count);
                             }
                             return new Doublet<String, Object>(name + lastPart, (double)-1);
                         }
