@@ -104,6 +104,8 @@ namespace com.zalrenex.wijilib.config
 			// With a base layer the flattened map is used so shadowed entries are visited once.
 			foreach(IFieldParamInfo f in (this._base == null ? _elements.Values : map().Values))
 			{
+				if (f == null)
+					continue;
 				_mathParser.getVariables(f.getMathElement(), context, dic);
 			}
 		}
