@@ -244,5 +244,18 @@ namespace Avelour.Tests
             // A text placeholder may name a field with a return-type prefix, e.g. "{~Logger1.level}".
             Assert.Equal(5d, holder.getValue("~" + block + ".level", ParamReturnType.ALL));
         }
+
+        [Fact]
+        public void ATableFieldSplitsItsColumnTitlesBesideALongerTag()
+        {
+            // As the device page opens a report table: its titles from the "column" tag, which a
+            // "columnwidth" tag does not turn into a list of its own.
+            string block;
+            NewParamsHolder holder = holderWithFields(
+                " \"times\": { \"" + W.V.ndt + "\": \"report\", \"" + W.V.pbr + "\": { \"column\": \"hour,minute\", \"columnwidth\": \"40\" } }", out block);
+            IFieldInfoWithContext def = holder.getDefinition(block + ".times");
+
+            Assert.Equal(new[] { "hour", "minute" }, def.getTags().getValueArrayOrByDelimiter("column", ",", def.getMathContext()));
+        }
 }
 }

@@ -28,7 +28,7 @@ namespace com.zalrenex.wijilib.config
 
         public void updateMissingFromElMap(TagsMap map)
         {
-            foreach (KeyValuePair<string, FieldParamInfoObject> kv in _elements)
+            foreach (KeyValuePair<string, FieldParamInfoObject> kv in map._elements)
             {
                 if (!has(kv.Key) && !(kv.Value is ICompositeFieldParamInfo) && !(kv.Value is FieldParamInfoTranslated))
                 {
@@ -94,7 +94,8 @@ namespace com.zalrenex.wijilib.config
                 {
                     if (v == null)
                         continue;
-                    if (v.StartsWith(begin, StringComparison.OrdinalIgnoreCase) && v.Length > begin.Length)
+                    if (v.StartsWith(begin, StringComparison.OrdinalIgnoreCase) && v.Length > begin.Length
+                        && (v[begin.Length] == '_' || v[begin.Length] == '-' || v[begin.Length] == '.' || char.IsDigit(v[begin.Length])))
                     {
                         return true;
                     }
