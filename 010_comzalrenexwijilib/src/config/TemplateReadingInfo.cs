@@ -16,6 +16,7 @@ namespace com.zalrenex.wijilib.config
         /// entry.
         /// </summary>
         public static List<TemplateReadingInfo> LIST = new List<TemplateReadingInfo>();
+        private static readonly object LIST_LOCK = new object();
         /// <summary>
         /// Entries with a level above this are dropped, and their Add methods return null.
         /// TraceLevel orders Off &lt; Error &lt; Warning &lt; Info &lt; Verbose, so Verbose keeps
@@ -60,7 +61,8 @@ namespace com.zalrenex.wijilib.config
             if (level > LogLevel)
                 return null;
             TemplateReadingInfo tri = new TemplateReadingInfo(level, errorType, source, desc, line, charInLine, ex);
-            LIST.Add(tri);
+            lock (LIST_LOCK)
+                LIST.Add(tri);
             LaunchEvent(tri);
             return tri;
         }
@@ -71,7 +73,8 @@ namespace com.zalrenex.wijilib.config
             if (level > LogLevel)
                 return null;
             TemplateReadingInfo tri = new TemplateReadingInfo(level, errorType, source, desc, line, charInLine, null);
-            LIST.Add(tri);
+            lock (LIST_LOCK)
+                LIST.Add(tri);
             LaunchEvent(tri);
             return tri;
         }
@@ -83,7 +86,8 @@ namespace com.zalrenex.wijilib.config
                 return null;
             // A line and char of -1 mark an entry that has no source position.
             TemplateReadingInfo tri = new TemplateReadingInfo(level, errorType, source, desc, -1, -1, null);
-            LIST.Add(tri);
+            lock (LIST_LOCK)
+                LIST.Add(tri);
             LaunchEvent(tri);
             return tri;
         }
@@ -94,7 +98,8 @@ namespace com.zalrenex.wijilib.config
             if (level > LogLevel)
                 return null;
             TemplateReadingInfo tri = new TemplateReadingInfo(level, errorType, source, desc, line, charInLine, null);
-            LIST.Add(tri);
+            lock (LIST_LOCK)
+                LIST.Add(tri);
             LaunchEvent(tri);
             return tri;
         }
@@ -105,7 +110,8 @@ namespace com.zalrenex.wijilib.config
             if (level > LogLevel)
                 return null;
             TemplateReadingInfo tri = new TemplateReadingInfo(level, errorType, source, desc, -1, -1, null);
-            LIST.Add(tri);
+            lock (LIST_LOCK)
+                LIST.Add(tri);
             LaunchEvent(tri);
             return tri;
         }
@@ -116,7 +122,8 @@ namespace com.zalrenex.wijilib.config
             if (level > LogLevel)
                 return null;
             TemplateReadingInfo tri = new TemplateReadingInfo(level, errorType, source, desc, -1, -1, null);
-            LIST.Add(tri);
+            lock (LIST_LOCK)
+                LIST.Add(tri);
             LaunchEvent(tri);
             return tri;
         }
@@ -127,7 +134,8 @@ namespace com.zalrenex.wijilib.config
             if (level > LogLevel)
                 return null;
             TemplateReadingInfo tri = new TemplateReadingInfo(level, errorType, source, desc, line, charInLine, null);
-            LIST.Add(tri);
+            lock (LIST_LOCK)
+                LIST.Add(tri);
             LaunchEvent(tri);
             return tri;
         }
@@ -137,7 +145,8 @@ namespace com.zalrenex.wijilib.config
             if (level > LogLevel)
                 return null;
             TemplateReadingInfo tri = new TemplateReadingInfo(level, errorType, source, desc, -1, -1, null);
-            LIST.Add(tri);
+            lock (LIST_LOCK)
+                LIST.Add(tri);
             LaunchEvent(tri);
             return tri;
         }
@@ -147,7 +156,8 @@ namespace com.zalrenex.wijilib.config
             if (level > LogLevel)
                 return null;
             TemplateReadingInfo tri = new TemplateReadingInfo(level, errorType, source, desc, line, charInLine, null);
-            LIST.Add(tri);
+            lock (LIST_LOCK)
+                LIST.Add(tri);
             LaunchEvent(tri);
             return tri;
         }
@@ -157,7 +167,8 @@ namespace com.zalrenex.wijilib.config
             if (level > LogLevel)
                 return null;
             TemplateReadingInfo tri = new TemplateReadingInfo(level, errorType, source, desc, line, charInLine, ex);
-            LIST.Add(tri);
+            lock (LIST_LOCK)
+                LIST.Add(tri);
             LaunchEvent(tri);
             return tri;
         }
@@ -211,6 +222,7 @@ namespace com.zalrenex.wijilib.config
         {
             if (readingInfo == null)
                 return -1;
+            lock (LIST_LOCK)
             if (i < LIST.Count)
             {
                 try
