@@ -137,7 +137,7 @@ namespace com.zalrenex.wijilib.config.paramsHolder
             {
                 // The action is enabled when the default action has no existence condition or that
                 // condition holds in this block's math context.
-                appendParamNode(new ParamBoolNode(this, "action", !String.IsNullOrEmpty(_block.getTemplate().getDefaultActionName()) && (!this._block.getTemplate().getDefaultAction().hasExists() || this._block.getTemplate().getDefaultAction().getExists(getMathContext()))));
+                appendParamNode(new ParamBoolNode(this, "action", !String.IsNullOrEmpty(_block.getTemplate().getDefaultActionName()) && (this._block.getTemplate().getDefaultAction() == null || !this._block.getTemplate().getDefaultAction().hasExists() || this._block.getTemplate().getDefaultAction().getExists(getMathContext()))));
                 appendParamNode(new ParamTranslatedNode(this, "actionLabel", "options." + _block.getTemplate().getDefaultActionName(), false));
                 appendParamNode(new ParamStringNode(this, "actionIcon", "fas fa-bolt"));
 
