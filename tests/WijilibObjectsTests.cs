@@ -202,7 +202,6 @@ namespace Avelour.Tests
             Assert.True(firstDone.WaitOne(0));
             Assert.True(secondDone.WaitOne(10000));
         }
-    
 
         [Fact]
         public void DataIdsOfOneTypeGetChannelsNoOtherTakes()
@@ -257,5 +256,19 @@ namespace Avelour.Tests
 
             Assert.Equal(new[] { "hour", "minute" }, def.getTags().getValueArrayOrByDelimiter("column", ",", def.getMathContext()));
         }
-}
+
+        [Fact]
+        public void WildcardNamesFindTheFieldsTheyDescribe()
+        {
+            string block;
+            NewParamsHolder holder = holderWithLogger(out block);
+
+            // As the templates' "//count/" reads them: a pattern ending with the field's last
+            // letters finds it; one differing after a '?', or whose letter after a '*' does not
+            // follow in the name, finds nothing.
+            Assert.Single(holder.getOptionNodes("*.*vel"));
+            Assert.Empty(holder.getOptionNodes("*.l?x"));
+            Assert.Empty(holder.getOptionNodes("*.m*m"));
+        }
+    }
 }

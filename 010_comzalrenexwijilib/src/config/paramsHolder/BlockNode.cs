@@ -361,7 +361,7 @@ namespace com.zalrenex.wijilib.config.paramsHolder
                 {
                     if (n + 1 == to)
                         return true;
-                    for (int ww = withFrom; ww < testWith.Length; ww++)
+                    for (int ww = w; ww < testWith.Length; ww++)
                     {
                         if (testStars(name, n + 1, to, testWith, ww))
                             return true;
@@ -369,24 +369,23 @@ namespace com.zalrenex.wijilib.config.paramsHolder
                     return false;
                 }
                     
-                // A '?' consumes one character and then leaves the loop, so anything after the '?'
-                // in the segment is not compared and the match returns true.
+                // A '?' consumes exactly one character, then the pattern comparison goes on.
                 if (name[n] == '?')
                 {
                     if (w < testWith.Length)
                     {
                         w++;
-                        break;
+                        continue;
                     }
                     return false;
                 }
-                if (name[n] != testWith[w])
+                if (w >= testWith.Length || name[n] != testWith[w])
                     return false;
                 w++;
                 // When testWith is used up before the pattern ends, the match only succeeds if
                 // exactly one '*' is left; "ab*" matches "ab", but "ab?" does not.
                 if (w == testWith.Length)
-                    return n + 1 == to - 1 && name[n + 1] == '*';
+                    return n + 1 == to || (n + 1 == to - 1 && name[n + 1] == '*');
             }
             return true;
         }
@@ -867,8 +866,8 @@ namespace com.zalrenex.wijilib.config.paramsHolder
 
         /// <summary>
         /// Gives the first call a number one higher than the largest number among blocks of the
-        /// same template, and caches it. Unique blocks keep -1. The recursion stops because every
-        /// block caches its value.
+        /// same template, and caches it. Unique blocks keep -1. Blocks not yet numbered are not
+        /// counted.
         /// </summary>
         public int getBlockDuplicateNum()
         {
@@ -877,8 +876,8 @@ namespace com.zalrenex.wijilib.config.paramsHolder
 				int duplicates = 0;
 				foreach (var node in getSameBlocks())
 				{
-					if (node.getBlockDuplicateNum() >= duplicates)
-						duplicates = node.getBlockDuplicateNum() + 1;
+					if (node._blockDuplicateNum >= duplicates)
+						duplicates = node._blockDuplicateNum + 1;
 				}
 				_blockDuplicateNum = duplicates;
 			}
