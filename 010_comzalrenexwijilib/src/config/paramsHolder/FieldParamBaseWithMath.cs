@@ -126,7 +126,7 @@ namespace com.zalrenex.wijilib.config.paramsHolder
 						if ((Double.IsNaN(value) && _currentValue != null)
 							|| ((!(_currentValue is double) && !Double.IsNaN(value)) || (_currentValue is double && (double)_currentValue != (double)value)))
 						{
-							newValue = value;
+							newValue = Double.IsNaN(value) ? null : (Object)value;
 							change = true;
 						}
 
