@@ -354,7 +354,6 @@ namespace com.zalrenex.wijilib.config.paramsHolder
 				// Decimals are turned into a step (10^-d), converted to the user unit, and counted
 				// again. Example: 2 gives step 0.01; if conversion gives 0.001 the result is 3.
 				double d = FieldParamInfoBase.objectToInt(_currentValue, 0);
-				d = fn.getUnitHelper().convertToUser(d);
 				d = Math.Pow(10, -d);
 				d = fn.getUnitHelper().convertToUser(d);
 				// A whole or NaN step means no decimals.
