@@ -20,7 +20,7 @@ namespace com.zalrenex.wijilib.config.paramsHolder
 			// The value is converted to the parameter's config type when it is stored, both here
 			// and in setValue.
 			if( _currentValue!=null && _parent!=null )
-				_currentValue = _parent.getDefinition().updateValueType(_configType, _currentValue, true);
+				_currentValue = _parent.getDefinition().updateValueType(getConfigType(), _currentValue, true);
 		}
 
 		public override ConfigType getConfigType()
@@ -50,7 +50,7 @@ namespace com.zalrenex.wijilib.config.paramsHolder
 				_hasValue = true;
 			}
 			if (value != null && _parent != null)
-				value = _parent.getDefinition().updateValueType(_configType, value, true);
+				value = _parent.getDefinition().updateValueType(getConfigType(), value, true);
 
 			_currentValue = value;
 			// Always reports a change, even when the value is unchanged.
