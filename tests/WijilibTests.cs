@@ -103,21 +103,12 @@ namespace Avelour.Tests
         [Fact]
         public void JsonConfigReaderReadsBoardTypesAndATemplate()
         {
-            TestHost.UseTestFolder();
-            string root = Path.Combine(Path.GetTempPath(), "avelour-wijilib-" + Guid.NewGuid().ToString("N"));
-            try
+            inTemporaryFolder(root =>
             {
-                Directory.CreateDirectory(root);
-                File.WriteAllText(Path.Combine(root, "BoardTypes.json"),
-                    "{ \"boards\": { \"IJB01\": { \"firmware\": \"129\", \"periphs\": [ { \"name\": \"modem\", \"id\": 3 }, { \"name\": \"sht\", \"id\": 5 } ] } },\n"
+                writeBoardTypes(root, "{ \"boards\": { \"IJB01\": { \"firmware\": \"129\", \"periphs\": [ { \"name\": \"modem\", \"id\": 3 }, { \"name\": \"sht\", \"id\": 5 } ] } },\n"
                     + "  \"inputs\": { } }");
-                // The translation files the reader loads beside the boards and each template.
-                File.WriteAllText(Path.Combine(root, "localboardinfostranslations-.ini"), "");
                 string templates = Path.Combine(root, "Templates");
-                string logger = Path.Combine(templates, "Logger");
-                Directory.CreateDirectory(Path.Combine(logger, "Templates"));
-                File.WriteAllText(Path.Combine(logger, "TemplateInfos.json"), "{ }");
-                File.WriteAllText(Path.Combine(logger, "localinfostranslations-.ini"), "");
+                string logger = writeTemplate(Path.Combine(templates, "Logger"), "{ }");
                 string user = Path.Combine(root, "User");
                 Directory.CreateDirectory(user);
 
@@ -130,11 +121,49 @@ namespace Avelour.Tests
                 reader.ReadConfigTemplates(true, templates, user);
                 List<IBlockInfo> blocks = reader.getConfigTemplates((string)null);
                 Assert.Contains(blocks, b => b.getDirectory() == logger);
+            });
+        }
+
+        /// <summary>
+        /// Runs body on a new temporary folder, then deletes it; the reader takes the test
+        /// folder's boards and templates again.
+        /// </summary>
+        private static void inTemporaryFolder(Action<string> body)
+        {
+            TestHost.UseTestFolder();
+            string root = Path.Combine(Path.GetTempPath(), "avelour-wijilib-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(root);
+            try
+            {
+                body(root);
             }
             finally
             {
                 Directory.Delete(root, true);
+                JsonConfigReader.Instance.ReadBoardsInfos(true, Path.Combine(TestHost.Folder, "HardwareConfig"));
+                JsonConfigReader.Instance.ReadConfigTemplates(true, Path.Combine(TestHost.Folder, "HardwareConfig"), Path.Combine(TestHost.Folder, "UserHardwareConfig"));
             }
+        }
+
+        /// <summary>
+        /// BoardTypes.json and the translation file the reader loads beside it.
+        /// </summary>
+        private static void writeBoardTypes(string root, string json)
+        {
+            File.WriteAllText(Path.Combine(root, "BoardTypes.json"), json);
+            File.WriteAllText(Path.Combine(root, "localboardinfostranslations-.ini"), "");
+        }
+
+        /// <summary>
+        /// A template folder as the reader takes it: its TemplateInfos.json, its translations and
+        /// its Templates folder.
+        /// </summary>
+        private static string writeTemplate(string folder, string infos)
+        {
+            Directory.CreateDirectory(Path.Combine(folder, "Templates"));
+            File.WriteAllText(Path.Combine(folder, "TemplateInfos.json"), infos);
+            File.WriteAllText(Path.Combine(folder, "localinfostranslations-.ini"), "");
+            return folder;
         }
 
         /// <summary>
@@ -287,24 +316,14 @@ namespace Avelour.Tests
         [Fact]
         public void FixedTemplateContentIsWrittenInTheFilesEncoding()
         {
-            TestHost.UseTestFolder();
-            string root = Path.Combine(Path.GetTempPath(), "avelour-wijilib-" + Guid.NewGuid().ToString("N"));
-            string notes = Path.Combine(root, "Notes");
-            try
+            inTemporaryFolder(root =>
             {
-                Directory.CreateDirectory(Path.Combine(notes, "Templates"));
-                File.WriteAllText(Path.Combine(notes, "TemplateInfos.json"),
+                writeTemplate(Path.Combine(root, "Notes"),
                     "{ \"ath\": \"Notes\", \"aio\": \"process\", \"files\": { \"/notes.txt\": { \"nxx\": \"txt:Relevé\", \"ixb\": \"utf-8\" } } }");
-                File.WriteAllText(Path.Combine(notes, "localinfostranslations-.ini"), "");
                 JsonConfigReader.Instance.ReadConfigTemplates(true, root, Path.Combine(root, "User"));
                 var block = (BlockInfo)JsonConfigReader.Instance.getConfigTemplates((string)null).Single(b => b.name() == "Notes");
                 Assert.Equal("Relevé", Encoding.UTF8.GetString(block.getFilesInfos()["/notes.txt"].getContent(null)));
-            }
-            finally
-            {
-                Directory.Delete(root, true);
-                JsonConfigReader.Instance.ReadConfigTemplates(true, Path.Combine(TestHost.Folder, "HardwareConfig"), Path.Combine(TestHost.Folder, "UserHardwareConfig"));
-            }
+            });
         }
 
         /// <summary>
@@ -315,25 +334,15 @@ namespace Avelour.Tests
         [Fact]
         public void BoardTypesLinksPeripheralsToTheirInputsInAnyOrder()
         {
-            TestHost.UseTestFolder();
-            string root = Path.Combine(Path.GetTempPath(), "avelour-wijilib-" + Guid.NewGuid().ToString("N"));
-            try
+            inTemporaryFolder(root =>
             {
-                Directory.CreateDirectory(root);
-                File.WriteAllText(Path.Combine(root, "BoardTypes.json"),
-                    "{ \"inputs\": { \"level\": { \"period\": 1, \"data\": [ \"temp\" ] }, \"temp\": { \"period\": 2 } },\n"
+                writeBoardTypes(root, "{ \"inputs\": { \"level\": { \"period\": 1, \"data\": [ \"temp\" ] }, \"temp\": { \"period\": 2 } },\n"
                     + "  \"boards\": { \"0011/01\": { \"periphs\": [ \"Level\" ] } } }");
-                File.WriteAllText(Path.Combine(root, "localboardinfostranslations-.ini"), "");
                 JsonConfigReader.Instance.ReadBoardsInfos(true, root);
                 IInOutInfos io = JsonConfigReader.Instance.getBoardInfo("0011/01").getPeripherals()[0].getInOutInfos();
                 Assert.Equal(new[] { 1 }, io.getDataIds());
                 Assert.Equal(new[] { 2 }, io.getLinks().Select(l => l.getDataIds()[0]).ToArray());
-            }
-            finally
-            {
-                Directory.Delete(root, true);
-                JsonConfigReader.Instance.ReadBoardsInfos(true, Path.Combine(TestHost.Folder, "HardwareConfig"));
-            }
+            });
         }
 
         /// <summary>
@@ -404,15 +413,10 @@ namespace Avelour.Tests
         [Fact]
         public void AMultiShellTemplateWithConditionalLinesEndsItsMatch()
         {
-            TestHost.UseTestFolder();
-            string root = Path.Combine(Path.GetTempPath(), "avelour-wijilib-" + Guid.NewGuid().ToString("N"));
-            try
+            inTemporaryFolder(root =>
             {
-                string logger = Path.Combine(root, "Templates", "Logger");
-                Directory.CreateDirectory(Path.Combine(logger, "Templates"));
+                string logger = writeTemplate(Path.Combine(root, "Templates", "Logger"), "{ }");
                 Directory.CreateDirectory(Path.Combine(root, "User"));
-                File.WriteAllText(Path.Combine(logger, "TemplateInfos.json"), "{ }");
-                File.WriteAllText(Path.Combine(logger, "localinfostranslations-.ini"), "");
                 File.WriteAllText(Path.Combine(logger, "Templates", "alarm.sh.multi"), "<<<on\nlevel={level}\n<<<\n");
                 JsonConfigReader reader = JsonConfigReader.Instance;
                 reader.ReadConfigTemplates(true, Path.Combine(root, "Templates"), Path.Combine(root, "User"));
@@ -422,11 +426,7 @@ namespace Avelour.Tests
                 var match = System.Threading.Tasks.Task.Run(() => block.Match(files, dic, true, null));
                 Assert.True(match.Wait(20000), "the match of the repeated template never ends");
                 Assert.NotNull(match.Result);
-            }
-            finally
-            {
-                Directory.Delete(root, true);
-            }
+            });
         }
     }
 }

@@ -555,12 +555,8 @@ namespace com.zalrenex.wijilib.config {
                 string variant = Path.GetFileName(subFolder);
                 List<IBlockInfo> vTemplates = ReadConfigTemplateDirectory(subFolder,
                                                                         Path.Combine(userDirectory, variant), null);
-                // The entry is written even when the variant yields no templates; the loop below
-                // writes the same entry again once per template.
+                // The entry is written even when the variant yields no templates.
                 variantConfTemplates[variant] = vTemplates;
-                for(int i = vTemplates.Count; i-->0; ) {
-                    variantConfTemplates[variant] = vTemplates;
-                }
                 postReadConfigTemplates(vTemplates, vTemplates);
             }
             _variantConfigTemplates = variantConfTemplates;

@@ -985,17 +985,27 @@ namespace com.zalrenex.wijilib.config {
 			return _transaction;
 		}
 
+		/// <summary>
+		/// A name ending with a definition postfix sets that parameter of the node.
+		/// </summary>
+		private static bool setPostfixParam(IFieldNode node, String name, Object value) {
+			string param = getDefinitionPostfix(name);
+			if (!string.IsNullOrEmpty(param)) {
+				INodeBlock pr = node.getParam(param);
+				if (pr != null) {
+					pr.setValue(value);
+					return true;
+				}
+			}
+			return false;
+		}
+
 		public Boolean setValue(String name, Object value, Boolean validate, Boolean fromUi) {
 			lock (_lock) {
 				IFieldNode node = getOptionNode(name);
 				if (node != null) {
-					string param = getDefinitionPostfix(name);
-					if (!string.IsNullOrEmpty(param)) {
-						INodeBlock pr = node.getParam(param);
-						if (pr != null) {
-							pr.setValue(value);
-							return true;
-						}
+					if (setPostfixParam(node, name, value)) {
+						return true;
 					}
 					if (fromUi) {
 						value = node.updateValueFromUi(value);
@@ -1019,13 +1029,8 @@ namespace com.zalrenex.wijilib.config {
 				IFieldNode node = getOptionNode(name);
 				transformedValue = value;
 				if (node != null) {
-					string param = getDefinitionPostfix(name);
-					if (!string.IsNullOrEmpty(param)) {
-						INodeBlock pr = node.getParam(param);
-						if (pr != null) {
-							pr.setValue(value);
-							return true;
-						}
+					if (setPostfixParam(node, name, value)) {
+						return true;
 					}
 					if (fromUi) {
 						value = node.updateValueFromUi(value);
