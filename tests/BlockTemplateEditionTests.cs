@@ -15,7 +15,7 @@ using Xunit;
 namespace Avelour.Tests
 {
     /// <summary>
-    /// Issue 26: the edition of a block template from the device page (EDIT_BLOCK_TEMPLATE, then
+    /// The edition of a block template from the device page (EDIT_BLOCK_TEMPLATE, then
     /// EDITION_MODE_END), the expert level set on the controller directly, behind the password.
     /// </summary>
     [Collection("JsonConfigReader")]

@@ -18,7 +18,7 @@ using Xunit;
 namespace Avelour.Tests
 {
     /// <summary>
-    /// Issue 32: the calibration window (CCalibrate.Calibrate, shown as the device page's calibration
+    /// The calibration window (CCalibrate.Calibrate, shown as the device page's calibration
     /// field shows it) against a logger: its Measure button, and a filter made in it written with OK.
     /// </summary>
     [Collection("JsonConfigReader")]

@@ -12,7 +12,7 @@ using Xunit;
 namespace Avelour.Tests
 {
     /// <summary>
-    /// Issue 26: more of the Debug menu's tools, as their handlers join the program's classes. The
+    /// More of the Debug menu's tools, as their handlers join the program's classes. The
     /// expert level is set on the controller directly, behind the password.
     /// </summary>
     [Collection("JsonConfigReader")]
@@ -78,7 +78,7 @@ namespace Avelour.Tests
             }
         }
             /// <summary>
-        /// Issue 32: from the shipped data the item writes the translation file of the base level's
+        /// From the shipped data the item writes the translation file of the base level's
         /// template, and in a language file already there it comments out a key the template lacks.
         /// </summary>
         [Fact]
@@ -102,7 +102,7 @@ namespace Avelour.Tests
         }
 
         /// <summary>
-        /// Issue 32: Debug > Save changes to zip on a connected logger takes the files where the
+        /// Debug > Save changes to zip on a connected logger takes the files where the
         /// configuration shown differs from the one read from the logger.
         /// </summary>
         [Fact]
@@ -135,7 +135,7 @@ namespace Avelour.Tests
         }
 
         /// <summary>
-        /// Issue 32: the data window's Edit button (offered with the data folder's web folder) hands
+        /// The data window's Edit button (offered with the data folder's web folder) hands
         /// the template editor page of the template server to the desktop's opener.
         /// </summary>
         [Fact]
@@ -173,7 +173,7 @@ namespace Avelour.Tests
         }
 
         /// <summary>
-        /// Issue 32: Help > Show Progress window (VShow(true)) shows the waiting box once an action has made it.
+        /// Help > Show Progress window (VShow(true)) shows the waiting box once an action has made it.
         /// </summary>
         [Fact]
         public void ShowProgressWindowShowsTheWaitingBox()

@@ -15,7 +15,7 @@ using Xunit;
 namespace Avelour.Tests
 {
     /// <summary>
-    /// Issue 26: the expert tools (Blocks V7 and Debug menus) as their handlers join the program's
+    /// The expert tools (Blocks V7 and Debug menus) as their handlers join the program's
     /// classes. The expert level is set on the controller directly, behind the password.
     /// </summary>
     [Collection("JsonConfigReader")]
@@ -102,7 +102,7 @@ namespace Avelour.Tests
         }
 
         /// <summary>
-        /// Issue 32: every logger of the Blocks V7 list builds (the boards it names are described),
+        /// Every logger of the Blocks V7 list builds (the boards it names are described),
         /// and one with an LTE modem is saved as .bsz and loaded back into another.
         /// </summary>
         [Fact]

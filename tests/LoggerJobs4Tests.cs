@@ -15,7 +15,7 @@ using Xunit;
 namespace Avelour.Tests
 {
     /// <summary>
-    /// Issue 17, what was left: a logger reached through an access point (File > connect to a
+    /// A logger reached through an access point (File > connect to a
     /// sensor), run as CommunicationServices.LoadDevice runs it on the chosen sensor; the reset of
     /// the cache on the crontabs of the configuration read at connection.
     /// </summary>

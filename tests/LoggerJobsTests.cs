@@ -18,7 +18,7 @@ using Xunit;
 namespace Avelour.Tests
 {
     /// <summary>
-    /// Issue 17: the logger jobs of the Actions menu, built by CommunicationServices as the menu
+    /// The logger jobs of the Actions menu, built by CommunicationServices as the menu
     /// handlers build them and run on the line to the logger (the stand-in, started here) as the
     /// action queue runs them.
     /// </summary>

@@ -15,7 +15,7 @@ using Xunit;
 namespace Avelour.Tests
 {
     /// <summary>
-    /// Issue 17: the SMS a GSM box holds in its queue reach Actions > delete SMS (its count,
+    /// The SMS a GSM box holds in its queue reach Actions > delete SMS (its count,
     /// CDevice.getSMSInQueueCount, enables the item) through the box's state read, and delete SMS
     /// empties the queue.
     /// </summary>
@@ -85,7 +85,7 @@ namespace Avelour.Tests
         }
 
         /// <summary>
-        /// Issue 21: the box's modem diagnosis (GET DIAG MODEM, whose "DIAG" lines the box language
+        /// The box's modem diagnosis (GET DIAG MODEM, whose "DIAG" lines the box language
         /// reads first) fills the modem values the information page shows; the box has its modem (the
         /// boards' in/out names as the periph search cuts them) and the modem diagnosis window reads it.
         /// </summary>

@@ -17,8 +17,8 @@ using Xunit;
 namespace Avelour.Tests
 {
     /// <summary>
-    /// Issue 13: the program's start (Program.Start, all of Main before the message loop) runs
-    /// up to the main window. Issue 31: a logger locked by its password, already on its line, is
+    /// The program's start (Program.Start, all of Main before the message loop) runs
+    /// up to the main window. A logger locked by its password, already on its line, is
     /// asked for through the main window once it shows (one start per run: the program's port).
     /// </summary>
     [Collection("JsonConfigReader")]

@@ -10,7 +10,7 @@ using Xunit;
 namespace Avelour.Tests
 {
     /// <summary>
-    /// Issue 22 (rest): File > go to the data folder hands the folder to the desktop's opener and
+    /// File > go to the data folder hands the folder to the desktop's opener and
     /// the mouse wheel does not close the program, under Mono.
     /// </summary>
     [Collection("JsonConfigReader")]
@@ -66,7 +66,7 @@ namespace Avelour.Tests
         }
 
         /// <summary>
-        /// Issue 32: a page closed right after its showing queued its load (delayedLoad, 500 ms) does
+        /// A page closed right after its showing queued its load (delayedLoad, 500 ms) does
         /// not load into its disposed browser (the tick ended the program).
         /// </summary>
         [Fact]

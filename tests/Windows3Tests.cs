@@ -10,7 +10,7 @@ using Xunit;
 namespace Avelour.Tests
 {
     /// <summary>
-    /// Issue 22: the firmware dialog offered on connect gives the main window back when it is closed.
+    /// The firmware dialog offered on connect gives the main window back when it is closed.
     /// </summary>
     [Collection("JsonConfigReader")]
     public class Windows3Tests : IDisposable

@@ -17,7 +17,7 @@ using Xunit;
 namespace Avelour.Tests
 {
     /// <summary>
-    /// Issue 22: the main window's menus and windows open with their texts and without a crash or
+    /// The main window's menus and windows open with their texts and without a crash or
     /// a lock-up; the time zone and the language survive Configuration > OK and a start.
     /// </summary>
     [Collection("JsonConfigReader")]
