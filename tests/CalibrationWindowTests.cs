@@ -22,9 +22,9 @@ namespace Avelour.Tests
     /// field shows it) against a logger: its Measure button, and a filter made in it written with OK.
     /// </summary>
     [Collection("JsonConfigReader")]
-    public class Calibration3Tests
+    public class CalibrationWindowTests
     {
-        public Calibration3Tests()
+        public CalibrationWindowTests()
         {
             TestHost.UseTestFolder();
             TranslationManager.Default.InsertResourceManager(LocalDirectory.BaseTranslation);

@@ -19,9 +19,9 @@ namespace Avelour.Tests
     /// sensor's echo filter file, and read back with the configuration.
     /// </summary>
     [Collection("JsonConfigReader")]
-    public class Calibration2Tests
+    public class CalibrationEchoFilterTests
     {
-        public Calibration2Tests()
+        public CalibrationEchoFilterTests()
         {
             TestHost.UseTestFolder();
             TranslationManager.Default.InsertResourceManager(LocalDirectory.BaseTranslation);
