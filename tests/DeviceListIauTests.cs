@@ -20,11 +20,11 @@ namespace Avelour.Tests
     /// The edit toggle's .iau reopened from the device list, against the logger stand-in.
     /// </summary>
     [Collection("JsonConfigReader")]
-    public class Configuration2Tests : IDisposable
+    public class DeviceListIauTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "avelour-cfg2-" + Guid.NewGuid().ToString("N"));
 
-        public Configuration2Tests()
+        public DeviceListIauTests()
         {
             TestHost.UseTestFolder();
             JsonConfigReader.Instance.ReadBoardsInfos(true, Path.Combine(TestHost.Folder, "HardwareConfig"));
