@@ -23,12 +23,12 @@ namespace Avelour.Tests
     /// given one after the other (an .echo file dropped on the calibration's echo view).
     /// </summary>
     [Collection("JsonConfigReader")]
-    public class DataJobs2Tests : IDisposable
+    public class ArchiveAndEchoViewTests : IDisposable
     {
         private const string Sn = "IJT3020-00000043";
         private readonly string _dir;
 
-        public DataJobs2Tests()
+        public ArchiveAndEchoViewTests()
         {
             TestHost.UseTestFolder();
             TranslationManager.Default.InsertResourceManager(LocalDirectory.BaseTranslation);
