@@ -16,12 +16,12 @@ namespace Avelour.Tests
     /// expert level is set on the controller directly, behind the password.
     /// </summary>
     [Collection("JsonConfigReader")]
-    public class ExpertTools2Tests : IDisposable
+    public class DebugToolsTests : IDisposable
     {
         private readonly AvelourMain _main;
         private readonly ApplicationController _controller;
 
-        public ExpertTools2Tests()
+        public DebugToolsTests()
         {
             TestHost.UseTestFolder();
             TranslationManager.Default.InsertResourceManager(LocalDirectory.BaseTranslation);
