@@ -21,9 +21,9 @@ namespace Avelour.Tests
     /// free disk space (read with its state) holds the firmware and 200 KiB more.
     /// </summary>
     [Collection("JsonConfigReader")]
-    public class Firmware2Tests
+    public class FirmwareUpdateTests
     {
-        public Firmware2Tests()
+        public FirmwareUpdateTests()
         {
             TestHost.UseTestFolder();
             JsonConfigReader.Instance.ReadBoardsInfos(true, Path.Combine(TestHost.Folder, "HardwareConfig"));
