@@ -19,9 +19,9 @@ namespace Avelour.Tests
     /// What the logger jobs left: the reset of the cache.
     /// </summary>
     [Collection("JsonConfigReader")]
-    public class LoggerJobs3Tests
+    public class ResetCacheTests
     {
-        public LoggerJobs3Tests()
+        public ResetCacheTests()
         {
             TestHost.UseTestFolder();
             JsonConfigReader.Instance.ReadBoardsInfos(true, Path.Combine(TestHost.Folder, "HardwareConfig"));

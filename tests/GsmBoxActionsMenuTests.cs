@@ -26,9 +26,9 @@ namespace Avelour.Tests
     /// the action each handler builds run on the line to the logger (the stand-in, started here).
     /// </summary>
     [Collection("JsonConfigReader")]
-    public class LoggerJobs5Tests
+    public class GsmBoxActionsMenuTests
     {
-        public LoggerJobs5Tests()
+        public GsmBoxActionsMenuTests()
         {
             TestHost.UseTestFolder();
             TranslationManager.Default.InsertResourceManager(LocalDirectory.BaseTranslation);

@@ -20,9 +20,9 @@ namespace Avelour.Tests
     /// the cache on the crontabs of the configuration read at connection.
     /// </summary>
     [Collection("JsonConfigReader")]
-    public class LoggerJobs4Tests
+    public class AccessPointAndResetCacheTests
     {
-        public LoggerJobs4Tests()
+        public AccessPointAndResetCacheTests()
         {
             TestHost.UseTestFolder();
             JsonConfigReader.Instance.ReadBoardsInfos(true, Path.Combine(TestHost.Folder, "HardwareConfig"));

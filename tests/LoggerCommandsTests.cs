@@ -20,9 +20,9 @@ namespace Avelour.Tests
     /// line to a logger (the stand-in, started here) found by the program's device search.
     /// </summary>
     [Collection("JsonConfigReader")]
-    public class LoggerJobs2Tests
+    public class LoggerCommandsTests
     {
-        public LoggerJobs2Tests()
+        public LoggerCommandsTests()
         {
             TestHost.UseTestFolder();
             JsonConfigReader.Instance.ReadBoardsInfos(true, Path.Combine(TestHost.Folder, "HardwareConfig"));
