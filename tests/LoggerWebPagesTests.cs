@@ -28,9 +28,9 @@ namespace Avelour.Tests
     /// drive them: a WebSocket to the program's own server, messages {type, id, ackId, confId, data}.
     /// </summary>
     [Collection("JsonConfigReader")]
-    public class WebPages2Tests
+    public class LoggerWebPagesTests
     {
-        public WebPages2Tests()
+        public LoggerWebPagesTests()
         {
             TestHost.UseTestFolder();
             // in the program the main window has read the translations before a page connects
