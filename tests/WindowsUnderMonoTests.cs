@@ -14,11 +14,11 @@ namespace Avelour.Tests
     /// the mouse wheel does not close the program, under Mono.
     /// </summary>
     [Collection("JsonConfigReader")]
-    public class Windows2Tests : IDisposable
+    public class WindowsUnderMonoTests : IDisposable
     {
         private readonly AvelourMain _main;
 
-        public Windows2Tests()
+        public WindowsUnderMonoTests()
         {
             TestHost.UseTestFolder();
             _main = ViewServices.getInstance().createApp();

@@ -13,11 +13,11 @@ namespace Avelour.Tests
     /// The firmware dialog offered on connect gives the main window back when it is closed.
     /// </summary>
     [Collection("JsonConfigReader")]
-    public class Windows3Tests : IDisposable
+    public class FirmwareDialogTests : IDisposable
     {
         private readonly AvelourMain _main;
 
-        public Windows3Tests()
+        public FirmwareDialogTests()
         {
             TestHost.UseTestFolder();
             _main = ViewServices.getInstance().createApp();
