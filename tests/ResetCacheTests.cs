@@ -16,7 +16,7 @@ using Xunit;
 namespace Avelour.Tests
 {
     /// <summary>
-    /// What the logger jobs left: the reset of the cache.
+    /// Actions > reset the cache: the cron variables it sets.
     /// </summary>
     [Collection("JsonConfigReader")]
     public class ResetCacheTests
