@@ -7,25 +7,25 @@ namespace WeifenLuo.WinFormsUI.Docking
     internal class GlyphImageService : IImageService
     {
         public const int Target = 32, Gap = 4;
-        private enum G { Close, List, Dock, AutoHide, Option, Overflow }
+        private enum GlyphKind { Close, List, Dock, AutoHide, Option, Overflow }
 
         public GlyphImageService(DockPanelColorPalette p)
         {
             Color text = p.ToolWindowCaptionInactive.Text, active = p.ToolWindowCaptionActive.Text, hover = p.TabUnselectedHovered.Background;
-            DockPane_Close = glyph(G.Close, text); DockPane_List = glyph(G.List, text); DockPane_Dock = glyph(G.Dock, text);
-            DockPane_Option = glyph(G.Option, text); DockPane_OptionOverflow = glyph(G.Overflow, text);
-            DockPaneActive_AutoHide = glyph(G.AutoHide, active); DockPaneActive_Close = glyph(G.Close, active);
-            DockPaneActive_Dock = glyph(G.Dock, active); DockPaneActive_Option = glyph(G.Option, active);
-            DockPaneHover_Close = glyph(G.Close, hover); DockPaneHover_List = glyph(G.List, hover); DockPaneHover_Dock = glyph(G.Dock, hover);
-            DockPaneActiveHover_AutoHide = glyph(G.AutoHide, hover); DockPaneHover_Option = glyph(G.Option, hover);
-            DockPaneHover_OptionOverflow = glyph(G.Overflow, hover);
-            DockPanePress_Close = glyph(G.Close, text); DockPanePress_List = glyph(G.List, text); DockPanePress_Dock = glyph(G.Dock, text);
-            DockPanePress_AutoHide = glyph(G.AutoHide, text); DockPanePress_Option = glyph(G.Option, text);
-            DockPanePress_OptionOverflow = glyph(G.Overflow, text);
-            DockPaneActiveHover_Close = glyph(G.Close, hover); DockPaneActiveHover_Dock = glyph(G.Dock, hover);
-            DockPaneActiveHover_Option = glyph(G.Option, hover);
-            TabActive_Close = glyph(G.Close, p.TabSelectedActive.Text); TabInactive_Close = glyph(G.Close, p.TabSelectedInactive.Text);
-            TabLostFocus_Close = TabInactive_Close; TabHoverActive_Close = glyph(G.Close, hover); TabHoverInactive_Close = TabHoverActive_Close;
+            DockPane_Close = glyph(GlyphKind.Close, text); DockPane_List = glyph(GlyphKind.List, text); DockPane_Dock = glyph(GlyphKind.Dock, text);
+            DockPane_Option = glyph(GlyphKind.Option, text); DockPane_OptionOverflow = glyph(GlyphKind.Overflow, text);
+            DockPaneActive_AutoHide = glyph(GlyphKind.AutoHide, active); DockPaneActive_Close = glyph(GlyphKind.Close, active);
+            DockPaneActive_Dock = glyph(GlyphKind.Dock, active); DockPaneActive_Option = glyph(GlyphKind.Option, active);
+            DockPaneHover_Close = glyph(GlyphKind.Close, hover); DockPaneHover_List = glyph(GlyphKind.List, hover); DockPaneHover_Dock = glyph(GlyphKind.Dock, hover);
+            DockPaneActiveHover_AutoHide = glyph(GlyphKind.AutoHide, hover); DockPaneHover_Option = glyph(GlyphKind.Option, hover);
+            DockPaneHover_OptionOverflow = glyph(GlyphKind.Overflow, hover);
+            DockPanePress_Close = glyph(GlyphKind.Close, text); DockPanePress_List = glyph(GlyphKind.List, text); DockPanePress_Dock = glyph(GlyphKind.Dock, text);
+            DockPanePress_AutoHide = glyph(GlyphKind.AutoHide, text); DockPanePress_Option = glyph(GlyphKind.Option, text);
+            DockPanePress_OptionOverflow = glyph(GlyphKind.Overflow, text);
+            DockPaneActiveHover_Close = glyph(GlyphKind.Close, hover); DockPaneActiveHover_Dock = glyph(GlyphKind.Dock, hover);
+            DockPaneActiveHover_Option = glyph(GlyphKind.Option, hover);
+            TabActive_Close = glyph(GlyphKind.Close, p.TabSelectedActive.Text); TabInactive_Close = glyph(GlyphKind.Close, p.TabSelectedInactive.Text);
+            TabLostFocus_Close = TabInactive_Close; TabHoverActive_Close = glyph(GlyphKind.Close, hover); TabHoverInactive_Close = TabHoverActive_Close;
             TabHoverLostFocus_Close = TabHoverActive_Close; TabPressActive_Close = TabActive_Close; TabPressInactive_Close = TabInactive_Close;
             TabPressLostFocus_Close = TabInactive_Close;
             DockTargetPalette t = p.DockTarget;
@@ -82,7 +82,7 @@ namespace WeifenLuo.WinFormsUI.Docking
         public Image TabPressLostFocus_Close { get; private set; }
 
         /// <summary>A 16x16 glyph in the given colour on a transparent ground.</summary>
-        private static Bitmap glyph(G kind, Color c)
+        private static Bitmap glyph(GlyphKind kind, Color c)
         {
             Bitmap b = new Bitmap(16, 16);
             using (Graphics g = Graphics.FromImage(b))
@@ -92,25 +92,25 @@ namespace WeifenLuo.WinFormsUI.Docking
                 g.SmoothingMode = SmoothingMode.AntiAlias;
                 switch (kind)
                 {
-                    case G.Close:
+                    case GlyphKind.Close:
                         g.DrawLine(pen, 4, 4, 11, 11);
                         g.DrawLine(pen, 11, 4, 4, 11);
                         break;
-                    case G.List:
-                    case G.Option:
+                    case GlyphKind.List:
+                    case GlyphKind.Option:
                         g.FillPolygon(br, new[] { new Point(4, 6), new Point(12, 6), new Point(8, 10) });
                         break;
-                    case G.Overflow:
+                    case GlyphKind.Overflow:
                         g.FillPolygon(br, new[] { new Point(4, 7), new Point(12, 7), new Point(8, 11) });
                         g.DrawLine(pen, 4, 4, 12, 4);
                         break;
-                    case G.Dock:
+                    case GlyphKind.Dock:
                         // A pin standing up: the window is docked.
                         g.DrawRectangle(pen, 6, 3, 4, 6);
                         g.DrawLine(pen, 4, 9, 12, 9);
                         g.DrawLine(pen, 8, 9, 8, 13);
                         break;
-                    case G.AutoHide:
+                    case GlyphKind.AutoHide:
                         // A pin lying down: the window hides itself.
                         g.DrawRectangle(pen, 7, 6, 6, 4);
                         g.DrawLine(pen, 7, 4, 7, 12);
