@@ -12,7 +12,7 @@ namespace TheArtOfDev.HtmlRenderer.Core
     internal class Frag
     {
         public int Kind; // 0 text, 1 image, 2 fill, 3 border, 4 rule
-        public RectangleF R;
+        public RectangleF Bounds;
         public string Text;
         public Font Font;
         public Color Color;
@@ -101,7 +101,7 @@ namespace TheArtOfDev.HtmlRenderer.Core
             g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
             foreach (Frag f in _frags)
             {
-                RectangleF r = new RectangleF(f.R.X + offset.X, f.R.Y + offset.Y, f.R.Width, f.R.Height);
+                RectangleF r = new RectangleF(f.Bounds.X + offset.X, f.Bounds.Y + offset.Y, f.Bounds.Width, f.Bounds.Height);
                 switch (f.Kind)
                 {
                     case 0:
@@ -142,7 +142,7 @@ namespace TheArtOfDev.HtmlRenderer.Core
         {
             foreach (Frag f in _frags)
             {
-                if (f.Link != null && f.R.Contains(p)) return f;
+                if (f.Link != null && f.Bounds.Contains(p)) return f;
             }
             return null;
         }
@@ -357,8 +357,8 @@ namespace TheArtOfDev.HtmlRenderer.Core
                     // Words sit on the bottom of the line box.
                     RectangleF r = new RectangleF(x + off + xs[k], cy + lh - w.H, w.W, w.H);
                     _frags.Add(w.Image != null
-                        ? new Frag { Kind = 1, R = r, Image = w.Image, Link = w.Link, LinkAttr = w.LinkAttr }
-                        : new Frag { Kind = 0, R = r, Text = w.Text, Font = w.Font, Color = w.Color, Link = w.Link, LinkAttr = w.LinkAttr });
+                        ? new Frag { Kind = 1, Bounds = r, Image = w.Image, Link = w.Link, LinkAttr = w.LinkAttr }
+                        : new Frag { Kind = 0, Bounds = r, Text = w.Text, Font = w.Font, Color = w.Color, Link = w.Link, LinkAttr = w.LinkAttr });
                 }
                 right = Math.Max(right, x + off + lx);
                 cy += lh;
@@ -413,7 +413,7 @@ namespace TheArtOfDev.HtmlRenderer.Core
             if (n.Tag == "hr")
             {
                 float em = s.Size * _dpi / 72f;
-                _frags.Add(new Frag { Kind = 4, R = new RectangleF(x, y + em / 2, avail, 1), Color = Color.Gray });
+                _frags.Add(new Frag { Kind = 4, Bounds = new RectangleF(x, y + em / 2, avail, 1), Color = Color.Gray });
                 right = x;
                 return em + 1;
             }
@@ -428,7 +428,7 @@ namespace TheArtOfDev.HtmlRenderer.Core
             if (n.Tag == "li")
             {
                 Font f = s.font(_fonts);
-                _frags.Add(new Frag { Kind = 0, R = new RectangleF(cx - 14, top + b + s.Padding[0], 10, f.GetHeight(_g)), Text = "\u2022", Font = f, Color = s.Color });
+                _frags.Add(new Frag { Kind = 0, Bounds = new RectangleF(cx - 14, top + b + s.Padding[0], 10, f.GetHeight(_g)), Text = "\u2022", Font = f, Color = s.Color });
             }
             float inner;
             float h = blockContent(n, s, cx, top + b + s.Padding[0], cw, out inner);
@@ -442,8 +442,8 @@ namespace TheArtOfDev.HtmlRenderer.Core
         /// <summary>Background and border of a box, painted below its content.</summary>
         private void box(int at, Style s, RectangleF r)
         {
-            if (s.BorderWidth > 0) _frags.Insert(at, new Frag { Kind = 3, R = r, Color = s.BorderColor, Width = s.BorderWidth, Dash = s.BorderDash, Radius = s.Radius });
-            if (s.Back.A > 0) _frags.Insert(at, new Frag { Kind = 2, R = r, Color = s.Back, Radius = s.Radius });
+            if (s.BorderWidth > 0) _frags.Insert(at, new Frag { Kind = 3, Bounds = r, Color = s.BorderColor, Width = s.BorderWidth, Dash = s.BorderDash, Radius = s.Radius });
+            if (s.Back.A > 0) _frags.Insert(at, new Frag { Kind = 2, Bounds = r, Color = s.Back, Radius = s.Radius });
         }
 
         private float table(HNode t, Style ts, float x, float y, float avail, out float right)
@@ -552,7 +552,7 @@ namespace TheArtOfDev.HtmlRenderer.Core
                 {
                     Style cs = row[i].Value;
                     float shift = cs.VAlign == "top" ? 0 : cs.VAlign == "bottom" ? rowH - heights[i] : (rowH - heights[i]) / 2;
-                    for (int k = ranges[i][0]; k < ranges[i][1]; k++) _frags[k].R.Offset(0, shift);
+                    for (int k = ranges[i][0]; k < ranges[i][1]; k++) _frags[k].Bounds.Offset(0, shift);
                     if (cb > 0) cs.BorderWidth = Math.Max(cs.BorderWidth, cb);
                     box(ranges[i][0], cs, new RectangleF(ranges[i][2], cy, w[i], rowH));
                 }
