@@ -351,7 +351,7 @@ namespace Net.Miginfocom.Winforms
 
         private class MigItem
         {
-            public Control C;
+            public Control Control;
             public CC Cc;
             public bool Hidden;
             public int HideMode;
@@ -394,7 +394,7 @@ namespace Net.Miginfocom.Winforms
             {
                 foreach (MigItem item in cell.Items)
                 {
-                    positions[item.C] = new int[] { cell.X, cell.Y, cell.SpanX, cell.SpanY };
+                    positions[item.Control] = new int[] { cell.X, cell.Y, cell.SpanX, cell.SpanY };
                 }
             }
             return positions;
@@ -439,7 +439,7 @@ namespace Net.Miginfocom.Winforms
             foreach (Control c in Controls)
             {
                 CC cc = ccOf(c);
-                MigItem it = new MigItem { C = c, Cc = cc, HideMode = cc.HideMode >= 0 ? cc.HideMode : _lc.HideMode };
+                MigItem it = new MigItem { Control = c, Cc = cc, HideMode = cc.HideMode >= 0 ? cc.HideMode : _lc.HideMode };
                 it.Hidden = !ownVisible(c);
                 if (it.Hidden && it.HideMode == 3) continue;
                 if (cc.Pos != null)
@@ -714,7 +714,7 @@ namespace Net.Miginfocom.Winforms
             foreach (MigItem it in allItems(plan))
             {
                 bool zero = it.Hidden && it.HideMode >= 1;
-                it.W = zero ? new MigSize(0, 0, 0) : widthOf(it.C);
+                it.W = zero ? new MigSize(0, 0, 0) : widthOf(it.Control);
                 CC cc = it.Cc;
                 if (!zero)
                 {
@@ -724,10 +724,10 @@ namespace Net.Miginfocom.Winforms
                     it.W = new MigSize(Math.Min(mn, mx), Math.Min(pf, mx), mx);
                 }
                 bool noGaps = it.Hidden && it.HideMode >= 2;
-                it.GapL = noGaps ? 0 : gapPx(cc.GapLeft, it.C.Margin.Left, refW);
-                it.GapR = noGaps ? 0 : gapPx(cc.GapRight, it.C.Margin.Right, refW);
-                it.GapT = noGaps ? 0 : gapPx(cc.GapTop, it.C.Margin.Top, -1);
-                it.GapB = noGaps ? 0 : gapPx(cc.GapBottom, it.C.Margin.Bottom, -1);
+                it.GapL = noGaps ? 0 : gapPx(cc.GapLeft, it.Control.Margin.Left, refW);
+                it.GapR = noGaps ? 0 : gapPx(cc.GapRight, it.Control.Margin.Right, refW);
+                it.GapT = noGaps ? 0 : gapPx(cc.GapTop, it.Control.Margin.Top, -1);
+                it.GapB = noGaps ? 0 : gapPx(cc.GapBottom, it.Control.Margin.Bottom, -1);
             }
         }
 
@@ -842,7 +842,7 @@ namespace Net.Miginfocom.Winforms
             foreach (MigItem it in allItems(plan))
             {
                 bool zero = it.Hidden && it.HideMode >= 1;
-                it.H = zero ? new MigSize(0, 0, 0) : heightOf(it.C, it.Width);
+                it.H = zero ? new MigSize(0, 0, 0) : heightOf(it.Control, it.Width);
                 CC cc = it.Cc;
                 if (!zero && (cc.HMin != null || cc.HPref != null || cc.HMax != null))
                 {
@@ -927,14 +927,14 @@ namespace Net.Miginfocom.Winforms
                 Point o = AutoScrollPosition;
                 foreach (MigItem it in allItems(plan))
                 {
-                    it.C.SetBounds(it.X + o.X, it.Y + o.Y, Math.Max(0, it.Width), Math.Max(0, it.Height));
-                    _laidOut.Add(it.C);
+                    it.Control.SetBounds(it.X + o.X, it.Y + o.Y, Math.Max(0, it.Width), Math.Max(0, it.Height));
+                    _laidOut.Add(it.Control);
                 }
                 // Absolute positions: "pos x1 y1 x2 y2", n for none, percents of the client area.
                 foreach (MigItem it in plan.Absolute)
                 {
-                    MigSize w = widthOf(it.C);
-                    MigSize h = heightOf(it.C, w.Pref);
+                    MigSize w = widthOf(it.Control);
+                    MigSize h = heightOf(it.Control, w.Pref);
                     UnitValue[] p = it.Cc.Pos;
                     int x1 = p[0] != null ? p[0].pixels(client.Width, 0, 0) : int.MinValue;
                     int y1 = p[1] != null ? p[1].pixels(client.Height, 0, 0) : int.MinValue;
@@ -944,8 +944,8 @@ namespace Net.Miginfocom.Winforms
                     int height = y1 != int.MinValue && y2 != int.MinValue ? y2 - y1 : h.Pref;
                     int x = x1 != int.MinValue ? x1 : x2 != int.MinValue ? x2 - width : 0;
                     int y = y1 != int.MinValue ? y1 : y2 != int.MinValue ? y2 - height : 0;
-                    it.C.SetBounds(x + o.X, y + o.Y, width, height);
-                    it.C.BringToFront();
+                    it.Control.SetBounds(x + o.X, y + o.Y, width, height);
+                    it.Control.BringToFront();
                 }
                 if (AutoScroll)
                 {
