@@ -562,11 +562,11 @@ namespace com.zalrenex.wijilib.config
                     if (!has(FBase.defaultValue, false, true))
                         set(FBase.defaultValue, -1).setPostCreated(true);
                     if (!has(FBase.outValue, false, true))
-                        set(FBase.outValue, "ifexp{" + _dataId.v(null) + "}").setPostCreated(true);
+                        set(FBase.outValue, "ifexp{" + _dataId.value(null) + "}").setPostCreated(true);
                     if (!hasTag("startValue", true))
-                        addTag("startValue", "ifexp{" + _dataId.v(null) + "}");
+                        addTag("startValue", "ifexp{" + _dataId.value(null) + "}");
                     if (!hasTag("defaultStartValue", true))
-                        addTag("defaultStartValue", "ifexp{" + _dataId.v(null) + "}");
+                        addTag("defaultStartValue", "ifexp{" + _dataId.value(null) + "}");
                 }
 			}
 			if(_type == ConfigType.fileC && ! hasTag("format")) {
@@ -692,7 +692,7 @@ namespace com.zalrenex.wijilib.config
 			FieldParamInfoList enu = find(FBase.enumeration) as FieldParamInfoList;
 			if(enu != null) {
 				enu.setIsDouble(isInDouble());
-				return enu.v(context);
+				return enu.value(context);
 			}
 			return null;
 		}

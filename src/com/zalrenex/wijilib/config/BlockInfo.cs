@@ -1584,7 +1584,7 @@ namespace com.zalrenex.wijilib.config
                         }
                         else if (fp is FieldParamInfoBool)
                         {
-                            if (((FieldParamInfoBool)fp).v(null))
+                            if (((FieldParamInfoBool)fp).value(null))
                                 has0 = true;
                             else
                                 sav = true;

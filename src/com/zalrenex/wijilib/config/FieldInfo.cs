@@ -319,7 +319,7 @@ namespace com.zalrenex.wijilib.config
             {
                 FieldParamInfoString fileConstructor = find(FBase.file) as FieldParamInfoString;
                 if (fileConstructor == null || fileConstructor.getMathElement() != null) break;
-                string fpath = fileConstructor.v(null);
+                string fpath = fileConstructor.value(null);
                 int lastDot = fpath.LastIndexOf('.');
                 while (lastDot > 0)
                 {

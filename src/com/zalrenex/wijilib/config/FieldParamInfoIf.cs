@@ -80,7 +80,7 @@ namespace com.zalrenex.wijilib.config
         /// </summary>
         public override object objectValue(IContext c)
         {
-            if (!_ifElement.v(c))
+            if (!_ifElement.value(c))
                 return _ifFalse.objectValue(c);
             return _ifTrue.objectValue(c);
         }

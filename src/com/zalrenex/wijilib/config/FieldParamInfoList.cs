@@ -72,7 +72,7 @@ namespace com.zalrenex.wijilib.config
         {
         }
         
-		public object[] v(IContext c)
+		public object[] value(IContext c)
 		{
 			if (_calculatedValue != null) // Is an Array ValueElement?
 			{
@@ -114,11 +114,11 @@ namespace com.zalrenex.wijilib.config
 
 		public override object objectValue(com.zalrenex.parser.IContext c)
 		{
-			return v(c);
+			return value(c);
 		}
 
         /// <summary>
-        /// Builds parallel Double and boxed arrays so that v can return object[] without boxing on
+        /// Builds parallel Double and boxed arrays so that value can return object[] without boxing on
         /// every call.
         /// </summary>
         protected void valueToDouble()

@@ -24,12 +24,12 @@ namespace com.zalrenex.wijilib.config
             _isPostCreated = true;
             if (_one.getMathElement() == null && _two.getMathElement() == null)
             {
-                _value = transform(_one.v(null), _two.v(null));
+                _value = transform(_one.value(null), _two.value(null));
                 return;
             }
             // Scalars use invariant culture so that "1.5" parses the same under any locale.
-            string v1 = (_one.getMathElement() != null) ? _one.getMathString() : _one.v(null).ToString(CultureInfo.InvariantCulture);
-            string v2 = (_two.getMathElement() != null) ? _two.getMathString() : _two.v(null).ToString(CultureInfo.InvariantCulture);
+            string v1 = (_one.getMathElement() != null) ? _one.getMathString() : _one.value(null).ToString(CultureInfo.InvariantCulture);
+            string v2 = (_two.getMathElement() != null) ? _two.getMathString() : _two.value(null).ToString(CultureInfo.InvariantCulture);
             _calculatedValue = transform(v1, v2);
         }
 

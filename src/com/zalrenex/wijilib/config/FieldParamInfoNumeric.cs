@@ -37,7 +37,7 @@ namespace com.zalrenex.wijilib.config
         abstract protected V fromDouble(Double value);
         abstract protected V fromString(string value);
 
-        public V v(IContext c)
+        public V value(IContext c)
         {
             if (_calculatedValue != null)
             {
@@ -51,7 +51,7 @@ namespace com.zalrenex.wijilib.config
 
 		public override object objectValue(com.zalrenex.parser.IContext c)
 		{
-			return v(c);
+			return value(c);
 		}
 
         public override object getScalarValue()

@@ -48,7 +48,7 @@ namespace com.zalrenex.wijilib.config
         }
 
         /// <summary>
-        /// Only literal values are coerced; calculated values are typed when read in v. A null name
+        /// Only literal values are coerced; calculated values are typed when read in value. A null name
         /// leaves the value as it is.
         /// </summary>
         protected void updateValueType()
@@ -105,7 +105,7 @@ namespace com.zalrenex.wijilib.config
             }
         }
 
-        public virtual object v(IContext c)
+        public virtual object value(IContext c)
         {
             if (_calculatedValue != null)
             {
@@ -142,7 +142,7 @@ namespace com.zalrenex.wijilib.config
 
 		public override object objectValue(com.zalrenex.parser.IContext c)
 		{
-			return v(c);
+			return value(c);
 		}
 		
 

@@ -29,7 +29,7 @@ namespace com.zalrenex.wijilib.config
         {
         }
 
-        public virtual string v(IContext c)
+        public virtual string value(IContext c)
         {
             string n;
             if (_calculatedValue != null)
@@ -54,7 +54,7 @@ namespace com.zalrenex.wijilib.config
 
 		public override object objectValue(com.zalrenex.parser.IContext c)
 		{
-			return v(c);
+			return value(c);
 		}
 
         /// <summary>

@@ -32,7 +32,7 @@ namespace com.zalrenex.wijilib.config
             return _value;
         }
 
-        public override object v(IContext c)
+        public override object value(IContext c)
 		{
             // The translation is looked up again on every read so that later changes to the
             // translations are picked up.
@@ -57,7 +57,7 @@ namespace com.zalrenex.wijilib.config
 
 		public override object objectValue(com.zalrenex.parser.IContext c)
 		{
-			return v(c);
+			return value(c);
 		}
 		
 
