@@ -136,7 +136,7 @@ namespace com.zalrenex.wijilib.config
             // as plain text, because it checks for a null array.
             if (hasSpecialFormatter)
             {
-                ((ConfigFile)_innerFile).setTag(tfuNew.ToArray());
+                _innerFile.setTag(tfuNew.ToArray());
                 _hasFormatting = true;
             }
 
@@ -173,7 +173,7 @@ namespace com.zalrenex.wijilib.config
             ConfigShellFile cs = (ConfigShellFile)file;
 
             {
-                TemplateFileUnitInfoWithLine[] tabTFUwithLine = (TemplateFileUnitInfoWithLine[])((ConfigFile)_innerFile).getTag();
+                TemplateFileUnitInfoWithLine[] tabTFUwithLine = (TemplateFileUnitInfoWithLine[])_innerFile.getTag();
 
                 SimpleDicImpl useToDoDic = local;
 
@@ -217,8 +217,8 @@ namespace com.zalrenex.wijilib.config
                             }
                             if (bMatched)
                             {
-                                string msg = string.Format("File to match with [{0}] check line [{1}] - items are matching", getExtraInfos().getTemplate().name(), ((ConfigFile)_innerFile).getPath(), _innerFile.getLines()[i]);
-                                TemplateReadingInfo.AddVerbose("SHELL FILE [" + getExtraInfos().getTemplate().name() + "] - [" + ((ConfigFile)_innerFile).getPath(), ((ConfigFile)_innerFile).getPath(), msg, i, 0);
+                                string msg = string.Format("File to match with [{0}] check line [{1}] - items are matching", getExtraInfos().getTemplate().name(), _innerFile.getPath(), _innerFile.getLines()[i]);
+                                TemplateReadingInfo.AddVerbose("SHELL FILE [" + getExtraInfos().getTemplate().name() + "] - [" + _innerFile.getPath(), _innerFile.getPath(), msg, i, 0);
                                 ConfigFile.LOG.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, msg);
                                 //we do not want to include variables in condition management
                                 if (tabTFUwithLine != null && tabTFUwithLine[i] != null && tabTFUwithLine[i]._condition != null)
@@ -238,16 +238,16 @@ namespace com.zalrenex.wijilib.config
                             //check if the no matching is due to a condition
                             if (tabTFUwithLine != null && tabTFUwithLine[i] != null && tabTFUwithLine[i]._condition != null)
                             {
-                                string msg = string.Format("File to match with [{0}] check line [{1}] - items are not matching (the concerned line has a condition)", getExtraInfos().getTemplate().name(), ((ConfigFile)_innerFile).getPath(), _innerFile.getLines()[i]);
-                                TemplateReadingInfo.AddVerbose("SHELL FILE [" + getExtraInfos().getTemplate().name() + "] - [" + ((ConfigFile)_innerFile).getPath(), ((ConfigFile)_innerFile).getPath(), msg, i, 0);
+                                string msg = string.Format("File to match with [{0}] check line [{1}] - items are not matching (the concerned line has a condition)", getExtraInfos().getTemplate().name(), _innerFile.getPath(), _innerFile.getLines()[i]);
+                                TemplateReadingInfo.AddVerbose("SHELL FILE [" + getExtraInfos().getTemplate().name() + "] - [" + _innerFile.getPath(), _innerFile.getPath(), msg, i, 0);
                                 ConfigFile.LOG.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, msg);
                                 //we do not want to include variables in condition management
                                 useToDoDic[tabTFUwithLine[i]._condition] = false;
                             }
                             else if (tabTFUwithLine != null && tabTFUwithLine[i] != null && tabTFUwithLine[i]._formatter != null && tabTFUwithLine[i]._formatter.UnFormat(useToDoDic, string.Empty))
                             {
-                                string msg = string.Format("File to match with [{0}] check line [{1}] - items are not matching (the concerned line is a formatter but its not found)", getExtraInfos().getTemplate().name(), ((ConfigFile)_innerFile).getPath(), _innerFile.getLines()[i]);
-                                TemplateReadingInfo.AddVerbose("SHELL FILE [" + getExtraInfos().getTemplate().name() + "] - [" + ((ConfigFile)_innerFile).getPath(), ((ConfigFile)_innerFile).getPath(), msg, i, 0);
+                                string msg = string.Format("File to match with [{0}] check line [{1}] - items are not matching (the concerned line is a formatter but its not found)", getExtraInfos().getTemplate().name(), _innerFile.getPath(), _innerFile.getLines()[i]);
+                                TemplateReadingInfo.AddVerbose("SHELL FILE [" + getExtraInfos().getTemplate().name() + "] - [" + _innerFile.getPath(), _innerFile.getPath(), msg, i, 0);
                                 ConfigFile.LOG.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, msg);
                             }
                             else
@@ -277,15 +277,15 @@ namespace com.zalrenex.wijilib.config
                         }
                         if (!bNoCond)
                         {
-                            string msg = string.Format("File does not match expected values for [{0}] - Line [{1}] items are not matching (but there is a condition attached, may be a perfect match...)", getExtraInfos().getTemplate().name(), ((ConfigFile)_innerFile).getPath(), j);
-                            TemplateReadingInfo.AddWarning("SHELL FILE [" + getExtraInfos().getTemplate().name() + "] - [" + ((ConfigFile)_innerFile).getPath(), ((ConfigFile)_innerFile).getPath(), msg, j, 0);
+                            string msg = string.Format("File does not match expected values for [{0}] - Line [{1}] items are not matching (but there is a condition attached, may be a perfect match...)", getExtraInfos().getTemplate().name(), _innerFile.getPath(), j);
+                            TemplateReadingInfo.AddWarning("SHELL FILE [" + getExtraInfos().getTemplate().name() + "] - [" + _innerFile.getPath(), _innerFile.getPath(), msg, j, 0);
                             ConfigFile.LOG.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, msg);
                             return null;
                         }
                         else
                         {
-                            string msg = string.Format("File matches for [{0}] - Line [{1}] items match", getExtraInfos().getTemplate().name(), ((ConfigFile)_innerFile).getPath(), j);
-                            TemplateReadingInfo.AddVerbose("SHELL FILE [" + getExtraInfos().getTemplate().name() + "] - [" + ((ConfigFile)_innerFile).getPath(), ((ConfigFile)_innerFile).getPath(), msg, j, 0);
+                            string msg = string.Format("File matches for [{0}] - Line [{1}] items match", getExtraInfos().getTemplate().name(), _innerFile.getPath(), j);
+                            TemplateReadingInfo.AddVerbose("SHELL FILE [" + getExtraInfos().getTemplate().name() + "] - [" + _innerFile.getPath(), _innerFile.getPath(), msg, j, 0);
                             ConfigFile.LOG.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, msg);
                             return ret;
                         }
@@ -296,8 +296,8 @@ namespace com.zalrenex.wijilib.config
                         // succeeded, a failed pass just ends the loop.
                         if (linenum < 0 && localnum == 0)
                         {
-                            string msg = string.Format("File does not match expected values for [{0}] - Line [{1}], expected position is local to regular expression (empty here)...", getExtraInfos().getTemplate().name(), ((ConfigFile)_innerFile).getPath(), j);
-                            TemplateReadingInfo.AddWarning("SHELL FILE [" + getExtraInfos().getTemplate().name() + "] - [" + ((ConfigFile)_innerFile).getPath(), ((ConfigFile)_innerFile).getPath(), msg, j, 0);
+                            string msg = string.Format("File does not match expected values for [{0}] - Line [{1}], expected position is local to regular expression (empty here)...", getExtraInfos().getTemplate().name(), _innerFile.getPath(), j);
+                            TemplateReadingInfo.AddWarning("SHELL FILE [" + getExtraInfos().getTemplate().name() + "] - [" + _innerFile.getPath(), _innerFile.getPath(), msg, j, 0);
                             ConfigFile.LOG.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, msg);
                             return null;
                         }
@@ -333,11 +333,11 @@ namespace com.zalrenex.wijilib.config
         {
             // Each placeholder formatter registers its fields. Without the tag array there is
             // nothing to register.
-            TemplateFileUnitInfoWithLine[] infos = ((ConfigFile)_innerFile).getTag() as TemplateFileUnitInfoWithLine[];
+            TemplateFileUnitInfoWithLine[] infos = _innerFile.getTag() as TemplateFileUnitInfoWithLine[];
             if (infos != null)
             {
                 {
-                    TemplateFileUnitInfoWithLine[] tabTFUwithLine = (TemplateFileUnitInfoWithLine[])((ConfigFile)_innerFile).getTag();
+                    TemplateFileUnitInfoWithLine[] tabTFUwithLine = (TemplateFileUnitInfoWithLine[])_innerFile.getTag();
                     for (int i = 0; i < tabTFUwithLine.Length; i++)
                     {
                         if (tabTFUwithLine[i]._formatter != null)
@@ -395,7 +395,7 @@ namespace com.zalrenex.wijilib.config
                 }
 
                 {
-                    TemplateFileUnitInfoWithLine[] tabTFUwithLine = (TemplateFileUnitInfoWithLine[])((ConfigFile)_innerFile).getTag();
+                    TemplateFileUnitInfoWithLine[] tabTFUwithLine = (TemplateFileUnitInfoWithLine[])_innerFile.getTag();
 
                     for (int i = 0; i < _innerFile.getLines().Count; i++)
                     {
