@@ -297,7 +297,7 @@ namespace com.zalrenex.wijilib.config
             if (getType() == ConfigType.inheritType)
             {
                 if (_parent != null)
-                    return ((IBaseFieldInfoBase)_parent).isInDouble();
+                    return _parent.isInDouble();
             }
             return FBase.isInDouble(getType());
         }

@@ -58,7 +58,7 @@ namespace com.zalrenex.wijilib.config
                 List<MathElement> lst = new List<MathElement>();
                 for (int i = 0; i < ((Array)o).Length; i++)
                 {
-                    lst.Add((MathElement)getValueElement(((Array)o).GetValue(i)));
+                    lst.Add(getValueElement(((Array)o).GetValue(i)));
                 }
                 return new ArrayValueElement(lst.ToArray());
             }
@@ -102,7 +102,7 @@ namespace com.zalrenex.wijilib.config
                 }
                 else if (value.hasDoubleValue(this))
                 {
-                    _parent.setValue(name, f.applyMainValueConstraints((object)value.getDoubleValue(this), this, true), false, false);
+                    _parent.setValue(name, f.applyMainValueConstraints(value.getDoubleValue(this), this, true), false, false);
                 }
                 else
                 {
@@ -196,7 +196,7 @@ namespace com.zalrenex.wijilib.config
                 object o;
                 if (param != null)
                 {
-                    var np = ((INodeWithParam0<IFieldParamNode>)n).getParam(param);
+                    var np = n.getParam(param);
                     o = np == null ? null : np.getValue();
                 }
                 else
@@ -204,7 +204,7 @@ namespace com.zalrenex.wijilib.config
                     o = n.getValue(r.Value);
                     if (o == null)
                     {
-                        o = ((IBaseFieldInfoWithContext)n.getDefinition()).getDefaultTypeValue();
+                        o = n.getDefinition().getDefaultTypeValue();
                     }
                 }
                 if (r.Value == ParamReturnType.TRANSFORM_OUT)
@@ -249,7 +249,7 @@ namespace com.zalrenex.wijilib.config
                         o = value.getDoubleValue(this);
                     else
                         o = value.getStringValue(this);
-                    o = ((IBaseFieldInfoWithContext)n.getDefinition()).applyMainValueConstraints(o, true);
+                    o = n.getDefinition().applyMainValueConstraints(o, true);
                     if (o == DError.Instance)
                         o = null;
                 }

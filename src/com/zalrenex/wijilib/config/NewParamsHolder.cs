@@ -366,11 +366,11 @@ namespace com.zalrenex.wijilib.config {
 						others = new List<BlockNode>();
 						foreach (KeyValuePair<String, IBlockOverrideInfo> block in template.getContainedBlocksOverrides()) {
 							String bName = block.Key + "|" + blockName;
-							BlockNode bChildNode = new BlockNode(bName, (IBlockInfo)block.Value, ++nextBlockNum, nb);
+							BlockNode bChildNode = new BlockNode(bName, block.Value, ++nextBlockNum, nb);
 							others.Add(bChildNode);
 							_values[bName] = bChildNode;
-							if (_transaction != null && !_transaction.isAutocommit() && !_transaction.changedValues().ContainsKey((INodeBlock)(_values[bName].getNodes()["$block"]))) {
-								_transaction.addChange(_values[bName].getNodes()["$block"], new NodeChange(_transaction, (INodeBlock)(_values[bName].getNodes()["$block"]), null, (_values[bName]), NodeChangeType.ADD));
+							if (_transaction != null && !_transaction.isAutocommit() && !_transaction.changedValues().ContainsKey(_values[bName].getNodes()["$block"])) {
+								_transaction.addChange(_values[bName].getNodes()["$block"], new NodeChange(_transaction, _values[bName].getNodes()["$block"], null, (_values[bName]), NodeChangeType.ADD));
 							}
 							if (uniqueBlock) {
 								_blockNums = nextBlockNum + 1;
@@ -385,8 +385,8 @@ namespace com.zalrenex.wijilib.config {
 					if (_transaction == null || _transaction.isAutocommit()) {
 						updateLinks();
 					} else {
-						if (_transaction != null && !_transaction.changedValues().ContainsKey((INodeBlock)(_values[blockName].getNodes()["$block"]))) {
-							_transaction.addChange(_values[blockName].getNodes()["$block"], new NodeChange(_transaction, (INodeBlock)(_values[blockName].getNodes()["$block"]), null, (_values[blockName]), NodeChangeType.ADD));
+						if (_transaction != null && !_transaction.changedValues().ContainsKey(_values[blockName].getNodes()["$block"])) {
+							_transaction.addChange(_values[blockName].getNodes()["$block"], new NodeChange(_transaction, _values[blockName].getNodes()["$block"], null, (_values[blockName]), NodeChangeType.ADD));
 						}
 					}
 					t0 = Environment.TickCount;

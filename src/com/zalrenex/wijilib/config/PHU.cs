@@ -353,11 +353,11 @@ namespace com.zalrenex.wijilib.config
             else if (value is TimeSpan)
                 s = ((int)((TimeSpan)value).TotalSeconds).ToString();
             else if (value is double)
-                s = StringUtilities.getFloatString((double)value, CultureInfo.InvariantCulture, (string)null, (string)null, (string)null);
+                s = StringUtilities.getFloatString((double)value, CultureInfo.InvariantCulture, null, null, null);
             else if (value is float)
-                s = StringUtilities.getFloatString((float)value, CultureInfo.InvariantCulture, (string)null, (string)null, (string)null);
+                s = StringUtilities.getFloatString((float)value, CultureInfo.InvariantCulture, null, null, null);
             else if (value is decimal)
-                s = StringUtilities.getDecimalString((decimal)value, CultureInfo.InvariantCulture, (string)null, (string)null, (string)null);
+                s = StringUtilities.getDecimalString((decimal)value, CultureInfo.InvariantCulture, null, null, null);
             else
                 s = value.ToString();
             return s;

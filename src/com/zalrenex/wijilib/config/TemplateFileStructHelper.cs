@@ -375,7 +375,7 @@ namespace com.zalrenex.wijilib.config
                         byte content = Utilities.getByteBits2(_content[_innerSize / 8], markRest, _l._elements[i]._length);
                         if (_l._elements[i]._type == 'u')
                         {
-                            _si.set(_l._elements[i]._name, (int)(_theValue = content));
+                            _si.set(_l._elements[i]._name, _theValue = content);
                         }
                         else if (_l._elements[i]._type == 'b')
                         {
@@ -389,11 +389,11 @@ namespace com.zalrenex.wijilib.config
                             // holding 0b101 give 0b11111101, which is -3.
                             if ((content & (1 << (_l._elements[i]._length - 1))) == 0)
                             {
-                                _si.set(_l._elements[i]._name, (int)(_theValue = content));
+                                _si.set(_l._elements[i]._name, _theValue = content);
                             }
                             else
                             {
-                                _si.set(_l._elements[i]._name, (int)(_theValue = (sbyte)((content) | (d << _l._elements[i]._length))));
+                                _si.set(_l._elements[i]._name, _theValue = (sbyte)((content) | (d << _l._elements[i]._length)));
                             }
                         }
                         else

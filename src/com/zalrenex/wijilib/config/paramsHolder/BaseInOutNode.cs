@@ -79,7 +79,7 @@ namespace com.zalrenex.wijilib.config.paramsHolder
         public override bool isCalc()
         {
             // The node counts as calculated only if its definition has a calcValue parameter.
-            return ((IBaseNodeMap<FBase, FieldParamInfoBase>)_def).has(FBase.calcValue);
+            return _def.has(FBase.calcValue);
         }
 
         public override bool applyConstraints()

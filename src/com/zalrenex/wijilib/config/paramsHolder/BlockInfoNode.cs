@@ -145,7 +145,7 @@ namespace com.zalrenex.wijilib.config.paramsHolder
                 // read tags from.
                 if (_block.getTemplate().getDefaultAction() != null)
                 {
-                    appendParamNode(new ParamBoolNode(this, "actionForceEnabled", ((IBaseFieldInfo)_block.getTemplate().getDefaultAction()).getTagb("actionShowState", _block.getMathContext(), false) || ((IBaseFieldInfo)_block.getTemplate().getDefaultAction()).getTagb("alwaysEnabled", _block.getMathContext(), false)));
+                    appendParamNode(new ParamBoolNode(this, "actionForceEnabled", _block.getTemplate().getDefaultAction().getTagb("actionShowState", _block.getMathContext(), false) || _block.getTemplate().getDefaultAction().getTagb("alwaysEnabled", _block.getMathContext(), false)));
                 }
             }
 

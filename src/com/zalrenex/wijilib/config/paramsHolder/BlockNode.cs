@@ -210,7 +210,7 @@ namespace com.zalrenex.wijilib.config.paramsHolder
 			{
 				if (onlyActive)
 				{
-					var info = getParent().getDataIds().find((IFieldNode)node);
+					var info = getParent().getDataIds().find(node);
 					if (info != null && timing != null && !info.getTiming().StartsWith(timing))
 						continue;
 				}
@@ -242,13 +242,13 @@ namespace com.zalrenex.wijilib.config.paramsHolder
 
         public BlockInfoNode getBlockInfo()
         {
-            return (BlockInfoNode)_blockInfo;
+            return _blockInfo;
         }
 
         public void setBlockVisibility(Nullable<bool> inner)
         {
             if (_blockInfo != null)
-                ((BlockInfoNode)_blockInfo).setVisibility(inner);
+                _blockInfo.setVisibility(inner);
         }
 
         /// <summary>
@@ -650,7 +650,7 @@ namespace com.zalrenex.wijilib.config.paramsHolder
                 string file = n.getParamValueString(FBase.file);
                 if(!String.IsNullOrEmpty(file))
                 {
-                    string od = ((IBaseFieldInfoWithContext)n.getDefinition()).getFilenameWithoutRecalc();
+                    string od = n.getDefinition().getFilenameWithoutRecalc();
                     if(od != null)
                         od = od.ToLowerInvariant();
                     file = file.ToLowerInvariant();
@@ -1118,7 +1118,7 @@ namespace com.zalrenex.wijilib.config.paramsHolder
                                     fileName = node.getParamValueString(FBase.file);
                                     if (!String.IsNullOrEmpty(fileName))
                                     {
-                                        string od = ((IBaseFieldInfoWithContext)node.getDefinition()).getFilenameWithoutRecalc();
+                                        string od = node.getDefinition().getFilenameWithoutRecalc();
                                         if (od != null)
                                             od = od.ToLowerInvariant();
                                         fileName = fileName.ToLowerInvariant();

@@ -648,7 +648,7 @@ namespace com.zalrenex.wijilib.config.paramsHolder
 
 		public DataTypeProbe getOutputDatatype()
 		{
-			string dataId = (string)getParamValueString(FBase.dataId);
+			string dataId = getParamValueString(FBase.dataId);
 			if (dataId != null && _block != null)
 			{
 				var infos = _block.getParent().getDataIds().find(_block.name() + '.' + dataId);
@@ -849,7 +849,7 @@ namespace com.zalrenex.wijilib.config.paramsHolder
 			if (p != null)
 				getBlock().OnUiChanged(p);
 
-			FieldParamNode dec = (FieldParamNode)getTag("decimals");
+			FieldParamNode dec = getTag("decimals");
 			if (dec != null)
 				getBlock().OnUiChanged(dec);
 		}
