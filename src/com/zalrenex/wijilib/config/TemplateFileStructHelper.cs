@@ -238,8 +238,8 @@ namespace com.zalrenex.wijilib.config
             byte[] _content;
             if (file == null || file.getContent() == null || file.getContent().Length == 0)
             {
-                string _rrr = string.Format(StringLiteral.Template0File1FileEmptyCheckForError, getTemplate().name(), _innerFile.getPath());
-                TemplateReadingInfo.AddVerbose(getExtraInfos().getTemplate().name() + StringLiteral.SpaceDash2Space + _innerFile.getPath(), _innerFile.getPath(), _rrr);
+                string msg = string.Format(StringLiteral.Template0File1FileEmptyCheckForError, getTemplate().name(), _innerFile.getPath());
+                TemplateReadingInfo.AddVerbose(getExtraInfos().getTemplate().name() + StringLiteral.SpaceDash2Space + _innerFile.getPath(), _innerFile.getPath(), msg);
                 return null;
             }
             else
@@ -250,8 +250,8 @@ namespace com.zalrenex.wijilib.config
                 // Skips parts larger than the file, since their fields would read past the end.
                 if (_content.Length < _l.getElementsSize() / 8)
                 {
-                    string _rrr = string.Format(StringLiteral.Template0File1PartHasSize2Expecting003, getTemplate().name(), _innerFile.getPath(), _l._type + '=' + _l._value.ToString() + "]HasSize[" + _content.Length.ToString() + "]Expecting[" + (_l.getElementsSize() / 8).ToString() + ']');
-                    TemplateReadingInfo.AddVerbose(getExtraInfos().getTemplate().name() + StringLiteral.SpaceDash2Space + _innerFile.getPath(), _innerFile.getPath(), _rrr);
+                    string msg = string.Format(StringLiteral.Template0File1PartHasSize2Expecting003, getTemplate().name(), _innerFile.getPath(), _l._type + '=' + _l._value.ToString() + "]HasSize[" + _content.Length.ToString() + "]Expecting[" + (_l.getElementsSize() / 8).ToString() + ']');
+                    TemplateReadingInfo.AddVerbose(getExtraInfos().getTemplate().name() + StringLiteral.SpaceDash2Space + _innerFile.getPath(), _innerFile.getPath(), msg);
                     continue;
                 }
 
@@ -263,15 +263,15 @@ namespace com.zalrenex.wijilib.config
                     {
                         if (!_l._in.getBoolValue(context))
                         {
-                            string _rrr = string.Format(StringLiteral.Template0File1PartPartHasAFalseInValue012, getTemplate().name(), _innerFile.getPath(), _l._type + '=' + _l._value.ToString() + "]In[" + _l._in?.ToString() + ']');
-                            TemplateReadingInfo.AddVerbose(getExtraInfos().getTemplate().name() + StringLiteral.SpaceDash2Space + _innerFile.getPath(), _innerFile.getPath(), _rrr);
+                            string msg = string.Format(StringLiteral.Template0File1PartPartHasAFalseInValue012, getTemplate().name(), _innerFile.getPath(), _l._type + '=' + _l._value.ToString() + "]In[" + _l._in?.ToString() + ']');
+                            TemplateReadingInfo.AddVerbose(getExtraInfos().getTemplate().name() + StringLiteral.SpaceDash2Space + _innerFile.getPath(), _innerFile.getPath(), msg);
                             continue;
                         }
                     }
                     catch
                     {
-                        string _rrr = string.Format(StringLiteral.Template0File1PartTheInValueGivesEvaluationErroOn012012, getTemplate().name(), _innerFile.getPath(), _l._type + '=' + _l._value.ToString());
-                        TemplateReadingInfo.AddError(getExtraInfos().getTemplate().name() + StringLiteral.SpaceDash2Space + _innerFile.getPath(), _innerFile.getPath(), _rrr, -1, -1, null);
+                        string msg = string.Format(StringLiteral.Template0File1PartTheInValueGivesEvaluationErroOn012012, getTemplate().name(), _innerFile.getPath(), _l._type + '=' + _l._value.ToString());
+                        TemplateReadingInfo.AddError(getExtraInfos().getTemplate().name() + StringLiteral.SpaceDash2Space + _innerFile.getPath(), _innerFile.getPath(), msg, -1, -1, null);
                         continue;
                     }
                 }
@@ -329,18 +329,18 @@ namespace com.zalrenex.wijilib.config
                         }
                         else
                         {
-                            string _rrr = string.Format(StringLiteral.Template0File1NotASupportedTypeIn2Field3TypeLength4016, getTemplate().name(), _innerFile.getPath(), _l._type + '=' + _l._value.ToString() + "]Type[" + _l._elements[i]._name + "] '" + _l._elements[i]._type.ToString() + _l._elements[i]._length.ToString() + ']');
-                            TemplateReadingInfo.AddWarning(getExtraInfos().getTemplate().name() + StringLiteral.SpaceDash2Space + _innerFile.getPath(), _innerFile.getPath(), _rrr);
-                            ConfigFile.LOG.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, _rrr);
+                            string msg = string.Format(StringLiteral.Template0File1NotASupportedTypeIn2Field3TypeLength4016, getTemplate().name(), _innerFile.getPath(), _l._type + '=' + _l._value.ToString() + "]Type[" + _l._elements[i]._name + "] '" + _l._elements[i]._type.ToString() + _l._elements[i]._length.ToString() + ']');
+                            TemplateReadingInfo.AddWarning(getExtraInfos().getTemplate().name() + StringLiteral.SpaceDash2Space + _innerFile.getPath(), _innerFile.getPath(), msg);
+                            ConfigFile.LOG.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, msg);
                             break;
                         }
                         if (_l._elements[i]._hasFixedValue || _l._elements[i]._isSize)
                         {
                             if (o == null)
                             {
-                                string _rrr = string.Format(StringLiteral.Template0File1TheField2InPartIsNotOfFoundAsANumber01234, getTemplate().name(), _innerFile.getPath(), _l._type + '=' + _l._value.ToString() + "]Field[" + _l._elements[i]._name + ']');
-                                TemplateReadingInfo.AddWarning(getExtraInfos().getTemplate().name() + StringLiteral.SpaceDash2Space + _innerFile.getPath(), _innerFile.getPath(), _rrr);
-                                ConfigFile.LOG.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, _rrr);
+                                string msg = string.Format(StringLiteral.Template0File1TheField2InPartIsNotOfFoundAsANumber01234, getTemplate().name(), _innerFile.getPath(), _l._type + '=' + _l._value.ToString() + "]Field[" + _l._elements[i]._name + ']');
+                                TemplateReadingInfo.AddWarning(getExtraInfos().getTemplate().name() + StringLiteral.SpaceDash2Space + _innerFile.getPath(), _innerFile.getPath(), msg);
+                                ConfigFile.LOG.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, msg);
                                 break;
                             }
                             // Narrows the read value to an int for the comparisons below; a bool
@@ -348,9 +348,9 @@ namespace com.zalrenex.wijilib.config
                             int _value = o is int ? (int)o : o is uint ? (int)(uint)o : o is double ? (int)(double)o : -1;
                             if (_l._elements[i]._hasFixedValue && _value != _l._elements[i]._fixedValue)
                             {
-                                string _rrr = string.Format(StringLiteral.Template0File1TheField2InPartHasForCauseOfFixedValue012345, getTemplate().name(), _innerFile.getPath(), _l._type + '=' + _l._value.ToString() + "]Field[" + _l._elements[i]._name + "]Expecting=" + _l._elements[i]._fixedValue.ToString() + ']');
-                                TemplateReadingInfo.AddWarning(getExtraInfos().getTemplate().name() + StringLiteral.SpaceDash2Space + _innerFile.getPath(), _innerFile.getPath(), _rrr);
-                                ConfigFile.LOG.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, _rrr);
+                                string msg = string.Format(StringLiteral.Template0File1TheField2InPartHasForCauseOfFixedValue012345, getTemplate().name(), _innerFile.getPath(), _l._type + '=' + _l._value.ToString() + "]Field[" + _l._elements[i]._name + "]Expecting=" + _l._elements[i]._fixedValue.ToString() + ']');
+                                TemplateReadingInfo.AddWarning(getExtraInfos().getTemplate().name() + StringLiteral.SpaceDash2Space + _innerFile.getPath(), _innerFile.getPath(), msg);
+                                ConfigFile.LOG.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, msg);
                                 break;
                             }
                             // On byte-aligned fields, a size field only has to be no larger than
@@ -358,9 +358,9 @@ namespace com.zalrenex.wijilib.config
                             // match.
                             if (_l._elements[i]._isSize && _value > _content.Length - (_innerSize + _l._elements[i]._length) / 8)
                             {
-                                string _rrr = string.Format(StringLiteral.Template0File1TheField2InPartHasForCauseOfFileNotRemainingSpaceEnoughEvenDae01LeEvn45678, getTemplate().name(), _innerFile.getPath(), _l._type + '=' + _l._value.ToString() + "]Field[" + _l._elements[i]._name + ']', _value, _content.Length - (_innerSize + _l._elements[i]._length) / 8);
-                                TemplateReadingInfo.AddWarning(getExtraInfos().getTemplate().name() + StringLiteral.SpaceDash2Space + _innerFile.getPath(), _innerFile.getPath(), _rrr);
-                                ConfigFile.LOG.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, _rrr);
+                                string msg = string.Format(StringLiteral.Template0File1TheField2InPartHasForCauseOfFileNotRemainingSpaceEnoughEvenDae01LeEvn45678, getTemplate().name(), _innerFile.getPath(), _l._type + '=' + _l._value.ToString() + "]Field[" + _l._elements[i]._name + ']', _value, _content.Length - (_innerSize + _l._elements[i]._length) / 8);
+                                TemplateReadingInfo.AddWarning(getExtraInfos().getTemplate().name() + StringLiteral.SpaceDash2Space + _innerFile.getPath(), _innerFile.getPath(), msg);
+                                ConfigFile.LOG.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, msg);
                                 break;
                             }
                         }
@@ -398,25 +398,25 @@ namespace com.zalrenex.wijilib.config
                         }
                         else
                         {
-                            string _rrr = string.Format(StringLiteral.Template0File1NotASupportedTypeIn2Field3TypeLength4016, getTemplate().name(), _innerFile.getPath(), _l._type + '=' + _l._value.ToString() + "]Type[" + _l._elements[i]._name + "] '" + _l._elements[i]._type.ToString() + _l._elements[i]._length.ToString() + ']');
-                            TemplateReadingInfo.AddWarning(getExtraInfos().getTemplate().name() + StringLiteral.SpaceDash2Space + _innerFile.getPath(), _innerFile.getPath(), _rrr);
-                            ConfigFile.LOG.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, _rrr);
+                            string msg = string.Format(StringLiteral.Template0File1NotASupportedTypeIn2Field3TypeLength4016, getTemplate().name(), _innerFile.getPath(), _l._type + '=' + _l._value.ToString() + "]Type[" + _l._elements[i]._name + "] '" + _l._elements[i]._type.ToString() + _l._elements[i]._length.ToString() + ']');
+                            TemplateReadingInfo.AddWarning(getExtraInfos().getTemplate().name() + StringLiteral.SpaceDash2Space + _innerFile.getPath(), _innerFile.getPath(), msg);
+                            ConfigFile.LOG.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, msg);
                             break;
                         }
                         if (_l._elements[i]._hasFixedValue || _l._elements[i]._isSize)
                         {
                             if (_l._elements[i]._hasFixedValue && _theValue != _l._elements[i]._fixedValue)
                             {
-                                string _rrr = string.Format(StringLiteral.Template0File1TheField2InPartHasForCauseOfFixedValue012345, getTemplate().name(), _innerFile.getPath(), _l._type + '=' + _l._value.ToString() + "]Field[" + _l._elements[i]._name + "]Expecting=" + _l._elements[i]._fixedValue.ToString() + ']');
-                                TemplateReadingInfo.AddWarning(getExtraInfos().getTemplate().name() + StringLiteral.SpaceDash2Space + _innerFile.getPath(), _innerFile.getPath(), _rrr);
-                                ConfigFile.LOG.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, _rrr);
+                                string msg = string.Format(StringLiteral.Template0File1TheField2InPartHasForCauseOfFixedValue012345, getTemplate().name(), _innerFile.getPath(), _l._type + '=' + _l._value.ToString() + "]Field[" + _l._elements[i]._name + "]Expecting=" + _l._elements[i]._fixedValue.ToString() + ']');
+                                TemplateReadingInfo.AddWarning(getExtraInfos().getTemplate().name() + StringLiteral.SpaceDash2Space + _innerFile.getPath(), _innerFile.getPath(), msg);
+                                ConfigFile.LOG.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, msg);
                                 break;
                             }
                             if (_l._elements[i]._isSize && _theValue != _content.Length - (_innerSize + _l._elements[i]._length) / 8)
                             {
-                                string _rrr = string.Format(StringLiteral.Template0File1TheField2InPartHasForCauseOfFileNotRemainingSpaceEnoughEvenDae01LeEvn45678, getTemplate().name(), _innerFile.getPath(), _l._type + '=' + _l._value.ToString() + "]Field[" + _l._elements[i]._name + ']', _theValue, _content.Length - (_innerSize + _l._elements[i]._length) / 8);
-                                TemplateReadingInfo.AddWarning(getExtraInfos().getTemplate().name() + StringLiteral.SpaceDash2Space + _innerFile.getPath(), _innerFile.getPath(), _rrr);
-                                ConfigFile.LOG.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, _rrr);
+                                string msg = string.Format(StringLiteral.Template0File1TheField2InPartHasForCauseOfFileNotRemainingSpaceEnoughEvenDae01LeEvn45678, getTemplate().name(), _innerFile.getPath(), _l._type + '=' + _l._value.ToString() + "]Field[" + _l._elements[i]._name + ']', _theValue, _content.Length - (_innerSize + _l._elements[i]._length) / 8);
+                                TemplateReadingInfo.AddWarning(getExtraInfos().getTemplate().name() + StringLiteral.SpaceDash2Space + _innerFile.getPath(), _innerFile.getPath(), msg);
+                                ConfigFile.LOG.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, msg);
                                 break;
                             }
                         }
