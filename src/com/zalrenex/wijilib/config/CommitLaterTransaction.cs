@@ -22,7 +22,7 @@ namespace com.zalrenex.wijilib.config
         /// One 200 ms timer is shared by all instances. Each instance attaches its own handler and
         /// polls for the quiet period.
         /// </summary>
-        private static System.Timers.Timer t = new Timer(200);
+        private static System.Timers.Timer _timer = new Timer(200);
         private static int _subscribers;
         private bool _subscribed;
 
@@ -44,21 +44,21 @@ namespace com.zalrenex.wijilib.config
 
                 // Removing before adding keeps a single subscription per instance, however many
                 // times Continue is called.
-                lock (t)
+                lock (_timer)
                 {
                     if (!_subscribed)
                     {
                         _subscribed = true;
                         _subscribers++;
                     }
-                    t.Enabled = true;
-                    t.Elapsed -= T_Elapsed;
-                    t.Elapsed += T_Elapsed;
+                    _timer.Enabled = true;
+                    _timer.Elapsed -= Timer_Elapsed;
+                    _timer.Elapsed += Timer_Elapsed;
                 }
             }
         }
 
-        private void T_Elapsed(object sender, ElapsedEventArgs e)
+        private void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
             // GT is used for the comparison rather than a plain '>'.
             if (_lastChange != 0 && Environment.TickCount.GT(_lastChange + _msTime))
@@ -101,16 +101,16 @@ namespace com.zalrenex.wijilib.config
         {
             // Detaches from the shared timer before raising, so the event fires once per
             // schedule, and stops the timer when no instance is still waiting.
-            lock (t)
+            lock (_timer)
             {
-                t.Elapsed -= T_Elapsed;
+                _timer.Elapsed -= Timer_Elapsed;
                 if (_subscribed)
                 {
                     _subscribed = false;
                     _subscribers--;
                 }
                 if (_subscribers == 0)
-                    t.Enabled = false;
+                    _timer.Enabled = false;
             }
             var copy = TimeElapsed;
             if (copy != null)
