@@ -8,10 +8,10 @@ namespace com.zalrenex.wijilib.config
 
         public static DError Instance
         {
-            get { return _i; }
+            get { return _instance; }
         }
         private DError() { }
 
-        private static DError _i = new DError();
+        private static DError _instance = new DError();
     }
 }
