@@ -43,7 +43,7 @@ namespace com.zalrenex.wijilib.config
             private FieldParamNode _tagTiming;
             private FieldParamNode _tagIsLocalRec;
             private Dictionary<string, FieldParamNode> _relatedTags = new Dictionary<string, FieldParamNode>();
-            protected string _tr;
+            protected string _translation;
 
             public DataIdInfos(BlockNode block, string dataId)
             {
@@ -611,16 +611,16 @@ namespace com.zalrenex.wijilib.config
 
             public string getTranslation()
             {
-                if (this._tr == null)
+                if (this._translation == null)
                 {
                     string t = _block.getTemplate().getTranslation("did." + this._dataId, null, null);
                     if (t == null)
                     {
                         t = com.zalrenex.units.DataTypeManager.Instance.getTranslation("dt."+this.getDt(), null);
                     }
-                    this._tr = t;
+                    this._translation = t;
                 }
-                return this._tr;
+                return this._translation;
             }
         }
 
