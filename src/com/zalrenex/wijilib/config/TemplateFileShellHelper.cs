@@ -359,8 +359,7 @@ namespace com.zalrenex.wijilib.config
         {
             for (; ;)
             {
-                TemplateFileUnitInfoWithLine tfu = oo;
-                if (tfu == null || oo.isConditionOk(dic, context))
+                if (oo == null || oo.isConditionOk(dic, context))
                 {
                     break;
                 }
