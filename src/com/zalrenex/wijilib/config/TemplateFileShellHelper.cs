@@ -355,19 +355,19 @@ namespace com.zalrenex.wijilib.config
         /// Otherwise it returns the formatted text, or the template text when there is no
         /// formatter. The loop body runs only once.
         /// </summary>
-        private string getFileContentLine(TemplateFileUnitInfoWithLine oo, ISimpleDic dic, IContext context, string content)
+        private string getFileContentLine(TemplateFileUnitInfoWithLine lineInfo, ISimpleDic dic, IContext context, string content)
         {
             for (; ;)
             {
-                if (oo == null || oo.isConditionOk(dic, context))
+                if (lineInfo == null || lineInfo.isConditionOk(dic, context))
                 {
                     break;
                 }
                 return null;
             }
-            if (oo != null && oo._formatter != null)
+            if (lineInfo != null && lineInfo._formatter != null)
             {
-                return oo._formatter.Format(dic);
+                return lineInfo._formatter.Format(dic);
             }
 
             return content;
