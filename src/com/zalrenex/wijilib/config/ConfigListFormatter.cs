@@ -113,8 +113,7 @@ namespace com.zalrenex.wijilib.config
                 bool found = false;
                 for (int i = 0; i < dd.Length; i++)
                 {
-                    string value3 = dd[i];
-                    if (value3.Equals(_fragments[j].Value))
+                    if (dd[i].Equals(_fragments[j].Value))
                     {
                         found = true;
                     }
