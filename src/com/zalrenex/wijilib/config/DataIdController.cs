@@ -1736,26 +1736,26 @@ namespace com.zalrenex.wijilib.config
             blocks.Add(rootBlock);
 
             int terminalsCount = 0;
-            foreach (BlockNode ddd in blocks)
+            foreach (BlockNode block in blocks)
             {
                 int i = 0;
                 IFieldNode terminality;
-                if (ddd.getNodes().TryGetValue("_terminals", out terminality))
+                if (block.getNodes().TryGetValue("_terminals", out terminality))
                 {
                     i = PHU.asInt(terminality.getValue(ParamReturnType.BASIC), 0);
                 }
-                else if (ddd.isTerminal() && (ddd != rootBlock))
+                else if (block.isTerminal() && (block != rootBlock))
                 {
                     i = 1;
                 }
-                int i3 = 0;
-                if ((recCount == null) || (!recCount.TryGetValue(ddd, out i3)))
+                int recTerminals = 0;
+                if ((recCount == null) || (!recCount.TryGetValue(block, out recTerminals)))
                 {
-                    i3 = 0;
+                    recTerminals = 0;
                 }
-                if ((i > 0) || (i3 > 0))
+                if ((i > 0) || (recTerminals > 0))
                 {
-                    terminalsCount += i + i3;
+                    terminalsCount += i + recTerminals;
                 }
             }
 
