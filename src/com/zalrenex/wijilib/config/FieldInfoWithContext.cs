@@ -13,7 +13,7 @@ namespace com.zalrenex.wijilib.config
     public class FieldInfoWithContext : ParamsInfosMapWithContext, IFieldInfoWithContext
     {
         private IFieldInfo _vci;
-        private IContext _c;
+        private IContext _context;
 		
         /// <summary>
         /// The same field and context are also handed to the base class, so the inherited parameter
@@ -23,7 +23,7 @@ namespace com.zalrenex.wijilib.config
 			: base(vci,context)
         {
             _vci = vci;
-            _c = context;
+            _context = context;
         }
 
         public bool getIsGroup()
@@ -33,7 +33,7 @@ namespace com.zalrenex.wijilib.config
 
         public bool getGroupContentVisible(object value)
         {
-            return _vci.getGroupContentVisible(_c,value);
+            return _vci.getGroupContentVisible(_context,value);
         }
 
         public string getGroupName()
@@ -51,37 +51,37 @@ namespace com.zalrenex.wijilib.config
         /// </summary>
         public object getIsVisible()
         {
-            return _vci.getIsVisible(_c);
+            return _vci.getIsVisible(_context);
         }
 
         public object getIsEnabled()
         {
-            return _vci.getIsEnabled(_c);
+            return _vci.getIsEnabled(_context);
         }
 
         public object getHasPreText()
         {
-            return _vci.getHasPreText(_c);
+            return _vci.getHasPreText(_context);
         }
 
         public object getHasPostText()
         {
-            return _vci.getHasPostText(_c);
+            return _vci.getHasPostText(_context);
         }
 
         public bool getNullable()
         {
-            return _vci.getNullable(_c);
+            return _vci.getNullable(_context);
         }
 
         public object getNullValue()
         {
-            return _vci.getNullValue(_c);
+            return _vci.getNullValue(_context);
         }
 
         public bool isNull(object value)
         {
-            return _vci.isNull(value, _c);
+            return _vci.isNull(value, _context);
         }
 
         public string[] getAliases()
@@ -111,7 +111,7 @@ namespace com.zalrenex.wijilib.config
 		
         public string[] getUiOptions()
         {
-            return _vci.getUiOptions(_c);
+            return _vci.getUiOptions(_context);
         }
 
         /// <summary>
@@ -140,7 +140,7 @@ namespace com.zalrenex.wijilib.config
 
         public bool getExists()
         {
-            return _vci.getExists(_c);
+            return _vci.getExists(_context);
         }
 
         public object getElementValueForUserText(object val)
@@ -166,7 +166,7 @@ namespace com.zalrenex.wijilib.config
 
         public string getCommand()
         {
-            return _vci.getCommand(_c);
+            return _vci.getCommand(_context);
         }
 
         public string[] getOldCommands()
@@ -180,7 +180,7 @@ namespace com.zalrenex.wijilib.config
         /// </summary>
         public string getFileName()
         {
-            return _vci.getFileName(_c);
+            return _vci.getFileName(_context);
         }
 
         public string getFilenameWithoutRecalc()
@@ -190,27 +190,27 @@ namespace com.zalrenex.wijilib.config
 
         public object getOutValue()
         {
-            return _vci.getOutValue(_c);
+            return _vci.getOutValue(_context);
         }
 	
         public object getInValue()
         {
-            return _vci.getInValue(_c);
+            return _vci.getInValue(_context);
         }
 
         public object getCalcValue()
         {
-            return _vci.getCalcValue(_c);
+            return _vci.getCalcValue(_context);
         }
         
         public object getDefaultValue()
         {
-            return _vci.getDefaultValue(_c);
+            return _vci.getDefaultValue(_context);
         }
         
         public object getDefaultTypeValue()
         {
-            return _vci.getDefaultTypeValue(_c);
+            return _vci.getDefaultTypeValue(_context);
         }
         
         public bool isInDouble()
@@ -220,22 +220,22 @@ namespace com.zalrenex.wijilib.config
         
         public double getMinimum()
         {
-            return _vci.getMinimum(_c);
+            return _vci.getMinimum(_context);
         }
         
         public double getMaximum()
         {
-            return _vci.getMaximum(_c);
+            return _vci.getMaximum(_context);
         }
         
         public bool isDefault(object value)
         {
-            return _vci.isDefault(value,_c);
+            return _vci.isDefault(value,_context);
         }
         
         public string getUnit()
         {
-            return _vci.getUnit(_c);
+            return _vci.getUnit(_context);
         }
 
         public bool isChangingUnit()
@@ -245,27 +245,27 @@ namespace com.zalrenex.wijilib.config
 		
         public int getAdvancedLevel()
         {
-            return _vci.getAdvancedLevel(_c);
+            return _vci.getAdvancedLevel(_context);
         }
         
         public object[] getEnumValues()
         {
-            return _vci.getEnumValues(_c);
+            return _vci.getEnumValues(_context);
         }
 
         public string[] getExtraInfos()
         {
-            return _vci.getExtraInfos(_c);
+            return _vci.getExtraInfos(_context);
         }
         
         public object transformFieldValue(FBase field, object value)
         {
-            return _vci.transformFieldValue(field, value, _c);
+            return _vci.transformFieldValue(field, value, _context);
         }
 
         public object applyMainValueConstraints(object value, bool doCalc)
         {
-            return _vci.applyMainValueConstraints(value, _c, doCalc);
+            return _vci.applyMainValueConstraints(value, _context, doCalc);
         }
         
         /// <summary>
@@ -283,12 +283,12 @@ namespace com.zalrenex.wijilib.config
         
         public object getRealValue(object value)
         {
-            return _vci.getRealValue(value, _c);
+            return _vci.getRealValue(value, _context);
         }
 
         public IEnumerable<string> getNeededVariables()
         {
-            return _vci.getNeededVariables(_c);
+            return _vci.getNeededVariables(_context);
         }
 
         public bool hasTags()
