@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Numerics=com.zalrenex.parser;
 
 namespace com.zalrenex
 {

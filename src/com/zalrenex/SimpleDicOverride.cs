@@ -1,12 +1,11 @@
 using System.Collections.Generic;
-using p = com.zalrenex.parser;
 
 namespace com.zalrenex
 {
-    public class SimpleDicOverride : SimpleDicImpl, p.IWithMathContext, p.IWithBaseContext, p.IWithMathParser, p.IContext
+    public class SimpleDicOverride : SimpleDicImpl, parser.IWithMathContext, parser.IWithBaseContext, parser.IWithMathParser, parser.IContext
 	{
 		private ISimpleDic _baseDic;
-        private p.IContext _baseContext;
+        private parser.IContext _baseContext;
 		public SimpleDicOverride(ISimpleDic baseDic)
 			: this(null, baseDic)
 		{
@@ -39,38 +38,38 @@ namespace com.zalrenex
 			return base.has(name) || _baseDic.has(name);
 		}
 
-        #region Interfaces Numerics.IWithMathContext IWithBaseContext
-        protected p.IContext getMathContextImpl()
+        #region Interfaces parser.IWithMathContext IWithBaseContext
+        protected parser.IContext getMathContextImpl()
         {
-            if (_baseDic is p.IWithMathContext)
+            if (_baseDic is parser.IWithMathContext)
             {
-                return ((p.IWithMathContext)_baseDic).getMathContext();
+                return ((parser.IWithMathContext)_baseDic).getMathContext();
             }
-            if (_baseDic is p.IWithBaseContext)
+            if (_baseDic is parser.IWithBaseContext)
             {
-                return ((p.IWithBaseContext)_baseDic).getBaseContext();
+                return ((parser.IWithBaseContext)_baseDic).getBaseContext();
             }
             return null;
         }
-		public p.IContext getMathContext()
+		public parser.IContext getMathContext()
         {
 			return _baseContext;
 		}
-		public p.IContext getBaseContext()
+		public parser.IContext getBaseContext()
 		{
 			return _baseContext;
 		}
-		public p.MathParser getMathParser()
+		public parser.MathParser getMathParser()
 		{
-			if (_baseDic is p.IWithMathParser)
+			if (_baseDic is parser.IWithMathParser)
 			{
-				return ((p.IWithMathParser)_baseDic).getMathParser();
+				return ((parser.IWithMathParser)_baseDic).getMathParser();
 			}
 			return null;
 		}
         #endregion
         
-        #region Interfaces Numerics.IContext et Numerics.IWithMathParser et p.IWithBaseContext
+        #region Interfaces parser.IContext et parser.IWithMathParser et parser.IWithBaseContext
         public void setValue(string name, double value)
         {
             _dic[name] = value;
@@ -81,7 +80,7 @@ namespace com.zalrenex
             _dic[name] = value;
         }
 
-        public void setValue(string name, p.ValueElement value)
+        public void setValue(string name, parser.ValueElement value)
         {
             _dic[name] = value == null ? null : (value.hasDoubleValue(this) ? (object)value.getDoubleValue(this) : (object)value.getStringValue(this));
         }
@@ -93,40 +92,40 @@ namespace com.zalrenex
         {
             return has(name);
         }
-        public p.ValueElement getValue(string name)
+        public parser.ValueElement getValue(string name)
         {
             if (_dic.ContainsKey(name))
             {
                 object value = _dic[name];
                 if (value is double)
                 {
-                    return new p.ValueElement((double)value);
+                    return new parser.ValueElement((double)value);
                 }
                 if (value is bool)
                 {
-                    return new p.ValueElement((bool)value ? 1 : 0);
+                    return new parser.ValueElement((bool)value ? 1 : 0);
                 }
                 if (value == null)
                 {
-                    return new p.ValueElement(null);
+                    return new parser.ValueElement(null);
                 }
-                return new p.ValueElement(value.ToString());
+                return new parser.ValueElement(value.ToString());
             }
-            else if (_baseDic is p.IContext)
+            else if (_baseDic is parser.IContext)
             {
-                return ((p.IContext)_baseDic).getValue(name);
+                return ((parser.IContext)_baseDic).getValue(name);
             }
             else if (_baseContext == null)
             {
-                return p.ValueElement.NullElement;
+                return parser.ValueElement.NullElement;
             }
             return _baseContext.getValue(name);
         }
-        public p.ValueElement DoContextOperation(p.ContextOperatorInfo operatorInfo, p.MathElement[] ops, p.IContext context)
+        public parser.ValueElement DoContextOperation(parser.ContextOperatorInfo operatorInfo, parser.MathElement[] ops, parser.IContext context)
         {
             if (_baseContext == null)
             {
-                return p.ValueElement.NullElement;
+                return parser.ValueElement.NullElement;
             }
             return _baseContext.DoContextOperation(operatorInfo, ops, this);
         }

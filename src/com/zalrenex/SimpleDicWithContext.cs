@@ -1,26 +1,25 @@
 using System;
 using System.Collections.Generic;
-using p = com.zalrenex.parser;
 
 namespace com.zalrenex
 {
-	public class SimpleDicWithContext : SimpleDicImpl, p.IContext, p.IWithMathParser, p.IWithBaseContext
+	public class SimpleDicWithContext : SimpleDicImpl, parser.IContext, parser.IWithMathParser, parser.IWithBaseContext
 	{
-		private p.IContext _context;
-		private p.MathParser _mathParser;
-		public SimpleDicWithContext(p.IContext context)
+		private parser.IContext _context;
+		private parser.MathParser _mathParser;
+		public SimpleDicWithContext(parser.IContext context)
 			: this(null, context, null)
 		{
 		}
 
-		public SimpleDicWithContext(IDictionary<string, object> dic, p.IContext context, p.MathParser mathParser)
+		public SimpleDicWithContext(IDictionary<string, object> dic, parser.IContext context, parser.MathParser mathParser)
 			: base(dic)
 		{
 			_context = context;
 			_mathParser = mathParser;
-			if (mathParser == null && context is p.IWithMathParser)
+			if (mathParser == null && context is parser.IWithMathParser)
 			{
-				_mathParser = ((p.IWithMathParser)context).getMathParser();
+				_mathParser = ((parser.IWithMathParser)context).getMathParser();
 			}
 		}
 
@@ -29,13 +28,13 @@ namespace com.zalrenex
 			object value = base.get(name);
 			if (value == null && name != null && name.Length > 0)
 			{
-				if (_context is p.IContextWithRawValue)
+				if (_context is parser.IContextWithRawValue)
 				{
-					value = ((p.IContextWithRawValue)_context).getRawValue(name);
+					value = ((parser.IContextWithRawValue)_context).getRawValue(name);
 				}
 				else
 				{
-					p.ValueElement ve = _context.getValue(name);
+					parser.ValueElement ve = _context.getValue(name);
 					value = ve != null ? (ve.hasDoubleValue(_context) ? (object)ve.getDoubleValue(_context) : (object)ve.getStringValue(_context)) : null;
 				}
 				if (value != null)
@@ -56,7 +55,7 @@ namespace com.zalrenex
 			return base.has(name) || _context.hasValue(name);
 		}
 
-		#region Interfaces Numerics.IContext et Numerics.IWithMathParser et p.IWithBaseContext
+		#region Interfaces parser.IContext et parser.IWithMathParser et parser.IWithBaseContext
 		public void setValue(string name, double value)
 		{
 			_dic[name] = value;
@@ -67,7 +66,7 @@ namespace com.zalrenex
 			_dic[name] = value;
 		}
 
-		public void setValue(string name, p.ValueElement value)
+		public void setValue(string name, parser.ValueElement value)
 		{
 			_dic[name] = value == null ? null : (value.hasDoubleValue(this) ? (object)value.getDoubleValue(this) : (object)value.getStringValue(this));
 		}
@@ -79,49 +78,49 @@ namespace com.zalrenex
 		{
 			return has(name);
 		}
-		public p.ValueElement getValue(string name)
+		public parser.ValueElement getValue(string name)
 		{
 			if (_dic.ContainsKey(name))
 			{
 				object value = _dic[name];
 				if (value is double)
 				{
-					return new p.ValueElement((double)value);
+					return new parser.ValueElement((double)value);
 				}
 				if (value is float)
 				{
-					return new p.ValueElement((double)(float)value);
+					return new parser.ValueElement((double)(float)value);
 				}
 				if (value is bool)
 				{
-					return new p.ValueElement((bool)value ? 1 : 0);
+					return new parser.ValueElement((bool)value ? 1 : 0);
 				}
 				if (value == null)
 				{
-					return new p.ValueElement(null);
+					return new parser.ValueElement(null);
 				}
 				if (value is string)
 				{
-					return new p.ValueElement(value.ToString());
+					return new parser.ValueElement(value.ToString());
 				}
 				if (value is TimeSpan)
 				{
-					return new p.ValueElement(((TimeSpan)value).TotalSeconds);
+					return new parser.ValueElement(((TimeSpan)value).TotalSeconds);
 				}
-				return new p.ValueElement(value.ToString());
+				return new parser.ValueElement(value.ToString());
 			}
 			return _context.getValue(name);
 		}
-		public p.ValueElement DoContextOperation(p.ContextOperatorInfo operatorInfo, p.MathElement[] ops, p.IContext context)
+		public parser.ValueElement DoContextOperation(parser.ContextOperatorInfo operatorInfo, parser.MathElement[] ops, parser.IContext context)
 		{
 			return _context.DoContextOperation(operatorInfo, ops, this);
 		}
 
-		public p.MathParser getMathParser()
+		public parser.MathParser getMathParser()
 		{
 			return _mathParser;
 		}
-		public p.IContext getBaseContext()
+		public parser.IContext getBaseContext()
 		{
 			return _context;
 		}
