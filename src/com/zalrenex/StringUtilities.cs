@@ -483,12 +483,12 @@ namespace com.zalrenex {
       List<byte> byteList = new List<byte>();
       for (int index = offset; index < length - 1; ++index)
       {
-        byte num;
+        byte value;
         if (s[index] >= '0' && s[index] <= '9')
-          num = (byte) ((uint) ((int) s[index] - 48) << 4);
+          value = (byte) ((uint) ((int) s[index] - 48) << 4);
         else if (s[index] >= 'A' && s[index] <= 'F')
         {
-          num = (byte) ((uint) ((int) s[index] - 65 + 10) << 4);
+          value = (byte) ((uint) ((int) s[index] - 65 + 10) << 4);
         }
         else
         {
@@ -497,10 +497,10 @@ namespace com.zalrenex {
           continue;
         }
         if (s[index + 1] >= '0' && s[index + 1] <= '9')
-          num += (byte) ((uint) s[index + 1] - 48U);
+          value += (byte) ((uint) s[index + 1] - 48U);
         else if (s[index + 1] >= 'A' && s[index + 1] <= 'F')
         {
-          num += (byte) ((int) s[index + 1] - 65 + 10);
+          value += (byte) ((int) s[index + 1] - 65 + 10);
         }
         else
         {
@@ -508,7 +508,7 @@ namespace com.zalrenex {
             break;
           continue;
         }
-        byteList.Add(num);
+        byteList.Add(value);
         ++index;
       }
       return byteList.ToArray();
@@ -944,14 +944,14 @@ namespace com.zalrenex {
         return -1;
       if (length > s.Length - begin)
         length = s.Length - begin;
-      int num = 0;
+      int value = 0;
       for (int index = begin; index < length + begin; ++index)
       {
         if ((int) s[index] < 48 || (int) s[index] > 57)
           return -1;
-        num = num * 10 + ((int) s[index] - 48);
+        value = value * 10 + ((int) s[index] - 48);
       }
-      return num;
+      return value;
     }
 
     public static string getTranslation(string name, string ifNoValue, CultureInfo culture, ResourceManager[] trans)
@@ -1564,21 +1564,21 @@ namespace com.zalrenex {
       if (data == null)
         data = new Dictionary<string, string>();
       string empty = string.Empty;
-      int result1 = cronline.Seconds != null && cronline.Seconds.BaseElement.isContinuous ? cronline.Seconds.BaseElement.Each : 0;
-      if (result1 > 0)
-        return string.Format(StringUtilities.getTimespanFormat(data, "second", result1, shortstring), (object) result1);
-      int result2 = cronline.Minute.BaseElement.isContinuous ? cronline.Minute.BaseElement.Each : 0;
-      if (result2 > 0)
-        return string.Format(StringUtilities.getTimespanFormat(data, "minute", result2, shortstring), (object) result2);
-      int result3 = cronline.Hour.BaseElement.isContinuous ? cronline.Hour.BaseElement.Each : 0;
-      if (result3 > 0)
-        return string.Format(StringUtilities.getTimespanFormat(data, "hour", result3, shortstring), (object) result3);
-      int result4 = cronline.Day.BaseElement.isContinuous ? cronline.Day.BaseElement.Each : 0;
-      if (result4 > 0)
-        return string.Format(StringUtilities.getTimespanFormat(data, "day", result4, shortstring), (object) result4);
-      int result5 = cronline.Month.BaseElement.isContinuous ? cronline.Month.BaseElement.Each : 0;
-      if (result5 > 0)
-        return string.Format(StringUtilities.getTimespanFormat(data, "month", result5, shortstring), (object) result5);
+      int seconds = cronline.Seconds != null && cronline.Seconds.BaseElement.isContinuous ? cronline.Seconds.BaseElement.Each : 0;
+      if (seconds > 0)
+        return string.Format(StringUtilities.getTimespanFormat(data, "second", seconds, shortstring), (object) seconds);
+      int minutes = cronline.Minute.BaseElement.isContinuous ? cronline.Minute.BaseElement.Each : 0;
+      if (minutes > 0)
+        return string.Format(StringUtilities.getTimespanFormat(data, "minute", minutes, shortstring), (object) minutes);
+      int hours = cronline.Hour.BaseElement.isContinuous ? cronline.Hour.BaseElement.Each : 0;
+      if (hours > 0)
+        return string.Format(StringUtilities.getTimespanFormat(data, "hour", hours, shortstring), (object) hours);
+      int days = cronline.Day.BaseElement.isContinuous ? cronline.Day.BaseElement.Each : 0;
+      if (days > 0)
+        return string.Format(StringUtilities.getTimespanFormat(data, "day", days, shortstring), (object) days);
+      int months = cronline.Month.BaseElement.isContinuous ? cronline.Month.BaseElement.Each : 0;
+      if (months > 0)
+        return string.Format(StringUtilities.getTimespanFormat(data, "month", months, shortstring), (object) months);
       return empty;
     }
 
@@ -1596,23 +1596,23 @@ namespace com.zalrenex {
         unicodeLocalisation.TryGetValue("datefields", out data);
       if (data == null)
         data = new Dictionary<string, string>();
-      string empty = string.Empty;
+      string result = string.Empty;
       string format = (string) null;
-      int result1 = cronline.Hour.BaseElement.isFixed ? cronline.Hour.BaseElement.Begin : 0;
-      if (result1 > 0)
+      int hours = cronline.Hour.BaseElement.isFixed ? cronline.Hour.BaseElement.Begin : 0;
+      if (hours > 0)
       {
-        format = StringUtilities.getTimespanFormat(data, "hour", result1, shortstring);
+        format = StringUtilities.getTimespanFormat(data, "hour", hours, shortstring);
         if (format != null)
-          empty = empty + string.Format(format, (object) result1) + " ";
+          result = result + string.Format(format, (object) hours) + " ";
       }
-      int result2 = cronline.Minute.BaseElement.isFixed ? cronline.Minute.BaseElement.Begin : 0;
-      if (result2 > 0)
+      int minutes = cronline.Minute.BaseElement.isFixed ? cronline.Minute.BaseElement.Begin : 0;
+      if (minutes > 0)
       {
-        format = StringUtilities.getTimespanFormat(data, "minute", result2, shortstring);
+        format = StringUtilities.getTimespanFormat(data, "minute", minutes, shortstring);
         if (format != null)
-          empty += string.Format(format, (object) result2);
+          result += string.Format(format, (object) minutes);
       }
-      return empty;
+      return result;
     }
 
     /// <summary>
@@ -1722,19 +1722,19 @@ namespace com.zalrenex {
     {
       if (value < 0)
         return (string) null;
-      string str1 = (string) null;
-      string str2 = string.Empty;
+      string format = (string) null;
+      string prefix = string.Empty;
       string key1 = shortstring ? "short" : "";
       string key2 = shortstring ? "" : "short";
       if (value == 0)
-        str2 = type + "_0";
+        prefix = type + "_0";
       else if (value >= 2)
-        str2 = type + "_other";
+        prefix = type + "_other";
       else
-        str2 = type + "_one";
-      if (!dateFields.TryGetValue(str2 + key1, out str1) && !dateFields.TryGetValue(str2 + key2, out str1))
-        dateFields.TryGetValue(type, out str1);
-      return str1;
+        prefix = type + "_one";
+      if (!dateFields.TryGetValue(prefix + key1, out format) && !dateFields.TryGetValue(prefix + key2, out format))
+        dateFields.TryGetValue(type, out format);
+      return format;
     }
 
     public static string getTimespanFormat(char type, int value)
@@ -2257,13 +2257,13 @@ namespace com.zalrenex {
     /// </summary>
     public static bool isUnorderedDifferent(string[] s1, string[] s2)
     {
-      bool flag1 = s1 != null && s1.Length != 0;
-      bool flag2 = s2 != null && s2.Length != 0;
-      if (flag1 != flag2)
+      bool s1HasItems = s1 != null && s1.Length != 0;
+      bool s2HasItems = s2 != null && s2.Length != 0;
+      if (s1HasItems != s2HasItems)
         return true;
-      if (flag1 && s1.Length != s2.Length)
+      if (s1HasItems && s1.Length != s2.Length)
         return true;
-      if (!flag1)
+      if (!s1HasItems)
         return false;
       foreach (string b in s1)
       {
