@@ -536,19 +536,19 @@ namespace com.zalrenex {
 		/// </summary>
 		public DateTime getDateAfter(DateTime date) {
 			getAsMeasurementArray();
-			var i1 = getMeasurementIndexAt(date.AddSeconds(1), true, null,ref _previousIndex);
-			if (i1 < 0)
+			var index = getMeasurementIndexAt(date.AddSeconds(1), true, null,ref _previousIndex);
+			if (index < 0)
 				return DateTime.MinValue;
-			return _measures[i1].getTime();
+			return _measures[index].getTime();
 		}
 		public DateTime getDateAfter(DateTime date, IDataTypeProbe dtp) {
 			if (getDTPIndex(dtp)<0)
 				return DateTime.MinValue;
 			getAsMeasurementArray();
-			var i1 = getMeasurementIndexAt(date.AddSeconds(1), true, dtp, ref _previousIndex);
-			if (i1 < 0)
+			var index = getMeasurementIndexAt(date.AddSeconds(1), true, dtp, ref _previousIndex);
+			if (index < 0)
 				return DateTime.MinValue;
-			return _measures[i1].getTime();
+			return _measures[index].getTime();
 		}
 
 		public int getDataIndice(IDataTypeProbe type) {

@@ -604,8 +604,8 @@ namespace com.zalrenex.parser
                 // "_.%%" is the total lines, and "_.N" with "_.%%%" give the cells. The optional
                 // third argument maps the kept lines.
                 cc.setValue("_.%%", lines.Length);
-                int i2 = 0;
-                int i3 = 0;
+                int nonBlankCount = 0;
+                int keptCount = 0;
                 // construction d'un "_" contextuel
                 for (int i=0;i < lines.Length; i ++)
                 {
@@ -614,8 +614,8 @@ namespace com.zalrenex.parser
                     if (op.Length > 1)
                     {
                         cc.setValue("_", ln);
-                        cc.setValue("_.%", i2 ++);
-                        cc.setValue("_.%o", i3);
+                        cc.setValue("_.%", nonBlankCount ++);
+                        cc.setValue("_.%o", keptCount);
                         cc.setValue("_.%0", i);
                         String[] cells = lines[i].Split('\t');
                         cc.setValue("_.%%%", cells.Length);
@@ -624,7 +624,7 @@ namespace com.zalrenex.parser
                             cc.setValue("_."+j, cells[j]);
                         }
                         if (!op[1].getBoolValue(cc)) continue;
-                        i3 ++;
+                        keptCount ++;
                         if (op.Length > 2)
                         {
                             newLines.Add(op[2].getStringValue(cc));
@@ -1494,19 +1494,19 @@ namespace com.zalrenex.parser
                         }
                         else if(calcmode == "min")
                         {
-                            int p0 = line.getSecondPeriod();
-                            if(p0 < prow)
+                            int period = line.getSecondPeriod();
+                            if(period < prow)
                             {
-                                prow = p0;
+                                prow = period;
                                 s = 1;
                             }
                         }
                         else if(calcmode == "max")
                         {
-                            int p0 = line.getSecondPeriod();
-                            if (p0 > prow)
+                            int period = line.getSecondPeriod();
+                            if (period > prow)
                             {
-                                prow = p0;
+                                prow = period;
                                 s = 1;
                             }
                         }
