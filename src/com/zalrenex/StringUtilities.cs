@@ -29,8 +29,8 @@ namespace com.zalrenex {
     /// <summary>
     /// Language and datefields table used by getTimespanFormat(char, int, bool, string).
     /// </summary>
-    private static string _lastFormatSearchLang = (string) null;
-    private static Dictionary<string, string> _lastFormatSearchDateFields = (Dictionary<string, string>) null;
+    private static string _lastFormatSearchLang = null;
+    private static Dictionary<string, string> _lastFormatSearchDateFields = null;
     /// <summary>
     /// Token types for isPossibleChar, selecting which characters may follow a match.
     /// </summary>
@@ -55,7 +55,7 @@ namespace com.zalrenex {
     public static string bytes2String(byte[] bs)
     {
       if (bs == null)
-        return (string) null;
+        return null;
       return bs.Length != 0 ? StringUtilities._encoding.GetString(bs) : string.Empty;
     }
 
@@ -69,7 +69,7 @@ namespace com.zalrenex {
       switch (s)
       {
         case null:
-          return (byte[]) null;
+          return null;
         case "":
           return new byte[0];
         default:
@@ -85,7 +85,7 @@ namespace com.zalrenex {
         return -1;
       for (int index = 0; index < sb.Length; ++index)
       {
-        if ((int) sb[index] == (int) c)
+        if (sb[index] == c)
           return index;
       }
       return -1;
@@ -102,7 +102,7 @@ namespace com.zalrenex {
       int matched = 0;
       for (int index = 0; index < sb.Length; ++index)
       {
-        if ((int) sb[index] == (int) s[matched])
+        if (sb[index] == s[matched])
         {
           ++matched;
         }
@@ -123,7 +123,7 @@ namespace com.zalrenex {
         return -1;
       for (int index = sb.Length - 1; index >= 0; --index)
       {
-        if ((int) sb[index] == (int) c)
+        if (sb[index] == c)
           return index;
       }
       return -1;
@@ -170,7 +170,7 @@ namespace com.zalrenex {
         {
           if (charIndex == str.Length - 1 && str[charIndex] == '*')
             return listIndex;
-          if (charIndex >= s.Length || caseSensitive && (int) str[charIndex] != (int) s[charIndex] || !caseSensitive && char.ToLower(str[charIndex]) != char.ToLower(s[charIndex]))
+          if (charIndex >= s.Length || caseSensitive && str[charIndex] != s[charIndex] || !caseSensitive && char.ToLower(str[charIndex]) != char.ToLower(s[charIndex]))
             break;
           if (charIndex == str.Length - 1 && str.Length == s.Length)
             return listIndex;
@@ -901,16 +901,16 @@ namespace com.zalrenex {
     public static string normalizeSensorName(this string sensorName)
     {
       if (string.IsNullOrEmpty(sensorName))
-        return (string) null;
+        return null;
       if (sensorName.Length == 16 && sensorName[7] == '-' && (char.IsLetter(sensorName[0]) && char.IsLetter(sensorName[1])) && char.IsLetter(sensorName[2]) && char.IsDigit(sensorName[8]))
         return sensorName;
       int dashIndex = sensorName.IndexOf("-");
       if (dashIndex <= 1 && dashIndex + 1 >= sensorName.Length && !char.IsLetter(sensorName[0]))
-        return (string) null;
+        return null;
       int? number = StringUtilities.getIntValue(sensorName, dashIndex + 1, sensorName.Length);
       if (number.HasValue)
       {
-        string prefix = (string) null;
+        string prefix = null;
         string model;
         for (int index = 0; index < dashIndex; ++index)
         {
@@ -931,7 +931,7 @@ namespace com.zalrenex {
             return prefix + model + "-" + number.Value.ToString("00000000");
         }
       }
-      return (string) null;
+      return null;
     }
 
     /// <summary>
@@ -1107,7 +1107,7 @@ namespace com.zalrenex {
           parents.Add(name);
         }
         int eqIndex = inner.IndexOf('=');
-        string[] parameters = (string[]) null;
+        string[] parameters = null;
         if (eqIndex > 0)
         {
           char separator = '=';
@@ -1195,7 +1195,7 @@ namespace com.zalrenex {
       }
       if (culture == null)
         culture = System.Threading.Thread.CurrentThread.CurrentCulture;
-      string translation = (string) null;
+      string translation = null;
       if (trans != null)
       {
         for (int index = 0; index < trans.Length; ++index)
@@ -1206,7 +1206,7 @@ namespace com.zalrenex {
           }
           catch
           {
-            translation = (string) null;
+            translation = null;
           }
           if (translation != null)
             break;
@@ -1218,7 +1218,7 @@ namespace com.zalrenex {
       {
         int startIndex = translation.IndexOf("[[", 0);
         int next = 0;
-        StringBuilder stringBuilder = (StringBuilder) null;
+        StringBuilder stringBuilder = null;
         if (startIndex >= 0)
         {
           // Starts the result with the text before the first token. A capacity of twice the length
@@ -1333,13 +1333,13 @@ namespace com.zalrenex {
     {
       List<StringParseResultElement> list = new List<StringParseResultElement>();
       if (s == null)
-        return (List<StringParseResultElement>) null;
+        return null;
       bool escaped = false;
       StringParseResultElement current = (StringParseResultElement) null;
       for (int index = 0; index < s.Length; ++index)
       {
         char ch = s[index];
-        if (!escaped && (int) ch == (int) escape)
+        if (!escaped && ch == escape)
         {
           escaped = true;
         }
@@ -1349,7 +1349,7 @@ namespace com.zalrenex {
           {
             // Checked before a group is opened, so a character that both opens and closes, such as
             // '"', closes the current quote instead of nesting another.
-            if (current != null && (int) current.endChar == (int) ch)
+            if (current != null && current.endChar == ch)
             {
               current.end = index;
               current = current.inGroup;
@@ -1391,10 +1391,10 @@ namespace com.zalrenex {
       StringParseResultElement group,
       char? c)
     {
-      List<StringParseResultElement> parseResultElementList = (List<StringParseResultElement>) null;
+      List<StringParseResultElement> parseResultElementList = null;
       foreach (StringParseResultElement parseResultElement in l)
       {
-        if (parseResultElement.inGroup == group && parseResultElement.end >= 0 && (!c.HasValue || (int) c.Value == (int) parseResultElement.beginChar))
+        if (parseResultElement.inGroup == group && parseResultElement.end >= 0 && (!c.HasValue || c.Value == parseResultElement.beginChar))
         {
           if (parseResultElementList == null)
             parseResultElementList = new List<StringParseResultElement>();
@@ -1414,7 +1414,7 @@ namespace com.zalrenex {
     public static string[] parseResultToStrings(List<StringParseResultElement> l, string s)
     {
       if (l == null)
-        return (string[]) null;
+        return null;
       string[] strArray = new string[l.Count];
       for (int index = 0; index < l.Count; ++index)
       {
@@ -1449,7 +1449,7 @@ namespace com.zalrenex {
       int lastElement = -1;
       for (int index = l.Count - 1; index >= 0; --index)
       {
-        if ((int) l[index].endChar == (int) c && l[index].end < 0)
+        if (l[index].endChar == c && l[index].end < 0)
         {
           lastElement = index;
           StringParseResultElement parseResultElement = l[index].inGroup;
@@ -1530,7 +1530,7 @@ namespace com.zalrenex {
             cronLineList.Add(cronLine);
         }
         if (minPeriod != maxPeriod && minPeriod != int.MaxValue && maxPeriod != int.MinValue)
-          return string.Format(betweenTranslationTemplate, (object) StringUtilities.getCronString(minCronLine, language, shortstring), (object) StringUtilities.getCronString(maxCronLine, language, shortstring));
+          return string.Format(betweenTranslationTemplate, StringUtilities.getCronString(minCronLine, language, shortstring), StringUtilities.getCronString(maxCronLine, language, shortstring));
         if (cronLineList.Count > 0)
           cronlines = cronLineList.ToArray();
       }
@@ -1558,7 +1558,7 @@ namespace com.zalrenex {
       if (string.IsNullOrEmpty(language))
         language = CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
       Dictionary<string, Dictionary<string, string>> unicodeLocalisation = TimeZoneUtilities.GetUnicodeLocalisation(language);
-      Dictionary<string, string> data = (Dictionary<string, string>) null;
+      Dictionary<string, string> data = null;
       if (unicodeLocalisation != null)
         unicodeLocalisation.TryGetValue("datefields", out data);
       if (data == null)
@@ -1566,19 +1566,19 @@ namespace com.zalrenex {
       string empty = string.Empty;
       int seconds = cronline.Seconds != null && cronline.Seconds.BaseElement.isContinuous ? cronline.Seconds.BaseElement.Each : 0;
       if (seconds > 0)
-        return string.Format(StringUtilities.getTimespanFormat(data, "second", seconds, shortstring), (object) seconds);
+        return string.Format(StringUtilities.getTimespanFormat(data, "second", seconds, shortstring), seconds);
       int minutes = cronline.Minute.BaseElement.isContinuous ? cronline.Minute.BaseElement.Each : 0;
       if (minutes > 0)
-        return string.Format(StringUtilities.getTimespanFormat(data, "minute", minutes, shortstring), (object) minutes);
+        return string.Format(StringUtilities.getTimespanFormat(data, "minute", minutes, shortstring), minutes);
       int hours = cronline.Hour.BaseElement.isContinuous ? cronline.Hour.BaseElement.Each : 0;
       if (hours > 0)
-        return string.Format(StringUtilities.getTimespanFormat(data, "hour", hours, shortstring), (object) hours);
+        return string.Format(StringUtilities.getTimespanFormat(data, "hour", hours, shortstring), hours);
       int days = cronline.Day.BaseElement.isContinuous ? cronline.Day.BaseElement.Each : 0;
       if (days > 0)
-        return string.Format(StringUtilities.getTimespanFormat(data, "day", days, shortstring), (object) days);
+        return string.Format(StringUtilities.getTimespanFormat(data, "day", days, shortstring), days);
       int months = cronline.Month.BaseElement.isContinuous ? cronline.Month.BaseElement.Each : 0;
       if (months > 0)
-        return string.Format(StringUtilities.getTimespanFormat(data, "month", months, shortstring), (object) months);
+        return string.Format(StringUtilities.getTimespanFormat(data, "month", months, shortstring), months);
       return empty;
     }
 
@@ -1591,26 +1591,26 @@ namespace com.zalrenex {
       if (string.IsNullOrEmpty(language))
         language = CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
       Dictionary<string, Dictionary<string, string>> unicodeLocalisation = TimeZoneUtilities.GetUnicodeLocalisation(language);
-      Dictionary<string, string> data = (Dictionary<string, string>) null;
+      Dictionary<string, string> data = null;
       if (unicodeLocalisation != null)
         unicodeLocalisation.TryGetValue("datefields", out data);
       if (data == null)
         data = new Dictionary<string, string>();
       string result = string.Empty;
-      string format = (string) null;
+      string format = null;
       int hours = cronline.Hour.BaseElement.isFixed ? cronline.Hour.BaseElement.Begin : 0;
       if (hours > 0)
       {
         format = StringUtilities.getTimespanFormat(data, "hour", hours, shortstring);
         if (format != null)
-          result = result + string.Format(format, (object) hours) + " ";
+          result = result + string.Format(format, hours) + " ";
       }
       int minutes = cronline.Minute.BaseElement.isFixed ? cronline.Minute.BaseElement.Begin : 0;
       if (minutes > 0)
       {
         format = StringUtilities.getTimespanFormat(data, "minute", minutes, shortstring);
         if (format != null)
-          result += string.Format(format, (object) minutes);
+          result += string.Format(format, minutes);
       }
       return result;
     }
@@ -1634,13 +1634,13 @@ namespace com.zalrenex {
       if (string.IsNullOrEmpty(language))
         language = CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
       Dictionary<string, Dictionary<string, string>> unicodeLocalisation = TimeZoneUtilities.GetUnicodeLocalisation(language);
-      Dictionary<string, string> data = (Dictionary<string, string>) null;
+      Dictionary<string, string> data = null;
       if (unicodeLocalisation != null)
         unicodeLocalisation.TryGetValue("datefields", out data);
       if (data == null)
         data = new Dictionary<string, string>();
       string result = string.Empty;
-      string format = (string) null;
+      string format = null;
       int years = 0;
       if (ts.Days > 365 & fuzzy)
         years = ts.Days / 365;
@@ -1648,7 +1648,7 @@ namespace com.zalrenex {
       {
         format = StringUtilities.getTimespanFormat(data, "year", years, shortstring);
         if (format != null)
-          result = result + string.Format(format, (object) years) + " ";
+          result = result + string.Format(format, years) + " ";
       }
       int months = 0;
       if (ts.Days > 30 & fuzzy)
@@ -1657,7 +1657,7 @@ namespace com.zalrenex {
       {
         format = StringUtilities.getTimespanFormat(data, "month", months, shortstring);
         if (format != null)
-          result = result + string.Format(format, (object) months) + " ";
+          result = result + string.Format(format, months) + " ";
       }
       if (fuzzy && !string.IsNullOrEmpty(result))
         return result;
@@ -1665,19 +1665,19 @@ namespace com.zalrenex {
       {
         format = StringUtilities.getTimespanFormat(data, "day", ts.Days, shortstring);
         if (format != null)
-          result = result + string.Format(format, (object) ts.Days) + " ";
+          result = result + string.Format(format, ts.Days) + " ";
       }
       if (ts.Hours > 0)
       {
         format = StringUtilities.getTimespanFormat(data, "hour", ts.Hours, shortstring);
         if (format != null)
-          result = result + string.Format(format, (object) ts.Hours) + " ";
+          result = result + string.Format(format, ts.Hours) + " ";
       }
       if (ts.Minutes > 0)
       {
         format = StringUtilities.getTimespanFormat(data, "minute", ts.Minutes, shortstring);
         if (format != null)
-          result = result + string.Format(format, (object) ts.Minutes) + " ";
+          result = result + string.Format(format, ts.Minutes) + " ";
       }
       if (string.IsNullOrEmpty(result) && ts.Seconds >= 0)
       {
@@ -1686,7 +1686,7 @@ namespace com.zalrenex {
         int formatSeconds = ts.Seconds < 1 ? 1 : ts.Seconds;
         format = StringUtilities.getTimespanFormat(data, "second", formatSeconds, shortstring);
         if (format != null)
-          result = result + string.Format(format, (object) ts.Seconds) + " ";
+          result = result + string.Format(format, ts.Seconds) + " ";
       }
       if (!string.IsNullOrEmpty(result))
         return (negative ? "- " : "") + result;
@@ -1700,7 +1700,7 @@ namespace com.zalrenex {
       if (string.IsNullOrEmpty(language))
         language = CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
       Dictionary<string, Dictionary<string, string>> unicodeLocalisation = TimeZoneUtilities.GetUnicodeLocalisation(language);
-      Dictionary<string, string> data = (Dictionary<string, string>) null;
+      Dictionary<string, string> data = null;
       if (unicodeLocalisation != null)
         unicodeLocalisation.TryGetValue("datefields", out data);
       if (data == null)
@@ -1721,8 +1721,8 @@ namespace com.zalrenex {
       bool shortstring)
     {
       if (value < 0)
-        return (string) null;
-      string format = (string) null;
+        return null;
+      string format = null;
       string prefix = string.Empty;
       string key1 = shortstring ? "short" : "";
       string key2 = shortstring ? "" : "short";
@@ -1758,7 +1758,7 @@ namespace com.zalrenex {
     public static string secondsToSmallText(int seconds, bool allowminusOne, bool allowFuzzy)
     {
       if (seconds < 0)
-        return (string) null;
+        return null;
       if (seconds == 1)
         return "s";
       if (seconds < 60)
@@ -1770,14 +1770,14 @@ namespace com.zalrenex {
       if (minusOne)
         minutes = seconds / 60;
       if (!allowFuzzy && minutes * 60 != seconds)
-        return (string) null;
+        return null;
       if (minutes == 1)
         return "mn" + (minusOne ? "-1" : "");
       if (minutes < 60)
         return minutes.ToString() + "mn" + (minusOne ? "-1" : "");
       int hours = minutes / 60;
       if (!allowFuzzy && hours * 60 * 60 != seconds)
-        return (string) null;
+        return null;
       if (hours == 1)
         return "h" + (minusOne ? "-1" : "");
       if (hours < 24)
@@ -1788,7 +1788,7 @@ namespace com.zalrenex {
       bool isWeeks = weeks > 0 && weeks * 7 == days;
       bool isMonths = months > 0 && months * 30 == days;
       if (!allowFuzzy && days * 60 * 60 * 24 != seconds)
-        return (string) null;
+        return null;
       if (days == 1)
         return "d" + (minusOne ? "-1" : "");
       if (isWeeks && weeks == 1)
@@ -1805,7 +1805,7 @@ namespace com.zalrenex {
         return "y" + (minusOne ? "-1" : "");
       int years = days / 365;
       if (!allowFuzzy && years * 60 * 60 * 24 * 365 != seconds)
-        return (string) null;
+        return null;
       return years.ToString() + "y" + (minusOne ? "-1" : "");
     }
 
@@ -1815,7 +1815,7 @@ namespace com.zalrenex {
     /// </summary>
     public static string getTimespanFormat(char type, int value, bool shortString, string lang)
     {
-      string key = (string) null;
+      string key = null;
       if (type == 'y')
         key = "year";
       else if (type == 'M')
@@ -1844,7 +1844,7 @@ namespace com.zalrenex {
       }
       if (StringUtilities._lastFormatSearchDateFields != null && StringUtilities._lastFormatSearchDateFields.Count > 0)
         return StringUtilities.getTimespanFormat(StringUtilities._lastFormatSearchDateFields, key, value, shortString);
-      return (string) null;
+      return null;
     }
 
     /// <summary>
@@ -2051,7 +2051,7 @@ namespace com.zalrenex {
     {
       if (s.Length < 2)
         return s;
-      StringBuilder stringBuilder = (StringBuilder) null;
+      StringBuilder stringBuilder = null;
       int copyFrom = 0;
       for (int index = 0; index < s.Length; ++index)
       {
@@ -2173,7 +2173,7 @@ namespace com.zalrenex {
         }
         else if (!inQuotes)
         {
-          if ((int) s[index] == (int) toFind[matched])
+          if (s[index] == toFind[matched])
           {
             ++matched;
             if (matched >= toFind.Length)
@@ -2397,7 +2397,7 @@ namespace com.zalrenex {
         {
           string str = toFind[findIndex];
           matched = matchedCounts[findIndex];
-          if ((int) file[fileIndex] == (int) str[matched] || type == StringUtilities.RIF_FILE && (int) file[fileIndex] >= 65 && (int) file[fileIndex] <= 90 && (int) file[fileIndex] + 32 == (int) str[matched])
+          if (file[fileIndex] == str[matched] || type == StringUtilities.RIF_FILE && file[fileIndex] >= 65 && file[fileIndex] <= 90 && file[fileIndex] + 32 == str[matched])
           {
             ++matched;
             if (matched >= str.Length)
@@ -2417,7 +2417,7 @@ namespace com.zalrenex {
           else
           {
             matched = 0;
-            if ((int) file[fileIndex] == (int) str[0] || type == StringUtilities.RIF_FILE && (int) file[fileIndex] >= 65 && (int) file[fileIndex] <= 90 && (int) file[fileIndex] + 32 == (int) str[0])
+            if (file[fileIndex] == str[0] || type == StringUtilities.RIF_FILE && file[fileIndex] >= 65 && file[fileIndex] <= 90 && file[fileIndex] + 32 == str[0])
               matched = 1;
           }
           matchedCounts[findIndex] = matched;
@@ -2554,9 +2554,9 @@ namespace com.zalrenex {
       {
         this.begin = this.end = this.digit = -1;
         this.upperFirst = this.upperNext = new bool?();
-        this.innerName = (string) null;
-        this.mvalues = (string[]) null;
-        this.resolved = (string) null;
+        this.innerName = null;
+        this.mvalues = null;
+        this.resolved = null;
       }
     }
   }
