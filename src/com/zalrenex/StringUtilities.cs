@@ -136,7 +136,7 @@ namespace com.zalrenex {
     /// </summary>
     public static string Join<T>(string separator, IEnumerable<T> objects, bool noNullsOrEmpty)
     {
-      string str = "";
+      string result = "";
       foreach (T obj in objects)
       {
         string s = string.Empty;
@@ -149,9 +149,9 @@ namespace com.zalrenex {
         else if (noNullsOrEmpty)
           continue;
         if (!noNullsOrEmpty || s.Length > 0)
-          str = str.Length <= 0 ? s : str + separator + s;
+          result = result.Length <= 0 ? s : result + separator + s;
       }
-      return str;
+      return result;
     }
 
     /// <summary>
@@ -165,14 +165,14 @@ namespace com.zalrenex {
         return -1;
       for (int listIndex = beginIndex; listIndex < l.Length; ++listIndex)
       {
-        string str = l[listIndex];
-        for (int charIndex = 0; charIndex < str.Length; ++charIndex)
+        string entry = l[listIndex];
+        for (int charIndex = 0; charIndex < entry.Length; ++charIndex)
         {
-          if (charIndex == str.Length - 1 && str[charIndex] == '*')
+          if (charIndex == entry.Length - 1 && entry[charIndex] == '*')
             return listIndex;
-          if (charIndex >= s.Length || caseSensitive && str[charIndex] != s[charIndex] || !caseSensitive && char.ToLower(str[charIndex]) != char.ToLower(s[charIndex]))
+          if (charIndex >= s.Length || caseSensitive && entry[charIndex] != s[charIndex] || !caseSensitive && char.ToLower(entry[charIndex]) != char.ToLower(s[charIndex]))
             break;
-          if (charIndex == str.Length - 1 && str.Length == s.Length)
+          if (charIndex == entry.Length - 1 && entry.Length == s.Length)
             return listIndex;
         }
       }
@@ -181,13 +181,13 @@ namespace com.zalrenex {
 
     public static string Join(string before, string after, IEnumerable<string> l, bool allowEmpty)
     {
-      string str = "";
+      string result = "";
       foreach (string s in l)
       {
         if (allowEmpty || !string.IsNullOrEmpty(s))
-          str = str + before + s + after;
+          result = result + before + s + after;
       }
-      return str;
+      return result;
     }
 
     public static int? getIntValue(this string s)
@@ -211,14 +211,14 @@ namespace com.zalrenex {
     /// </summary>
     public static int[] parseBeginEnd(string s)
     {
-      int[] numArray = new int[2]{ 0, int.MaxValue };
+      int[] beginEnd = new int[2]{ 0, int.MaxValue };
       if (!string.IsNullOrEmpty(s))
       {
-        string[] strArray = s.Split('_');
-        numArray[0] = StringUtilities.parseInt(strArray[0], 0);
-        numArray[1] = strArray.Length > 1 ? StringUtilities.parseInt(strArray[1], int.MaxValue) : (!strArray[0].EndsWith(":") ? numArray[0] : int.MaxValue);
+        string[] parts = s.Split('_');
+        beginEnd[0] = StringUtilities.parseInt(parts[0], 0);
+        beginEnd[1] = parts.Length > 1 ? StringUtilities.parseInt(parts[1], int.MaxValue) : (!parts[0].EndsWith(":") ? beginEnd[0] : int.MaxValue);
       }
-      return numArray;
+      return beginEnd;
     }
 
     public static int[] parseBeginEnd(string s, int max)
@@ -606,23 +606,23 @@ namespace com.zalrenex {
     /// </summary>
     public static List<List<string>> interpretList(string lines, int maxColumns, string separator, bool maxColumnsFromFirstLine)
     {
-      List<List<string>> stringListList = new List<List<string>>();
+      List<List<string>> rows = new List<List<string>>();
       if (maxColumns <= 0)
         maxColumns = 1000;
       foreach (string rawLine in lines.Split(StringUtilities.CRLN, StringSplitOptions.RemoveEmptyEntries))
       {
         string line = rawLine.Trim();
         int startIndex = 0;
-        List<string> stringList = new List<string>();
-        while (stringList.Count < maxColumns && startIndex < line.Length)
+        List<string> cells = new List<string>();
+        while (cells.Count < maxColumns && startIndex < line.Length)
         {
           int sepIndex = line.IndexOf(separator, startIndex);
-          if (maxColumns == stringList.Count + 1)
+          if (maxColumns == cells.Count + 1)
             sepIndex = line.Length;
           if (sepIndex > startIndex)
           {
-            string str = line.Substring(startIndex, sepIndex - startIndex).Trim();
-            stringList.Add(str);
+            string cell = line.Substring(startIndex, sepIndex - startIndex).Trim();
+            cells.Add(cell);
             startIndex = sepIndex + separator.Length;
           }
           else if (sepIndex == startIndex)
@@ -633,19 +633,19 @@ namespace com.zalrenex {
           {
             if (sepIndex >= 0 || startIndex >= line.Length)
               break;
-            string str = line.Substring(startIndex, line.Length - startIndex).Trim();
-            stringList.Add(str);
+            string cell = line.Substring(startIndex, line.Length - startIndex).Trim();
+            cells.Add(cell);
             break;
           }
         }
-        if (stringList.Count > 0)
+        if (cells.Count > 0)
         {
-          if (stringListList.Count == 0 & maxColumnsFromFirstLine)
-            maxColumns = stringList.Count;
-          stringListList.Add(stringList);
+          if (rows.Count == 0 & maxColumnsFromFirstLine)
+            maxColumns = cells.Count;
+          rows.Add(cells);
         }
       }
-      return stringListList;
+      return rows;
     }
 
     /// <summary>
@@ -782,59 +782,59 @@ namespace com.zalrenex {
       {
         if (string.IsNullOrEmpty(time))
           return new TimeSpan?();
-        string[] strArray = time.Split(':');
+        string[] parts = time.Split(':');
         double seconds = double.NaN;
-        if (strArray.Length == 1)
+        if (parts.Length == 1)
         {
-          seconds = StringUtilities.getDoubleValue(strArray[0]);
+          seconds = StringUtilities.getDoubleValue(parts[0]);
         }
         else if (time.Length > 1)
         {
-          if (strArray.Length == 2 && strArray[1].IndexOf('.') < 0)
+          if (parts.Length == 2 && parts[1].IndexOf('.') < 0)
           {
-            int? intValue = StringUtilities.getIntValue(strArray[1]);
+            int? intValue = StringUtilities.getIntValue(parts[1]);
             if (intValue.HasValue)
               seconds = (double) (intValue.Value * 60);
-            int dotIndex = strArray[0].IndexOf('.');
+            int dotIndex = parts[0].IndexOf('.');
             if (dotIndex >= 0)
             {
               // The hour is the digits after the dot and the day the digits before it. getIntValue
               // stops at the dot, so "2.03" gives day 2 and hour 3.
-              intValue = StringUtilities.getIntValue(strArray[0], dotIndex + 1, strArray[0].Length);
+              intValue = StringUtilities.getIntValue(parts[0], dotIndex + 1, parts[0].Length);
               if (intValue.HasValue)
                 seconds += (double) (intValue.Value * 3600);
-              intValue = StringUtilities.getIntValue(strArray[0]);
+              intValue = StringUtilities.getIntValue(parts[0]);
               if (intValue.HasValue)
                 seconds += (double) (intValue.Value * 3600 * 24);
             }
             else
             {
-              intValue = StringUtilities.getIntValue(strArray[0]);
+              intValue = StringUtilities.getIntValue(parts[0]);
               if (intValue.HasValue)
                 seconds += (double) (intValue.Value * 3600);
             }
           }
           else
           {
-            seconds = StringUtilities.getDoubleValue(strArray[strArray.Length - 1]);
-            int? intValue = StringUtilities.getIntValue(strArray[strArray.Length - 2]);
+            seconds = StringUtilities.getDoubleValue(parts[parts.Length - 1]);
+            int? intValue = StringUtilities.getIntValue(parts[parts.Length - 2]);
             if (intValue.HasValue)
               seconds += (double) (intValue.Value * 60);
-            if (strArray.Length > 2)
+            if (parts.Length > 2)
             {
-              int dotIndex = strArray[strArray.Length - 3].IndexOf('.');
+              int dotIndex = parts[parts.Length - 3].IndexOf('.');
               if (dotIndex >= 0)
               {
-                intValue = StringUtilities.getIntValue(strArray[strArray.Length - 3], dotIndex + 1, strArray[strArray.Length - 3].Length);
+                intValue = StringUtilities.getIntValue(parts[parts.Length - 3], dotIndex + 1, parts[parts.Length - 3].Length);
                 if (intValue.HasValue)
                   seconds += (double) (intValue.Value * 3600);
-                intValue = StringUtilities.getIntValue(strArray[strArray.Length - 3]);
+                intValue = StringUtilities.getIntValue(parts[parts.Length - 3]);
                 if (intValue.HasValue)
                   seconds += (double) (intValue.Value * 3600 * 24);
               }
               else
               {
-                intValue = StringUtilities.getIntValue(strArray[strArray.Length - 3]);
+                intValue = StringUtilities.getIntValue(parts[parts.Length - 3]);
                 if (intValue.HasValue)
                   seconds += (double) (intValue.Value * 3600);
               }
@@ -873,10 +873,10 @@ namespace com.zalrenex {
           {
             if (digitsLength == 12 || digitsLength == 14)
             {
-              string str = s.Substring(digitsBegin, digitsLength);
+              string digits = s.Substring(digitsBegin, digitsLength);
               if (digitsLength == 12)
-                str = str[0] < '7' ? "20" + str : "19" + str;
-              if (DateTime.TryParseExact(str, "yyyyMMddHHmmss", (IFormatProvider) null, DateTimeStyles.AssumeLocal, out result))
+                digits = digits[0] < '7' ? "20" + digits : "19" + digits;
+              if (DateTime.TryParseExact(digits, "yyyyMMddHHmmss", (IFormatProvider) null, DateTimeStyles.AssumeLocal, out result))
               {
                 begin = digitsBegin;
                 len = digitsLength;
@@ -1391,17 +1391,17 @@ namespace com.zalrenex {
       StringParseResultElement group,
       char? c)
     {
-      List<StringParseResultElement> parseResultElementList = null;
+      List<StringParseResultElement> elements = null;
       foreach (StringParseResultElement parseResultElement in l)
       {
         if (parseResultElement.inGroup == group && parseResultElement.end >= 0 && (!c.HasValue || c.Value == parseResultElement.beginChar))
         {
-          if (parseResultElementList == null)
-            parseResultElementList = new List<StringParseResultElement>();
-          parseResultElementList.Add(parseResultElement);
+          if (elements == null)
+            elements = new List<StringParseResultElement>();
+          elements.Add(parseResultElement);
         }
       }
-      return parseResultElementList;
+      return elements;
     }
 
     /// <summary>
@@ -1415,7 +1415,7 @@ namespace com.zalrenex {
     {
       if (l == null)
         return null;
-      string[] strArray = new string[l.Count];
+      string[] texts = new string[l.Count];
       for (int index = 0; index < l.Count; ++index)
       {
         if (l[index].begin == l[index].end)
@@ -1432,12 +1432,12 @@ namespace com.zalrenex {
           }
           if (valueBegin == 0 && l[index].inGroup != null)
             valueBegin = l[index].inGroup.begin + 1;
-          strArray[index] = s.Substring(valueBegin, l[index].end - valueBegin);
+          texts[index] = s.Substring(valueBegin, l[index].end - valueBegin);
         }
         else if (l[index].end >= 0)
-          strArray[index] = s.Substring(l[index].begin + 1, l[index].end - l[index].begin - 1);
+          texts[index] = s.Substring(l[index].begin + 1, l[index].end - l[index].begin - 1);
       }
-      return strArray;
+      return texts;
     }
 
     /// <summary>
@@ -1534,18 +1534,18 @@ namespace com.zalrenex {
         if (cronLineList.Count > 0)
           cronlines = cronLineList.ToArray();
       }
-      string str = "";
+      string result = "";
       for (int index = 0; index < cronlines.Length; ++index)
       {
         string cronString = StringUtilities.getCronString(cronlines[index], language, shortstring);
         if (!string.IsNullOrEmpty(cronString))
         {
-          if (str.Length > 0)
-            str += andTranslation;
-          str = str + cronString + withAtTemplate + StringUtilities.getCronStringAt(cronlines[index], language, shortstring);
+          if (result.Length > 0)
+            result += andTranslation;
+          result = result + cronString + withAtTemplate + StringUtilities.getCronStringAt(cronlines[index], language, shortstring);
         }
       }
-      return str;
+      return result;
     }
 
     /// <summary>
@@ -2031,20 +2031,20 @@ namespace com.zalrenex {
     public static string escape(string s)
     {
       int startIndex = 0;
-      string str = string.Empty;
+      string result = string.Empty;
       if (s == null)
-        return str;
+        return result;
       for (int index = 0; index < s.Length; ++index)
       {
         if (s[index] == '\\' || s[index] == '"')
         {
-          str = str + s.Substring(startIndex, index - startIndex) + "\\";
+          result = result + s.Substring(startIndex, index - startIndex) + "\\";
           startIndex = index;
         }
       }
       if (startIndex < s.Length)
-        str += s.Substring(startIndex, s.Length - startIndex);
-      return str;
+        result += s.Substring(startIndex, s.Length - startIndex);
+      return result;
     }
 
     public static string getStandardEscapedString(string s)
@@ -2213,7 +2213,7 @@ namespace com.zalrenex {
     public static string unescape(string s, int begin, int length)
     {
       int startIndex = begin;
-      string str = string.Empty;
+      string result = string.Empty;
       if (begin < 0)
         begin = 0;
       if (length < 0)
@@ -2226,15 +2226,15 @@ namespace com.zalrenex {
       {
         if (s[index] == '\\')
         {
-          str += s.Substring(startIndex, index - startIndex);
+          result += s.Substring(startIndex, index - startIndex);
           startIndex = index = index + 1;
         }
       }
       if (startIndex == 0 && begin == 0 && length == s.Length)
         return s;
       if (startIndex < length)
-        str += s.Substring(startIndex, length - startIndex);
-      return str;
+        result += s.Substring(startIndex, length - startIndex);
+      return result;
     }
 
     public static void AddUnique<A>(List<A> l, A elem)
@@ -2387,7 +2387,7 @@ namespace com.zalrenex {
     {
       if (file == null || file.Length == 0 || (toFind == null || toFind.Count == 0))
         return (List<int>[]) null;
-      List<int>[] numListArray = new List<int>[toFind.Count];
+      List<int>[] matches = new List<int>[toFind.Count];
       int[] matchedCounts = new int[toFind.Count];
       bool found = false;
       int matched = 0;
@@ -2395,18 +2395,18 @@ namespace com.zalrenex {
       {
         for (int findIndex = 0; findIndex < matchedCounts.Length; ++findIndex)
         {
-          string str = toFind[findIndex];
+          string key = toFind[findIndex];
           matched = matchedCounts[findIndex];
-          if (file[fileIndex] == str[matched] || type == StringUtilities.RIF_FILE && file[fileIndex] >= 65 && file[fileIndex] <= 90 && file[fileIndex] + 32 == str[matched])
+          if (file[fileIndex] == key[matched] || type == StringUtilities.RIF_FILE && file[fileIndex] >= 65 && file[fileIndex] <= 90 && file[fileIndex] + 32 == key[matched])
           {
             ++matched;
-            if (matched >= str.Length)
+            if (matched >= key.Length)
             {
               if (fileIndex == file.Length - 1 || !StringUtilities.isPossibleChar(file[fileIndex + 1], type))
               {
-                if (numListArray[findIndex] == null)
-                  numListArray[findIndex] = new List<int>();
-                numListArray[findIndex].Add(fileIndex - str.Length + 1);
+                if (matches[findIndex] == null)
+                  matches[findIndex] = new List<int>();
+                matches[findIndex].Add(fileIndex - key.Length + 1);
                 found = true;
               }
               else
@@ -2417,7 +2417,7 @@ namespace com.zalrenex {
           else
           {
             matched = 0;
-            if (file[fileIndex] == str[0] || type == StringUtilities.RIF_FILE && file[fileIndex] >= 65 && file[fileIndex] <= 90 && file[fileIndex] + 32 == str[0])
+            if (file[fileIndex] == key[0] || type == StringUtilities.RIF_FILE && file[fileIndex] >= 65 && file[fileIndex] <= 90 && file[fileIndex] + 32 == key[0])
               matched = 1;
           }
           matchedCounts[findIndex] = matched;
@@ -2425,7 +2425,7 @@ namespace com.zalrenex {
       }
       if (!found)
         return (List<int>[]) null;
-      return numListArray;
+      return matches;
     }
 
     /// <summary>
@@ -2445,34 +2445,34 @@ namespace com.zalrenex {
       if (file == null || findResults == null || (toFind == null || toFind.Count == 0))
         return file;
       int sizeChange = 0;
-      List<int[]> intArrayList = new List<int[]>();
-      for (int index1 = 0; index1 < findResults.Length; ++index1)
+      List<int[]> replacements = new List<int[]>();
+      for (int keyIndex = 0; keyIndex < findResults.Length; ++keyIndex)
       {
-        if (findResults[index1] != null)
+        if (findResults[keyIndex] != null)
         {
-          for (int index2 = 0; index2 < findResults[index1].Count; ++index2)
+          for (int matchIndex = 0; matchIndex < findResults[keyIndex].Count; ++matchIndex)
           {
-            int position = findResults[index1][index2];
-            int positionEnd = position + toFind[index1].Length;
+            int position = findResults[keyIndex][matchIndex];
+            int positionEnd = position + toFind[keyIndex].Length;
             int insertIndex = 0;
-            for (; insertIndex < intArrayList.Count && position >= intArrayList[insertIndex][0]; ++insertIndex)
+            for (; insertIndex < replacements.Count && position >= replacements[insertIndex][0]; ++insertIndex)
               ;
-            if (insertIndex == 0 || intArrayList[insertIndex - 1][0] + toFind[intArrayList[insertIndex - 1][1]].Length <= position)
+            if (insertIndex == 0 || replacements[insertIndex - 1][0] + toFind[replacements[insertIndex - 1][1]].Length <= position)
             {
-              if (insertIndex >= intArrayList.Count || positionEnd <= intArrayList[insertIndex][0])
+              if (insertIndex >= replacements.Count || positionEnd <= replacements[insertIndex][0])
               {
-                if (insertIndex >= intArrayList.Count)
-                  intArrayList.Add(new int[3]
+                if (insertIndex >= replacements.Count)
+                  replacements.Add(new int[3]
                   {
                     position,
-                    index1,
+                    keyIndex,
                     position
                   });
                 else
-                  intArrayList.Insert(insertIndex, new int[3]
+                  replacements.Insert(insertIndex, new int[3]
                   {
                     position,
-                    index1,
+                    keyIndex,
                     position
                   });
               }
@@ -2484,35 +2484,35 @@ namespace com.zalrenex {
           }
         }
       }
-      if (intArrayList.Count == 0)
+      if (replacements.Count == 0)
         return file;
-      for (int index = 0; index < intArrayList.Count; ++index)
+      for (int index = 0; index < replacements.Count; ++index)
       {
-        int findIndex = intArrayList[index][1];
-        intArrayList[index][2] += sizeChange;
+        int findIndex = replacements[index][1];
+        replacements[index][2] += sizeChange;
         // Net growth or shrinkage per match. The output array is sized as file.Length plus the sum
         // of these differences.
         int difference = toReplace[findIndex].Length - toFind[findIndex].Length;
         sizeChange += difference;
       }
-      byte[] numArray = new byte[file.Length + sizeChange];
+      byte[] result = new byte[file.Length + sizeChange];
       int sourceIndex = 0;
       int destinationIndex = 0;
-      for (int index = 0; index < intArrayList.Count; ++index)
+      for (int index = 0; index < replacements.Count; ++index)
       {
-        int length = intArrayList[index][0] - sourceIndex;
-        Array.ConstrainedCopy((Array) file, sourceIndex, (Array) numArray, destinationIndex, length);
+        int length = replacements[index][0] - sourceIndex;
+        Array.ConstrainedCopy((Array) file, sourceIndex, (Array) result, destinationIndex, length);
         sourceIndex += length;
         destinationIndex += length;
-        string s = toReplace[intArrayList[index][1]];
+        string s = toReplace[replacements[index][1]];
         // Writes the Latin-1 bytes of the replacement straight into the output and advances by the
         // number of bytes written.
-        destinationIndex += StringUtilities.get8BitEncoding().GetBytes(s, 0, s.Length, numArray, destinationIndex);
-        sourceIndex += toFind[intArrayList[index][1]].Length;
+        destinationIndex += StringUtilities.get8BitEncoding().GetBytes(s, 0, s.Length, result, destinationIndex);
+        sourceIndex += toFind[replacements[index][1]].Length;
       }
       if (sourceIndex < file.Length)
-        Array.ConstrainedCopy((Array) file, sourceIndex, (Array) numArray, destinationIndex, file.Length - sourceIndex);
-      return numArray;
+        Array.ConstrainedCopy((Array) file, sourceIndex, (Array) result, destinationIndex, file.Length - sourceIndex);
+      return result;
     }
 
     /// <summary>
