@@ -388,7 +388,7 @@ namespace com.zalrenex {
         int digit = (byte) s[index] - 48;
         if (digit >= 0 && digit <= 9)
         {
-          value = value * 10L + (long) digit;
+          value = value * 10L + digit;
           if (firstDigit < 0)
             firstDigit = index;
         }
@@ -794,7 +794,7 @@ namespace com.zalrenex {
           {
             int? intValue = StringUtilities.getIntValue(parts[1]);
             if (intValue.HasValue)
-              seconds = (double) (intValue.Value * 60);
+              seconds = intValue.Value * 60;
             int dotIndex = parts[0].IndexOf('.');
             if (dotIndex >= 0)
             {
@@ -802,16 +802,16 @@ namespace com.zalrenex {
               // stops at the dot, so "2.03" gives day 2 and hour 3.
               intValue = StringUtilities.getIntValue(parts[0], dotIndex + 1, parts[0].Length);
               if (intValue.HasValue)
-                seconds += (double) (intValue.Value * 3600);
+                seconds += intValue.Value * 3600;
               intValue = StringUtilities.getIntValue(parts[0]);
               if (intValue.HasValue)
-                seconds += (double) (intValue.Value * 3600 * 24);
+                seconds += intValue.Value * 3600 * 24;
             }
             else
             {
               intValue = StringUtilities.getIntValue(parts[0]);
               if (intValue.HasValue)
-                seconds += (double) (intValue.Value * 3600);
+                seconds += intValue.Value * 3600;
             }
           }
           else
@@ -819,7 +819,7 @@ namespace com.zalrenex {
             seconds = StringUtilities.getDoubleValue(parts[parts.Length - 1]);
             int? intValue = StringUtilities.getIntValue(parts[parts.Length - 2]);
             if (intValue.HasValue)
-              seconds += (double) (intValue.Value * 60);
+              seconds += intValue.Value * 60;
             if (parts.Length > 2)
             {
               int dotIndex = parts[parts.Length - 3].IndexOf('.');
@@ -827,16 +827,16 @@ namespace com.zalrenex {
               {
                 intValue = StringUtilities.getIntValue(parts[parts.Length - 3], dotIndex + 1, parts[parts.Length - 3].Length);
                 if (intValue.HasValue)
-                  seconds += (double) (intValue.Value * 3600);
+                  seconds += intValue.Value * 3600;
                 intValue = StringUtilities.getIntValue(parts[parts.Length - 3]);
                 if (intValue.HasValue)
-                  seconds += (double) (intValue.Value * 3600 * 24);
+                  seconds += intValue.Value * 3600 * 24;
               }
               else
               {
                 intValue = StringUtilities.getIntValue(parts[parts.Length - 3]);
                 if (intValue.HasValue)
-                  seconds += (double) (intValue.Value * 3600);
+                  seconds += intValue.Value * 3600;
               }
             }
           }
@@ -947,9 +947,9 @@ namespace com.zalrenex {
       int value = 0;
       for (int index = begin; index < length + begin; ++index)
       {
-        if ((int) s[index] < 48 || (int) s[index] > 57)
+        if (s[index] < 48 || s[index] > 57)
           return -1;
-        value = value * 10 + ((int) s[index] - 48);
+        value = value * 10 + (s[index] - 48);
       }
       return value;
     }
@@ -2364,16 +2364,16 @@ namespace com.zalrenex {
       if (type == StringUtilities.RIF_FILE)
         return StringUtilities.isFileCharacter(c);
       if (type == StringUtilities.RIF_ID)
-        return (int) c >= 48 && (int) c <= 57 || (int) c >= 65 && (int) c <= 90 || (int) c >= 97 && (int) c <= 122 || (int) c == 58 || (int) c == 95 || (int) c == 46 || (int) c == 124;
+        return c >= 48 && c <= 57 || c >= 65 && c <= 90 || c >= 97 && c <= 122 || c == 58 || c == 95 || c == 46 || c == 124;
       if (type == StringUtilities.RIF_ID_PART)
-        return (int) c >= 48 && (int) c <= 57 || (int) c >= 65 && (int) c <= 90 || (int) c >= 97 && (int) c <= 122 || (int) c == 95;
+        return c >= 48 && c <= 57 || c >= 65 && c <= 90 || c >= 97 && c <= 122 || c == 95;
       return false;
     }
 
     public static bool isFileCharacter(byte c)
     {
       // Covers '-', '.', '/', digits, letters, '\' and '_'.
-      return (int) c >= 45 && (int) c <= 57 || (int) c >= 65 && (int) c <= 90 || (int) c == 92 || (int) c == 95 || (int) c >= 97 && (int) c <= 122;
+      return c >= 45 && c <= 57 || c >= 65 && c <= 90 || c == 92 || c == 95 || c >= 97 && c <= 122;
     }
 
     /// <summary>
@@ -2386,7 +2386,7 @@ namespace com.zalrenex {
     public static List<int>[] countStringsInFile(byte[] file, IList<string> toFind, int type)
     {
       if (file == null || file.Length == 0 || (toFind == null || toFind.Count == 0))
-        return (List<int>[]) null;
+        return null;
       List<int>[] matches = new List<int>[toFind.Count];
       int[] matchedCounts = new int[toFind.Count];
       bool found = false;
@@ -2424,7 +2424,7 @@ namespace com.zalrenex {
         }
       }
       if (!found)
-        return (List<int>[]) null;
+        return null;
       return matches;
     }
 
@@ -2501,7 +2501,7 @@ namespace com.zalrenex {
       for (int index = 0; index < replacements.Count; ++index)
       {
         int length = replacements[index][0] - sourceIndex;
-        Array.ConstrainedCopy((Array) file, sourceIndex, (Array) result, destinationIndex, length);
+        Array.ConstrainedCopy(file, sourceIndex, result, destinationIndex, length);
         sourceIndex += length;
         destinationIndex += length;
         string s = toReplace[replacements[index][1]];
@@ -2511,7 +2511,7 @@ namespace com.zalrenex {
         sourceIndex += toFind[replacements[index][1]].Length;
       }
       if (sourceIndex < file.Length)
-        Array.ConstrainedCopy((Array) file, sourceIndex, (Array) result, destinationIndex, file.Length - sourceIndex);
+        Array.ConstrainedCopy(file, sourceIndex, result, destinationIndex, file.Length - sourceIndex);
       return result;
     }
 
