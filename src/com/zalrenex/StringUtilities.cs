@@ -1563,7 +1563,6 @@ namespace com.zalrenex {
         unicodeLocalisation.TryGetValue("datefields", out data);
       if (data == null)
         data = new Dictionary<string, string>();
-      string empty = string.Empty;
       int seconds = cronline.Seconds != null && cronline.Seconds.BaseElement.isContinuous ? cronline.Seconds.BaseElement.Each : 0;
       if (seconds > 0)
         return string.Format(StringUtilities.getTimespanFormat(data, "second", seconds, shortstring), seconds);
@@ -1579,7 +1578,7 @@ namespace com.zalrenex {
       int months = cronline.Month.BaseElement.isContinuous ? cronline.Month.BaseElement.Each : 0;
       if (months > 0)
         return string.Format(StringUtilities.getTimespanFormat(data, "month", months, shortstring), months);
-      return empty;
+      return string.Empty;
     }
 
     /// <summary>
