@@ -18,7 +18,7 @@ namespace com.zalrenex {
         public static readonly IDataTypeProbe[] tempVBatDataTypes = DataTypeProbe.fromIdsProbes(new int[] { 13, 5 }, null);
 
         public static readonly IDataTypeProbe[] ovDataTypes = DataTypeProbe.fromIdsProbes(new int[] { 20 }, null);
-		public static readonly IDataTypeProbe[] frameDataTypes = DataTypeProbe.fromIdsProbes(new int[] { 65 }, null);
+		public static readonly IDataTypeProbe[] frameDataTypes = DataTypeProbe.fromIdsProbes(new int[] { DataTypeId.ARRAY_LONG }, null);
 
 		/// <summary>
 		/// Compare les dates de deux releves
