@@ -743,32 +743,32 @@ namespace com.zalrenex.parser
                 // columns at the ends are trimmed, and sections with no values are skipped.
                 foreach(IniSection s in ip.Sections.Values)
                 {
-                    String r1 = "";
+                    String row = "";
                     foreach(String rs in keys)
                     {
-                        String c1 = "";
+                        String cell = "";
                         if(rs == "[]") // nom section
                         {
-                            c1 = s.Name;
+                            cell = s.Name;
                         }
                         else
                         {
-                            c1 = s.getStringValue(rs);
+                            cell = s.getStringValue(rs);
                         }
-                        if(!String.IsNullOrEmpty(c1))
+                        if(!String.IsNullOrEmpty(cell))
                         {
-                            r1 += c1;
+                            row += cell;
                         }
-                        r1 += "\t";
+                        row += "\t";
                     }
-                    r1 = r1.Trim();
-                    if (r1.Length > 0)
+                    row = row.Trim();
+                    if (row.Length > 0)
                     { 
                         if(res.Length > 0)
                         {
                             res += "\n";
                         }
-                        res += r1;
+                        res += row;
                     }
                 }
                 return new ValueElement(res);
