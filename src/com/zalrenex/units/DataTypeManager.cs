@@ -291,8 +291,8 @@ namespace com.zalrenex.units
                         default:
                             DataTypeInfo dti = DataTypeManager.getDT(dt);
                             if (dti != null) {
-                                foreach (int num in dti.ImportInfos.Keys) {
-                                    dic[num] = dt;
+                                foreach (int importId in dti.ImportInfos.Keys) {
+                                    dic[importId] = dt;
                                 }
                             }
                             break;
