@@ -170,7 +170,7 @@ namespace com.zalrenex.welrilio.view.Forms
             get { return _showMaxDbm; }
             set { _showMaxDbm = value; }
         }
-        private delegate void dk(string p0, float p1, bool p2, bool p3, DateTime p4, object p5, object[] p6); 
+        private delegate void AddSensorToListHandler(string sensorName, float rssiLevel, bool check, bool showError, DateTime lastTime, object origin, object[] extra); 
         #endregion
 
         /// <summary>
@@ -220,7 +220,7 @@ namespace com.zalrenex.welrilio.view.Forms
             }
             if (InvokeRequired)
             {
-                BeginInvoke(new dk(AddSensorToList), sensorName, rssiLevel, check, showError, lastTime, origin, extra);
+                BeginInvoke(new AddSensorToListHandler(AddSensorToList), sensorName, rssiLevel, check, showError, lastTime, origin, extra);
                 return;
             }
             if (sensorName == null)
