@@ -43,21 +43,21 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
 
         public IDictionary<string, ISavedInfos> retrieveSavedDevices()
         {
-            IDictionary<string, ISavedInfos> IDictionary = null;
+            IDictionary<string, ISavedInfos> devices = null;
             if (this._parent != null)
             {
-                IDictionary = new Dictionary<string, ISavedInfos>();
+                devices = new Dictionary<string, ISavedInfos>();
                 // Keyed by sn here, unlike the root form, which is keyed by display label.
                 foreach (NamedDeviceInfos namedDeviceInfos in ((NameOnlyDevice)this._parent.getInnerDevice()).getInnerDevices())
                 {
-                    IDictionary[namedDeviceInfos.getDeviceSn()] = namedDeviceInfos;
+                    devices[namedDeviceInfos.getDeviceSn()] = namedDeviceInfos;
                 }
             }
             else
             {
-                IDictionary = SavedListHelper.retrieveSavedDevices(this._manager, this._presentationType, null, null, null, null, this._withArchive);
+                devices = SavedListHelper.retrieveSavedDevices(this._manager, this._presentationType, null, null, null, null, this._withArchive);
             }
-            return IDictionary;
+            return devices;
         }
 
         /// <summary>
@@ -94,14 +94,14 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                         return;
                     }
                     this._isUpdating = true;
-                    ArrayList arrayList = new ArrayList();
+                    ArrayList children = new ArrayList();
                     if (this._type != ElementType.GroupSensors)
                     {
                         return;
                     }
-                    IDictionary<string, ISavedInfos> IDictionary = this.retrieveSavedDevices();
-                    Dictionary<string, ISensorLinkInfo> dictionary = new Dictionary<string, ISensorLinkInfo>();
-                    List<string> list = new List<string>();
+                    IDictionary<string, ISavedInfos> savedDevices = this.retrieveSavedDevices();
+                    Dictionary<string, ISensorLinkInfo> linkInfos = new Dictionary<string, ISensorLinkInfo>();
+                    List<string> reachableSns = new List<string>();
                     // Collects the bridge boxes and every sensor seen by a link. Link errors are
                     // ignored, so saved devices still list.
                     if (CommunicationServices.getInstance().IsWijiConnected())
@@ -112,13 +112,13 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                             {
                                 if (DeviceInformations.isBridgeBox(communication.getAccessPointSn()))
                                 {
-                                    list.Add(communication.getAccessPointSn());
+                                    reachableSns.Add(communication.getAccessPointSn());
                                 }
                                 foreach (ISensorLinkInfo consolidatedInfos in communication.GetSensorLinkInfos())
                                 {
                                     // When several links see the same sensor, the last link
                                     // processed wins.
-                                    dictionary[consolidatedInfos.SensorName] = consolidatedInfos;
+                                    linkInfos[consolidatedInfos.SensorName] = consolidatedInfos;
                                 }
                             }
                         }
@@ -126,27 +126,27 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                         {
                         }
                     }
-                    Dictionary<string, DeviceElement> dictionary2 = null;
-                    foreach (KeyValuePair<string, ISavedInfos> current in IDictionary)
+                    Dictionary<string, DeviceElement> activeByKey = null;
+                    foreach (KeyValuePair<string, ISavedInfos> entry in savedDevices)
                     {
-                        ISavedInfos savedDevice = current.Value;
+                        ISavedInfos savedDevice = entry.Value;
                         string sn = savedDevice.getDeviceSn();
                         string name = savedDevice.getDeviceName();
-                        string text = null;
+                        string duplicateKey = null;
                         // Duplicate detection applies only to BySensorOnly, by sn, and to
                         // ByNameAndSensor, by name. The other types never flag duplicates.
                         if (this._presentationType == PresentationType.BySensorOnly)
                         {
-                            text = sn;
+                            duplicateKey = sn;
                         }
                         else
                         {
                             if (this._presentationType == PresentationType.ByNameAndSensor)
                             {
-                                text = name;
+                                duplicateKey = name;
                             }
                         }
-                        DeviceElement deviceElement = new DeviceElement(this, sn, current.Key, savedDevice);
+                        DeviceElement deviceElement = new DeviceElement(this, sn, entry.Key, savedDevice);
                         // A device's date range is widened to span all of its children's dates.
                         foreach (Element child in deviceElement.getChildren())
                         {
@@ -170,23 +170,23 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                         {
                             deviceElement.setLastDataDate(this._lastDataDate);
                         }
-                        if (text != null)
+                        if (duplicateKey != null)
                         {
-                            if (dictionary2 == null)
+                            if (activeByKey == null)
                             {
-                                dictionary2 = new Dictionary<string, DeviceElement>();
+                                activeByKey = new Dictionary<string, DeviceElement>();
                             }
-                            DeviceElement deviceElement2 = null;
+                            DeviceElement activeElement = null;
                             // Of duplicates, the one with the later last-data date stays active.
                             // Example: dates 1 May and 3 May leave the 3 May node active and flag
                             // the other. A null date makes the comparison false, so the newer node
                             // gets flagged.
-                            if (dictionary2.TryGetValue(text, out deviceElement2))
+                            if (activeByKey.TryGetValue(duplicateKey, out activeElement))
                             {
-                                if (deviceElement2.getLastDataDate() < deviceElement.getLastDataDate())
+                                if (activeElement.getLastDataDate() < deviceElement.getLastDataDate())
                                 {
-                                    deviceElement2.setHasOtherDeviceMoreRecent(true);
-                                    dictionary2[text] = deviceElement;
+                                    activeElement.setHasOtherDeviceMoreRecent(true);
+                                    activeByKey[duplicateKey] = deviceElement;
                                 }
                                 else
                                 {
@@ -195,21 +195,21 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                             }
                             else
                             {
-                                dictionary2[text] = deviceElement;
+                                activeByKey[duplicateKey] = deviceElement;
                             }
                         }
-                        arrayList.Add(deviceElement);
+                        children.Add(deviceElement);
                         // Saved sensors are removed from the live sets so that only unsaved ones
                         // are added below.
                         if (savedDevice.getDeviceSn() != null)
                         {
-                            if (dictionary.ContainsKey(savedDevice.getDeviceSn()))
+                            if (linkInfos.ContainsKey(savedDevice.getDeviceSn()))
                             {
-                                dictionary.Remove(savedDevice.getDeviceSn());
+                                linkInfos.Remove(savedDevice.getDeviceSn());
                             }
-                            if (list.Contains(savedDevice.getDeviceSn()))
+                            if (reachableSns.Contains(savedDevice.getDeviceSn()))
                             {
-                                list.Remove(savedDevice.getDeviceSn());
+                                reachableSns.Remove(savedDevice.getDeviceSn());
                             }
                         }
                     }
@@ -217,28 +217,28 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                     // using the configured sensor names.
                     if (this._parent == null)
                     {
-                        foreach (ISensorLinkInfo current2 in dictionary.Values)
+                        foreach (ISensorLinkInfo linkInfo in linkInfos.Values)
                         {
-                            list.Add(current2.SensorName);
+                            reachableSns.Add(linkInfo.SensorName);
                         }
-                        foreach (string current3 in list)
+                        foreach (string sensorSn in reachableSns)
                         {
                             string deviceName = null;
-                            Settings.Instance.SensorNames.TryGetValue(current3, out deviceName);
-                            string text2 = SavedListHelper.getDeviceUserName(this._presentationType, current3, deviceName);
-                            DeviceElement deviceElement3 = new DeviceElement(this, current3, text2, null);
-                            arrayList.Add(deviceElement3);
-                            ISensorLinkInfo consolidatedInfos2;
-                            if (dictionary.TryGetValue(current3, out consolidatedInfos2))
+                            Settings.Instance.SensorNames.TryGetValue(sensorSn, out deviceName);
+                            string label = SavedListHelper.getDeviceUserName(this._presentationType, sensorSn, deviceName);
+                            DeviceElement sensorElement = new DeviceElement(this, sensorSn, label, null);
+                            children.Add(sensorElement);
+                            ISensorLinkInfo linkInfo;
+                            if (linkInfos.TryGetValue(sensorSn, out linkInfo))
                             {
                                 // Seeds the link so that a new node shows as connected before its
                                 // first refresh.
-                                deviceElement3.getLinksInfos().Add(consolidatedInfos2);
+                                sensorElement.getLinksInfos().Add(linkInfo);
                             }
                         }
                     }
-                    arrayList.Sort(new NameComparer());
-                    this._children = arrayList;
+                    children.Sort(new NameComparer());
+                    this._children = children;
                 }
             }
             finally
