@@ -64,18 +64,18 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                     break;
             }
             // Any type outside the four cases leaves devices null and throws here.
-            foreach (ISavedInfos current in devices.Values)
+            foreach (ISavedInfos device in devices.Values)
             {
-                if ((!withConfig.HasValue || (withConfig.Value && current.getConfigurations().Count > 0) || (!withConfig.Value && current.getConfigurations().Count == 0)) && (!withData.HasValue || (withData.Value && current.getDataFiles().Count > 0) || (!withData.Value && current.getDataFiles().Count == 0)) && (!withFilter.HasValue || (withFilter.Value && current.getFilters().Count > 0) || (!withFilter.Value && current.getFilters().Count == 0)))
+                if ((!withConfig.HasValue || (withConfig.Value && device.getConfigurations().Count > 0) || (!withConfig.Value && device.getConfigurations().Count == 0)) && (!withData.HasValue || (withData.Value && device.getDataFiles().Count > 0) || (!withData.Value && device.getDataFiles().Count == 0)) && (!withFilter.HasValue || (withFilter.Value && device.getFilters().Count > 0) || (!withFilter.Value && device.getFilters().Count == 0)))
                 {
-                    string deviceUserName = SavedListHelper.getDeviceUserName(current, ((type != null) ? type.Value : PresentationType.BySensorOnly));
+                    string deviceUserName = SavedListHelper.getDeviceUserName(device, ((type != null) ? type.Value : PresentationType.BySensorOnly));
                     // The result is keyed by label, so only the first device producing a given
                     // label is kept.
                     if (search == null || (deviceUserName != null && ((string)deviceUserName).IndexOf(search, StringComparison.OrdinalIgnoreCase) >= 0))
                     {
                         if (!result.ContainsKey(deviceUserName))
                         {
-                            result.Add(deviceUserName, current);
+                            result.Add(deviceUserName, device);
                         }
                     }
                 }
