@@ -85,7 +85,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
 		{
 			_model.SymbolType = (DataProviderGraphLine.GraphSymbolType)_cmbSymbols.SelectedValue;
 			_model.Fill = _chkFill.Checked;
-			_model.Size = (double)(decimal)_txtSize.Value;
+			_model.Size = (double)_txtSize.Value;
 		}
 
 		protected void fillUi()

@@ -61,7 +61,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
 		/// </summary>
 		protected void fillModel()
 		{
-			_model.Width = (double)(decimal)_txtLineWidth.Value;
+			_model.Width = (double)_txtLineWidth.Value;
 		}
 
 		protected void fillUi()

@@ -1229,7 +1229,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
 
         private void _menuFilterType_SelectedIndexChanged(object sender, EventArgs e)
         {
-            int val = (int)_menuFilterType.SelectedIndex;
+            int val = _menuFilterType.SelectedIndex;
             // An index of -1 is not persisted, so a cleared combo never overwrites the stored
             // choice.
             if (val >= 0)

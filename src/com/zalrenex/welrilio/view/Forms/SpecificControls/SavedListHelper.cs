@@ -71,7 +71,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                     string deviceUserName = SavedListHelper.getDeviceUserName(device, ((type != null) ? type.Value : PresentationType.BySensorOnly));
                     // The result is keyed by label, so only the first device producing a given
                     // label is kept.
-                    if (search == null || (deviceUserName != null && ((string)deviceUserName).IndexOf(search, StringComparison.OrdinalIgnoreCase) >= 0))
+                    if (search == null || (deviceUserName != null && deviceUserName.IndexOf(search, StringComparison.OrdinalIgnoreCase) >= 0))
                     {
                         if (!result.ContainsKey(deviceUserName))
                         {

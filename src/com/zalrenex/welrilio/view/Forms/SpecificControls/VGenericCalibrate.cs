@@ -243,7 +243,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
             {
                 // The adjustment is the wanted value minus the current reading. For example, a
                 // reading of 12.0 with 12.5 entered gives an adjustment of 0.5.
-                _calibrationAdjustement = (double)(Decimal)_txtH.Value - _measureFromSensor;
+                _calibrationAdjustement = (double)_txtH.Value - _measureFromSensor;
                 updateInfoText();
             }
             finally

@@ -270,15 +270,15 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls {
 					current = device.getDeviceModel().getCurrentParams().toDictionary();
 					loaded = device.getDeviceModel().getLoadedParams().toDictionary();
 				} else if ((ModifierKeys & Keys.Shift) == Keys.Shift) {
-					current = (Dictionary<string, object>)device.getDeviceModel().getCurrentParams().getTemplatedParams().getParamsHolder().getRealValues((Dictionary<string, object>)device.getDeviceModel().getCurrentParams().getTemplatedParams().getParamsHolder().getAllParameters(ParamReturnType.AllReal));
+					current = device.getDeviceModel().getCurrentParams().getTemplatedParams().getParamsHolder().getRealValues(device.getDeviceModel().getCurrentParams().getTemplatedParams().getParamsHolder().getAllParameters(ParamReturnType.AllReal));
 					loaded = device.getDeviceModel().getCurrentParams().toDictionary();
 				} else if (device is CDeviceWeb) {
 					var web = (CDeviceWeb)device;
-					current = (Dictionary<string, object>)web.getTemplatedParams().getParamsHolder().getRealValues((Dictionary<string, object>)web.getTemplatedParams().getParamsHolder().getAllParameters(ParamReturnType.AllReal, true));
-					loaded = (Dictionary<string, object>)device.getDeviceModel().getLoadedParams().getTemplatedParams().getParamsHolder().getRealValues((Dictionary<string, object>)device.getDeviceModel().getLoadedParams().getTemplatedParams().getParamsHolder().getAllParameters(ParamReturnType.AllReal, true));
+					current = web.getTemplatedParams().getParamsHolder().getRealValues(web.getTemplatedParams().getParamsHolder().getAllParameters(ParamReturnType.AllReal, true));
+					loaded = device.getDeviceModel().getLoadedParams().getTemplatedParams().getParamsHolder().getRealValues(device.getDeviceModel().getLoadedParams().getTemplatedParams().getParamsHolder().getAllParameters(ParamReturnType.AllReal, true));
 				} else {
-					current = (Dictionary<string, object>)device.getDeviceModel().getCurrentParams().getTemplatedParams().getParamsHolder().getRealValues((Dictionary<string, object>)device.getDeviceModel().getCurrentParams().getTemplatedParams().getParamsHolder().getAllParameters(ParamReturnType.AllReal));
-					loaded = (Dictionary<string, object>)device.getDeviceModel().getLoadedParams().getTemplatedParams().getParamsHolder().getRealValues((Dictionary<string, object>)device.getDeviceModel().getLoadedParams().getTemplatedParams().getParamsHolder().getAllParameters(ParamReturnType.AllReal));
+					current = device.getDeviceModel().getCurrentParams().getTemplatedParams().getParamsHolder().getRealValues(device.getDeviceModel().getCurrentParams().getTemplatedParams().getParamsHolder().getAllParameters(ParamReturnType.AllReal));
+					loaded = device.getDeviceModel().getLoadedParams().getTemplatedParams().getParamsHolder().getRealValues(device.getDeviceModel().getLoadedParams().getTemplatedParams().getParamsHolder().getAllParameters(ParamReturnType.AllReal));
 				}
 				// Each matched key is removed from loaded, so the second loop lists only keys
 				// present in loaded alone, with a null current value.
