@@ -446,17 +446,17 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
         protected bool EqualsToPartialElement(Element partialElement)
         {
             bool ok = partialElement.getType().Equals(this._type);
-            bool ok2;
+            bool sameTypeAndName;
             if (ok)
             {
-                ok2 = partialElement.getName().Equals(this._name);
+                sameTypeAndName = partialElement.getName().Equals(this._name);
             }
             else
             {
-                ok2 = false;
+                sameTypeAndName = false;
             }
 
-            if (ok2)
+            if (sameTypeAndName)
             {
                 // Nullable Equals treats two unset dates as equal, so elements without dates can
                 // still match.
@@ -888,30 +888,30 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                     {
                         List<IDataProvider> toAdd = new List<IDataProvider>();
                         IDataProvider[] allDataProviders = this.getDataProviders();
-                        foreach (IDataProvider foo in allDataProviders)
+                        foreach (IDataProvider provider in allDataProviders)
                         {
-                            if (foo == null)
+                            if (provider == null)
                             {
                                 continue;
                             }
                             // A provider is kept only if at least one non-null probe is not raw.
                             // Providers whose probes are all raw or null are left out of the
                             // graph.
-                            bool anyV4 = true;
-                            foreach (IDataTypeProbe probe in foo.getDataTypesProbes())
+                            bool allRaw = true;
+                            foreach (IDataTypeProbe probe in provider.getDataTypesProbes())
                             {
                                 if (probe != null)
                                 {
                                     if (!probe.isRaw())
                                     {
-                                        anyV4 = false;
+                                        allRaw = false;
                                         break;
                                     }
                                 }
                             }
-                            if (!anyV4)
+                            if (!allRaw)
                             {
-                                toAdd.Add(foo);
+                                toAdd.Add(provider);
                             }
                         }
                         if (toAdd.Count > 0)
