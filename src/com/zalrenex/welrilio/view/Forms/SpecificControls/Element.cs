@@ -180,13 +180,11 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
             if (tag is ISavedInfos)
             {
                 ISavedInfos inf = (ISavedInfos)tag;
-                Element foo = this;
 
                 long nb = inf.getDataCount();
                 // A count of zero or less is stored as null, so "no records" and "unknown" look
                 // the same to callers.
-                int? val = (nb > 0 ? (int)nb : (int?)null);
-                foo._recordsCount = val;
+                this._recordsCount = (nb > 0 ? (int)nb : (int?)null);
                 this._retrievalDate = getDateOrNull(inf.getRetrievalDate());
                 this._lastDataDate = getDateOrNull(inf.getLastDataDate());
                 this._firstDataDate = getDateOrNull(inf.getFirstDataDate());
