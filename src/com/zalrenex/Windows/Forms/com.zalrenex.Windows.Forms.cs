@@ -599,12 +599,12 @@ namespace com.zalrenex.Windows.Forms
             }
             else if (e.KeyChar == this.getSeparator())
             {
-                int i2 = this.getPartCount(this.SelectionStart);
+                int partNum = this.getPartCount(this.SelectionStart);
                 // A dot typed in any part jumps to the next part; SelectPart clamps at the last
                 // one.
-                if (i2 <= this.getMaxPart())
+                if (partNum <= this.getMaxPart())
                 {
-                    this.SelectPart(i2 + 1);
+                    this.SelectPart(partNum + 1);
                 }
             }
             else if (char.IsDigit(e.KeyChar))
@@ -735,10 +735,10 @@ namespace com.zalrenex.Windows.Forms
 
                 // The separator key jumps to the next minutes or seconds pair after the caret, or
                 // to the last pair if no colon follows.
-                int i2 = text.IndexOf(':', i);
-                if (i2 > 0)
+                int colon = text.IndexOf(':', i);
+                if (colon > 0)
                 {
-                    this.SelectionStart = i2 + 1;
+                    this.SelectionStart = colon + 1;
                 }
                 else
                 {
@@ -1429,7 +1429,7 @@ namespace com.zalrenex.Windows.Forms
             {
                 // Remembers a typed leading minus, because parsing "-0" or "-0.0" loses the sign.
                 bool negative = (TextType != TextType.PositiveInteger && TextType != TextType.PositiveDecimal && value.Length > 1 && value[0] == getNegativeSign());
-                int actual = 0;
+                int leadingZeros = 0;
 
                 // Counts the leading zeros (ignoring spaces and signs) up to the first other
                 // character, so they can be put back after parsing: "007" keeps "007".
@@ -1441,11 +1441,11 @@ namespace com.zalrenex.Windows.Forms
                     }
                     if (value[j] == '0')
                     {
-                        actual++;
+                        leadingZeros++;
                     }
                 }
 
-                int actual2 = 0;
+                int trailingZeros = 0;
                 int ind = value.IndexOf(getSeparator());
                 if (isDecimal() && ind >= 0)
                 {
@@ -1459,7 +1459,7 @@ namespace com.zalrenex.Windows.Forms
                         }
                         if (value[j] == '0')
                         {
-                            actual2++;
+                            trailingZeros++;
                         }
                     }
                 }
@@ -1481,26 +1481,26 @@ namespace com.zalrenex.Windows.Forms
                 // own string already has ("0.5"), so it is not added twice.
                 if (isDecimal() && Math.Abs(val) < 1)
                 {
-                    actual--;
+                    leadingZeros--;
                 }
 
-                if (actual > 0)
+                if (leadingZeros > 0)
                 {
                     if (val == 0)
                     {
                         // A zero value is shown as the counted zeros alone, e.g. "000" stays
                         // "000".
-                        value = new string('0', actual);
+                        value = new string('0', leadingZeros);
                     }
                     else if (!char.IsDigit(value[0]))
                     {
                         // When the formatted value starts with a sign, the zeros go after it, e.g.
                         // "-007" stays "-007".
-                        value = value[0] + new string('0', actual) + value.Substring(1);
+                        value = value[0] + new string('0', leadingZeros) + value.Substring(1);
                     }
                     else
                     {
-                        value = new string('0', actual) + value;
+                        value = new string('0', leadingZeros) + value;
                     }
                 }
                 if (negative)
@@ -1511,7 +1511,7 @@ namespace com.zalrenex.Windows.Forms
                     }
                 }
 
-                if (actual2 > 0)
+                if (trailingZeros > 0)
                 {
                     // If the separator was lost by parsing, as with "1.0" formatted as "1", it is
                     // added back before the trailing zeros.
@@ -1519,7 +1519,7 @@ namespace com.zalrenex.Windows.Forms
                     {
                         value +=  getSeparator().ToString();
                     }
-                    value += new string('0', actual2);
+                    value += new string('0', trailingZeros);
                 }
 
                 return value;
@@ -1576,7 +1576,7 @@ namespace com.zalrenex.Windows.Forms
             string def = getDefaultValue();
             if (this.SelectionLength > 0)
             {
-                int j2 = 0;
+                int kept = 0;
                 char[] txt = new char[val.Length];
                 for (int j = 0; j < val.Length; j++)
                 {
@@ -1588,19 +1588,19 @@ namespace com.zalrenex.Windows.Forms
                         // both neighbours are dots or text edges.
                         if ((j <= 0 || val[j - 1] == this.getSeparator()) && (j + 1 >= val.Length || val[j + 1] == this.getSeparator()))
                         {
-                            txt[j2++] = '0';
+                            txt[kept++] = '0';
                         }
                     }
                     else
                     {
-                        txt[j2++] = val[j];
+                        txt[kept++] = val[j];
                     }
 
 
                 }
                 // The rebuilt text is validated, which also strips leading zeros the removal may
                 // leave.
-                val = this.getValidatedString(new string(txt, 0, j2));
+                val = this.getValidatedString(new string(txt, 0, kept));
             }
             return val;
         }
