@@ -264,12 +264,12 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
             }
             else if (this._isUsbConnected && CommunicationManager.Instance.getBestWijiCom(this._device) != null)
             {
-                CDevice device2 = ControllerServices.getInstance().getDevice(this._device, false);
-                if (device2 != null && !ViewServices.getInstance().SaveIfParamsDifferentsOnBridgeBox(device2))
+                CDevice device = ControllerServices.getInstance().getDevice(this._device, false);
+                if (device != null && !ViewServices.getInstance().SaveIfParamsDifferentsOnBridgeBox(device))
                 {
                     return false;
                 }
-                if (device2 != null && !ViewServices.getInstance().TestBridgeBoxRecording(device2, true))
+                if (device != null && !ViewServices.getInstance().TestBridgeBoxRecording(device, true))
                 {
                     return false;
                 }

@@ -149,8 +149,8 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                             return el;
                         else if (el != null)
                         {
-                            Element el2 = findElement(el, path);
-                            if (el2 != null) return el2;
+                            Element found = findElement(el, path);
+                            if (found != null) return found;
                         }
                     }
                 }
@@ -232,8 +232,8 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                 }
                 else if (el.getChildren() != null)
                 {
-                    foreach (Element el2 in el.getChildren())
-                        getConfigSavedInfos(el2, l);
+                    foreach (Element child in el.getChildren())
+                        getConfigSavedInfos(child, l);
                 }
                 break;
             }
@@ -685,10 +685,10 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                 {
                     // A locked configuration is not re-read here. It falls through to the child
                     // walk, which does nothing for a leaf.
-                    ConfigFileInfo cfi1 = element.getTag() as ConfigFileInfo;
-                    if (cfi1 != null && cfi1.IsUnlocked())
+                    ConfigFileInfo config = element.getTag() as ConfigFileInfo;
+                    if (config != null && config.IsUnlocked())
                     {
-                        cfi1.readFromFile(true);
+                        config.readFromFile(true);
                     }
                     else if (element.getTag() is DataFileInfo)
                     {
