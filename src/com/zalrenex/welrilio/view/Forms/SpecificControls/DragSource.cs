@@ -30,17 +30,17 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
             {
                 foreach(int idx in ((ListView)olv).SelectedIndices)
                 {
-                    Element item1 = (Element)olv.GetModelObject(idx);
+                    Element element = (Element)olv.GetModelObject(idx);
                     // One data-type item is enough to add the columns for the whole drag, so the
                     // scan stops at the first match.
-                    if (check = (DragSource.isDataTypes.Contains(item1.getType())))
+                    if (check = (DragSource.isDataTypes.Contains(element.getType())))
                         break;
                 }
             }
             else
             {
-                Element item1 = (Element)olv.GetModelObject(olv.SelectedIndex);
-                check = item1 != null && DragSource.isDataTypes.Contains(item1.getType());
+                Element element = (Element)olv.GetModelObject(olv.SelectedIndex);
+                check = element != null && DragSource.isDataTypes.Contains(element.getType());
             }
             OLVColumn tmprProperties = null;
             OLVColumn etype = null;

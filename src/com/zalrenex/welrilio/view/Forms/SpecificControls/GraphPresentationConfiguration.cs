@@ -226,11 +226,11 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                     c.Validated -= _subControl_Validated;
                 _pnlGraphRepresentationType.Controls.Clear();
                 IGraphConfigurationTypeConfig sel = _cmbPresentationType.SelectedValue as IGraphConfigurationTypeConfig;
-                Control c1 = sel as Control;
+                Control editor = sel as Control;
                 // Each entry in _availableConfigs must also be a Control (and a UserControl for
                 // the AutoSizeMode cast below); otherwise no editor is shown and the current
                 // configuration is cleared.
-                if (sel == null || c1 == null)
+                if (sel == null || editor == null)
                 {
                     _currentConfiguration = null;
                     UserControl_Validated(sender, e);
@@ -243,14 +243,14 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                 lbl.BackColor = Color.AliceBlue;
                 lbl.Dock = DockStyle.Top;
                 lbl.BorderStyle = BorderStyle.FixedSingle;
-                c1.Dock = DockStyle.Fill;
+                editor.Dock = DockStyle.Fill;
                 // Removing first keeps exactly one subscription when the same editor instance is
                 // shown again.
-                c1.Validated -= _subControl_Validated;
-                c1.Validated += _subControl_Validated;
-                _pnlGraphRepresentationType.Controls.Add(c1);
-                c1.AutoSize = true;
-                ((UserControl)c1).AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
+                editor.Validated -= _subControl_Validated;
+                editor.Validated += _subControl_Validated;
+                _pnlGraphRepresentationType.Controls.Add(editor);
+                editor.AutoSize = true;
+                ((UserControl)editor).AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
                 _currentConfiguration = sel;
                 // The existing graph settings are loaded into the chosen editor first, then read
                 // back, so the model always holds the object the visible editor edits.

@@ -619,32 +619,32 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls {
 					return;
 				}
 				DeviceInformations.setBoardInfosReader(JsonConfigReader.Instance);
-				var t0 = ControllerServices.getInstance().getActiveDevice() as CBridgeBox;
-				if (t0 != null) {
-					var loadedFiles = t0.getModel().getLoadedFiles();
+				var bridgeBox = ControllerServices.getInstance().getActiveDevice() as CBridgeBox;
+				if (bridgeBox != null) {
+					var loadedFiles = bridgeBox.getModel().getLoadedFiles();
 					// Configuration is cleared before the saved loaded files are replayed, so the
 					// view is rebuilt from them with the new templates.
-					t0.getModel().getCurrentParams().clearConfiguration(true);
+					bridgeBox.getModel().getCurrentParams().clearConfiguration(true);
 					var files = new MemoryFile[loadedFiles.Count];
 					var i = 0;
 					foreach (var value in loadedFiles.Values) {
 						files[i++] = value;
 					}
-					t0.loadViewParameters(files);
-					t0.clearView();
-					t0.refreshParamsView();
-					t0.setIsLoading(false);
+					bridgeBox.loadViewParameters(files);
+					bridgeBox.clearView();
+					bridgeBox.refreshParamsView();
+					bridgeBox.setIsLoading(false);
 				} else {
-					var t3 = ControllerServices.getInstance().getActiveDevice() as CDeviceWeb;
-					if (t3 != null) {
-						t3.getTemplatedParams().updateUsableTemplates();
-						var files=t3.getNParams().toFiles();
-						t3.getNParams().fromFiles(files,null,false);
+					var webDevice = ControllerServices.getInstance().getActiveDevice() as CDeviceWeb;
+					if (webDevice != null) {
+						webDevice.getTemplatedParams().updateUsableTemplates();
+						var files=webDevice.getNParams().toFiles();
+						webDevice.getNParams().fromFiles(files,null,false);
 
-						t3.getWebService().SendTranslations(null, null);
-						t3.getWebService().updateMessages();
-						t3.getWebService().SendInfos(null, null);
-						t3.doUIReplace(null);
+						webDevice.getWebService().SendTranslations(null, null);
+						webDevice.getWebService().updateMessages();
+						webDevice.getWebService().SendInfos(null, null);
+						webDevice.doUIReplace(null);
 						
 					}
 				}
