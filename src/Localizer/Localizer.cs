@@ -47,7 +47,7 @@ namespace Localizer
         private ResourceManager m_ResourceManager;
         public bool m_isDisposed;
 
-        private int i;
+        private int _canExtendCalls;
 
         private string _tag;
 
@@ -111,7 +111,7 @@ namespace Localizer
 
         public bool CanExtend(object extendee)
         {
-            Tag = (i++).ToString();
+            Tag = (_canExtendCalls++).ToString();
             return extendee is Component;
         }
 
@@ -198,11 +198,11 @@ namespace Localizer
         {
             try
             {
-                foreach (Localizer val in Localizer.m_Localizers)
+                foreach (Localizer localizer in Localizer.m_Localizers)
                 {
-                    if (val != null && !val.m_isDisposed)
+                    if (localizer != null && !localizer.m_isDisposed)
                     {
-                        val.UpdateResourceStrings();
+                        localizer.UpdateResourceStrings();
                     }
                 }
             }
