@@ -42,9 +42,9 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                 Element element = (Element)olv.GetModelObject(olv.SelectedIndex);
                 check = element != null && DragSource.isDataTypes.Contains(element.getType());
             }
-            OLVColumn tmprProperties = null;
-            OLVColumn etype = null;
-            OLVColumn retKey = null;
+            OLVColumn typeColumn = null;
+            OLVColumn deviceColumn = null;
+            OLVColumn retrievalDateColumn = null;
             OLVColumn firstData = null;
             OLVColumn lastData = null;
             OLVColumn fileCreated = null;
@@ -54,12 +54,12 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
             {
                 // Columns are added to AllColumns only, never to the visible Columns, so they are
                 // hidden and reach the drag data only through IncludeHiddenColumnsInDataTransfer.
-                tmprProperties = new OLVColumn{AspectName = "getType",
+                typeColumn = new OLVColumn{AspectName = "getType",
                     DisplayIndex=6 
                 };
-                etype = new OLVColumn{ AspectName= "getElementDevice", DisplayIndex = 7 
+                deviceColumn = new OLVColumn{ AspectName= "getElementDevice", DisplayIndex = 7 
                 };
-                retKey = new OLVColumn{ AspectName= "getRetrievalDateTicks", DisplayIndex = 8 
+                retrievalDateColumn = new OLVColumn{ AspectName= "getRetrievalDateTicks", DisplayIndex = 8 
                 };
                 firstData = new OLVColumn{ AspectName ="getFirstDataDateTicks" , DisplayIndex = 9 
                 };
@@ -67,9 +67,9 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                 };
                 fileCreated = new OLVColumn { AspectName = "getFileCreatedDateTicks", DisplayIndex = 11 
                 };
-                olv.AllColumns.Add(tmprProperties);
-                olv.AllColumns.Add(etype);
-                olv.AllColumns.Add(retKey);
+                olv.AllColumns.Add(typeColumn);
+                olv.AllColumns.Add(deviceColumn);
+                olv.AllColumns.Add(retrievalDateColumn);
                 olv.AllColumns.Add(firstData);
                 olv.AllColumns.Add(lastData);
                 olv.AllColumns.Add(fileCreated);
@@ -84,9 +84,9 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
             object result = base.StartDrag(olv, button, item);
             if (check)
             {
-                olv.AllColumns.Remove(tmprProperties);
-                olv.AllColumns.Remove(etype);
-                olv.AllColumns.Remove(retKey);
+                olv.AllColumns.Remove(typeColumn);
+                olv.AllColumns.Remove(deviceColumn);
+                olv.AllColumns.Remove(retrievalDateColumn);
                 olv.AllColumns.Remove(firstData);
                 olv.AllColumns.Remove(lastData);
                 olv.AllColumns.Remove(fileCreated);

@@ -622,8 +622,8 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls {
                     // present twice in the layout.
                     this.migLayout1.Controls.Remove(this._currentFilterConfiguration as Control); // this will prevent exception when a conrol is added twice or more to the layout
                 }
-                Dictionary<object, int[]> _container = Grid.GetGridPositions(this.migLayout1);
-                foreach (KeyValuePair<object, int[]> kp in _container)
+                Dictionary<object, int[]> gridPositions = Grid.GetGridPositions(this.migLayout1);
+                foreach (KeyValuePair<object, int[]> kp in gridPositions)
                 {
                     
                     // Rows 0 to 4 hold the fixed name, device, data, type and title controls.
