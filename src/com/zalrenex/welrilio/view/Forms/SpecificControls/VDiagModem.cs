@@ -376,9 +376,9 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
             var sources = new List<TranslatedValue<int>>();
             // The delay choices are in seconds: under a minute they are shown as seconds,
             // otherwise as whole minutes. The value 0 means start now.
-            var _arrMinValues = new[] { 15, 30, 45, 60, 120, 180, 300, 600 };
+            var delaySeconds = new[] { 15, 30, 45, 60, 120, 180, 300, 600 };
             sources.Add(new TranslatedValue<int>(0).translate(TranslationManager.Default.t("Now")));
-            foreach (var timeS in _arrMinValues)
+            foreach (var timeS in delaySeconds)
             {
                 if (timeS < 60)
                     sources.Add(new TranslatedValue<int>(timeS).translateF(StringUtilities.getTimespanFormat("second-future", timeS, true, null), timeS, "s"));
