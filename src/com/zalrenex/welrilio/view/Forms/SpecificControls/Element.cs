@@ -385,8 +385,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
             }
             else
             {
-                Element parentf = el.parent;
-                if (parentf != null)
+                if (el.parent != null)
                 {
                     return findParentDevice(el.parent);
                 }

@@ -601,7 +601,6 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                     // nothing when that list is null.
                     if (element is DeviceElement && filesModifiedList != null)
                     {
-                        List<object> ls = filesModifiedList;
                         DeviceElement de = (DeviceElement)element;
                         string s = de.getName();
                         foreach (ConfigFileInfo dfi in de.getInnerDevice().getConfigurations())
@@ -609,14 +608,14 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                             string ss = Path.GetDirectoryName(((BaseDataFileInfo)dfi).getFilePath());
                             // Duplicates are skipped, so a directory shared by several files is
                             // listed once.
-                            if (!ls.Contains(ss))
-                                ls.Add(ss);
+                            if (!filesModifiedList.Contains(ss))
+                                filesModifiedList.Add(ss);
                         }
                         foreach (DataFileInfo dfi in de.getInnerDevice().getDataFiles())
                         {
                             string ss = Path.GetDirectoryName(((BaseDataFileInfo)dfi).getFilePath());
-                            if (!ls.Contains(ss))
-                                ls.Add(ss);
+                            if (!filesModifiedList.Contains(ss))
+                                filesModifiedList.Add(ss);
                         }
                     }
                     return true;

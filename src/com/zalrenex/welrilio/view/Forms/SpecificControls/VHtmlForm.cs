@@ -128,7 +128,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
         {
             if (InvokeRequired)
             {
-                IAsyncResult nRet = BeginInvoke(new Fun<string, VHtmlForm>(setContent), content);
+                BeginInvoke(new Fun<string, VHtmlForm>(setContent), content);
             }
             else
             {
