@@ -605,7 +605,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                         string s = de.getName();
                         foreach (ConfigFileInfo dfi in de.getInnerDevice().getConfigurations())
                         {
-                            string ss = Path.GetDirectoryName(((BaseDataFileInfo)dfi).getFilePath());
+                            string ss = Path.GetDirectoryName(dfi.getFilePath());
                             // Duplicates are skipped, so a directory shared by several files is
                             // listed once.
                             if (!filesModifiedList.Contains(ss))
@@ -613,7 +613,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                         }
                         foreach (DataFileInfo dfi in de.getInnerDevice().getDataFiles())
                         {
-                            string ss = Path.GetDirectoryName(((BaseDataFileInfo)dfi).getFilePath());
+                            string ss = Path.GetDirectoryName(dfi.getFilePath());
                             if (!filesModifiedList.Contains(ss))
                                 filesModifiedList.Add(ss);
                         }
