@@ -605,17 +605,17 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                         string s = de.getName();
                         foreach (ConfigFileInfo dfi in de.getInnerDevice().getConfigurations())
                         {
-                            string ss = Path.GetDirectoryName(dfi.getFilePath());
+                            string directory = Path.GetDirectoryName(dfi.getFilePath());
                             // Duplicates are skipped, so a directory shared by several files is
                             // listed once.
-                            if (!filesModifiedList.Contains(ss))
-                                filesModifiedList.Add(ss);
+                            if (!filesModifiedList.Contains(directory))
+                                filesModifiedList.Add(directory);
                         }
                         foreach (DataFileInfo dfi in de.getInnerDevice().getDataFiles())
                         {
-                            string ss = Path.GetDirectoryName(dfi.getFilePath());
-                            if (!filesModifiedList.Contains(ss))
-                                filesModifiedList.Add(ss);
+                            string directory = Path.GetDirectoryName(dfi.getFilePath());
+                            if (!filesModifiedList.Contains(directory))
+                                filesModifiedList.Add(directory);
                         }
                     }
                     return true;
