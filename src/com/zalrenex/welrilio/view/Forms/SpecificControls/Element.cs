@@ -943,11 +943,11 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
         {
             if (_type == ElementType.Config)
             {
-                TemplatedParamsInfos re = ((ConfigFileInfo) _tag).getInfos();
-                if (re != null) {
+                TemplatedParamsInfos infos = ((ConfigFileInfo) _tag).getInfos();
+                if (infos != null) {
                     // The template variant depends on whether the element's device is V4.
-                    re._prefferedVariant = DeviceInformations.isV4(this._sensor) ? "oldv4" : "old";
-                    return re.getTemplatesString();
+                    infos._prefferedVariant = DeviceInformations.isV4(this._sensor) ? "oldv4" : "old";
+                    return infos.getTemplatesString();
                 }
             }
             return null;

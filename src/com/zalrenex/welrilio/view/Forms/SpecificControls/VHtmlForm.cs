@@ -61,12 +61,12 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
             {
                 try
                 {
-                    object nRet = Resources.ResourceManager.GetObject(e.Src.Substring(4).Trim());
+                    object resource = Resources.ResourceManager.GetObject(e.Src.Substring(4).Trim());
                     // A missing or non-image resource gives no callback, but e.Handled is still
                     // set below, so the renderer loads nothing for it.
-                    if (nRet is Image)
+                    if (resource is Image)
                     {
-                        e.Callback(nRet as Image);
+                        e.Callback(resource as Image);
                         e.Handled = true;
                     }
                 }
