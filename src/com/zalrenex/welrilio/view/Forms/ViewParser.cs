@@ -1608,7 +1608,7 @@ namespace com.zalrenex.welrilio.view.Forms
             }
         }
 
-        private delegate TableLayoutPanel RetrievePanelDelegate(Control p0, IDictionary<string, Control> p1, string p2, Localizer.Localizer p3, string p4);
+        private delegate TableLayoutPanel RetrievePanelDelegate(Control parent, IDictionary<string, Control> controlsList, string type, Localizer.Localizer localizer, string localizerPrefix);
 
         /// <summary>
         /// When a panel becomes visible, every rule stored in its Tag is reapplied with force, so
