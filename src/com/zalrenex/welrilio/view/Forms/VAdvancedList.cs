@@ -898,13 +898,13 @@ namespace com.zalrenex.welrilio.view.Forms
 		public static extern int SendMessage( IntPtr handle, int messg, int wparam, int lparam );
 
 		[DllImport("user32.dll")]
-		private static extern int SendMessage( IntPtr p0, int p1, IntPtr p2, IntPtr p3);
+		private static extern int SendMessage( IntPtr handle, int messg, IntPtr wparam, IntPtr lparam);
 
 		[DllImport( "user32.dll", CharSet = CharSet.Ansi )]
-		private static extern int SendMessage( IntPtr p0, int p1, int p2, ref int[] p3);
+		private static extern int SendMessage( IntPtr handle, int messg, int wparam, ref int[] lparam);
 
 		[DllImport( "user32.dll", CharSet = CharSet.Ansi )]
-		private static extern int SendMessage( IntPtr p0, int p1, int p2, int[] p3);
+		private static extern int SendMessage( IntPtr handle, int messg, int wparam, int[] lparam);
 
 		public enum WM : int
 		{
