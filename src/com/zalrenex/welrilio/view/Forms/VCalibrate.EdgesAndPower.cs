@@ -570,7 +570,7 @@ namespace com.zalrenex.welrilio.view.Forms
         {
             // Moves to the next power version only while the clamped current version is below the
             // highest available one.
-            int oldVersion = v();
+            int oldVersion = getPowerVersion();
             int maxVersion = _controller.getSimplePowerVersions();
             if (oldVersion < maxVersion)
             {
@@ -584,7 +584,7 @@ namespace com.zalrenex.welrilio.view.Forms
             bool retour;
             // getPowerFromVoltPulse gives a negative result when the pair has no matching power
             // level in this version.
-            retour = _controller.getPowerFromVoltPulse(_realVolt, _realPulse, v(), true) >= 0;
+            retour = _controller.getPowerFromVoltPulse(_realVolt, _realPulse, getPowerVersion(), true) >= 0;
             return retour;
         }
 
@@ -600,7 +600,7 @@ namespace com.zalrenex.welrilio.view.Forms
                 _lblPowerPulses.Text = _realVolt.ToString() + "V / " + _realPulse.ToString();
                 toolTip1.SetToolTip(_sldRealPower, _realVolt.ToString() + "V");
                 // Keeps the simple power slider in step with the chosen voltage and pulse count.
-                _sldPower.Value = _controller.getPowerFromVoltPulse(_realVolt, _realPulse, v(), false);
+                _sldPower.Value = _controller.getPowerFromVoltPulse(_realVolt, _realPulse, getPowerVersion(), false);
                 resample();
             }
             finally
@@ -619,7 +619,7 @@ namespace com.zalrenex.welrilio.view.Forms
                 _lblPulsesNumberValue.Text = _realPulse.ToString();
                 _lblPowerPulses.Text = _realVolt.ToString() + "V / " + _realPulse.ToString();
                 toolTip1.SetToolTip(_sldRealPulseNumber, _lblPulsesNumberValue.Text);
-                _sldPower.Value = _controller.getPowerFromVoltPulse(_realVolt, _realPulse, v(), false);
+                _sldPower.Value = _controller.getPowerFromVoltPulse(_realVolt, _realPulse, getPowerVersion(), false);
                 resample();
             }
             finally
@@ -640,8 +640,8 @@ namespace com.zalrenex.welrilio.view.Forms
                 _isUpdatingPower++;
                 try
                 {
-                    _realPulse = _controller.getPulsesFromPower(_sldPower.Value, v());
-                    _realVolt = _controller.getPuissanceFromPower(_sldPower.Value, v());
+                    _realPulse = _controller.getPulsesFromPower(_sldPower.Value, getPowerVersion());
+                    _realVolt = _controller.getPuissanceFromPower(_sldPower.Value, getPowerVersion());
                     _lblPowerPulses.Text = _realVolt.ToString() + "V / " + _realPulse.ToString();
                     toolTip1.SetToolTip(_sldPower, _lblPowerPulses.Text);
                 }
@@ -687,10 +687,10 @@ namespace com.zalrenex.welrilio.view.Forms
         private int getPulseValueIndex(int value)
         {
             
-            for (int i = 0; i < _pulseValues[v() - 1].Length; i++)
+            for (int i = 0; i < _pulseValues[getPowerVersion() - 1].Length; i++)
             {
                 int dif = value;
-                int puls = _pulseValues[v() - 1][i];
+                int puls = _pulseValues[getPowerVersion() - 1][i];
                 if (dif < puls)
                 {
                     if (i == 0)
@@ -698,7 +698,7 @@ namespace com.zalrenex.welrilio.view.Forms
                     return i - 1;
                 }
             }
-            return _pulseValues[v() - 1].Length - 1;
+            return _pulseValues[getPowerVersion() - 1].Length - 1;
         }
         /// <summary>
         /// Clamps a slider index into the table range before the lookup. With 4 entries, -1 gives
@@ -707,10 +707,10 @@ namespace com.zalrenex.welrilio.view.Forms
         private int getPulseNumber(int a)
         {
             if (a < 0)
-                return _pulseValues[v() - 1][0];
-            if (a >= _pulseValues[v() - 1].Length)
-                return _pulseValues[v() - 1][_pulseValues[v() - 1].Length - 1];
-            return _pulseValues[v() - 1][a];
+                return _pulseValues[getPowerVersion() - 1][0];
+            if (a >= _pulseValues[getPowerVersion() - 1].Length)
+                return _pulseValues[getPowerVersion() - 1][_pulseValues[getPowerVersion() - 1].Length - 1];
+            return _pulseValues[getPowerVersion() - 1][a];
         }
 
         /// <summary>
@@ -718,10 +718,10 @@ namespace com.zalrenex.welrilio.view.Forms
         /// </summary>
         private int getVoltValueIndex(int value)
         {
-            for (int i = 0; i < _voltValues[v() - 1].Length; i++)
+            for (int i = 0; i < _voltValues[getPowerVersion() - 1].Length; i++)
             {
                 int dif = value;
-                int volt = _voltValues[v() - 1][i];
+                int volt = _voltValues[getPowerVersion() - 1][i];
                 if (dif < volt)
                 {
                     if (i == 0)
@@ -729,23 +729,23 @@ namespace com.zalrenex.welrilio.view.Forms
                     return i - 1;
                 }
             }
-            return _voltValues[v() - 1].Length - 1;
+            return _voltValues[getPowerVersion() - 1].Length - 1;
         }
 
         private int getVolt(int a)
         {
             if (a < 0)
-                return _voltValues[v() - 1][0];
-            if (a >= _voltValues[v() - 1].Length)
-                return _voltValues[v() - 1][_voltValues[v() - 1].Length - 1];
-            return _voltValues[v() - 1][a];
+                return _voltValues[getPowerVersion() - 1][0];
+            if (a >= _voltValues[getPowerVersion() - 1].Length)
+                return _voltValues[getPowerVersion() - 1][_voltValues[getPowerVersion() - 1].Length - 1];
+            return _voltValues[getPowerVersion() - 1][a];
         }
 
         /// <summary>
         /// Power version clamped to the range 1 through the highest version; tables are indexed
-        /// with v() - 1.
+        /// with getPowerVersion() - 1.
         /// </summary>
-        protected int v()
+        protected int getPowerVersion()
         {
             if (_currentPowerVersion < 1) return 1;
             if (_currentPowerVersion > _controller.getSimplePowerVersions()) return _controller.getSimplePowerVersions();

@@ -150,7 +150,7 @@ namespace com.zalrenex.welrilio.view.Forms
                     if (frameLength != 0)
                     {
                         int power = _controller.getPowerFromVoltPulse(_sensorEcho.getEchoInfo().getVAlim(),
-                            _sensorEcho.getEchoInfo().getNbPulses(), v(), true);
+                            _sensorEcho.getEchoInfo().getNbPulses(), getPowerVersion(), true);
                         // In simple mode a power level found for the echo's volt and pulse values
                         // is shown on the simple slider; a negative result means no level matches,
                         // so advanced mode is switched on and the raw values are shown.

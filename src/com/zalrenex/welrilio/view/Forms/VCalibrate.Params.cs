@@ -85,7 +85,7 @@ namespace com.zalrenex.welrilio.view.Forms
                     _realPulse = Convert.ToInt32(value["pulseNumber"]);
                 // Volt/pulse pairs that give no valid power (a negative result) can only be shown
                 // in advanced power mode, so that mode is switched on. Radar never does this.
-                if (!_chkAdvancedPower.Checked && _controller.getPowerFromVoltPulse(_realVolt, _realPulse, v(), true) < 0 && !_isRadar)
+                if (!_chkAdvancedPower.Checked && _controller.getPowerFromVoltPulse(_realVolt, _realPulse, getPowerVersion(), true) < 0 && !_isRadar)
                     _chkAdvancedPower.Checked = true;
                 // The first load passes true and later loads pass false, so
                 // updatePowerFromRealValues can tell them apart.
@@ -453,7 +453,7 @@ namespace com.zalrenex.welrilio.view.Forms
                     _realVolt = Convert.ToInt32(defaults["voltage"]);
                 if (defaults.ContainsKey("pulseNumber"))
                     _realPulse = Convert.ToInt32(defaults["pulseNumber"]);
-                if (!_chkAdvancedPower.Checked && _controller.getPowerFromVoltPulse(_realVolt, _realPulse, v(), true) < 0 && !_isRadar)
+                if (!_chkAdvancedPower.Checked && _controller.getPowerFromVoltPulse(_realVolt, _realPulse, getPowerVersion(), true) < 0 && !_isRadar)
                     _chkAdvancedPower.Checked = true;
                 this.updatePowerFromRealValues(true);
                 _firstSetValues = false;
