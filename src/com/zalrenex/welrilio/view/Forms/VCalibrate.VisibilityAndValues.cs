@@ -18,9 +18,8 @@ namespace com.zalrenex.welrilio.view.Forms
 		{
             // The flag stays set for the whole rebuild and is cleared in the finally block, even
             // when an exception is caught.
-            bool v_value = true;
             int maxDistance, p6, p7;
-            this._isSettingFilterEdges = v_value;
+            this._isSettingFilterEdges = true;
 
             this.tableLayoutPanel1.SuspendLayout();
 			try
@@ -591,9 +590,7 @@ namespace com.zalrenex.welrilio.view.Forms
 		
 		public void setEchoFilterTypeValues(int[] values)
 		{
-			bool v_value = this.InvokeRequired;
-
-			if (v_value)
+			if (this.InvokeRequired)
 			{
 				this.Invoke(new Act<int[]>(this.setEchoFilterTypeValues), new object[]
 				{
@@ -605,8 +602,7 @@ namespace com.zalrenex.welrilio.view.Forms
             this._isLoading++;
             try
             {
-				var v_value2 = _cbEchoFilterType.BindingContext;
-                if (v_value2 == null)
+                if (_cbEchoFilterType.BindingContext == null)
                     _cbEchoFilterType.BindingContext = new BindingContext();
                 _cbEchoFilterType.DisplayMember = "Translation";
                 _cbEchoFilterType.ValueMember = "Value";
@@ -627,9 +623,7 @@ namespace com.zalrenex.welrilio.view.Forms
 		
 		public void setResolutionValues(int[] values)
 		{
-			bool v_value = this.InvokeRequired;
-
-			if (v_value)
+			if (this.InvokeRequired)
 			{
 				this.Invoke(new Act<int[]>(this.setResolutionValues), new object[]
 				{
@@ -641,8 +635,7 @@ namespace com.zalrenex.welrilio.view.Forms
 			this._isLoading++;
 			try
 			{
-				var v_value2 = _cbResolution.BindingContext;
-				if (v_value2 == null)
+				if (_cbResolution.BindingContext == null)
 				{
 					_cbResolution.BindingContext = new BindingContext();
 				}
@@ -663,9 +656,7 @@ namespace com.zalrenex.welrilio.view.Forms
 		
 		public void setPuissanceValues(int[] values)
 		{
-			bool v_value = this.InvokeRequired;
-
-			if (v_value)
+			if (this.InvokeRequired)
 			{
 				this.Invoke(new Act<int[]>(this.setPuissanceValues), new object[]
 				{
@@ -680,8 +671,7 @@ namespace com.zalrenex.welrilio.view.Forms
 				// The power slider runs from one to the number of values.
 				this._sldRealPower.Maximum = values.Length;
 				this._sldRealPower.Minimum = 1;
-                var v_value2 = _cbPuissance.BindingContext;
-                if (v_value2 == null)
+                if (_cbPuissance.BindingContext == null)
 				{
                     _cbPuissance.BindingContext = new BindingContext();
 				}
@@ -700,8 +690,7 @@ namespace com.zalrenex.welrilio.view.Forms
 		
 		public void setMaxPowerValue(int value)
 		{
-            bool v_value = this.InvokeRequired;
-            if (v_value)
+            if (this.InvokeRequired)
             {
                 this.Invoke(new Act<int>(this.setMaxPowerValue), new object[]
                 {
@@ -733,9 +722,7 @@ namespace com.zalrenex.welrilio.view.Forms
 		
 		public void setNombreImpulsionsValues(int[] values)
 		{
-			bool v_value = this.InvokeRequired;
-            
-			if (v_value)
+			if (this.InvokeRequired)
 			{
 				this.Invoke(new Act<int[]>(this.setNombreImpulsionsValues), new object[]
 				{
@@ -757,8 +744,7 @@ namespace com.zalrenex.welrilio.view.Forms
 					this._sldRealPulseNumber.Value = values.Length - 1;
 				}
 				this._sldRealPulseNumber.Maximum = values.Length - 1;
-                var v_value2 = _cbNombreImpulsions.BindingContext;
-                if (v_value2 == null)
+                if (_cbNombreImpulsions.BindingContext == null)
 				{
                     _cbNombreImpulsions.BindingContext = new BindingContext();
 				}
@@ -777,9 +763,7 @@ namespace com.zalrenex.welrilio.view.Forms
 		
 		public void setMaxPointNumber(int value)
 		{
-			bool v_value = this.InvokeRequired;
-
-			if (v_value)
+			if (this.InvokeRequired)
 			{
 				this.Invoke(new Act<int>(this.setMaxPointNumber), new object[]
 				{
@@ -810,9 +794,7 @@ namespace com.zalrenex.welrilio.view.Forms
 		
 		public void setNombreIntegrationsValues(int[] values)
 		{
-			bool v_value = this.InvokeRequired;
-            
-			if (v_value)
+			if (this.InvokeRequired)
 			{
 				this.Invoke(new Act<int[]>(this.setNombreIntegrationsValues), new object[]
 				{
@@ -827,8 +809,7 @@ namespace com.zalrenex.welrilio.view.Forms
 			this._isLoading++;
 			try
 			{
-				var v_value2 = _cbNombreIntegrations.BindingContext;
-				if (v_value2 == null)
+				if (_cbNombreIntegrations.BindingContext == null)
 				{
 					_cbNombreIntegrations.BindingContext = new BindingContext();
 				}
@@ -847,9 +828,7 @@ namespace com.zalrenex.welrilio.view.Forms
 		
 		public void setTypesIntegrationsValues(int[] values)
 		{
-			bool v_value = this.InvokeRequired;
-            
-			if (v_value)
+			if (this.InvokeRequired)
 			{
 				this.Invoke(new Act<int[]>(this.setTypesIntegrationsValues), new object[]
 				{
@@ -864,8 +843,7 @@ namespace com.zalrenex.welrilio.view.Forms
 			this._isLoading++;
 			try
 			{
-				var v_value2 = _cbTypeIntegrations.BindingContext;
-				if (v_value2 == null)
+				if (_cbTypeIntegrations.BindingContext == null)
 				{
 					_cbTypeIntegrations.BindingContext = new BindingContext();
 				}
