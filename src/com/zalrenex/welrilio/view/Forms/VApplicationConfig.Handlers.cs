@@ -102,15 +102,9 @@ namespace com.zalrenex.welrilio.view.Forms
 		/// </summary>
 		void AllowSaveColor(object sender, EventArgs e)
 		{
-			Settings settings = Settings.Instance;
-			double num = (double)_sldHelpOpacity.Value / 100.0;
-			settings.Color_HelpOpacityLevel = num;
-			Settings s = Settings.Instance;
-			bool flag = _chkDensity.Checked;
-			s.Color_ThemeDensity = flag;
-			Settings instance = Settings.Instance;
-			bool flag2 = _chkThemeMode.Checked;
-			instance.Color_ThemeMode = flag2;
+			Settings.Instance.Color_HelpOpacityLevel = _sldHelpOpacity.Value / 100.0;
+			Settings.Instance.Color_ThemeDensity = _chkDensity.Checked;
+			Settings.Instance.Color_ThemeMode = _chkThemeMode.Checked;
 			// SelectedIndex is used directly as an array index, so each theme combo must list its
 			// items in the same order as DARKTHEMES and LIGHTTHEMES.
 			Settings.Instance.Color_DarkTheme = Settings.DARKTHEMES[_cmbDarkTheme.SelectedIndex];
