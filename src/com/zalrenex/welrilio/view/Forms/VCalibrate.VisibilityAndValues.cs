@@ -123,7 +123,7 @@ namespace com.zalrenex.welrilio.view.Forms
 			}
 		}
 		
-		private void _txtH1_ValueChanged(object a, EventArgs b)
+		private void _txtH1_ValueChanged(object sender, EventArgs e)
 		{
 			if (this.IsLoading())
 			{
@@ -153,7 +153,7 @@ namespace com.zalrenex.welrilio.view.Forms
             }
 		}
 		
-		private void _txtH_ValueChanged(object a, EventArgs b)
+		private void _txtH_ValueChanged(object sender, EventArgs e)
 		{
 			if (!this.IsSuspended() && !this.IsLoading())
 			{

@@ -1614,9 +1614,9 @@ namespace com.zalrenex.welrilio.view.Forms
         /// When a panel becomes visible, every rule stored in its Tag is reapplied with force, so
         /// its state matches values that may have changed while it was hidden.
         /// </summary>
-        private static void Panel_VisibleChanged(object a, EventArgs b)
+        private static void Panel_VisibleChanged(object sender, EventArgs e)
         {
-            Control ctr = a as Control;
+            Control ctr = sender as Control;
             if (ctr != null)
             {
                 if (ctr.Visible)
@@ -1638,9 +1638,9 @@ namespace com.zalrenex.welrilio.view.Forms
         /// match it. In a table these are the cells to its right on the same row; otherwise they
         /// are the siblings that follow it in its parent.
         /// </summary>
-        private static void CbActivate_CheckedChanged(object a, EventArgs b)
+        private static void CbActivate_CheckedChanged(object sender, EventArgs e)
         {
-            CheckBox cb = a as CheckBox;
+            CheckBox cb = sender as CheckBox;
             if (cb != null)
             {
 #pragma warning disable IDE1005 // Délégué assertif
