@@ -502,10 +502,9 @@ namespace com.zalrenex.welrilio.view.Forms
             // Otherwise the parameter is reset to its controller default, if it has one.
             if (_controller.getParamsDefaults().TryGetValue(name, out defaultValue))
             {
-                Dictionary<string, object> p1;
-                p1 = new Dictionary<string, object>();
-                p1[name] = defaultValue;
-                setParams(p1);
+                Dictionary<string, object> values = new Dictionary<string, object>();
+                values[name] = defaultValue;
+                setParams(values);
             }
         }
 
@@ -581,11 +580,9 @@ namespace com.zalrenex.welrilio.view.Forms
 
         private bool isCurrentValuesInVersion()
         {
-            bool retour;
             // getPowerFromVoltPulse gives a negative result when the pair has no matching power
             // level in this version.
-            retour = _controller.getPowerFromVoltPulse(_realVolt, _realPulse, getPowerVersion(), true) >= 0;
-            return retour;
+            return _controller.getPowerFromVoltPulse(_realVolt, _realPulse, getPowerVersion(), true) >= 0;
         }
 
         private void _sldRealPower_ValueChanged(object sender, EventArgs e)
@@ -689,9 +686,8 @@ namespace com.zalrenex.welrilio.view.Forms
             
             for (int i = 0; i < _pulseValues[getPowerVersion() - 1].Length; i++)
             {
-                int dif = value;
                 int puls = _pulseValues[getPowerVersion() - 1][i];
-                if (dif < puls)
+                if (value < puls)
                 {
                     if (i == 0)
                         return 0;
@@ -720,9 +716,8 @@ namespace com.zalrenex.welrilio.view.Forms
         {
             for (int i = 0; i < _voltValues[getPowerVersion() - 1].Length; i++)
             {
-                int dif = value;
                 int volt = _voltValues[getPowerVersion() - 1][i];
-                if (dif < volt)
+                if (value < volt)
                 {
                     if (i == 0)
                         return 0;
