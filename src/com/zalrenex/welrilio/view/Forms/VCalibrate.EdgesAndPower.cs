@@ -700,13 +700,13 @@ namespace com.zalrenex.welrilio.view.Forms
         /// Clamps a slider index into the table range before the lookup. With 4 entries, -1 gives
         /// entry 0 and 9 gives entry 3.
         /// </summary>
-        private int getPulseNumber(int a)
+        private int getPulseNumber(int index)
         {
-            if (a < 0)
+            if (index < 0)
                 return _pulseValues[getPowerVersion() - 1][0];
-            if (a >= _pulseValues[getPowerVersion() - 1].Length)
+            if (index >= _pulseValues[getPowerVersion() - 1].Length)
                 return _pulseValues[getPowerVersion() - 1][_pulseValues[getPowerVersion() - 1].Length - 1];
-            return _pulseValues[getPowerVersion() - 1][a];
+            return _pulseValues[getPowerVersion() - 1][index];
         }
 
         /// <summary>
@@ -727,13 +727,13 @@ namespace com.zalrenex.welrilio.view.Forms
             return _voltValues[getPowerVersion() - 1].Length - 1;
         }
 
-        private int getVolt(int a)
+        private int getVolt(int index)
         {
-            if (a < 0)
+            if (index < 0)
                 return _voltValues[getPowerVersion() - 1][0];
-            if (a >= _voltValues[getPowerVersion() - 1].Length)
+            if (index >= _voltValues[getPowerVersion() - 1].Length)
                 return _voltValues[getPowerVersion() - 1][_voltValues[getPowerVersion() - 1].Length - 1];
-            return _voltValues[getPowerVersion() - 1][a];
+            return _voltValues[getPowerVersion() - 1][index];
         }
 
         /// <summary>
