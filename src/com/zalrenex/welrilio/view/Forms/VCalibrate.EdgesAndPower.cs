@@ -477,7 +477,7 @@ namespace com.zalrenex.welrilio.view.Forms
             Control ctl = sender as Control;
             if (ctl == null)
                 return;
-            string name = ((Control)sender).Name;
+            string name = ctl.Name;
             // The parameter key is the control name with its first 7 characters removed; a name of
             // 7 characters or fewer is ignored.
             if (name == null || name.Length <= 7)
