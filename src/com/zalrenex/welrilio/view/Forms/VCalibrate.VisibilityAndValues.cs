@@ -86,10 +86,8 @@ namespace com.zalrenex.welrilio.view.Forms
 			{
 				try
 				{
-	                ICCalibrate controller;
 	                int edgeIndice;
-					controller = this._controller;
-	                if (controller != null)
+	                if (this._controller != null)
 	                {
 	                    var echoInfo = this._controller.getCurrentEcho();
 	                    if (echoInfo != null && !(echoInfo.isInError()))
