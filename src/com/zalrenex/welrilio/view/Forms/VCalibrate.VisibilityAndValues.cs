@@ -86,16 +86,16 @@ namespace com.zalrenex.welrilio.view.Forms
 			{
 				try
 				{
-	                int edgeIndice;
+	                int calculatedValue;
 	                if (this._controller != null)
 	                {
 	                    var echoInfo = this._controller.getCurrentEcho();
 	                    if (echoInfo != null && !(echoInfo.isInError()))
 	                    {
-	                        edgeIndice = this._controller.calculateValue(this._controller.getCurrentEcho().getValue());
+	                        calculatedValue = this._controller.calculateValue(this._controller.getCurrentEcho().getValue());
 	                        // H1 is the calculated echo value plus the offset field, e.g. a
 	                        // calculated 1200 with an offset of 35 gives 1235.
-	                        return edgeIndice + (int)this._txtOffset.Value;
+	                        return calculatedValue + (int)this._txtOffset.Value;
 	                    }
 	                }
 	            }
