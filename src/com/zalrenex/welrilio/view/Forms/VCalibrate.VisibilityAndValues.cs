@@ -205,12 +205,12 @@ namespace com.zalrenex.welrilio.view.Forms
                     if (width > 0)
                     {
                         this._cbResolution.SelectedItem = width;
-                        int num = this._controller.calculateNbPoints((int)this._txtH2.Value, width);
+                        int nbPoints = this._controller.calculateNbPoints((int)this._txtH2.Value, width);
                         // A point count of zero or less keeps the current point count, but the
                         // trace is still resampled with the new resolution.
-                        if (num > 0)
+                        if (nbPoints > 0)
                         {
-                            this._txtNombrePoints.Value = (decimal)num;
+                            this._txtNombrePoints.Value = (decimal)nbPoints;
                         }
                         this.resample();
                     }
