@@ -67,9 +67,8 @@ namespace com.zalrenex.welrilio.view.Forms
             // needs at least one option after the attribute part.
             _valuesCorres = new Dictionary<string, string>();
             List<string> lData = new List<string>();
-            foreach (string key2 in value.Keys)
+            foreach (string key in value.Keys)
             {
-                string key = key2;
                 string type = "updownf";
                 string attr = string.Empty;
                 string min = string.Empty;
