@@ -229,9 +229,9 @@ namespace com.zalrenex.welrilio.view.Forms {
 			if (hasPostText) {
 				if(_postTextDic == null) {
 					_postTextDic = new Dictionary<string, KeyValuePair<IFieldInfo,object>>();
-					string key3 = "options." + _configInfos.name()+ ".text";
+					string postTextKey = "options." + _configInfos.name()+ ".text";
 					if (this._parent._template != null) {
-						string text = this._parent._template.getTranslation(key3, key3, null);
+						string text = this._parent._template.getTranslation(postTextKey, postTextKey, null);
 						this.updateNeededVariableDic(text,_postTextDic);
 					}
 				}
