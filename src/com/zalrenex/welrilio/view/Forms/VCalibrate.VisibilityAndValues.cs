@@ -268,8 +268,8 @@ namespace com.zalrenex.welrilio.view.Forms
 						IsBackground = true
 					}.Start();
 					
-                    var v_visible = !this._isExpert && this.isNormalCalibration();
-                    this._lblExpertParamsForSimpleMode.Visible = this._btnDefault.Visible = v_visible;
+                    var visible = !this._isExpert && this.isNormalCalibration();
+                    this._lblExpertParamsForSimpleMode.Visible = this._btnDefault.Visible = visible;
 
                     this._lblMeasured.Text = string.Format(TranslationManager.Default.t("VCalibrate_RawMeasure_Text"), this._controller.calculateValue(0));
 					this._lblMeasuredOffset.Text = string.Format(TranslationManager.Default.t("VCalibrate_MeasureWithOffset_Text"), 0);
@@ -401,10 +401,10 @@ namespace com.zalrenex.welrilio.view.Forms
 
                     // The Z row and H value label show only when a zero is selected; the H field
                     // shows otherwise, so only one of the two is ever visible.
-                    bool v_visible = this._flpZ.Visible = this._lblH2.Visible = this._chkSelectZero.Checked && this._canDefineZero;
-                    this._lblZDesc.Visible = this._lblZ.Visible = v_visible;
-                    this._lblHValue.Visible = this._lblZ.Visible = v_visible = this._chkSelectZero.Checked && this._canDefineZero;
-                    this._txtH.Visible = this._lblZ2.Visible = v_visible = (!this._chkSelectZero.Checked || !this._canDefineZero);
+                    bool isVisible = this._flpZ.Visible = this._lblH2.Visible = this._chkSelectZero.Checked && this._canDefineZero;
+                    this._lblZDesc.Visible = this._lblZ.Visible = isVisible;
+                    this._lblHValue.Visible = this._lblZ.Visible = isVisible = this._chkSelectZero.Checked && this._canDefineZero;
+                    this._txtH.Visible = this._lblZ2.Visible = isVisible = (!this._chkSelectZero.Checked || !this._canDefineZero);
 
                     this._sensorEcho.expertChanged(this._isExpert);
                     var isLoadedFromDisk = this._controller.isLoadedFromDisk();
