@@ -18,7 +18,7 @@ namespace com.zalrenex.welrilio.view.Forms
             string logConnectionState = "";
             // The item's text may carry a suffix in parentheses. The part before it is trimmed and
             // compared, so "FTP (…)" matches "FTP".
-            string aType = _cmbRemoteConfigType.SelectedItem?.ToString().ToString();
+            string aType = _cmbRemoteConfigType.SelectedItem?.ToString();
             if (aType != null && aType.Contains("("))
             {
                 aType = aType.Substring(0, aType.IndexOf("(")).Trim();
@@ -814,7 +814,7 @@ namespace com.zalrenex.welrilio.view.Forms
         private void onTypeChange(object sender, EventArgs e)
         {
             object rawSelection = _cmbRemoteConfigType.SelectedItem;
-            string selectedType = rawSelection != null ? rawSelection.ToString().ToString() : null;
+            string selectedType = rawSelection != null ? rawSelection.ToString() : null;
             
             if (string.IsNullOrEmpty(selectedType))
             {
