@@ -554,7 +554,7 @@ namespace com.zalrenex.welrilio.view.Forms
 														if (!ltr.TryGetValue(t, out svc))
 															ltr[t] = svc = new Dictionary<int, SortedList<DateTime, bool?>>();
 														SortedList<DateTime, bool?> ss = null;
-														if (!svc.TryGetValue((int)0, out ss))
+														if (!svc.TryGetValue(0, out ss))
 															svc[0] = ss = new SortedList<DateTime, bool?>();
 														// Every saved state is stored under probe key 0,
 														// whatever the probe. Two configurations with the
