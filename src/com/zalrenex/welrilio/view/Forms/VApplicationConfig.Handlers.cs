@@ -60,12 +60,12 @@ namespace com.zalrenex.welrilio.view.Forms
 			LookupComboBox ctrl = control.Tag as LookupComboBox;
 			if(ctrl == null || !(ctrl.Tag is DataTypeInfo))
 				return;
-			DataTypeInfo ctrl2 = (DataTypeInfo)ctrl.Tag;
+			DataTypeInfo dataType = (DataTypeInfo)ctrl.Tag;
 
             // Only assign when different, so a combo already on its default does not raise another
             // selection event.
-            if (ctrl.SelectedItem != ctrl2.DefaultUnit)
-				ctrl.SelectedItem = ctrl2.DefaultUnit;
+            if (ctrl.SelectedItem != dataType.DefaultUnit)
+				ctrl.SelectedItem = dataType.DefaultUnit;
 		}
 		
 		void changeDefaultUnit(object sender, EventArgs e)
@@ -82,14 +82,14 @@ namespace com.zalrenex.welrilio.view.Forms
 				if(!(ctrl.Tag is DataTypeInfo))
 					return;
 			}
-			DataTypeInfo ctrl2 = (DataTypeInfo)ctrl.Tag;
+			DataTypeInfo dataType = (DataTypeInfo)ctrl.Tag;
 			// Finds the reset button whose Tag points to this combo. It is enabled only while the
 			// choice differs from the type's default unit.
-			foreach (Control ctrl3 in ctrl.Parent.Controls)
+			foreach (Control sibling in ctrl.Parent.Controls)
 			{
-				if (ctrl3.Tag == ctrl && ctrl3 is LittleButton)
+				if (sibling.Tag == ctrl && sibling is LittleButton)
 				{
-					ctrl3.Enabled = (ctrl.SelectedItem != ctrl2.DefaultUnit);
+					sibling.Enabled = (ctrl.SelectedItem != dataType.DefaultUnit);
                     break;
 				}
             }
