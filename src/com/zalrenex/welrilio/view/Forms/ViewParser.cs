@@ -158,11 +158,11 @@ namespace com.zalrenex.welrilio.view.Forms
         /// <returns></returns>
         public static string[] getParameters(string value)
         {
-            int aux1 = -1;
-            int aux2 = -1;
-            if ((aux1 = value.IndexOf("{")) >= 0 && (aux2 = value.IndexOf("}")) > aux1)
+            int openBrace = -1;
+            int closeBrace = -1;
+            if ((openBrace = value.IndexOf("{")) >= 0 && (closeBrace = value.IndexOf("}")) > openBrace)
             {
-                string[] tmp = value.Substring(aux1 + 1, aux2 - aux1 - 1).Split(',');
+                string[] tmp = value.Substring(openBrace + 1, closeBrace - openBrace - 1).Split(',');
                 for (int i = 0; i < tmp.Length; i++)
                 {
                     tmp[i] = tmp[i].Trim();
