@@ -80,7 +80,7 @@ namespace com.zalrenex.welrilio.view.Forms
 					copyToClipboard();
 				};
 				this.DragEnter += VSensorMeasures_DragEnter;
-				this.DragDrop += VSensorMeasures_DragEnter3;
+				this.DragDrop += VSensorMeasures_DragDrop;
 				this.DragOver += delegate (object a, DragEventArgs b)
 				{
 					// Bit 4 of KeyState is the Shift key. Shift selects Move, which the drop
@@ -164,7 +164,7 @@ namespace com.zalrenex.welrilio.view.Forms
 			if (e.Data.GetDataPresent(DataFormats.FileDrop) || lp != null)
 				e.Effect = (e.KeyState & 4) == 4 ? DragDropEffects.Move : DragDropEffects.Copy;
 		}
-		private void VSensorMeasures_DragEnter3(object sender, DragEventArgs e)
+		private void VSensorMeasures_DragDrop(object sender, DragEventArgs e)
 		{
 			var lp = providersToAdd(e);
 			if (!e.Data.GetDataPresent(DataFormats.FileDrop) && lp == null)
