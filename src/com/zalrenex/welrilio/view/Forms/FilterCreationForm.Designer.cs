@@ -68,7 +68,7 @@ namespace com.zalrenex.welrilio.view.Forms
             this._btnSaveOnly.TextImageRelation = System.Windows.Forms.TextImageRelation.ImageBeforeText;
             this._btnSaveOnly.UseVisualStyleBackColor = true;
             this._btnSaveOnly.Visible = false;
-            this._btnSaveOnly.Click += new System.EventHandler(this._btnSaveOnly_Click_1);
+            this._btnSaveOnly.Click += new System.EventHandler(this._btnSaveOnly_Click);
             // 
             // _btnShow
             // 

@@ -191,7 +191,7 @@ namespace com.zalrenex.welrilio.view.Forms
             Close();
         }
 
-        private void _btnSaveOnly_Click_1(object sender, EventArgs e)
+        private void _btnSaveOnly_Click(object sender, EventArgs e)
         {
             filterConfiguration1.saveFilter();
             Close();
