@@ -169,13 +169,13 @@ namespace com.zalrenex.welrilio.view.Forms
 			var lp = providersToAdd(e);
 			if (!e.Data.GetDataPresent(DataFormats.FileDrop) && lp == null)
 				return;
-			bool a = false;
+			bool changed = false;
 			List<String> errors = new List<string>();
 			// A KeyState of exactly 4 means Shift is held with no mouse button pressed. In that
 			// case the drop replaces the current measures instead of adding to them.
 			if (e.KeyState == 4)
 			{
-				a = true;
+				changed = true;
 				clearMeasures();
 				vMeasuresGraph1.RemoveAllDatas();
 			}
@@ -193,7 +193,7 @@ namespace com.zalrenex.welrilio.view.Forms
 					{
 						if (openDataFile(files[i]))
 						{
-							a = true;
+							changed = true;
 						}
 					}
 					catch (System.Exception ex)
@@ -205,7 +205,7 @@ namespace com.zalrenex.welrilio.view.Forms
 							ex);
 					}
 				}
-				if (!a)
+				if (!changed)
 				{
 					errors.Insert(0, "No change in measures to show\n");
 				}
@@ -216,7 +216,7 @@ namespace com.zalrenex.welrilio.view.Forms
 						MessageBoxDefaultButton.Button1);
 				}
 			}
-			if (a)
+			if (changed)
 			{
 				refreshDataAsync();
 			}
