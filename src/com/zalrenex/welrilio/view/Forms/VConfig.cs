@@ -1294,9 +1294,7 @@ namespace com.zalrenex.welrilio.view.Forms
                         name = ((UIGroup)context)._name + ".";
                     }
                     name += unit.Substring(1);
-                    IDataInfos[] infos = null;
-                    IDataInfos[] infos2 = DataInfos.parseDataInfos(context.getValue(unit.Substring(1)).getStringValue(context));
-                    infos = infos2;
+                    IDataInfos[] infos = DataInfos.parseDataInfos(context.getValue(unit.Substring(1)).getStringValue(context));
                     string[] result = null;
                     if (infos != null && infos.Length != 0)
                         result = infos[0].getLinks();
