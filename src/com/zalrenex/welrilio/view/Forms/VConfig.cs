@@ -934,13 +934,13 @@ namespace com.zalrenex.welrilio.view.Forms
             if (r._control == null)
             {
                 createControlList(controls, r, out advancedShown);
-                foreach (KeyValuePair<string, IFieldInfo> current2 in controls)
+                foreach (KeyValuePair<string, IFieldInfo> pair in controls)
                 {
                     if (defaultAction != null)
                     {
-                        if (infos.getDefaultAction() == current2.Value)
+                        if (infos.getDefaultAction() == pair.Value)
                         {
-                            defaultAction = current2.Key;
+                            defaultAction = pair.Key;
                         }
                     }
                 }
@@ -2017,9 +2017,9 @@ namespace com.zalrenex.welrilio.view.Forms
                         ((CheckBox)group._buttonAdvancedParameters).AutoSize = true;
                     }
                 }
-                catch (Exception ex3)
+                catch (Exception ex)
                 {
-                    Trace.TraceError("Error update Advanced : {0}\n{1}", ex3.Message, ex3.StackTrace);
+                    Trace.TraceError("Error update Advanced : {0}\n{1}", ex.Message, ex.StackTrace);
                 }
             }
             catch (Exception ex)
@@ -2599,9 +2599,9 @@ namespace com.zalrenex.welrilio.view.Forms
                 textz = HaackFormatter.SplitFormat(text);
                 dic = HaackFormatter.getFormatDictionary(textz);
             }
-            catch (Exception e3)
+            catch (Exception ex)
             {
-                echoTxt = "Error on Creating message : " + e3.Message;
+                echoTxt = "Error on Creating message : " + ex.Message;
             }
             if (dic != null && dic.count() > 0)
             {
@@ -2618,15 +2618,15 @@ namespace com.zalrenex.welrilio.view.Forms
                     }
                     else
                     {
-                        ValueElement el2 = g.getValue(key);
+                        ValueElement valueElement = g.getValue(key);
                         config = g.getConfig(key);
                         if (config != null && config.isInDouble())
                         {
-                            val = el2.getDoubleValue(g);
+                            val = valueElement.getDoubleValue(g);
                         }
                         else
                         {
-                            val = el2.getStringValue(g);
+                            val = valueElement.getStringValue(g);
                         }
                     }
                     object vr = getElementValueForText(config, val);
@@ -3453,9 +3453,9 @@ namespace com.zalrenex.welrilio.view.Forms
                     }
                 }
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                Trace.TraceError("Error update Advanced : {0}\n{1}", ex3.Message, ex3.StackTrace);
+                Trace.TraceError("Error update Advanced : {0}\n{1}", ex.Message, ex.StackTrace);
             }
             finally
             {
