@@ -205,8 +205,8 @@ namespace com.zalrenex.welrilio.view.Forms
                 EdgeInfo edgeInfo = ckbMesure.Tag as EdgeInfo;
                 if (edgeInfo == null)
                     return;
-                EdgeInfo edgeInfo2 = null;
-                CheckBox ckbMask2 = null;
+                EdgeInfo otherEdgeInfo = null;
+                CheckBox otherCkbMesure = null;
                 // Looks for another row whose measure box is already checked.
                 for (int i = 2; i < _tlpEchoFilter.RowCount; i++)
                 {
@@ -216,8 +216,8 @@ namespace com.zalrenex.welrilio.view.Forms
                         CheckBox ckbMesureTemp = ctrl as CheckBox;
                         if (ckbMesureTemp.Checked && ckbMesureTemp != ckbMesure)
                         {
-                            edgeInfo2 = ckbMesureTemp.Tag as EdgeInfo;
-                            ckbMask2 = ckbMesureTemp;
+                            otherEdgeInfo = ckbMesureTemp.Tag as EdgeInfo;
+                            otherCkbMesure = ckbMesureTemp;
                             break;
                         }
                     }
@@ -226,10 +226,10 @@ namespace com.zalrenex.welrilio.view.Forms
                 // With no other checked measure box, the current one is forced back on, so one
                 // edge always stays selected. Clearing the other box raises this handler again for
                 // that box.
-                if (edgeInfo2 == null)
+                if (otherEdgeInfo == null)
                     ckbMesure.Checked = true;
-                else if (ckbMesure.Checked && ckbMask2.Checked)
-                    ckbMask2.Checked = false;
+                else if (ckbMesure.Checked && otherCkbMesure.Checked)
+                    otherCkbMesure.Checked = false;
                 else
                     edgeInfo = null;
 
