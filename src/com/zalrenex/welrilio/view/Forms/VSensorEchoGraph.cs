@@ -1169,26 +1169,26 @@ namespace com.zalrenex.welrilio.view.Forms
                 // Home and 10, 10, 10 on End.
                 if (type == SelectionMoveType.Home || type == SelectionMoveType.End)
                 {
-                    double debut2 = double.MaxValue;
-                    double fin2 = double.MinValue;
-                    double moyenne2 = 0;
+                    double minY = double.MaxValue;
+                    double maxY = double.MinValue;
+                    double meanY = 0;
                     for (int i = _selectionPointStart; i <= _selectionPointEnd; i++)
                     {
-                        moyenne2 += (double)_echoFilterLine.Points[i].Y;
-                        if (_echoFilterLine.Points[i].Y < debut2) debut2 = (double)_echoFilterLine.Points[i].Y;
-                        if (_echoFilterLine.Points[i].Y > fin2) fin2 = (double)_echoFilterLine.Points[i].Y;
+                        meanY += (double)_echoFilterLine.Points[i].Y;
+                        if (_echoFilterLine.Points[i].Y < minY) minY = (double)_echoFilterLine.Points[i].Y;
+                        if (_echoFilterLine.Points[i].Y > maxY) maxY = (double)_echoFilterLine.Points[i].Y;
                     }
-                    moyenne2 /= (_selectionPointEnd - _selectionPointStart + 1);
-                    double diff = fin2;
+                    meanY /= (_selectionPointEnd - _selectionPointStart + 1);
+                    double diff = maxY;
                     if (type == SelectionMoveType.End)
                     {
-                        diff = debut2;
+                        diff = minY;
                     }
                     // Inside this branch type is only Home or End, so this Enter test never
                     // matches here; Enter is handled by the branch below.
                     if (type == SelectionMoveType.Enter)
                     {
-                        diff = moyenne2;
+                        diff = meanY;
                     }
                     if (diff < 0)
                     {
