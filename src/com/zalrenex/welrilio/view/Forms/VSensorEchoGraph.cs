@@ -1174,9 +1174,9 @@ namespace com.zalrenex.welrilio.view.Forms
                     double meanY = 0;
                     for (int i = _selectionPointStart; i <= _selectionPointEnd; i++)
                     {
-                        meanY += (double)_echoFilterLine.Points[i].Y;
-                        if (_echoFilterLine.Points[i].Y < minY) minY = (double)_echoFilterLine.Points[i].Y;
-                        if (_echoFilterLine.Points[i].Y > maxY) maxY = (double)_echoFilterLine.Points[i].Y;
+                        meanY += _echoFilterLine.Points[i].Y;
+                        if (_echoFilterLine.Points[i].Y < minY) minY = _echoFilterLine.Points[i].Y;
+                        if (_echoFilterLine.Points[i].Y > maxY) maxY = _echoFilterLine.Points[i].Y;
                     }
                     meanY /= (_selectionPointEnd - _selectionPointStart + 1);
                     double diff = maxY;
@@ -1496,11 +1496,11 @@ namespace com.zalrenex.welrilio.view.Forms
                 // hasFilterSelection treats as no selection.
                 for (int i = 0; i < _echoFilterLine.NPts; i++)
                 {
-                    if (_selectionPointStart == -1 && (double)_echoFilterLine.Points[i].X > _selectionBox.Location.X)
+                    if (_selectionPointStart == -1 && _echoFilterLine.Points[i].X > _selectionBox.Location.X)
                     {
                         _selectionPointStart = i;
                     }
-                    if (_selectionPointEnd == -1 && (double)_echoFilterLine.Points[i].X > _selectionBox.Location.X2)
+                    if (_selectionPointEnd == -1 && _echoFilterLine.Points[i].X > _selectionBox.Location.X2)
                     {
                         _selectionPointEnd = i - 1;
                         break;
