@@ -377,9 +377,7 @@ public class VFTPConfig : Form {
 
     private void startSendConfig(object a,EventArgs b) {
         bool? retrieving=null;
-        string t1 = TranslationManager.Default.getTranslation("ftp.sending");
-        bool t2 = false;
-        updateConnectingInfos( retrieving, t1, t2);
+        updateConnectingInfos( retrieving, TranslationManager.Default.getTranslation("ftp.sending"), false);
         _btnSendConfig.Enabled = false;
         if(_controller.sendConfig()) {
             updateConnectingInfos( true,TranslationManager.Default.getTranslation("ftp.sent"));
