@@ -2661,14 +2661,14 @@ namespace com.zalrenex.welrilio.view.Forms
             }
             if (g != null)
             {
-                UIGroup g2;
-                if (groups.TryGetValue(g, out g2))
+                UIGroup existingGroup;
+                if (groups.TryGetValue(g, out existingGroup))
                 {
                     if (infos == null || !infos.getIsGroup())
                     {
-                        return g2;
+                        return existingGroup;
                     }
-                    layout = g2;
+                    layout = existingGroup;
                 }
                 else
                 {
@@ -2683,8 +2683,8 @@ namespace com.zalrenex.welrilio.view.Forms
             {
                 return layout;
             }
-            UIGroup g3 = createSubGroup(layout, groupName, infos); 
-            if (g3 != null)
+            UIGroup subGroup = createSubGroup(layout, groupName, infos); 
+            if (subGroup != null)
             {
                 if ((infos != null) && infos.getIsGroup())
                 {
@@ -2697,11 +2697,11 @@ namespace com.zalrenex.welrilio.view.Forms
                         g = infos.name();
                     }
                 }
-                g3._name = g;
-                groups[g] = g3;
-                layout._subGroups.Add(g3);
-                g3._controls = new List<UIElement>();
-                return g3;
+                subGroup._name = g;
+                groups[g] = subGroup;
+                layout._subGroups.Add(subGroup);
+                subGroup._controls = new List<UIElement>();
+                return subGroup;
             }
             return layout;
         }
