@@ -61,7 +61,7 @@ namespace com.zalrenex.welrilio.view.Forms
                 }
 
 
-                nc = new NumberColumn((String)n);
+                nc = new NumberColumn(n);
                 // The bounds are widened to the full decimal range so that pasted or imported
                 // values are not clamped by the column.
                 nc.Minimum = Decimal.MinValue;
@@ -100,7 +100,7 @@ namespace com.zalrenex.welrilio.view.Forms
                 }
 
 
-                nc = new NumberColumn((String)n);
+                nc = new NumberColumn(n);
                 nc.Minimum = Decimal.MinValue;
                 nc.Maximum = Decimal.MaxValue;
                 nc.ShowUpDownButtons = false;
