@@ -22,7 +22,7 @@ namespace com.zalrenex.welrilio.view.Forms
             public String _originalName;
             public String _localisedName;
             public com.zalrenex.units.UnitHelper _unitHelper;
-            public NumberColumn nc;
+            public NumberColumn _numberColumn;
 
             /// <summary>
             /// A column spec is "name" or "name/unit". A unit without a ':' gets the "column:"
@@ -61,12 +61,12 @@ namespace com.zalrenex.welrilio.view.Forms
                 }
 
 
-                nc = new NumberColumn(n);
+                _numberColumn = new NumberColumn(n);
                 // The bounds are widened to the full decimal range so that pasted or imported
                 // values are not clamped by the column.
-                nc.Minimum = Decimal.MinValue;
-                nc.Maximum = Decimal.MaxValue;
-                nc.ShowUpDownButtons = false;
+                _numberColumn.Minimum = Decimal.MinValue;
+                _numberColumn.Maximum = Decimal.MaxValue;
+                _numberColumn.ShowUpDownButtons = false;
             }
             /// <summary>
             /// Same parsing as the constructor above, but it takes the resource manager directly
@@ -100,10 +100,10 @@ namespace com.zalrenex.welrilio.view.Forms
                 }
 
 
-                nc = new NumberColumn(n);
-                nc.Minimum = Decimal.MinValue;
-                nc.Maximum = Decimal.MaxValue;
-                nc.ShowUpDownButtons = false;
+                _numberColumn = new NumberColumn(n);
+                _numberColumn.Minimum = Decimal.MinValue;
+                _numberColumn.Maximum = Decimal.MaxValue;
+                _numberColumn.ShowUpDownButtons = false;
             }
 
             /// <summary>
@@ -118,7 +118,7 @@ namespace com.zalrenex.welrilio.view.Forms
                 {
                     name = name + " (" + _unitHelper.getUserUnitString() + ")";
                 }
-                nc.Text = name;
+                _numberColumn.Text = name;
             }
         }
         /// <summary>
@@ -168,8 +168,8 @@ namespace com.zalrenex.welrilio.view.Forms
             while (i < columns.Length)
             {
                 _columnsInfos[i] = new ColumnInfo(columns[i], this);
-                _columnsInfos[i].nc.Width = (int)w;
-                _table.ColumnModel.Columns.Add(_columnsInfos[i].nc);
+                _columnsInfos[i]._numberColumn.Width = (int)w;
+                _table.ColumnModel.Columns.Add(_columnsInfos[i]._numberColumn);
                 if (_columnsInfos[i]._unitHelper != null) u = true;
                 i++;
             }
@@ -295,10 +295,10 @@ namespace com.zalrenex.welrilio.view.Forms
 
                 for (int i = 0; i < _columnsInfos.Length; i++)
                 {
-                    if (_columnsInfos[i] != null && _columnsInfos[i]._unitHelper != null && _columnsInfos[i].nc != null)
+                    if (_columnsInfos[i] != null && _columnsInfos[i]._unitHelper != null && _columnsInfos[i]._numberColumn != null)
                     {
                         _columnsInfos[i]._unitHelper.update();
-                        _columnsInfos[i].nc.Text = _columnsInfos[i]._localisedName + (String.IsNullOrEmpty(_columnsInfos[i]._unitHelper.getUserUnitString()) ? "" : " (" + _columnsInfos[i]._unitHelper.getUserUnitString() + ")");
+                        _columnsInfos[i]._numberColumn.Text = _columnsInfos[i]._localisedName + (String.IsNullOrEmpty(_columnsInfos[i]._unitHelper.getUserUnitString()) ? "" : " (" + _columnsInfos[i]._unitHelper.getUserUnitString() + ")");
                     }
                 }
                 // Yes (validate and convert) replaces the data with the snapshot converted into
