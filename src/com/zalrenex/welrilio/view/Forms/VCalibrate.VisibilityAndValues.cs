@@ -275,7 +275,7 @@ namespace com.zalrenex.welrilio.view.Forms
 					this._lblMeasuredOffset.Text = string.Format(TranslationManager.Default.t("VCalibrate_MeasureWithOffset_Text"), 0);
 					this._lblPowerAutoValues.Text = "";
                     // The H label is HZ minus H1, e.g. HZ = 3000 and H1 = 1235 give 1765.
-                    this._lblHValue.Text = ((decimal)this._txtHZ.Value - this.getH1Value()).ToString();
+                    this._lblHValue.Text = (this._txtHZ.Value - this.getH1Value()).ToString();
                     this.setHValue(this._txtH2.Value - this.getH1Value());
 
 					// Valeur des dÃ©faut pour l'interface simplifiÃ©
