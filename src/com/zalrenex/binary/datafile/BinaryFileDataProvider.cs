@@ -69,21 +69,21 @@ namespace com.zalrenex.binary.datafile
 				{
 					List<IDataProvider> list = new List<IDataProvider>();
 					list.Add(provider);
-					int num2 = (int) binaryFile.getSize();
+					int offset = (int) binaryFile.getSize();
 					while (true)
 					{
-						if ((num2 + 10) >= bytes.Length)
+						if ((offset + 10) >= bytes.Length)
 						{
 							break;
 						}
-						binaryFile = BinaryFiles.createBinaryFile(bytes, num2, sensor, null);
+						binaryFile = BinaryFiles.createBinaryFile(bytes, offset, sensor, null);
 						// A zero-size recording would leave the offset unchanged and loop forever,
 						// so it ends the scan.
 						if (binaryFile == null || binaryFile.getSize() == 0L)
 						{
 							break;
 						}
-						num2 += (int) binaryFile.getSize();
+						offset += (int) binaryFile.getSize();
 						list.Add(binaryFile.getProvider());
 					}
 					// When no further recording parsed, the single provider is returned instead of
@@ -109,14 +109,14 @@ namespace com.zalrenex.binary.datafile
 		{
 			List<IDataProvider> list = new List<IDataProvider>();
 			string device = string.Empty;
-			int num = 0;
-			while (num < memFile.Length)
+			int i = 0;
+			while (i < memFile.Length)
 			{
-				if (memFile[num] != null)
+				if (memFile[i] != null)
 				{
-					if (memFile[num].getContent().Length != 0)
+					if (memFile[i].getContent().Length != 0)
 					{
-						IDataProvider provider = fromSensor(memFile[num]);
+						IDataProvider provider = fromSensor(memFile[i]);
 						if (provider != null)
 						{
 							if (string.IsNullOrEmpty(device))
@@ -127,7 +127,7 @@ namespace com.zalrenex.binary.datafile
 						}
 					}
 				}
-				num++;
+				i++;
 			}
 			// The combined name carries the current local time, so two calls give different names.
 			return new CombinedDataProvider(device + " : " + DateTime.Now.ToString("yyyyMMddHHmmss"), device, list.ToArray());
