@@ -123,13 +123,13 @@ namespace com.zalrenex.binary.export.exporter.excel
 		{
 			// Converts a zero-based index to a column letter: 0 gives A, 25 gives Z, 27 gives AB.
 			// Only two letters are produced, so from index 702 (AAA) the letters repeat.
-			string str = ((char) (65 + columnIndex % 26)).ToString() ?? "";
+			string letters = ((char) (65 + columnIndex % 26)).ToString() ?? "";
 			if (columnIndex >= 26)
 			{
-				str = ((char) (65 + (columnIndex / 26 - 1) % 26)).ToString() + str;
+				letters = ((char) (65 + (columnIndex / 26 - 1) % 26)).ToString() + letters;
 			}
 			// The result covers the whole column, e.g. 'Data'!$B:$B for index 1 on sheet Data.
-			return "'" + _writer.SheetName + "'!$" + str + ":$" + str;
+			return "'" + _writer.SheetName + "'!$" + letters + ":$" + letters;
 		}
 
 		protected IName getExcelZoneName(string normalizedName)
@@ -177,20 +177,20 @@ namespace com.zalrenex.binary.export.exporter.excel
 				}
 			}
 
-			string str = new String(chars).ToLower();
+			string name = new String(chars).ToLower();
 			if (testExistence)
 			{
-				string str2 = str;
+				string candidate = name;
 				int j = 0;
-				while (getExcelZoneName(str2) != null)
+				while (getExcelZoneName(candidate) != null)
 				{
 					// The first suffix is 0, so a taken "x" is followed by "x0" and not "x1".
-					str2 = str + (j++).ToString();
+					candidate = name + (j++).ToString();
 				}
-				str = str2;
+				name = candidate;
 			}
 
-			return str;
+			return name;
 
 		}
 
