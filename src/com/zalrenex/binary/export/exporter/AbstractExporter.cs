@@ -15,7 +15,7 @@ namespace com.zalrenex.binary.export.exporter
 		/// <summary>
 		/// Date used in the hidden fields only.
 		/// </summary>
-		protected DateTime ad = System.DateTime.MinValue;
+		protected DateTime _exportDate = System.DateTime.MinValue;
 		protected ExportMutableMeasurement _currentReleve = new ExportMutableMeasurement(DateTime.MinValue, null, null);
 
 		protected bool _cancel = false;
@@ -340,16 +340,16 @@ namespace com.zalrenex.binary.export.exporter
 		{
 			// The export date is fixed on first read, so every later hidden field in the same
 			// export gets the same time.
-			if(ad == DateTime.MinValue)
+			if(_exportDate == DateTime.MinValue)
 			{
-				ad = System.DateTime.Now;
+				_exportDate = System.DateTime.Now;
 			}
-			return ad;
+			return _exportDate;
 		}
 
 		public void setExportDate(DateTime value)
 		{
-			ad = value;
+			_exportDate = value;
 		}
 
 		protected ExportMutableMeasurement getNextReleve()
