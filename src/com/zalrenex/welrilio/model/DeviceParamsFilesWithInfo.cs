@@ -59,7 +59,7 @@ namespace com.zalrenex.welrilio.model
                             var ipv = new string[pv.Value.getCreate().Length];
                             for (int i = 0; i < ipv.Length; i++)
                             {
-                                ipv[i] = pv.Value.getCreate()[i].Replace("{_n}", n.ToString() ?? "");
+                                ipv[i] = pv.Value.getCreate()[i].Replace("{_n}", n.ToString());
                             }
                             DeviceUtilities.ComparePath.add(ipv, loadedFind);
                         }

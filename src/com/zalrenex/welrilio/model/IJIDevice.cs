@@ -734,7 +734,7 @@ namespace com.zalrenex.welrilio.model
                                     tmps = new string[pair.Value.getCreate().Length];
                                     for (int j = 0; j < tmps.Length; j++)
                                     {
-                                        tmps[j] = pair.Value.getCreate()[j].Replace("{_n}", (nvInt.ToString()) ?? "");
+                                        tmps[j] = pair.Value.getCreate()[j].Replace("{_n}", nvInt.ToString());
                                     }
                                 }
 

@@ -1018,7 +1018,7 @@ namespace com.zalrenex.welrilio.model
                         if (bn.getBlockNumber() > 0)
                         {
                             createNames = new String[file.getExtraInfos().getCreate().Length];
-                            for (int i = 0; i < createNames.Length; i++) { createNames[i] = file.getExtraInfos().getCreate()[i].Replace(@"{_n}", bn.getBlockNumber().ToString() ?? ""); }
+                            for (int i = 0; i < createNames.Length; i++) { createNames[i] = file.getExtraInfos().getCreate()[i].Replace(@"{_n}", bn.getBlockNumber().ToString()); }
                         }
                         SortedList<String, String> renumFileNames = bn.getFilesRenumbered();
                         String[] createFilesArr = StringUtilities.replaceInStrings(createNames, renumFileNames);

@@ -123,7 +123,7 @@ namespace com.zalrenex.binary.export.exporter.excel
 		{
 			// Converts a zero-based index to a column letter: 0 gives A, 25 gives Z, 27 gives AB.
 			// Only two letters are produced, so from index 702 (AAA) the letters repeat.
-			string letters = ((char) (65 + columnIndex % 26)).ToString() ?? "";
+			string letters = ((char) (65 + columnIndex % 26)).ToString();
 			if (columnIndex >= 26)
 			{
 				letters = ((char) (65 + (columnIndex / 26 - 1) % 26)).ToString() + letters;
