@@ -976,7 +976,7 @@ namespace com.zalrenex.binary
 
                 for (int somethingElse = 0; somethingElse < this._edges.Count; somethingElse++)
                 {
-                    if (this.isCriticalValue((byte)this._edges[somethingElse].EdgeValue))
+                    if (this.isCriticalValue(this._edges[somethingElse].EdgeValue))
                     {
 
                         this._edges[somethingElse].setCritical(true);

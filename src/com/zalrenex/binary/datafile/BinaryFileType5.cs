@@ -628,7 +628,7 @@ namespace com.zalrenex.binary.datafile
                             }
                             else
                             {
-                                d = (byte)(bytes[offset]);
+                                d = bytes[offset];
                             }
                             return d * dimport.Factor + dimport.Offset;
                         }

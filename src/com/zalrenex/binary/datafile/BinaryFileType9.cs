@@ -346,7 +346,7 @@ public class BinaryFileType9 : IBinaryFile
 			var decrypt = new XteaEncryption(EncryptSalt);
 			var decoded = new byte[decrypt.BytesDecodedCount(w)];
 			decrypt.DecryptBytes(w, decoded);
-			using (GZipStream gz = new GZipStream(new MemoryStream(decoded, 0, (int)decoded.Length), CompressionMode.Decompress, false))
+			using (GZipStream gz = new GZipStream(new MemoryStream(decoded, 0, decoded.Length), CompressionMode.Decompress, false))
 			{
 				using (StreamReader sr = new StreamReader(gz))
 				{

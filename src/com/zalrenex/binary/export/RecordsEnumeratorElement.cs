@@ -317,12 +317,12 @@ public class RecordsEnumeratorElement : IRecordsEnumerator
 				continue;
 			
 			//if bestfile doesn't accept the released data types, continue to find the next one !
-			if (!DataTypeProbe.ContainsOne(_currentReleve.getDataTypes(), ((IDataTypeProbe[]) eip.Key.getDataTypes())))
+			if (!DataTypeProbe.ContainsOne(_currentReleve.getDataTypes(), eip.Key.getDataTypes()))
 				continue;
 			
 			if (nextSensorId != eip.Key.getSensorUid())
 			{
-				nextSensorId = (int)eip.Key.getSensorUid();
+				nextSensorId = eip.Key.getSensorUid();
 			}
 			
 			// The "to" bound is narrowed to each accepted candidate, so the last candidate kept is
@@ -331,7 +331,7 @@ public class RecordsEnumeratorElement : IRecordsEnumerator
 			bestFileIndex = eip;
 			
 			if (currentSensorId < 0)
-				currentSensorId = (int)nextSensorId;
+				currentSensorId = nextSensorId;
 		}
 		return bestFileIndex;
 	}
@@ -513,7 +513,7 @@ public class RecordsEnumeratorElement : IRecordsEnumerator
             int lid = rec.Key.getSensorUid();
 			if (lid > id && lid < ind)
 			{
-				ind = (int) lid;
+				ind = lid;
                 fei = rec.Key;
             }
         }

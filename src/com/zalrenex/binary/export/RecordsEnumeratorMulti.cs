@@ -812,7 +812,7 @@ namespace com.zalrenex.binary.export
                     // Every placeholder clones the same all-zero record and differs only in its
                     // time, so the placeholders land exactly one period apart up to the first real
                     // record.
-                    fakeExportStatements.Add((IMeasurement)((ExportMutableMeasurement)_firstValuesRecord.Clone()).setTime(time));
+                    fakeExportStatements.Add(((ExportMutableMeasurement)_firstValuesRecord.Clone()).setTime(time));
                     time = time.Add(TimeSpan.FromSeconds(period));
                 }
             }

@@ -136,7 +136,7 @@ namespace com.zalrenex.binary.export.exporter.excel
 		{
 			for (int i = 0; i < _workbook.NumberOfNames; i++)
 			{
-				IName name = _workbook.GetNameAt(i) as IName;
+				IName name = _workbook.GetNameAt(i);
 				if (normalizedName.Equals(name.NameName, StringComparison.InvariantCultureIgnoreCase))
 				{
 					return name;
@@ -406,7 +406,7 @@ namespace com.zalrenex.binary.export.exporter.excel
 			for (int i = 0; i < _columnsNumber; i++)
 			{
 				IExportColumnDefinition ec = getUsedColumns()[i];
-				line.Add(((object) ec).ToString());
+				line.Add(ec.ToString());
 			}
 			return _columnsNumber;
 		}
