@@ -722,7 +722,7 @@ namespace com.zalrenex.welrilio.model
                 // test files timestamps
                 foreach( MemoryFile memFile in readedZipFiles)
                 {
-                    if ( ((DateTime?)memFile.getRetrievedDate()).HasValue && loadedDate < ((DateTime?)memFile.getRetrievedDate()).Value)
+                    if ( memFile.getRetrievedDate().HasValue && loadedDate < memFile.getRetrievedDate().Value)
                         loadedDate = (DateTime)memFile.getRetrievedDate();
                 }
             }
@@ -1551,7 +1551,7 @@ namespace com.zalrenex.welrilio.model
             char[] array = new char[path.Length];
             for (int i = 0; i < path.Length; i++)
             {
-                char c = (char)path[i];
+                char c = path[i];
                 if ((c >= '0' && c <= '9') || (c >= 'a' && c <= 'z') || (c >= 'A' && c <= 'Z') || c == '-' || c == '.' || UNICODE_ACCENTS.IndexOf(c) >= 0) // rendre fonctionnelle la recherche brute
                 {
                     array[i] = c;

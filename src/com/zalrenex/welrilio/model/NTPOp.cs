@@ -1141,7 +1141,7 @@ namespace com.zalrenex.welrilio.model
                             // On test la validité de l'entrée concernant ce bloc
                             if (n.getBlock() == fo.getBlock() && PHU.asBool(n.getParamValue(FBase.exists), true))
                             {
-                                IFieldParamNode p = ((INodeWithParam0<IFieldParamNode>)n).getParam("ttl");
+                                IFieldParamNode p = n.getParam("ttl");
                                 if (p != null)
                                 {
                                     int v = PHU.asInt(p.getValue(), 5);
@@ -1231,7 +1231,7 @@ namespace com.zalrenex.welrilio.model
                             {
                                 IFieldParamNode fp = inp.getParam(FBase.command);
                                 if (fp == null) // on cherche d'abord dans le block
-                                    fp = ((FinalNodeWithParam)inp.getBlock().getBlockInfo()).getParam("command");
+                                    fp = inp.getBlock().getBlockInfo().getParam("command");
                                 if (fp != null) // Si on en a une, on le prend à la place du défaut
                                 {
                                     ret += StringUtilities.replaceInString(PHU.asString(fp.getValue()) + "\n",fc);

@@ -232,7 +232,7 @@ namespace com.zalrenex.welrilio.model
 
             if (_templatedParams.getParamsHolder() is NewParamsHolder && string.IsNullOrEmpty(_templatedParams.getTemplatesVariant()))
             {
-                var val = _templatedParams.getMathParser().parseInfix("dataInfosAll(1,'')", (int)0).getStringValue(_templatedParams.getDefaultMathContext());
+                var val = _templatedParams.getMathParser().parseInfix("dataInfosAll(1,'')", 0).getStringValue(_templatedParams.getDefaultMathContext());
                 if (!string.IsNullOrEmpty(val))
                     recording = true;
             }

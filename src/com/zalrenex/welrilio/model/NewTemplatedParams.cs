@@ -419,13 +419,13 @@ namespace com.zalrenex.welrilio.model
                         // -2, is dropped.
                         int cronLine = -1;
                         int[] cLines = null;
-                        String command = StringUtilities.replaceInString(((IFieldNode)fieldNode).getParamValueString(FBase.command), renumFileNames);
+                        String command = StringUtilities.replaceInString(fieldNode.getParamValueString(FBase.command), renumFileNames);
                         String cronTime;
                         if (fieldNode.name().Equals(cronField)) { cronLine = 0; }
                         else if (fieldNode.name().Equals(aux)) { cronLine = 1; }
-                        else if (((IFieldNode)fieldNode).getTag(@"cronLevel") != null)
+                        else if (fieldNode.getTag(@"cronLevel") != null)
                         {
-                            String levels = FieldParamInfoBase.objectToString(((FinalNode)((IFieldNode)fieldNode).getTag(@"cronLevel")).getValue(ParamReturnType.getValueNeedSecurity));
+                            String levels = FieldParamInfoBase.objectToString(fieldNode.getTag(@"cronLevel").getValue(ParamReturnType.getValueNeedSecurity));
                             if (levels != null)
                             {
                                 cronLine = -2;
@@ -438,7 +438,7 @@ namespace com.zalrenex.welrilio.model
                         // template's cron command, after block file renumbering. Plain -1 fields
                         // with no command stay empty and are skipped below.
                         if (cronLine != -1 && command == null) { command = linkedCommand; }
-                        cronTime = ((IFieldNode)fieldNode).getValue(ParamReturnType.addCronCommand) as String;
+                        cronTime = fieldNode.getValue(ParamReturnType.addCronCommand) as String;
                         // The __cron0..2 defaults apply only to lines 0 and 1 resolved above.
                         // Tagged fields are still at -2 here, so they never get a default time.
                         if (cronTime == null && cronLine >= 0 && defaultCron != null)
@@ -936,7 +936,7 @@ namespace com.zalrenex.welrilio.model
             foreach (BlockNode _node in _paramsHolder.getBlocks().Values)
             {
                 double uiWeight;
-                IFieldParamNode fParm = ((FinalNodeWithParam)_node.getBlockInfo()).getParam(@"uiweight");
+                IFieldParamNode fParm = _node.getBlockInfo().getParam(@"uiweight");
                 if (fParm != null)
                 {
                     bool newkey = false;
@@ -1295,7 +1295,7 @@ namespace com.zalrenex.welrilio.model
         {
             lock (ParamsLock)
             {
-                return (Dictionary<string, object>)_paramsHolder.getAllParameters(ParamReturnType.default_);
+                return _paramsHolder.getAllParameters(ParamReturnType.default_);
             }
         }
 

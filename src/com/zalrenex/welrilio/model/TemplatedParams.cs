@@ -668,7 +668,7 @@ namespace com.zalrenex.welrilio.model {
                                 }
                                 bool filesAdded = false;
                                 while (true) {
-                                    Dictionary<string, object> localDic = (Dictionary<string, object>)_paramsHolder.getTemplateValues(allparams, optPrefix, true);
+                                    Dictionary<string, object> localDic = _paramsHolder.getTemplateValues(allparams, optPrefix, true);
                                     ISimpleDic dic2 = new SimpleDicImpl(localDic);
                                     if (localDic.Count > 0) {
                                         IContext context = null;
@@ -1438,7 +1438,7 @@ namespace com.zalrenex.welrilio.model {
                             while (true) {
                                 // This is the same walk over list items as toFiles, but it only
                                 // collects "prefix to template" pairs for blocks that have values.
-                                Dictionary<string, object> localDic = (Dictionary<string, object>)_paramsHolder.getTemplateValues(allparams, optPrefix, false);
+                                Dictionary<string, object> localDic = _paramsHolder.getTemplateValues(allparams, optPrefix, false);
                                 if (localDic.Count > 0) {
                                     if (ct.getValid() != null) {
                                         try {
