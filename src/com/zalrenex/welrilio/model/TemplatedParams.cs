@@ -1516,24 +1516,24 @@ namespace com.zalrenex.welrilio.model {
             return rc;
         }
         public KeyValuePair<string, int>[] getSensors() {
-            List<Doublet<String, Object>> list = new List<Doublet<String, Object>>();
-            getAll("actions.device[].retrieve.sn", list);
-            if (list.Count == 0) {
+            List<Doublet<String, Object>> serials = new List<Doublet<String, Object>>();
+            getAll("actions.device[].retrieve.sn", serials);
+            if (serials.Count == 0) {
                 return new KeyValuePair<string, int>[0];
             }
-            List<Doublet<string, object>> list2 = new List<Doublet<string, object>>();
-            getAll("actions.device[].retrieve.smsid", list2);
-            List<KeyValuePair<string, int>> list3 = new List<KeyValuePair<string, int>>();
+            List<Doublet<string, object>> smsIds = new List<Doublet<string, object>>();
+            getAll("actions.device[].retrieve.smsid", smsIds);
+            List<KeyValuePair<string, int>> sensors = new List<KeyValuePair<string, int>>();
             // Serial numbers and ids are paired by position; a pair is kept only with a non-empty
             // serial number and an id above 0.
-            for (int i = 0; i < list.Count && i < list2.Count; i++) {
-                string snd = list[i].Value as string;
-                int id = list2[i].Value is double ? (int)((double)list2[i].Value) : -1;
+            for (int i = 0; i < serials.Count && i < smsIds.Count; i++) {
+                string snd = serials[i].Value as string;
+                int id = smsIds[i].Value is double ? (int)((double)smsIds[i].Value) : -1;
                 if (!String.IsNullOrEmpty(snd) && id > 0) {
-                    list3.Add(new KeyValuePair<string, int>(snd,id));
+                    sensors.Add(new KeyValuePair<string, int>(snd,id));
                 }
             }
-            return list3.ToArray();
+            return sensors.ToArray();
         }
 
         public Dictionary<string, IContext> getContexts() {
@@ -1649,20 +1649,20 @@ namespace com.zalrenex.welrilio.model {
                 removeAllCronLines(ct.getCronCommand(), usedFiles);
             }
             foreach (IFieldInfo cron in ct.getOtherCrons()) {
-                string text = null;
+                string otherCron = null;
                 if (cron.getOldCommands() != null) {
                     foreach (string oldCmd in cron.getOldCommands()) {
                         removeAllCronLines(oldCmd, null);
                     }
                 }
                 if (localDic.TryGetValue(cron.name(), out val) && val != null) {
-                    text = val.ToString();
+                    otherCron = val.ToString();
                 }
-                if (String.IsNullOrEmpty(text)) {
+                if (String.IsNullOrEmpty(otherCron)) {
                     removeAllCronLines(cron.gets(FBase.command, null), null);
                 } else {
-                    int num = -2;
-                    setCronNum(cron.gets(FBase.command, null), ref num, text, true);
+                    int cronNum = -2;
+                    setCronNum(cron.gets(FBase.command, null), ref cronNum, otherCron, true);
                 }
             }
         }
