@@ -223,22 +223,22 @@ namespace com.zalrenex.binary.datafile {
             }
             if ( _releveVersion == 2 ) {
                 if ( !fits( bytes, offset, ( long )( _releveSize / 2 ) * 2 ) ) return null;
-                Object[] obj = new Object[_releveSize / 2];
-                for ( int k = 0; k < obj.Length; k++ )
-                    obj[ k ] = ( double )Utilities.getInt16( bytes, offset + k * 2 );
-                return new Measurement( date, _provider, obj );
+                Object[] values = new Object[_releveSize / 2];
+                for ( int k = 0; k < values.Length; k++ )
+                    values[ k ] = ( double )Utilities.getInt16( bytes, offset + k * 2 );
+                return new Measurement( date, _provider, values );
             }
             if ( _releveVersion == 3 ) {
                 int count = _releveSize / 2;
                 if ( !fits( bytes, offset, ( long )count * 2 ) ) return null;
                 IDataTypeProbe[ ] dts = getDataTypes( _deviceId );
-                Object[] obj = new Object[count];
-                for ( int k = 0; k < obj.Length; k++ ) // Can't be II because of LSTAs
+                Object[] values = new Object[count];
+                for ( int k = 0; k < values.Length; k++ ) // Can't be II because of LSTAs
                     if ( dts[ k ] == Measurement.heightDataTypes[ 0 ] )
-                        obj[ k ] = Utilities.getInt16( bytes, offset + k * 2 );
+                        values[ k ] = Utilities.getInt16( bytes, offset + k * 2 );
                     else
-                        obj[ k ] = Utilities.getInt16( bytes, offset + k * 2 ) / 100d;
-                return new Measurement( date, _provider, obj );
+                        values[ k ] = Utilities.getInt16( bytes, offset + k * 2 ) / 100d;
+                return new Measurement( date, _provider, values );
             }
             if ( _releveVersion == 4 ) {
                 if ( !fits( bytes, offset, 4 ) ) return null;

@@ -246,17 +246,17 @@ namespace com.zalrenex.binary.export
 
         protected void StartExporting(object exporterAndFiles)
         {
-            object[] array = exporterAndFiles as object[];
+            object[] args = exporterAndFiles as object[];
             // A malformed argument ends the thread silently with no export.
-            if (array == null || array.Length != 2)
+            if (args == null || args.Length != 2)
                 return;
 
-            exporter.AbstractExporter e  = array[0] as exporter.AbstractExporter;
-            ISensorExportInfos[] files = array[1] as ISensorExportInfos[];
+            exporter.AbstractExporter e  = args[0] as exporter.AbstractExporter;
+            ISensorExportInfos[] files = args[1] as ISensorExportInfos[];
 
             IRecordsEnumerator exporterRecords = createRecordsEnumerator(e, files);
 
-            // If array[0] is not an AbstractExporter, e is null and this call throws on the
+            // If args[0] is not an AbstractExporter, e is null and this call throws on the
             // background thread.
             e.export(this, exporterRecords);
         }

@@ -281,11 +281,11 @@ namespace com.zalrenex.binary.export
 
         public int getDataIndice(IDataTypeProbe dtp)
         {
-            IDataTypeProbe[] array = getDataTypes();
-            if (array == null)
+            IDataTypeProbe[] dataTypes = getDataTypes();
+            if (dataTypes == null)
                 return -1;
             // Uses Array.IndexOf, so it depends on how the probe type defines equality.
-            return Array.IndexOf(array, dtp);
+            return Array.IndexOf(dataTypes, dtp);
         }
 
         public int CompareTo(object obj)
