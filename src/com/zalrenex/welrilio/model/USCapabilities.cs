@@ -738,14 +738,14 @@ namespace com.zalrenex.welrilio.model
                     {
                         if (version > 1)
                         {
-                            int[] array = getVoltageValues(2);
+                            int[] volts = getVoltageValues(2);
                             // The version 2 table is {5,1} followed by {10k,2k}. With the default
                             // 150 voltages that gives 16 rows, the last being {150,30}.
-                            _powerValues = new int[array.Length / 10 + 1][];
+                            _powerValues = new int[volts.Length / 10 + 1][];
                             _powerValues[0] = new int[] { 5, 1 };
-                            for (int ifrom0to7 = 1; ifrom0to7 < _powerValues.Length; ifrom0to7++)
+                            for (int row = 1; row < _powerValues.Length; row++)
                             {
-                                _powerValues[ifrom0to7] = new int[] { 10 * ifrom0to7, 2 * ifrom0to7 };
+                                _powerValues[row] = new int[] { 10 * row, 2 * row };
                             }
                         }
                         else
