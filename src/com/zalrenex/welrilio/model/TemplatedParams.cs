@@ -1714,8 +1714,8 @@ namespace com.zalrenex.welrilio.model {
                 }
             }
             if (!String.IsNullOrEmpty(ct.getCron()) && !String.IsNullOrEmpty(ct.getCronCommand())) {
-                string local1 = null;
-                string local2 = null;
+                string mainCron = null;
+                string auxCron = null;
                 int cron1 = getSavedCronNumber(localDic, optPrefix, true);
                 int cron2 = getSavedCronNumber(localDic, optPrefix, false);
                 ConfigCronFile cronFile1 = getCrontabFile(configFiles, cron1);
@@ -1726,35 +1726,35 @@ namespace com.zalrenex.welrilio.model {
                         // When the base crontab has no lines for this block, "" marks that nothing
                         // was found yet. " " marks a numbered file without matches, so the
                         // fallback below is skipped.
-                        local1 = s;
-                    } else if (local1==null) local1 = String.Empty;
+                        mainCron = s;
+                    } else if (mainCron==null) mainCron = String.Empty;
                 }
                 if (cronFile1 != null && cronFile1!=baseCrontabFile) {
                     string s = findTextCronLinesForTemplate(cronFile1, ct);
                     if (s!=null) {
-                        if (!String.IsNullOrEmpty(local1)) {
-                            local1 = local1 + "\r\n" + s;
+                        if (!String.IsNullOrEmpty(mainCron)) {
+                            mainCron = mainCron + "\r\n" + s;
                         } else {
-                            local1 = s;
+                            mainCron = s;
                         }
-                    } else if (local1==null) local1 = " ";
+                    } else if (mainCron==null) mainCron = " ";
                 }
                 if (cronFile2 != null && cronFile2!= baseCrontabFile) {
                     string s = findTextCronLinesForTemplate(cronFile2, ct);
                     if (s != null) {
-                        local2 = s;
-                    } else if (local1==null) local2 = String.Empty;
+                        auxCron = s;
+                    } else if (mainCron==null) auxCron = String.Empty;
                 }
                 
                 // When the files being read did not give any lines, the files already held are
                 // searched instead.
-                if (local1==String.Empty) {
+                if (mainCron==String.Empty) {
                     if (baseCrontabFile == null) {
                         baseCrontabFile = getCrontabFile(_configFiles.Values, -1);
                         if (baseCrontabFile!=null) {
                             string s = findTextCronLinesForTemplate(baseCrontabFile, ct);
                             if (s != null) {
-                                local1 = s;
+                                mainCron = s;
                             }
                         }
                     }
@@ -1763,7 +1763,7 @@ namespace com.zalrenex.welrilio.model {
                         if (cronFile1 != null) {
                             string s = findTextCronLinesForTemplate(cronFile1, ct);
                             if (s != null) {
-                                local1 = s;
+                                mainCron = s;
                             }
                         }
                     }
@@ -1772,16 +1772,16 @@ namespace com.zalrenex.welrilio.model {
                         if (cronFile2 != null) {
                             string s = findTextCronLinesForTemplate(cronFile2, ct);
                             if (s != null) {
-                                local2 = s;
+                                auxCron = s;
                             }
                         }
                     }
                 }
                 // A single space is stored when no lines were found at all, so the cron field is
                 // set but holds no real line.
-                localDic[ct.getCron()] = local1 == null ? (object)" " : local1;
-                if (local2 != null && ct.getAuxCron() != null) {
-                    localDic[ct.getAuxCron().getValue()] = local2;
+                localDic[ct.getCron()] = mainCron == null ? (object)" " : mainCron;
+                if (auxCron != null && ct.getAuxCron() != null) {
+                    localDic[ct.getAuxCron().getValue()] = auxCron;
                 }
                 return true;
             }
