@@ -154,7 +154,7 @@ namespace com.zalrenex.welrilio.model
                 _infosStream.Seek(0, SeekOrigin.End);
                 // The leading 0 closes the previous entry's element list, and the 0 length after
                 // the name tag that follows it marks the block as the general one.
-                _infosStream.WriteByte(0); //xx EndDevice
+                _infosStream.WriteByte(MEASURESINFOS_NAME); //xx EndDevice
                 _infosStream.WriteByte(0); //0 length : general
                 _generalPosition = (int)_infosStream.Position;
                 created = true;
@@ -319,7 +319,7 @@ namespace com.zalrenex.welrilio.model
                 {
                     return true;
                 }
-                else if (a == 0)
+                else if (a == MEASURESINFOS_NAME)
                 {
                     return false;
                 }
