@@ -649,8 +649,7 @@ namespace com.zalrenex.binary
             {
                 if (beforeCommands == null)
                     return null;
-                string str = String.Empty;
-                String x = str;
+                String x = String.Empty;
                 if (beforeCommands.ContainsKey(0))
                     x = beforeCommands[0] + ";";
                 if (beforeCommands.ContainsKey(version))
@@ -665,8 +664,7 @@ namespace com.zalrenex.binary
             {
                 if (afterCommands == null)
                     return null;
-                string str = string.Empty;
-                String x = str;
+                String x = string.Empty;
                 if (afterCommands.ContainsKey(0))
                     x = afterCommands[0] + ";";
                 if (afterCommands.ContainsKey(version))
