@@ -682,8 +682,7 @@ namespace com.zalrenex.binary.export
             }
 
             // get the first available statement
-            int statementsLength = file.getStatements().Length;
-            int to = statementsLength;
+            int to = file.getStatements().Length;
             int indice = 0;
             // If no statement reaches the start date, index 0 is returned. isFileInDates has
             // already checked that the last data date is not before the start.
