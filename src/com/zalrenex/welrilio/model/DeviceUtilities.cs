@@ -1548,20 +1548,20 @@ namespace com.zalrenex.welrilio.model
                 return string.Empty;
             }
             path = path.Trim();
-            char[] array = new char[path.Length];
+            char[] chars = new char[path.Length];
             for (int i = 0; i < path.Length; i++)
             {
                 char c = path[i];
                 if ((c >= '0' && c <= '9') || (c >= 'a' && c <= 'z') || (c >= 'A' && c <= 'Z') || c == '-' || c == '.' || UNICODE_ACCENTS.IndexOf(c) >= 0) // rendre fonctionnelle la recherche brute
                 {
-                    array[i] = c;
+                    chars[i] = c;
                 }
                 else
                 {
-                    array[i] = '_';
+                    chars[i] = '_';
                 }
             }
-            return new string(array);
+            return new string(chars);
         }
 
 
