@@ -98,13 +98,13 @@ namespace com.zalrenex.welrilio.model
             if (Directory.Exists(savedSensorsDataPath))
             {
                 // retrieve all sd-card like directories in applicationdata/savedsensors
-                foreach (string text in Directory.GetDirectories(savedSensorsDataPath))
+                foreach (string deviceDir in Directory.GetDirectories(savedSensorsDataPath))
                 {
-                    if (String.IsNullOrEmpty(sensor) || Path.GetFileName(text).StartsWith(sensor))
+                    if (String.IsNullOrEmpty(sensor) || Path.GetFileName(deviceDir).StartsWith(sensor))
                     {
-                        if (!String.IsNullOrEmpty(sensor) || Path.GetFileName(text).StartsWith("IJ"))
+                        if (!String.IsNullOrEmpty(sensor) || Path.GetFileName(deviceDir).StartsWith("IJ"))
                         {
-                            list.Add(new SavedDevice(text));
+                            list.Add(new SavedDevice(deviceDir));
                         }
                     }
                 }
