@@ -774,8 +774,7 @@ namespace com.zalrenex.binary
 
             if (this._edges == null)
             {
-                List<EdgeInfo> ddd;
-                ddd = this.findEdges();
+                this.findEdges();
             }
 
             for (int i = 0; i < this._edges.Count; i++)
