@@ -215,7 +215,7 @@ namespace com.zalrenex.binary.datafile {
                         int? type = StringUtilities.getIntValue( line[ i ], 0, ic );
                         int? size = StringUtilities.getIntValue( line[ i ], ic + 1, 100 );
                         if ( type != null && size != null )
-                            types.Add( ( IDataTypeProbe )DataTypeProbe.get( ( int )type, ( int )size ) );
+                            types.Add( DataTypeProbe.get( ( int )type, ( int )size ) );
                         else return 0;
                     }
                     _dataInfos = types.ToArray( );
