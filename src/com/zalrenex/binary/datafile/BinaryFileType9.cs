@@ -416,7 +416,7 @@ public class BinaryFileType9 : IBinaryFile
 			}
 			return result;
 		}
-		IMeasurement[] result2 = new IMeasurement[_dim1];
+		IMeasurement[] rows = new IMeasurement[_dim1];
 		for (int i = 0; i < _dim1; i++)
 		{
 			object[] values = new object[_dim2];
@@ -426,9 +426,9 @@ public class BinaryFileType9 : IBinaryFile
 				offset += 4;
 				values[k] = v2;
 			}
-			result2[i] = new Measurement(DateTime.MinValue, _provider, values);
+			rows[i] = new Measurement(DateTime.MinValue, _provider, values);
 		}
-		return result2;
+		return rows;
 	}
 
 	public IDataTypeProbe[] getDataTypes(string sensorType)
