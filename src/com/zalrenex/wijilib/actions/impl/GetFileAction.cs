@@ -124,31 +124,31 @@ namespace com.zalrenex.wijilib.actions.impl
                 string lineDel = "\n";
 
                 // uses format version 1, 2 or 3
-                int index2 = crcResult.IndexOf("\r\n");
+                int crlfIndex = crcResult.IndexOf("\r\n");
                 // int.MaxValue stands for "not found", so the other delimiter wins the comparison
                 // below.
-                if (index2 < 0)
+                if (crlfIndex < 0)
                 {
-                    index2 = int.MaxValue;
+                    crlfIndex = int.MaxValue;
                 }
 
-                int indexOf2 = crcResult.IndexOf("\n");
+                int lineDelIndex = crcResult.IndexOf("\n");
                 // Uses bare "\r" as the line delimiter only when the reply contains neither "\r\n"
                 // nor "\n".
-                if (indexOf2 < 0 && index2 == int.MaxValue)
+                if (lineDelIndex < 0 && crlfIndex == int.MaxValue)
                 {
                     lineDel = "\r";
-                    indexOf2 = crcResult.IndexOf("\r");
+                    lineDelIndex = crcResult.IndexOf("\r");
                 }
 
-                if (indexOf2 < 0)
+                if (lineDelIndex < 0)
                 {
-                    indexOf2 = int.MaxValue;
+                    lineDelIndex = int.MaxValue;
                 }
 
                 // Version 1 has one "name : value" line per file, with "\r\n" appearing before any
                 // lone "\n".
-                if (index2 < indexOf2)
+                if (crlfIndex < lineDelIndex)
                 {
                     // Format version 1
                     string[] splitArray = crcResult.Substring(0, crcResult.Length - 4).Split(new string[1] { "\r\n" }, StringSplitOptions.None);
@@ -179,90 +179,90 @@ namespace com.zalrenex.wijilib.actions.impl
                         }
                     }
                 }
-                else if (indexOf2 < index2)
+                else if (lineDelIndex < crlfIndex)
                 {
                     // Versions 2 and 3 have a name line followed by a detail line that contains
                     // "CRC01:" and a "7E" marker, with the CRC in hex after it.
-                    int offset = indexOf2;
+                    int offset = lineDelIndex;
                     while (offset >= 0)
                     {
                         // Skips past the delimiter so the substring below starts at the file name.
                         offset += lineDel.Length;
-                        int num3 = crcResult.IndexOf(lineDel, offset);
-                        // The condition fails for an empty line or a missing delimiter (num3 =
+                        int lineEnd = crcResult.IndexOf(lineDel, offset);
+                        // The condition fails for an empty line or a missing delimiter (lineEnd =
                         // -1). In that case the loop moves on without setting a CRC.
-                        if (num3 > offset)
+                        if (lineEnd > offset)
                         {
                             long? hexValue = null;
-                            string text = crcResult.Substring(offset, num3 - offset).Trim();
-                            if (!string.IsNullOrEmpty(text))
+                            string name = crcResult.Substring(offset, lineEnd - offset).Trim();
+                            if (!string.IsNullOrEmpty(name))
                             {
-                                // num3 + 2 assumes a two-character delimiter. With "\n" or "\r" as
+                                // lineEnd + 2 assumes a two-character delimiter. With "\n" or "\r" as
                                 // the delimiter this also skips the first character of the detail
                                 // line.
-                                int num4 = crcResult.IndexOf(":", num3 + 2);
-                                int num5 = crcResult.IndexOf(lineDel, num3 + 2);
-                                string text2 = string.Empty;
+                                int colonIndex = crcResult.IndexOf(":", lineEnd + 2);
+                                int nextLineEnd = crcResult.IndexOf(lineDel, lineEnd + 2);
+                                string detail = string.Empty;
                                 // The detail text runs up to the next ':' when one comes before
                                 // the next line break, or to the end of the reply when there is no
                                 // further break.
-                                if ((num4 >= 0 && num5 >= num4) || num5 <= 0)
+                                if ((colonIndex >= 0 && nextLineEnd >= colonIndex) || nextLineEnd <= 0)
                                 {
-                                    if (num4 > num3 + 2)
+                                    if (colonIndex > lineEnd + 2)
                                     {
-                                        text2 = crcResult.Substring(num3 + 2, num4 - num3 - 2);
+                                        detail = crcResult.Substring(lineEnd + 2, colonIndex - lineEnd - 2);
                                         // Moves past the detail text so the next search for a file
                                         // name starts after it.
-                                        num3 = crcResult.IndexOf(lineDel, num4);
+                                        lineEnd = crcResult.IndexOf(lineDel, colonIndex);
                                     }
                                     else
                                     {
-                                        text2 = crcResult.Substring(num3 + 2, crcResult.Length - num3 - 2);
+                                        detail = crcResult.Substring(lineEnd + 2, crcResult.Length - lineEnd - 2);
                                     }
                                 }
                                 else
                                 {
-                                    text2 = crcResult.Substring(num3 + 2, num5 - num3 - 2);
+                                    detail = crcResult.Substring(lineEnd + 2, nextLineEnd - lineEnd - 2);
                                 }
 
-                                if (text2 != null)
+                                if (detail != null)
                                 {
-                                    int num6 = text2.IndexOf("CRC01:");
-                                    if (num6 >= 0)
+                                    int crcTagIndex = detail.IndexOf("CRC01:");
+                                    if (crcTagIndex >= 0)
                                     {
-                                        int num7 = text2.IndexOf("7E", num6);
-                                        if (num7 > 0)
+                                        int markerIndex = detail.IndexOf("7E", crcTagIndex);
+                                        if (markerIndex > 0)
                                         {
-                                            int num8 = text2.IndexOf("7E", num7);
-                                            // The searched range runs from num7, which is the
-                                            // first "7E" itself, so num8 equals num7 here. The hex
+                                            int secondMarkerIndex = detail.IndexOf("7E", markerIndex);
+                                            // The searched range runs from markerIndex, which is the
+                                            // first "7E" itself, so secondMarkerIndex equals markerIndex here. The hex
                                             // digits therefore start two characters after the
                                             // marker.
-                                            if (num8 > 0 && num8 < text2.IndexOf(lineDel, num7))
+                                            if (secondMarkerIndex > 0 && secondMarkerIndex < detail.IndexOf(lineDel, markerIndex))
                                             {
-                                                hexValue = StringUtilities.parseHexValue(text2, num8 + 2, text2.Length);
+                                                hexValue = StringUtilities.parseHexValue(detail, secondMarkerIndex + 2, detail.Length);
                                             }
                                             else
                                             {
-                                                hexValue = StringUtilities.parseHexValue(text2, num7 + 1, text2.Length);
+                                                hexValue = StringUtilities.parseHexValue(detail, markerIndex + 1, detail.Length);
                                             }
 
-                                            setCrc(files, text, (int)hexValue.GetValueOrDefault(65535L));
+                                            setCrc(files, name, (int)hexValue.GetValueOrDefault(65535L));
                                         }
                                     }
                                 }
                             }
                         }
 
-                        // num3 can become -1 above. IndexOf with a -1 start would throw, so a
+                        // lineEnd can become -1 above. IndexOf with a -1 start would throw, so a
                         // negative value also ends the loop.
-                        if (num3 < 0 || num3 > crcResult.Length)
+                        if (lineEnd < 0 || lineEnd > crcResult.Length)
                         {
                             break;
                         }
 
                         // IndexOf returns -1 when no delimiter remains, which ends the while loop.
-                        offset = crcResult.IndexOf(lineDel, num3);
+                        offset = crcResult.IndexOf(lineDel, lineEnd);
                     }
                 }
 
@@ -278,10 +278,10 @@ namespace com.zalrenex.wijilib.actions.impl
             {
                 List<FileInfo> list = new List<FileInfo>();
 
-                int indexOf2 = catResult.IndexOf("\r\n");
-                if (indexOf2 < 0)
+                int crlfIndex = catResult.IndexOf("\r\n");
+                if (crlfIndex < 0)
                 {
-                    indexOf2 = int.MaxValue;
+                    crlfIndex = int.MaxValue;
                 }
 
                 int offset = catResult.IndexOf("%%%");
@@ -290,7 +290,7 @@ namespace com.zalrenex.wijilib.actions.impl
                     offset = int.MaxValue;
                 }
 
-                if (indexOf2 < offset)
+                if (crlfIndex < offset)
                 {
                     // The trailing 4 characters are dropped before splitting. The same trim is
                     // applied to the version-1 CRC reply.
@@ -299,89 +299,89 @@ namespace com.zalrenex.wijilib.actions.impl
                     {
                         // LastIndexOf is used so that a "SIZ:" inside a file name does not cut the
                         // name short. The content starts 6 characters after the tag.
-                        int num2 = splitArray[i].LastIndexOf("SIZ:");
-                        if (num2 > 0)
+                        int sizeTagIndex = splitArray[i].LastIndexOf("SIZ:");
+                        if (sizeTagIndex > 0)
                         {
-                            string filename = splitArray[i].Substring(0, num2).Trim().ToLowerInvariant();
-                            string content = splitArray[i].Substring(num2 + 6);
+                            string filename = splitArray[i].Substring(0, sizeTagIndex).Trim().ToLowerInvariant();
+                            string content = splitArray[i].Substring(sizeTagIndex + 6);
                             list.Add(new FileInfo(filename, content, -1, -1));
                         }
                     }
                 }
-                else if (offset < indexOf2)
+                else if (offset < crlfIndex)
                 {
                     while (offset >= 0)
                     {
                         // Skips 6 characters from the "%%%" marker to the start of the name. This
                         // assumes the marker is followed by 3 more characters before the name.
                         offset += 6;
-                        int num3 = catResult.IndexOf("\r\n", offset);
-                        int num4 = catResult.IndexOf("SIZ:", offset);
-                        if (num3 > offset)
+                        int lineEnd = catResult.IndexOf("\r\n", offset);
+                        int sizeTagIndex = catResult.IndexOf("SIZ:", offset);
+                        if (lineEnd > offset)
                         {
                             long? hexValue = null;
-                            string text = catResult.Substring(offset, num3 - offset).Trim();
-                            int? newValue = null;
+                            string name = catResult.Substring(offset, lineEnd - offset).Trim();
+                            int? length = null;
                             // When a "SIZ:" tag appears on the header line, the name ends there
                             // and the declared length is read from 3 characters after the tag.
-                            if (num4 > offset && num4 < num3)
+                            if (sizeTagIndex > offset && sizeTagIndex < lineEnd)
                             {
-                                text = catResult.Substring(offset, num4 - offset).Trim();
-                                newValue = Utilities.getIntValue(catResult, num4 + 3, num3 - num4 - 3);
+                                name = catResult.Substring(offset, sizeTagIndex - offset).Trim();
+                                length = Utilities.getIntValue(catResult, sizeTagIndex + 3, lineEnd - sizeTagIndex - 3);
                             }
 
-                            if (!string.IsNullOrEmpty(text))
+                            if (!string.IsNullOrEmpty(name))
                             {
                                 string content = string.Empty;
                                 // Without a declared size, the content runs up to the next "%%%"
                                 // or the first "END". If neither is found, it runs to the last
-                                // "END:". Example: header break at num3 = 20 and next "%%%" at 150
+                                // "END:". Example: header break at lineEnd = 20 and next "%%%" at 150
                                 // gives a length of 150 - 20 - 2 = 128.
-                                if (!newValue.HasValue)
+                                if (!length.HasValue)
                                 {
-                                    int value = catResult.IndexOf("%%%", num3);
-                                    int num5 = catResult.IndexOf("END", num3);
-                                    if (value < 0 && num5 < 0)
+                                    int contentEnd = catResult.IndexOf("%%%", lineEnd);
+                                    int endTagIndex = catResult.IndexOf("END", lineEnd);
+                                    if (contentEnd < 0 && endTagIndex < 0)
                                     {
-                                        value = catResult.LastIndexOf("END:");
+                                        contentEnd = catResult.LastIndexOf("END:");
                                     }
 
-                                    if (num5 > 0 && (value < 0 || num5 < value))
+                                    if (endTagIndex > 0 && (contentEnd < 0 || endTagIndex < contentEnd))
                                     {
-                                        value = num5;
+                                        contentEnd = endTagIndex;
                                     }
 
-                                    newValue = value - num3 - 2;
+                                    length = contentEnd - lineEnd - 2;
                                 }
 
                                 // Content starts right after the "\r\n" of the header line. This
                                 // throws if the computed length runs past the reply, which the
                                 // caller catches.
-                                content = catResult.Substring(num3 + 2, newValue.Value);
-                                int num6 = catResult.IndexOf("END", num3 + 2 + newValue.Value);
+                                content = catResult.Substring(lineEnd + 2, length.Value);
+                                int trailerIndex = catResult.IndexOf("END", lineEnd + 2 + length.Value);
                                 // A CRC is read only when "END" follows the content immediately.
                                 // Otherwise the CRC stays -1 and the separate crc command is
                                 // needed.
-                                if (num6 == num3 + 2 + newValue.Value)
+                                if (trailerIndex == lineEnd + 2 + length.Value)
                                 {
-                                    num3 = catResult.IndexOf("\r\n", num6 + 1);
-                                    int num7 = catResult.IndexOf("CRC01:", num6);
-                                    if (num7 > 0 && num7 < num3)
+                                    lineEnd = catResult.IndexOf("\r\n", trailerIndex + 1);
+                                    int crcTagIndex = catResult.IndexOf("CRC01:", trailerIndex);
+                                    if (crcTagIndex > 0 && crcTagIndex < lineEnd)
                                     {
-                                        int num8 = catResult.IndexOf("7E", num7);
-                                        if (num8 > 0 && num8 < num3)
+                                        int markerIndex = catResult.IndexOf("7E", crcTagIndex);
+                                        if (markerIndex > 0 && markerIndex < lineEnd)
                                         {
                                             // When "==" follows the "7E" marker, the hex value
                                             // starts after the "=="; otherwise it starts one
                                             // character after the "7E".
-                                            int num9 = catResult.IndexOf("==", num8);
-                                            if (num9 > 0 && num9 < num3)
+                                            int equalsIndex = catResult.IndexOf("==", markerIndex);
+                                            if (equalsIndex > 0 && equalsIndex < lineEnd)
                                             {
-                                                hexValue = StringUtilities.parseHexValue(catResult, num9 + 2, num3 - num9 - 1);
+                                                hexValue = StringUtilities.parseHexValue(catResult, equalsIndex + 2, lineEnd - equalsIndex - 1);
                                             }
                                             else
                                             {
-                                                hexValue = StringUtilities.parseHexValue(catResult, num8 + 1, num3 - num8 - 1);
+                                                hexValue = StringUtilities.parseHexValue(catResult, markerIndex + 1, lineEnd - markerIndex - 1);
                                             }
                                         }
                                     }
@@ -390,21 +390,21 @@ namespace com.zalrenex.wijilib.actions.impl
                                 {
                                     // Without "END", the scan resumes right after this file's
                                     // content.
-                                    num3 = num3 + 2 + newValue.Value;
+                                    lineEnd = lineEnd + 2 + length.Value;
                                 }
 
-                                list.Add(new FileInfo(text, content, newValue.Value, hexValue.HasValue ? ((int)hexValue.Value) : (-1)));
+                                list.Add(new FileInfo(name, content, length.Value, hexValue.HasValue ? ((int)hexValue.Value) : (-1)));
                             }
                         }
 
                         // Stops when the cursor has moved past the reply. Otherwise the next "%%%"
                         // decides whether the loop goes on.
-                        if (num3 > catResult.Length)
+                        if (lineEnd > catResult.Length)
                         {
                             break;
                         }
 
-                        offset = catResult.IndexOf("%%%", num3);
+                        offset = catResult.IndexOf("%%%", lineEnd);
                     }
                 }
 
@@ -942,35 +942,35 @@ namespace com.zalrenex.wijilib.actions.impl
         {
             // Share of the progress bar for receiving: 88, or 78 when 10 points are kept for
             // deletion.
-            int num = 88;
+            int receiveFilePercent = 88;
             if (deleteAfterGet)
             {
-                num = 78;
+                receiveFilePercent = 78;
             }
 
-            List<MemoryFile> list = new List<MemoryFile>();
+            List<MemoryFile> retrievedFiles = new List<MemoryFile>();
             StartStep("getFileInfo");
             bool flag = string.IsNullOrEmpty(getCurrentLanguage().getCommand(Commands.GetFile));
-            List<KeyValuePair<string, int>> list2 = new List<KeyValuePair<string, int>>();
-            Dictionary<string, List<KeyValuePair<string, int>>> dictionary = new Dictionary<string, List<KeyValuePair<string, int>>>();
-            List<KeyValuePair<string, int>> list3 = new List<KeyValuePair<string, int>>();
-            bool flag2 = false;
+            List<KeyValuePair<string, int>> filesForRead = new List<KeyValuePair<string, int>>();
+            Dictionary<string, List<KeyValuePair<string, int>>> filesGroup = new Dictionary<string, List<KeyValuePair<string, int>>>();
+            List<KeyValuePair<string, int>> filesForYmodem = new List<KeyValuePair<string, int>>();
+            bool hasBackslashPaths = false;
             bool flagAccessPointLocked = false;
             bool hasDirectories = getCurrentLanguage().getDirectoryInterpreter().hasDirectories();
-            Dictionary<string, MemoryFile> dictionary2 = null;
+            Dictionary<string, MemoryFile> cachedFiles = null;
             // The disk cache is checked only when the device has directories and a cache command.
             // Names served from the cache are dropped from the download list.
             if (getCurrentLanguage().getCommand(Commands.Cache) != null && hasDirectories)
             {
-                List<string> list4 = new List<string>();
-                dictionary2 = new Dictionary<string, MemoryFile>();
+                List<string> uncachedFileNames = new List<string>();
+                cachedFiles = new Dictionary<string, MemoryFile>();
                 for (int i = 0; i < fileNames.Length; i++)
                 {
                     if (fileNames[i].IndexOf('*') >= 0 || fileNames[i].IndexOf('?') >= 0)
                     {
-                        List<string> list5 = new List<string>();
+                        List<string> uncachedMatches = new List<string>();
                         MemoryFile[] directoryCrc = getDirectoryCrc(fileNames[i], true);
-                        bool flag3 = false;
+                        bool anyFromCache = false;
                         for (int j = 0; directoryCrc != null && j < directoryCrc.Length; j++)
                         {
                             if (_parameters == null || !(_parameters is GetFile) || !((GetFile)_parameters).testExclude(directoryCrc[j].getAbsoluteName()))
@@ -978,118 +978,118 @@ namespace com.zalrenex.wijilib.actions.impl
                                 MemoryFile memoryFile = directoryCrc[j].retrieveFromCache();
                                 if (memoryFile != null)
                                 {
-                                    dictionary2[memoryFile.getFullName()] = memoryFile;
-                                    flag3 = true;
+                                    cachedFiles[memoryFile.getFullName()] = memoryFile;
+                                    anyFromCache = true;
                                 }
                                 else
                                 {
-                                    list5.Add(directoryCrc[j].getFullName());
+                                    uncachedMatches.Add(directoryCrc[j].getFullName());
                                 }
                             }
                         }
 
                         // Unless at least one match came from the cache, the pattern itself is
                         // kept for download. Otherwise only the uncached matches are kept.
-                        if (!flag3)
+                        if (!anyFromCache)
                         {
-                            list4.Add(fileNames[i]);
+                            uncachedFileNames.Add(fileNames[i]);
                         }
                         else
                         {
-                            list4.AddRange(list5);
+                            uncachedFileNames.AddRange(uncachedMatches);
                         }
                     }
                     else if (_parameters == null || !(_parameters is GetFile) || !((GetFile)_parameters).testExclude(fileNames[i]))
                     {
-                        MemoryFile memoryFile2 = getFileCrc(fileNames[i], true);
-                        if (memoryFile2 != null)
+                        MemoryFile cachedFile = getFileCrc(fileNames[i], true);
+                        if (cachedFile != null)
                         {
-                            memoryFile2 = memoryFile2.retrieveFromCache();
+                            cachedFile = cachedFile.retrieveFromCache();
                         }
 
-                        if (memoryFile2 != null)
+                        if (cachedFile != null)
                         {
-                            dictionary2[memoryFile2.getFullName()] = memoryFile2;
+                            cachedFiles[cachedFile.getFullName()] = cachedFile;
                         }
                         else
                         {
-                            list4.Add(fileNames[i]);
+                            uncachedFileNames.Add(fileNames[i]);
                         }
                     }
                 }
 
                 // Nothing is replaced when nothing came from the cache.
-                if (dictionary2.Count > 0)
+                if (cachedFiles.Count > 0)
                 {
-                    fileNames = list4.ToArray();
-                    list.AddRange(dictionary2.Values);
+                    fileNames = uncachedFileNames.ToArray();
+                    retrievedFiles.AddRange(cachedFiles.Values);
                 }
             }
 
-            int num2 = findFilesInfos(fileNames, readSizeLimit, list2, dictionary, list3);
-            int num3 = list3.Count + list.Count;
-            int num4 = list2.Count;
-            int num5 = 0;
-            int num6 = list.Count;
+            int totalSize = findFilesInfos(fileNames, readSizeLimit, filesForRead, filesGroup, filesForYmodem);
+            int totalFilesYModem = filesForYmodem.Count + retrievedFiles.Count;
+            int totalFilesForRead = filesForRead.Count;
+            int filesForReadCacheCount = 0;
+            int filesForYModemCacheCount = retrievedFiles.Count;
             if (filesCache.Count > 0)
             {
-                for (int k = 0; k < list2.Count; k++)
+                for (int k = 0; k < filesForRead.Count; k++)
                 {
-                    if (dictionary.TryGetValue(list2[k].Key, out var value))
+                    if (filesGroup.TryGetValue(filesForRead[k].Key, out var group))
                     {
-                        // A group counts as one entry in num4 but stands for value.Count files.
-                        num4 += value.Count - 1;
-                        for (int l = 0; l < value.Count; l++)
+                        // A group counts as one entry in totalFilesForRead but stands for group.Count files.
+                        totalFilesForRead += group.Count - 1;
+                        for (int l = 0; l < group.Count; l++)
                         {
-                            if (filesCache.TryGetValue(_sensorName + "-" + value[l].Key, out var value2))
+                            if (filesCache.TryGetValue(_sensorName + "-" + group[l].Key, out var cachedGroupEntry))
                             {
-                                list.Add(value2.Value);
+                                retrievedFiles.Add(cachedGroupEntry.Value);
                                 // Removes the group entry on each cache hit. A group with several
                                 // cached members removes several entries, and k-- leaves the index
                                 // behind.
-                                list2.RemoveAt(k--);
-                                num5++;
+                                filesForRead.RemoveAt(k--);
+                                filesForReadCacheCount++;
                             }
                         }
                     }
-                    else if (filesCache.TryGetValue(_sensorName + "-" + list2[k].Key, out var value3))
+                    else if (filesCache.TryGetValue(_sensorName + "-" + filesForRead[k].Key, out var cachedEntry))
                     {
-                        list.Add(value3.Value);
-                        list2.RemoveAt(k--);
-                        num5++;
+                        retrievedFiles.Add(cachedEntry.Value);
+                        filesForRead.RemoveAt(k--);
+                        filesForReadCacheCount++;
                     }
                 }
 
-                for (int m = 0; m < list3.Count; m++)
+                for (int m = 0; m < filesForYmodem.Count; m++)
                 {
-                    if (filesCache.TryGetValue(_sensorName + "-" + list3[m].Key, out var value4))
+                    if (filesCache.TryGetValue(_sensorName + "-" + filesForYmodem[m].Key, out var cachedYmodemEntry))
                     {
-                        list.Add(value4.Value);
-                        list3.RemoveAt(m--);
-                        num6++;
+                        retrievedFiles.Add(cachedYmodemEntry.Value);
+                        filesForYmodem.RemoveAt(m--);
+                        filesForYModemCacheCount++;
                     }
                 }
 
-                if (list.Count > 0)
+                if (retrievedFiles.Count > 0)
                 {
-                    Trace.TraceInformation(string.Concat("reusing file infos: ", list.Count.ToString(), " in save files"));
+                    Trace.TraceInformation(string.Concat("reusing file infos: ", retrievedFiles.Count.ToString(), " in save files"));
                 }
             }
 
             // Incremental saving is used only for the "comFileRead" action while the helper is
             // enabled. In that mode files are saved in batches during the run instead of to
             // filesCache.
-            bool flag4 = _parameters != null && "comFileRead".Equals(_parameters.getName()) && IncrementalDataRetrievalHelper.IsEnabled;
-            bool flag5 = deleteAfterGet || (_parameters != null && "comFileReadDelete".Equals(_parameters.getTag()));
+            bool useIncrementalSave = _parameters != null && "comFileRead".Equals(_parameters.getName()) && IncrementalDataRetrievalHelper.IsEnabled;
+            bool deleteAfterBatch = deleteAfterGet || (_parameters != null && "comFileReadDelete".Equals(_parameters.getTag()));
             _abortedOnCommError = false;
             DateTime now = DateTime.Now;
-            List<MemoryFile> pendingSave = (flag4 ? new List<MemoryFile>() : null);
+            List<MemoryFile> pendingSave = (useIncrementalSave ? new List<MemoryFile>() : null);
             if (_parameters != null && "comFileRead".Equals(_parameters.getName()))
             {
-                if (flag4)
+                if (useIncrementalSave)
                 {
-                    IncrementalDataRetrievalHelper.BeginRetrieval(flag5);
-                    if (flag5)
+                    IncrementalDataRetrievalHelper.BeginRetrieval(deleteAfterBatch);
+                    if (deleteAfterBatch)
                     {
                         IncrementalDataRetrievalHelper.DeviceFileDeleter = new BatchDeviceFileDeleter(this);
                     }
@@ -1101,44 +1101,44 @@ namespace com.zalrenex.wijilib.actions.impl
 
                 // The listing is registered before filtering, so deletions after the run can
                 // include files skipped as already saved.
-                registerListedDeviceFilesForDelete(list2, dictionary, list3);
+                registerListedDeviceFilesForDelete(filesForRead, filesGroup, filesForYmodem);
             }
 
             // Files already saved are dropped, and the totals and counters are recomputed from the
             // remaining lists. Cached files already gathered are handed to the saver first.
-            if (flag4)
+            if (useIncrementalSave)
             {
-                int num7 = countFilesToDownload(list2, dictionary, list3);
-                filterAlreadySavedYmodemFiles(list3);
-                filterAlreadySavedReadFiles(list2, dictionary);
-                IncrementalDataRetrievalHelper.AddSkippedAlreadySaved(num7 - countFilesToDownload(list2, dictionary, list3));
-                num2 = recalculateTotalSize(list2, dictionary, list3);
-                num4 = countFilesInReadLists(list2, dictionary);
-                num3 = list3.Count;
-                num5 = 0;
-                num6 = 0;
-                if (list.Count > 0)
+                int filesBeforeFilter = countFilesToDownload(filesForRead, filesGroup, filesForYmodem);
+                filterAlreadySavedYmodemFiles(filesForYmodem);
+                filterAlreadySavedReadFiles(filesForRead, filesGroup);
+                IncrementalDataRetrievalHelper.AddSkippedAlreadySaved(filesBeforeFilter - countFilesToDownload(filesForRead, filesGroup, filesForYmodem));
+                totalSize = recalculateTotalSize(filesForRead, filesGroup, filesForYmodem);
+                totalFilesForRead = countFilesInReadLists(filesForRead, filesGroup);
+                totalFilesYModem = filesForYmodem.Count;
+                filesForReadCacheCount = 0;
+                filesForYModemCacheCount = 0;
+                if (retrievedFiles.Count > 0)
                 {
-                    foreach (MemoryFile file in list)
+                    foreach (MemoryFile file in retrievedFiles)
                     {
                         IncrementalDataRetrievalHelper.AddAndMaybeFlush(pendingSave, file, _sensorName, now);
                     }
 
-                    IncrementalDataRetrievalHelper.NotifyRetrievalResult(list.Count);
+                    IncrementalDataRetrievalHelper.NotifyRetrievalResult(retrievedFiles.Count);
                 }
             }
 
-            flag2 = updateUserFeedback(num, list2, dictionary, list3, num2, num5, num4, num6, num3);
+            hasBackslashPaths = updateUserFeedback(receiveFilePercent, filesForRead, filesGroup, filesForYmodem, totalSize, filesForReadCacheCount, totalFilesForRead, filesForYModemCacheCount, totalFilesYModem);
             // updateUserFeedback returns true when any path contains '\'. Without such a path
             // incremental mode is turned off for this run.
-            if (flag4 && !flag2)
+            if (useIncrementalSave && !hasBackslashPaths)
             {
-                flag4 = false;
+                useIncrementalSave = false;
             }
 
             // XMODEM mode is entered only for backslash paths, and the finally block leaves it
             // again.
-            if (flag2 && !string.IsNullOrEmpty(getCurrentLanguage().getCommand(Commands.EnterXmodem)))
+            if (hasBackslashPaths && !string.IsNullOrEmpty(getCurrentLanguage().getCommand(Commands.EnterXmodem)))
             {
                 ComLogger.log(_wijiCom.CommunicationInterface.ToString(), "get file(s): entering xmodem");
                 _wijiCom.SendAndGetResult(getCurrentLanguage().getCommand(Commands.EnterXmodem), _wijiCom.ComTimeout);
@@ -1147,11 +1147,11 @@ namespace com.zalrenex.wijilib.actions.impl
 
             try
             {
-                getFilesWithRead(list2, list3, dictionary, list, flag4, pendingSave, now);
-                for (int n = 0; n < list3.Count; n++)
+                getFilesWithRead(filesForRead, filesForYmodem, filesGroup, retrievedFiles, useIncrementalSave, pendingSave, now);
+                for (int n = 0; n < filesForYmodem.Count; n++)
                 {
                     FileContainer fileContainer = new FileContainer();
-                    fileContainer.Filename = list3[n].Key;
+                    fileContainer.Filename = filesForYmodem[n].Key;
                     fileContainer.Stream = new MemoryStream();
                     // Any YMODEM failure stops the remaining transfers and blocks deletion.
                     if (ReceiveFile(fileContainer, true, 1) == -1)
@@ -1161,46 +1161,46 @@ namespace com.zalrenex.wijilib.actions.impl
                         break;
                     }
 
-                    MemoryFile memoryFile3 = new MemoryFile(fileContainer.Filename, ((MemoryStream)fileContainer.Stream).ToArray(), _sensorName, fileContainer.ComputerDate, fileContainer.DeviceDate);
-                    if (flag4)
+                    MemoryFile receivedFile = new MemoryFile(fileContainer.Filename, ((MemoryStream)fileContainer.Stream).ToArray(), _sensorName, fileContainer.ComputerDate, fileContainer.DeviceDate);
+                    if (useIncrementalSave)
                     {
-                        IncrementalDataRetrievalHelper.AddAndMaybeFlush(pendingSave, memoryFile3, _sensorName, now);
+                        IncrementalDataRetrievalHelper.AddAndMaybeFlush(pendingSave, receivedFile, _sensorName, now);
                     }
                     else
                     {
-                        filesCache[_sensorName + "-" + memoryFile3.getFullName()] = new KeyValuePair<DateTime, MemoryFile>(DateTime.Now, memoryFile3);
-                        memoryFile3.saveToCache();
+                        filesCache[_sensorName + "-" + receivedFile.getFullName()] = new KeyValuePair<DateTime, MemoryFile>(DateTime.Now, receivedFile);
+                        receivedFile.saveToCache();
                     }
 
-                    list.Add(memoryFile3);
+                    retrievedFiles.Add(receivedFile);
                 }
 
                 if (deleteAfterGet && !_abortedOnCommError)
                 {
-                    string[] array;
+                    string[] namesToDelete;
                     // Deletes the list registered with the helper when there is one. Otherwise it
                     // deletes the names of all files collected, including cache hits.
                     if (IncrementalDataRetrievalHelper.HasListedDeviceFiles)
                     {
-                        array = IncrementalDataRetrievalHelper.GetListedDeviceFilesForDelete();
+                        namesToDelete = IncrementalDataRetrievalHelper.GetListedDeviceFilesForDelete();
                     }
                     else
                     {
-                        array = new string[list.Count];
-                        for (int num8 = 0; num8 < list.Count; num8++)
+                        namesToDelete = new string[retrievedFiles.Count];
+                        for (int i = 0; i < retrievedFiles.Count; i++)
                         {
-                            array[num8] = list[num8].getFullName();
+                            namesToDelete[i] = retrievedFiles[i].getFullName();
                         }
                     }
 
-                    for (int num9 = 0; num9 < array.Length; num9++)
+                    for (int j = 0; j < namesToDelete.Length; j++)
                     {
                         try
                         {
                             StartStep("deleting files after xfer");
                             // Deletion errors are swallowed so every remaining file is still
                             // tried.
-                            _wijiCom.SendAndGetResult(getCurrentLanguage().getCommand(Commands.Remove, array[num9]), _wijiCom.ComTimeout);
+                            _wijiCom.SendAndGetResult(getCurrentLanguage().getCommand(Commands.Remove, namesToDelete[j]), _wijiCom.ComTimeout);
                             continue;
                         }
                         catch
@@ -1239,14 +1239,14 @@ namespace com.zalrenex.wijilib.actions.impl
             }
 
             StopSteps();
-            if (flag4)
+            if (useIncrementalSave)
             {
-                IncrementalDataRetrievalHelper.NotifyRetrievalResult(list.Count);
+                IncrementalDataRetrievalHelper.NotifyRetrievalResult(retrievedFiles.Count);
             }
 
             // The cache spans only one run, so stale copies are not served on the next call.
             filesCache.Clear();
-            return list.ToArray();
+            return retrievedFiles.ToArray();
         }
 
         /// <summary>
