@@ -797,18 +797,18 @@ namespace com.zalrenex.wijilib.actions.impl
                 _wijiCom.ComLink.setEncapsulateSuspended(suspended: true);
             }
 
-            List<KeyValuePair<string, int>> list = new List<KeyValuePair<string, int>>();
-            bool flag = false;
+            List<KeyValuePair<string, int>> retryFiles = new List<KeyValuePair<string, int>>();
+            bool commError = false;
             try
             {
-                int num = 0;
+                int receivedCount = 0;
                 for (int i = 0; i < filesForRead.Count; i++)
                 {
                     List<string> badCrcFiles = new List<string>();
                     string key = filesForRead[i].Key;
-                    int value = filesForRead[i].Value;
+                    int size = filesForRead[i].Value;
                     StartStep("get file " + key);
-                    List<MemoryFile> memoryFiles = getOneFileWithRead(key, badCrcFiles, computeCatReadTimeout(value));
+                    List<MemoryFile> memoryFiles = getOneFileWithRead(key, badCrcFiles, computeCatReadTimeout(size));
                     if (memoryFiles == null)
                     {
                         // A negative message number means the link failed, so the rest of the
@@ -816,20 +816,20 @@ namespace com.zalrenex.wijilib.actions.impl
                         if (_lastFileReadMessageNumber < 0)
                         {
                             Trace.TraceWarning("getFilesWithRead got a comm. error (" + _lastFileReadMessageNumber.ToString() + ") getting sector for file: " + key);
-                            flag = true;
+                            commError = true;
                             break;
                         }
 
                         Trace.TraceWarning("getFilesWithRead got a crc error getting sector for " + badCrcFiles.Count.ToString() + " files for file: " + key);
                         // A failed wildcard read falls back to every file listed in its group, not
                         // to the pattern itself.
-                        if (filesGroup.TryGetValue(key, out var value2))
+                        if (filesGroup.TryGetValue(key, out var failedGroup))
                         {
-                            list.AddRange(value2);
+                            retryFiles.AddRange(failedGroup);
                         }
                         else
                         {
-                            list.Add(filesForRead[i]);
+                            retryFiles.Add(filesForRead[i]);
                         }
 
                         continue;
@@ -843,62 +843,62 @@ namespace com.zalrenex.wijilib.actions.impl
                             StartStep("get file " + item);
                             // Bad files are re-read one by one with the timeout for 100 bytes (5
                             // s). Files that fail again go to YMODEM under a nominal size of 100.
-                            List<MemoryFile> memoryFiles2 = getOneFileWithRead(item, null, computeCatReadTimeout(100));
-                            if (memoryFiles2 != null)
+                            List<MemoryFile> rereadFiles = getOneFileWithRead(item, null, computeCatReadTimeout(100));
+                            if (rereadFiles != null)
                             {
                                 memoryFiles.RemoveAll(m => m != null && string.Equals(m.getFullName(), item, StringComparison.OrdinalIgnoreCase));
-                                memoryFiles.AddRange(memoryFiles2);
+                                memoryFiles.AddRange(rereadFiles);
                                 continue;
                             }
 
                             if (_lastFileReadMessageNumber < 0)
                             {
                                 Trace.TraceWarning("getFilesWithRead got a comm. error (" + _lastFileReadMessageNumber.ToString() + ") getting individual file: " + item);
-                                flag = true;
+                                commError = true;
                                 break;
                             }
 
-                            list.Add(new KeyValuePair<string, int>(item, 100));
+                            retryFiles.Add(new KeyValuePair<string, int>(item, 100));
                         }
 
-                        if (flag)
+                        if (commError)
                         {
                             break;
                         }
 
                         // Group members that were neither received nor already queued are queued
                         // for YMODEM, so no listed file is silently dropped.
-                        if (filesGroup.TryGetValue(key, out var value3))
+                        if (filesGroup.TryGetValue(key, out var group))
                         {
-                            for (int j = 0; j < value3.Count; j++)
+                            for (int j = 0; j < group.Count; j++)
                             {
-                                bool flag2 = false;
-                                for (int k = 0; k < memoryFiles.Count && !flag2; k++)
+                                bool alreadyListed = false;
+                                for (int k = 0; k < memoryFiles.Count && !alreadyListed; k++)
                                 {
-                                    if (string.Equals(memoryFiles[k].getFullName(), value3[j].Key, StringComparison.OrdinalIgnoreCase))
+                                    if (string.Equals(memoryFiles[k].getFullName(), group[j].Key, StringComparison.OrdinalIgnoreCase))
                                     {
-                                        flag2 = true;
+                                        alreadyListed = true;
                                     }
                                 }
 
-                                for (int l = 0; l < list.Count && !flag2; l++)
+                                for (int l = 0; l < retryFiles.Count && !alreadyListed; l++)
                                 {
-                                    if (string.Equals(list[l].Key, value3[j].Key, StringComparison.OrdinalIgnoreCase))
+                                    if (string.Equals(retryFiles[l].Key, group[j].Key, StringComparison.OrdinalIgnoreCase))
                                     {
-                                        flag2 = true;
+                                        alreadyListed = true;
                                     }
                                 }
 
-                                if (!flag2)
+                                if (!alreadyListed)
                                 {
-                                    list.Add(value3[j]);
+                                    retryFiles.Add(group[j]);
                                 }
                             }
                         }
                     }
 
                     dictionary[key] = memoryFiles;
-                    num += memoryFiles.Count;
+                    receivedCount += memoryFiles.Count;
                     // Commits per entry, so files read before a later abort are still saved.
                     commitRetrievedMemoryFiles(memoryFiles, retrievedFiles, useIncrementalSave, pendingSave, retrievalDate);
                 }
@@ -915,7 +915,7 @@ namespace com.zalrenex.wijilib.actions.impl
                 }
             }
 
-            if (flag)
+            if (commError)
             {
                 _abortedOnCommError = true;
                 if (filesForYModem != null)
@@ -923,11 +923,11 @@ namespace com.zalrenex.wijilib.actions.impl
                     filesForYModem.Clear();
                 }
             }
-            else if (filesForYModem != null && list.Count > 0)
+            else if (filesForYModem != null && retryFiles.Count > 0)
             {
                 // Inserted at the front so the retries run before the files originally meant for
                 // YMODEM.
-                filesForYModem.InsertRange(0, list);
+                filesForYModem.InsertRange(0, retryFiles);
             }
 
             return dictionary;
@@ -1257,14 +1257,14 @@ namespace com.zalrenex.wijilib.actions.impl
         /// </summary>
         private bool updateUserFeedback(int receiveFilePercent, List<KeyValuePair<string, int>> filesForRead, Dictionary<string, List<KeyValuePair<string, int>>> filesGroup, List<KeyValuePair<string, int>> filesForYmodem, int totalSize, int filesForReadCacheCount, int totalFilesForRead, int filesForYModemCacheCount, int totalFilesYModem)
         {
-            List<StepInfos> list = new List<StepInfos>();
+            List<StepInfos> steps = new List<StepInfos>();
             bool result = false;
-            double num = 0.0;
+            double givenPercent = 0.0;
             // A totalSize of 0 gives an infinite or NaN weight, because this is floating-point
             // division.
-            double num2 = ((double)receiveFilePercent) / ((double)totalSize);
-            int num3 = totalFilesForRead + totalFilesYModem;
-            int num4 = filesForReadCacheCount + filesForYModemCacheCount;
+            double percentPerByte = ((double)receiveFilePercent) / ((double)totalSize);
+            int totalFiles = totalFilesForRead + totalFilesYModem;
+            int fileNumber = filesForReadCacheCount + filesForYModemCacheCount;
             for (int i = 0; i < filesForRead.Count; i++)
             {
                 if (filesForRead[i].Key.IndexOf("\\", StringComparison.InvariantCultureIgnoreCase) >= 0)
@@ -1272,48 +1272,48 @@ namespace com.zalrenex.wijilib.actions.impl
                     result = true;
                 }
 
-                if (filesGroup.TryGetValue(filesForRead[i].Key, out var value))
+                if (filesGroup.TryGetValue(filesForRead[i].Key, out var group))
                 {
-                    for (int j = 0; j < value.Count; j++)
+                    for (int j = 0; j < group.Count; j++)
                     {
                         // Each text-read file gets three one-third passes. One comes from this
                         // loop and two from the loop below, which adds a command step and a
                         // receive step.
-                        double num5 = num2 * value[j].Value / 3.0;
-                        num += num5;
+                        double memberPercent = percentPerByte * group[j].Value / 3.0;
+                        givenPercent += memberPercent;
                         // The step timeout is 4 ms per byte, capped at 2 s.
-                        list.Add(new StepInfos(Math.Min(2000, value[j].Value * 4), num5, "get file: " + value[j].Key + ", overall: " + (++num4) + " of " + num3));
+                        steps.Add(new StepInfos(Math.Min(2000, group[j].Value * 4), memberPercent, "get file: " + group[j].Key + ", overall: " + (++fileNumber) + " of " + totalFiles));
                     }
 
                     continue;
                 }
 
-                double num6 = num2 * filesForRead[i].Value / 3.0;
-                list.Add(new StepInfos(Math.Min(2000, filesForRead[i].Value * 4), num6, "get file: " + filesForRead[i].Key + ", overall: " + (++num4) + " of " + num3));
-                num += num6;
+                double filePercent = percentPerByte * filesForRead[i].Value / 3.0;
+                steps.Add(new StepInfos(Math.Min(2000, filesForRead[i].Value * 4), filePercent, "get file: " + filesForRead[i].Key + ", overall: " + (++fileNumber) + " of " + totalFiles));
+                givenPercent += filePercent;
             }
 
             // The second pass numbers the same files again from the cache count.
-            num4 = filesForReadCacheCount + filesForYModemCacheCount;
+            fileNumber = filesForReadCacheCount + filesForYModemCacheCount;
             for (int k = 0; k < filesForRead.Count; k++)
             {
-                if (filesGroup.TryGetValue(filesForRead[k].Key, out var value2))
+                if (filesGroup.TryGetValue(filesForRead[k].Key, out var group))
                 {
-                    for (int l = 0; l < value2.Count; l++)
+                    for (int l = 0; l < group.Count; l++)
                     {
-                        double num7 = num2 * value2[l].Value / 3.0;
-                        num += num7;
-                        list.Add(new StepInfos(_wijiCom.ComTimeout, num7 * 0.1, "send rx command: " + value2[l].Key + ", overall: " + (++num4) + " of " + num3));
-                        list.Add(new StepInfos(_wijiCom.YModem, num7 * 0.9, "rx file: " + value2[l].Key + ", overall: " + num4 + " of " + num3));
+                        double memberPercent = percentPerByte * group[l].Value / 3.0;
+                        givenPercent += memberPercent;
+                        steps.Add(new StepInfos(_wijiCom.ComTimeout, memberPercent * 0.1, "send rx command: " + group[l].Key + ", overall: " + (++fileNumber) + " of " + totalFiles));
+                        steps.Add(new StepInfos(_wijiCom.YModem, memberPercent * 0.9, "rx file: " + group[l].Key + ", overall: " + fileNumber + " of " + totalFiles));
                     }
 
                     continue;
                 }
 
-                double num8 = num2 * filesForRead[k].Value / 3.0;
-                num += num8;
-                list.Add(new StepInfos(_wijiCom.ComTimeout, num8 * 0.1, "send rx command: " + filesForRead[k].Key + ", overall: " + (++num4) + " of " + num3));
-                list.Add(new StepInfos(_wijiCom.YModem, num8 * 0.9, "rx file: " + filesForRead[k].Key + ", overall: " + num4 + " of " + num3));
+                double filePercent = percentPerByte * filesForRead[k].Value / 3.0;
+                givenPercent += filePercent;
+                steps.Add(new StepInfos(_wijiCom.ComTimeout, filePercent * 0.1, "send rx command: " + filesForRead[k].Key + ", overall: " + (++fileNumber) + " of " + totalFiles));
+                steps.Add(new StepInfos(_wijiCom.YModem, filePercent * 0.9, "rx file: " + filesForRead[k].Key + ", overall: " + fileNumber + " of " + totalFiles));
             }
 
             for (int m = 0; m < filesForYmodem.Count; m++)
@@ -1325,17 +1325,17 @@ namespace com.zalrenex.wijilib.actions.impl
 
                 // YMODEM files get two halves, each split 10% for the command and 90% for the
                 // transfer.
-                double num9 = num2 * filesForYmodem[m].Value / 2.0;
-                num4++;
+                double filePercent = percentPerByte * filesForYmodem[m].Value / 2.0;
+                fileNumber++;
                 for (int n = 0; n < 2; n++)
                 {
-                    num += num9;
-                    list.Add(new StepInfos(_wijiCom.ComTimeout, num9 * 0.1, "send rx command: " + filesForYmodem[m].Key + ", overall: " + num4 + " of " + num3));
-                    list.Add(new StepInfos(_wijiCom.YModem, num9 * 0.9, "rx file: " + filesForYmodem[m].Key + ", overall: " + num4 + " of " + num3));
+                    givenPercent += filePercent;
+                    steps.Add(new StepInfos(_wijiCom.ComTimeout, filePercent * 0.1, "send rx command: " + filesForYmodem[m].Key + ", overall: " + fileNumber + " of " + totalFiles));
+                    steps.Add(new StepInfos(_wijiCom.YModem, filePercent * 0.9, "rx file: " + filesForYmodem[m].Key + ", overall: " + fileNumber + " of " + totalFiles));
                 }
             }
 
-            getStepsManager()?.ReplaceStep("getFiles", list.ToArray());
+            getStepsManager()?.ReplaceStep("getFiles", steps.ToArray());
             return result;
         }
 
