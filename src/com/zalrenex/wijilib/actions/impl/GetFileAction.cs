@@ -626,17 +626,17 @@ namespace com.zalrenex.wijilib.actions.impl
             // replies shorter than 6 characters.
             string text = commandResult.ReceivedMessage.Substring(2, commandResult.ReceivedMessage.Length - 2 - 4);
             byte[] bytes = Encoding.GetEncoding("ISO-8859-1").GetBytes(text);
-            ushort num = ByteUtilities.CRC16C_Calc(65535, bytes, 0, bytes.Length);
+            ushort computedCrc = ByteUtilities.CRC16C_Calc(65535, bytes, 0, bytes.Length);
 
-            CommandResult commandResult2 = _wijiCom.SendAndGetResult("crc " + fileName, 5000, true, 0, getCurrentLanguage().getAllErrors());
-            _lastFileReadMessageNumber = commandResult2.MessageNumber;
-            if (commandResult2.MessageNumber != 0)
+            CommandResult crcReply = _wijiCom.SendAndGetResult("crc " + fileName, 5000, true, 0, getCurrentLanguage().getAllErrors());
+            _lastFileReadMessageNumber = crcReply.MessageNumber;
+            if (crcReply.MessageNumber != 0)
             {
-                commandResult2 = _wijiCom.SendAndGetResult("crc " + fileName, 5000, true, 0, getCurrentLanguage().getAllErrors());
-                _lastFileReadMessageNumber = commandResult2.MessageNumber;
+                crcReply = _wijiCom.SendAndGetResult("crc " + fileName, 5000, true, 0, getCurrentLanguage().getAllErrors());
+                _lastFileReadMessageNumber = crcReply.MessageNumber;
             }
 
-            if (commandResult2.MessageNumber != 0)
+            if (crcReply.MessageNumber != 0)
             {
                 Trace.TraceWarning("GetFileAction.getOneFileWithRead error getting file crc: " + fileName + " command error");
                 return null;
@@ -644,15 +644,15 @@ namespace com.zalrenex.wijilib.actions.impl
 
             // When interpretCrc agrees, the value is parsed again as raw hex from offset 2, and
             // the result has to match a second time before the file is accepted.
-            long num2 = getCurrentLanguage().interpretCrc(commandResult2.ReceivedMessage, false);
-            if (num2 >= 0 && num2 == (long)(ulong)num)
+            long deviceCrc = getCurrentLanguage().interpretCrc(crcReply.ReceivedMessage, false);
+            if (deviceCrc >= 0 && deviceCrc == (long)(ulong)computedCrc)
             {
                 long hexValue = -1;
-                hexValue = StringUtilities.parseHexValue(commandResult2.ReceivedMessage, 2, 100).GetValueOrDefault(-1);
-                num2 = hexValue;
+                hexValue = StringUtilities.parseHexValue(crcReply.ReceivedMessage, 2, 100).GetValueOrDefault(-1);
+                deviceCrc = hexValue;
             }
 
-            if (num2 == (long)(ulong)num)
+            if (deviceCrc == (long)(ulong)computedCrc)
             {
                 memoryFiles.Add(new MemoryFile(fileName, bytes, _sensorName));
                 return memoryFiles;
