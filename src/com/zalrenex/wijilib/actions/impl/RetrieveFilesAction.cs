@@ -41,13 +41,13 @@ namespace com.zalrenex.wijilib.actions.impl
                     {
                         _out = new List<string>();
                     }
-                    FileStruct[] obj2 = dataDir.getFiles().ToArray();
-                    foreach (FileStruct obj2_i in obj2)
+                    FileStruct[] dataFiles = dataDir.getFiles().ToArray();
+                    foreach (FileStruct file in dataFiles)
                     {
-                        if (getCurrentLanguage().isCorrectDataFile(_sensorName, obj2_i.getName(), _parameters.DataFilesTypeInfos))
+                        if (getCurrentLanguage().isCorrectDataFile(_sensorName, file.getName(), _parameters.DataFilesTypeInfos))
                         {
-                            _out.Add(obj2_i.getName());
-                            rememberFileSize(fileSizesByName, obj2_i.getName(), obj2_i.getSize());
+                            _out.Add(file.getName());
+                            rememberFileSize(fileSizesByName, file.getName(), file.getSize());
                         }
                     }
 
@@ -130,20 +130,20 @@ namespace com.zalrenex.wijilib.actions.impl
                                     dataDir = GetDir(true);
                                 }
 
-                                foreach (FileStruct obj2_i in dataDir.getFiles())
+                                foreach (FileStruct file in dataDir.getFiles())
                                 {
-                                    string append = string.IsNullOrEmpty(path) ? obj2_i.getName() : System.IO.Path.Combine(path, obj2_i.getName());
+                                    string append = string.IsNullOrEmpty(path) ? file.getName() : System.IO.Path.Combine(path, file.getName());
 
                                     // "*.*" takes every file without pattern matching.
                                     if (expected == "*.*")
                                     {
                                         _out.Add(append);
-                                        rememberFileSize(fileSizesByName, append, obj2_i.getSize());
+                                        rememberFileSize(fileSizesByName, append, file.getSize());
                                     }
-                                    else if (StringUtilities.CompareWWc(obj2_i.getName(), expected, true))
+                                    else if (StringUtilities.CompareWWc(file.getName(), expected, true))
                                     {
                                         _out.Add(append);
-                                        rememberFileSize(fileSizesByName, append, obj2_i.getSize());
+                                        rememberFileSize(fileSizesByName, append, file.getSize());
                                     }
                                 }
                             }
