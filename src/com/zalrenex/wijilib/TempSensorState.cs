@@ -102,17 +102,17 @@ namespace com.zalrenex.wijilib {
             if(!string.IsNullOrEmpty(val.Value)) {
                 string s = val.Value;
                 if(s.IndexOf(":", StringComparison.Ordinal) > -1) {
-                    decimal? val2 = s.getDecimalValue();
-                    if(val2 != null) {
+                    decimal? dFromCom = s.getDecimalValue();
+                    if(dFromCom != null) {
                         if(_temperatures == null) {
-                            _temperatures = new double[1] { (double)val2.Value };
+                            _temperatures = new double[1] { (double)dFromCom.Value };
                             _probeCount = 1;
                         } else {
                             // Grows the array by one per probe. Two prior readings become a
                             // three-slot array with the new value last.
                             double[] newTemps = new double[_temperatures.Length + 1];
                             Array.Copy(_temperatures, newTemps, _temperatures.Length);
-                            newTemps[newTemps.Length - 1] = (double)val2.Value;
+                            newTemps[newTemps.Length - 1] = (double)dFromCom.Value;
                             _temperatures = newTemps;
                             _probeCount = _temperatures.Length;
                         }
@@ -131,9 +131,9 @@ namespace com.zalrenex.wijilib {
         public virtual int interpretVBatLine(KeyValuePair<string, string> val) {
             if(!string.IsNullOrEmpty(val.Value)) {
                 if(val.Key.IndexOf("vbat", StringComparison.OrdinalIgnoreCase) == 0) {
-                    decimal? val2 = val.Value.getDecimalValue();
-                    if(val2 != null) {
-                        this._vbat = (double)val2.Value;
+                    decimal? dFromCom = val.Value.getDecimalValue();
+                    if(dFromCom != null) {
+                        this._vbat = (double)dFromCom.Value;
                         return 1;
                     }
                 }
@@ -147,27 +147,27 @@ namespace com.zalrenex.wijilib {
         /// </summary>
         public override int interpretConfigLine(KeyValuePair<String, String> val) {
             if(!string.IsNullOrEmpty(val.Value)) {
-                int vbatIdx = val.Key.IndexOf("netLeaseRequest", StringComparison.Ordinal);
-                if(vbatIdx == 0) {
-                    int? val2 = val.Value.getIntValue();
-                    if(val2 != null) {
-                        this._netLeaseRequest = (int)val2.Value;
+                int keyIdx = val.Key.IndexOf("netLeaseRequest", StringComparison.Ordinal);
+                if(keyIdx == 0) {
+                    int? iFromCom = val.Value.getIntValue();
+                    if(iFromCom != null) {
+                        this._netLeaseRequest = (int)iFromCom.Value;
                         return 1;
                     }
                     return 0;
                 }
-                if((vbatIdx = val.Key.IndexOf("temperatureResolution", StringComparison.Ordinal)) == 0) {
-                    decimal? val2 = val.Value.getDecimalValue();
-                    if(val2 != null) {
-                        this._resolution = (float)val2.Value;
+                if((keyIdx = val.Key.IndexOf("temperatureResolution", StringComparison.Ordinal)) == 0) {
+                    decimal? dFromCom = val.Value.getDecimalValue();
+                    if(dFromCom != null) {
+                        this._resolution = (float)dFromCom.Value;
                         return 1;
                     }
                     return 0;
                 }
-                if((vbatIdx = val.Key.IndexOf("memoryOperatingMode", StringComparison.Ordinal)) == 0) {
-                    // The search starts at vbatIdx, which is 0 here, so a '1' anywhere in the
+                if((keyIdx = val.Key.IndexOf("memoryOperatingMode", StringComparison.Ordinal)) == 0) {
+                    // The search starts at keyIdx, which is 0 here, so a '1' anywhere in the
                     // value marks the memory as looping.
-                    _fifo = val.Value.IndexOf("1", vbatIdx, StringComparison.Ordinal) >= 0;
+                    _fifo = val.Value.IndexOf("1", keyIdx, StringComparison.Ordinal) >= 0;
                     return 1;
                 }
                 return base.interpretConfigLine(val);
