@@ -399,10 +399,10 @@ namespace com.zalrenex.wijilib {
                         System.Threading.Thread.Sleep(1000);
                     }
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    Trace.TraceError("{0} erreur readThreadImpl() : {1} {2}", DateTime.Now, this, ex2);
-                    Console.WriteLine("{0} erreur readThreadImpl() : {1} {2}", DateTime.Now, this, ex2);
+                    Trace.TraceError("{0} erreur readThreadImpl() : {1} {2}", DateTime.Now, this, ex);
+                    Console.WriteLine("{0} erreur readThreadImpl() : {1} {2}", DateTime.Now, this, ex);
                 }
             }
             while ((this._readThread != null));
@@ -2631,8 +2631,8 @@ namespace com.zalrenex.wijilib {
         /// </summary>
         public void Dispose(bool disposing)
         {
-            var avThread = this._readThread;
-            var avThread2 = this._eventsThread;
+            var readThread = this._readThread;
+            var eventsThread = this._eventsThread;
             try
             {
                 lock (this.lockObject)
@@ -2670,13 +2670,13 @@ namespace com.zalrenex.wijilib {
             catch
             {
             }
-            if ((avThread != null && avThread.IsAlive))
+            if ((readThread != null && readThread.IsAlive))
             {
-                avThread.Join(20000);
+                readThread.Join(20000);
             }
-            if ((avThread2 != null && avThread2.IsAlive))
+            if ((eventsThread != null && eventsThread.IsAlive))
             {
-                avThread2.Join(1000);
+                eventsThread.Join(1000);
             }
         }
 
