@@ -645,14 +645,12 @@ namespace com.zalrenex.wijilib.actions.impl
             // When interpretCrc agrees, the value is parsed again as raw hex from offset 2, and
             // the result has to match a second time before the file is accepted.
             long deviceCrc = getCurrentLanguage().interpretCrc(crcReply.ReceivedMessage, false);
-            if (deviceCrc >= 0 && deviceCrc == (long)(ulong)computedCrc)
+            if (deviceCrc >= 0 && deviceCrc == computedCrc)
             {
-                long hexValue = -1;
-                hexValue = StringUtilities.parseHexValue(crcReply.ReceivedMessage, 2, 100).GetValueOrDefault(-1);
-                deviceCrc = hexValue;
+                deviceCrc = StringUtilities.parseHexValue(crcReply.ReceivedMessage, 2, 100).GetValueOrDefault(-1);
             }
 
-            if (deviceCrc == (long)(ulong)computedCrc)
+            if (deviceCrc == computedCrc)
             {
                 memoryFiles.Add(new MemoryFile(fileName, bytes, _sensorName));
                 return memoryFiles;
