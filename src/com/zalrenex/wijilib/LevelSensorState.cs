@@ -302,9 +302,9 @@ namespace com.zalrenex.wijilib {
         /// </summary>
         public override int interpretConfigLine(KeyValuePair<String, String> val) {
             if(!string.IsNullOrEmpty(val.Value)) {
-                int vbatIdx = val.Key.IndexOf("aid/cid", StringComparison.Ordinal);
+                int keyIdx = val.Key.IndexOf("aid/cid", StringComparison.Ordinal);
                 int? twelveLowestBits;
-                if(vbatIdx == 0) {
+                if(keyIdx == 0) {
                     long? twentyFourLowestBits = val.Value.parseHexValue();
                     // Narrowing to int keeps the low 32 bits, which covers every bit the masks
                     // read.
