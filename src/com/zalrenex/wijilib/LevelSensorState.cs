@@ -308,7 +308,7 @@ namespace com.zalrenex.wijilib {
                     long? twentyFourLowestBits = val.Value.parseHexValue();
                     // Narrowing to int keeps the low 32 bits, which covers every bit the masks
                     // read.
-                    twelveLowestBits = (int?)(twentyFourLowestBits == null ? (int?)null : (int)twentyFourLowestBits.Value);
+                    twelveLowestBits = twentyFourLowestBits == null ? (int?)null : (int)twentyFourLowestBits.Value;
                     if(twelveLowestBits != null) {
                         if(FirmwareSoftwareType == 1) {
                             // Example: 0x12345678 gives aid 0x45 here, 0x5 in the other branch,

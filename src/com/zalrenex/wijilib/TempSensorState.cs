@@ -151,7 +151,7 @@ namespace com.zalrenex.wijilib {
                 if(keyIdx == 0) {
                     int? iFromCom = val.Value.getIntValue();
                     if(iFromCom != null) {
-                        this._netLeaseRequest = (int)iFromCom.Value;
+                        this._netLeaseRequest = iFromCom.Value;
                         return 1;
                     }
                     return 0;
