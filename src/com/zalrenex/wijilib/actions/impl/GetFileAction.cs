@@ -679,7 +679,7 @@ namespace com.zalrenex.wijilib.actions.impl
                 return null;
             }
 
-            Dictionary<string, List<MemoryFile>> dictionary = new Dictionary<string, List<MemoryFile>>();
+            Dictionary<string, List<MemoryFile>> filesByName = new Dictionary<string, List<MemoryFile>>();
             if (_sensorName == null || _wijiCom.GetCurrentAccessPointState().SerialNumber == _sensorName)
             {
                 if (_wijiCom.GetCurrentAccessPointState().Language.getCommand(Commands.ConnectDevice) != null)
@@ -691,11 +691,11 @@ namespace com.zalrenex.wijilib.actions.impl
 
             try
             {
-                for (int num = 0; num < _parameters.getFileNames().Length; num++)
+                for (int i = 0; i < _parameters.getFileNames().Length; i++)
                 {
                     List<string> badCrcFiles = new List<string>();
-                    string text = _parameters.getFileNames()[num];
-                    List<MemoryFile> memoryFiles = getOneFileWithRead(text, badCrcFiles);
+                    string fileName = _parameters.getFileNames()[i];
+                    List<MemoryFile> memoryFiles = getOneFileWithRead(fileName, badCrcFiles);
                     if (memoryFiles == null)
                     {
                         return null;
@@ -703,14 +703,14 @@ namespace com.zalrenex.wijilib.actions.impl
 
                     if (badCrcFiles.Count > 0)
                     {
-                        memoryFiles = getOneFileWithRead(text, null);
+                        memoryFiles = getOneFileWithRead(fileName, null);
                         if (memoryFiles == null)
                         {
                             return null;
                         }
                     }
 
-                    dictionary[text] = memoryFiles;
+                    filesByName[fileName] = memoryFiles;
                 }
             }
             finally
@@ -725,7 +725,7 @@ namespace com.zalrenex.wijilib.actions.impl
                 }
             }
 
-            return dictionary;
+            return filesByName;
         }
 
         /// <summary>
@@ -1344,8 +1344,8 @@ namespace com.zalrenex.wijilib.actions.impl
         /// </summary>
         private int findFilesInfos(string[] fileNames, int readSizeLimit, List<KeyValuePair<string, int>> filesForRead, Dictionary<string, List<KeyValuePair<string, int>>> filesGroup, List<KeyValuePair<string, int>> filesForYmodem)
         {
-            bool flag = string.IsNullOrEmpty(getCurrentLanguage().getCommand(Commands.GetFile));
-            int num = 0;
+            bool ymodemOnly = string.IsNullOrEmpty(getCurrentLanguage().getCommand(Commands.GetFile));
+            int totalSize = 0;
             for (int i = 0; i < fileNames.Length; i++)
             {
                 StartStep("finding file " + fileNames[i]);
@@ -1355,11 +1355,11 @@ namespace com.zalrenex.wijilib.actions.impl
                     {
                         string directoryName = DirStruct.GetDirectoryName(fileNames[i]);
                         DirStruct dir = GetDir(false, fileNames[i]);
-                        List<KeyValuePair<string, int>> list = new List<KeyValuePair<string, int>>();
+                        List<KeyValuePair<string, int>> group = new List<KeyValuePair<string, int>>();
                         // The group is keyed by the original pattern. getFilesWithRead looks up
                         // the same key to expand or retry it.
-                        filesGroup[fileNames[i]] = list;
-                        List<KeyValuePair<string, int>> list2 = new List<KeyValuePair<string, int>>();
+                        filesGroup[fileNames[i]] = group;
+                        List<KeyValuePair<string, int>> groupFilesForRead = new List<KeyValuePair<string, int>>();
                         foreach (FileStruct file in dir.getFiles())
                         {
                             string fileName = file.getName();
@@ -1381,17 +1381,17 @@ namespace com.zalrenex.wijilib.actions.impl
 
                                 if (size < 0)
                                 {
-                                    num += 10000;
+                                    totalSize += 10000;
                                 }
                                 else
                                 {
-                                    num += size;
+                                    totalSize += size;
                                 }
 
                                 // The group records the listed size, which can be negative. The
                                 // transfer lists use 10000 instead.
-                                list.Add(new KeyValuePair<string, int>(fileName, size));
-                                if (shouldTransferDataFileViaYmodem(fileName, flag, size, readSizeLimit))
+                                group.Add(new KeyValuePair<string, int>(fileName, size));
+                                if (shouldTransferDataFileViaYmodem(fileName, ymodemOnly, size, readSizeLimit))
                                 {
                                     if (size < 0)
                                     {
@@ -1407,60 +1407,60 @@ namespace com.zalrenex.wijilib.actions.impl
                                     size = 10000;
                                 }
 
-                                list2.Add(new KeyValuePair<string, int>(fileName, size));
+                                groupFilesForRead.Add(new KeyValuePair<string, int>(fileName, size));
                             }
                         }
 
-                        filesForRead.AddRange(list2);
+                        filesForRead.AddRange(groupFilesForRead);
                     }
                     else
                     {
                         // Reads from _parameters with the same index, so fileNames has to match
                         // its order here.
-                        string directoryName2 = DirStruct.GetDirectoryName(_parameters.getFileNames()[i]);
-                        string fileName2 = DirStruct.GetFileName(_parameters.getFileNames()[i]);
-                        DirStruct dir2;
-                        if (!string.IsNullOrEmpty(directoryName2))
+                        string patternDirectoryName = DirStruct.GetDirectoryName(_parameters.getFileNames()[i]);
+                        string patternFileName = DirStruct.GetFileName(_parameters.getFileNames()[i]);
+                        DirStruct patternDir;
+                        if (!string.IsNullOrEmpty(patternDirectoryName))
                         {
-                            dir2 = GetDir(true, directoryName2);
+                            patternDir = GetDir(true, patternDirectoryName);
                         }
                         else
                         {
-                            dir2 = GetDir(true);
+                            patternDir = GetDir(true);
                         }
 
-                        foreach (FileStruct file2 in dir2.getFiles())
+                        foreach (FileStruct listedFile in patternDir.getFiles())
                         {
-                            string name = file2.getName();
-                            int size2 = file2.getSize();
-                            if (!string.IsNullOrEmpty(directoryName2))
+                            string name = listedFile.getName();
+                            int listedSize = listedFile.getSize();
+                            if (!string.IsNullOrEmpty(patternDirectoryName))
                             {
-                                name = DirStruct.Combine(directoryName2, name);
+                                name = DirStruct.Combine(patternDirectoryName, name);
                             }
 
                             if (_parameters == null || !(_parameters is GetFile) || !((GetFile)_parameters).testExclude(name))
                             {
-                                if (size2 < 0)
+                                if (listedSize < 0)
                                 {
-                                    num += 10000;
+                                    totalSize += 10000;
                                 }
                                 else
                                 {
-                                    num += size2;
+                                    totalSize += listedSize;
                                 }
 
-                                if (size2 < 0)
+                                if (listedSize < 0)
                                 {
-                                    size2 = 10000;
+                                    listedSize = 10000;
                                 }
 
-                                if (fileName2 == "*")
+                                if (patternFileName == "*")
                                 {
-                                    filesForYmodem.Add(new KeyValuePair<string, int>(name, size2));
+                                    filesForYmodem.Add(new KeyValuePair<string, int>(name, listedSize));
                                 }
-                                else if (StringUtilities.CompareWWc(file2.getName(), fileName2, ignoreCase: true))
+                                else if (StringUtilities.CompareWWc(listedFile.getName(), patternFileName, ignoreCase: true))
                                 {
-                                    filesForYmodem.Add(new KeyValuePair<string, int>(name, size2));
+                                    filesForYmodem.Add(new KeyValuePair<string, int>(name, listedSize));
                                 }
                             }
                         }
@@ -1474,45 +1474,45 @@ namespace com.zalrenex.wijilib.actions.impl
                     continue;
                 }
 
-                DirStruct dir3 = GetDir(false, fileNames[i], true);
+                DirStruct singleFileDir = GetDir(false, fileNames[i], true);
                 // A name missing on the device is skipped silently.
-                if (dir3.getFiles().Count <= 0)
+                if (singleFileDir.getFiles().Count <= 0)
                 {
                     continue;
                 }
 
-                FileStruct fileStruct = dir3.getFiles()[0];
-                int size3 = fileStruct.getSize();
-                if (size3 < 0)
+                FileStruct fileStruct = singleFileDir.getFiles()[0];
+                int singleFileSize = fileStruct.getSize();
+                if (singleFileSize < 0)
                 {
-                    num += 10000;
+                    totalSize += 10000;
                 }
                 else
                 {
-                    num += size3;
+                    totalSize += singleFileSize;
                 }
 
-                if (shouldTransferDataFileViaYmodem(fileNames[i], flag, size3, readSizeLimit))
+                if (shouldTransferDataFileViaYmodem(fileNames[i], ymodemOnly, singleFileSize, readSizeLimit))
                 {
-                    if (size3 < 0)
+                    if (singleFileSize < 0)
                     {
-                        size3 = 10000;
+                        singleFileSize = 10000;
                     }
 
-                    filesForYmodem.Add(new KeyValuePair<string, int>(fileNames[i], size3));
+                    filesForYmodem.Add(new KeyValuePair<string, int>(fileNames[i], singleFileSize));
                 }
                 else
                 {
-                    if (size3 < 0)
+                    if (singleFileSize < 0)
                     {
-                        size3 = 10000;
+                        singleFileSize = 10000;
                     }
 
-                    filesForRead.Add(new KeyValuePair<string, int>(fileNames[i], size3));
+                    filesForRead.Add(new KeyValuePair<string, int>(fileNames[i], singleFileSize));
                 }
             }
 
-            return num;
+            return totalSize;
         }
 
         /// <summary>
@@ -1537,27 +1537,27 @@ namespace com.zalrenex.wijilib.actions.impl
         public override List<StepInfos> addSteps(List<StepInfos> steps, int bto)
         {
             GetFileBase parameters = _parameters;
-            int num3 = ((parameters == null) ? 1 : _parameters.getFileNames().Length);
-            bool flag = _parameters is GetFile && ((GetFile)_parameters).getDeleteFiles();
-            int num4 = 88;
-            if (flag)
+            int fileCount = ((parameters == null) ? 1 : _parameters.getFileNames().Length);
+            bool deleteFiles = _parameters is GetFile && ((GetFile)_parameters).getDeleteFiles();
+            int receiveFilePercent = 88;
+            if (deleteFiles)
             {
-                num4 = 78;
+                receiveFilePercent = 78;
             }
 
             steps.Add(new StepInfos(1000, 2.0, "reading file info"));
-            for (int i = 0; i < num3; i++)
+            for (int i = 0; i < fileCount; i++)
             {
                 // Integer division, so with more than 10 files every step weighs 0.
-                steps.Add(new StepInfos(bto, 10 / num3, "file: " + _parameters.getFileNames()[i]));
+                steps.Add(new StepInfos(bto, 10 / fileCount, "file: " + _parameters.getFileNames()[i]));
             }
 
-            steps.Add(new StepInfos(40000, num4, "finishing file read"));
-            if (flag)
+            steps.Add(new StepInfos(40000, receiveFilePercent, "finishing file read"));
+            if (deleteFiles)
             {
-                for (int j = 0; j < num3; j++)
+                for (int j = 0; j < fileCount; j++)
                 {
-                    steps.Add(new StepInfos(_wijiCom.ComTimeout, 10 / num3, "erasing files"));
+                    steps.Add(new StepInfos(_wijiCom.ComTimeout, 10 / fileCount, "erasing files"));
                 }
             }
 
@@ -1592,9 +1592,9 @@ namespace com.zalrenex.wijilib.actions.impl
         {
             if (filesForYmodem != null)
             {
-                for (int num = 0; num < filesForYmodem.Count; num++)
+                for (int i = 0; i < filesForYmodem.Count; i++)
                 {
-                    KeyValuePair<string, int> keyValuePair = filesForYmodem[num];
+                    KeyValuePair<string, int> keyValuePair = filesForYmodem[i];
                     IncrementalDataRetrievalHelper.RegisterListedDeviceFile(keyValuePair.Key);
                 }
             }
@@ -1606,11 +1606,11 @@ namespace com.zalrenex.wijilib.actions.impl
 
             for (int i = 0; i < filesForRead.Count; i++)
             {
-                if (filesGroup != null && filesGroup.TryGetValue(filesForRead[i].Key, out var value))
+                if (filesGroup != null && filesGroup.TryGetValue(filesForRead[i].Key, out var group))
                 {
-                    for (int j = 0; j < value.Count; j++)
+                    for (int j = 0; j < group.Count; j++)
                     {
-                        KeyValuePair<string, int> keyValuePair2 = value[j];
+                        KeyValuePair<string, int> keyValuePair2 = group[j];
                         IncrementalDataRetrievalHelper.RegisterListedDeviceFile(keyValuePair2.Key);
                     }
 
@@ -1634,54 +1634,54 @@ namespace com.zalrenex.wijilib.actions.impl
                 return 0;
             }
 
-            int num = 0;
+            int count = 0;
             for (int i = 0; i < filesForRead.Count; i++)
             {
-                if (filesGroup != null && filesGroup.TryGetValue(filesForRead[i].Key, out var value))
+                if (filesGroup != null && filesGroup.TryGetValue(filesForRead[i].Key, out var group))
                 {
-                    num += value?.Count ?? 0;
+                    count += group?.Count ?? 0;
                 }
                 else
                 {
-                    num++;
+                    count++;
                 }
             }
 
-            return num;
+            return count;
         }
 
         private static int recalculateTotalSize(List<KeyValuePair<string, int>> filesForRead, Dictionary<string, List<KeyValuePair<string, int>>> filesGroup, List<KeyValuePair<string, int>> filesForYmodem)
         {
-            int num = 0;
+            int totalSize = 0;
             if (filesForYmodem != null)
             {
                 for (int i = 0; i < filesForYmodem.Count; i++)
                 {
-                    num += normalizeListedFileSize(filesForYmodem[i].Value);
+                    totalSize += normalizeListedFileSize(filesForYmodem[i].Value);
                 }
             }
 
             if (filesForRead == null)
             {
-                return num;
+                return totalSize;
             }
 
             for (int j = 0; j < filesForRead.Count; j++)
             {
-                if (filesGroup != null && filesGroup.TryGetValue(filesForRead[j].Key, out var value))
+                if (filesGroup != null && filesGroup.TryGetValue(filesForRead[j].Key, out var group))
                 {
-                    for (int k = 0; k < value.Count; k++)
+                    for (int k = 0; k < group.Count; k++)
                     {
-                        num += normalizeListedFileSize(value[k].Value);
+                        totalSize += normalizeListedFileSize(group[k].Value);
                     }
 
                     continue;
                 }
 
-                num += normalizeListedFileSize(filesForRead[j].Value);
+                totalSize += normalizeListedFileSize(filesForRead[j].Value);
             }
 
-            return num;
+            return totalSize;
         }
 
         /// <summary>
@@ -1703,28 +1703,28 @@ namespace com.zalrenex.wijilib.actions.impl
 
             if (filesGroup != null)
             {
-                List<string> list = new List<string>();
+                List<string> emptiedGroups = new List<string>();
                 foreach (KeyValuePair<string, List<KeyValuePair<string, int>>> item in filesGroup)
                 {
-                    for (int num = item.Value.Count - 1; num >= 0; num--)
+                    for (int memberIndex = item.Value.Count - 1; memberIndex >= 0; memberIndex--)
                     {
-                        KeyValuePair<string, int> keyValuePair = item.Value[num];
-                        if (instance.IsAlreadySaved(_sensorName, Path.GetFileName(keyValuePair.Key), keyValuePair.Value))
+                        KeyValuePair<string, int> member = item.Value[memberIndex];
+                        if (instance.IsAlreadySaved(_sensorName, Path.GetFileName(member.Key), member.Value))
                         {
-                            IncrementalDataRetrievalHelper.RegisterSkippedDeviceFile(keyValuePair.Key);
-                            item.Value.RemoveAt(num);
+                            IncrementalDataRetrievalHelper.RegisterSkippedDeviceFile(member.Key);
+                            item.Value.RemoveAt(memberIndex);
                         }
                     }
 
                     if (item.Value.Count == 0)
                     {
-                        list.Add(item.Key);
+                        emptiedGroups.Add(item.Key);
                     }
                 }
 
-                for (int i = 0; i < list.Count; i++)
+                for (int i = 0; i < emptiedGroups.Count; i++)
                 {
-                    filesGroup.Remove(list[i]);
+                    filesGroup.Remove(emptiedGroups[i]);
                 }
             }
 
@@ -1733,25 +1733,25 @@ namespace com.zalrenex.wijilib.actions.impl
                 return;
             }
 
-            for (int num2 = filesForRead.Count - 1; num2 >= 0; num2--)
+            for (int readIndex = filesForRead.Count - 1; readIndex >= 0; readIndex--)
             {
-                KeyValuePair<string, int> keyValuePair2 = filesForRead[num2];
+                KeyValuePair<string, int> entry = filesForRead[readIndex];
                 // A group key found here still has members left. Emptied groups were removed
                 // above, so they reach the check below as plain names.
-                if (filesGroup != null && filesGroup.TryGetValue(keyValuePair2.Key, out var value))
+                if (filesGroup != null && filesGroup.TryGetValue(entry.Key, out var group))
                 {
-                    if (value == null || value.Count == 0)
+                    if (group == null || group.Count == 0)
                     {
-                        filesForRead.RemoveAt(num2);
+                        filesForRead.RemoveAt(readIndex);
                     }
 
                     continue;
                 }
 
-                if (instance.IsAlreadySaved(_sensorName, Path.GetFileName(keyValuePair2.Key), keyValuePair2.Value))
+                if (instance.IsAlreadySaved(_sensorName, Path.GetFileName(entry.Key), entry.Value))
                 {
-                    IncrementalDataRetrievalHelper.RegisterSkippedDeviceFile(keyValuePair2.Key);
-                    filesForRead.RemoveAt(num2);
+                    IncrementalDataRetrievalHelper.RegisterSkippedDeviceFile(entry.Key);
+                    filesForRead.RemoveAt(readIndex);
                 }
             }
         }
