@@ -1536,8 +1536,7 @@ namespace com.zalrenex.wijilib.actions.impl
         /// </summary>
         public override List<StepInfos> addSteps(List<StepInfos> steps, int bto)
         {
-            GetFileBase parameters = _parameters;
-            int fileCount = ((parameters == null) ? 1 : _parameters.getFileNames().Length);
+            int fileCount = ((_parameters == null) ? 1 : _parameters.getFileNames().Length);
             bool deleteFiles = _parameters is GetFile && ((GetFile)_parameters).getDeleteFiles();
             int receiveFilePercent = 88;
             if (deleteFiles)
@@ -1594,8 +1593,7 @@ namespace com.zalrenex.wijilib.actions.impl
             {
                 for (int i = 0; i < filesForYmodem.Count; i++)
                 {
-                    KeyValuePair<string, int> keyValuePair = filesForYmodem[i];
-                    IncrementalDataRetrievalHelper.RegisterListedDeviceFile(keyValuePair.Key);
+                    IncrementalDataRetrievalHelper.RegisterListedDeviceFile(filesForYmodem[i].Key);
                 }
             }
 
@@ -1610,15 +1608,13 @@ namespace com.zalrenex.wijilib.actions.impl
                 {
                     for (int j = 0; j < group.Count; j++)
                     {
-                        KeyValuePair<string, int> keyValuePair2 = group[j];
-                        IncrementalDataRetrievalHelper.RegisterListedDeviceFile(keyValuePair2.Key);
+                        IncrementalDataRetrievalHelper.RegisterListedDeviceFile(group[j].Key);
                     }
 
                     continue;
                 }
 
-                KeyValuePair<string, int> keyValuePair3 = filesForRead[i];
-                IncrementalDataRetrievalHelper.RegisterListedDeviceFile(keyValuePair3.Key);
+                IncrementalDataRetrievalHelper.RegisterListedDeviceFile(filesForRead[i].Key);
             }
         }
 
