@@ -101,11 +101,11 @@ namespace com.zalrenex.wijilib.actions.impl
 
                     if (TestSendPerformance)
                     {
-                        int num = 0;
+                        int totalBytes = 0;
                         for (int i = 0; i < l1.Count; ++i)
                         {
                             if (l1[i].getArray() != null)
-                                num += l1[i].getArray().Length;
+                                totalBytes += l1[i].getArray().Length;
                         }
 
                         l2 = new List<FileContainer>(l1);
@@ -123,10 +123,10 @@ namespace com.zalrenex.wijilib.actions.impl
                         SendFile(l2);
                         int time2 = BaseFileAction.lastTimeSendFiles;
 
-                        Trace.WriteLine($"{l1.Count} files - {num} bytes. VSED CRC {time1}, SmallZIP+CRC16 {time2}");
+                        Trace.WriteLine($"{l1.Count} files - {totalBytes} bytes. VSED CRC {time1}, SmallZIP+CRC16 {time2}");
                         using (StreamWriter sw = File.AppendText(Path.Combine(LocalDirectory.UserAppDataPath, "send_performance.csv")))
                         {
-                            sw.WriteLine(l1.Count + "," + num + "," + time1 + "," + time2);
+                            sw.WriteLine(l1.Count + "," + totalBytes + "," + time1 + "," + time2);
                         }
 
                         doVsed = true;
@@ -135,16 +135,16 @@ namespace com.zalrenex.wijilib.actions.impl
                     }
                     else
                     {
-                        int num = 0;
+                        int totalBytes = 0;
                         for (int i = 0; i < l1.Count; ++i)
                         {
                             if (l1[i].getArray() != null)
-                                num += l1[i].getArray().Length;
+                                totalBytes += l1[i].getArray().Length;
                         }
                         // Large batches use zipped YModem without the CRC: over 16 files or more
                         // than 4500 bytes in total, e.g. 10 files of 500 bytes (5000 bytes)
                         // already switch over.
-                        if ((l1.Count > 16) || (num > (1500 * 3)))
+                        if ((l1.Count > 16) || (totalBytes > (1500 * 3)))
                         {
                             doVsed = false;
                             trySendZipYmodem = true;
@@ -163,7 +163,7 @@ namespace com.zalrenex.wijilib.actions.impl
                         {
                             // The timing logged here is from the previous send, since SendFile has
                             // not run yet for this batch.
-                            sw.WriteLine(l1.Count + "," + num + "," + BaseFileAction.lastTimeSendFiles + ","
+                            sw.WriteLine(l1.Count + "," + totalBytes + "," + BaseFileAction.lastTimeSendFiles + ","
                                 + (doVsed ? "Vsed " : "") + (trySendZipYmodem ? "2a " : "") + (tryWithcrcIncluded ? "2b " : "")
                                 + "," + ((_sensorName == null) || (_sensorName == _wijiCom.getAccessPointSn()) ? "AP" : ""));
                         }
