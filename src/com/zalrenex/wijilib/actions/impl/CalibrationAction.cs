@@ -23,16 +23,16 @@ namespace com.zalrenex.wijilib.actions.impl
         public override object internalRun()
         {
             DeviceState ds = GetSensorState(true, false, false, false, false, false, false);
-            double[] array = null;
+            double[] temperatures = null;
             TempSensorState tempSensorState = (TempSensorState)ds.InnerState;
-            bool flag = true;
+            bool connected = true;
             try
             {
                 while (!_cancel)
                 {
                     string str = getCurrentLanguage().getCommand(Commands.CalibrationMeasurementList);
 
-                    if (flag)
+                    if (connected)
                     {
                         bool keepGoing = true;
                         while (keepGoing && !_cancel)
@@ -49,13 +49,13 @@ namespace com.zalrenex.wijilib.actions.impl
                                 break;
                             }
 
-                            array = tempSensorState.CurrentTemperatures;
+                            temperatures = tempSensorState.CurrentTemperatures;
 
-                            if (array.Length != 0)
+                            if (temperatures.Length != 0)
                             {
-                                if (!double.IsNaN(array[0]))
+                                if (!double.IsNaN(temperatures[0]))
                                 {
-                                    this.OnCalibrationMeasureReceived(this._sensorName, array);
+                                    this.OnCalibrationMeasureReceived(this._sensorName, temperatures);
                                 }
                             }
 
@@ -84,7 +84,7 @@ namespace com.zalrenex.wijilib.actions.impl
 
                     // After a dropped link, tries to reconnect; the measuring loop runs again only
                     // if this succeeds, otherwise the reconnect is retried.
-                    flag = _wijiCom.connectToSensor(_sensorName, _wijiCom.ComTimeout);
+                    connected = _wijiCom.connectToSensor(_sensorName, _wijiCom.ComTimeout);
                 }
             }
             catch (Exception ex)
