@@ -39,7 +39,7 @@ namespace com.zalrenex.wijilib.actions.impl
                         {
                             // The next measurement time is fixed before the command is sent, so
                             // the interval also counts the time taken by the exchange.
-                            DateTime nextMeasureTime = DateTime.Now.AddSeconds((double)(_parameters.MeasureInterval));
+                            DateTime nextMeasureTime = DateTime.Now.AddSeconds(_parameters.MeasureInterval);
                             CommandResult commandResult = _wijiCom.SendAndGetResult(str, 1500, true, new string[0]);
                             // Temperatures are cleared first so a reply that cannot be parsed does
                             // not leave the previous values in place.
