@@ -276,7 +276,7 @@ namespace com.zalrenex.wijilib.actions.impl
             /// </summary>
             public static FileInfo[] getFilesInfos(string catResult)
             {
-                List<FileInfo> list = new List<FileInfo>();
+                List<FileInfo> fileInfos = new List<FileInfo>();
 
                 int crlfIndex = catResult.IndexOf("\r\n");
                 if (crlfIndex < 0)
@@ -304,7 +304,7 @@ namespace com.zalrenex.wijilib.actions.impl
                         {
                             string filename = splitArray[i].Substring(0, sizeTagIndex).Trim().ToLowerInvariant();
                             string content = splitArray[i].Substring(sizeTagIndex + 6);
-                            list.Add(new FileInfo(filename, content, -1, -1));
+                            fileInfos.Add(new FileInfo(filename, content, -1, -1));
                         }
                     }
                 }
@@ -393,7 +393,7 @@ namespace com.zalrenex.wijilib.actions.impl
                                     lineEnd = lineEnd + 2 + length.Value;
                                 }
 
-                                list.Add(new FileInfo(name, content, length.Value, hexValue.HasValue ? ((int)hexValue.Value) : (-1)));
+                                fileInfos.Add(new FileInfo(name, content, length.Value, hexValue.HasValue ? ((int)hexValue.Value) : (-1)));
                             }
                         }
 
@@ -408,7 +408,7 @@ namespace com.zalrenex.wijilib.actions.impl
                     }
                 }
 
-                return list.ToArray();
+                return fileInfos.ToArray();
             }
 
             /// <summary>
@@ -624,8 +624,8 @@ namespace com.zalrenex.wijilib.actions.impl
 
             // Strips a 2-character header and a 4-character trailer from the reply. This throws on
             // replies shorter than 6 characters.
-            string text = commandResult.ReceivedMessage.Substring(2, commandResult.ReceivedMessage.Length - 2 - 4);
-            byte[] bytes = Encoding.GetEncoding("ISO-8859-1").GetBytes(text);
+            string content = commandResult.ReceivedMessage.Substring(2, commandResult.ReceivedMessage.Length - 2 - 4);
+            byte[] bytes = Encoding.GetEncoding("ISO-8859-1").GetBytes(content);
             ushort computedCrc = ByteUtilities.CRC16C_Calc(65535, bytes, 0, bytes.Length);
 
             CommandResult crcReply = _wijiCom.SendAndGetResult("crc " + fileName, 5000, true, 0, getCurrentLanguage().getAllErrors());
@@ -785,7 +785,7 @@ namespace com.zalrenex.wijilib.actions.impl
                 return null;
             }
 
-            Dictionary<string, List<MemoryFile>> dictionary = new Dictionary<string, List<MemoryFile>>();
+            Dictionary<string, List<MemoryFile>> filesByName = new Dictionary<string, List<MemoryFile>>();
             if (_sensorName == null || _wijiCom.GetCurrentAccessPointState().SerialNumber == _sensorName)
             {
                 if (_wijiCom.GetCurrentAccessPointState().Language.getCommand(Commands.ConnectDevice) != null)
@@ -895,7 +895,7 @@ namespace com.zalrenex.wijilib.actions.impl
                         }
                     }
 
-                    dictionary[key] = memoryFiles;
+                    filesByName[key] = memoryFiles;
                     receivedCount += memoryFiles.Count;
                     // Commits per entry, so files read before a later abort are still saved.
                     commitRetrievedMemoryFiles(memoryFiles, retrievedFiles, useIncrementalSave, pendingSave, retrievalDate);
@@ -928,7 +928,7 @@ namespace com.zalrenex.wijilib.actions.impl
                 filesForYModem.InsertRange(0, retryFiles);
             }
 
-            return dictionary;
+            return filesByName;
         }
 
         /// <summary>
