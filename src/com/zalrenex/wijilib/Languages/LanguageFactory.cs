@@ -16,7 +16,7 @@ namespace com.zalrenex.wijilib.Languages
         /// Guards the cache so two threads cannot both add the same type, which would throw in
         /// Dictionary.Add.
         /// </summary>
-        private object lf = new object();
+        private object _languagesLock = new object();
 
         private LanguageFactory()
         {
@@ -31,7 +31,7 @@ namespace com.zalrenex.wijilib.Languages
             if (state == null || string.IsNullOrEmpty(state.DeviceType))
                 return null;
             ILanguage lang = null;
-            lock (lf)
+            lock (_languagesLock)
             {
                 // ************************************************
                 // BOXES
