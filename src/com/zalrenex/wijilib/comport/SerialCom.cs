@@ -519,11 +519,11 @@ namespace com.zalrenex.wijilib.comport
                             try
                             {
                                 test = false;
-                                var start = 3;
-                                var c = 27;
+                                var start = WijiCom.Terminal_ControlC;
+                                var c = WijiCom.Terminal_ESC;
                                 var stop = 13;
-                                if (handleCom.Write(new byte[] { (byte)start })
-                                    && handleCom.Write(new byte[] { (byte) c })
+                                if (handleCom.Write(new byte[] { start })
+                                    && handleCom.Write(new byte[] { c })
                                     && handleCom.Write(new byte[] { (byte) stop }))
                                 {
                                     int o = 0;
