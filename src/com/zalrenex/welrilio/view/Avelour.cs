@@ -1,11 +1,10 @@
-global using bs = com.zalrenex.welrilio.view.Avelour;
 using System.Resources;
 
 namespace com.zalrenex.welrilio.view
 {
     /// <summary>
     /// Addresses of the pages served by the program's own HTTP server, and the translations of its
-    /// user interface. Some files name this class bs.
+    /// user interface.
     /// </summary>
     public static class Avelour
     {

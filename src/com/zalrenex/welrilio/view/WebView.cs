@@ -186,7 +186,7 @@ namespace com.zalrenex.welrilio.view
                 this.Icon = System.Drawing.Icon.FromHandle((controller.isLoadedDevice() ? Resources.eqz.GetHicon() : Resources.etp.GetHicon()));
                 // Setting Url triggers the load, or opens it externally when _viewInBrowser is
                 // set.
-                this.Url = bs.BaseConfigUrl + "?confId=" + _controller.getUniqueViewId() + (ControllerServices.getInstance().getApplication().isSuperSuperExpert() ? "&debug=1" : "");
+                this.Url = Avelour.BaseConfigUrl + "?confId=" + _controller.getUniqueViewId() + (ControllerServices.getInstance().getApplication().isSuperSuperExpert() ? "&debug=1" : "");
             }
         }
 

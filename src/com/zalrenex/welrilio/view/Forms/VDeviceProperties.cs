@@ -54,7 +54,7 @@ namespace com.zalrenex.welrilio.view.Forms
             // Before OnLoad has run the page is not loaded here; OnLoad loads it with whatever
             // controller is set by then, so the URL is built once either way.
             if (_loaded)
-                _webBrowser.Load(bs.BaseConfigUrl + "information?confId=" + _controller.getName());
+                _webBrowser.Load(Avelour.BaseConfigUrl + "information?confId=" + _controller.getName());
         }
 
         /// <summary>
@@ -76,7 +76,7 @@ namespace com.zalrenex.welrilio.view.Forms
             // Without a controller the page is requested with the placeholder id "_STATE_" until
             // setController is called after load.
             string dd = (_controller != null) ? _controller.getName() : "_STATE_";
-            _webBrowser.Load(bs.BaseConfigUrl + "information?confId=" + dd);
+            _webBrowser.Load(Avelour.BaseConfigUrl + "information?confId=" + dd);
         }
 
         /// <summary>

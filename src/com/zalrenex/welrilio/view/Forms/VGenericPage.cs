@@ -120,7 +120,7 @@ namespace com.zalrenex.welrilio.view.Forms
         private string GetUrl()
         {
             if (_controller == null) return "";
-            return bs.BaseConfigUrl + _controller.getWebPageUri() + "?confId=" + _controller.getConfigId();
+            return Avelour.BaseConfigUrl + _controller.getWebPageUri() + "?confId=" + _controller.getConfigId();
         }
 
         private void MakeView()

@@ -72,7 +72,7 @@ namespace com.zalrenex.welrilio.view.Forms
 
         private string getUrl()
         {
-            return bs.BaseConfigUrl + "graph?confId=_GRAPH_" + _controller.GraphId
+            return Avelour.BaseConfigUrl + "graph?confId=_GRAPH_" + _controller.GraphId
                 + (ControllerServices.getInstance().getApplication().isSuperSuperExpert() ? "&debug=1" : "");
         }
 

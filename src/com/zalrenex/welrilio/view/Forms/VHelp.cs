@@ -120,7 +120,7 @@ namespace com.zalrenex.welrilio.view.Forms {
 				this.webBrowser1.Invalidate();
 			}
 			// With no document found, the help viewer opens on its own start page.
-			if (url == null) url = bs.HelpBaseUrl;
+			if (url == null) url = Avelour.HelpBaseUrl;
 			_webBrowser.Load(url+hash);
 			_currentHelpPage = helpPage;
 			Owner = ViewServices.getMainForm();
@@ -222,7 +222,7 @@ namespace com.zalrenex.welrilio.view.Forms {
 			// then invariant. The invariant culture is its own parent, which ends the loop. Its
 			// empty name maps to "en".
 			while (ci != null) {
-				string url = bs.HelpBaseUrl + (hideSidebar ? "?hideSidebar=true" : "") + "#/";
+				string url = Avelour.HelpBaseUrl + (hideSidebar ? "?hideSidebar=true" : "") + "#/";
 				string langCode =
 ci.Name.Equals("") ? "en" : ci.Name;
 				// Existence is checked against the local Markdown file Docs/user/<lang>/<page>.md,

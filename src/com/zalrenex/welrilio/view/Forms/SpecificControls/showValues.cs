@@ -607,7 +607,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls {
 
 				JsonConfigReader.Instance.ReadBoardsInfos(true);
 
-				TranslationManager.Default.InsertResourceManager(bs.UITranslations);
+				TranslationManager.Default.InsertResourceManager(Avelour.UITranslations);
 
 				// Ctrl forces a full template reread; otherwise nothing reloads unless some config
 				// changed.
@@ -687,7 +687,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls {
 				if (File.Exists(path)) {
 					Process.Start(path);
 				} else { 
-					FormsUtilities.OpenWithShell(bs.TemplateBaseUrl + "treema_json.html.iji");
+					FormsUtilities.OpenWithShell(Avelour.TemplateBaseUrl + "treema_json.html.iji");
 				}
 			}
 		}
@@ -907,7 +907,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls {
 				TemplateReadingInfo.LIST.Clear();
 				if ((ModifierKeys&(Keys.Control))==Keys.Control) {
 					JsonConfigReader.Instance.ReadBoardsInfos(true);
-					TranslationManager.Default.InsertResourceManager(bs.UITranslations);
+					TranslationManager.Default.InsertResourceManager(Avelour.UITranslations);
 					JsonConfigReader.Instance.ReadConfigTemplates(true);
 					DeviceInformations.setBoardInfosReader(JsonConfigReader.Instance);
 					boardBox.getModel().getCurrentParams().clearConfiguration(false);
