@@ -23,17 +23,17 @@ namespace com.zalrenex.welrilio.view
             this.afficherLécranDaccueilToolStripMenuItem.Checked = false;
             this.mesuresAsynchronesToolStripMenuItem.Checked = false;
             this.viewDeviceListToolStripMenuItem.Checked = false;
-            bool flag = false;
+            bool afterSeparator = false;
             // The separator is the marker: fixed menu items sit before it and are kept.
             for (int i = 0; i < this.windowsToolStripMenuItem.DropDownItems.Count; i++) {
                 ToolStripItem item = this.windowsToolStripMenuItem.DropDownItems[i];
-                if (flag) {
+                if (afterSeparator) {
                     // Every item after the separator is a per-document entry from an earlier
                     // opening; the index is decremented so the item that moves into the freed slot
                     // is still checked.
                     this.windowsToolStripMenuItem.DropDownItems.RemoveAt(i--);
                 } else if (item == this._miWindowsSeparate) {
-                    flag = true;
+                    afterSeparator = true;
                 }
             }
 

@@ -321,7 +321,7 @@ namespace com.zalrenex.welrilio.view
 
         private void fichierToolStripMenuItem_DropDownOpening(object sender, EventArgs e)
         {
-            int num = 0;
+            int accessPointCount = 0;
             bool isConnected = false;
             bool hasCurrentAccessPoint = false;
             ICDevice currentDevice;
@@ -343,9 +343,9 @@ namespace com.zalrenex.welrilio.view
             string[] communications = _controller.getCommunications();
             if (communications != null)
             {
-                foreach (string text3 in communications)
+                foreach (string sn in communications)
                 {
-                    ToolStripItem toolStripItem = getToolStripItem(text3);
+                    ToolStripItem toolStripItem = getToolStripItem(sn);
                     fichierToolStripMenuItem.DropDownItems.Remove(toolStripItem);
                     toolStripItem = null;
                     if (toolStripItem != null)
@@ -354,10 +354,10 @@ namespace com.zalrenex.welrilio.view
                     }
                     else
                     {
-                        if (DeviceInformations.isBridgeBox(text3))
+                        if (DeviceInformations.isBridgeBox(sn))
                         {
-                            ToolStripButton button = new ToolStripButton(string.Format(TranslationManager.Default.t("AvelourMain_Menu_File_ConnectGSMBox"), text3));
-                            button.Tag = text3;
+                            ToolStripButton button = new ToolStripButton(string.Format(TranslationManager.Default.t("AvelourMain_Menu_File_ConnectGSMBox"), sn));
+                            button.Tag = sn;
                             button.Visible = true;
                             button.Click += btnCommunication_Click;
                             // Each GSM box button is inserted directly below the search item, so a
@@ -365,55 +365,55 @@ namespace com.zalrenex.welrilio.view
                             fichierToolStripMenuItem.DropDownItems.Insert(fichierToolStripMenuItem.DropDownItems.IndexOf(rechercherLesCapteursToolStripMenuItem) + 1, button);
                             if (_controller.getExpertMode() > 1)
                             {
-                                int num7 = -1;
-                                int num8 = -1;
+                                int clientId = -1;
+                                int appId = -1;
                                 foreach (WijiCom communication in WijiManager.Instance.getCommunications())
                                 {
-                                    if (communication.IsActive && communication.getAccessPointSn() == text3 && communication.GetCurrentAccessPointState() is BaseRFState state)
+                                    if (communication.IsActive && communication.getAccessPointSn() == sn && communication.GetCurrentAccessPointState() is BaseRFState state)
                                     {
-                                        num7 = state.NetClientID;
-                                        num8 = state.NetApplicationID;
+                                        clientId = state.NetClientID;
+                                        appId = state.NetApplicationID;
                                         break;
                                     }
                                 }
-                                if (num7 >= 0)
+                                if (clientId >= 0)
                                 {
                                     // This gives, for example, "... (CID 12)". The ":appId" part
                                     // is added only when the application id is above 1, for
                                     // example "(CID 12:3)".
-                                    button.Text = button.Text + " (CID " + num7 + ((num8 > 1) ? (":" + num8) : "") + ")";
+                                    button.Text = button.Text + " (CID " + clientId + ((appId > 1) ? (":" + appId) : "") + ")";
                                 }
                             }
                         }
 
-                        if (DeviceInformations.isAccessPoint(text3))
+                        if (DeviceInformations.isAccessPoint(sn))
                         { 
-                            ToolStripButton button = new ToolStripButton(string.Format(TranslationManager.Default.t("AvelourMain_Menu_File_UseAccessPoint"), text3));
-                            num++;
+                            ToolStripButton button = new ToolStripButton(string.Format(TranslationManager.Default.t("AvelourMain_Menu_File_UseAccessPoint"), sn));
+                            accessPointCount++;
                             if (_controller.getExpertMode() > 1)
                             {
-                                int num7 = -1;
-                                int num8 = -1;
+                                int clientId = -1;
+                                int appId = -1;
                                 foreach (WijiCom communication in WijiManager.Instance.getCommunications())
                                 {
-                                    if (communication.IsActive && communication.getAccessPointSn() == text3 && communication.GetCurrentAccessPointState() is BaseRFState state)
+                                    if (communication.IsActive && communication.getAccessPointSn() == sn && communication.GetCurrentAccessPointState() is BaseRFState state)
                                     {
                                         // The last matching ids are also kept in netClientId and
                                         // netAppId, so the search item can show them when only one
                                         // access point is listed.
-                                        num7 = (netClientId = state.NetClientID);
-                                        num8 = (netAppId = state.NetApplicationID);
+                                        clientId = (netClientId = state.NetClientID);
+                                        appId = (netAppId = state.NetApplicationID);
                                         break;
                                     }
                                 }
 
-                                if (num7 >= 0)
+                                if (clientId >= 0)
                                 {
-                                    button.Text = button.Text + " (CID " + num7 + ((num8 > 1) ? (":" + num8) : "") + ")";
+                                    button.Text = button.Text + " (CID " + clientId + ((appId > 1) ? (":" + appId) : "") + ")";
                                 }
                             }
 
-                            button.Tag = text3;
+                            button.Tag = sn;
                             button.Click += btnCommunication_Click;
                             // Access point buttons are inserted directly below toolStripMenuItem1,
                             // so they also appear in reverse order of adding.
@@ -436,7 +436,7 @@ namespace com.zalrenex.welrilio.view
                 rechercherLesCapteursToolStripMenuItem.Text = TranslationManager.Default.t("AvelourMain_Menu_File_Connect");
                 // The CID is added to the search item only when exactly one access point was
                 // listed, expert mode is above 1, and the client id is positive.
-                if (num == 1 && _controller.getExpertMode() > 1 && netClientId > 0)
+                if (accessPointCount == 1 && _controller.getExpertMode() > 1 && netClientId > 0)
                 {
                     rechercherLesCapteursToolStripMenuItem.Text = rechercherLesCapteursToolStripMenuItem.Text + " (CID " + netClientId + ((netAppId > 1) ? (":" + netAppId) : "") + ")";
                 }
@@ -489,61 +489,61 @@ namespace com.zalrenex.welrilio.view
         private void validateCommunicationCommands(string[] communications)
         {
             WijiCom currentAccessPoint = CommunicationServices.getInstance().getCurrentAccessPoint();
-            string text = null;
+            string currentSn = null;
             if (currentAccessPoint != null && currentAccessPoint.GetCurrentAccessPointState() != null)
             {
-                text = currentAccessPoint.GetCurrentAccessPointState().SerialNumber;
+                currentSn = currentAccessPoint.GetCurrentAccessPointState().SerialNumber;
             }
 
-            int num = -1;
-            int num2 = -1;
-            int num3 = 0;
+            int firstIndex = -1;
+            int lastIndex = -1;
+            int enabledAccessPoints = 0;
             for (int i = 0; i < fichierToolStripMenuItem.DropDownItems.Count; i++)
             {
                 ToolStripItem toolStripItem = fichierToolStripMenuItem.DropDownItems[i];
                 if (toolStripItem == toolStripMenuItem1)
                 {
-                    num = i;
+                    firstIndex = i;
                 }
                 if (toolStripItem == toolStripSeparator4)
                 {
-                    num2 = i;
+                    lastIndex = i;
                 }
                 // Only buttons tagged with a string serial number are treated as communication
                 // entries. Fixed menu items are skipped.
-                if (toolStripItem.Tag is string text2 && toolStripItem is ToolStripButton)
+                if (toolStripItem.Tag is string sn && toolStripItem is ToolStripButton)
                 {
-                    if (communications == null || Array.IndexOf(communications, text2) < 0)
+                    if (communications == null || Array.IndexOf(communications, sn) < 0)
                     {
                         // An entry whose serial number is no longer in the current list stays in
                         // the menu but is hidden and disabled.
                         toolStripItem.Visible = false;
                         toolStripItem.Enabled = false;
                     }
-                    else if (DeviceInformations.isAccessPoint(text2))
+                    else if (DeviceInformations.isAccessPoint(sn))
                     {
                         if (toolStripItem.Enabled)
                         {
-                            num3++;
+                            enabledAccessPoints++;
                         }
 
-                        ((ToolStripButton)toolStripItem).CheckState = ((!(text == text2)) ? CheckState.Unchecked : CheckState.Checked);
+                        ((ToolStripButton)toolStripItem).CheckState = ((!(currentSn == sn)) ? CheckState.Unchecked : CheckState.Checked);
                     }
                 }
             }
             // This block runs only when both markers were found in order and at most one access
             // point button is enabled. It hides everything after toolStripMenuItem1 up to and
-            // including toolStripSeparator4. For example, with num = 5 and num2 = 8, it hides
+            // including toolStripSeparator4. For example, with firstIndex = 5 and lastIndex = 8, it hides
             // indices 6, 7 and 8. If neither marker is found, both stay -1 and nothing is hidden.
-            if (num2 > num && num3 <= 1)
+            if (lastIndex > firstIndex && enabledAccessPoints <= 1)
             {
-                int num4 = num + 1;
-                while (num4 <= num2)
+                int index = firstIndex + 1;
+                while (index <= lastIndex)
                 {
-                    ToolStripItem toolStripItem3 = fichierToolStripMenuItem.DropDownItems[num4];
-                    toolStripItem3.Visible = false;
-                    toolStripItem3.Enabled = false;
-                    num4++;
+                    ToolStripItem hiddenItem = fichierToolStripMenuItem.DropDownItems[index];
+                    hiddenItem.Visible = false;
+                    hiddenItem.Enabled = false;
+                    index++;
                 }
             }
         }
@@ -676,8 +676,8 @@ namespace com.zalrenex.welrilio.view
                 FTDICom.CancelSearching();
                 // Pre-decrement from 10 allows at most 9 waits of 300 ms, about 2.7 s. After that
                 // the code goes on to disconnect, whether or not the search has finished.
-                int num = 10;
-                while (!FTDICom.HasFinishedSearchingWiji() && --num > 0)
+                int waitsLeft = 10;
+                while (!FTDICom.HasFinishedSearchingWiji() && --waitsLeft > 0)
                 {
                     Thread.Sleep(300);
                 }

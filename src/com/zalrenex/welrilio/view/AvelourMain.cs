@@ -170,21 +170,21 @@ namespace com.zalrenex.welrilio.view
         /// </summary>
         private void FtpConfigSent(object sender, GEventArgs<List<KeyValuePair<string, FTPSentInfos>>> e)
         {
-            string text = TranslationManager.Default.getTranslation("ftp.ConfigDone") + " \n";
-            bool flag = false;
+            string message = TranslationManager.Default.getTranslation("ftp.ConfigDone") + " \n";
+            bool anyCompleted = false;
             // Only entries marked Completed are listed. When none is completed, no message is
             // shown at all.
             foreach (KeyValuePair<string, FTPSentInfos> item in e.Value)
             {
                 if (item.Value.LastStatus == ConfigUpdatingStatus.Completed)
                 {
-                    text = text + item.Key + " (" + item.Value.DoneDate.ToString() + ")\n";
-                    flag = true;
+                    message = message + item.Key + " (" + item.Value.DoneDate.ToString() + ")\n";
+                    anyCompleted = true;
                 }
             }
-            if (flag)
+            if (anyCompleted)
             {
-                MessageBox.Show(text, TranslationManager.Default.t("ftp.info.sent.success.title"));
+                MessageBox.Show(message, TranslationManager.Default.t("ftp.info.sent.success.title"));
             }
         }
 
