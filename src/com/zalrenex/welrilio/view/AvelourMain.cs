@@ -394,7 +394,7 @@ namespace com.zalrenex.welrilio.view
                 // background thread, it is ended if the application exits before the zip is
                 // complete.
                 Thread save = new Thread(DeviceUtilities.SaveAsZip) { IsBackground =  true};
-                save.Start((object)saveD.FileName);
+                save.Start(saveD.FileName);
             }
         }
 

@@ -188,7 +188,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
     public void setWebService(BaseWebService webService)
     {
         // Assigning the web service may be the first moment a deferred modem prompt can be shown.
-        _webService = (IjiWebSocketService)(object)webService;
+        _webService = (IjiWebSocketService)webService;
         TryFlushPendingModemUnpluggedPrompt();
     }
 
@@ -279,8 +279,8 @@ public partial class CDeviceWeb : CDevice, ICWsController
                 _deviceModel.setBlockUpgradeAuthorize(value: true);
             }
 
-            ((NewTemplatedParams)(object)getNParams().getTemplatedParams()).setTemplatesVariant(variant);
-            ((NewTemplatedParams)(object)getNParams().getTemplatedParams()).reset();
+            ((NewTemplatedParams)getNParams().getTemplatedParams()).setTemplatesVariant(variant);
+            ((NewTemplatedParams)getNParams().getTemplatedParams()).reset();
             getNParams().clearFiles();
             getNParams().clearConfiguration(reinit: true);
             doUIReplace(null);
@@ -566,7 +566,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
         // to that output inside the same transaction.
         if (newBlockInput != null && outputLinked != null)
         {
-            ((NewParamsHolder)(object)getParams()).getBlocks()[text].setBlockVisibility(true);
+            ((NewParamsHolder)getParams()).getBlocks()[text].setBlockVisibility(true);
             getTemplatedParams().setValue($"{text}.{newBlockInput}", outputLinked, true);
         }
 
@@ -725,7 +725,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
         if (handled)
         {
             JsonUtilities.updateJPropertyString(obj, "ackId", ackId);
-            _webService.SendText(((object)obj).ToString());
+            _webService.SendText(obj.ToString());
         }
 
         return handled;
@@ -857,11 +857,11 @@ public partial class CDeviceWeb : CDevice, ICWsController
                         if (sendCommands == null && action is CompositeActionParameters && result is object[] && action.getTag() is string)
                         {
                             string tag = (string)action.getTag();
-                            for (int i = 0; i < ((CompositeActionParameters)(object)action).getActionParameters().Length; i++)
+                            for (int i = 0; i < ((CompositeActionParameters)action).getActionParameters().Length; i++)
                             {
-                                if (((CompositeActionParameters)(object)action).getActionParameters()[i] is SendCommands && tag.Equals(((CompositeActionParameters)(object)action).getActionParameters()[i].getTag()))
+                                if (((CompositeActionParameters)action).getActionParameters()[i] is SendCommands && tag.Equals(((CompositeActionParameters)action).getActionParameters()[i].getTag()))
                                 {
-                                    sendCommands = (SendCommands)(object)((CompositeActionParameters)(object)action).getActionParameters()[i];
+                                    sendCommands = (SendCommands)((CompositeActionParameters)action).getActionParameters()[i];
                                     commandResults = (string[])((object[])result)[i];
                                     break;
                                 }
@@ -1006,7 +1006,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
                             else if (((BaseActionParameters)sendCommands).getTag() is string[])
                             {
                                 string found = "";
-                                string[] ?searched = (string[])(object)((BaseActionParameters)sendCommands).getTag();
+                                string[] ?searched = (string[])((BaseActionParameters)sendCommands).getTag();
                                 foreach (string ?commandResult in results)
                                 {
                                     // Each returned line that contains any searched term
@@ -1111,7 +1111,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
                         // A partial bridge box send is recognised by its tag. The loaded
                         // parameters are rebuilt from the files that were sent, then saved and
                         // renamed in the device list.
-                        _deviceModel.setLoadedParams(((SetBridgeBoxParams)(object)action).getFiles(((IDevice)_deviceModel).getDeviceId()), false, false, false, CommunicationServices.TAG_SetBridgeBoxParamsPartial.Equals(action.getTag()));
+                        _deviceModel.setLoadedParams(((SetBridgeBoxParams)action).getFiles(((IDevice)_deviceModel).getDeviceId()), false, false, false, CommunicationServices.TAG_SetBridgeBoxParamsPartial.Equals(action.getTag()));
                         refreshStateView();
                         ConfigFileInfo ?info = SavedFilesManager.DEFAULT.saveConfig(getDeviceModel(), DateTime.Now, false, false);
                         Settings.Instance.UpdateSensorNames(((IDevice)_deviceModel).getDeviceId(), ((IDeviceParams)((IDevice)_deviceModel).getCurrentParams()).getName());
@@ -1121,7 +1121,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
                     else if (action is DoProcess)
                     {
                         IMeasurement[] ?measures = result as IMeasurement[];
-                        Dictionary<string, string> ?dtTranslations = ((DoProcess)(object)action).getDtTranslations();
+                        Dictionary<string, string> ?dtTranslations = ((DoProcess)action).getDtTranslations();
                         string message = TranslationManager.Default.t("CBridgeBox_DoProcess_Text_NoMeasure");
                         if (measures != null && measures.Length != 0 && measures[0] != null)
                         {
@@ -1254,12 +1254,12 @@ public partial class CDeviceWeb : CDevice, ICWsController
                             Trace.TraceError("Error on GetMeasures : " + ex + "\n" + ex.StackTrace);
                         }
                     }
-                    else if (action is GetEcho && action.getTag() is string && ((string)(object)action.getTag()).StartsWith("ShowMeasurement"))
+                    else if (action is GetEcho && action.getTag() is string && ((string)action.getTag()).StartsWith("ShowMeasurement"))
                     {
                         EchoInfo ?echoInfo = new EchoInfo(result as byte[], 0);
                         // The integer after "/" in the tag is the reference. The first value shown
                         // is that reference minus the echo value.
-                        int? intValue = StringUtilities.getIntValue(((object)action.getTag()).ToString(), ((object)action.getTag()).ToString().IndexOf("/"), 10);
+                        int? intValue = StringUtilities.getIntValue(action.getTag().ToString(), action.getTag().ToString().IndexOf("/"), 10);
                         _view.showInformations(string.Format(TranslationManager.Default.t("VSensor_ShowMeasure_Text"), intValue - echoInfo.getValue(), echoInfo.getValue()), TranslationManager.Default.t("VSensor_ShowMeasure_Title"), false);
                     }
                     else if (action is Initialize)
@@ -2165,7 +2165,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
                 {
                     ControllerServices.getInstance().setActiveDevice(getUniqueViewId());
                     CompositeActionParameters ?compositeActionParameters = new CompositeActionParameters();
-                    ((BaseActionParameters)(object)compositeActionParameters).setTag("connect2");
+                    compositeActionParameters.setTag("connect2");
                     try
                     {
                         DateTime deviceDate = ((IDeviceStateDate)((global::com.zalrenex.wijilib.DeviceState)results[0]).InnerState).DeviceDate;
@@ -2180,14 +2180,14 @@ public partial class CDeviceWeb : CDevice, ICWsController
                         {
                             getDeviceModel().setMaximumTimeOffset((long)(int)timeSpan.TotalSeconds);
                             ViewServices.getInstance().AskQuestion(TranslationManager.Default.t("CLoadSensor_UpdateSensorDate_Title"), string.Format(TranslationManager.Default.t("CLoadSensor_UpdateSensorDate_TextResetted"), deviceDate), true);
-                            compositeActionParameters.addActionParameters((IActionParameters)(object)SetDate.instance);
+                            compositeActionParameters.addActionParameters(SetDate.instance);
                         }
                         else if (timeSpan.TotalMinutes < -5.0 || timeSpan.TotalMinutes > 5.0)
                         {
                             getDeviceModel().setMaximumTimeOffset((long)(int)timeSpan.TotalSeconds);
                             if (ViewServices.getInstance().AskQuestion(TranslationManager.Default.t("CLoadSensor_UpdateSensorDate_Title"), string.Format(TranslationManager.Default.t("CLoadSensor_UpdateSensorDate_Question"), stateDate, string.Format((timeSpan.TotalSeconds > 0.0) ? TranslationManager.Default.t("CLoadSensor_UpdateSensorDate_Lead") : TranslationManager.Default.t("CLoadSensor_UpdateSensorDate_Late"), StringUtilities.getTimeSpanString(timeSpan, null, false, true)))))
                             {
-                                compositeActionParameters.addActionParameters((IActionParameters)(object)SetDate.instance);
+                                compositeActionParameters.addActionParameters(SetDate.instance);
                             }
                         }
                     }
@@ -2196,7 +2196,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
                         // When the date cannot be read, setting the date is queued as well.
                         Trace.TraceError("Error On Date when loading device : {0}\n{1}", ex, ex.StackTrace);
                         Trace.TraceInformation("Error On Date when loading device : {0}\n{1}", ex, ex.StackTrace);
-                        compositeActionParameters.addActionParameters((IActionParameters)(object)SetDate.instance);
+                        compositeActionParameters.addActionParameters(SetDate.instance);
                     }
 
                     global::com.zalrenex.wijilib.DeviceState sensorInfoState = com.getSensorInfoState(getDeviceId());
@@ -2241,9 +2241,9 @@ public partial class CDeviceWeb : CDevice, ICWsController
                         List<string> overflowFiles = new List<string>();
                         if (sensor != null && sensor is SensorLinkInfo)
                         {
-                            if (((SensorLinkInfo)(object)sensor).CurrentState != null && ((SensorLinkInfo)(object)sensor).CurrentState.InnerState != null)
+                            if (((SensorLinkInfo)sensor).CurrentState != null && ((SensorLinkInfo)sensor).CurrentState.InnerState != null)
                             {
-                                BaseState ?innerState = ((SensorLinkInfo)(object)sensor).CurrentState.InnerState;
+                                BaseState ?innerState = ((SensorLinkInfo)sensor).CurrentState.InnerState;
                                 DirStruct dir = innerState.getDir();
                                 List<FileStruct> files = dir.getFiles();
                                 foreach (FileStruct fileStruct in files)
@@ -2328,7 +2328,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
                     // configuration run then; when there is nothing to launch, they run directly.
                     if (compositeActionParameters.getActionParameters().Length != 0)
                     {
-                        CommunicationServices.getInstance().LaunchAction((IActionParameters)(object)compositeActionParameters);
+                        CommunicationServices.getInstance().LaunchAction(compositeActionParameters);
                     }
                     else if (!testFreeMemoryBeforeUpgrade() || !CommunicationServices.getInstance().AskUpdateFirmwareAsync(((IDevice)getDeviceModel()).getDeviceState()))
                     {
@@ -2367,9 +2367,9 @@ public partial class CDeviceWeb : CDevice, ICWsController
                 obj["data"] = new JObject();
                 obj["data"]["blocks"] = new JObject();
                 obj["data"]["blocks"][name] = null;
-                _webService.SendText(((object)obj).ToString());
+                _webService.SendText(obj.ToString());
                 _vbh.getVirtualBlockToShow(name, (JObject)obj["data"]["blocks"]);
-                _webService.SendText(((object)obj).ToString());
+                _webService.SendText(obj.ToString());
             }
 
             JObject ?obj2 = new JObject();
@@ -2380,7 +2380,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
             }
 
             JsonUtilities.updateJPropertyString(obj2, "id", name);
-            _webService.SendText(((object)obj2).ToString());
+            _webService.SendText(obj2.ToString());
             return true;
         }
 
@@ -2444,14 +2444,14 @@ public partial class CDeviceWeb : CDevice, ICWsController
             return true;
         }
         actionName = InOutController.translateVirtualFromUi(actionName);
-        IFieldNode ?node = ((NewParamsHolder)(object)getParams()).getOptionNode(actionName);
+        IFieldNode ?node = ((NewParamsHolder)getParams()).getOptionNode(actionName);
         IFieldInfoWithContext ?def = getParams().getDefinition(actionName);
         IBlockInfo ?template = getParams().getTemplateFromName(actionName);
         // A bare block name with no matching field falls back to the template's default action
         // inside that block.
         if (def == null && actionName.IndexOf('.') < 0 && template != null && !string.IsNullOrEmpty(template.getDefaultActionName()))
         {
-            node = ((NewParamsHolder)(object)getParams()).getOptionNode(actionName + "." + template.getDefaultActionName());
+            node = ((NewParamsHolder)getParams()).getOptionNode(actionName + "." + template.getDefaultActionName());
             def = getParams().getDefinition(actionName + "." + template.getDefaultActionName());
         }
         if (_vbh.treatAction(actionName, ackId))
