@@ -1929,35 +1929,35 @@ namespace com.zalrenex.welrilio.view
 	public void setDataTypeUnit(string dataType, string unit, bool forConfiguration)
 	{
 		int? intValue = StringUtilities.getIntValue(dataType);
-		DataTypeInfo value = null;
+		DataTypeInfo dataTypeInfo = null;
 		if (intValue.HasValue)
 		{
-			value = DataTypeManager.getDT(intValue.Value);
+			dataTypeInfo = DataTypeManager.getDT(intValue.Value);
 		}
-		string text = null;
-		if (value != null && value.DefaultUnit != null)
+		string defaultUnit = null;
+		if (dataTypeInfo != null && dataTypeInfo.DefaultUnit != null)
 		{
-			text = value.DefaultUnit.Abbreviation;
+			defaultUnit = dataTypeInfo.DefaultUnit.Abbreviation;
 		}
 		// A Doublet holds the configuration unit in Key and the display unit in Value. A null unit
 		// means "reset to the data type's default".
-		if (_dataTypesUnits.TryGetValue(dataType, out var value2))
+		if (_dataTypesUnits.TryGetValue(dataType, out var units))
 		{
 			if (unit == null)
 			{
-				unit = text;
+				unit = defaultUnit;
 			}
 			if (forConfiguration)
 			{
-				value2.Key = unit;
+				units.Key = unit;
 			}
 			else
 			{
-				value2.Value = unit;
+				units.Value = unit;
 			}
 			// When both units equal the default, the entry is redundant and is removed, except for
 			// keys containing ':', which are always kept.
-			if (value2.Key == value2.Value && value2.Key == text && dataType.IndexOf(':') < 0)
+			if (units.Key == units.Value && units.Key == defaultUnit && dataType.IndexOf(':') < 0)
 			{
 				_dataTypesUnits.Remove(dataType);
 			}
@@ -1966,13 +1966,13 @@ namespace com.zalrenex.welrilio.view
 				this.UnitChanged(this, new GEventArgs2<string, bool>(dataType, forConfiguration));
 			}
 		}
-		else if (text != unit || dataType.IndexOf(':') >= 0)
+		else if (defaultUnit != unit || dataType.IndexOf(':') >= 0)
 		{
-			if (text == null)
+			if (defaultUnit == null)
 			{
-				text = unit;
+				defaultUnit = unit;
 			}
-			_dataTypesUnits[dataType] = new Doublet<string, string>(forConfiguration ? unit : text, forConfiguration ? text : unit);
+			_dataTypesUnits[dataType] = new Doublet<string, string>(forConfiguration ? unit : defaultUnit, forConfiguration ? defaultUnit : unit);
 			if (this.UnitChanged != null)
 			{
 				this.UnitChanged(this, new GEventArgs2<string, bool>(dataType, forConfiguration));
@@ -1983,35 +1983,35 @@ namespace com.zalrenex.welrilio.view
 	public string getUnitString(string dataType, bool forConfiguration)
 	{
 		int? intValue = StringUtilities.getIntValue(dataType);
-		DataTypeInfo value = null;
+		DataTypeInfo dataTypeInfo = null;
 		if (intValue.HasValue)
 		{
-			value = DataTypeManager.getDT(intValue.Value);
+			dataTypeInfo = DataTypeManager.getDT(intValue.Value);
 		}
-		string value2 = null;
-		if (value != null && value.DefaultUnit != null)
+		string defaultUnit = null;
+		if (dataTypeInfo != null && dataTypeInfo.DefaultUnit != null)
 		{
-			value2 = value.DefaultUnit.Abbreviation;
+			defaultUnit = dataTypeInfo.DefaultUnit.Abbreviation;
 		}
 		// A null side of the pair falls back to the data type's default unit. That default is
 		// itself null when the key does not parse to a known data type.
-		if (_dataTypesUnits.TryGetValue(dataType, out var value3))
+		if (_dataTypesUnits.TryGetValue(dataType, out var units))
 		{
 			if (forConfiguration)
 			{
-				if (value3.Key != null)
+				if (units.Key != null)
 				{
-					return value3.Key;
+					return units.Key;
 				}
-				return value2;
+				return defaultUnit;
 			}
-			if (value3.Value != null)
+			if (units.Value != null)
 			{
-				return value3.Value;
+				return units.Value;
 			}
-			return value2;
+			return defaultUnit;
 		}
-		return value2;
+		return defaultUnit;
 	}
 
 	/// <summary>
@@ -2021,23 +2021,23 @@ namespace com.zalrenex.welrilio.view
 	public Unit getUnit(string dataType, bool forConfiguration, bool returnDefault)
 	{
 		int? intValue = StringUtilities.getIntValue(dataType);
-		DataTypeInfo value = null;
+		DataTypeInfo dataTypeInfo = null;
 		if (intValue.HasValue)
 		{
-			value = DataTypeManager.getDT(intValue.Value);
+			dataTypeInfo = DataTypeManager.getDT(intValue.Value);
 		}
 		Unit unit = null;
-		if (value != null)
+		if (dataTypeInfo != null)
 		{
-			unit = value.DefaultUnit;
+			unit = dataTypeInfo.DefaultUnit;
 		}
-		if (_dataTypesUnits.TryGetValue(dataType, out var value2))
+		if (_dataTypesUnits.TryGetValue(dataType, out var units))
 		{
 			if (forConfiguration)
 			{
-				if (value2.Key != null)
+				if (units.Key != null)
 				{
-					return DataTypeManager.Instance.getUnit(value, value2.Key);
+					return DataTypeManager.Instance.getUnit(dataTypeInfo, units.Key);
 				}
 				if (!returnDefault)
 				{
@@ -2045,9 +2045,9 @@ namespace com.zalrenex.welrilio.view
 				}
 				return unit;
 			}
-			if (value2.Value != null)
+			if (units.Value != null)
 			{
-				return DataTypeManager.Instance.getUnit(value, value2.Value);
+				return DataTypeManager.Instance.getUnit(dataTypeInfo, units.Value);
 			}
 			if (!returnDefault)
 			{
@@ -2112,9 +2112,9 @@ namespace com.zalrenex.welrilio.view
 		}
 		// The serialized form is parsed only on first use and cached in the object map. Later
 		// calls return that same instance.
-		if (_dataTypesVisualisationOptions.TryGetValue(target, out var value2))
+		if (_dataTypesVisualisationOptions.TryGetValue(target, out var serialized))
 		{
-			IDataProviderPresentation presentation = IDataProviderPresentation.fromString(value2);
+			IDataProviderPresentation presentation = IDataProviderPresentation.fromString(serialized);
 			value = presentation;
 			_dataTypesVisualisationOptionsObjects[target] = presentation;
 			if (target.StartsWith("AXIS::"))
