@@ -536,12 +536,12 @@ namespace com.zalrenex.welrilio.view
                                 foreach (string str in resp) {
                                     // str is a string with all responses of a command
                                     string[] strs = str == null ? new string[0] : str.Split(new[] { '\r', '\n' });
-                                    foreach (string str2 in strs) {
+                                    foreach (string line in strs) {
                                         for (int i = 0; i < ff.Length; i++) {
-                                            if (str2.IndexOf(ff[i], StringComparison.OrdinalIgnoreCase) >= 0) {
+                                            if (line.IndexOf(ff[i], StringComparison.OrdinalIgnoreCase) >= 0) {
                                                 if (resultDump.Length > 0)
                                                     resultDump += "\n";
-                                                resultDump += str2.Trim();
+                                                resultDump += line.Trim();
                                                 break;
                                             }
                                         }

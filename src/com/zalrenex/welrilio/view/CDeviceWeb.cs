@@ -2372,15 +2372,15 @@ public partial class CDeviceWeb : CDevice, ICWsController
                 _webService.SendText(obj.ToString());
             }
 
-            JObject ?obj2 = new JObject();
-            JsonUtilities.updateJPropertyString(obj2, "type", "BLOCK_SHOW");
+            JObject ?showBlock = new JObject();
+            JsonUtilities.updateJPropertyString(showBlock, "type", "BLOCK_SHOW");
             if (!string.IsNullOrEmpty(ack))
             {
-                JsonUtilities.updateJPropertyString(obj2, "ackid", ack);
+                JsonUtilities.updateJPropertyString(showBlock, "ackid", ack);
             }
 
-            JsonUtilities.updateJPropertyString(obj2, "id", name);
-            _webService.SendText(obj2.ToString());
+            JsonUtilities.updateJPropertyString(showBlock, "id", name);
+            _webService.SendText(showBlock.ToString());
             return true;
         }
 
