@@ -19,7 +19,7 @@ namespace com.zalrenex.welrilio.view
         {
         }
 
-        private ICGenericPageController aic => (ICGenericPageController)_baseController;
+        private ICGenericPageController pageController => (ICGenericPageController)_baseController;
 
         /// <summary>
         /// Pushes the initial state as soon as the socket opens.
@@ -27,12 +27,12 @@ namespace com.zalrenex.welrilio.view
         protected override void OnConnectionOpened ()
         {
             base.OnConnectionOpened();
-            this.aic?.refreshState(true);
+            this.pageController?.refreshState(true);
 
             // For the password page the state is sent again after 400 ms from a pool thread,
             // because slow page creation can miss the first one. It is skipped if the web service
             // is gone by then.
-            if ((this.aic as DevicePasswordController) is DevicePasswordController pwdController) {
+            if ((this.pageController as DevicePasswordController) is DevicePasswordController pwdController) {
                 ThreadPool.QueueUserWorkItem(_ => {
                     // if we're still asking for the password
                     // on certain cases, the page creation takes longer and the initial state is not set
@@ -65,7 +65,7 @@ namespace com.zalrenex.welrilio.view
                         };
 
                     // Action messages never reach base.treatMessage.
-                    returnValue = this.aic.handleActionBase(wsp, ack);
+                    returnValue = this.pageController.handleActionBase(wsp, ack);
                     break;
                 default:
                     returnValue = base.treatMessage(wsp);

@@ -25,7 +25,7 @@ namespace com.zalrenex.welrilio.view
         {
         }
 
-        private ICGraphWindow gic => ((ICGraphWindow)_baseController);
+        private ICGraphWindow graphController => ((ICGraphWindow)_baseController);
 
         public bool Connected
         {
@@ -49,7 +49,7 @@ namespace com.zalrenex.welrilio.view
         {
             base.OnConnectionOpened();
             _connected = true;
-            gic?.RefreshGraphAsync(true, null);
+            graphController?.RefreshGraphAsync(true, null);
         }
 
         /// <summary>
@@ -81,21 +81,21 @@ namespace com.zalrenex.welrilio.view
                     case IJIWebSocketProtocol.RType.GRAPH_ADD:
                         if (graphProtocol.GraphElement != null && graphProtocol.Data != null)
                         {
-                            returnValue = gic.HandleGraphAdd(graphProtocol);
+                            returnValue = graphController.HandleGraphAdd(graphProtocol);
                         }
                         break;
 
                     case IJIWebSocketProtocol.RType.GRAPH_UPDATE:
                         if (graphProtocol.Data != null)
                         {
-                            returnValue = gic.HandleGraphUpdate(graphProtocol);
+                            returnValue = graphController.HandleGraphUpdate(graphProtocol);
                         }
                         break;
 
                     case IJIWebSocketProtocol.RType.GRAPH_DELETE:
                         if (graphProtocol.Index != null && graphProtocol.GraphElement != null)
                         {
-                            returnValue = gic.HandleGraphDelete(
+                            returnValue = graphController.HandleGraphDelete(
                                 graphProtocol);
                         }
                         break;
@@ -105,7 +105,7 @@ namespace com.zalrenex.welrilio.view
                         {
                             // The filter handler acknowledges later through the callback, so the
                             // generic ack below is suppressed.
-                            gic.HandleFilter((int)graphProtocol.Index, true, Ack);
+                            graphController.HandleFilter((int)graphProtocol.Index, true, Ack);
                             ackDelegated = true;
                         }
                         break;
@@ -113,7 +113,7 @@ namespace com.zalrenex.welrilio.view
                     case IJIWebSocketProtocol.RType.FILTER_MODIFY_OPEN:
                         if (graphProtocol.Index != null)
                         {
-                            gic.HandleFilter((int)graphProtocol.Index, false, Ack);
+                            graphController.HandleFilter((int)graphProtocol.Index, false, Ack);
                             ackDelegated = true;
                         }
                         break;
@@ -127,12 +127,12 @@ namespace com.zalrenex.welrilio.view
                 switch (wsp.Type)
                 {
                     case IJIWebSocketProtocol.RType.GRAPH_RESTORE:
-                        gic.HandleGraphRestore(Ack);
+                        graphController.HandleGraphRestore(Ack);
                         ackDelegated = true;
                         break;
 
                     case IJIWebSocketProtocol.RType.EXPORT_OPEN:
-                        returnValue = gic.GetView().OpenExportView();
+                        returnValue = graphController.GetView().OpenExportView();
                         break;
 
                     default:
