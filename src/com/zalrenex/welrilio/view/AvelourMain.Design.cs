@@ -180,7 +180,7 @@ namespace com.zalrenex.welrilio.view
         private void OnLaunchDevDocClick(object sender, EventArgs args) {
             WebView webView = ViewServices.getInstance().CreateWebView();
             webView.setTitle("Dev Doc");
-            webView.Url = "http://localhost:5004/#/";
+            webView.Url = Avelour.BaseUrl + "#/";
             ShowView(webView);
         }
         
