@@ -94,16 +94,16 @@ namespace com.zalrenex.welrilio.view
         public JObject[] updateEditedTemplateFromBlocTemplate(string name)
         {
             
-            var jobject = new JObject();
-            var jobject8 = new JObject();
-            jobject.Add("blocks", jobject8);
+            var changes = new JObject();
+            var blocks = new JObject();
+            changes.Add("blocks", blocks);
             string template = null;
-            var jobject3 = new JObject();
+            var templateInfo = new JObject();
             getParamsHolder().beginTRansaction(TransactionOrigin.UI);
             if (getParamsHolderWithoutTemplate().getBlocks().TryGetValue(name, out var blockNode))
             {
                 template = blockNode.getTemplate().name();
-                jobject3["id"] = template;
+                templateInfo["id"] = template;
                 var resourceDict = new System.Collections.Generic.Dictionary<string, KeyValuePair<object, bool>>();
                 System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, System.Collections.Generic.KeyValuePair<object, bool>>> sections;
                 try
@@ -115,55 +115,55 @@ namespace com.zalrenex.welrilio.view
                     {
                         if (enumerator.Key is string && enumerator.Value is string)
                         {
-                            var text = (string)enumerator.Key;
-                            var text3 = "";
+                            var resourceKey = (string)enumerator.Key;
+                            var blockPrefix = "";
                             // Resource keys may be prefixed "block|key"; the prefix becomes
                             // "block." so resources can later be matched per contained block.
-                            var num = text.IndexOf('|');
-                            if (num > 0)
+                            var barIndex = resourceKey.IndexOf('|');
+                            if (barIndex > 0)
                             {
-                                text3 = text.Substring(0, num) + ".";
-                                text = text.Substring(num + 1);
+                                blockPrefix = resourceKey.Substring(0, barIndex) + ".";
+                                resourceKey = resourceKey.Substring(barIndex + 1);
                             }
-                            var value = (string)enumerator.Value;
-                            if (text.Equals(template))
+                            var resourceText = (string)enumerator.Value;
+                            if (resourceKey.Equals(template))
                             {
-                                jobject3["label"] = value;
+                                templateInfo["label"] = resourceText;
                             }
-                            else if (text.Equals(template + ".description"))
+                            else if (resourceKey.Equals(template + ".description"))
                             {
-                                jobject3["description"] = value;
+                                templateInfo["description"] = resourceText;
                             }
-                            else if (text.StartsWith("options."))
+                            else if (resourceKey.StartsWith("options."))
                             {
-                                text = text.Substring("options.".Length);
-                                if (text.EndsWith(".pre"))
+                                resourceKey = resourceKey.Substring("options.".Length);
+                                if (resourceKey.EndsWith(".pre"))
                                 {
-                                    resourceDict[text3 + text.Substring(0, text.Length - ".pre".Length) + ":" + "preText"] = new KeyValuePair<object, bool>(value, false);
+                                    resourceDict[blockPrefix + resourceKey.Substring(0, resourceKey.Length - ".pre".Length) + ":" + "preText"] = new KeyValuePair<object, bool>(resourceText, false);
                                 }
-                                else if (text.EndsWith(".post"))
+                                else if (resourceKey.EndsWith(".post"))
                                 {
-                                    resourceDict[text3 + text.Substring(0, text.Length - ".post".Length) + ":" + "postText"] = new KeyValuePair<object, bool>(value, false);
+                                    resourceDict[blockPrefix + resourceKey.Substring(0, resourceKey.Length - ".post".Length) + ":" + "postText"] = new KeyValuePair<object, bool>(resourceText, false);
                                 }
                                 else
                                 {
-                                    resourceDict[text3 + text + ":" + "label"] = new KeyValuePair<object, bool>(value, false);
+                                    resourceDict[blockPrefix + resourceKey + ":" + "label"] = new KeyValuePair<object, bool>(resourceText, false);
                                 }
                             }
-                            else if (text.StartsWith("pre."))
+                            else if (resourceKey.StartsWith("pre."))
                             {
-                                text = text.Substring("pre.".Length);
-                                resourceDict[text3 + text + ":" + "preText"] = new KeyValuePair<object, bool>(value, false);
+                                resourceKey = resourceKey.Substring("pre.".Length);
+                                resourceDict[blockPrefix + resourceKey + ":" + "preText"] = new KeyValuePair<object, bool>(resourceText, false);
                             }
-                            else if (text.StartsWith("post."))
+                            else if (resourceKey.StartsWith("post."))
                             {
-                                text = text.Substring("post.".Length);
-                                resourceDict[text3 + text + ":" + "postText"] = new KeyValuePair<object, bool>(value, false);
+                                resourceKey = resourceKey.Substring("post.".Length);
+                                resourceDict[blockPrefix + resourceKey + ":" + "postText"] = new KeyValuePair<object, bool>(resourceText, false);
                             }
-                            else if (text.StartsWith("info."))
+                            else if (resourceKey.StartsWith("info."))
                             {
-                                text = text.Substring("info.".Length);
-                                resourceDict[text3 + text + ":" + "tooltip"] = new KeyValuePair<object, bool>(value, false);
+                                resourceKey = resourceKey.Substring("info.".Length);
+                                resourceDict[blockPrefix + resourceKey + ":" + "tooltip"] = new KeyValuePair<object, bool>(resourceText, false);
                             }
                         }
                     }
@@ -180,198 +180,198 @@ namespace com.zalrenex.welrilio.view
                     foreach (var keyValuePair in ((INodeWithParam0<IFieldParamNode>)fieldNode).getParamNodes())
                         if (keyValuePair.Key.StartsWith("tags.util_replace_name"))
                         {
-                            var text4 = keyValuePair.Key.Substring("tags.util_replace_name".Length);
-                            var text5 = PHU.asString(((INodeS)keyValuePair.Value).getValue());
-                            var text6 = PHU.asString(fieldNode.getTagValue("util_replace_value" + text4));
-                            if (text5 != null && text6 != null && text5.StartsWith("options."))
+                            var replaceSuffix = keyValuePair.Key.Substring("tags.util_replace_name".Length);
+                            var replacedPath = PHU.asString(((INodeS)keyValuePair.Value).getValue());
+                            var replacedValue = PHU.asString(fieldNode.getTagValue("util_replace_value" + replaceSuffix));
+                            if (replacedPath != null && replacedValue != null && replacedPath.StartsWith("options."))
                             {
-                                text5 = text5.Substring("options.".Length);
-                                var array = text5.Split(new char[]
+                                replacedPath = replacedPath.Substring("options.".Length);
+                                var pathParts = replacedPath.Split(new char[]
                                 {
                                     '.'
                                 });
-                                BlockNode blockNode3 = null;
-                                if (getParamsHolder().getBlocks().TryGetValue(array[0], out blockNode3) && array.Length > 3)
+                                BlockNode replacedBlock = null;
+                                if (getParamsHolder().getBlocks().TryGetValue(pathParts[0], out replacedBlock) && pathParts.Length > 3)
                                 {
-                                    if (!sections.ContainsKey(array[0]))
-                                        sections[array[0]] = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.KeyValuePair<object, bool>>();
-                                    if (array[3] == "calc")
-                                        array[3] = "calcValue";
-                                    if (text6.Length > 2 && text6[1] == '=')
-                                        sections[array[0]][array[2] + ":" + array[3]] = new KeyValuePair<object, bool>(text6.Substring(2), true);
+                                    if (!sections.ContainsKey(pathParts[0]))
+                                        sections[pathParts[0]] = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.KeyValuePair<object, bool>>();
+                                    if (pathParts[3] == "calc")
+                                        pathParts[3] = "calcValue";
+                                    if (replacedValue.Length > 2 && replacedValue[1] == '=')
+                                        sections[pathParts[0]][pathParts[2] + ":" + pathParts[3]] = new KeyValuePair<object, bool>(replacedValue.Substring(2), true);
                                     else
-                                        sections[array[0]][array[2] + ":" + array[3]] = new KeyValuePair<object, bool>(text6.Substring(1), false);
+                                        sections[pathParts[0]][pathParts[2] + ":" + pathParts[3]] = new KeyValuePair<object, bool>(replacedValue.Substring(1), false);
                                 }
                             }
                         }
-                foreach (var fieldNode2 in blockNode.getNodes().Values)
-                    if (fieldNode2.getVirtualBlock() != null)
+                foreach (var virtualField in blockNode.getNodes().Values)
+                    if (virtualField.getVirtualBlock() != null)
                     {
                         // Throws if the virtual block was not recorded by startEditTemplate.
-                        var value2 = _blockOldNewNames[fieldNode2.getVirtualBlock().blockName()];
-                        if (fieldNode2.getVirtualBlock().getTemplate() is BlockOverrideInfo blockVirtualInfo)
+                        var newBlockName = _blockOldNewNames[virtualField.getVirtualBlock().blockName()];
+                        if (virtualField.getVirtualBlock().getTemplate() is BlockOverrideInfo blockVirtualInfo)
                         {
-                            var dictionary = new System.Collections.Generic.Dictionary<string, KeyValuePair<object, bool>>(blockVirtualInfo.getOverridesInfos());
-                            if (sections.ContainsKey(fieldNode2.name()))
-                                foreach (var keyValuePair3 in sections[fieldNode2.name()])
-                                    dictionary[keyValuePair3.Key] = keyValuePair3.Value;
-                            foreach (var keyValuePair4 in resourceDict)
-                                if (keyValuePair4.Key.StartsWith(value2))
+                            var overrides = new System.Collections.Generic.Dictionary<string, KeyValuePair<object, bool>>(blockVirtualInfo.getOverridesInfos());
+                            if (sections.ContainsKey(virtualField.name()))
+                                foreach (var sectionOverride in sections[virtualField.name()])
+                                    overrides[sectionOverride.Key] = sectionOverride.Value;
+                            foreach (var resource in resourceDict)
+                                if (resource.Key.StartsWith(newBlockName))
                                 {
-                                    var text7 = keyValuePair4.Key;
+                                    var fieldKey = resource.Key;
                                     // For a prefixed key "block.field:attr" the block prefix is
                                     // dropped. Otherwise the local name is cut off the front,
                                     // which leaves the field key only when the resource was
                                     // already stored relative to the block.
-                                    var num2 = keyValuePair4.Key.IndexOf('.');
-                                    if (num2 > 0)
-                                        text7 = keyValuePair4.Key.Substring(num2 + 1);
+                                    var dotIndex = resource.Key.IndexOf('.');
+                                    if (dotIndex > 0)
+                                        fieldKey = resource.Key.Substring(dotIndex + 1);
                                     else
-                                        text7 = text7.Substring(value2.Length);
-                                    dictionary[text7] = keyValuePair4.Value;
+                                        fieldKey = fieldKey.Substring(newBlockName.Length);
+                                    overrides[fieldKey] = resource.Value;
                                 }
-                            var jobject4 = new JObject();
+                            var blockChanges = new JObject();
 
-                            jobject8[value2] = jobject4;
-                            if ("".Equals(fieldNode2.getParamValue(FView.controlType)))
+                            blocks[newBlockName] = blockChanges;
+                            if ("".Equals(virtualField.getParamValue(FView.controlType)))
                             {
-                                var jobject5 = JsonUtilities.getOrCreateProperty(jobject4, "$block");
-                                var paramValueBool = fieldNode2.getParamValueBool(FBase.defaultValue);
-                                jobject5["optional"] = Newtonsoft.Json.Linq.JToken.FromObject(paramValueBool);
-                                ((NewTemplatedParams)getCurrent().getTemplatedParams()).getTemplateChanges()[value2 + ":optional"] = paramValueBool;
+                                var blockEntry = JsonUtilities.getOrCreateProperty(blockChanges, "$block");
+                                var paramValueBool = virtualField.getParamValueBool(FBase.defaultValue);
+                                blockEntry["optional"] = Newtonsoft.Json.Linq.JToken.FromObject(paramValueBool);
+                                ((NewTemplatedParams)getCurrent().getTemplatedParams()).getTemplateChanges()[newBlockName + ":optional"] = paramValueBool;
                             }
-                            if (fieldNode2.getParamValue(FView.inGroup) != null)
+                            if (virtualField.getParamValue(FView.inGroup) != null)
                             {
-                                var jobject6 = JsonUtilities.getOrCreateProperty(jobject4, "$block");
-                                var paramValueString = fieldNode2.getParamValueString(FView.inGroup);
-                                jobject6["inGroup"] = Newtonsoft.Json.Linq.JToken.FromObject(paramValueString);
-                                ((NewTemplatedParams)getCurrent().getTemplatedParams()).getTemplateChanges()[value2 + ":inGroup"] = paramValueString;
+                                var blockEntry = JsonUtilities.getOrCreateProperty(blockChanges, "$block");
+                                var paramValueString = virtualField.getParamValueString(FView.inGroup);
+                                blockEntry["inGroup"] = Newtonsoft.Json.Linq.JToken.FromObject(paramValueString);
+                                ((NewTemplatedParams)getCurrent().getTemplatedParams()).getTemplateChanges()[newBlockName + ":inGroup"] = paramValueString;
                             }
-                            if (fieldNode2.getParamValue(FView.advanced) != null)
+                            if (virtualField.getParamValue(FView.advanced) != null)
                             {
-                                var jobject7 = JsonUtilities.getOrCreateProperty(jobject4, "$block");
-                                double num3 = fieldNode2.getParamValueDouble(FView.advanced);
+                                var blockEntry = JsonUtilities.getOrCreateProperty(blockChanges, "$block");
+                                double advanced = virtualField.getParamValueDouble(FView.advanced);
                                 // An "advanced" level of 100 or more is stored as -1, meaning
                                 // hidden; the save step maps negative values back to 100.
-                                if (num3 >= 100.0)
-                                    num3 = -1.0;
-                                jobject7["advanced"] = Newtonsoft.Json.Linq.JToken.FromObject(num3);
-                                ((NewTemplatedParams)getCurrent().getTemplatedParams()).getTemplateChanges()[value2 + ":advanced"] = num3;
+                                if (advanced >= 100.0)
+                                    advanced = -1.0;
+                                blockEntry["advanced"] = Newtonsoft.Json.Linq.JToken.FromObject(advanced);
+                                ((NewTemplatedParams)getCurrent().getTemplatedParams()).getTemplateChanges()[newBlockName + ":advanced"] = advanced;
                             }
-                            if (fieldNode2.getTag("util_blockExists") != null)
+                            if (virtualField.getTag("util_blockExists") != null)
                             {
-                                var jobject2 = JsonUtilities.getOrCreateProperty(jobject4, "$block");
-                                var f = fieldNode2.getTag("util_blockExists");
-                                var paramValueString2 = PHU.asString(f.getValue());
-                                jobject2["blockExists"] = Newtonsoft.Json.Linq.JToken.FromObject(paramValueString2);
-                                ((NewTemplatedParams)getCurrent().getTemplatedParams()).getTemplateChanges()[value2 + ":blockExists"] = paramValueString2;
+                                var blockEntry = JsonUtilities.getOrCreateProperty(blockChanges, "$block");
+                                var blockExistsTag = virtualField.getTag("util_blockExists");
+                                var blockExistsFormula = PHU.asString(blockExistsTag.getValue());
+                                blockEntry["blockExists"] = Newtonsoft.Json.Linq.JToken.FromObject(blockExistsFormula);
+                                ((NewTemplatedParams)getCurrent().getTemplatedParams()).getTemplateChanges()[newBlockName + ":blockExists"] = blockExistsFormula;
                                 try
                                 {
                                     // When the visibility formula equals the blockExists formula,
                                     // visibility is cleared because it only repeated the existence
                                     // test.
-                                    if (f.getField().getDefinition().find(FView.visible).getMathString() == paramValueString2)
-                                        ((NewTemplatedParams)getCurrent().getTemplatedParams()).getTemplateChanges()[value2 + ":visible"] = null;
+                                    if (blockExistsTag.getField().getDefinition().find(FView.visible).getMathString() == blockExistsFormula)
+                                        ((NewTemplatedParams)getCurrent().getTemplatedParams()).getTemplateChanges()[newBlockName + ":visible"] = null;
                                 }
                                 catch (Exception)
                                 {
                                 }
                             }
-                            else if (fieldNode2.getTag("blockExists") != null)
+                            else if (virtualField.getTag("blockExists") != null)
                             {
-                                var jobject10 = JsonUtilities.getOrCreateProperty(jobject4, "$block");
-                                var f2 = fieldNode2.getTag("blockExists");
+                                var blockEntry = JsonUtilities.getOrCreateProperty(blockChanges, "$block");
+                                var blockExistsTag = virtualField.getTag("blockExists");
                                 try
                                 {
-                                    var mathExpression = ((FieldParamInfoBase)f2.getField().getDefinition().getTags().find("blockExists")).getMathElement();
-                                    string text8 = null;
-                                    if (mathExpression is com.zalrenex.parser.ContextElement contextElement2)
+                                    var mathExpression = ((FieldParamInfoBase)blockExistsTag.getField().getDefinition().getTags().find("blockExists")).getMathElement();
+                                    string blockExists = null;
+                                    if (mathExpression is com.zalrenex.parser.ContextElement contextElement)
                                     {
-                                        text8 = contextElement2.getRealName();
-                                        jobject10["blockExists"] = Newtonsoft.Json.Linq.JToken.FromObject(text8);
-                                        ((NewTemplatedParams)getCurrent().getTemplatedParams()).getTemplateChanges()[value2 + ":blockExists"] = text8;
+                                        blockExists = contextElement.getRealName();
+                                        blockEntry["blockExists"] = Newtonsoft.Json.Linq.JToken.FromObject(blockExists);
+                                        ((NewTemplatedParams)getCurrent().getTemplatedParams()).getTemplateChanges()[newBlockName + ":blockExists"] = blockExists;
                                     }
                                 }
                                 catch (Exception)
                                 {
                                 }
                             }
-                            foreach (var keyValuePair5 in dictionary)
+                            foreach (var change in overrides)
                             {
-                                var key = keyValuePair5.Key;
-                                var text9 = "value";
-                                var flag = false;
-                                var num4 = key.IndexOf(':');
+                                var key = change.Key;
+                                var attribute = "value";
+                                var isTag = false;
+                                var colonIndex = key.IndexOf(':');
                                 // A key without ':' is a plain field value; with ':' the part
                                 // after it is the attribute, and an empty field part means the
                                 // block itself.
-                                if (num4 >= 0)
+                                if (colonIndex >= 0)
                                 {
-                                    text9 = key.Substring(num4 + 1);
-                                    key = key.Substring(0, num4);
+                                    attribute = key.Substring(colonIndex + 1);
+                                    key = key.Substring(0, colonIndex);
                                     if (key.Length == 0)
                                         key = "$block";
                                     var fieldInfo = blockVirtualInfo.getField(key);
-                                    JObject jobject11 = null;
+                                    JObject target = null;
                                     if (fieldInfo != null && (fieldInfo.getType() == ConfigType.inputType || fieldInfo.getType() == ConfigType.outputType))
                                     {
-                                        jobject11 = JsonUtilities.getOrCreateProperty(jobject4, (fieldInfo.getType() == ConfigType.inputType) ? "$inputs" : "$outputs");
-                                        jobject11 = JsonUtilities.getOrCreateProperty(jobject11, key);
+                                        target = JsonUtilities.getOrCreateProperty(blockChanges, (fieldInfo.getType() == ConfigType.inputType) ? "$inputs" : "$outputs");
+                                        target = JsonUtilities.getOrCreateProperty(target, key);
                                     }
                                     else
-                                        jobject11 = JsonUtilities.getOrCreateProperty(jobject4, key);
-                                    var newValue = keyValuePair5.Value.Key;
-                                    if (text9.StartsWith("tags."))
+                                        target = JsonUtilities.getOrCreateProperty(blockChanges, key);
+                                    var newValue = change.Value.Key;
+                                    if (attribute.StartsWith("tags."))
                                     {
-                                        flag = true;
-                                        text9 = text9.Substring("tags.".Length);
+                                        isTag = true;
+                                        attribute = attribute.Substring("tags.".Length);
                                     }
-                                    else if (string.Equals(text9, FView.controlType.ToString(), StringComparison.OrdinalIgnoreCase))
-                                        text9 = "ui";
-                                    else if (string.Equals(text9, FView.isGroup.ToString(), StringComparison.OrdinalIgnoreCase))
-                                        text9 = "group";
-                                    else if (string.Equals(text9, FView.inGroup.ToString(), StringComparison.OrdinalIgnoreCase))
-                                        text9 = "inGroup";
-                                    else if (string.Equals(text9, FBase.enumeration.ToString(), StringComparison.OrdinalIgnoreCase))
-                                        text9 = "enum";
-                                    else if (string.Equals(text9, FView.tooltip.ToString(), StringComparison.OrdinalIgnoreCase) && fieldInfo != null && fieldInfo.getIsGroup())
-                                        text9 = "info";
+                                    else if (string.Equals(attribute, FView.controlType.ToString(), StringComparison.OrdinalIgnoreCase))
+                                        attribute = "ui";
+                                    else if (string.Equals(attribute, FView.isGroup.ToString(), StringComparison.OrdinalIgnoreCase))
+                                        attribute = "group";
+                                    else if (string.Equals(attribute, FView.inGroup.ToString(), StringComparison.OrdinalIgnoreCase))
+                                        attribute = "inGroup";
+                                    else if (string.Equals(attribute, FBase.enumeration.ToString(), StringComparison.OrdinalIgnoreCase))
+                                        attribute = "enum";
+                                    else if (string.Equals(attribute, FView.tooltip.ToString(), StringComparison.OrdinalIgnoreCase) && fieldInfo != null && fieldInfo.getIsGroup())
+                                        attribute = "info";
                                     else
                                     {
                                         // These attributes are generated by the engine and are
                                         // never copied into the template.
-                                        if (string.Equals(text9, FBase.inValue.ToString(), StringComparison.OrdinalIgnoreCase) ||
-                                            string.Equals(text9, FBase.exists.ToString(), StringComparison.OrdinalIgnoreCase) ||
-                                            string.Equals(text9, FBase.command.ToString(), StringComparison.OrdinalIgnoreCase) ||
-                                            string.Equals(text9, FBase.oldCommands.ToString(), StringComparison.OrdinalIgnoreCase) ||
-                                            string.Equals(text9, FBase.outValue.ToString(), StringComparison.OrdinalIgnoreCase) ||
-                                            string.Equals(text9, FView.hasPostText.ToString(), StringComparison.OrdinalIgnoreCase) ||
-                                            string.Equals(text9, FView.hasPreText.ToString(), StringComparison.OrdinalIgnoreCase) ||
-                                            string.Equals(text9, FView.extra.ToString(), StringComparison.OrdinalIgnoreCase)
+                                        if (string.Equals(attribute, FBase.inValue.ToString(), StringComparison.OrdinalIgnoreCase) ||
+                                            string.Equals(attribute, FBase.exists.ToString(), StringComparison.OrdinalIgnoreCase) ||
+                                            string.Equals(attribute, FBase.command.ToString(), StringComparison.OrdinalIgnoreCase) ||
+                                            string.Equals(attribute, FBase.oldCommands.ToString(), StringComparison.OrdinalIgnoreCase) ||
+                                            string.Equals(attribute, FBase.outValue.ToString(), StringComparison.OrdinalIgnoreCase) ||
+                                            string.Equals(attribute, FView.hasPostText.ToString(), StringComparison.OrdinalIgnoreCase) ||
+                                            string.Equals(attribute, FView.hasPreText.ToString(), StringComparison.OrdinalIgnoreCase) ||
+                                            string.Equals(attribute, FView.extra.ToString(), StringComparison.OrdinalIgnoreCase)
                                             )
                                             continue;
-                                        if (string.Equals(text9, FBase.defaultValue.ToString(), StringComparison.OrdinalIgnoreCase))
-                                            text9 = "value";
-                                        else if (string.Equals(text9, FView.visible.ToString(), StringComparison.OrdinalIgnoreCase))
+                                        if (string.Equals(attribute, FBase.defaultValue.ToString(), StringComparison.OrdinalIgnoreCase))
+                                            attribute = "value";
+                                        else if (string.Equals(attribute, FView.visible.ToString(), StringComparison.OrdinalIgnoreCase))
                                         {
                                             // Visibility is only translated into "advanced" (-1
                                             // hidden, 0 shown) when no explicit advanced level
                                             // exists.
-                                            if (jobject11.Property("advanced") != null)
+                                            if (target.Property("advanced") != null)
                                                 continue;
-                                            text9 = "advanced";
+                                            attribute = "advanced";
                                             if (false.Equals(newValue))
                                                 newValue = -1;
                                             else
                                                 newValue = 0;
                                         }
-                                        else if (string.Equals(text9, FBase.calcValue.ToString(), StringComparison.OrdinalIgnoreCase))
+                                        else if (string.Equals(attribute, FBase.calcValue.ToString(), StringComparison.OrdinalIgnoreCase))
                                         {
                                             // A calc override marks the field as computed (-2).
                                             // Only a constant expression is kept, and it becomes
                                             // the field's value, converted to bool or double when
                                             // the field is numeric.
-                                            jobject11["advanced"] = -2;
+                                            target["advanced"] = -2;
                                             com.zalrenex.parser.MathElement element = null;
                                             try
                                             {
@@ -382,7 +382,7 @@ namespace com.zalrenex.welrilio.view
                                             }
                                             if (element == null || !element.isConstant())
                                                 continue;
-                                            text9 = "value";
+                                            attribute = "value";
                                             if (fieldInfo != null && fieldInfo.isInDouble())
                                             {
                                                 if (fieldInfo.getType() == ConfigType.boolType)
@@ -394,44 +394,44 @@ namespace com.zalrenex.welrilio.view
                                                 newValue = element.getStringValue(null);
                                         }
                                     }
-                                    if (flag)
+                                    if (isTag)
                                     {
-                                        JsonUtilities.getOrCreateProperty(jobject11, "tags")[text9] = Newtonsoft.Json.Linq.JToken.FromObject(newValue);
-                                        ((NewTemplatedParams)getCurrent().getTemplatedParams()).getTemplateChanges()[value2 + "." + key + ":tags." + text9] = newValue;
+                                        JsonUtilities.getOrCreateProperty(target, "tags")[attribute] = Newtonsoft.Json.Linq.JToken.FromObject(newValue);
+                                        ((NewTemplatedParams)getCurrent().getTemplatedParams()).getTemplateChanges()[newBlockName + "." + key + ":tags." + attribute] = newValue;
                                     }
                                     else
                                     {
-                                        if (fieldInfo != null && fieldInfo.getType() == ConfigType.inputType && text9 == "value")
+                                        if (fieldInfo != null && fieldInfo.getType() == ConfigType.inputType && attribute == "value")
                                         {
-                                            var text10 = newValue.ToString();
-                                            var num5 = text10.IndexOf('|');
+                                            var link = newValue.ToString();
+                                            var barIndex = link.IndexOf('|');
                                             // Input links are stored as "block|output" and
                                             // rewritten to "block.output" for calc.
-                                            if (num5 >= 0)
+                                            if (barIndex >= 0)
                                             {
-                                                var text11 = text10.Substring(0, num5);
-                                                var text12 = text10.Substring(num5 + 1);
-                                                newValue = text11 + "." + text12;
+                                                var linkedBlock = link.Substring(0, barIndex);
+                                                var linkedOutput = link.Substring(barIndex + 1);
+                                                newValue = linkedBlock + "." + linkedOutput;
                                             }
-                                            jobject11["calc"] = Newtonsoft.Json.Linq.JToken.FromObject(newValue);
+                                            target["calc"] = Newtonsoft.Json.Linq.JToken.FromObject(newValue);
                                         }
-                                        if (text9 == "value")
+                                        if (attribute == "value")
                                         {
-                                            getParamsHolder().setValue(value2 + "." + key, newValue, false, true);
-                                            ((NewTemplatedParams)getCurrent().getTemplatedParams()).getTemplateChanges()[value2 + "." + key] = newValue;
+                                            getParamsHolder().setValue(newBlockName + "." + key, newValue, false, true);
+                                            ((NewTemplatedParams)getCurrent().getTemplatedParams()).getTemplateChanges()[newBlockName + "." + key] = newValue;
                                         }
                                         else
                                         {
-                                            jobject11[text9] = Newtonsoft.Json.Linq.JToken.FromObject(newValue);
-                                            ((NewTemplatedParams)getCurrent().getTemplatedParams()).getTemplateChanges()[value2 + "." + key + ":" + text9] = newValue;
+                                            target[attribute] = Newtonsoft.Json.Linq.JToken.FromObject(newValue);
+                                            ((NewTemplatedParams)getCurrent().getTemplatedParams()).getTemplateChanges()[newBlockName + "." + key + ":" + attribute] = newValue;
                                         }
                                     }
                                 }
                                 else
                                 {
-                                    var value4 = keyValuePair5.Value.Key;
-                                    getParamsHolder().setValue(value2 + "." + key, value4, false, true);
-                                    ((NewTemplatedParams)getCurrent().getTemplatedParams()).getTemplateChanges()[value2 + "." + key] = value4;
+                                    var plainValue = change.Value.Key;
+                                    getParamsHolder().setValue(newBlockName + "." + key, plainValue, false, true);
+                                    ((NewTemplatedParams)getCurrent().getTemplatedParams()).getTemplateChanges()[newBlockName + "." + key] = plainValue;
                                 }
                             }
                         }
@@ -440,12 +440,12 @@ namespace com.zalrenex.welrilio.view
             // The transaction is committed before templateInfo is sent, and the change snapshot is
             // taken last so that it includes every change recorded above.
             var transaction = getParamsHolder().commitTransaction();
-            this._device.getWebService().sendTemplateInfo(jobject3, null);
+            this._device.getWebService().sendTemplateInfo(templateInfo, null);
             _initialLoading = new System.Collections.Generic.Dictionary<string, object>(((NewTemplatedParams)getCurrent().getTemplatedParams()).getTemplateChanges());
             return new[]
             {
                 _device.getTransactionChanged(transaction, true),
-                jobject
+                changes
             };
         }
 
