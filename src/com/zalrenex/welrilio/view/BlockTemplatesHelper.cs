@@ -558,11 +558,11 @@ namespace com.zalrenex.welrilio.view
         {
             try
             {
-                var dictionary = new System.Collections.Generic.Dictionary<string, string>();
-                var dictionary2 = new System.Collections.Generic.Dictionary<
+                var resources = new System.Collections.Generic.Dictionary<string, string>();
+                var changesByBlock = new System.Collections.Generic.Dictionary<
                     string, System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, object>>>();
-                var list = new System.Collections.Generic.List<string>();
-                var jobject = new JObject();
+                var blockOptions = new System.Collections.Generic.List<string>();
+                var config = new JObject();
                 BlockNode blockNode = null;
                 var templateEdit = _device.getNParams().getTemplateEdit();
 
@@ -572,213 +572,213 @@ namespace com.zalrenex.welrilio.view
                     var enumerator = blockNode.getTemplate().getResourceManager().GetResourceSet(CultureInfo.CurrentUICulture, false, false).GetEnumerator();
                     while (enumerator.MoveNext())
                         if (enumerator.Key is string && enumerator.Value is string)
-                            dictionary[(string)enumerator.Key] = (string)enumerator.Value;
+                            resources[(string)enumerator.Key] = (string)enumerator.Value;
                     if (File.Exists(Path.Combine(blockNode.getTemplate().getDirectory(), "config.json")))
                         try
                         {
-                            var list2 = new System.Collections.Generic.List<string>();
+                            var utilPaths = new System.Collections.Generic.List<string>();
                             using (var streamReader = File.OpenText(Path.Combine(blockNode.getTemplate().getDirectory(), "config.json")))
                             using (var jsonTextReader = new JsonTextReader(streamReader))
-                                jobject = (JObject)Newtonsoft.Json.Linq.JToken.ReadFrom(jsonTextReader);
+                                config = (JObject)Newtonsoft.Json.Linq.JToken.ReadFrom(jsonTextReader);
                             // Option entries that come from a block are collected so that removed
                             // blocks can be pruned later. Paths recorded by util tags are removed,
                             // and so are the resources created for them, so that util content is
                             // not duplicated when it is inlined again.
-                            if (jobject.Property("options") != null)
-                                foreach (var text in jobject.Property("options").Values())
-                                    if (text is JProperty && ((JProperty)text).Value is JObject && ((JObject)((JProperty)text).Value).Property("block") != null)
+                            if (config.Property("options") != null)
+                                foreach (var entry in config.Property("options").Values())
+                                    if (entry is JProperty && ((JProperty)entry).Value is JObject && ((JObject)((JProperty)entry).Value).Property("block") != null)
                                     {
-                                        list.Add(((JProperty)text).Name);
-                                        var jproperty = ((JObject)((JProperty)text).Value).Property("tags");
-                                        if (jproperty != null && jproperty.Value is JObject)
+                                        blockOptions.Add(((JProperty)entry).Name);
+                                        var tags = ((JObject)((JProperty)entry).Value).Property("tags");
+                                        if (tags != null && tags.Value is JObject)
                                         {
-                                            foreach (var jproperty2 in ((JObject)jproperty.Value).Properties())
-                                                if (jproperty2.Name.StartsWith("util_replace_name") || jproperty2.Name.StartsWith("util_replace_value"))
+                                            foreach (var tag in ((JObject)tags.Value).Properties())
+                                                if (tag.Name.StartsWith("util_replace_name") || tag.Name.StartsWith("util_replace_value"))
                                                 {
-                                                    list2.Add(jproperty2.Value.ToString());
+                                                    utilPaths.Add(tag.Value.ToString());
                                                 }
-                                                else if (jproperty2.Name.StartsWith("util_create_name"))
+                                                else if (tag.Name.StartsWith("util_create_name"))
                                                 {
-                                                    var text2 = jproperty2.Value.ToString();
-                                                    var text3 = text2.StartsWith("options.") ? text2.Substring("options.".Length) : text2;
-                                                    list2.Add(text2);
-                                                    var list3 = new System.Collections.Generic.List<string>();
-                                                    foreach (var keyValuePair in dictionary)
-                                                        if (keyValuePair.Key == text2)
-                                                            list3.Add(keyValuePair.Key);
-                                                        else if (keyValuePair.Key.StartsWith(text2 + "."))
-                                                            list3.Add(keyValuePair.Key);
-                                                        else if (keyValuePair.Key == "pre." + text3)
-                                                            list3.Add(keyValuePair.Key);
-                                                        else if (keyValuePair.Key == "post." + text3)
-                                                            list3.Add(keyValuePair.Key);
-                                                    foreach (var key in list3)
-                                                        dictionary.Remove(key);
+                                                    var createdPath = tag.Value.ToString();
+                                                    var createdName = createdPath.StartsWith("options.") ? createdPath.Substring("options.".Length) : createdPath;
+                                                    utilPaths.Add(createdPath);
+                                                    var createdResources = new System.Collections.Generic.List<string>();
+                                                    foreach (var resource in resources)
+                                                        if (resource.Key == createdPath)
+                                                            createdResources.Add(resource.Key);
+                                                        else if (resource.Key.StartsWith(createdPath + "."))
+                                                            createdResources.Add(resource.Key);
+                                                        else if (resource.Key == "pre." + createdName)
+                                                            createdResources.Add(resource.Key);
+                                                        else if (resource.Key == "post." + createdName)
+                                                            createdResources.Add(resource.Key);
+                                                    foreach (var key in createdResources)
+                                                        resources.Remove(key);
                                                 }
-                                            ((Newtonsoft.Json.Linq.JToken)jproperty).Remove();
+                                            ((Newtonsoft.Json.Linq.JToken)tags).Remove();
                                         }
                                     }
-                            foreach (var path in list2)
+                            foreach (var path in utilPaths)
                             {
-                                var jtoken = ((Newtonsoft.Json.Linq.JToken)jobject).SelectToken(path);
-                                if (jtoken != null && jtoken.Parent is JProperty)
-                                    jtoken = jtoken.Parent;
-                                if (jtoken != null)
-                                    jtoken.Remove();
+                                var found = ((Newtonsoft.Json.Linq.JToken)config).SelectToken(path);
+                                if (found != null && found.Parent is JProperty)
+                                    found = found.Parent;
+                                if (found != null)
+                                    found.Remove();
                             }
                         }
                         catch (Exception)
                         {
                             // A config.json that cannot be read is replaced by an empty object,
                             // and the template is rebuilt from the defaults below.
-                            jobject = new JObject();
+                            config = new JObject();
                         }
                 }
                 // Defaults for the main keys are set here, before block processing, because later
                 // code reads "type" and the array keys unconditionally.
-                if (jobject.Property("type") == null)
-                    jobject["type"] = Newtonsoft.Json.Linq.JValue.CreateNull();
-                if (jobject.Property("version") == null)
-                    jobject.Add("version", 1);
-                if (jobject.Property("for") == null)
-                    jobject.Add("for", "$V4");
-                if (jobject.Property("uiweight") == null)
-                    jobject.Add("uiweight", 10000);
-                if (jobject.Property("input") == null)
-                    jobject["input"] = new JArray();
-                if (jobject.Property("output") == null)
-                    jobject["output"] = new JArray();
-                if (jobject.Property("use") == null)
-                    jobject["use"] = new JArray();
+                if (config.Property("type") == null)
+                    config["type"] = Newtonsoft.Json.Linq.JValue.CreateNull();
+                if (config.Property("version") == null)
+                    config.Add("version", 1);
+                if (config.Property("for") == null)
+                    config.Add("for", "$V4");
+                if (config.Property("uiweight") == null)
+                    config.Add("uiweight", 10000);
+                if (config.Property("input") == null)
+                    config["input"] = new JArray();
+                if (config.Property("output") == null)
+                    config["output"] = new JArray();
+                if (config.Property("use") == null)
+                    config["use"] = new JArray();
                 var blocks = getParamsHolder().getBlocks();
-                var sortedList = new System.Collections.Generic.SortedList<string, string>();
-                var sortedList2 = new System.Collections.Generic.SortedList<string, string>();
+                var blockNames = new System.Collections.Generic.SortedList<string, string>();
+                var blockPrefixes = new System.Collections.Generic.SortedList<string, string>();
                 // The "|" entry is the placeholder block for the template being edited; it is
                 // removed here so it is neither numbered nor written as an option.
                 blocks.Remove("|");
-                var num = 0;
-                var dictionary3 = new System.Collections.Generic.Dictionary<string, int>();
-                foreach (var keyValuePair2 in blocks)
+                var nextIndex = 0;
+                var blockIndexes = new System.Collections.Generic.Dictionary<string, int>();
+                foreach (var block in blocks)
                 {
-                    var str = keyValuePair2.Value.getTemplate().name();
-                    var num2 = -1;
+                    var templateName = block.Value.getTemplate().name();
+                    var index = -1;
                     // Blocks whose name is already template name plus a non-negative integer keep
                     // that number, e.g. "timer3" on template "timer" keeps 3, and the next free
                     // index becomes one past the highest kept number.
-                    if (keyValuePair2.Key.StartsWith(str) && int.TryParse(keyValuePair2.Key.Substring(str.Length), out num2) && num2 >= 0)
+                    if (block.Key.StartsWith(templateName) && int.TryParse(block.Key.Substring(templateName.Length), out index) && index >= 0)
                     {
-                        dictionary3[keyValuePair2.Key] = num2;
-                        if (num2 >= num)
-                            num = num2 + 1;
+                        blockIndexes[block.Key] = index;
+                        if (index >= nextIndex)
+                            nextIndex = index + 1;
                     }
                 }
                 // Block numbering runs in three passes: first blocks of family "in", then blocks
                 // that have inputs, then all the rest. Each pass recursively numbers the blocks
                 // fed by the block's outputs right after it, so downstream blocks get consecutive
                 // indexes.
-                num = calcNewBlockNames(dictionary3, blocks.Values, num, "in", null, null);
-                if (dictionary3.Count < blocks.Count)
-                    num = calcNewBlockNames(dictionary3, blocks.Values, num, null, new bool?(true), null);
-                if (dictionary3.Count < blocks.Count)
-                    num = calcNewBlockNames(dictionary3, blocks.Values, num, null, null, null);
+                nextIndex = calcNewBlockNames(blockIndexes, blocks.Values, nextIndex, "in", null, null);
+                if (blockIndexes.Count < blocks.Count)
+                    nextIndex = calcNewBlockNames(blockIndexes, blocks.Values, nextIndex, null, new bool?(true), null);
+                if (blockIndexes.Count < blocks.Count)
+                    nextIndex = calcNewBlockNames(blockIndexes, blocks.Values, nextIndex, null, null, null);
                 // The array is sized by the next free index, so kept numbers may leave null gaps;
                 // the loop that reads it skips nulls.
-                var array = new string[num];
-                foreach (var keyValuePair3 in dictionary3)
-                    array[keyValuePair3.Value] = keyValuePair3.Key;
-                foreach (var keyValuePair4 in blocks)
+                var blocksByIndex = new string[nextIndex];
+                foreach (var blockIndex in blockIndexes)
+                    blocksByIndex[blockIndex.Value] = blockIndex.Key;
+                foreach (var block in blocks)
                 {
                     // These two maps rewrite device block names into template-local names inside
                     // expressions: "blockName" becomes "templateName"+index, and "blockName."
                     // becomes "templateName"+index+"|".
-                    sortedList[keyValuePair4.Key] = keyValuePair4.Value.getTemplate().name() + dictionary3[keyValuePair4.Key];
-                    sortedList2[keyValuePair4.Key + "."] = keyValuePair4.Value.getTemplate().name() + dictionary3[keyValuePair4.Key] + "|";
+                    blockNames[block.Key] = block.Value.getTemplate().name() + blockIndexes[block.Key];
+                    blockPrefixes[block.Key + "."] = block.Value.getTemplate().name() + blockIndexes[block.Key] + "|";
                 }
-                foreach (var keyValuePair5 in _device.getTemplatedParams().getTemplateChanges())
+                foreach (var change in _device.getTemplatedParams().getTemplateChanges())
                 {
-                    var value = keyValuePair5.Value;
-                    string text4 = null;
-                    string text5 = null;
-                    string text6 = null;
-                    var key2 = "default";
-                    var text7 = "";
+                    var value = change.Value;
+                    string blockName = null;
+                    string fieldName = null;
+                    string localName = null;
+                    var attribute = "default";
+                    var resourcePrefix = "";
                     // Change keys take three shapes: "block:param" for block-level settings,
                     // "block.field" for a field value, and "block.field:param" for a field
                     // attribute. For example "timer.delay:label" yields block "timer", field
                     // "delay", key "label".
-                    var num3 = keyValuePair5.Key.IndexOf('.');
-                    var num4 = keyValuePair5.Key.IndexOf(':');
-                    if (num3 < 0 && num4 > 0)
+                    var dotIndex = change.Key.IndexOf('.');
+                    var colonIndex = change.Key.IndexOf(':');
+                    if (dotIndex < 0 && colonIndex > 0)
                     {
-                        text4 = keyValuePair5.Key.Substring(0, num4);
-                        text5 = "";
-                        text6 = text5;
-                        key2 = keyValuePair5.Key.Substring(num4 + 1);
+                        blockName = change.Key.Substring(0, colonIndex);
+                        fieldName = "";
+                        localName = fieldName;
+                        attribute = change.Key.Substring(colonIndex + 1);
                     }
-                    if (num3 >= 0)
+                    if (dotIndex >= 0)
                     {
-                        text4 = keyValuePair5.Key.Substring(0, num3);
-                        text5 = keyValuePair5.Key.Substring(num3 + 1);
-                        if (num4 > num3)
+                        blockName = change.Key.Substring(0, dotIndex);
+                        fieldName = change.Key.Substring(dotIndex + 1);
+                        if (colonIndex > dotIndex)
                         {
-                            key2 = keyValuePair5.Key.Substring(num4 + 1);
+                            attribute = change.Key.Substring(colonIndex + 1);
                             // Trims the ":param" suffix from the field part, e.g. "delay:label"
                             // becomes "delay" when the key is "label".
-                            text5 = text5.Substring(0, text5.Length - key2.Length - 1);
+                            fieldName = fieldName.Substring(0, fieldName.Length - attribute.Length - 1);
                         }
-                        text6 = text5;
+                        localName = fieldName;
                         // Entries for the "$block" pseudo-field are dropped here; block-level
                         // settings arrive through the "block:param" shape instead.
-                        if (text5 == "$block")
+                        if (fieldName == "$block")
                             continue;
                     }
                     // The fields "_n" and "_cronref" are never copied into the template.
-                    if (!(text5 == "_n") && !(text5 == "_cronref"))
+                    if (!(fieldName == "_n") && !(fieldName == "_cronref"))
                     {
-                        if (text4 != null && text5 != null)
+                        if (blockName != null && fieldName != null)
                         {
-                            if (!(text4 == "|") && blocks.ContainsKey(text4))
+                            if (!(blockName == "|") && blocks.ContainsKey(blockName))
                             {
-                                var blockNode2 = blocks[text4];
-                                var str2 = blockNode2.getTemplate().name();
-                                var num5 = dictionary3[text4];
+                                var changedBlock = blocks[blockName];
+                                var templateName = changedBlock.getTemplate().name();
+                                var changedIndex = blockIndexes[blockName];
                                 // The rewritten name uses the template-local form, e.g. block
                                 // "timer" numbered 2 on template "timer" becomes "timer2|delay",
                                 // and the prefix for resource keys becomes "timer2|".
-                                text6 = str2 + num5.ToString() + (string.IsNullOrEmpty(text6) ? "" : "|" + text6);
-                                var str3 = blockNode2.getTemplate().name();
-                                num5 = dictionary3[text4];
-                                text7 = str3 + num5.ToString() + "|";
+                                localName = templateName + changedIndex.ToString() + (string.IsNullOrEmpty(localName) ? "" : "|" + localName);
+                                var str3 = changedBlock.getTemplate().name();
+                                changedIndex = blockIndexes[blockName];
+                                resourcePrefix = str3 + changedIndex.ToString() + "|";
                             }
                             // An "optional" flag on a block becomes the "default" of an option
                             // named after the block, placed under the empty block key, so it is
                             // written as a top-level option of the new template. A null flag is
                             // dropped entirely.
-                            if (key2 == "optional" && string.IsNullOrEmpty(text5))
+                            if (attribute == "optional" && string.IsNullOrEmpty(fieldName))
                             {
-                                text5 = text6;
-                                text4 = "";
-                                key2 = "default";
+                                fieldName = localName;
+                                blockName = "";
+                                attribute = "default";
                                 if (value == null)
                                     continue;
                             }
-                            System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, object>> dictionary4;
-                            if (!dictionary2.TryGetValue(text4, out dictionary4))
-                                dictionary2[text4] = dictionary4 = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, object>>();
-                            if (dictionary4 != null)
+                            System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, object>> blockChanges;
+                            if (!changesByBlock.TryGetValue(blockName, out blockChanges))
+                                changesByBlock[blockName] = blockChanges = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, object>>();
+                            if (blockChanges != null)
                             {
-                                System.Collections.Generic.Dictionary<string, object> dictionary5;
-                                if (!dictionary4.TryGetValue(text5, out dictionary5))
-                                    dictionary4[text5] = dictionary5 = new System.Collections.Generic.Dictionary<string, object>();
-                                if (text5 == "")
+                                System.Collections.Generic.Dictionary<string, object> fieldChanges;
+                                if (!blockChanges.TryGetValue(fieldName, out fieldChanges))
+                                    blockChanges[fieldName] = fieldChanges = new System.Collections.Generic.Dictionary<string, object>();
+                                if (fieldName == "")
                                 {
-                                    if (keyValuePair5.Value != null)
-                                        if (key2 == "blockExists" || key2 == "visible" || key2 == "inGroup")
+                                    if (change.Value != null)
+                                        if (attribute == "blockExists" || attribute == "visible" || attribute == "inGroup")
                                         {
-                                            dictionary5[key2] = keyValuePair5.Value.ToString();
+                                            fieldChanges[attribute] = change.Value.ToString();
                                             continue;
                                         }
-                                    if (keyValuePair5.Value != null && key2 == "advanced")
+                                    if (change.Value != null && attribute == "advanced")
                                     {
                                         // Block-level "advanced" is stored as an integer string,
                                         // and any negative value is written as 100. This is the
@@ -787,75 +787,75 @@ namespace com.zalrenex.welrilio.view
                                         value = (int)ObjectConverter.convertToInt64(value);
                                         if ((int)value < 0)
                                             value = 100;
-                                        dictionary5[key2] = value.ToString();
+                                        fieldChanges[attribute] = value.ToString();
                                     }
-                                    else if (key2 == "label")
+                                    else if (attribute == "label")
                                     {
-                                        dictionary["options." + text7.Substring(0, text7.Length - 1)] = keyValuePair5.Value == null ? null : keyValuePair5.Value.ToString();
+                                        resources["options." + resourcePrefix.Substring(0, resourcePrefix.Length - 1)] = change.Value == null ? null : change.Value.ToString();
                                     }
                                     else
                                     {
-                                        Console.WriteLine("Strange not treated : block param " + key2);
+                                        Console.WriteLine("Strange not treated : block param " + attribute);
                                     }
                                 }
-                                else if (key2 == "label")
+                                else if (attribute == "label")
                                 {
-                                    dictionary[text7 + "options." + text5] = keyValuePair5.Value == null ? null : keyValuePair5.Value.ToString();
+                                    resources[resourcePrefix + "options." + fieldName] = change.Value == null ? null : change.Value.ToString();
                                 }
                                 else
                                 {
                                     // Descriptions and post texts go to the "post." text resource,
                                     // and the option itself only gets a "posttext" flag set to
                                     // true; pre texts are handled the same way.
-                                    if (key2 == "description" || key2 == "postText")
+                                    if (attribute == "description" || attribute == "postText")
                                     {
-                                        dictionary[text7 + "post." + text5] = keyValuePair5.Value == null ? null : keyValuePair5.Value.ToString();
-                                        key2 = "posttext";
+                                        resources[resourcePrefix + "post." + fieldName] = change.Value == null ? null : change.Value.ToString();
+                                        attribute = "posttext";
                                         value = true;
                                     }
-                                    else if (key2 == "preText")
+                                    else if (attribute == "preText")
                                     {
-                                        dictionary[text7 + "pre." + text5] = keyValuePair5.Value == null ? null : keyValuePair5.Value.ToString();
-                                        key2 = "pretext";
+                                        resources[resourcePrefix + "pre." + fieldName] = change.Value == null ? null : change.Value.ToString();
+                                        attribute = "pretext";
                                         value = true;
                                     }
                                     else
                                     {
-                                        if (key2 == "info" || key2 == "tooltip")
+                                        if (attribute == "info" || attribute == "tooltip")
                                         {
-                                            dictionary[text7 + "info." + text5] = keyValuePair5.Value == null ? null : keyValuePair5.Value.ToString();
+                                            resources[resourcePrefix + "info." + fieldName] = change.Value == null ? null : change.Value.ToString();
                                             continue;
                                         }
                                         // Field "advanced" codes are turned back into attributes:
                                         // -1 means hidden ("visible" false), and -2 means computed
                                         // ("calc", with its value filled in from "default" below).
-                                        if (key2 == "advanced")
+                                        if (attribute == "advanced")
                                         {
                                             if (value == null)
                                                 continue;
                                             value = (int)ObjectConverter.convertToInt64(value);
                                             if ((int)value == -1)
                                             {
-                                                key2 = "visible";
+                                                attribute = "visible";
                                                 value = false;
                                             }
                                             else if ((int)value == -2)
                                             {
-                                                key2 = "calc";
+                                                attribute = "calc";
                                                 value = null;
                                             }
                                         }
                                     }
-                                    dictionary5[key2] = value;
+                                    fieldChanges[attribute] = value;
                                     // When both "default" and "calc" are present, the default
                                     // value is copied into calc, so a computed field keeps its
                                     // constant as its expression.
-                                    if ((key2 == "default" && dictionary5.ContainsKey("calc")) || (key2 == "calc" && dictionary5.ContainsKey("default")))
-                                        dictionary5["calc"] = dictionary5["default"];
+                                    if ((attribute == "default" && fieldChanges.ContainsKey("calc")) || (attribute == "calc" && fieldChanges.ContainsKey("default")))
+                                        fieldChanges["calc"] = fieldChanges["default"];
                                     // An option with a default under the empty block key gets an
                                     // empty "ui" entry.
-                                    if (key2 == "default" && text4 == "")
-                                        dictionary5["ui"] = "";
+                                    if (attribute == "default" && blockName == "")
+                                        fieldChanges["ui"] = "";
                                 }
                             }
                         }
@@ -863,190 +863,190 @@ namespace com.zalrenex.welrilio.view
                         {
                             // A null value with an unparseable key is kept as a null marker; the
                             // writer loop later skips blocks whose entry is null.
-                            dictionary2[keyValuePair5.Key] = null;
+                            changesByBlock[change.Key] = null;
                         }
                     }
                 }
-                JsonUtilities.updateJPropertyString(jobject, "name", id);
-                var text9 = family;
-                var list4 = new System.Collections.Generic.List<int>();
-                var list5 = new System.Collections.Generic.List<string>();
-                var list6 = new System.Collections.Generic.List<string>();
-                var jobject2 = JsonUtilities.getOrCreateProperty(jobject, "options");
+                JsonUtilities.updateJPropertyString(config, "name", id);
+                var templateFamily = family;
+                var inputs = new System.Collections.Generic.List<int>();
+                var outputs = new System.Collections.Generic.List<string>();
+                var uses = new System.Collections.Generic.List<string>();
+                var options = JsonUtilities.getOrCreateProperty(config, "options");
                 // Options from the previous config that pointed at a block are removed unless a
                 // block with the same template-local name still exists, so deleted blocks do not
                 // linger in the saved template.
-                foreach (var path2 in list)
+                foreach (var optionName in blockOptions)
                 {
-                    var flag = false;
-                    foreach (var keyValuePair6 in dictionary3)
-                        if (blocks[keyValuePair6.Key].getTemplate().name() + dictionary3[keyValuePair6.Key] == path2)
+                    var blockStillThere = false;
+                    foreach (var blockIndex in blockIndexes)
+                        if (blocks[blockIndex.Key].getTemplate().name() + blockIndexes[blockIndex.Key] == optionName)
                         {
-                            flag = true;
+                            blockStillThere = true;
                             break;
                         }
-                    if (!flag)
-                        jobject2.Remove(path2);
+                    if (!blockStillThere)
+                        options.Remove(optionName);
                 }
-                var list7 = new System.Collections.Generic.List<Doublet<JObject, JObject>>();
-                var list8 = new System.Collections.Generic.List<Doublet<JObject, JToken>>();
-                foreach (var key3 in array)
+                var utilMerges = new System.Collections.Generic.List<Doublet<JObject, JObject>>();
+                var inlinedOptions = new System.Collections.Generic.List<Doublet<JObject, JToken>>();
+                foreach (var savedName in blocksByIndex)
                 {
-                    if (key3 != null && blocks.ContainsKey(key3) && dictionary3.ContainsKey(key3))
+                    if (savedName != null && blocks.ContainsKey(savedName) && blockIndexes.ContainsKey(savedName))
                     {
-                        System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, object>> dictionary6;
-                        var blockNode3 = blocks[key3];
-                        var flag2 = blockNode3.getTemplate().getBlockFamily() == "util";
+                        System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, object>> savedChanges;
+                        var savedBlock = blocks[savedName];
+                        var isUtil = savedBlock.getTemplate().getBlockFamily() == "util";
                         // True when the loaded config already held this block's option; its "use",
                         // input and output lists are then not added again.
-                        var flag3 = jobject.Property(blockNode3.getTemplate().name() + dictionary3[key3].ToString()) != null;
-                        var key4 = blockNode3.getTemplate().name() + dictionary3[key3].ToString();
-                        var jobject3 = JsonUtilities.getOrCreateProperty(jobject2, key4);
-                        if (family == null && blockNode3.getTemplate().getBlockFamily() == "in")
-                            text9 = "in";
-                        if (text9 == null && blockNode3.getTemplate().getBlockFamily() == "out")
-                            text9 = "out";
-                        if (blockNode3.getTemplate().getUse() != null && !flag3)
+                        var wasInConfig = config.Property(savedBlock.getTemplate().name() + blockIndexes[savedName].ToString()) != null;
+                        var optionName = savedBlock.getTemplate().name() + blockIndexes[savedName].ToString();
+                        var option = JsonUtilities.getOrCreateProperty(options, optionName);
+                        if (family == null && savedBlock.getTemplate().getBlockFamily() == "in")
+                            templateFamily = "in";
+                        if (templateFamily == null && savedBlock.getTemplate().getBlockFamily() == "out")
+                            templateFamily = "out";
+                        if (savedBlock.getTemplate().getUse() != null && !wasInConfig)
                         {
-                            if (blockNode3.getInputs() == null || blockNode3.getInputs().Count == 0)
-                                list6.AddRange(blockNode3.getTemplate().getUse());
+                            if (savedBlock.getInputs() == null || savedBlock.getInputs().Count == 0)
+                                uses.AddRange(savedBlock.getTemplate().getUse());
                             else
                             {
-                                if (jobject3.Property("tags") == null || !(jobject3["tags"] is JObject))
-                                    jobject3["tags"] = new JObject();
+                                if (option.Property("tags") == null || !(option["tags"] is JObject))
+                                    option["tags"] = new JObject();
                                 // Blocks that use peripherals and have inputs are only shown when
                                 // those peripherals exist; an existing blockExists tag is kept and
                                 // only visibility is overwritten.
-                                if (((JObject)jobject3["tags"]).Property("blockExists") == null)
+                                if (((JObject)option["tags"]).Property("blockExists") == null)
                                     
-                                    jobject3["tags"]["blockExists"] = "=${//periphLen/" + string.Join(",", blockNode3.getTemplate().getUse()) + "}";
-                                jobject3["visible"] = ("=${//periphLen/" + string.Join(",", blockNode3.getTemplate().getUse()) + "}");
+                                    option["tags"]["blockExists"] = "=${//periphLen/" + string.Join(",", savedBlock.getTemplate().getUse()) + "}";
+                                option["visible"] = ("=${//periphLen/" + string.Join(",", savedBlock.getTemplate().getUse()) + "}");
                             }
                         }
                         // Util blocks are always hidden, and they default to blockExists false
                         // unless a tag is already set.
-                        if (flag2)
+                        if (isUtil)
                         {
-                            if (jobject3.Property("tags") == null || !(jobject3["tags"] is JObject))
-                                jobject3["tags"] = new JObject();
-                            if (((JObject)jobject3["tags"]).Property("blockExists") == null)
-                                jobject3["tags"]["blockExists"] = false;
-                            jobject3["visible"] = false;
+                            if (option.Property("tags") == null || !(option["tags"] is JObject))
+                                option["tags"] = new JObject();
+                            if (((JObject)option["tags"]).Property("blockExists") == null)
+                                option["tags"]["blockExists"] = false;
+                            option["visible"] = false;
                         }
-                        if (blockNode3.getTemplate().getInputs() != null && !flag3)
-                            list4.AddRange(blockNode3.getTemplate().getInputs());
-                        if (blockNode3.getTemplate().getOutputs() != null && !flag3)
-                            list5.AddRange(blockNode3.getTemplate().getOutputs());
-                        if (!dictionary.ContainsKey("options." + key4))
+                        if (savedBlock.getTemplate().getInputs() != null && !wasInConfig)
+                            inputs.AddRange(savedBlock.getTemplate().getInputs());
+                        if (savedBlock.getTemplate().getOutputs() != null && !wasInConfig)
+                            outputs.AddRange(savedBlock.getTemplate().getOutputs());
+                        if (!resources.ContainsKey("options." + optionName))
                         {
-                            dictionary["options." + key4] = blockNode3.getTemplate().getTranslatedName(CultureInfo.CurrentUICulture);
+                            resources["options." + optionName] = savedBlock.getTemplate().getTranslatedName(CultureInfo.CurrentUICulture);
                         }
 
-                        var jobject4 = JsonUtilities.getOrCreateProperty(jobject3, "options");
-                        JsonUtilities.updateJPropertyString(jobject3, "block", blockNode3.getTemplate().name());
-                        JsonUtilities.updateJPropertyDouble(jobject3, "uiweight", PHU.asDouble(blockNode3.getBlockInfo().getParamValue("uiweight")));
-                        if (dictionary2.TryGetValue("", out dictionary6))
+                        var fieldOptions = JsonUtilities.getOrCreateProperty(option, "options");
+                        JsonUtilities.updateJPropertyString(option, "block", savedBlock.getTemplate().name());
+                        JsonUtilities.updateJPropertyDouble(option, "uiweight", PHU.asDouble(savedBlock.getBlockInfo().getParamValue("uiweight")));
+                        if (changesByBlock.TryGetValue("", out savedChanges))
                         {
-                            System.Collections.Generic.Dictionary<string, object> dictionary7;
-                            if (dictionary6.TryGetValue(key4, out dictionary7))
+                            System.Collections.Generic.Dictionary<string, object> blockSettings;
+                            if (savedChanges.TryGetValue(optionName, out blockSettings))
                             {
-                                foreach (var keyValuePair7 in dictionary7)
-                                    if (keyValuePair7.Value != null)
+                                foreach (var setting in blockSettings)
+                                    if (setting.Value != null)
                                     {
-                                        jobject3[keyValuePair7.Key] = Newtonsoft.Json.Linq.JToken.FromObject(keyValuePair7.Value);
+                                        option[setting.Key] = Newtonsoft.Json.Linq.JToken.FromObject(setting.Value);
                                     }
                             }
                         }
-                        if (dictionary2.TryGetValue(key3, out dictionary6))
+                        if (changesByBlock.TryGetValue(savedName, out savedChanges))
                         {
-                            if (dictionary6 == null)
+                            if (savedChanges == null)
                                 continue;
-                            foreach (var keyValuePair8 in dictionary6)
+                            foreach (var fieldChange in savedChanges)
                             {
-                                var fieldNode = blockNode3.findNode(keyValuePair8.Key, null);
-                                JObject jobject5 = null;
+                                var fieldNode = savedBlock.findNode(fieldChange.Key, null);
+                                JObject fieldOption = null;
                                 if (fieldNode != null)
-                                    jobject5 = JsonUtilities.getOrCreateProperty(jobject4, keyValuePair8.Key);
-                                foreach (var keyValuePair9 in keyValuePair8.Value)
+                                    fieldOption = JsonUtilities.getOrCreateProperty(fieldOptions, fieldChange.Key);
+                                foreach (var attributeChange in fieldChange.Value)
                                 {
-                                    if (keyValuePair8.Key == "")
+                                    if (fieldChange.Key == "")
                                     {
-                                        var text10 = keyValuePair9.Value.ToString();
+                                        var expression = attributeChange.Value.ToString();
                                         // Block-level expressions are rewritten to template-local
                                         // names. The "name." form is replaced before the bare
                                         // name, so a reference like "timer.delay" becomes
                                         // "timer2|delay" rather than "timer2.delay".
-                                        text10 = StringUtilities.replaceInString(text10, sortedList2, 3);
-                                        text10 = StringUtilities.replaceInString(text10, sortedList, StringUtilities.RIF_ID_PART);
-                                        if (keyValuePair9.Key == "blockExists")
+                                        expression = StringUtilities.replaceInString(expression, blockPrefixes, 3);
+                                        expression = StringUtilities.replaceInString(expression, blockNames, StringUtilities.RIF_ID_PART);
+                                        if (attributeChange.Key == "blockExists")
                                         {
-                                            var jtoken = jobject3.Property("tags");
-                                            if (jtoken == null || !(jtoken.Value is JObject))
+                                            var tagsProperty = option.Property("tags");
+                                            if (tagsProperty == null || !(tagsProperty.Value is JObject))
                                             {
-                                                jobject3["tags"] = new JObject();
-                                                jtoken = jobject3.Property("tags");
+                                                option["tags"] = new JObject();
+                                                tagsProperty = option.Property("tags");
                                             }
-                                            var jobject6 = jtoken.Value as JObject;
-                                            if (!string.IsNullOrEmpty(text10))
+                                            var tags = tagsProperty.Value as JObject;
+                                            if (!string.IsNullOrEmpty(expression))
                                             {
                                                 // A bare block reference is wrapped as "${...}". If
                                                 // a blockExists expression already exists, the new
                                                 // condition is ANDed in front of it.
-                                                if (!text10.Contains("$"))
-                                                    text10 = "${" + text10 + "}";
-                                                jobject6["util_" + keyValuePair9.Key] = text10;
-                                                if (jobject6.Property(keyValuePair9.Key) == null)
-                                                    jobject6[keyValuePair9.Key] = "=" + text10;
-                                                else if (jobject6[keyValuePair9.Key] != null && jobject6[keyValuePair9.Key].ToString().StartsWith("="))
-                                                    jobject6[keyValuePair9.Key] =
-                                                        "=" + text10 + " && (" + jobject6[keyValuePair9.Key].ToString().Substring(1) + ")";
-                                                if (jobject3.Property("visible") == null)
-                                                    jobject3["visible"] = "=" + text10;
+                                                if (!expression.Contains("$"))
+                                                    expression = "${" + expression + "}";
+                                                tags["util_" + attributeChange.Key] = expression;
+                                                if (tags.Property(attributeChange.Key) == null)
+                                                    tags[attributeChange.Key] = "=" + expression;
+                                                else if (tags[attributeChange.Key] != null && tags[attributeChange.Key].ToString().StartsWith("="))
+                                                    tags[attributeChange.Key] =
+                                                        "=" + expression + " && (" + tags[attributeChange.Key].ToString().Substring(1) + ")";
+                                                if (option.Property("visible") == null)
+                                                    option["visible"] = "=" + expression;
                                             }
                                         }
-                                        else if (!string.IsNullOrEmpty(text10))
+                                        else if (!string.IsNullOrEmpty(expression))
                                         {
-                                            if (keyValuePair9.Key.IndexOf("ingroup", StringComparison.OrdinalIgnoreCase) == 0)
-                                                jobject3[keyValuePair9.Key] = text10;
+                                            if (attributeChange.Key.IndexOf("ingroup", StringComparison.OrdinalIgnoreCase) == 0)
+                                                option[attributeChange.Key] = expression;
                                             else
-                                                jobject3[keyValuePair9.Key] = Newtonsoft.Json.Linq.JToken.FromObject(keyValuePair9.Value);
+                                                option[attributeChange.Key] = Newtonsoft.Json.Linq.JToken.FromObject(attributeChange.Value);
                                         }
                                     }
-                                    else if (jobject5 != null)
+                                    else if (fieldOption != null)
                                     {
-                                        if (keyValuePair9.Key == "default" && fieldNode is InputNode)
+                                        if (attributeChange.Key == "default" && fieldNode is InputNode)
                                         {
-                                            var text11 = keyValuePair9.Value as string;
-                                            if (!string.IsNullOrEmpty(text11))
+                                            var link = attributeChange.Value as string;
+                                            if (!string.IsNullOrEmpty(link))
                                             {
                                                 // An input default like "blockName.output" is a link
                                                 // to another block. It becomes a fixed hidden calc
                                                 // referencing that block's template-local output.
-                                                // blocks[key5] throws if the linked block is not
+                                                // blocks[linkedBlock] throws if the linked block is not
                                                 // among the saved blocks.
-                                                var num6 = text11.IndexOf('.');
-                                                if (num6 > 0)
+                                                var dotIndex = link.IndexOf('.');
+                                                if (dotIndex > 0)
                                                 {
-                                                    var key5 = text11.Substring(0, num6);
-                                                    var text12 = blocks[key5].getTemplate().name();
-                                                    var num7 = dictionary3[key5];
-                                                    text11 = text12 + num7.ToString() + "|" + text11.Substring(num6 + 1);
-                                                    jobject5["calc"] = "='" + text11 + "'";
-                                                    jobject5["visible"] = false;
+                                                    var linkedBlock = link.Substring(0, dotIndex);
+                                                    var linkedTemplate = blocks[linkedBlock].getTemplate().name();
+                                                    var linkedIndex = blockIndexes[linkedBlock];
+                                                    link = linkedTemplate + linkedIndex.ToString() + "|" + link.Substring(dotIndex + 1);
+                                                    fieldOption["calc"] = "='" + link + "'";
+                                                    fieldOption["visible"] = false;
                                                     continue;
                                                 }
                                             }
                                             // An input without a link drops any stale calc or
                                             // visible entry left from the loaded config.
-                                            if (jobject5.Property("calc") != null)
-                                                jobject5.Remove("calc");
-                                            if (jobject5.Property("visible") != null)
-                                                jobject5.Remove("visible");
+                                            if (fieldOption.Property("calc") != null)
+                                                fieldOption.Remove("calc");
+                                            if (fieldOption.Property("visible") != null)
+                                                fieldOption.Remove("visible");
                                         }
                                         else
                                         {
-                                            var value2 = keyValuePair9.Value;
-                                            if (keyValuePair9.Key == "calc")
+                                            var fieldValue = attributeChange.Value;
+                                            if (attributeChange.Key == "calc")
                                             {
                                                 // Calc values are never written for inputs. Strings
                                                 // are quoted with single quotes turned into double
@@ -1054,27 +1054,27 @@ namespace com.zalrenex.welrilio.view
                                                 // become "=1" or "=0"; the field is then hidden.
                                                 if (fieldNode is InputNode)
                                                     continue;
-                                                if (value2 == null)
-                                                    value2 = fieldNode.getValue(ParamReturnType.Math);
-                                                if (value2 is string)
-                                                    value2 = "='" + ((string)value2).Replace('\'', '"') + "'";
-                                                else if (value2 is double num8)
-                                                    value2 = "=" + StringUtilities.getFloatString(num8);
-                                                else if (value2 is bool)
-                                                    value2 = "=" + ((bool)value2 ? 1 : 0);
-                                                jobject5["visible"] = false;
+                                                if (fieldValue == null)
+                                                    fieldValue = fieldNode.getValue(ParamReturnType.Math);
+                                                if (fieldValue is string)
+                                                    fieldValue = "='" + ((string)fieldValue).Replace('\'', '"') + "'";
+                                                else if (fieldValue is double number)
+                                                    fieldValue = "=" + StringUtilities.getFloatString(number);
+                                                else if (fieldValue is bool)
+                                                    fieldValue = "=" + ((bool)fieldValue ? 1 : 0);
+                                                fieldOption["visible"] = false;
                                             }
-                                            if (value2 != null)
+                                            if (fieldValue != null)
                                             {
-                                                jobject5[keyValuePair9.Key] = Newtonsoft.Json.Linq.JToken.FromObject(value2);
+                                                fieldOption[attributeChange.Key] = Newtonsoft.Json.Linq.JToken.FromObject(fieldValue);
                                                 // An explicit "advanced" replaces any calc or
                                                 // visibility entry left on the field.
-                                                if (keyValuePair9.Key == "advanced")
+                                                if (attributeChange.Key == "advanced")
                                                 {
-                                                    if (jobject5.Property("calc") != null)
-                                                        jobject5.Remove("calc");
-                                                    if (jobject5.Property("visible") != null)
-                                                        jobject5.Remove("visible");
+                                                    if (fieldOption.Property("calc") != null)
+                                                        fieldOption.Remove("calc");
+                                                    if (fieldOption.Property("visible") != null)
+                                                        fieldOption.Remove("visible");
                                                 }
                                             }
                                         }
@@ -1082,79 +1082,79 @@ namespace com.zalrenex.welrilio.view
                                 }
                             }
                         }
-                        if (flag2)
+                        if (isUtil)
                         {
                             // A util block's own config files are inlined after name rewriting.
                             // Each file is parsed on its own, and a file that fails to parse is
                             // skipped without stopping the save.
-                            var files2 = blockNode3.toFiles(null, null);
-                            if (files2.TryGetValue("/config.json", out var configFile) && configFile.getContent().Length != 0)
+                            var utilFiles = savedBlock.toFiles(null, null);
+                            if (utilFiles.TryGetValue("/config.json", out var configFile) && configFile.getContent().Length != 0)
                             {
                                 try
                                 {
-                                    foreach (var jproperty3 in JObject.Parse(StringUtilities.replaceInString(StringUtilities.replaceInString(
-                                                 System.Text.Encoding.UTF8.GetString(configFile.getContent()), sortedList2, 3), sortedList,
+                                    foreach (var utilOption in JObject.Parse(StringUtilities.replaceInString(StringUtilities.replaceInString(
+                                                 System.Text.Encoding.UTF8.GetString(configFile.getContent()), blockPrefixes, 3), blockNames,
                                         StringUtilities.RIF_ID_PART)).Properties())
                                     {
-                                        if (jproperty3.Value is JObject)
+                                        if (utilOption.Value is JObject)
                                         {
-                                            if (((JObject)jproperty3.Value).Property("tags") == null)
-                                                ((JObject)jproperty3.Value)["tags"] = new JObject();
-                                            ((JObject)jproperty3.Value)["tags"]["util"] = key4;
+                                            if (((JObject)utilOption.Value).Property("tags") == null)
+                                                ((JObject)utilOption.Value)["tags"] = new JObject();
+                                            ((JObject)utilOption.Value)["tags"]["util"] = optionName;
                                         }
-                                        jobject2[jproperty3.Name] = jproperty3.Value;
-                                        list8.Add(new Doublet<JObject, JToken>(jobject3, jobject2[jproperty3.Name]));
+                                        options[utilOption.Name] = utilOption.Value;
+                                        inlinedOptions.Add(new Doublet<JObject, JToken>(option, options[utilOption.Name]));
                                     }
                                 }
                                 catch (Exception)
                                 {
                                 }
                             }
-                            if (files2.TryGetValue("/config.merge.json", out var configFile2) && configFile2.getContent().Length != 0)
+                            if (utilFiles.TryGetValue("/config.merge.json", out var mergeFile) && mergeFile.getContent().Length != 0)
                             {
                                 try
                                 {
-                                    var jobject7 = JObject.Parse(StringUtilities.replaceInString(
-                                        StringUtilities.replaceInString(System.Text.Encoding.UTF8.GetString(configFile2.getContent()), sortedList2, 3),
-                                        sortedList,
+                                    var merge = JObject.Parse(StringUtilities.replaceInString(
+                                        StringUtilities.replaceInString(System.Text.Encoding.UTF8.GetString(mergeFile.getContent()), blockPrefixes, 3),
+                                        blockNames,
                                         StringUtilities.RIF_ID_PART));
-                                    if (((Newtonsoft.Json.Linq.JToken)jobject7).HasValues)
-                                        list7.Add(new Doublet<JObject, JObject>(jobject3, jobject7));
+                                    if (((Newtonsoft.Json.Linq.JToken)merge).HasValues)
+                                        utilMerges.Add(new Doublet<JObject, JObject>(option, merge));
                                 }
                                 catch (Exception)
                                 {
                                 }
                             }
-                            if (files2.TryGetValue("/config.merge.ljson", out var configFile3) && configFile3.getContent().Length != 0)
+                            if (utilFiles.TryGetValue("/config.merge.ljson", out var mergeLinesFile) && mergeLinesFile.getContent().Length != 0)
                             {
                                 try
                                 {
-                                    var array2 = StringUtilities.replaceInString(
-                                        StringUtilities.replaceInString(System.Text.Encoding.UTF8.GetString(configFile3.getContent()), sortedList2, 3),
-                                        sortedList,
+                                    var mergeLines = StringUtilities.replaceInString(
+                                        StringUtilities.replaceInString(System.Text.Encoding.UTF8.GetString(mergeLinesFile.getContent()), blockPrefixes, 3),
+                                        blockNames,
                                         StringUtilities.RIF_ID_PART).Split(new char[] { '\r', '\n' });
-                                    foreach (var text13 in array2)
-                                        if (text13.Trim().Length != 0)
+                                    foreach (var mergeLine in mergeLines)
+                                        if (mergeLine.Trim().Length != 0)
                                         {
-                                            var jobject8 = JObject.Parse(text13);
-                                            if (((Newtonsoft.Json.Linq.JToken)jobject8).HasValues)
-                                                list7.Add(new Doublet<JObject, JObject>(jobject3, jobject8));
+                                            var lineMerge = JObject.Parse(mergeLine);
+                                            if (((Newtonsoft.Json.Linq.JToken)lineMerge).HasValues)
+                                                utilMerges.Add(new Doublet<JObject, JObject>(option, lineMerge));
                                         }
                                 }
                                 catch (Exception)
                                 {
                                 }
                             }
-                            if (files2.TryGetValue("/config-.ini", out var configFile4) && configFile4.getContent().Length != 0)
+                            if (utilFiles.TryGetValue("/config-.ini", out var resourcesFile) && resourcesFile.getContent().Length != 0)
                             {
                                 try
                                 {
                                     var iniParser = com.zalrenex.parser.IniParser.ReadIniFileFromString(StringUtilities.replaceInString(
-                                        StringUtilities.replaceInString(System.Text.Encoding.UTF8.GetString(configFile4.getContent()), sortedList2, 3), sortedList,
+                                        StringUtilities.replaceInString(System.Text.Encoding.UTF8.GetString(resourcesFile.getContent()), blockPrefixes, 3), blockNames,
                                         StringUtilities.RIF_ID_PART));
                                     if (iniParser.getSection("") != null)
                                         foreach (var iniValue in iniParser.Sections[""].Keys.Values)
-                                            dictionary[iniValue.Name] = iniValue.Value;
+                                            resources[iniValue.Name] = iniValue.Value;
                                 }
                                 catch (Exception)
                                 {
@@ -1163,12 +1163,12 @@ namespace com.zalrenex.welrilio.view
                         }
                         else
                         {
-                            var key6 = "recOptionsButton";
-                            if (blockNode3.findNode(key6, null) != null)
+                            var buttonName = "recOptionsButton";
+                            if (savedBlock.findNode(buttonName, null) != null)
                             {
-                                var jobject9 = JsonUtilities.getOrCreateProperty(jobject4, key6);
-                                if (jobject9.Property("advanced") == null && jobject9.Property("visible") == null)
-                                    jobject9["visible"] = false;
+                                var button = JsonUtilities.getOrCreateProperty(fieldOptions, buttonName);
+                                if (button.Property("advanced") == null && button.Property("visible") == null)
+                                    button["visible"] = false;
                             }
                         }
                     }
@@ -1176,220 +1176,220 @@ namespace com.zalrenex.welrilio.view
                 // The family falls back in this order: the argument, then the first "in" block,
                 // then the first "out" block (only when no family was given), then "calc" for new
                 // configs or "actions.m" for others.
-                if (text9 == null)
-                    text9 = (isNewConfig ? "calc" : "actions.m");
-                if (jobject.Property("type").Value.Type == Newtonsoft.Json.Linq.JTokenType.Null)
-                    jobject["type"] = (text9 == "in" && family == null) ? "app" : text9;
-                if (jobject.Property("version") == null)
-                    jobject.Add("version", 1);
-                if (jobject.Property("for") == null)
-                    jobject.Add("for", "$V4");
-                if (jobject.Property("uiweight") == null)
-                    jobject.Add("uiweight", 10000);
-                if (list4.Count > 0)
-                    jobject["input"] = JsonUtilities.MergeUniqueJArray(jobject.Property("input"), new JArray(list4.ToArray()));
-                if (list5.Count > 0)
-                    jobject["output"] = JsonUtilities.MergeUniqueJArray(jobject.Property("output"), new JArray(list5.ToArray()));
-                if (list6.Count > 0)
-                    jobject["use"] = JsonUtilities.MergeUniqueJArray(jobject.Property("use"), new JArray(list6.ToArray()));
-                var num9 = 0;
-                foreach (var doublet in list7)
+                if (templateFamily == null)
+                    templateFamily = (isNewConfig ? "calc" : "actions.m");
+                if (config.Property("type").Value.Type == Newtonsoft.Json.Linq.JTokenType.Null)
+                    config["type"] = (templateFamily == "in" && family == null) ? "app" : templateFamily;
+                if (config.Property("version") == null)
+                    config.Add("version", 1);
+                if (config.Property("for") == null)
+                    config.Add("for", "$V4");
+                if (config.Property("uiweight") == null)
+                    config.Add("uiweight", 10000);
+                if (inputs.Count > 0)
+                    config["input"] = JsonUtilities.MergeUniqueJArray(config.Property("input"), new JArray(inputs.ToArray()));
+                if (outputs.Count > 0)
+                    config["output"] = JsonUtilities.MergeUniqueJArray(config.Property("output"), new JArray(outputs.ToArray()));
+                if (uses.Count > 0)
+                    config["use"] = JsonUtilities.MergeUniqueJArray(config.Property("use"), new JArray(uses.ToArray()));
+                var tagIndex = 0;
+                foreach (var utilMerge in utilMerges)
                 {
                     // Before merging a util's merge JSON, every path it touches is recorded on the
                     // util option. Paths that already exist are stored as util_replace_name/value
                     // pairs, with the old value prefixed by "^"; new paths are stored as
-                    // util_create_name. This lets a later load undo the merge. num9 keeps all tag
+                    // util_create_name. This lets a later load undo the merge. tagIndex keeps all tag
                     // indexes unique across utils.
-                    var jsonPaths = JsonUtilities.getJsonPaths(doublet.Value, null);
+                    var jsonPaths = JsonUtilities.getJsonPaths(utilMerge.Value, null);
                     if (jsonPaths.Count > 0)
                     {
-                        if (doublet.Key.Property("tags") == null)
-                            doublet.Key["tags"] = new JObject();
-                        foreach (var value in jsonPaths)
-                            if (((Newtonsoft.Json.Linq.JToken)jobject).SelectToken(value) != null)
+                        if (utilMerge.Key.Property("tags") == null)
+                            utilMerge.Key["tags"] = new JObject();
+                        foreach (var jsonPath in jsonPaths)
+                            if (((Newtonsoft.Json.Linq.JToken)config).SelectToken(jsonPath) != null)
                             {
-                                doublet.Key["tags"]["util_replace_name" + num9.ToString()] = value;
-                                doublet.Key["tags"]["util_replace_value" + (num9++).ToString()] = "^" + ((Newtonsoft.Json.Linq.JToken)jobject).SelectToken(value).ToString();
+                                utilMerge.Key["tags"]["util_replace_name" + tagIndex.ToString()] = jsonPath;
+                                utilMerge.Key["tags"]["util_replace_value" + (tagIndex++).ToString()] = "^" + ((Newtonsoft.Json.Linq.JToken)config).SelectToken(jsonPath).ToString();
                             }
                             else
                             {
-                                doublet.Key["tags"]["util_create_name" + (num9++).ToString()] = value;
+                                utilMerge.Key["tags"]["util_create_name" + (tagIndex++).ToString()] = jsonPath;
                             }
                     }
-                    ((Newtonsoft.Json.Linq.JContainer)jobject).Merge(doublet.Value);
+                    ((Newtonsoft.Json.Linq.JContainer)config).Merge(utilMerge.Value);
                 }
                 // Inlined util options still present after merging are recorded as created paths,
                 // so a later load can strip them.
-                foreach (var doublet2 in list8)
+                foreach (var inlined in inlinedOptions)
                 {
-                    var path3 = doublet2.Value.Path;
-                    if (((Newtonsoft.Json.Linq.JToken)jobject).SelectToken(path3) != null)
+                    var inlinedPath = inlined.Value.Path;
+                    if (((Newtonsoft.Json.Linq.JToken)config).SelectToken(inlinedPath) != null)
                     {
-                        if (doublet2.Key.Property("tags") == null)
-                            doublet2.Key["tags"] = new JObject();
-                        doublet2.Key["tags"]["util_create_name" + (num9++).ToString()] = path3;
+                        if (inlined.Key.Property("tags") == null)
+                            inlined.Key["tags"] = new JObject();
+                        inlined.Key["tags"]["util_create_name" + (tagIndex++).ToString()] = inlinedPath;
                     }
                 }
-                var dictionary9 = new System.Collections.Generic.Dictionary<string, string>();
-                var list9 = new System.Collections.Generic.List<string>();
-                var sortedDictionary = new System.Collections.Generic.SortedDictionary<int, System.Collections.Generic.KeyValuePair<
+                var generatedResources = new System.Collections.Generic.Dictionary<string, string>();
+                var consumingBlocks = new System.Collections.Generic.List<string>();
+                var showOptions = new System.Collections.Generic.SortedDictionary<int, System.Collections.Generic.KeyValuePair<
                     string,
                     OrderedDictionary<int, string>>>();
                 // This is a template for hidden string options "¨textN" that hold each block's
                 // generated description, with pre and post texts enabled.
-                var jobject10 = new JObject();
-                jobject10.Add("type", "string");
-                jobject10.Add("post", "true");
-                jobject10.Add("pre", "true");
-                jobject10.Add("visible", "false");
-                foreach (var keyValuePair10 in blocks)
-                    if (keyValuePair10.Value.getTemplate().getBlockFamily() != "util" || keyValuePair10.Value.getOutputs() == null)
+                var textOption = new JObject();
+                textOption.Add("type", "string");
+                textOption.Add("post", "true");
+                textOption.Add("pre", "true");
+                textOption.Add("visible", "false");
+                foreach (var block in blocks)
+                    if (block.Value.getTemplate().getBlockFamily() != "util" || block.Value.getOutputs() == null)
                     {
-                        var list10 = new System.Collections.Generic.List<string>();
-                        // dictionary3 is keyed by block name; this lookup assumes map keys equal
+                        var outputItems = new System.Collections.Generic.List<string>();
+                        // blockIndexes is keyed by block name; this lookup assumes map keys equal
                         // blockName(), which holds for names that were numbered above.
-                        var num10 = dictionary3[keyValuePair10.Value.name()];
-                        var key7 = keyValuePair10.Value.getTemplate().name() + num10.ToString();
-                        foreach (var outputNode in keyValuePair10.Value.getOutputs())
+                        var producerIndex = blockIndexes[block.Value.name()];
+                        var producerName = block.Value.getTemplate().name() + producerIndex.ToString();
+                        foreach (var outputNode in block.Value.getOutputs())
                         {
                             // For each output, the reached non-util inputs are found by walking
                             // through util blocks. Each consuming block gets a "¨showN" option
                             // that picks which producing block is linked; its text lists the
                             // linked outputs.
-                            var list11 = resolveUtils(outputNode, null, true);
-                            if (list11.Count > 0)
-                                for (var i = 0; i < list11.Count; i++)
+                            var reachedInputs = resolveUtils(outputNode, null, true);
+                            if (reachedInputs.Count > 0)
+                                for (var i = 0; i < reachedInputs.Count; i++)
                                 {
-                                    var inputNode = list11[i];
-                                    var num11 = dictionary3[inputNode.getBlock().name()];
-                                    KeyValuePair<string, OrderedDictionary<int, string>> keyValuePair11;
-                                    if (!sortedDictionary.TryGetValue(num11, out keyValuePair11))
+                                    var inputNode = reachedInputs[i];
+                                    var consumerIndex = blockIndexes[inputNode.getBlock().name()];
+                                    KeyValuePair<string, OrderedDictionary<int, string>> showOption;
+                                    if (!showOptions.TryGetValue(consumerIndex, out showOption))
                                     {
-                                        sortedDictionary[num11] = keyValuePair11 = new System.Collections.Generic.KeyValuePair<string, OrderedDictionary<int, string>>(inputNode.getBlock().name(), new OrderedDictionary<int, string>());
+                                        showOptions[consumerIndex] = showOption = new System.Collections.Generic.KeyValuePair<string, OrderedDictionary<int, string>>(inputNode.getBlock().name(), new OrderedDictionary<int, string>());
                                     }
-                                    if (!keyValuePair11.Value.ContainsKey(num10))
-                                        keyValuePair11.Value[num10] = key7;
-                                    var str4 = inputNode.getBlock().getTemplate().name() + num11.ToString();
-                                    var str5 = "if(${¨show" + num11.ToString() + "}==" + num10.ToString() + ",${¨text" + num11.ToString() + ":preText},${¨text" + num11.ToString() +
+                                    if (!showOption.Value.ContainsKey(producerIndex))
+                                        showOption.Value[producerIndex] = producerName;
+                                    var consumerName = inputNode.getBlock().getTemplate().name() + consumerIndex.ToString();
+                                    var textChoice = "if(${¨show" + consumerIndex.ToString() + "}==" + producerIndex.ToString() + ",${¨text" + consumerIndex.ToString() + ":preText},${¨text" + consumerIndex.ToString() +
                                                ":postText})";
-                                    var str6 = "'<li class=\"iji-outfield\"><span class=\"iji-outfield-name\">' +${" + key7 + "|" + outputNode.name() +
-                                               ":label} + ' <span class=\"iji-outfield-subdesc\">' + " + str5 + "+'</li>'";
-                                    var str7 = "if(${¨show" + num11.ToString() + "}>=0 && ${" + str4 + "|" + inputNode.name() + "}=='" + key7 + "|" + outputNode.name() + "'," +
-                                               str6 + ",'')";
-                                    if (!list10.Contains(str7))
+                                    var listItem = "'<li class=\"iji-outfield\"><span class=\"iji-outfield-name\">' +${" + producerName + "|" + outputNode.name() +
+                                               ":label} + ' <span class=\"iji-outfield-subdesc\">' + " + textChoice + "+'</li>'";
+                                    var shownItem = "if(${¨show" + consumerIndex.ToString() + "}>=0 && ${" + consumerName + "|" + inputNode.name() + "}=='" + producerName + "|" + outputNode.name() + "'," +
+                                               listItem + ",'')";
+                                    if (!outputItems.Contains(shownItem))
                                     {
-                                        list10.Add(str7);
-                                        list9.Add(inputNode.getBlock().name());
+                                        outputItems.Add(shownItem);
+                                        consumingBlocks.Add(inputNode.getBlock().name());
                                     }
                                 }
                         }
                         // The keys starting with "§" are helper resources referenced as [[§name]]
                         // inside the pre and post texts. Blocks that are missing show an empty
                         // string.
-                        dictionary9["§" + key7] = "${" + key7 + "|$block:label} + ' ' + ${" + key7 + "|$block:description}";
-                        dictionary9["post.¨text" + num10.ToString()] = "if(${" + key7 + "|$block:exists}, [[§" + key7 + "]],'')";
-                        if (list10.Count > 0)
-                            dictionary9["pre.¨text" + num10.ToString()] = "if(${" + key7 + "|$block:exists},[[§" + key7 + "]]+'<ul class=\"iji-outfield\">'+" +
-                                                                          string.Join("+", list10) + "+'</ul>' ,'')";
+                        generatedResources["§" + producerName] = "${" + producerName + "|$block:label} + ' ' + ${" + producerName + "|$block:description}";
+                        generatedResources["post.¨text" + producerIndex.ToString()] = "if(${" + producerName + "|$block:exists}, [[§" + producerName + "]],'')";
+                        if (outputItems.Count > 0)
+                            generatedResources["pre.¨text" + producerIndex.ToString()] = "if(${" + producerName + "|$block:exists},[[§" + producerName + "]]+'<ul class=\"iji-outfield\">'+" +
+                                                                          string.Join("+", outputItems) + "+'</ul>' ,'')";
                         else
-                            dictionary9["pre.¨text" + num10.ToString()] = dictionary9["post.¨text" + num10.ToString()];
-                        jobject2["¨text" + num10.ToString() + ""] = ((Newtonsoft.Json.Linq.JToken)jobject10).DeepClone();
+                            generatedResources["pre.¨text" + producerIndex.ToString()] = generatedResources["post.¨text" + producerIndex.ToString()];
+                        options["¨text" + producerIndex.ToString() + ""] = ((Newtonsoft.Json.Linq.JToken)textOption).DeepClone();
                     }
-                var str8 = "";
+                var description = "";
                 // The top description joins the pre texts of every non-util block that does not
                 // consume another block's output, each wrapped in a div.
-                foreach (var keyValuePair12 in blocks)
-                    if (!list9.Contains(keyValuePair12.Value.name()) && keyValuePair12.Value.getTemplate().getBlockFamily() != "util")
+                foreach (var block in blocks)
+                    if (!consumingBlocks.Contains(block.Value.name()) && block.Value.getTemplate().getBlockFamily() != "util")
                     {
-                        if (str8.Length > 0)
-                            str8 += "+";
-                        str8 = str8 + "'<div class=\"iji-tmpl-desc\">'+ ${¨text" + dictionary3[keyValuePair12.Value.name()].ToString() + ":preText} +'</div>' ";
+                        if (description.Length > 0)
+                            description += "+";
+                        description = description + "'<div class=\"iji-tmpl-desc\">'+ ${¨text" + blockIndexes[block.Value.name()].ToString() + ":preText} +'</div>' ";
                     }
-                dictionary9["text"] = str8;
-                foreach (var keyValuePair13 in sortedDictionary)
+                generatedResources["text"] = description;
+                foreach (var showOption in showOptions)
                 {
-                    var jobject11 = new JObject();
-                    jobject11.Add("type", "int");
-                    var text15 = "=if(!${" + keyValuePair13.Value.Key + "|$block:exists},-1,";
-                    foreach (var keyValuePair14 in keyValuePair13.Value.Value)
+                    var showField = new JObject();
+                    showField.Add("type", "int");
+                    var calc = "=if(!${" + showOption.Value.Key + "|$block:exists},-1,";
+                    foreach (var producer in showOption.Value.Value)
                     {
-                        var text16 = text15;
+                        var text16 = calc;
                         var str9 = "${";
-                        var value = keyValuePair14.Value;
+                        var value = producer.Value;
                         var str10 = "|$block:exists},";
-                        var num12 = keyValuePair14.Key;
-                        text15 = text16 + str9 + value + str10 + num12.ToString() + ",";
+                        var num12 = producer.Key;
+                        calc = text16 + str9 + value + str10 + num12.ToString() + ",";
                     }
                     // The show expression gives -1 when the block itself does not exist, otherwise
                     // the number of the first existing producer, or -1 if none exists. With no
                     // producers it gives 0.
-                    text15 = (keyValuePair13.Value.Value.Count != 0 ? (text15 + "-1)") : (text15 + "0)"));
-                    jobject11.Add("calc", text15);
-                    jobject2["¨show" + keyValuePair13.Key.ToString() + ""] = jobject11;
+                    calc = (showOption.Value.Value.Count != 0 ? (calc + "-1)") : (calc + "0)"));
+                    showField.Add("calc", calc);
+                    options["¨show" + showOption.Key.ToString() + ""] = showField;
                 }
-                var str11 = (isNewConfig ? id : Path.Combine("oldv4", id));
-                var str12 = Path.Combine(LocalDirectory.getApplicationDataPath(), Path.Combine("userTemplates", str11));
-                var path4 = str12;
-                var num13 = 0;
+                var templatePath = (isNewConfig ? id : Path.Combine("oldv4", id));
+                var baseDirectory = Path.Combine(LocalDirectory.getApplicationDataPath(), Path.Combine("userTemplates", templatePath));
+                var directory = baseDirectory;
+                var suffix = 0;
                 // Only an exact string match with the edited template's directory counts as saving
                 // over it; a path that differs in case or separators falls through to the
                 // suffixing branch instead.
-                if (blockNode != null && path4.Equals(blockNode.getTemplate().getDirectory()))
+                if (blockNode != null && directory.Equals(blockNode.getTemplate().getDirectory()))
                 {
                     var fastZip = new FastZip();
                     // Before overwriting a template in place, the whole existing folder is zipped
                     // next to it under the id plus a second-resolution timestamp, so each save
                     // keeps the previous version; two saves in the same second would target the
                     // same zip name.
-                    fastZip.CreateZip(Path.Combine(Path.GetDirectoryName(path4), id + string.Format("_{0:yyyyMMddHHmmss}.zip", DateTime.Now)), path4, true, null);
+                    fastZip.CreateZip(Path.Combine(Path.GetDirectoryName(directory), id + string.Format("_{0:yyyyMMddHHmmss}.zip", DateTime.Now)), directory, true, null);
                 }
                 else
                 {
                     // When the target is not the edited template's own folder, an existing folder
                     // or file is never overwritten: a numeric suffix is appended until the path is
                     // free, e.g. "id", then "id_0", "id_1".
-                    while (Directory.Exists(path4) || File.Exists(path4))
-                        path4 = str12 + "_" + (num13++).ToString();
+                    while (Directory.Exists(directory) || File.Exists(directory))
+                        directory = baseDirectory + "_" + (suffix++).ToString();
                 }
-                Directory.CreateDirectory(path4);
-                Directory.CreateDirectory(Path.Combine(path4, "files"));
-                File.WriteAllText(Path.Combine(path4, "config.json"), jobject.ToString(Formatting.Indented));
+                Directory.CreateDirectory(directory);
+                Directory.CreateDirectory(Path.Combine(directory, "files"));
+                File.WriteAllText(Path.Combine(directory, "config.json"), config.ToString(Formatting.Indented));
                 var stringBuilder = new System.Text.StringBuilder();
                 // The template label and optional description are keyed by the id itself, matching
                 // what the loader reads back as label and "id.description".
-                dictionary[id] = label;
+                resources[id] = label;
                 if (!string.IsNullOrEmpty(desc))
-                    dictionary[id + ".description"] = desc;
+                    resources[id + ".description"] = desc;
                 // Generated resources win over the loaded ones. If they differ, the generated
                 // value is written and the old value is kept as a commented "#" line. Changed "§"
                 // helpers are only written as comments, and the loaded value is written
                 // afterwards.
-                foreach (var keyValuePair15 in dictionary9)
-                    if (dictionary.ContainsKey(keyValuePair15.Key))
+                foreach (var generated in generatedResources)
+                    if (resources.ContainsKey(generated.Key))
                     {
-                        if (!(keyValuePair15.Value == dictionary[keyValuePair15.Key]))
-                            if (keyValuePair15.Key.StartsWith("§"))
+                        if (!(generated.Value == resources[generated.Key]))
+                            if (generated.Key.StartsWith("§"))
                             {
-                                stringBuilder.AppendLine("#" + keyValuePair15.Key + "=" + keyValuePair15.Value);
+                                stringBuilder.AppendLine("#" + generated.Key + "=" + generated.Value);
                             }
                             else
                             {
-                                stringBuilder.AppendLine(keyValuePair15.Key + "=" + keyValuePair15.Value);
-                                stringBuilder.AppendLine("#" + keyValuePair15.Key + "=" + dictionary[keyValuePair15.Key]);
-                                dictionary.Remove(keyValuePair15.Key);
+                                stringBuilder.AppendLine(generated.Key + "=" + generated.Value);
+                                stringBuilder.AppendLine("#" + generated.Key + "=" + resources[generated.Key]);
+                                resources.Remove(generated.Key);
                             }
                     }
                     else
                     {
-                        stringBuilder.AppendLine(keyValuePair15.Key + "=" + keyValuePair15.Value);
+                        stringBuilder.AppendLine(generated.Key + "=" + generated.Value);
                     }
-                foreach (var keyValuePair16 in dictionary)
-                    stringBuilder.AppendLine(keyValuePair16.Key + "=" + keyValuePair16.Value);
-                File.WriteAllText(Path.Combine(path4, "config-.ini"), stringBuilder.ToString(), System.Text.Encoding.UTF8);
+                foreach (var resource in resources)
+                    stringBuilder.AppendLine(resource.Key + "=" + resource.Value);
+                File.WriteAllText(Path.Combine(directory, "config-.ini"), stringBuilder.ToString(), System.Text.Encoding.UTF8);
                 // The saved folder is reloaded as a template so it can be used right away. Any
                 // exception anywhere in this method is swallowed, so a failed save leaves no
                 // trace.
-                JsonConfigReader.Instance.UpdateOneConfigTemplate(isNewConfig ? null : "oldv4", path4, null, com.zalrenex.parser.IncludeProvider.getIncludeProvider(path4));
+                JsonConfigReader.Instance.UpdateOneConfigTemplate(isNewConfig ? null : "oldv4", directory, null, com.zalrenex.parser.IncludeProvider.getIncludeProvider(directory));
 
             }
             catch (Exception)
