@@ -746,9 +746,8 @@ namespace com.zalrenex.welrilio.view
                                 // "timer" numbered 2 on template "timer" becomes "timer2|delay",
                                 // and the prefix for resource keys becomes "timer2|".
                                 localName = templateName + changedIndex.ToString() + (string.IsNullOrEmpty(localName) ? "" : "|" + localName);
-                                var str3 = changedBlock.getTemplate().name();
                                 changedIndex = blockIndexes[blockName];
-                                resourcePrefix = str3 + changedIndex.ToString() + "|";
+                                resourcePrefix = changedBlock.getTemplate().name() + changedIndex.ToString() + "|";
                             }
                             // An "optional" flag on a block becomes the "default" of an option
                             // named after the block, placed under the empty block key, so it is
@@ -1313,12 +1312,7 @@ namespace com.zalrenex.welrilio.view
                     var calc = "=if(!${" + showOption.Value.Key + "|$block:exists},-1,";
                     foreach (var producer in showOption.Value.Value)
                     {
-                        var text16 = calc;
-                        var str9 = "${";
-                        var value = producer.Value;
-                        var str10 = "|$block:exists},";
-                        var num12 = producer.Key;
-                        calc = text16 + str9 + value + str10 + num12.ToString() + ",";
+                        calc = calc + "${" + producer.Value + "|$block:exists}," + producer.Key.ToString() + ",";
                     }
                     // The show expression gives -1 when the block itself does not exist, otherwise
                     // the number of the first existing producer, or -1 if none exists. With no
