@@ -615,12 +615,12 @@ namespace com.zalrenex.welrilio.view
                                                     foreach (var key in createdResources)
                                                         resources.Remove(key);
                                                 }
-                                            ((Newtonsoft.Json.Linq.JToken)tags).Remove();
+                                            tags.Remove();
                                         }
                                     }
                             foreach (var path in utilPaths)
                             {
-                                var found = ((Newtonsoft.Json.Linq.JToken)config).SelectToken(path);
+                                var found = config.SelectToken(path);
                                 if (found != null && found.Parent is JProperty)
                                     found = found.Parent;
                                 if (found != null)
@@ -1117,7 +1117,7 @@ namespace com.zalrenex.welrilio.view
                                         StringUtilities.replaceInString(System.Text.Encoding.UTF8.GetString(mergeFile.getContent()), blockPrefixes, 3),
                                         blockNames,
                                         StringUtilities.RIF_ID_PART));
-                                    if (((Newtonsoft.Json.Linq.JToken)merge).HasValues)
+                                    if (merge.HasValues)
                                         utilMerges.Add(new Doublet<JObject, JObject>(option, merge));
                                 }
                                 catch (Exception)
@@ -1136,7 +1136,7 @@ namespace com.zalrenex.welrilio.view
                                         if (mergeLine.Trim().Length != 0)
                                         {
                                             var lineMerge = JObject.Parse(mergeLine);
-                                            if (((Newtonsoft.Json.Linq.JToken)lineMerge).HasValues)
+                                            if (lineMerge.HasValues)
                                                 utilMerges.Add(new Doublet<JObject, JObject>(option, lineMerge));
                                         }
                                 }
@@ -1205,24 +1205,24 @@ namespace com.zalrenex.welrilio.view
                         if (utilMerge.Key.Property("tags") == null)
                             utilMerge.Key["tags"] = new JObject();
                         foreach (var jsonPath in jsonPaths)
-                            if (((Newtonsoft.Json.Linq.JToken)config).SelectToken(jsonPath) != null)
+                            if (config.SelectToken(jsonPath) != null)
                             {
                                 utilMerge.Key["tags"]["util_replace_name" + tagIndex.ToString()] = jsonPath;
-                                utilMerge.Key["tags"]["util_replace_value" + (tagIndex++).ToString()] = "^" + ((Newtonsoft.Json.Linq.JToken)config).SelectToken(jsonPath).ToString();
+                                utilMerge.Key["tags"]["util_replace_value" + (tagIndex++).ToString()] = "^" + config.SelectToken(jsonPath).ToString();
                             }
                             else
                             {
                                 utilMerge.Key["tags"]["util_create_name" + (tagIndex++).ToString()] = jsonPath;
                             }
                     }
-                    ((Newtonsoft.Json.Linq.JContainer)config).Merge(utilMerge.Value);
+                    config.Merge(utilMerge.Value);
                 }
                 // Inlined util options still present after merging are recorded as created paths,
                 // so a later load can strip them.
                 foreach (var inlined in inlinedOptions)
                 {
                     var inlinedPath = inlined.Value.Path;
-                    if (((Newtonsoft.Json.Linq.JToken)config).SelectToken(inlinedPath) != null)
+                    if (config.SelectToken(inlinedPath) != null)
                     {
                         if (inlined.Key.Property("tags") == null)
                             inlined.Key["tags"] = new JObject();
@@ -1292,7 +1292,7 @@ namespace com.zalrenex.welrilio.view
                                                                           string.Join("+", outputItems) + "+'</ul>' ,'')";
                         else
                             generatedResources["pre.¨text" + producerIndex.ToString()] = generatedResources["post.¨text" + producerIndex.ToString()];
-                        options["¨text" + producerIndex.ToString() + ""] = ((Newtonsoft.Json.Linq.JToken)textOption).DeepClone();
+                        options["¨text" + producerIndex.ToString() + ""] = textOption.DeepClone();
                     }
                 var description = "";
                 // The top description joins the pre texts of every non-util block that does not
