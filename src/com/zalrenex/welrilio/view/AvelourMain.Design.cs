@@ -51,14 +51,14 @@ namespace com.zalrenex.welrilio.view
                     this.viewDeviceListToolStripMenuItem.Checked = true;
                 } else if ((document != null) && (document.DockHandler != null)) {
                     System.Drawing.Image image = (document.DockHandler.Icon == null) ? null : document.DockHandler.Icon.ToBitmap();
-                    ToolStripMenuItem item2 = (ToolStripMenuItem)this.windowsToolStripMenuItem.DropDownItems.Add(document.DockHandler.TabText, image);
+                    ToolStripMenuItem windowItem = (ToolStripMenuItem)this.windowsToolStripMenuItem.DropDownItems.Add(document.DockHandler.TabText, image);
                     // The active document is compared both as itself and as its dock handler, so
                     // either form returned by getActiveDocument ticks the entry.
                     if ((document == this.getActiveDocument()) || (document.DockHandler == this.getActiveDocument())) {
-                        item2.Checked = true;
+                        windowItem.Checked = true;
                     }
-                    item2.Tag = document;
-                    item2.Click += new EventHandler(this.WindowMenuItem_Click);
+                    windowItem.Tag = document;
+                    windowItem.Click += new EventHandler(this.WindowMenuItem_Click);
                     j++;
                 }
             }

@@ -67,19 +67,19 @@ namespace com.zalrenex.welrilio.view
             {
                 _blockOldNewNames.Add(templateName, "|");
                 getParamsHolder().addBlockAdvanced(blockNode.getTemplate(), "|", -1, true);
-                foreach (var item2 in blockNode.getTemplate().getContainedBlocksOverrides())
+                foreach (var containedOverride in blockNode.getTemplate().getContainedBlocksOverrides())
                 {
                     var index = -1;
                     // A trailing number in an override key is taken as the block index, e.g.
                     // "timer12" gives 12. Keys with no trailing digits, or made only of digits,
                     // keep -1.
-                    for (var i = item2.Key.Length - 1; index < 0 && i >= 0; i--)
-                        if (!char.IsDigit(item2.Key[i]) && i < item2.Key.Length - 1)
-                            index = StringUtilities.parseInt(item2.Key, i + 1, 100, -1);
-                    getParamsHolder().addBlockAdvanced(item2.Value.BaseBlock, item2.Key, index, false);
+                    for (var i = containedOverride.Key.Length - 1; index < 0 && i >= 0; i--)
+                        if (!char.IsDigit(containedOverride.Key[i]) && i < containedOverride.Key.Length - 1)
+                            index = StringUtilities.parseInt(containedOverride.Key, i + 1, 100, -1);
+                    getParamsHolder().addBlockAdvanced(containedOverride.Value.BaseBlock, containedOverride.Key, index, false);
                     // Contained blocks are remembered under "key|templatedBlockName", the name the
                     // edit view uses for them, so later lookups resolve to the local key.
-                    _blockOldNewNames.Add(item2.Key + "|" + blockNode.blockName(), item2.Key);
+                    _blockOldNewNames.Add(containedOverride.Key + "|" + blockNode.blockName(), containedOverride.Key);
                 }
             }
             newDeviceParams.getTemplatedParams().getParamsHolder().commitTransaction();
@@ -457,39 +457,39 @@ namespace com.zalrenex.welrilio.view
         public System.Collections.Generic.Dictionary<string, BlockNode> startEditTemplate(string[] blockNames)
         {
             _blockOldNewNames = new System.Collections.Generic.Dictionary<string, string>();
-            var dictionary = new System.Collections.Generic.Dictionary<string, BlockNode>();
+            var blocks = new System.Collections.Generic.Dictionary<string, BlockNode>();
             foreach (var name in blockNames)
-                dictionary.Add(name, getParamsHolder().getBlocks()[name]);
+                blocks.Add(name, getParamsHolder().getBlocks()[name]);
             // The empty name pushes an edit context without expanding any template. The mapping is
             // reset again inside that call, which is harmless because it is filled only after.
             startEditTemplate("");
-            foreach (var blockNode2 in dictionary.Values)
+            foreach (var block in blocks.Values)
             {
-                var text = getParamsHolder().addBlock(blockNode2.getTemplate().name());
-                _blockOldNewNames[blockNode2.blockName()] = text;
+                var newName = getParamsHolder().addBlock(block.getTemplate().name());
+                _blockOldNewNames[block.blockName()] = newName;
             }
-            foreach (var blockNode3 in dictionary.Values)
+            foreach (var block in blocks.Values)
             {
-                var value = _blockOldNewNames[blockNode3.blockName()];
-                foreach (var inputNode in blockNode3.getInputs())
+                var newName = _blockOldNewNames[block.blockName()];
+                foreach (var inputNode in block.getInputs())
                 {
-                    var text2 = inputNode.getValue(ParamReturnType.Math) as string;
-                    if (!string.IsNullOrEmpty(text2))
+                    var link = inputNode.getValue(ParamReturnType.Math) as string;
+                    if (!string.IsNullOrEmpty(link))
                     {
                         // Input values look like "block.output". Only links to blocks in the
                         // copied set are redirected; links to other blocks stay as they were.
-                        var num = text2.IndexOf('.');
-                        if (num > 0)
+                        var dotIndex = link.IndexOf('.');
+                        if (dotIndex > 0)
                         {
-                            var key = text2.Substring(0, num);
-                            string value2 = null;
-                            if (_blockOldNewNames.TryGetValue(key, out value2))
-                                _device.getTemplatedParams().setValue(value + "." + inputNode.name(), value2 + text2.Substring(num), true);
+                            var linkedBlock = link.Substring(0, dotIndex);
+                            string linkedNewName = null;
+                            if (_blockOldNewNames.TryGetValue(linkedBlock, out linkedNewName))
+                                _device.getTemplatedParams().setValue(newName + "." + inputNode.name(), linkedNewName + link.Substring(dotIndex), true);
                         }
                     }
                 }
             }
-            return dictionary;
+            return blocks;
         }
 
         /// <summary>
@@ -532,19 +532,19 @@ namespace com.zalrenex.welrilio.view
                 if (newBlockNames.ContainsKey(key))
                     continue;
                 newBlockNames[key] = startAt++;
-                var list = new System.Collections.Generic.List<OutputNode>(blockNode.getOutputs());
-                System.Collections.Generic.List<BlockNode> list2 = new System.Collections.Generic.List<BlockNode>();
-                for (var i = 0; i < list.Count; i++)
+                var outputs = new System.Collections.Generic.List<OutputNode>(blockNode.getOutputs());
+                System.Collections.Generic.List<BlockNode> fedBlocks = new System.Collections.Generic.List<BlockNode>();
+                for (var i = 0; i < outputs.Count; i++)
                 {
-                    foreach (var fieldNode in getParamsHolder().getInOuts().getInputs(list[i].fullName()))
+                    foreach (var fieldNode in getParamsHolder().getInOuts().getInputs(outputs[i].fullName()))
                     {
                         var blockName = ((IBaseNodeBlock)fieldNode).getBlock().blockName();
-                        if (!newBlockNames.ContainsKey(blockName) && !list2.Contains(((IBaseNodeBlock)fieldNode).getBlock()))
-                            list2.Add(((IBaseNodeBlock)fieldNode).getBlock());
+                        if (!newBlockNames.ContainsKey(blockName) && !fedBlocks.Contains(((IBaseNodeBlock)fieldNode).getBlock()))
+                            fedBlocks.Add(((IBaseNodeBlock)fieldNode).getBlock());
                     }
                 }
-                if (list2.Count > 0)
-                    startAt = calcNewBlockNames(newBlockNames, list2, startAt, null, null, null);
+                if (fedBlocks.Count > 0)
+                    startAt = calcNewBlockNames(newBlockNames, fedBlocks, startAt, null, null, null);
             }
             return startAt;
         }

@@ -2018,11 +2018,11 @@ public partial class CDeviceWeb : CDevice, ICWsController
             Dictionary<string, List<string>> devices = new Dictionary<string, List<string>>();
             // Device ids are the 16 characters after each phrase. Every device that started an RF
             // dialog is listed, with each error kind recorded at most once.
-            foreach (System.Text.RegularExpressions.Match item2 in System.Text.RegularExpressions.Regex.Matches(log, "Starting RF dialog with device (.{16})"))
+            foreach (System.Text.RegularExpressions.Match match in System.Text.RegularExpressions.Regex.Matches(log, "Starting RF dialog with device (.{16})"))
             {
-                if (item2.Groups.Count > 1 && !devices.ContainsKey(item2.Groups[1].Value))
+                if (match.Groups.Count > 1 && !devices.ContainsKey(match.Groups[1].Value))
                 {
-                    devices[item2.Groups[1].Value] = new List<string>();
+                    devices[match.Groups[1].Value] = new List<string>();
                 }
             }
 
