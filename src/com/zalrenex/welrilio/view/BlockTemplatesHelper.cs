@@ -1464,8 +1464,8 @@ namespace com.zalrenex.welrilio.view
                 _device.getParams().beginTRansaction(TransactionOrigin.UI);
                 // The mapping keys here are the old names; for copied blocks those are the source
                 // blocks, which are replaced by the new template block.
-                foreach (var text in _blockOldNewNames.Keys)
-                    _device.getParams().removeBlock(text);
+                foreach (var oldName in _blockOldNewNames.Keys)
+                    _device.getParams().removeBlock(oldName);
 
                 // Usable templates are refreshed first, so the template just written can be added.
                 _device.getTemplatedParams().updateUsableTemplates();

@@ -561,13 +561,13 @@ public partial class CDeviceWeb : CDevice, ICWsController
 
         IParamsHolder paramsHolder = getParams();
         paramsHolder.beginTRansaction(default(TransactionOrigin));
-        string text = getTemplatedParams().addBlock(blockTypeName);
+        string blockName = getTemplatedParams().addBlock(blockTypeName);
         // A block created as the target of an output link is made visible, and its input is wired
         // to that output inside the same transaction.
         if (newBlockInput != null && outputLinked != null)
         {
-            ((NewParamsHolder)getParams()).getBlocks()[text].setBlockVisibility(true);
-            getTemplatedParams().setValue($"{text}.{newBlockInput}", outputLinked, true);
+            ((NewParamsHolder)getParams()).getBlocks()[blockName].setBlockVisibility(true);
+            getTemplatedParams().setValue($"{blockName}.{newBlockInput}", outputLinked, true);
         }
 
         if (sendChanges)
@@ -580,7 +580,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
             _webService.doUIChange(fromJson, ack);
         }
 
-        return text;
+        return blockName;
     }
 
     public string getPopupOpen(string fieldName)
@@ -1508,16 +1508,16 @@ public partial class CDeviceWeb : CDevice, ICWsController
         }
 
         string title = TranslationManager.Default.t($"_.device.cert.{op}.title");
-        string text = result as string;
+        string reply = result as string;
         // A certificate still in use by the device is refused: the device says so in its reply.
-        if (text != null && (text.ToLowerInvariant().Contains("certificate in used") || text.ToLowerInvariant().Contains("en cours d'utilisation"))
+        if (reply != null && (reply.ToLowerInvariant().Contains("certificate in used") || reply.ToLowerInvariant().Contains("en cours d'utilisation"))
             && operation != CertificateAction.CertificateOperation.VerifyAll)
         {
             showCertificateInUseModal(operation);
             return;
         }
 
-        if (text == null)
+        if (reply == null)
         {
             // Clean, load, key creation: OK or ERROR only.
             bool success = result is CertificateAction.CertificateActionResult && (CertificateAction.CertificateActionResult)result == CertificateAction.CertificateActionResult.OK;
@@ -1529,15 +1529,15 @@ public partial class CDeviceWeb : CDevice, ICWsController
         switch (operation)
         {
             case CertificateAction.CertificateOperation.GetCertificateInfo:
-                message = formatCertificateInfo(text);
+                message = formatCertificateInfo(reply);
                 break;
             case CertificateAction.CertificateOperation.VerifyAll:
-                message = formatVerifyAllResult(text);
+                message = formatVerifyAllResult(reply);
                 break;
             case CertificateAction.CertificateOperation.VerifyRtList:
             case CertificateAction.CertificateOperation.VerifyItList:
             case CertificateAction.CertificateOperation.VerifyCtList:
-                message = getCertificateStatusText(op.Substring("verif".Length), text);
+                message = getCertificateStatusText(op.Substring("verif".Length), reply);
                 break;
             case CertificateAction.CertificateOperation.ExportCsr:
                 {
@@ -1558,12 +1558,12 @@ public partial class CDeviceWeb : CDevice, ICWsController
                         return;
                     }
 
-                    File.WriteAllText(path, text, Encoding.ASCII);
+                    File.WriteAllText(path, reply, Encoding.ASCII);
                     message = TranslationManager.Default.tf("_.device.cert.exportcsr.success.message", System.Net.WebUtility.HtmlEncode(path));
                     break;
                 }
             default:
-                message = TranslationManager.Default.tf($"_.device.cert.{op}.success.message", System.Net.WebUtility.HtmlEncode(text));
+                message = TranslationManager.Default.tf($"_.device.cert.{op}.success.message", System.Net.WebUtility.HtmlEncode(reply));
                 break;
         }
 

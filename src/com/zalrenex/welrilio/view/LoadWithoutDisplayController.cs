@@ -255,9 +255,9 @@ namespace com.zalrenex.welrilio.view
                                         DataTypeInfo dti = probe.getDataTypeInfo();
                                         if (dti != null)
                                         {
-                                            string text = DataTypeManager.Instance.getTranslation(dti, System.Threading.Thread.CurrentThread.CurrentUICulture);
-                                            if (!dtsName.Contains(text))
-                                                dtsName.Add(text);
+                                            string dataTypeName = DataTypeManager.Instance.getTranslation(dti, System.Threading.Thread.CurrentThread.CurrentUICulture);
+                                            if (!dtsName.Contains(dataTypeName))
+                                                dtsName.Add(dataTypeName);
                                         }
                                     }
                                     for (int i = 0; i < dtsName.Count; i++)

@@ -295,7 +295,7 @@ namespace com.zalrenex.welrilio.view
 		NormalizeRemoteContainerStrings();
 		// The key is the Windows SID when it can be read, otherwise the user name. Every per-user
 		// lookup compares it with plain string equality.
-		string text = GetWindowsUserSettingKey();
+		string userKey = GetWindowsUserSettingKey();
 		// The flat remote fields and the three per-user credential lists are wiped right before
 		// writing. The file therefore carries remote settings and secrets only inside the per-user
 		// containers, and not in the shared top-level fields.
@@ -304,7 +304,7 @@ namespace com.zalrenex.welrilio.view
 		// the view must be filled back from the container after the write. Without the restore
 		// step, the live instance would keep the defaults for the rest of the session.
 		SettingsLoaderSaver.Save(this);
-		PerUserRemoteConfig perUserRemoteConfig = GetUserRemoteContainer(text);
+		PerUserRemoteConfig perUserRemoteConfig = GetUserRemoteContainer(userKey);
 		if (perUserRemoteConfig != null)
 		{
 			ApplyRemoteContainerFlatOntoSettings(perUserRemoteConfig);
@@ -772,9 +772,9 @@ namespace com.zalrenex.welrilio.view
 				// loading the stored value does not trigger a UI reload. Reading the getter first
 				// fills the field from the system culture, and after that every change raises the
 				// event.
-				bool flag = _currentCulture == null;
+				bool wasUnset = _currentCulture == null;
 				_currentCulture = value;
-				if (!flag && this.LanguageChanged != null)
+				if (!wasUnset && this.LanguageChanged != null)
 				{
 					this.LanguageChanged(this, EventArgs.Empty);
 				}
@@ -2757,10 +2757,10 @@ namespace com.zalrenex.welrilio.view
 		try
 		{
 			SecurityIdentifier user = WindowsIdentity.GetCurrent()?.User;
-			string text = user?.Value;
-			if (!string.IsNullOrEmpty(text))
+			string sid = user?.Value;
+			if (!string.IsNullOrEmpty(sid))
 			{
-				return text;
+				return sid;
 			}
 		}
 		catch

@@ -1155,10 +1155,10 @@ namespace com.zalrenex.welrilio.view
                             var c = t.GetConstructor(Type.EmptyTypes);
                             if (c != null)
                             {
-                                var obj = (MyDockContent)c.Invoke(null);
+                                var view = (MyDockContent)c.Invoke(null);
                                 // Views are keyed by their Name, so a later plugin with the same
                                 // name replaces an earlier one.
-                                this._pluginViews[obj.Name] = obj;
+                                this._pluginViews[view.Name] = view;
                             }
                         }
                     }
