@@ -401,11 +401,10 @@ public partial class CDeviceWeb : CDevice, ICWsController
         // A per-character pattern is tested against each character alone. For example, with
         // "[0-9]" the input "12a3" becomes "123" and changed is set to true.
         System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder(candidate.Length);
-        string text = candidate;
         int i = 0;
-        for (; i < text.Length; i++)
+        for (; i < candidate.Length; i++)
         {
-            char c = text[i];
+            char c = candidate[i];
             if (rx.IsMatch(c.ToString()))
             {
                 stringBuilder.Append(c);
