@@ -331,7 +331,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
     public bool doDeleteBlock(string blockName, string? ack)
     {
         IParamsHolder paramsHolder = getParams();
-        paramsHolder.beginTRansaction(default(TransactionOrigin));
+        paramsHolder.beginTRansaction(TransactionOrigin.UI);
         bool removed = getTemplatedParams().removeBlock(blockName);
         ITransaction ?transaction = getParams().commitTransaction();
         if (removed)
@@ -420,7 +420,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
     public bool doChange(string changeName, string ?changeValue, string ?ack = null, bool changing = false)
     {
         IParamsHolder paramsHolder = getParams();
-        paramsHolder.beginTRansaction(default(TransactionOrigin));
+        paramsHolder.beginTRansaction(TransactionOrigin.UI);
         string name = changeName;
         // The name is remapped from the virtual-block form before the regex lookup and the
         // setValue call, because both work on the stored field path. The original name is kept for
@@ -559,7 +559,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
         }
 
         IParamsHolder paramsHolder = getParams();
-        paramsHolder.beginTRansaction(default(TransactionOrigin));
+        paramsHolder.beginTRansaction(TransactionOrigin.UI);
         string blockName = getTemplatedParams().addBlock(blockTypeName);
         // A block created as the target of an output link is made visible, and its input is wired
         // to that output inside the same transaction.
@@ -2517,7 +2517,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
                         return false;
                     }
 
-                    getParams().beginTRansaction(default(TransactionOrigin));
+                    getParams().beginTRansaction(TransactionOrigin.UI);
                     getTemplatedParams().setValue(actionName, newValue, true);
                     ITransaction ?transaction = getParams().commitTransaction();
                     sendChanges(transaction, ackId, changing: false);
@@ -2539,12 +2539,12 @@ public partial class CDeviceWeb : CDevice, ICWsController
                     string valueType = ((registerInfo[3] == "f") ? "f" : (registerInfo[3].Contains("s") ? "s" : "u"));
                     double functionCode = ((registerInfo[0] == "r3") ? 3.0 : 4.0);
                     string byteOrder = registerInfo[7].ToLower();
-                    double slaveId = (double)getParams().getValue(blockName + ".ModbusSlaveId", default(ParamReturnType));
+                    double slaveId = (double)getParams().getValue(blockName + ".ModbusSlaveId", ParamReturnType.ALL);
                     double address = double.Parse(registerInfo[2]);
                     double registerCount = ((registerInfo[3] == "f" || registerInfo[3] == "s32" || registerInfo[3] == "u32") ? 2 : 1);
-                    bool supplyUse = PHU.asBool(getParams().getValue(blockName + ".Supply_Use", default(ParamReturnType)), false);
-                    double supplyPeriph = (double)getParams().getValue(blockName + ".Supply_Periph", default(ParamReturnType));
-                    double supplyDuration = (double)getParams().getValue(blockName + ".Supply_Duration", default(ParamReturnType));
+                    bool supplyUse = PHU.asBool(getParams().getValue(blockName + ".Supply_Use", ParamReturnType.ALL), false);
+                    double supplyPeriph = (double)getParams().getValue(blockName + ".Supply_Periph", ParamReturnType.ALL);
+                    double supplyDuration = (double)getParams().getValue(blockName + ".Supply_Duration", ParamReturnType.ALL);
                     LaunchModbusRead(valueType, byteOrder, slaveId, address, registerCount, supplyUse, supplyPeriph, supplyDuration, functionCode);
                     return true;
                 }
@@ -2637,7 +2637,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
                             IFieldParamNode ?param = node.getParam("tags.&onclick");
                             if (param != null)
                             {
-                                getParams().beginTRansaction(default(TransactionOrigin));
+                                getParams().beginTRansaction(TransactionOrigin.UI);
                                 try
                                 {
                                     param.updateValue();
@@ -2727,7 +2727,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
                         {
                             object calibration = getParams().getValue(actionName);
                             calibration = WebWForms.Instance.showGCalibrate(def, calibration, _deviceModel, saveFiles);
-                            getParams().beginTRansaction(default(TransactionOrigin));
+                            getParams().beginTRansaction(TransactionOrigin.UI);
                             getParams().setValue(actionName, calibration, true, true);
                             ITransaction ?transaction3 = getParams().commitTransaction();
                             sendChanges(transaction3, ackId, changing: false);
