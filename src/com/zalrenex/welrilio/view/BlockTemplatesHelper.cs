@@ -678,7 +678,7 @@ namespace com.zalrenex.welrilio.view
                 // indexes.
                 nextIndex = calcNewBlockNames(blockIndexes, blocks.Values, nextIndex, "in", null, null);
                 if (blockIndexes.Count < blocks.Count)
-                    nextIndex = calcNewBlockNames(blockIndexes, blocks.Values, nextIndex, null, new bool?(true), null);
+                    nextIndex = calcNewBlockNames(blockIndexes, blocks.Values, nextIndex, null, true, null);
                 if (blockIndexes.Count < blocks.Count)
                     nextIndex = calcNewBlockNames(blockIndexes, blocks.Values, nextIndex, null, null, null);
                 // The array is sized by the next free index, so kept numbers may leave null gaps;

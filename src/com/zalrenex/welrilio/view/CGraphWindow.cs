@@ -259,7 +259,7 @@ namespace com.zalrenex.welrilio.view
                             int recordsCount;
                             if (int.TryParse(fields[5], out recordsCount))
                             {
-                                element.setRecordsCount(new int?(recordsCount));
+                                element.setRecordsCount(recordsCount);
                             }
 
                             elements.Add(element);
@@ -776,7 +776,7 @@ namespace com.zalrenex.welrilio.view
                 GraphAxis.Add(newAxe);
                 if (removedAxeIndex != -1)
                 {
-                    newAxe.index = new int?(removedAxeIndex);
+                    newAxe.index = removedAxeIndex;
                     GraphAxis.Sort();
                 }
 
@@ -1329,7 +1329,7 @@ namespace com.zalrenex.welrilio.view
                     bool? previousIsUpdate = isUpdate;
                     // A null provider list means the whole info is sent from its own providers; a
                     // non-null list carries only newly added providers to merge in.
-                    isUpdate = new bool?(graphInfoProviders.Value != null);
+                    isUpdate = graphInfoProviders.Value != null;
                     // A batch is either all initial data or all updates, so pending points are
                     // flushed whenever the kind changes between consecutive infos.
                     if (previousIsUpdate.HasValue && previousIsUpdate != isUpdate)
@@ -1471,7 +1471,7 @@ namespace com.zalrenex.welrilio.view
                                         pendingIndices.Clear();
                                         if (!isUpdate.Value)
                                         {
-                                            isUpdate = new bool?(true);
+                                            isUpdate = true;
                                         }
                                         if (newMetadataNeeded)
                                         {
@@ -1664,7 +1664,7 @@ namespace com.zalrenex.welrilio.view
                 int removedAxeIndex = RemoveUnusedAxis(axeName, ref axis);
                 if (graphAxeToSend != null && removedAxeIndex != -1)
                 {
-                    graphAxeToSend.index = new int?(removedAxeIndex);
+                    graphAxeToSend.index = removedAxeIndex;
                     GraphAxis.Sort();
                 }
             }
