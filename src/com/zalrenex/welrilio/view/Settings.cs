@@ -792,8 +792,7 @@ namespace com.zalrenex.welrilio.view
 		{
 			return;
 		}
-		Dictionary<string, string> obj = _sensorNames;
-		if (obj == null)
+		if (_sensorNames == null)
 		{
 			_sensorNames = new Dictionary<string, string>();
 		}
