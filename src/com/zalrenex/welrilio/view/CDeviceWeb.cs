@@ -491,7 +491,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
 
     public void updateTransactionChangedWithLastChanging(JObject ?changed, JObject ?lastChanging)
     {
-        if ((object)lastChanging != null && lastChanging.Count > 0)
+        if (lastChanging != null && lastChanging.Count > 0)
         {
             // Paths already present in the new change set are removed from the pending live-edit
             // data before the merge, so the newer values win.

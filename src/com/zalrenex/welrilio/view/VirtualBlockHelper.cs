@@ -782,7 +782,7 @@ namespace com.zalrenex.welrilio.view
             if (double.IsNaN(v))
             {
                 IFieldParamNode fieldUiw = block.getBlockInfo().getParam("uiweight");
-               v = PHU.asDouble(fieldUiw == null ? (object)null : fieldUiw.getValue());
+               v = PHU.asDouble(fieldUiw == null ? null : fieldUiw.getValue());
             }
             return v;
         }
