@@ -129,7 +129,7 @@ namespace com.zalrenex.welrilio.view.Forms
                 LookupComboBox cmb = ((Control)sender).Tag as LookupComboBox;
                 if (cmb != null)
                 {
-                    LookupComboBox cmbc = (LookupComboBox)cmb;
+                    LookupComboBox cmbc = cmb;
                     if (cmbc.Tag is UnitHelper)
                     {
                         // The selection is changed only when it differs from the default, so
@@ -146,7 +146,7 @@ namespace com.zalrenex.welrilio.view.Forms
             LookupComboBox combo = sender as LookupComboBox;
             if (combo != null)
             {
-                LookupComboBox cmbc = (LookupComboBox)combo;
+                LookupComboBox cmbc = combo;
                 if (cmbc.Parent != null && cmbc.Tag is UnitHelper)
                 {
                     DataTypeInfo info = ((UnitHelper)cmbc.Tag).getDataTypeInfo();

@@ -2179,7 +2179,7 @@ namespace com.zalrenex.welrilio.view.Forms
                 // Blocks created while loading get their values from setParams instead.
                 if (template != null && i < 0)
                 {
-                    setParams((Dictionary<string, object>)((ParamsHolder)_controller.getTemplatedParams().getParamsHolder()).getAllParameters(s, template));
+                    setParams(((ParamsHolder)_controller.getTemplatedParams().getParamsHolder()).getAllParameters(s, template));
                 }
                 // Links are rebuilt only for the elements of the new slot, found by name prefix.
                 // This matters because elements in other blocks may depend on them.

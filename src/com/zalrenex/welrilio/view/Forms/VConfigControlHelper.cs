@@ -424,7 +424,7 @@ namespace com.zalrenex.welrilio.view.Forms
 					} else if (! (iu is double) && iu != null) {
 						double du;
 						if (double.TryParse(iu.ToString(), out du)) {
-							iu = (double)du;
+							iu = du;
 						}
 					}
 					if (iu is double) {
@@ -877,7 +877,7 @@ namespace com.zalrenex.welrilio.view.Forms
 							cp.setPeriphType(infos.Value.getTags().getValueArrayOrByDelimiter("periph",",",context));
 						}
 						if (infos.Value.isEnum()) {
-							cp.setEnumValues((object[])infos.Value.getEnumValues(context));
+							cp.setEnumValues(infos.Value.getEnumValues(context));
 						}
 						c = cp;
 					}

@@ -1296,7 +1296,7 @@ namespace com.zalrenex.welrilio.view.Forms
 			// The end bound is pushed forward by one second, so the last second shown in the
 			// period control is included: an end of 23:59:59 becomes the next 00:00:00. A null end
 			// stays null.
-			IExporter exporter = type.BeginExport((SensorDataProvidersExporter[])toExport.ToArray(), begin, !end.HasValue ? new DateTime?() : end.Value.AddSeconds(1));
+			IExporter exporter = type.BeginExport(toExport.ToArray(), begin, !end.HasValue ? new DateTime?() : end.Value.AddSeconds(1));
 			// Write errors arrive through this handler while the worker thread runs and are
 			// collected into _writeErrors.
 			if (exporter != null)

@@ -460,7 +460,7 @@ namespace com.zalrenex.welrilio.view.Forms
                 }
 
                 // Assumes the echo has at least one point; an empty point array would throw here.
-                double xvlast = (double)_echo[_echo.Count - 1].X;
+                double xvlast = _echo[_echo.Count - 1].X;
                 if (resetAxis)
                 {
                     GraphPane.XAxis.Scale.Max = xvlast + xvlast / 10;
@@ -978,7 +978,7 @@ namespace com.zalrenex.welrilio.view.Forms
                     {
                         PointPairList ppl = new PointPairList();
                         ppl.Add(0, value);
-                        double lastX = (double)_echoLine.Points[_echoLine.Points.Count - 1].X;
+                        double lastX = _echoLine.Points[_echoLine.Points.Count - 1].X;
                         ppl.Add(lastX, value);
                         _seuil = new LineItem("Seuil", ppl, Color.FromArgb(255, 10, 10), SymbolType.None);
                     }

@@ -990,7 +990,7 @@ namespace com.zalrenex.welrilio.view.Forms
 		{
 			VExportNew vex = new VExportNew();
 			vex.setDates(periodControl1.getState());
-			vex.setData((System.Collections.Generic.Dictionary<String, Doublet<CombinedDataProvider, IOneDataProvider[]>>)
+			vex.setData(
 				_sensorProviders);
 			vex.updateVisibleData(vMeasuresGraph1.getVisibleData());
 			vex.ShowDialog();

@@ -79,7 +79,7 @@ namespace com.zalrenex.welrilio.view.Forms
                 int index = i;
                 _listView.Columns.Add(c = new OLVColumn());
 
-                ConvertedOneDataProvider converted = new ConvertedOneDataProvider((IOneDataProvider) v.Value.createClone());
+                ConvertedOneDataProvider converted = new ConvertedOneDataProvider(v.Value.createClone());
 
                 if (v.Value.getDataTypeProbe().getCSharpType() != typeof(Boolean))
                 {

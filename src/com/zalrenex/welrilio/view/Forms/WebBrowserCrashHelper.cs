@@ -54,7 +54,7 @@ namespace com.zalrenex.welrilio.view.Forms
                 "WebBrowser crash (" + (isOom ? "OOM" : "other") + ") at: " + address);
 
             // Show the message on the parent's UI thread when needed
-            var parent = owner as Form ?? ViewServices.getMainForm() as Form;
+            var parent = owner as Form ?? ViewServices.getMainForm();
             if (parent != null && parent.InvokeRequired)
             {
                 // Invoke blocks the calling thread until the dialog is closed.
