@@ -264,7 +264,7 @@ namespace com.zalrenex.welrilio.view.Forms
             if (_controller.isLoadedDevice())
             {
                 string name = ViewServices.getInstance().AskConfigName();
-                ((IDeviceParams)_controller.getModel().getCurrentParams()).setConfigName((string.IsNullOrEmpty(name)) ? null : name);
+                _controller.getModel().getCurrentParams().setConfigName((string.IsNullOrEmpty(name)) ? null : name);
             }
             _controller.saveViewParameters();
         }
@@ -1533,7 +1533,7 @@ namespace com.zalrenex.welrilio.view.Forms
             }
             if (g._buttonAdd != null)
             {
-                g._addInfos = ((ParamsHolder)((IDeviceParams)_controller.getModel().getCurrentParams()).getTemplatedParams().getParamsHolder()).getAvailableTemplates(g._name);
+                g._addInfos = ((ParamsHolder)_controller.getModel().getCurrentParams().getTemplatedParams().getParamsHolder()).getAvailableTemplates(g._name);
                 g._buttonAdd.ShowSplit = true;
                 g._buttonAdd.SplitMenuStrip = new ContextMenuStrip();
                 // The header button's own Click is detached here. After this, only the menu items
@@ -1944,7 +1944,7 @@ namespace com.zalrenex.welrilio.view.Forms
                                 break;
                             }
                             deleteGroup(group, true);
-                            ((TemplatedParams)((IDeviceParams)_controller.getModel().getCurrentParams()).getTemplatedParams()).deleteValue(group._name.Substring(0, group._name.LastIndexOf(']') + 1));
+                            ((TemplatedParams)_controller.getModel().getCurrentParams().getTemplatedParams()).deleteValue(group._name.Substring(0, group._name.LastIndexOf(']') + 1));
                             save(group._parent);
                             updateGroupTranslations(group._parent);
                             refreshAllComputed();
@@ -3080,7 +3080,7 @@ namespace com.zalrenex.welrilio.view.Forms
                 save(el.getTopGroup());
                 string[] doSave = dd.getDoSave();
 
-                ((ICDevice)_controller).LaunchSetModemConfig(
+                _controller.LaunchSetModemConfig(
                     (dd.Type() == PinChooseControl.ModemConfigType.TECHNO) ? dd.Text : null,
                     (dd.Type() == (PinChooseControl.ModemConfigType.PIN)) ? dd.Text : null,
                     (dd.Type() == PinChooseControl.ModemConfigType.APN) ? dd.Text : null,
@@ -3105,7 +3105,7 @@ namespace com.zalrenex.welrilio.view.Forms
             {
                 
                 object rec
-                    = ((IDeviceParams)_controller.getModel().getCurrentParams())
+                    = _controller.getModel().getCurrentParams()
                     .getTemplatedParams().getValue("//state/IsRecording", false);
 
                 if (rec is bool brec)
@@ -3220,8 +3220,8 @@ namespace com.zalrenex.welrilio.view.Forms
                 createUI(_controller.getParamDefinitions());
             }
             _currentValues = value;
-            ((ParamsHolder)((IDeviceParams)_controller.getModel().getCurrentParams()).getTemplatedParams().getParamsHolder()).AfterUpdateFinal -= AfterParameterUpdated;
-            ((ParamsHolder)((IDeviceParams)_controller.getModel().getCurrentParams()).getTemplatedParams().getParamsHolder()).AfterUpdateFinal += AfterParameterUpdated;
+            ((ParamsHolder)_controller.getModel().getCurrentParams().getTemplatedParams().getParamsHolder()).AfterUpdateFinal -= AfterParameterUpdated;
+            ((ParamsHolder)_controller.getModel().getCurrentParams().getTemplatedParams().getParamsHolder()).AfterUpdateFinal += AfterParameterUpdated;
             try
             {
                 foreach (KeyValuePair<string, object> kvp in value)
@@ -3433,7 +3433,7 @@ namespace com.zalrenex.welrilio.view.Forms
                 }
                 else if (group._infos != null)
                 {
-                    group._infos.getAdvancedLevel((IContext)group);
+                    group._infos.getAdvancedLevel(group);
                 }
                 if (group._controls != null)
                 {

@@ -898,9 +898,9 @@ namespace com.zalrenex.welrilio.view.Forms
                         this._cbRecalc.Items.AddRange(getRecalcsNamesList().ToArray());
                         string selected;
                         // select old if present
-                        if (oldSel != null && ((ComboBox)_cbRecalc).Items.Contains(oldSel))
+                        if (oldSel != null && _cbRecalc.Items.Contains(oldSel))
                         {
-                            ((ComboBox)_cbRecalc).SelectedItem = oldSel;
+                            _cbRecalc.SelectedItem = oldSel;
                         }
                         else
                         {

@@ -1302,7 +1302,7 @@ namespace com.zalrenex.welrilio.view.Forms
 					if (SimpleDataProvider.isFilter(item))
 					{
 						IUserFilter uf = SimpleDataProvider.retrieveFilter(item);
-						if (uf != null && !SavedFilesManager.DEFAULT.hasFilter((UserFilter)uf, ((IDataProvider)item).getDeviceSn()))
+						if (uf != null && !SavedFilesManager.DEFAULT.hasFilter((UserFilter)uf, item.getDeviceSn()))
 						{
 							ls.Add((UserFilter)uf);
 							if (str.Length > 0)
