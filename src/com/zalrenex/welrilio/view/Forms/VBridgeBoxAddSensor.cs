@@ -25,7 +25,7 @@ namespace com.zalrenex.welrilio.view.Forms
             InitializeComponent();
             // The resource manager is set after InitializeComponent, because the designer code
             // leaves it null.
-            localizer1.ResourceManager = (ResourceManager)TranslationManager.Default;
+            localizer1.ResourceManager = TranslationManager.Default;
         }
 
         /// <summary>

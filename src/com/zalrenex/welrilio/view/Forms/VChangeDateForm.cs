@@ -19,7 +19,7 @@ namespace com.zalrenex.welrilio.view.Forms
         public VChangeDateForm()
         {
             InitializeComponent();
-localizer1.ResourceManager = (System.Resources.ResourceManager)TranslationManager.Default;
+localizer1.ResourceManager = TranslationManager.Default;
         }
 
         public void Clear()

@@ -130,12 +130,12 @@ namespace com.zalrenex.welrilio.view.Forms
                 if (isOn)
                 {
                     _configButton.Text = localizer1.ResourceManager.GetString("ui.button_save_no_device");
-                    localizer1.SetResourceID((Component)_configButton, "ui.button_save_no_device");
+                    localizer1.SetResourceID(_configButton, "ui.button_save_no_device");
                 }
                 else
                 {
                     _configButton.Text = localizer1.ResourceManager.GetString("ui.button_save");
-                    localizer1.SetResourceID((Component)_configButton, "ui.button_save");
+                    localizer1.SetResourceID(_configButton, "ui.button_save");
                 }
                 foreach (UIElement e in _dicStringToElement.Values)
                 {
@@ -238,7 +238,7 @@ namespace com.zalrenex.welrilio.view.Forms
             _configButton.Text = "Enregistrer les paramètres";
             _configButton.Click += _configButton_Click;
             _buttonPanel.Controls.Add(_configButton);
-            localizer1.SetResourceID((Component)_configButton, "ui.button_save");
+            localizer1.SetResourceID(_configButton, "ui.button_save");
             this.Controls.Add(_buttonPanel);
             localizer1.ResourceManager = TranslationManager.Default;
             _controls = new Dictionary<string, Control>();
@@ -714,7 +714,7 @@ namespace com.zalrenex.welrilio.view.Forms
                     r._buttonAdd.Image = global::com.zalrenex.welrilio.view.Properties.Resources.dxw;
                     r._buttonAdd.ImageAlign = System.Drawing.ContentAlignment.MiddleLeft;
                     r._buttonAdd.TextImageRelation = System.Windows.Forms.TextImageRelation.ImageBeforeText;
-                    localizer1.SetResourceID((Component)r._buttonAdd, "ui.button_add");
+                    localizer1.SetResourceID(r._buttonAdd, "ui.button_add");
                     r._buttonAdd.Click += this.buttonAdd_Click;
                 }
             }
@@ -1685,7 +1685,7 @@ namespace com.zalrenex.welrilio.view.Forms
             group._buttonAdvancedParameters = advancedButton;
             Button cancelButton = new Button();
             cancelButton.Text = "Cancel";
-            localizer1.SetResourceID((Component)cancelButton, "ui.button_cancel");
+            localizer1.SetResourceID(cancelButton, "ui.button_cancel");
             setVisible(cancelButton, false);
             cancelButton.Tag = group;
             cancelButton.MinimumSize = new System.Drawing.Size(80, 0);
@@ -1699,7 +1699,7 @@ namespace com.zalrenex.welrilio.view.Forms
             Button validateButton = new Button();
 
             validateButton.Text = "Apply";
-            localizer1.SetResourceID((Component)validateButton, "ui.button_apply");
+            localizer1.SetResourceID(validateButton, "ui.button_apply");
             setVisible(validateButton, false);
             validateButton.Tag = group;
             validateButton.MinimumSize = new System.Drawing.Size(80, 0);
@@ -1712,7 +1712,7 @@ namespace com.zalrenex.welrilio.view.Forms
             group._buttonValidate = validateButton;
             Button editButton = new Button();
             editButton.Text = "Edit";
-            localizer1.SetResourceID((Component)editButton, "ui.button_edit");
+            localizer1.SetResourceID(editButton, "ui.button_edit");
             editButton.Tag = group;
             editButton.MinimumSize = new System.Drawing.Size(80, 0);
             editButton.Image = global::com.zalrenex.welrilio.view.Properties.Resources.euz;
@@ -1724,7 +1724,7 @@ namespace com.zalrenex.welrilio.view.Forms
             {
                 Button removeButton = new Button();
                 removeButton.Text = "Delete";
-                localizer1.SetResourceID((Component)removeButton, "ui.button_delete");
+                localizer1.SetResourceID(removeButton, "ui.button_delete");
                 removeButton.Tag = group;
                 removeButton.Margin = new Padding(3, 3, 18, 3);
                 removeButton.MinimumSize = new System.Drawing.Size(80, 0);
