@@ -23,7 +23,7 @@ namespace com.zalrenex.welrilio.view.Forms
             _chkFtpWildcards.Checked = Settings.Instance.FTPAllowListWildcards;
             // The cast assumes the stored port fits within the port control's Minimum and Maximum.
             // A value outside that range makes setting Value throw.
-            _txtFtpPort.Value = (decimal)Settings.Instance.FtpPort;
+            _txtFtpPort.Value = Settings.Instance.FtpPort;
             _chkFtpSecure.Checked = Settings.Instance.FtpSecure;
             _chkFtpIgnoreCertErrors.Checked = Settings.Instance.FtpIgnoreCertErrors;
         }
@@ -37,7 +37,7 @@ namespace com.zalrenex.welrilio.view.Forms
             _txtHttpServer.Text = Settings.Instance.HttpServer ?? "";
             _txtHttpUser.Text = Settings.Instance.HttpUser ?? "";
             _txtHttpApiKey.Text = Settings.Instance.GetDecryptedHttpApiKey() ?? "";
-            _txtHttpPort.Value = (decimal)Settings.Instance.HttpPort;
+            _txtHttpPort.Value = Settings.Instance.HttpPort;
             _chkHttpSecure.Checked = Settings.Instance.HttpSecure;
             _chkHttpIgnoreCertErrors.Checked = Settings.Instance.HttpIgnoreCertErrors;
         }

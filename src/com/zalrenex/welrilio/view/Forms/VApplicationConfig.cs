@@ -284,10 +284,10 @@ namespace com.zalrenex.welrilio.view.Forms
 				}
 				// The font controls are always hidden here, whatever the stored font.
 				_txtFontTest.Visible = _btnFont.Visible = _chkFont.Visible = false;
-				_txtEchoPercent.Value = (decimal)Settings.Instance.EchoFilterMaxPercentToConserve;
-				_txtEchoMarginX.Value = (decimal)Settings.Instance.EchoFilterXMargin;
-				_txtEchoMarginY.Value = (decimal)Settings.Instance.EchoFilterYMargin;
-				_txtEchoEdgesTreshold.Value = (decimal)Settings.Instance.EchoEdgesTreshold;
+				_txtEchoPercent.Value = Settings.Instance.EchoFilterMaxPercentToConserve;
+				_txtEchoMarginX.Value = Settings.Instance.EchoFilterXMargin;
+				_txtEchoMarginY.Value = Settings.Instance.EchoFilterYMargin;
+				_txtEchoEdgesTreshold.Value = Settings.Instance.EchoEdgesTreshold;
 				_cbLanguage.SelectedItem = CultureInfo.GetCultureInfo(Settings.Instance.CurrentCulture);
 				_pnlMisc.Enabled = true;
 				_txtStayConnectedSensor.Enabled = ControllerServices.getInstance().getApplication().isExpert();
@@ -296,8 +296,8 @@ namespace com.zalrenex.welrilio.view.Forms
 				_chkSearchSensorsOnGSMBoxStartup.Enabled = ControllerServices.getInstance().getApplication().isExpert();
 				_chkHideOnTheFlyRetrieval.Enabled = ControllerServices.getInstance().getApplication().isExpert();
 				_chkCutEchoOnMax.Enabled = ControllerServices.getInstance().getApplication().isExpert();
-				_txtStayConnectedSensor.Value = (decimal)Settings.Instance.StayConnectedToSensor;
-				_txtStayConnectedBridgeBox.Value = (decimal)Settings.Instance.StayConnectedToBridgeBox;
+				_txtStayConnectedSensor.Value = Settings.Instance.StayConnectedToSensor;
+				_txtStayConnectedBridgeBox.Value = Settings.Instance.StayConnectedToBridgeBox;
 				_chkReceiveParamsInMultiPart.Checked = Settings.Instance.ReceiveParamsInMultiPart;
 				_chkBackgroundSearchWiji.Checked = Settings.Instance.BackgroundSearchWiji;
 				_chkSearchSensorsOnGSMBoxStartup.Checked = Settings.Instance.SearchSensorsOnGSMBoxStartup;
@@ -333,7 +333,7 @@ namespace com.zalrenex.welrilio.view.Forms
 					_chkDefaultTimeZone.Checked = true;
 					_ucTimeZone.setTimezone(Settings.Instance.DefaultTimeZone);
 				}
-				_txtMaxAsyncMeasures.Value = (decimal)Settings.Instance.MaxAsyncMeasures;
+				_txtMaxAsyncMeasures.Value = Settings.Instance.MaxAsyncMeasures;
 				
 				// Test sending counts as on for any value other than "0".
 				_chkTestSendFiles.Checked = Settings.Instance.getConfigValue("TestSend") != "0";

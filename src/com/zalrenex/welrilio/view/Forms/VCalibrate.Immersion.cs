@@ -76,7 +76,7 @@ namespace com.zalrenex.welrilio.view.Forms
                     if ((lastPoint < zoneExclusion) && (lastPoint > 0) && (lastPoint > minimum))
                         zoneExclusion = lastPoint;
                     // Truncated to a whole number before being set on the field.
-                    _txtZoneExclusion.Value = (Decimal)(int)zoneExclusion;
+                    _txtZoneExclusion.Value = (int)zoneExclusion;
                 }
                 KeyValuePair<Int32, Int32> newFilter =
                     _controller.getCurrentEcho().transformCoordinatesToP6P7(
@@ -114,7 +114,7 @@ namespace com.zalrenex.welrilio.view.Forms
             _txtCoefFiltre.Value = 0;
             Dictionary<string, object> defaults = _controller.getParamsDefaults();
             if (defaults.ContainsKey("ZoneExclusion"))
-            _txtZoneExclusion.Value = (decimal)(IMMERSION_START_MM * Convert.ToInt32(defaults["ZoneExclusion"]));
+            _txtZoneExclusion.Value = IMMERSION_START_MM * Convert.ToInt32(defaults["ZoneExclusion"]);
             _txtOrdonneeFiltre_ValueChanged(this, EventArgs.Empty);
             _btnAutoFilter.BackColor = Color.FromKnownColor(KnownColor.Control);
             _btnAutoFilter2.BackColor = Color.FromKnownColor(KnownColor.Control);
@@ -330,7 +330,7 @@ namespace com.zalrenex.welrilio.view.Forms
         {
             // ZoneExclusion comes in a smaller unit and is multiplied by IMMERSION_START_MM before
             // display; the other two zones are used as given.
-            if (values.ContainsKey("ZoneExclusion")) _txtZoneExclusion.Value = (decimal)(IMMERSION_START_MM * Convert.ToInt32(values["ZoneExclusion"]));
+            if (values.ContainsKey("ZoneExclusion")) _txtZoneExclusion.Value = IMMERSION_START_MM * Convert.ToInt32(values["ZoneExclusion"]);
             if (values.ContainsKey("ZoneMorteMaxi")) _txtZoneMorteMaxi.Value = Convert.ToDecimal(values["ZoneMorteMaxi"]);
             if (values.ContainsKey("RemonteeZoneMorte")) _txtRemonteeZoneMorte.Value = Convert.ToDecimal(values["RemonteeZoneMorte"]);
         }

@@ -210,7 +210,7 @@ namespace com.zalrenex.welrilio.view.Forms
                         // trace is still resampled with the new resolution.
                         if (nbPoints > 0)
                         {
-                            this._txtNombrePoints.Value = (decimal)nbPoints;
+                            this._txtNombrePoints.Value = nbPoints;
                         }
                         this.resample();
                     }

@@ -474,13 +474,13 @@ namespace com.zalrenex.welrilio.view.Forms
                         {
                             // H is H2 minus H1 and never below zero; for example H2 = 1500 and H1
                             // = 400 give 1100, while H1 = 1600 gives 0.
-                            if ((decimal)getH1Value() > _txtH2.Value)
+                            if (getH1Value() > _txtH2.Value)
                             {
                                 setHValue(0);
                             }
                             else
                             {
-                                setHValue(_txtH2.Value - (decimal)getH1Value());
+                                setHValue(_txtH2.Value - getH1Value());
                             }
                         }
                         // The auto-filter buttons turn green only when the change comes from the
@@ -572,13 +572,13 @@ namespace com.zalrenex.welrilio.view.Forms
                                 , echo.getValue());
 
                             // Met à jour la valeur de l'hauteur cible.
-                            _lblHValue.Text = (_txtHZ.Value - (decimal)getH1Value()).ToString();
+                            _lblHValue.Text = (_txtHZ.Value - getH1Value()).ToString();
 
                             // H is written again here with the same zero-point rule and lower
                             // bound of zero as in _txtH2_ValueChanged.
                             if (!_canDefineZero || !_chkSelectZero.Checked)
                             {
-                                setHValue(Math.Max(0m, _txtH2.Value - (decimal)getH1Value()));
+                                setHValue(Math.Max(0m, _txtH2.Value - getH1Value()));
                             }
 
                             if (echo.getEchoFilter() == null || echo.getEchoFilter().Length == 0)
