@@ -404,7 +404,7 @@ namespace com.zalrenex.welrilio.view.Forms
                         _powerHelperLine.IsVisible = true;
                     }
                     _enPoints.Add(capheight, 0);
-                    _enPoints.Add(capheight, (byte) 255);
+                    _enPoints.Add(capheight, 255);
                     _endLine.IsVisible = true;
                 }
                 else
@@ -1443,7 +1443,7 @@ namespace com.zalrenex.welrilio.view.Forms
         {
             if (!double.IsNaN(_selectionMoveStart))
             {
-                double x2 = base.GraphPane.XAxis.Scale.ReverseTransform((float)e.X);
+                double x2 = base.GraphPane.XAxis.Scale.ReverseTransform(e.X);
                 _selectionBox.Location.X = _selectionMoveStart;
                 _selectionBox.Location.Width = x2 - _selectionMoveStart;
                 _selectionBox.ZOrder = ZOrder.E_BehindCurves;
@@ -1474,7 +1474,7 @@ namespace com.zalrenex.welrilio.view.Forms
         {
             if (!double.IsNaN(_selectionMoveStart))
             {
-                double x2 = base.GraphPane.XAxis.Scale.ReverseTransform((float)e.X);
+                double x2 = base.GraphPane.XAxis.Scale.ReverseTransform(e.X);
                 _selectionBox.Location.X = _selectionMoveStart;
                 _selectionBox.Location.Width = x2 - _selectionMoveStart;
                 _selectionBox.ZOrder = ZOrder.E_BehindCurves;
