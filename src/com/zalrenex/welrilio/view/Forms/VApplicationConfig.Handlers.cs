@@ -504,12 +504,12 @@ namespace com.zalrenex.welrilio.view.Forms
 					}
 
                     SetFtpStatus(currentMsg += TranslationManager.Default.t("_.remote.config.appTest.ftp.status.listingDevices"));
-					IEnumerable<string> list = null;
+					IEnumerable<string> devices = null;
 					try
 					{
-                        list = client.ListAvailableDevices();
+                        devices = client.ListAvailableDevices();
                         // Set only when listing succeeds. A failed listing leaves it false and
-                        // list null.
+                        // devices null.
                         _wildCardsOk = true;
                         SetFtpStatus(currentMsg += okMsgInline);
                     }
@@ -519,17 +519,17 @@ namespace com.zalrenex.welrilio.view.Forms
                         // a list failure.
                         Trace.TraceError("Erreur lors de la liste des capteurs: " + ex.Message);
                     }
-					if (list != null)
+					if (devices != null)
 					{
-						string[] strArray = list.ToArray<string>();
-						int count = strArray.Length;
+						string[] deviceArray = devices.ToArray<string>();
+						int count = deviceArray.Length;
 						string first = null;
 						string last = null;
 						// An empty listing leaves first and last null, so no range line is shown.
-						if (strArray.Length != 0)
+						if (deviceArray.Length != 0)
 						{
-							first = strArray[0];
-							last = strArray[strArray.Length - 1];
+							first = deviceArray[0];
+							last = deviceArray[deviceArray.Length - 1];
 						}
 
                         SetFtpStatus(currentMsg += "\n" + TranslationManager.Default.tf("_.remote.config.appTest.ftp.status.devicesDone", count));

@@ -56,14 +56,14 @@ namespace com.zalrenex.welrilio.view.Forms
 
         private void onChangeAdvancedDelegate(object sender, EventArgs e)
         {
-            string text = _cmbAdvanced.Text;
+            string configKey = _cmbAdvanced.Text;
             // A missing value is shown as an empty box, so no text from the previously selected
             // key is left behind.
-            if (text == null)
+            if (configKey == null)
             {
                 return;
             }
-            string configValue = Settings.Instance.getConfigValue(text);
+            string configValue = Settings.Instance.getConfigValue(configKey);
             if (configValue == null)
             {
                 configValue = "";

@@ -212,16 +212,16 @@ namespace com.zalrenex.welrilio.view.Forms
 			// Languages are shown as CultureInfo objects sorted by display name. Selecting a
 			// language later relies on GetCultureInfo returning an item equal to one in this list.
 			String[] cs = TranslationManager.PossibleCultures;
-			List<CultureInfo> list = new List<CultureInfo>();
+			List<CultureInfo> cultures = new List<CultureInfo>();
 			foreach (String s in cs)
 			{
-				list.Add(CultureInfo.GetCultureInfo(s));
+				cultures.Add(CultureInfo.GetCultureInfo(s));
 			}
-			list.Sort(delegate(CultureInfo o1, CultureInfo o2)
+			cultures.Sort(delegate(CultureInfo o1, CultureInfo o2)
 			          {
 			          	return o1.DisplayName.CompareTo(o2.DisplayName);
 			          });
-			_cbLanguage.DataSource = list;
+			_cbLanguage.DataSource = cultures;
 			
 			// Theme combos hold translated labels, not theme ids. Selection below looks them up by
 			// the same translated label, so both places must use the same key prefix.
