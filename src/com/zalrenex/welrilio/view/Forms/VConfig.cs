@@ -323,12 +323,12 @@ namespace com.zalrenex.welrilio.view.Forms
                     Trace.TraceError("Error creating new UI : {0}\r\n {1}", cui.Message, cui.StackTrace);
                 }
                 localizer1.UpdateResourceStrings();
-                foreach (UIGroup current in _dicStringToGroup.Values)
+                foreach (UIGroup group in _dicStringToGroup.Values)
                 {
-                    if (current._buttonAdvancedParameters != null)
+                    if (group._buttonAdvancedParameters != null)
                     {
                         // Advanced toggles are hidden until a group enters edit mode.
-                        setVisible(current._buttonAdvancedParameters, false);
+                        setVisible(group._buttonAdvancedParameters, false);
                     }
                 }
                 // These layouts were left suspended by createGroup, which was called with

@@ -386,13 +386,13 @@ System.Threading.Interlocked.Decrement(ref _updating);
             // Month names follow the current culture. List order keeps index + 1 equal to the
             // month number.
             _cmbMonth.DataSource = new System.Collections.Generic.List<string>(System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.MonthNames).GetRange(0, 12);
-            ExportDateType[] array = (ExportDateType[])Enum.GetValues(typeof(ExportDateType));
+            ExportDateType[] dateTypes = (ExportDateType[])Enum.GetValues(typeof(ExportDateType));
             // Display and value members are set before DataSource so the list binds with them from
             // the start.
             _cmbDateType.DisplayMember = "Translation";
             _cmbDateType.ValueMember = "Value";
             // Resource keys for the type names are prefixed with "VExportDate_".
-            _cmbDateType.DataSource = TranslatedValue<ExportDateType>.getList(array, "VExportDate_");
+            _cmbDateType.DataSource = TranslatedValue<ExportDateType>.getList(dateTypes, "VExportDate_");
         }
         #endregion
         #endregion

@@ -161,17 +161,17 @@ namespace com.zalrenex.welrilio.view.Forms
 			if (_originalData != null && _originalData.Count > 0) {
 				foreach (KeyValuePair<string, Doublet<CombinedDataProvider, IOneDataProvider[]>> kvp in _originalData) {
 					SensorDataProvidersExporter sfei = new SensorDataProvidersExporter(kvp.Value.Key.getDevice(), kvp.Value.Key.getDeviceSn(), kvp.Value.Key.getDeviceName(), null);
-					List<IOneDataProvider> list = new List<IOneDataProvider>();
+					List<IOneDataProvider> visibleProviders = new List<IOneDataProvider>();
 					for (int i = 0; i < kvp.Value.Value.Length; i++) {
 						// Only providers visible in the graph are exported. A null _visibleData
 						// means all of them.
 						if (_visibleData == null || _visibleData.Contains(kvp.Value.Value[i]))
-							list.Add(kvp.Value.Value[i]);
+							visibleProviders.Add(kvp.Value.Value[i]);
 					}
 					// Providers are sorted by data type and probe, so the column order does not
 					// depend on the order the graph gave them.
-					list.Sort(RestrictToOneDataProvider.ComparerByDataTypeProbe);
-					foreach (IOneDataProvider dp in list) {
+					visibleProviders.Sort(RestrictToOneDataProvider.ComparerByDataTypeProbe);
+					foreach (IOneDataProvider dp in visibleProviders) {
 						sfei.AddDataProvider(new ConvertedOneDataProvider(dp));
 					}
 					ltr.Add(sfei);
