@@ -475,8 +475,8 @@ namespace com.zalrenex.welrilio.view.Forms
 
     void _btnRemoveData_Click(object sender, EventArgs e)
     {
-      object obj = _lstMeasures.SelectedObject;
-      for (; obj != null; )
+      object selected = _lstMeasures.SelectedObject;
+      for (; selected != null; )
       {
         GraphConfigElement ge = _lstMeasures.SelectedObject as GraphConfigElement;
         for (; ge != null; )
@@ -504,8 +504,8 @@ namespace com.zalrenex.welrilio.view.Forms
       int nPos;
       for (; px > py; )
       {
-        object obj = _lstMeasures.SelectedObject;
-        for (; obj != null; )
+        object selected = _lstMeasures.SelectedObject;
+        for (; selected != null; )
         {
           nPos = _lstMeasures.SelectedIndex - 1;
           _lstMeasures.MoveObjects(nPos, _lstMeasures.SelectedObjects);
@@ -528,8 +528,8 @@ namespace com.zalrenex.welrilio.view.Forms
       int nPos;
       for (; px < py; )
       {
-        object obj = _lstMeasures.SelectedObject;
-        for (; obj != null; )
+        object selected = _lstMeasures.SelectedObject;
+        for (; selected != null; )
         {
           nPos = _lstMeasures.SelectedIndex + 1;
           _lstMeasures.MoveObjects(nPos + 1, _lstMeasures.SelectedObjects);

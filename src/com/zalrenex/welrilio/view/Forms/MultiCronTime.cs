@@ -135,12 +135,12 @@ namespace com.zalrenex.welrilio.view.Forms
                 }
                 for (int i = 0; i < _innerCrons.Values.Count; i++)
                 {
-                    string text = _innerCrons.Values[i].Text;
-                    if (!string.IsNullOrEmpty(text))
+                    string cronText = _innerCrons.Values[i].Text;
+                    if (!string.IsNullOrEmpty(cronText))
                     {
                         if (value.Length > 0)
                             value += "\r\n";
-                        value += text;
+                        value += cronText;
                     }
                     // With multiple crons off, only the first row counts, even if it is empty and
                     // later rows are not.
@@ -170,12 +170,12 @@ namespace com.zalrenex.welrilio.view.Forms
                     List<int> keysToRemove = new List<int>();
                     foreach (KeyValuePair<int, SimpleCronTime> kvp in _innerCrons)
                     {
-                        string text = kvp.Value.Text;
+                        string cronText = kvp.Value.Text;
                         bool found = false;
                         for (int i = 0; i < lines.Length; i++)
                         {
                             string line = lines[i] != null ? lines[i].Trim() : null;
-                            if (!string.IsNullOrEmpty(line) && text == line)
+                            if (!string.IsNullOrEmpty(line) && cronText == line)
                             {
                                 found = true;
                                 lines[i] = null;

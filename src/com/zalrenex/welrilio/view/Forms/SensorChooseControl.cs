@@ -76,17 +76,17 @@ namespace com.zalrenex.welrilio.view.Forms
         }
         void SAUD_TextChanged(object sender, EventArgs e)
         {
-            string text = _saud.Text;
+            string sensorName = _saud.Text;
 
             //trim value of serial numbers
-            if (text.IndexOf(' ') > 0)
+            if (sensorName.IndexOf(' ') > 0)
             {
-                text = text.Substring(0, text.IndexOf(' '));
+                sensorName = sensorName.Substring(0, sensorName.IndexOf(' '));
             }
 
             // A null result marks the text as not a valid device name, and both the normal and the
             // focused background turn red.
-            if (StringUtilities.normalizeSensorName(text) == null)
+            if (StringUtilities.normalizeSensorName(sensorName) == null)
             {
                 _saud.BackColor = Color.Red;
                 _saud.FocusBackColor = Color.Red;
@@ -298,14 +298,14 @@ namespace com.zalrenex.welrilio.view.Forms
         {
             get
             {
-                string text = _saud.Text;
+                string sensorName = _saud.Text;
 
                 //trim value of serial numbers
-                if (text.IndexOf(' ') > 0)
+                if (sensorName.IndexOf(' ') > 0)
                 {
-                    text = text.Substring(0, text.IndexOf(' '));
+                    sensorName = sensorName.Substring(0, sensorName.IndexOf(' '));
                 }
-                return text;
+                return sensorName;
 
             }
 

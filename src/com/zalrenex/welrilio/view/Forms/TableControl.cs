@@ -276,20 +276,20 @@ namespace com.zalrenex.welrilio.view.Forms
         private void units_Click(object sender, EventArgs e)
         {
             if (_columnsInfos == null) return;
-            List<KeyValuePair<String, com.zalrenex.units.UnitHelper>> list = new List<KeyValuePair<String, com.zalrenex.units.UnitHelper>>();
+            List<KeyValuePair<String, com.zalrenex.units.UnitHelper>> unitColumns = new List<KeyValuePair<String, com.zalrenex.units.UnitHelper>>();
             for (int i = 0; i < _columnsInfos.Length; i++)
             {
                 ColumnInfo c = _columnsInfos[i];
                 if (c != null && _columnsInfos[i]._unitHelper != null)
                 {
-                    list.Add(new KeyValuePair<String, com.zalrenex.units.UnitHelper>(_columnsInfos[i]._localisedName, _columnsInfos[i]._unitHelper));
+                    unitColumns.Add(new KeyValuePair<String, com.zalrenex.units.UnitHelper>(_columnsInfos[i]._localisedName, _columnsInfos[i]._unitHelper));
                 }
             }
             // This snapshot must be taken before update() changes the helpers. Afterwards
             // convertFromUser would use the new unit.
             String str = toCsv("\t", System.Globalization.CultureInfo.InvariantCulture, true);
 
-            var d = new UnitChooserForm(list.ToArray(), true).ShowDialog();
+            var d = new UnitChooserForm(unitColumns.ToArray(), true).ShowDialog();
             if (d == DialogResult.OK || d == DialogResult.Yes)
             {
 

@@ -265,11 +265,11 @@ namespace com.zalrenex.welrilio.view.Forms
 					this.setData(this._configInfos.getTags().getValueDictionary("data", this._configInfosContext));
 					this.updateCommands();
 				}
-				string text;
-				if (!string.IsNullOrEmpty((text = this._configInfos.getTagS("buttonText", this._configInfosContext))))
+				string buttonTextKey;
+				if (!string.IsNullOrEmpty((buttonTextKey = this._configInfos.getTagS("buttonText", this._configInfosContext))))
 				{
 					// The tag value is a translation key, not display text.
-					this._btn.Text = this._configInfos.getTranslation(text, null, null);
+					this._btn.Text = this._configInfos.getTranslation(buttonTextKey, null, null);
 				}
 
 				this._toFind = this._configInfos.getTags().getsa("toFind", this._configInfosContext);

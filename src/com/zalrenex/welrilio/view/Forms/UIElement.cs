@@ -231,8 +231,8 @@ namespace com.zalrenex.welrilio.view.Forms {
 					_postTextDic = new Dictionary<string, KeyValuePair<IFieldInfo,object>>();
 					string postTextKey = "options." + _configInfos.name()+ ".text";
 					if (this._parent._template != null) {
-						string text = this._parent._template.getTranslation(postTextKey, postTextKey, null);
-						this.updateNeededVariableDic(text,_postTextDic);
+						string postText = this._parent._template.getTranslation(postTextKey, postTextKey, null);
+						this.updateNeededVariableDic(postText,_postTextDic);
 					}
 				}
 				if (_postTextDic.Count>0) {

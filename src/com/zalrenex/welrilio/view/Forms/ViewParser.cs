@@ -238,10 +238,10 @@ namespace com.zalrenex.welrilio.view.Forms
                 }
                 else
                 {
-                    string[] array = line.Split(';');
-                    if (array.Length >= 2)
+                    string[] fields = line.Split(';');
+                    if (fields.Length >= 2)
                     {
-                        ControlType = array[0].Trim();
+                        ControlType = fields[0].Trim();
                         ControlTypeParameters = getParameters(ControlType);
                         if (ControlTypeParameters.Length > 0)
                         {
@@ -250,18 +250,18 @@ namespace com.zalrenex.welrilio.view.Forms
                             ControlType = ControlType.Substring(0, ControlType.IndexOf('{')).Trim();
                         }
                         ControlType = ControlType.ToLower();
-                        Name = array[1].Trim();
+                        Name = fields[1].Trim();
                         NameParameters = getParameters(Name);
                         if (NameParameters.Length > 0)
                         {
                             Name = Name.Substring(0, Name.IndexOf('{'));
                         }
-                        if (array.Length > 2) unit = array[2].Trim();
-                        if (array.Length > 3) visible = array[3].Trim();
-                        if (array.Length > 4) enabled = array[4].Trim();
-                        if (array.Length > 5) pre_text = array[5].Trim();
-                        if (array.Length > 6) LineGroup = array[6].Trim();
-                        if (array.Length > 7) post_text = array[7].Trim();
+                        if (fields.Length > 2) unit = fields[2].Trim();
+                        if (fields.Length > 3) visible = fields[3].Trim();
+                        if (fields.Length > 4) enabled = fields[4].Trim();
+                        if (fields.Length > 5) pre_text = fields[5].Trim();
+                        if (fields.Length > 6) LineGroup = fields[6].Trim();
+                        if (fields.Length > 7) post_text = fields[7].Trim();
                     }
                 }
             }
