@@ -379,11 +379,10 @@ namespace com.zalrenex.welrilio.view.Forms
             Dictionary<string, object> defaults = _controller.getParamsDefaults();
             if (!_isExpert)
             {
-                IDictionary<string, object> dictionary = defaults;
                 bool isDefaults = false;
                 // With false, every key that is not listed in _advancedFields is removed, so a
                 // non-expert gets only those fields reset.
-                DefaultsNotInAdvanced(dictionary, isDefaults);
+                DefaultsNotInAdvanced(defaults, isDefaults);
             }
             // With immersion detection on, the zone keys are dropped so the defaults do not
             // overwrite them.
@@ -440,9 +439,8 @@ namespace com.zalrenex.welrilio.view.Forms
             IDictionary<string, object> defaults = _controller.getParamsDefaults();
             if (!_isExpert)
             {
-                IDictionary<string, object> dictionary = defaults;
                 bool isDefaults = false;
-                DefaultsNotInAdvanced(dictionary, isDefaults);
+                DefaultsNotInAdvanced(defaults, isDefaults);
             }
             FormsUtilities.setValues(defaults, this._paramsControls);
             // The real voltage and pulse are updated only when both defaults are present, so the
@@ -469,11 +467,10 @@ namespace com.zalrenex.welrilio.view.Forms
             IDictionary<string, object> defaults = _controller.getParamsDefaults();
 
             {
-                IDictionary<string, object> dictionary = defaults;
-                FormsUtilities.setValues(dictionary, this._controls);
-                if (dictionary.ContainsKey("ZoneExclusion"))
+                FormsUtilities.setValues(defaults, this._controls);
+                if (defaults.ContainsKey("ZoneExclusion"))
                 {
-                    this._txtZoneExclusion.Value = IMMERSION_START_MM * Convert.ToInt32(dictionary["ZoneExclusion"]);
+                    this._txtZoneExclusion.Value = IMMERSION_START_MM * Convert.ToInt32(defaults["ZoneExclusion"]);
                 }
             }
             _controller.saveParams(true);
