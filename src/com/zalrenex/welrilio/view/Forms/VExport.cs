@@ -254,8 +254,8 @@ namespace com.zalrenex.welrilio.view.Forms
 				_type.setDirectory(_txtFilePath.Text);
 			Settings.Instance.setConfigValue("export.last", _type.getName());
 
-			DateTime? begin = _dtFrom.Checked ? new DateTime?(_dtFrom.Value) : null;
-			DateTime? end = _dtTo.Checked ? new DateTime?(_dtTo.Value) : null;
+			DateTime? begin = _dtFrom.Checked ? _dtFrom.Value : null;
+			DateTime? end = _dtTo.Checked ? _dtTo.Value : null;
 			_pgExport.Value = 0;
 			_lblResult.Text = string.Empty;
 			setExporting(true);

@@ -445,7 +445,7 @@ namespace com.zalrenex.welrilio.view.Forms
 			}
 			_type.setDirectory(path);
 
-			DateTime? start = new DateTime?(_txtPeriod.getFrom());
+			DateTime? start = _txtPeriod.getFrom();
 			// Nullable Equals compares the wrapped value, so a period starting at
 			// DateTime.MinValue or ETCU.EPOCH0 counts as open (null). Any other start is moved
 			// back 1 ms so a measurement stamped exactly at the start is included.
@@ -454,7 +454,7 @@ namespace com.zalrenex.welrilio.view.Forms
 			else if (start.HasValue)
 				start = start.Value.AddMilliseconds(-1);
 
-			DateTime? end = new DateTime?(_txtPeriod.getTo());
+			DateTime? end = _txtPeriod.getTo();
 			if (end.Equals(DateTime.MaxValue))
 				end = null;
 
@@ -1296,7 +1296,7 @@ namespace com.zalrenex.welrilio.view.Forms
 			// The end bound is pushed forward by one second, so the last second shown in the
 			// period control is included: an end of 23:59:59 becomes the next 00:00:00. A null end
 			// stays null.
-			IExporter exporter = type.BeginExport(toExport.ToArray(), begin, !end.HasValue ? new DateTime?() : end.Value.AddSeconds(1));
+			IExporter exporter = type.BeginExport(toExport.ToArray(), begin, !end.HasValue ? null : end.Value.AddSeconds(1));
 			// Write errors arrive through this handler while the worker thread runs and are
 			// collected into _writeErrors.
 			if (exporter != null)
