@@ -250,14 +250,14 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
 
                 _filter.IsAggregation = _chkIsAggregation.Checked;
                 _filter.IsInfinite = _chkIsInfinite.Checked;
-                ((PeriodFilterDefinition)_filter.Aggregation).DatePosition = (PeriodDatePosition)_cmbPosition.SelectedValue;
+                _filter.Aggregation.DatePosition = (PeriodDatePosition)_cmbPosition.SelectedValue;
                 // The function is always forced to SUM and partial periods are always allowed,
                 // whatever the controls show.
                 _filter.Aggregation.Function = AggregationFilterDefinition.AggregationFunction.SUM;
-                ((PeriodFilterDefinition)_filter.Aggregation).PeriodCount = (int)_txtPeriodMult.Value;
-                ((PeriodFilterDefinition)_filter.Aggregation).PeriodType = (TimePeriod)_cmbPeriodType.SelectedValue;
-                ((PeriodFilterDefinition)_filter.Aggregation).TimePeriodOffset = _chkTimeShift.Checked ? _txtTimeShift.Value : TimeSpan.Zero;
-                ((PeriodFilterDefinition)_filter.Aggregation).AllowPartialDataPeriod = true;
+                _filter.Aggregation.PeriodCount = (int)_txtPeriodMult.Value;
+                _filter.Aggregation.PeriodType = (TimePeriod)_cmbPeriodType.SelectedValue;
+                _filter.Aggregation.TimePeriodOffset = _chkTimeShift.Checked ? _txtTimeShift.Value : TimeSpan.Zero;
+                _filter.Aggregation.AllowPartialDataPeriod = true;
             }
         }
 
@@ -279,13 +279,13 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                 _chkIsAggregation.Checked = _filter.IsAggregation;
                 _chkIsInfinite.Checked = _filter.IsInfinite;
 
-                _cmbPosition.SelectedValue = ((PeriodFilterDefinition)_filter.Aggregation).DatePosition;
-                _txtPeriodMult.Value = ((PeriodFilterDefinition)_filter.Aggregation).PeriodCount;
-                _cmbPeriodType.SelectedValue = ((PeriodFilterDefinition)_filter.Aggregation).PeriodType;
+                _cmbPosition.SelectedValue = _filter.Aggregation.DatePosition;
+                _txtPeriodMult.Value = _filter.Aggregation.PeriodCount;
+                _cmbPeriodType.SelectedValue = _filter.Aggregation.PeriodType;
 
                 // An offset of exactly zero is shown as the delayed start switched off. Any other
                 // offset turns the switch on and loads its value.
-                if (((PeriodFilterDefinition)_filter.Aggregation).TimePeriodOffset.TotalSeconds == 0)
+                if (_filter.Aggregation.TimePeriodOffset.TotalSeconds == 0)
                 {
                     _chkTimeShift.Checked = false;
                 }
@@ -294,7 +294,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                     _chkTimeShift.Checked = true;
                     // The offset is passed to the time control as a count of seconds in text, e.g.
                     // a 90-minute offset becomes "5400".
-                    _txtTimeShift.Text = ((PeriodFilterDefinition)_filter.Aggregation).TimePeriodOffset.TotalSeconds.ToString();
+                    _txtTimeShift.Text = _filter.Aggregation.TimePeriodOffset.TotalSeconds.ToString();
                 }
                 _chkAllowPartialPeriod.Checked = true;
 
