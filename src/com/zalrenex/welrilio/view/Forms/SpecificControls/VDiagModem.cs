@@ -410,14 +410,14 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
 
             // The warm-up asks for sensor info and turns on stay-connected. It runs first when the
             // form opens, and before a delayed start.
-            _actionWarmUp = ((IActionParameters)new SendCommands(new WijiCommand(Commands.GetSensorInfo),
-                new WijiCommand(Commands.STAY_CONNECTED, true)));
+            _actionWarmUp = new SendCommands(new WijiCommand(Commands.GetSensorInfo),
+                new WijiCommand(Commands.STAY_CONNECTED, true));
             _actionStayAlive = new SendCommands("");
             _actionResetModem = new SendCommands(new WijiCommand("modem reset"));
             // Each diagnostic round turns on stay-connected first and then reads the sensor info
             // that gives the modem values.
-            _action = ((BaseActionParameters)new SendCommands(new WijiCommand(Commands.STAY_CONNECTED, true),
-                new WijiCommand(Commands.GetSensorInfo))).setName("ModemDiag");
+            _action = new SendCommands(new WijiCommand(Commands.STAY_CONNECTED, true),
+                new WijiCommand(Commands.GetSensorInfo)).setName("ModemDiag");
 
             _actionRegistration = (BaseActionParameters)new SendCommands(new WijiCommand(Commands.STAY_CONNECTED, true),
                 new WijiCommand("modem registration", 5000, true, null))
@@ -1075,7 +1075,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
         {
             // Closing turns stay-connected off, and pushes changed parameters since saveIfNeeded
             // is true.
-            LaunchMeasure(true, ((IActionParameters)new SendCommands(new WijiCommand(Commands.STAY_CONNECTED, false))));
+            LaunchMeasure(true, new SendCommands(new WijiCommand(Commands.STAY_CONNECTED, false)));
             DialogResult = DialogResult.OK;
             Hide();
         }
