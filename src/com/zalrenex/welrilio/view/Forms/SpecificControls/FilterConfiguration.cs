@@ -230,9 +230,8 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls {
             if (baseMeasure != null)
             {
                 // A filter used as a base is referenced by its Id, and raw measurements by their
-                // datatype string. The cast assumes any other BaseDataFileInfo is a
-                // BaseSavedInfos.
-                _filter.BaseData = baseMeasure is UserFilterFileInfo ? ((UserFilterFileInfo)baseMeasure).getFilter().Id : ((BaseSavedInfos)baseMeasure).getDatatypesAsString();
+                // datatype string.
+                _filter.BaseData = baseMeasure is UserFilterFileInfo ? ((UserFilterFileInfo)baseMeasure).getFilter().Id : baseMeasure.getDatatypesAsString();
             }
             else if (baseData != null)
             {

@@ -800,7 +800,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                     ConfigFileInfo cfg = SavedFilesManager.DEFAULT.saveConfig(dev, null, false, false, mf);
                     if (cfg != null)
                     {
-                        return ((ConfigFileInfo)cfg).getFilePath();
+                        return cfg.getFilePath();
                     }
                 }
             }
