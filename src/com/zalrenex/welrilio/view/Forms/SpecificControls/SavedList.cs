@@ -1029,14 +1029,14 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                             _root = new GroupDeviceElement(_presentationType, SavedFilesManager.DEFAULT);
                             // Null loads archived and non-archived items; false loads only
                             // non-archived ones.
-                            _root.setWithArchive(_showArchivedFiles ? null : new bool?(false));
+                            _root.setWithArchive(_showArchivedFiles ? null : false);
                             _lstObjects.AddObject(_root);
                             _lstObjects.Expand(_root);
                         }
                         else
                         {
                             _root.setPresentationType(_presentationType);
-                            _root.setWithArchive(_showArchivedFiles ? null : new bool?(false));
+                            _root.setWithArchive(_showArchivedFiles ? null : false);
                             _root.updateChildren();
                             _lstObjects.RefreshObject(_root);
                         }
