@@ -60,10 +60,10 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
             if (_type == ElementType.OneSensor || _type == ElementType.GroupFiles || _type == ElementType.GroupConfigurations || _type == ElementType.GroupFilters || _type == ElementType.OneRetrieval || _type == ElementType.GroupData)
             {
 
-                ArrayList list = getChildren();
-                if (list != null && list.Count > 0)
+                ArrayList children = getChildren();
+                if (children != null && children.Count > 0)
                 {
-                    foreach (Element el in list)
+                    foreach (Element el in children)
                     {
                         if (el.isNew())
                         {
@@ -84,10 +84,10 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
             if (_type == ElementType.GroupConfigurations || _type == ElementType.GroupFiles || _type == ElementType.GroupFilters || _type == ElementType.OneRetrieval || _type == ElementType.GroupData)
             {
                 // retrievals are archived if all files are
-                ArrayList list = getChildren();
-                if (list != null && list.Count > 0)
+                ArrayList children = getChildren();
+                if (children != null && children.Count > 0)
                 {
-                    foreach (Element el in list)
+                    foreach (Element el in children)
                     {
                         if (!el.isArchived())
                         {
@@ -115,10 +115,10 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
             }
             else if (_type == ElementType.GroupConfigurations || _type == ElementType.GroupFiles || _type == ElementType.GroupFilters || _type == ElementType.OneRetrieval || _type == ElementType.GroupData)
             {
-                ArrayList list = getChildren();
-                if (list != null && list.Count > 0)
+                ArrayList children = getChildren();
+                if (children != null && children.Count > 0)
                 {
-                    foreach (Element el in list)
+                    foreach (Element el in children)
                     {
                         // Setting the flag on a group pushes it down to every child, recursively.
                         el.setArchived(value);
@@ -665,9 +665,9 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                         // Raw data types are listed only when expert mode is greater than zero.
                         int expertMode = ControllerServices.getInstance().getApplication().getExpertMode();
 
-                        List<DataFileDataTypeInfo> list = device.getDataTypes(true);
+                        List<DataFileDataTypeInfo> dataTypes = device.getDataTypes(true);
 
-                        foreach (DataFileDataTypeInfo config in list)
+                        foreach (DataFileDataTypeInfo config in dataTypes)
                         {
                             if (config.getDataTypeProbe().isRaw() == false || expertMode > 0)
                             {
@@ -687,9 +687,9 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                             return null;
                         }
 
-                        List<UserFilterFileInfo> list = device.getFilters();
+                        List<UserFilterFileInfo> filters = device.getFilters();
 
-                        foreach (UserFilterFileInfo filter in list)
+                        foreach (UserFilterFileInfo filter in filters)
                         {
                             if (filter.getFilter() != null)
                             {
@@ -724,9 +724,9 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                     _children = new ArrayList();
                     if (parent != null && _tag is List<DataFileInfo>)
                     {
-                        List<DataFileInfo> list = (List<DataFileInfo>)_tag;
+                        List<DataFileInfo> files = (List<DataFileInfo>)_tag;
 
-                        foreach (DataFileInfo file in list)
+                        foreach (DataFileInfo file in files)
                         {
                             _children.Add(new Element(ElementType.OneFile, this, String.Format(TranslationManager.Default.t("SavedList_Element_OneFile"), file.getFileName()), file));
                         }
@@ -806,7 +806,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                     // Groups and retrievals collect the providers of all their children
                     // recursively. An empty result gives an empty array, not null.
                     if (_type == ElementType.GroupData || _type == ElementType.OneRetrieval) {
-                        List<IDataProvider> list = new List<IDataProvider>();
+                        List<IDataProvider> allProviders = new List<IDataProvider>();
                         ArrayList children = this.getChildren();
                         if (children != null)
                         {
@@ -815,14 +815,14 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                                 IDataProvider[] providers = child.getDataProviders();
                                 if (providers != null)
                                 {
-                                    list.AddRange(providers);
+                                    allProviders.AddRange(providers);
                                 }
                             }
                         }
 
 
 
-                        return list.ToArray();
+                        return allProviders.ToArray();
                     } else {
                         if (_type == ElementType.OneFile && _tag is DataFileInfo) {
                             IDataProvider provider = ((DataFileInfo)_tag).getDataProvider(true);
@@ -848,8 +848,8 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
             {
                 // Only already-built children are used. If the group was never expanded, a
                 // double-click does nothing and returns false.
-                ArrayList list = _children;
-                if (list != null)
+                ArrayList children = _children;
+                if (children != null)
                 {
                     int len = _children.Count;
                     // open the first child
