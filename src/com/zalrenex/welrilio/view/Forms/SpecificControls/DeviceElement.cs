@@ -278,11 +278,11 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
                 return true;
             }
             // Children are rebuilt if they were cleared; with no saved data there are none to search.
-            foreach (Element current in this.getChildren() ?? new ArrayList())
+            foreach (Element child in this.getChildren() ?? new ArrayList())
             {
-                if (current.getType() == ElementType.GroupConfigurations)
+                if (child.getType() == ElementType.GroupConfigurations)
                 {
-                    return current.DoubleClick();
+                    return child.DoubleClick();
                 }
             }
             return false;

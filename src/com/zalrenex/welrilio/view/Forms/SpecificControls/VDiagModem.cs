@@ -1207,10 +1207,10 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
             // and is shown as is.
             if (!_readOnlyMode) return;
 
-            var list = _cmbSave.SelectedItem as TranslatedValue<List<ModemDiagResult>>;
-            if (list != null)
+            var savedResults = _cmbSave.SelectedItem as TranslatedValue<List<ModemDiagResult>>;
+            if (savedResults != null)
             {
-                _values = list.Value;
+                _values = savedResults.Value;
                 updateInfoText();
             }
         }
