@@ -222,39 +222,39 @@ namespace Localizer
         {
             if (ResourceManager != null)
             {
-                foreach (var keyValuePair in InnerDictionary)
+                foreach (var binding in InnerDictionary)
                 {
                     // A failing lookup or setter skips only this component; the rest of the loop
                     // still runs.
                     try
                     {
-                        if (keyValuePair.Value != null &&
-                            !string.IsNullOrEmpty(keyValuePair.Value._resourceId) &&
-                            (keyValuePair.Value._resourceId.Length > 0))
+                        if (binding.Value != null &&
+                            !string.IsNullOrEmpty(binding.Value._resourceId) &&
+                            (binding.Value._resourceId.Length > 0))
                         {
                             // A binding with a resource key but no property name defaults to
                             // "Text", and the default is written back into the stored binding.
-                            if (string.IsNullOrEmpty(keyValuePair.Value._property))
+                            if (string.IsNullOrEmpty(binding.Value._property))
                             {
-                                keyValuePair.Value._property = "Text";
+                                binding.Value._property = "Text";
                             }
 
                             // Controls have their Text assigned directly; anything else is found
                             // by reflection, so the target must be a public writable string
                             // property with exactly the stored name.
-                            if ((keyValuePair.Key is Control) && ("Text".Equals(keyValuePair.Value._property)))
+                            if ((binding.Key is Control) && ("Text".Equals(binding.Value._property)))
                             {
-                                ((Control) keyValuePair.Key).Text = ResourceManager.GetString(keyValuePair.Value._resourceId, cultureInfo);
+                                ((Control) binding.Key).Text = ResourceManager.GetString(binding.Value._resourceId, cultureInfo);
                             }
                             else
                             {
-                                PropertyInfo prop = keyValuePair.Key.GetType().GetProperty(keyValuePair.Value._property,
+                                PropertyInfo prop = binding.Key.GetType().GetProperty(binding.Value._property,
                                     typeof (string));
 
                                 if ((prop != null) && (prop.CanWrite))
                                 {
-                                    prop.SetValue(keyValuePair.Key,
-                                        ResourceManager.GetString(keyValuePair.Value._resourceId, cultureInfo), null);
+                                    prop.SetValue(binding.Key,
+                                        ResourceManager.GetString(binding.Value._resourceId, cultureInfo), null);
                                 }
                             }
                         }
