@@ -848,8 +848,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
             {
                 // Only already-built children are used. If the group was never expanded, a
                 // double-click does nothing and returns false.
-                ArrayList children = _children;
-                if (children != null)
+                if (_children != null)
                 {
                     int len = _children.Count;
                     // open the first child

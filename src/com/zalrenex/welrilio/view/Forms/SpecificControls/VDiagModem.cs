@@ -693,8 +693,7 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
             var untilLaunchAM = (DateTime)((object[])p)[1];
             // The warm-up runs at once, before the wait, so the modem is already up when measuring
             // starts.
-            var warmUpVar = _actionWarmUp;
-            if (warmUpVar != null)
+            if (_actionWarmUp != null)
             {
                 CommunicationServices.getInstance().LaunchAction(_actionWarmUp, _waitedSensor, false);
             }
