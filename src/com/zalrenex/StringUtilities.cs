@@ -59,7 +59,7 @@ namespace com.zalrenex {
       return bs.Length != 0 ? StringUtilities._encoding.GetString(bs) : string.Empty;
     }
 
-    public static byte[] string2Bytes(string s) => StringUtilities.string2Bytes(s, (Encoding) null);
+    public static byte[] string2Bytes(string s) => StringUtilities.string2Bytes(s, null);
 
     /// <summary>
     /// A null encoding means the 8-bit encoding above.
@@ -265,7 +265,7 @@ namespace com.zalrenex {
       if (res[1] < 0)
         res[1] = max + 1 + res[1];
       if (res[0] < 0 && res[1] < 0)
-        return (int[]) null;
+        return null;
       if (res[0] < 0)
         res[0] = 0;
       if (res[1] < 0)
@@ -876,7 +876,7 @@ namespace com.zalrenex {
               string digits = s.Substring(digitsBegin, digitsLength);
               if (digitsLength == 12)
                 digits = digits[0] < '7' ? "20" + digits : "19" + digits;
-              if (DateTime.TryParseExact(digits, "yyyyMMddHHmmss", (IFormatProvider) null, DateTimeStyles.AssumeLocal, out result))
+              if (DateTime.TryParseExact(digits, "yyyyMMddHHmmss", null, DateTimeStyles.AssumeLocal, out result))
               {
                 begin = digitsBegin;
                 len = digitsLength;
@@ -957,12 +957,12 @@ namespace com.zalrenex {
     public static string getTranslation(string name, string ifNoValue, CultureInfo culture, ResourceManager[] trans)
     {
       ITranslationProvider[] transFromResource = TranslationProviderFromResource.fromResources(trans);
-      return StringUtilities.getTranslation(name, ifNoValue, culture, transFromResource, (List<string>) null, (string[]) null);
+      return StringUtilities.getTranslation(name, ifNoValue, culture, transFromResource, null, null);
     }
 
     public static string getTranslation(string name, string ifNoValue, CultureInfo culture, ITranslationProvider[] trans)
     {
-      return StringUtilities.getTranslation(name, ifNoValue, culture, trans, (List<string>) null, (string[]) null);
+      return StringUtilities.getTranslation(name, ifNoValue, culture, trans, null, null);
     }
 
     /// <summary>
@@ -1002,9 +1002,9 @@ namespace com.zalrenex {
     public static TranslationToken resolveTranslationToken(string text, int start, CultureInfo culture, ITranslationProvider[] trans)
     {
       TranslationToken outToken = new TranslationToken();
-      if (StringUtilities.resolveTranslationToken("", text, start, (StringBuilder) null, culture, trans, (List<string>) null, (string[]) null, outToken) >= 0)
+      if (StringUtilities.resolveTranslationToken("", text, start, null, culture, trans, null, null, outToken) >= 0)
         return outToken;
-      return (TranslationToken) null;
+      return null;
     }
 
     /// <summary>
@@ -1224,7 +1224,7 @@ namespace com.zalrenex {
           // Starts the result with the text before the first token. A capacity of twice the length
           // leaves room for expansions.
           stringBuilder = new StringBuilder(translation, 0, startIndex, translation.Length * 2);
-          while ((next = StringUtilities.resolveTranslationToken(name, translation, startIndex, stringBuilder, culture, trans, parents, values, (TranslationToken) null)) >= 0)
+          while ((next = StringUtilities.resolveTranslationToken(name, translation, startIndex, stringBuilder, culture, trans, parents, values, null)) >= 0)
             startIndex = next;
           // A return of -1 ends the loop. Whatever follows the last consumed token is copied here.
           if (startIndex < translation.Length)
@@ -1335,7 +1335,7 @@ namespace com.zalrenex {
       if (s == null)
         return null;
       bool escaped = false;
-      StringParseResultElement current = (StringParseResultElement) null;
+      StringParseResultElement current = null;
       for (int index = 0; index < s.Length; ++index)
       {
         char ch = s[index];
@@ -1504,8 +1504,8 @@ namespace com.zalrenex {
       if (cronlines == null || cronlines.Length == 0)
         return string.Empty;
       int minPeriod = int.MaxValue;
-      CronLine minCronLine = (CronLine) null;
-      CronLine maxCronLine = (CronLine) null;
+      CronLine minCronLine = null;
+      CronLine maxCronLine = null;
       int maxPeriod = int.MinValue;
       if (shortstring && cronlines.Length > 1)
       {
@@ -1738,12 +1738,12 @@ namespace com.zalrenex {
 
     public static string getTimespanFormat(char type, int value)
     {
-      return StringUtilities.getTimespanFormat(type, value, true, (string) null);
+      return StringUtilities.getTimespanFormat(type, value, true, null);
     }
 
     public static string getTimespanFormat(char type, int value, bool shortString)
     {
-      return StringUtilities.getTimespanFormat(type, value, shortString, (string) null);
+      return StringUtilities.getTimespanFormat(type, value, shortString, null);
     }
 
     /// <summary>
