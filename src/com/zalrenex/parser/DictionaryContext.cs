@@ -14,7 +14,7 @@ namespace com.zalrenex.parser
     protected bool _canCreateValues = true;
     protected bool _alwaysUpdateInner = true;
 
-    public DictionaryContext() : this((IContext)null)
+    public DictionaryContext() : this(null)
     {
     }
 

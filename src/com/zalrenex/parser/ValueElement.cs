@@ -16,7 +16,7 @@ namespace com.zalrenex.parser
     /// <summary>
     /// Shared instances; callers must not change them through the protected setters of subclasses.
     /// </summary>
-    public static ValueElement NullElement = new ValueElement((string) null);
+    public static ValueElement NullElement = new ValueElement(null);
     public static ValueElement TrueElement = new ValueElement((double) 1);
     public static ValueElement FalseElement = new ValueElement((double) 0);
 

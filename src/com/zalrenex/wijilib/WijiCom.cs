@@ -2178,7 +2178,7 @@ namespace com.zalrenex.wijilib {
                     if (counter > 0)
                     {
                         // Vérifier d'abord que le point d'accès répond
-                        result = this._comLink.SendText((string)null, "", true, false, null, true, ComTimeout, false);
+                        result = this._comLink.SendText(null, "", true, false, null, true, ComTimeout, false);
                         if (result.MessageNumber >= 0)
                         {
                             result = this._comLink.SendText(null, message, echoSharpIsWaitedResponse, echoSharpIsWaitedResponse, waitedResponses, true, giventimeout, false);

@@ -34,7 +34,7 @@ namespace com.zalrenex.welrilio.model
 				// Unique blocks keep an empty name, so getTemplatesString leaves them out of the
 				// listing.
 				if ((String.IsNullOrEmpty(name))&&!kvp.Value.isUniqueBlock())
-					name = kvp.Value.getTranslatedName((System.Globalization.CultureInfo)null);
+					name = kvp.Value.getTranslatedName(null);
 				_templatesInfos[kvp.Key] = name;
 			}
 			// The result is discarded; only the call itself happens here.
@@ -126,7 +126,7 @@ namespace com.zalrenex.welrilio.model
 			List<string> names = new List<String>();
 			foreach (IBlockInfo template in this.getTemplates())
 			{
-				names.Add(template.getTranslatedName((System.Globalization.CultureInfo)null));
+				names.Add(template.getTranslatedName(null));
 			}
 			return names.ToArray();
 		}

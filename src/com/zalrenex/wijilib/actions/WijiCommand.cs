@@ -82,7 +82,7 @@ namespace com.zalrenex.wijilib.actions
         /// The cast to object[] picks the array overload; a bare null would be ambiguous between
         /// the object and object[] constructors.
         /// </summary>
-        public WijiCommand(Commands command, int timeout, bool waitsharp) : this(command, (object[])null, timeout, -1, 0, waitsharp, null)
+        public WijiCommand(Commands command, int timeout, bool waitsharp) : this(command, null, timeout, -1, 0, waitsharp, null)
         {
 
         }

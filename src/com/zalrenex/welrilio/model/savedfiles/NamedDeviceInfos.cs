@@ -324,7 +324,7 @@ namespace com.zalrenex.welrilio.model.savedfiles {
                                 for(int j=0, Nj=types.Count; j<Nj; j++) {
                                         DataFileDataTypeInfo dataType;
                                         if(!dataTypes.TryGetValue(types[j].getDataTypeString(), out dataType)) {
-                                                dataType=new DataFileDataTypeInfo(parent, (DataFileDataTypeInfo)null);
+                                                dataType=new DataFileDataTypeInfo(parent, null);
                                                 dataTypes[types[j].getDataTypeString()]=dataType;
                                         }
                                         dataType.addChild(types[j]);

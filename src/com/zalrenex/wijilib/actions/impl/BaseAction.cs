@@ -1147,14 +1147,14 @@ namespace com.zalrenex.wijilib.actions.impl
                 cr = _wijiCom.SendAndGetResult(null, 75000, true, 1, "# ", "$ ");
                 if (cr.MessageNumber > 0)
                 {
-                    cr = _wijiCom.SendAndGetResult("", 4000, true, 1, (string[])null);
+                    cr = _wijiCom.SendAndGetResult("", 4000, true, 1, null);
                 }
                 if (cr.MessageNumber != 0)
                 {
-                    cr = _wijiCom.SendAndGetResult("", 4000, true, 1, (string[])null);
+                    cr = _wijiCom.SendAndGetResult("", 4000, true, 1, null);
                 }
 
-                cr = _wijiCom.SendAndGetResult("", 5000, true, 6, (string[])null);
+                cr = _wijiCom.SendAndGetResult("", 5000, true, 6, null);
                 if (cr.MessageNumber == 0)
                 {
                     return;

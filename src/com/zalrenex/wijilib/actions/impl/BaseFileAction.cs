@@ -792,7 +792,7 @@ namespace com.zalrenex.wijilib.actions.impl
                                     bool ok = true;
                                     if (deviceSideNewestIndex < 0)
                                     {
-                                        rs = _wijiCom.SendAndGetResult("", 1000, true, (string[])null);
+                                        rs = _wijiCom.SendAndGetResult("", 1000, true, null);
 
                                         // A "BB" reply with no result means the sensor is still in
                                         // the transfer prompt, so a cancel sequence is written and
@@ -802,7 +802,7 @@ namespace com.zalrenex.wijilib.actions.impl
                                             this._comLink.Write(WijiCom.Terminal_CAN_SEQ_RETURN);
                                             this._wijiCom.Sleep(100);
 
-                                            rs = _wijiCom.SendAndGetResult("", 1000, true, (string[])null);
+                                            rs = _wijiCom.SendAndGetResult("", 1000, true, null);
                                             if (rs.MessageNumber < 0)
                                                 ok = false;
                                         }
@@ -983,7 +983,7 @@ namespace com.zalrenex.wijilib.actions.impl
                             {
                                 foreach (string s in lstFolders)
                                 {
-                                    _wijiCom.Send(getCurrentLanguage().getCommand(Commands.maintainFolder, s), 1000, true, (string[])null);
+                                    _wijiCom.Send(getCurrentLanguage().getCommand(Commands.maintainFolder, s), 1000, true, null);
                                 }
                             }
 
@@ -1340,7 +1340,7 @@ namespace com.zalrenex.wijilib.actions.impl
 
                             if (res == codesRetour.Ok)
                             {
-                                _wijiCom.Send("", 1000, true, (string[])null);
+                                _wijiCom.Send("", 1000, true, null);
                                 // When the requested file came back empty but the batch held more
                                 // files, the first non-empty one becomes the result.
                                 if ((file.Stream.Length == 0) && (l.Count > 1))
