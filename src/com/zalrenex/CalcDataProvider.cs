@@ -112,7 +112,7 @@ namespace com.zalrenex {
 		}
 
 		public DateTime getFirstDataDate() {
-			return ((IDataProvider)(_baseDataProvider)).getFirstDataDate();
+			return _baseDataProvider.getFirstDataDate();
         }
 		protected bool isMyDataTypeProbe(IDataTypeProbe dtp) {
 			// Accepts a probe equal by reference or by its own equals method; a null probe that is
@@ -125,7 +125,7 @@ namespace com.zalrenex {
         }
 
 		public DateTime getLastDataDate() {
-			return ((IDataProvider)(_baseDataProvider)).getLastDataDate();
+			return _baseDataProvider.getLastDataDate();
         }
 
 		public DateTime getLastDataDate(IDataTypeProbe dtp) {
@@ -162,7 +162,7 @@ namespace com.zalrenex {
         }
 
 		public DateTime getDateAfter(DateTime date) {
-			return ((IDataProvider)(_baseDataProvider)).getDateAfter(date);
+			return _baseDataProvider.getDateAfter(date);
         }
 
 		public DateTime getDateAfter(DateTime date, IDataTypeProbe dtp) {
@@ -178,7 +178,7 @@ namespace com.zalrenex {
 		public IMeasurement[] getAsMeasurementArray() {
             List<IMeasurement> lst = new List<IMeasurement>();
 			foreach (Doublet<DateTime, double> d in this.getDoubleValueEnumerator()) {
-				lst.Add((IMeasurement)(new Measurement(d.Key, (IDataProvider)this, new object[] { d.Value })));
+				lst.Add(new Measurement(d.Key, this, new object[] { d.Value }));
 			}
 			return lst.ToArray();
         }

@@ -87,7 +87,7 @@ namespace com.zalrenex
             {
                 // Walks the base readings after begin up to and including end; begin itself is
                 // excluded.
-                date = ((IDataProvider)_baseDataProvider).getDateAfter(date); // begin is in the period, it must find at least one date past begin.
+                date = _baseDataProvider.getDateAfter(date); // begin is in the period, it must find at least one date past begin.
                 if (date != DateTime.MinValue && date <= end)
                 {
                     double dVal = _baseDataProvider.getDoubleValueAt(date);

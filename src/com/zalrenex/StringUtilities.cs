@@ -11,7 +11,7 @@ namespace com.zalrenex {
   /// </summary>
   /// <lang eng>General string cleaning and manipulation functions.</lang>
   public static class StringUtilities {
-    private static StringUtilities.ReverseComparer<string> inverseOrdinal = new StringUtilities.ReverseComparer<string>((IComparer<string>) StringComparer.Ordinal);
+    private static StringUtilities.ReverseComparer<string> inverseOrdinal = new StringUtilities.ReverseComparer<string>(StringComparer.Ordinal);
     /// <summary>
     /// ISO-8859-1 maps bytes 0-255 one-to-one to chars U+0000-U+00FF. Byte arrays therefore
     /// round-trip through strings, and byte offsets equal char positions.
@@ -1893,25 +1893,25 @@ namespace com.zalrenex {
     {
       // "r" gives text that parses back to the same double. That text can be in exponent form,
       // which the shared overload removes.
-      StringUtilities.printFloatString(sb, d.ToString("r", (IFormatProvider) ci), ci, minInfinityValue, nanValue, maxInfinityValue);
+      StringUtilities.printFloatString(sb, d.ToString("r", ci), ci, minInfinityValue, nanValue, maxInfinityValue);
     }
 
     public static void printFloatString(StringBuilder sb, float f, CultureInfo ci, string minInfinityValue, string nanValue, string maxInfinityValue)
     {
-      StringUtilities.printFloatString(sb, f.ToString("r", (IFormatProvider) ci), ci, minInfinityValue, nanValue, maxInfinityValue);
+      StringUtilities.printFloatString(sb, f.ToString("r", ci), ci, minInfinityValue, nanValue, maxInfinityValue);
     }
 
     public static string getFloatString(double d, CultureInfo ci, string minInfinityValue, string nanValue, string maxInfinityValue)
     {
       StringBuilder sb = new StringBuilder();
-      StringUtilities.printFloatString(sb, d.ToString("r", (IFormatProvider) ci), ci, minInfinityValue, nanValue, maxInfinityValue);
+      StringUtilities.printFloatString(sb, d.ToString("r", ci), ci, minInfinityValue, nanValue, maxInfinityValue);
       return sb.ToString();
     }
 
     public static string getFloatString(float f, CultureInfo ci, string minInfinityValue, string nanValue, string maxInfinityValue)
     {
       StringBuilder sb = new StringBuilder();
-      StringUtilities.printFloatString(sb, f.ToString("r", (IFormatProvider) ci), ci, minInfinityValue, nanValue, maxInfinityValue);
+      StringUtilities.printFloatString(sb, f.ToString("r", ci), ci, minInfinityValue, nanValue, maxInfinityValue);
       return sb.ToString();
     }
 
@@ -1924,7 +1924,7 @@ namespace com.zalrenex {
     {
       StringBuilder sb = new StringBuilder();
       // Up to 30 significant digits; any exponent form is expanded by the shared overload.
-      StringUtilities.printFloatString(sb, f.ToString("G30", (IFormatProvider) ci), ci, minInfinityValue, nanValue, maxInfinityValue);
+      StringUtilities.printFloatString(sb, f.ToString("G30", ci), ci, minInfinityValue, nanValue, maxInfinityValue);
       return sb.ToString();
     }
 

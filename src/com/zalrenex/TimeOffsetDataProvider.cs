@@ -246,7 +246,7 @@ namespace com.zalrenex
             // getDataIndice stay valid for this provider.
             IDataTypeProbe[] types = _dataProvider.getDataTypesProbes();
             IDataTypeProbe[] ret = new IDataTypeProbe[types.Length];
-            IFilterDefinition fd = (IFilterDefinition)def;
+            IFilterDefinition fd = def;
             for (int i = 0; i < types.Length; i++)
             {
                 ret[i] = AdvancedDataTypeProbe.getDt(types[i], fd);
@@ -267,7 +267,7 @@ namespace com.zalrenex
                 // Fallback that rebuilds a definition from the offset alone; any other settings of
                 // the original definition are not carried over.
                 TimeOffsetFilterDefinition def = new TimeOffsetFilterDefinition(_secondsOffset);
-                IFilterDefinition fd = (IFilterDefinition)def;
+                IFilterDefinition fd = def;
                 for (int i = 0; i < types.Length; i++)
                 {
                     ret[i] = AdvancedDataTypeProbe.getDt(types[i], fd);

@@ -114,7 +114,7 @@ namespace com.zalrenex.wijilib.actions.impl
 				if (dvc != null) {
 					// The cast throws when the state is not an IFirmwareState; the catch then
 					// turns it into false.
-					return DeviceInformations.supportsFlashConfigBackup (_sensorName, (IFirmwareState)dvc);
+					return DeviceInformations.supportsFlashConfigBackup (_sensorName, dvc);
 				}
             }
             catch
