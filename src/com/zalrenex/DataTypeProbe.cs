@@ -278,7 +278,7 @@ namespace com.zalrenex
         {
             if (!_fixedDataType.HasValue)
             {
-                _fixedDataType = (DataTypes)DataTypeManager.convertToDataType(this._importDataTypeId);
+                _fixedDataType = DataTypeManager.convertToDataType(this._importDataTypeId);
             }
             return _fixedDataType.Value;
         }

@@ -502,7 +502,7 @@ namespace com.zalrenex
             // {"a":{"b":{"c":1}},"d":2} leaves {"d":2}.
             foreach (var p in l)
             {
-                JToken prop = (JToken)jt.SelectToken(p, false);
+                JToken prop = jt.SelectToken(p, false);
                 //make sure to get the parent, so that it removes the whole pair, and the empty children tag
                 if (prop.Parent is JProperty)
                 {

@@ -743,7 +743,7 @@ namespace com.zalrenex.parser
                     }
                     else
                     {
-                        _blocks.Add((IncludeBlock)block);
+                        _blocks.Add(block);
                         return block;
                     }
 

@@ -137,7 +137,7 @@ namespace com.zalrenex.wijilib.config.paramsHolder
 						if (_hasPlaceHolder && !_dontInterpretString)
 							value = updateValueWithFormat(value);
 						if ((value == null && _currentValue != null)
-							|| ((!(_currentValue is String) && value != null) || (_currentValue is String && (String)_currentValue != (String)value)))
+							|| ((!(_currentValue is String) && value != null) || (_currentValue is String && (String)_currentValue != value)))
 						{
 							newValue = value;
 							change = true;

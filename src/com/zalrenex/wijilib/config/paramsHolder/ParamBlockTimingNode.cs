@@ -94,7 +94,7 @@ namespace com.zalrenex.wijilib.config.paramsHolder
                 }
             }
 
-            if (!(_currentValue is string) || (string)val !=(string)_currentValue)
+            if (!(_currentValue is string) || val !=(string)_currentValue)
             {
                 object oldValue = this._currentValue;
                 this._currentValue = val;
