@@ -140,7 +140,7 @@ namespace com.zalrenex {
       foreach (T obj in objects)
       {
         string s = string.Empty;
-        if ((object) obj != null)
+        if (obj != null)
         {
           s = obj.ToString();
           if (s == null)

@@ -2826,13 +2826,13 @@ namespace com.zalrenex.wijilib {
                 this.removeEventLauncher((IEventLauncher)o);
             }
             // Removes the async plugin or test set only if it is the instance currently held.
-            if ((o is IAsyncWijiCom && o == (object)this._asyncPlugin))
+            if ((o is IAsyncWijiCom && o == this._asyncPlugin))
             {
                 this._asyncPlugin = null;
             }
             if ((o is TempCommunicationTests))
             {
-                if (o == (object)this._tests)
+                if (o == this._tests)
                 {
                     this._tests = null;
                 }

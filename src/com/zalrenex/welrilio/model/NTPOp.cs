@@ -2055,7 +2055,7 @@ namespace com.zalrenex.welrilio.model
                         field = field.Substring(6);
                     // The value is read from the loaded configuration. It is answered only when
                     // that lookup returns something.
-                    if ((object)this == _device.getLoadedParams())
+                    if (this == _device.getLoadedParams())
                         e.setNewValue(_paramsHolder.getValue(field, ParamReturnType.ASINOUT));
                     else if (_device.getLoadedParams() != null && _device.getLoadedParams().getTemplatedParams() != null)
                         e.setNewValue(_device.getLoadedParams().getTemplatedParams().getValue(field, true));

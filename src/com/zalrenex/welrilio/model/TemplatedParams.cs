@@ -1779,7 +1779,7 @@ namespace com.zalrenex.welrilio.model {
                 }
                 // A single space is stored when no lines were found at all, so the cron field is
                 // set but holds no real line.
-                localDic[ct.getCron()] = mainCron == null ? (object)" " : mainCron;
+                localDic[ct.getCron()] = mainCron == null ? " " : mainCron;
                 if (auxCron != null && ct.getAuxCron() != null) {
                     localDic[ct.getAuxCron().getValue()] = auxCron;
                 }

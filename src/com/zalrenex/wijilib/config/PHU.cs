@@ -34,7 +34,7 @@ namespace com.zalrenex.wijilib.config
         {
             double d1 = (x == null ? -1 : x.getUiWeight());
             double d2 = (y == null ? -1 : y.getUiWeight());
-            if (d1 >= 0 && d2 >= 0 && (object)x.getTemplate() != (object)y.getTemplate())
+            if (d1 >= 0 && d2 >= 0 && x.getTemplate() != y.getTemplate())
             {
                 return PHU.Compare(x.getTemplate(), y.getTemplate());
             }
