@@ -88,14 +88,14 @@ namespace com.zalrenex
                         if (probe == -1)
                             probe = (c - '0');
                         else
-                            probe = (int)(probe * 10 + (c - '0'));
+                            probe = probe * 10 + (c - '0');
                     }
                     else
                     {
                         if (dataType == -1)
                             dataType = (c - '0');
                         else
-                            dataType = (int)(dataType * 10 + (c - '0'));
+                            dataType = dataType * 10 + (c - '0');
                     }
                 }
                 else

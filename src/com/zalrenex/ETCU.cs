@@ -20,7 +20,7 @@ namespace com.zalrenex
                 }
                 else if (epoch != Int64.MinValue)
                 {
-                    return EPOCH0.AddSeconds((double)epoch);
+                    return EPOCH0.AddSeconds(epoch);
                 }
             }
             catch (Exception)

@@ -434,7 +434,7 @@ namespace com.zalrenex {
       for (int index = offset; index < offset + length; ++index)
       {
         endIndex = index + 1;
-        long digit = (long) ((byte) s[index] - 48);
+        long digit = (byte) s[index] - 48;
         if (digit >= 0L && digit <= 9L)
         {
           value = value * 16L + digit;
@@ -445,9 +445,9 @@ namespace com.zalrenex {
           minusIndex = index;
         else
         {
-          long letter = (long) ((byte) s[index] - 65);
+          long letter = (byte) s[index] - 65;
           if (letter > 5L)
-            letter = (long) ((byte) s[index] - 97);
+            letter = (byte) s[index] - 97;
           if (letter >= 0L && letter <= 5L)
           {
             value = value * 16L + letter + 10L;
@@ -485,10 +485,10 @@ namespace com.zalrenex {
       {
         byte value;
         if (s[index] >= '0' && s[index] <= '9')
-          value = (byte) ((uint) ((int) s[index] - 48) << 4);
+          value = (byte) ((uint) (s[index] - 48) << 4);
         else if (s[index] >= 'A' && s[index] <= 'F')
         {
-          value = (byte) ((uint) ((int) s[index] - 65 + 10) << 4);
+          value = (byte) ((uint) (s[index] - 65 + 10) << 4);
         }
         else
         {
@@ -497,10 +497,10 @@ namespace com.zalrenex {
           continue;
         }
         if (s[index + 1] >= '0' && s[index + 1] <= '9')
-          value += (byte) ((uint) s[index + 1] - 48U);
+          value += (byte) (s[index + 1] - 48U);
         else if (s[index + 1] >= 'A' && s[index + 1] <= 'F')
         {
-          value += (byte) ((int) s[index + 1] - 65 + 10);
+          value += (byte) (s[index + 1] - 65 + 10);
         }
         else
         {
@@ -569,7 +569,7 @@ namespace com.zalrenex {
           if (digit >= 0 && digit <= 9)
           {
             firstDigit = index;
-            value = (Decimal) digit;
+            value = digit;
             // A dot just before the first digit makes that digit the first fraction digit.
             if (dotIndex == index - 1)
               value /= new Decimal(10);
@@ -582,9 +582,9 @@ namespace com.zalrenex {
         else if (digit >= 0 && digit <= 9)
         {
           if (dotIndex < 0)
-            value = value * new Decimal(10) + (Decimal) digit;
+            value = value * new Decimal(10) + digit;
           else
-            value += (Decimal) digit / (Decimal) Math.Pow(10.0, (double) (index - dotIndex));
+            value += (Decimal) digit / (Decimal) Math.Pow(10.0, index - dotIndex);
         }
         else if (dotIndex < 0 && s[index] == '.')
           dotIndex = index;

@@ -275,9 +275,9 @@ namespace com.zalrenex
                 // array.
                 int f = nameIndices[i];
                 int e;
-                for (e = f; names[e] != (byte)0; e++) {
+                for (e = f; names[e] != 0; e++) {
                 }
-                tz[i] = new TZType(Encoding.ASCII.GetString(names, f, e - f), offsets[i], daylightOffsets[i] != (byte)
+                tz[i] = new TZType(Encoding.ASCII.GetString(names, f, e - f), offsets[i], daylightOffsets[i] !=
 0);
             }
             // Each leap record holds two values, a time and a correction, so the array is twice
@@ -432,7 +432,7 @@ namespace com.zalrenex
             for (int i = 0; i < names.Count; i++) {
                 byte[] bn = Encoding.ASCII.GetBytes(names[i]);
                 stream.Write(bn, 0, bn.Length);
-                stream.WriteByte((byte)0);
+                stream.WriteByte(0);
             }
             if (writeLeap) {
                 for (int i = 0; i < leapSecs.Length; i++) {

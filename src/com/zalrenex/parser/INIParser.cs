@@ -307,9 +307,9 @@ namespace com.zalrenex.parser
                 if (_lineSeparator == null)
                 {
                     // Check if linefeed
-                    if (chartmp == (int)'\r' || chartmp == (int)'\n')
+                    if (chartmp == '\r' || chartmp == '\n')
                     {
-                        if (iChar == (int)'\r' || iChar == (int)'\n')
+                        if (iChar == '\r' || iChar == '\n')
                         {
                             if (iChar != chartmp)
                             {

@@ -17,8 +17,8 @@ namespace com.zalrenex.parser
     /// Shared instances; callers must not change them through the protected setters of subclasses.
     /// </summary>
     public static ValueElement NullElement = new ValueElement(null);
-    public static ValueElement TrueElement = new ValueElement((double) 1);
-    public static ValueElement FalseElement = new ValueElement((double) 0);
+    public static ValueElement TrueElement = new ValueElement(1);
+    public static ValueElement FalseElement = new ValueElement(0);
 
     protected ValueElement() { }
 

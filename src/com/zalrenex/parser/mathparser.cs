@@ -2380,13 +2380,13 @@ namespace com.zalrenex.parser
             if (me is VariableInfo)
             {
                 VariableInfo vi = me as VariableInfo;
-                if (vi.operatorCanBeginWith(str, (int)index, length))
+                if (vi.operatorCanBeginWith(str, index, length))
                 {
                     return true;
                 }
             }
             // on teste pas l'égalité, sinon exec <infile.pl  => getNextToken exec et < car exec trouvé et il n'y a pas plus long
-            else if (me.getName().Length > length && me.isNameStartsWith(str, (int)index, length))
+            else if (me.getName().Length > length && me.isNameStartsWith(str, index, length))
             {
                 return true;
             }
@@ -2396,7 +2396,7 @@ namespace com.zalrenex.parser
         {
             for (int i = 0; i < _operators.Count; i++)
             {
-                if (operatorBeginsWith(_operators[i], str, (int)index, length))
+                if (operatorBeginsWith(_operators[i], str, index, length))
                 {
                     return _operators[i];
                 }
@@ -2548,7 +2548,7 @@ namespace com.zalrenex.parser
                         // Any operator whose name is longer than the text read so far and starts
                         // with it keeps the scan going. The token is closed only when no longer
                         // candidate exists.
-                        if (_operators[j].getName().Length > (i + 1 - index) && _operators[j].isNameStartsWith(str, (int)index, (i + 1 - index)))
+                        if (_operators[j].getName().Length > (i + 1 - index) && _operators[j].isNameStartsWith(str, index, (i + 1 - index)))
                         {
                             isok = false;
                         }
