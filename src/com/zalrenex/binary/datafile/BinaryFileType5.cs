@@ -271,7 +271,7 @@ namespace com.zalrenex.binary.datafile
                 {
                     if (_dataInfos[i + offsetSimple] != null)
                     {
-                        _usedDataTypesInfos[i] = DataTypeProbe.get((int)_dataInfos[i + offsetSimple].getDataId(), (int)_dataInfos[i + offsetSimple].getProbe());
+                        _usedDataTypesInfos[i] = DataTypeProbe.get(_dataInfos[i + offsetSimple].getDataId(), _dataInfos[i + offsetSimple].getProbe());
                     }
                 }
             }
@@ -329,13 +329,13 @@ namespace com.zalrenex.binary.datafile
                             _probesCounters = new Dictionary<int,byte>();
                         }
                         byte ptype;
-                        if (!_probesCounters.TryGetValue((int)di.getDataId(), out ptype))
+                        if (!_probesCounters.TryGetValue(di.getDataId(), out ptype))
                         {
                             ptype = 0;
                         }
                         // Probe is the repeat index of the data id: the second temperature field
                         // gets probe 1, the first probe 0.
-                        _probesCounters[(int)di.getDataId()] = (byte)(ptype + 1);
+                        _probesCounters[di.getDataId()] = (byte)(ptype + 1);
                         ((DataInfos)di).setProbe(ptype);
                     }
                 }

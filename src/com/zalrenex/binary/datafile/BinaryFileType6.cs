@@ -144,11 +144,11 @@ public class BinaryFileType6 : BinaryFileType5
 					{
 						_probEvents = new Dictionary<int, byte>();
 					}
-					if (!_probEvents.TryGetValue((int)dataInfos.getDataId(), out var v))
+					if (!_probEvents.TryGetValue(dataInfos.getDataId(), out var v))
                     {
 						v = 0;
                     }
-					_probEvents[(int)dataInfos.getDataId()] = (byte)(v + 1);
+					_probEvents[dataInfos.getDataId()] = (byte)(v + 1);
 					dis.setProbe(v);
 				}					
 			}

@@ -294,7 +294,7 @@ public class BinaryFileType9 : IBinaryFile
 				// their 16-bit bit pattern.
 				Utilities.writeInt16(result, 1, (short)allLines.Length);
 				Utilities.writeInt16(result, 3, (short)dim1);
-                Utilities.writeInt16(result, 5, (short)0);
+                Utilities.writeInt16(result, 5, 0);
                 off = HeaderSize;
 			}
 			for (int j = 0; j < dim1; j++)

@@ -39,7 +39,7 @@ namespace com.zalrenex.binary.export.columns{
 
 		public IDataTypeProbe getDataTypeProbe(){
 			if (_dtp == null)
-				_dtp = DataTypeProbe.get(_dataType, (int)_probe);
+				_dtp = DataTypeProbe.get(_dataType, _probe);
 			return _dtp;
 		}
 		
