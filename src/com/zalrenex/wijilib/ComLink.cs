@@ -502,7 +502,7 @@ namespace com.zalrenex.wijilib {
             // This keeps only the milliseconds past the last whole second since lastSeen. For
             // example, 2350 ms elapsed leaves 350, so the result is 650 ms to the next second
             // boundary.
-            f -= (int) ( f                                           / 1000 ) * 1000;
+            f -= ( f                                           / 1000 ) * 1000;
             return 1000                                  - f;
         }
 

@@ -313,11 +313,11 @@ namespace com.zalrenex.wijilib {
                         if(FirmwareSoftwareType == 1) {
                             // Example: 0x12345678 gives aid 0x45 here, 0x5 in the other branch,
                             // and cid 0x123.
-                            this._aid = (int)(((long)twelveLowestBits.Value & 0xF_F000L) >> 12);
+                            this._aid = (int)((twelveLowestBits.Value & 0xF_F000L) >> 12);
                         } else {
-                            this._aid = (int)(((long)twelveLowestBits.Value & 0xF000L) >> 12);
+                            this._aid = (int)((twelveLowestBits.Value & 0xF000L) >> 12);
                         }
-                        this._cid = (int)(((long)twelveLowestBits.Value & 0xFFF0_0000L) >> 20);
+                        this._cid = (int)((twelveLowestBits.Value & 0xFFF0_0000L) >> 20);
                         return 1; // Good value from command line
                     }
                     return 0;

@@ -1648,11 +1648,11 @@ namespace com.zalrenex.welrilio.model
 
                     if (index == 0)
                     {
-                        _realEchoFilterY[(int)indexfake] = (_echoFilter[0]);
+                        _realEchoFilterY[indexfake] = (_echoFilter[0]);
                     }
                     else
                     {
-                        _realEchoFilterY[(int)indexfake] = (_echoFilter[(int)index]);
+                        _realEchoFilterY[indexfake] = (_echoFilter[index]);
                     }
 
                     indexfake--;
@@ -1671,10 +1671,10 @@ namespace com.zalrenex.welrilio.model
                     }
                     if(index >= _realEchoFilterY.Length)
                     {
-                        _realEchoFilterY[(int)indexfake] = (_echoFilter[_realEchoFilterY.Length - 1]);
+                        _realEchoFilterY[indexfake] = (_echoFilter[_realEchoFilterY.Length - 1]);
                     } else
                     {
-                        _realEchoFilterY[(int)indexfake] = (_echoFilter[(int)index]);
+                        _realEchoFilterY[indexfake] = (_echoFilter[index]);
                     }
 
                     indexfake++;

@@ -949,7 +949,7 @@ namespace com.zalrenex.welrilio.model
                     int[] ids = _device.getDeviceState().getPeriphIdsFromStringDesc(peripherals, 0, out isId);
                     // A description that resolves to a single id gives that id as a number.
                     // Otherwise all the ids are joined with commas.
-                    if (isId && ids.Length == 1) return new ValueElement((double)ids[0]);
+                    if (isId && ids.Length == 1) return new ValueElement(ids[0]);
                     if (ids == null) return new ArrayValueElement(new MathElement[0]);
                     String ret = "";
                     for (int i = 0; i < ids.Length; i++)
@@ -968,7 +968,7 @@ namespace com.zalrenex.welrilio.model
                     bool isId = false;
                     int[] ids = _device.getDeviceState().getPeriphIdsFromStringDesc(peripherals, 0, out isId);
                     if (ids == null) return new ValueElement(0.0);
-                    return new ValueElement((double)ids.Length);
+                    return new ValueElement(ids.Length);
                 }
 
                 else if (operatorInfo.getName() == "records")
@@ -1004,7 +1004,7 @@ namespace com.zalrenex.welrilio.model
                             }
                         }
                     }
-                    return new ValueElement((double)count);
+                    return new ValueElement(count);
                 }
                 else if (operatorInfo.getName() == "findOutputs")
                 {  // find _outputs*

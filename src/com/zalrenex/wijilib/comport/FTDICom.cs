@@ -600,7 +600,7 @@ namespace com.zalrenex.wijilib.comport
             byte[] buf = new byte[1];
             if(this.Read(timeout, buf, 0, 1) == 1)
             {
-                return (int)(buf[0]);
+                return buf[0];
             }
             return -1;
         }

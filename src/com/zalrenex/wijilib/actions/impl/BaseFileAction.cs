@@ -81,7 +81,7 @@ namespace com.zalrenex.wijilib.actions.impl
                 return -1;
             }
 
-            return (int)datas[10];
+            return datas[10];
         }
 
         /// <summary>
@@ -742,7 +742,7 @@ namespace com.zalrenex.wijilib.actions.impl
 
                         // 1 means the YMODEM start message and 2 means the "BB" marker; both mean
                         // the receiver is ready.
-                        if ((rs.MessageNumber == 1) || ((int)rs.MessageNumber == 2))
+                        if ((rs.MessageNumber == 1) || (rs.MessageNumber == 2))
                         {
                             sendResult = rs.MessageNumber;
                             // A trailing "C" shows the receiver has already issued its CRC-mode
@@ -917,7 +917,7 @@ namespace com.zalrenex.wijilib.actions.impl
                                             }
                                         }
                                     }
-                                    else if ((int)rs.MessageNumber == (int)2) //already in bootloader
+                                    else if (rs.MessageNumber == 2) //already in bootloader
                                     {
                                         if (deviceSideNewestIndex >= 0)
                                         {

@@ -18,7 +18,7 @@ namespace com.zalrenex.wijilib.actions.impl
 
 		private GetParams _parameters;
 
-		private static readonly byte BASE_COMMAND = (byte)130; // $82
+		private static readonly byte BASE_COMMAND = 130; // $82
 		private static readonly byte[] COMMAND = new byte[] { BASE_COMMAND, 0x00 };
 		private static readonly byte[] COMMAND1 = new byte[] { BASE_COMMAND, 0x01 };
 		private static readonly byte[] COMMAND2 = new byte[] { BASE_COMMAND, 0x02 };

@@ -223,7 +223,7 @@ namespace com.zalrenex.wijilib.actions.impl
                 command = getCurrentLanguage().getCommand(cmd);
                 // A special timeout of zero or less marks a command that drops the link, so it
                 // goes through the reconnect path.
-                if ((long)getCurrentLanguage().specialTimeOut(cmd, _wijiCom.ComTimeout) <= 0L)
+                if (getCurrentLanguage().specialTimeOut(cmd, _wijiCom.ComTimeout) <= 0L)
                 {
                     sendCommandWithReconnect(command, FAT32_FORMAT_ERROR, RECONNECT_ERROR);
                     needReconnect = true;
@@ -241,7 +241,7 @@ namespace com.zalrenex.wijilib.actions.impl
                 if (command != null)
                 {
                     StartStep(FIRMWARE_FORMAT);
-                    if ((long)getCurrentLanguage().specialTimeOut(Commands.File_FormatFirmware, _wijiCom.ComTimeout) <= 0L)
+                    if (getCurrentLanguage().specialTimeOut(Commands.File_FormatFirmware, _wijiCom.ComTimeout) <= 0L)
                     {
                         sendCommandWithReconnect(command, FAT32_FORMAT_ERROR, RECONNECT_ERROR);
                         needReconnect = true;
@@ -261,7 +261,7 @@ namespace com.zalrenex.wijilib.actions.impl
                 command = getCurrentLanguage().getCommand(Commands.File_SimpleFormat);
                 if (!String.IsNullOrEmpty(command))
                 {
-                    if ((long)getCurrentLanguage().specialTimeOut(Commands.File_SimpleFormat, _wijiCom.ComTimeout) <= 0L)
+                    if (getCurrentLanguage().specialTimeOut(Commands.File_SimpleFormat, _wijiCom.ComTimeout) <= 0L)
                     {
                         sendCommandWithReconnect(command, FAT32_FORMAT_ERROR, RECONNECT_ERROR);
                         needReconnect = true;
@@ -284,7 +284,7 @@ namespace com.zalrenex.wijilib.actions.impl
                 command = getCurrentLanguage().getCommand(Commands.File_FormatRo);
                 if (!String.IsNullOrEmpty(command))
                 {
-                    if ((long)getCurrentLanguage().specialTimeOut(Commands.File_FormatRo, _wijiCom.ComTimeout) <= 0L)
+                    if (getCurrentLanguage().specialTimeOut(Commands.File_FormatRo, _wijiCom.ComTimeout) <= 0L)
                     {
                         sendCommandWithReconnect(command, FAT32_FORMAT_ERROR, RECONNECT_ERROR);
                         needReconnect = true;

@@ -144,8 +144,8 @@ namespace com.zalrenex.wijilib.actions.impl
 			}
 		}
 
-		private static readonly byte COMMAND = (byte)129; // $81
-		private static readonly byte COMMAND_ACK = (byte)6; // $06
+		private static readonly byte COMMAND = 129; // $81
+		private static readonly byte COMMAND_ACK = 6; // $06
 
 		/// <summary>
 		/// Returns the status byte at offset 10 of a 0x02 frame addressed to this sensor with the
@@ -160,7 +160,7 @@ namespace com.zalrenex.wijilib.actions.impl
 				{
 					return -100;
 				}
-				if (datas[0] == (byte)0x02)
+				if (datas[0] == 0x02)
 				{
 					if (datas[9] != waitedCommand)
 					{

@@ -10,7 +10,7 @@ namespace com.zalrenex.wijilib.actions.impl
 {
     public class V3GetConfigAction : GetFileAction
     {
-        private static readonly byte BASE_COMMAND = (byte)130;
+        private static readonly byte BASE_COMMAND = 130;
         private static readonly byte[] COMMAND = new byte[] { BASE_COMMAND, 0 };
         private static readonly byte[] COMMAND1 = new byte[] { BASE_COMMAND, 1 };
         private static readonly byte[] COMMAND2 = new byte[] { BASE_COMMAND, 2 };

@@ -252,7 +252,7 @@ namespace com.zalrenex.wijilib.actions.steps {
 
 		public void AddStep(int order, int timeout, int percent, string message, string errorMessage, string actionName) {
 			// The order must be between 0 and the current step count, otherwise Insert throws.
-			_steps.Insert(order, new StepInfos(timeout, (double)percent, message, errorMessage, actionName, null));
+			_steps.Insert(order, new StepInfos(timeout, percent, message, errorMessage, actionName, null));
 		}
 
 		public void ReplaceStep(string oldActionName, int timeout, int percent, string message, string errorMessage, string actionName) {
@@ -260,14 +260,14 @@ namespace com.zalrenex.wijilib.actions.steps {
 			int index = oldIndex;
 			if (index < 0) {
 				index = _steps.Count;
-				_steps.Insert(index, new StepInfos(timeout, (double)percent, message, errorMessage, actionName, null));
+				_steps.Insert(index, new StepInfos(timeout, percent, message, errorMessage, actionName, null));
 				CalcTimeouts();
 				return;
 		    }
 			// The new step is inserted after the old one and the old one is then removed, so the
 			// replacement takes the old step's position. When the name is not found, the step is
 			// appended.
-			_steps.Insert(index + 1, new StepInfos(timeout, (double)percent, message, errorMessage, actionName, null));
+			_steps.Insert(index + 1, new StepInfos(timeout, percent, message, errorMessage, actionName, null));
 			_steps.RemoveAt(index);
 			CalcTimeouts();
 		}
