@@ -32,19 +32,19 @@ namespace com.zalrenex
             // 3*512+2 = 1538. Probe -1 masks to 511, so it cannot clash with 0 to 255.
             int hash = (dataType << 9) + (probe & 511);
 
-            DataTypeProbe obj = null;
+            DataTypeProbe instance = null;
             // The lookup and the store both take the lock, so only one instance is stored per key.
             lock (_cacheLock)
             {
-                if (_cache.TryGetValue(hash, out obj))
-                    return obj;
+                if (_cache.TryGetValue(hash, out instance))
+                    return instance;
 
                 dataType = (dataType << 9) >> 9; // Just in case (< 0)
-                obj = new DataTypeProbe(dataType, probe);
+                instance = new DataTypeProbe(dataType, probe);
 
-                _cache[hash] = obj;
+                _cache[hash] = instance;
 
-                return obj;
+                return instance;
             }
         }
 

@@ -598,9 +598,9 @@ namespace com.zalrenex.units
             for (int i = 0; i < def.getViewConfigSearchNames().Length; i++)
             {
                 string searchName = def.getViewConfigSearchNames()[i];
-                object obj = unitProvider.getVisualisationOptions(searchName);
-                if (obj != null)
-                    return obj;
+                object options = unitProvider.getVisualisationOptions(searchName);
+                if (options != null)
+                    return options;
             }
             return null;
         }
@@ -617,9 +617,9 @@ namespace com.zalrenex.units
             {
                 // Example: search name 'dev:T' becomes 'AXIS::dev:T'.
                 string searchName = "AXIS::"+def.getViewConfigSearchNames()[i];
-                object obj = unitProvider.getVisualisationOptions(searchName);
-                if (obj != null)
-                    return obj;
+                object options = unitProvider.getVisualisationOptions(searchName);
+                if (options != null)
+                    return options;
             }
             return null;
         }

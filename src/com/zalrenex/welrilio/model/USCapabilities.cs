@@ -163,14 +163,14 @@ namespace com.zalrenex.welrilio.model
         /// </summary>
         public object getValue(String name)
         {
-            object obj;
-            if (_dicForClone != null && _dicForClone.TryGetValue(_paramPrefix + name, out obj))
+            object value;
+            if (_dicForClone != null && _dicForClone.TryGetValue(_paramPrefix + name, out value))
             {
-                if (obj == null)
+                if (value == null)
                 {
                     return null;
                 }
-                return obj;
+                return value;
             }
             return _params.getValue(_paramPrefix + name, ParamReturnType.VALUEORDEFAULT);
         }
@@ -180,16 +180,16 @@ namespace com.zalrenex.welrilio.model
         /// </summary>
         public int getIntValue(String name)
         {
-            object obj;
-            if (_dicForClone == null || !_dicForClone.TryGetValue(_paramPrefix + name, out obj))
+            object value;
+            if (_dicForClone == null || !_dicForClone.TryGetValue(_paramPrefix + name, out value))
             {
-                obj = _params.getValue(_paramPrefix + name, ParamReturnType.VALUEORDEFAULT);
+                value = _params.getValue(_paramPrefix + name, ParamReturnType.VALUEORDEFAULT);
             }
-            if (obj == null)
+            if (value == null)
             {
                 return 0;
             }
-            return FieldParamInfoBase.objectToInt(obj, 0);
+            return FieldParamInfoBase.objectToInt(value, 0);
         }
 
         /// <summary>
@@ -198,20 +198,20 @@ namespace com.zalrenex.welrilio.model
         /// </summary>
         public Double getDoubleValue(String name, bool useDefault)
         {
-            object obj;
-            if (_dicForClone == null || !_dicForClone.TryGetValue(_paramPrefix + name, out obj))
+            object value;
+            if (_dicForClone == null || !_dicForClone.TryGetValue(_paramPrefix + name, out value))
             {
-                obj = _params.getValue(_paramPrefix + name, useDefault ? ParamReturnType.VALUEORDEFAULT : ParamReturnType.VALUE);
+                value = _params.getValue(_paramPrefix + name, useDefault ? ParamReturnType.VALUEORDEFAULT : ParamReturnType.VALUE);
             }
-            if (obj == null)
+            if (value == null)
             {
                 return double.NaN;
             }
-            if (obj is int)
+            if (value is int)
             {
-                return (int)obj;
+                return (int)value;
             }
-            return (double)obj;
+            return (double)value;
         }
 
         /// <summary>

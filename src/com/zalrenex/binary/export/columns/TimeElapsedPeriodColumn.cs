@@ -151,10 +151,10 @@ namespace com.zalrenex.binary.export.columns
     }
         public override string getStringValue(IExportElement file, IMeasurement rel)
         {
-            object obj = getValue(file, rel);
-            if (obj is TimeSpan)
+            object value = getValue(file, rel);
+            if (value is TimeSpan)
             {
-                return obj.ToString();
+                return value.ToString();
             }else
             return null;
         }
