@@ -1075,21 +1075,21 @@ namespace com.zalrenex.welrilio.model
                     string pre = options == 0 ? "\t" : ((options & 3) == 3 ? "[" : "");
                     string post = (options & 3) == 3 ? "]" : "";
                     if (options == 0) options = 3;
-                    double num = op.Length < 3 ? -1 : op[2].getDoubleValue(context);
+                    double index = op.Length < 3 ? -1 : op[2].getDoubleValue(context);
                     IDataTypeProbe[] dts = WijiManager.Instance.getDeviceRfDatatypes(dev);
                     if (dts != null)
                     {
                         // A missing, NaN or negative index lists every data type, one per line. An
                         // index beyond the list gives a null element.
-                        if (Double.IsNaN(num) || num < 0)
+                        if (Double.IsNaN(index) || index < 0)
                         {
                             string ret = String.Empty;
                             for (int d = 0; d < dts.Length; d++)
                                 ret += (((options & 1) == 1) ? "" + dts[d].getImportNum() : "") + pre + (((options & 2) == 2) ? "" + dts[d].getProbe() : "") + post + "\n";
                             return new ValueElement(ret);
                         }
-                        int d2 = (int)num;
-                        if (dts.Length > num)
+                        int d2 = (int)index;
+                        if (dts.Length > index)
                             return new ValueElement(((options & 1) == 1? "" + dts[d2].getImportNum():"") + pre + (((options & 2) == 2) ? "" + dts[d2].getProbe():"") + post);
                     }
                     return ValueElement.NullElement;

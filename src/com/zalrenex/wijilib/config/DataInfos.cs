@@ -166,17 +166,17 @@ namespace com.zalrenex.wijilib.config
                     {
                         // Defaults to 1 so that, without counts, the channel depends only on
                         // alwaysShowChannel.
-                        var num = 1;
+                        var typeCount = 1;
                         if (uniqDts!=null)
                         {
                             var dt = dataInfos[i].getDatatype(context);
-                            if (!uniqDts.TryGetValue(dt, out num))
+                            if (!uniqDts.TryGetValue(dt, out typeCount))
                             {
-                                num = 0;
+                                typeCount = 0;
                             }
                         }
                         var tv = new TranslatedValue<string>(dataInfos[i].ToString(context));
-                        tv.Translation = dataInfos[i].getTranslation(context, alwaysShowChannel||num>1, template, culture);
+                        tv.Translation = dataInfos[i].getTranslation(context, alwaysShowChannel||typeCount>1, template, culture);
                         translations.Add(tv);
                     }
                 }

@@ -109,14 +109,14 @@ namespace com.zalrenex.wijilib.config
         {
             if (_baseName == null)
             {
-                int num = name().IndexOf('-');
-                if (num < 0)
+                int dashIndex = name().IndexOf('-');
+                if (dashIndex < 0)
                 {
                     _baseName = name();
                 }
                 else
                 { 
-                    _baseName = name().Substring(num + 1);
+                    _baseName = name().Substring(dashIndex + 1);
                 }
             }
             return _baseName;
@@ -329,13 +329,13 @@ namespace com.zalrenex.wijilib.config
                             int[] dataIds = inOutInfo1.getDataIds();
                             for (int j = 0; j < dataIds.Length; j++)
                             {
-                                int num = dataIds[j];
+                                int dataId = dataIds[j];
                                 // Data ids are merged in order without duplicates: parent ids
                                 // first, then each link's ids not yet present. For example, parent
                                 // {1,2} with links {2,3} and {3,4} gives {1,2,3,4}.
-                                if (!nums.Contains(num))
+                                if (!nums.Contains(dataId))
                                 {
-                                    nums.Add(num);
+                                    nums.Add(dataId);
                                 }
                             }
                         }
