@@ -1199,20 +1199,19 @@ namespace com.zalrenex.wijilib.Languages
                 if (isDir(dir.isShortDir, dir, begin, end))
                     return false;
                 var name = getName(dir.isShortDir, dir, begin, end);
-                var text = name;
                 // getName returns null for a line that isn't a file line, and such a line is not
                 // a data file.
-                if (text == null)
+                if (name == null)
                     return false;
-                if (_language != null && _language.isCorrectDataFile(sensorName, text, FilesTypeInfos.Everything))
+                if (_language != null && _language.isCorrectDataFile(sensorName, name, FilesTypeInfos.Everything))
                 {
                     return true;
                 }
-                if (text.StartsWith("wij_", StringComparison.OrdinalIgnoreCase))
+                if (name.StartsWith("wij_", StringComparison.OrdinalIgnoreCase))
                     return true;
-                if (text.StartsWith("current", StringComparison.OrdinalIgnoreCase))
+                if (name.StartsWith("current", StringComparison.OrdinalIgnoreCase))
                     return true;
-                if (text.StartsWith("logs.", StringComparison.OrdinalIgnoreCase))
+                if (name.StartsWith("logs.", StringComparison.OrdinalIgnoreCase))
                     return true;
                 return false;
             }
@@ -1326,14 +1325,13 @@ namespace com.zalrenex.wijilib.Languages
                 if (isDir(dir.isShortDir, dir, begin, end))
                     return false;
                 var name = getName(dir.isShortDir, dir, begin, end);
-                var text = name;
-                if (text == null)
+                if (name == null)
                     return false;
-                if (_language != null && _language.isCorrectDataFile(sensorName, text, FilesTypeInfos.Everything))
+                if (_language != null && _language.isCorrectDataFile(sensorName, name, FilesTypeInfos.Everything))
                 {
                     return true;
                 }
-                if (text.StartsWith("current", StringComparison.OrdinalIgnoreCase))
+                if (name.StartsWith("current", StringComparison.OrdinalIgnoreCase))
                     return true;
                 return false;
             }
