@@ -1331,11 +1331,11 @@ namespace com.zalrenex {
     /// </summary>
     public static List<StringParseResultElement> parseString(string s, char escape, char[] beginGroup, char[] endGroup)
     {
-      List<StringParseResultElement> list = new List<StringParseResultElement>();
+      List<StringParseResultElement> elements = new List<StringParseResultElement>();
       if (s == null)
         return null;
       bool escaped = false;
-      StringParseResultElement current = null;
+      StringParseResultElement openGroup = null;
       for (int index = 0; index < s.Length; ++index)
       {
         char ch = s[index];
@@ -1349,21 +1349,21 @@ namespace com.zalrenex {
           {
             // Checked before a group is opened, so a character that both opens and closes, such as
             // '"', closes the current quote instead of nesting another.
-            if (current != null && current.endChar == ch)
+            if (openGroup != null && openGroup.endChar == ch)
             {
-              current.end = index;
-              current = current.inGroup;
+              openGroup.end = index;
+              openGroup = openGroup.inGroup;
               escaped = false;
               continue;
             }
             int lastElement;
             // A closing character for an outer open group closes that group and leaves the inner
             // ones open.
-            if (Array.IndexOf<char>(endGroup, ch) >= 0 && (lastElement = StringUtilities.getLastElement(list, ch)) >= 0)
+            if (Array.IndexOf<char>(endGroup, ch) >= 0 && (lastElement = StringUtilities.getLastElement(elements, ch)) >= 0)
             {
-              list[lastElement].end = index;
+              elements[lastElement].end = index;
               escaped = false;
-              current = list[lastElement].inGroup;
+              openGroup = elements[lastElement].inGroup;
               continue;
             }
             int groupIndex = Array.IndexOf<char>(beginGroup, ch);
@@ -1372,18 +1372,18 @@ namespace com.zalrenex {
               StringParseResultElement parseResultElement;
               if (groupIndex >= endGroup.Length)
               {
-                parseResultElement = new StringParseResultElement(ch, ch, index, current);
+                parseResultElement = new StringParseResultElement(ch, ch, index, openGroup);
                 parseResultElement.end = index;
               }
               else
-                parseResultElement = current = new StringParseResultElement(ch, endGroup[groupIndex], index, current);
-              list.Add(parseResultElement);
+                parseResultElement = openGroup = new StringParseResultElement(ch, endGroup[groupIndex], index, openGroup);
+              elements.Add(parseResultElement);
             }
           }
           escaped = false;
         }
       }
-      return list;
+      return elements;
     }
 
     public static List<StringParseResultElement> findElementsInGroup(
