@@ -193,7 +193,7 @@ namespace com.zalrenex {
     public static int? getIntValue(this string s)
     {
       if (s == null)
-        return new int?();
+        return null;
       return StringUtilities.getIntValue(s, 0, s.Length);
     }
 
@@ -328,11 +328,11 @@ namespace com.zalrenex {
     {
       endIndex = offset;
       if (string.IsNullOrEmpty(s))
-        return new int?();
+        return null;
       if (length + offset > s.Length)
         length = s.Length - offset;
       if (offset < 0 || length < 0 || offset + length > s.Length)
-        return new int?();
+        return null;
       int firstDigit = -1;
       int minusIndex = -2;
       int value = 0;
@@ -352,8 +352,8 @@ namespace com.zalrenex {
           break;
       }
       if (firstDigit < 0)
-        return new int?();
-      return new int?(minusIndex == firstDigit - 1 ? -value : value);
+        return null;
+      return minusIndex == firstDigit - 1 ? -value : value;
     }
 
     public static long? getLongValue(this string s)
@@ -374,11 +374,11 @@ namespace com.zalrenex {
     {
       endIndex = offset;
       if (string.IsNullOrEmpty(s))
-        return new long?();
+        return null;
       if (length + offset > s.Length)
         length = s.Length - offset;
       if (offset < 0 || length < 0 || offset + length > s.Length)
-        return new long?();
+        return null;
       int firstDigit = -1;
       int minusIndex = -2;
       long value = 0;
@@ -398,8 +398,8 @@ namespace com.zalrenex {
           break;
       }
       if (firstDigit < 0)
-        return new long?();
-      return new long?(minusIndex == firstDigit - 1 ? -value : value);
+        return null;
+      return minusIndex == firstDigit - 1 ? -value : value;
     }
 
     public static long? parseHexValue(this string s)
@@ -423,11 +423,11 @@ namespace com.zalrenex {
     {
       endIndex = offset;
       if (string.IsNullOrEmpty(s))
-        return new long?();
+        return null;
       if (length + offset > s.Length)
         length = s.Length - offset;
       if (offset < 0 || length < 0 || offset + length > s.Length)
-        return new long?();
+        return null;
       int firstDigit = -1;
       int minusIndex = -2;
       long value = 0;
@@ -464,9 +464,9 @@ namespace com.zalrenex {
       if (firstDigit < 0)
       {
         endIndex = offset;
-        return new long?();
+        return null;
       }
-      return new long?(minusIndex == firstDigit - 1 ? -value : value);
+      return minusIndex == firstDigit - 1 ? -value : value;
     }
 
     /// <summary>
@@ -533,7 +533,7 @@ namespace com.zalrenex {
     public static Decimal? getDecimalValue(this string s)
     {
       if (s == null)
-        return new Decimal?();
+        return null;
       int endIndex;
       return StringUtilities.getDecimalValue(s, 0, s.Length, out endIndex);
     }
@@ -550,12 +550,12 @@ namespace com.zalrenex {
     {
       endIndex = -1;
       if (string.IsNullOrEmpty(s))
-        return new Decimal?();
+        return null;
       length += offset;
       if (length > s.Length)
         length = s.Length;
       if (offset < 0 || offset > length)
-        return new Decimal?();
+        return null;
       int firstDigit = -1;
       int minusIndex = -2;
       int dotIndex = -2;
@@ -589,11 +589,11 @@ namespace com.zalrenex {
         else if (dotIndex < 0 && s[index] == '.')
           dotIndex = index;
         else
-          return new Decimal?(minusIndex == firstDigit - 1 || minusIndex == dotIndex - 1 ? -value : value);
+          return minusIndex == firstDigit - 1 || minusIndex == dotIndex - 1 ? -value : value;
       }
       if (firstDigit < 0)
-        return new Decimal?();
-      return new Decimal?(minusIndex == firstDigit - 1 || minusIndex == dotIndex - 1 ? -value : value);
+        return null;
+      return minusIndex == firstDigit - 1 || minusIndex == dotIndex - 1 ? -value : value;
     }
 
     /// <summary>
@@ -660,14 +660,14 @@ namespace com.zalrenex {
     {
       endIndex = -1;
       if (string.IsNullOrEmpty(s))
-        return new DateTime?();
+        return null;
       if (length < 0)
         length = s.Length - offset;
       if (length == 0)
-        return new DateTime?();
+        return null;
       int[] parts = new int[6];
       if (offset < 0 || length < 0 || offset + length > s.Length)
-        return new DateTime?();
+        return null;
       int firstDigit = -1;
       int numberBegin = -1;
       int current = 0;
@@ -704,7 +704,7 @@ namespace com.zalrenex {
         }
       }
       if (firstDigit < 0)
-        return new DateTime?();
+        return null;
       // A number still open at the end of the range is stored here, because the loop only stores a
       // number when a separator follows it.
       if (count < 6 && numberBegin >= 0)
@@ -759,15 +759,15 @@ namespace com.zalrenex {
       // Hour 24, minute 60, second 60 and impossible days such as 31 April all pass this range
       // check. The DateTime constructor then throws, and the catch below turns that into null.
       if (year <= 0 || month < 1 || (month > 12 || day < 1) || (day > 31 || hour < 0 || (hour > 24 || minute < 0) || (minute > 60 || second < 0 || second > 60)))
-        return new DateTime?();
+        return null;
       try
       {
-        return new DateTime?(new DateTime(year, month, day, hour, minute, second));
+        return new DateTime(year, month, day, hour, minute, second);
       }
       catch
       {
       }
-      return new DateTime?();
+      return null;
     }
 
     /// <summary>
@@ -781,7 +781,7 @@ namespace com.zalrenex {
       try
       {
         if (string.IsNullOrEmpty(time))
-          return new TimeSpan?();
+          return null;
         string[] parts = time.Split(':');
         double seconds = double.NaN;
         if (parts.Length == 1)
@@ -842,14 +842,14 @@ namespace com.zalrenex {
           }
         }
         if (double.IsNaN(seconds))
-          return new TimeSpan?();
+          return null;
         // Seconds are rounded to 100 ns ticks.
-        return new TimeSpan?(new TimeSpan((long) Math.Round(seconds * 10000000.0)));
+        return new TimeSpan((long) Math.Round(seconds * 10000000.0));
       }
       catch
       {
       }
-      return new TimeSpan?();
+      return null;
     }
 
     public static DateTime findDate(string s, int index, out int begin, out int len)
@@ -1041,30 +1041,30 @@ namespace com.zalrenex {
         outToken.begin = startIndex;
         outToken.end = endIndex;
       }
-      bool? upperFirst = new bool?();
-      bool? upperNext = new bool?();
+      bool? upperFirst = null;
+      bool? upperNext = null;
       string inner = text.Substring(startIndex + 2, endIndex - startIndex - 2);
       // This is the text used when the key has no translation. It is taken before the case markers
       // are stripped. With TranslationsShowMissing false, missing keys vanish.
       string missing = StringUtilities.TranslationsShowMissing ? "[[" + inner + "]]" : "";
       if (inner.Length > 0 && inner[0] == '>')
       {
-        upperFirst = new bool?(true);
+        upperFirst = true;
         inner = inner.Substring(1);
       }
       else if (inner.Length > 0 && inner[0] == '<')
       {
-        upperFirst = new bool?(false);
+        upperFirst = false;
         inner = inner.Substring(1);
       }
       if (inner.Length > 0 && inner[0] == '>')
       {
-        upperNext = new bool?(true);
+        upperNext = true;
         inner = inner.Substring(1);
       }
       else if (inner.Length > 0 && inner[0] == '<')
       {
-        upperNext = new bool?(false);
+        upperNext = false;
         inner = inner.Substring(1);
       }
       if (outToken != null)
@@ -2552,7 +2552,7 @@ namespace com.zalrenex {
       public void reset()
       {
         this.begin = this.end = this.digit = -1;
-        this.upperFirst = this.upperNext = new bool?();
+        this.upperFirst = this.upperNext = null;
         this.innerName = null;
         this.mvalues = null;
         this.resolved = null;
