@@ -96,7 +96,7 @@ namespace com.zalrenex.wijilib.config
               // afterwards replace them; an empty existing section is kept by name only.
               System.Diagnostics.Debug.Assert(!kvpiniiter.Value.Name.EndsWith(TemplateReadingInfo.SPECIAL_END));//root section is "theme", and options cannot have "theme" for name
               ip.setValue(kvpiniiter.Value.Name, kvpiter.Value.Name, kvpiter.Value.Value
-                , new bool?(false)
+                , false
                 ,false );
             }
           }
@@ -227,7 +227,7 @@ namespace com.zalrenex.wijilib.config
               // when the template left that key undefined, and its commented state is kept.
               if (ip.getValue(section.Name, valueiter.Name) == null)//not defined in templateFile
               {
-                ip.setValue(section.Name, valueiter.Name, valueiter.Value, new bool?(valueiter.Commented), false); // put the original
+                ip.setValue(section.Name, valueiter.Name, valueiter.Value, valueiter.Commented, false); // put the original
               }
             }
           }
@@ -536,7 +536,7 @@ namespace com.zalrenex.wijilib.config
                 string updatedValue = updateValueWithNumberedDic(valueiter.Value, kvpiniiter.Value.Name, regroupNumberedNamesDic, false); // Update value depending on <key>.<num>
 
                 if (updatedValue != null)
-                  ip.setValue(outSectionName, forcedName.Substring(forcedName.IndexOf(':') + 1), updatedValue, new bool?(false), false);
+                  ip.setValue(outSectionName, forcedName.Substring(forcedName.IndexOf(':') + 1), updatedValue, false, false);
                 else
                   TemplateReadingInfo.AddError("Name:"+getTemplate().name()+" Filename:"+getPath()+"."+ kvpiniiter.Value.Name +"."+ valueiter.Name, getPath(), "Unknown reference to numbered value " + kvpiniiter.Value.Name + "." + valueiter.Name + " in :" + valueiter.Value, valueiter.OriginalLine, 0, null);
 
@@ -560,7 +560,7 @@ namespace com.zalrenex.wijilib.config
             updateNumberedNameDic(kvpiniiter.Value.Name + "." + valueiter.Name, regroupNumberedNamesDic, forcedName);
 
             if (updatedValue != null)
-              ip.setValue(outSectionName, forcedName.Substring(forcedName.IndexOf(':') + 1), updatedValue, new bool?(false), false);
+              ip.setValue(outSectionName, forcedName.Substring(forcedName.IndexOf(':') + 1), updatedValue, false, false);
             else
               TemplateReadingInfo.AddError("Name:" + getTemplate().name() + " Filename:" + getPath() + "." + kvpiniiter.Value.Name + "." + valueiter.Name, getPath(), "Unknown reference to numbered value " + kvpiniiter.Value.Name +"."+ valueiter.Name +" in :" + valueiter.Value, valueiter.OriginalLine, 0, null);
           }
