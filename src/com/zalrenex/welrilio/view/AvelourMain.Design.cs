@@ -197,7 +197,7 @@ namespace com.zalrenex.welrilio.view
             // the diff flag is cleared.
             if (c.Length==0){
               if (MessageBox.Show("No changes to save, A new full config will be saved, continue ?","No changes to save",MessageBoxButtons.OKCancel)==DialogResult.Cancel) return;
-              c = ((IDeviceParams)d.getDeviceModel().getCurrentParams()).toFiles();
+              c = d.getDeviceModel().getCurrentParams().toFiles();
               fullDiffFile=false;
             } else {
               DialogResult re = MessageBox.Show("Diff file save,\n A diff file will be saved with only changes from the previous config,\n continue ?\n\n if you press 'no', a full new config will be saved","Save Diff",MessageBoxButtons.YesNoCancel);
@@ -205,7 +205,7 @@ namespace com.zalrenex.welrilio.view
               // Answering No replaces the changed files with the complete current parameters and
               // switches to a full save.
               if (re==DialogResult.No){
-                c = ((IDeviceParams)d.getDeviceModel().getCurrentParams()).toFiles();
+                c = d.getDeviceModel().getCurrentParams().toFiles();
                 fullDiffFile=false;
               }
             }
@@ -482,7 +482,7 @@ namespace com.zalrenex.welrilio.view
             if (dialog.ShowDialog() == DialogResult.OK) {
               string fileName = dialog.FileName;
               // The files go through CryptoUtilities.GetFilesToWrite before the zip is written.
-              MemoryFile[] files = CryptoUtilities.GetFilesToWrite(((IDeviceParams)device.getDeviceModel().getCurrentParams()).toFiles(), device.getDeviceModel(), false);
+              MemoryFile[] files = CryptoUtilities.GetFilesToWrite(device.getDeviceModel().getCurrentParams().toFiles(), device.getDeviceModel(), false);
               DeviceUtilities.writeZipContent(fileName, files);
             }
           }

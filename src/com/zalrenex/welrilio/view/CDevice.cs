@@ -1698,7 +1698,7 @@ namespace com.zalrenex.welrilio.view
             CommunicationServices.getInstance().LaunchAction(ap, false);
             // The loaded params are reset from the current params just after launching, so they
             // match what the test sends.
-            _deviceModel.setLoadedParams(((IDeviceParams)_deviceModel.getCurrentParams()).toFiles(), true, true, true);
+            _deviceModel.setLoadedParams(_deviceModel.getCurrentParams().toFiles(), true, true, true);
         }
 
         public void LaunchV2GetUsMeasurement(IUsCapabilities uscap)

@@ -229,7 +229,7 @@ namespace com.zalrenex.welrilio.view
                 {
                     // The block is rendered against the templated params holder of the model's
                     // current params.
-                    BlockNode bn = new BlockNode("state", state, -1, (NewParamsHolder)((IDeviceParams)_device.getDeviceModel().getCurrentParams()).getTemplatedParams().getParamsHolder());
+                    BlockNode bn = new BlockNode("state", state, -1, (NewParamsHolder)_device.getDeviceModel().getCurrentParams().getTemplatedParams().getParamsHolder());
                     r["blocks"] = new JObject();
                     r["blocks"]["state"] = bn.toJson(UIReplaceFilter.Instance);
                 }

@@ -257,7 +257,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
 
         if (!string.IsNullOrEmpty(getNParams().getTemplatedParams().getTemplatesVariant()))
         {
-            return DeviceInformations.isBlockModeFirmware(((IDevice)getDeviceModel()).getDeviceState().FirmwareRevision);
+            return DeviceInformations.isBlockModeFirmware(getDeviceModel().getDeviceState().FirmwareRevision);
         }
 
         return false;
@@ -265,7 +265,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
 
     public bool canDowngradeToTemplateMode()
     {
-        return string.IsNullOrEmpty(getNParams().getTemplatedParams().getTemplatesVariant()) && DeviceInformations.isBlockModeFirmware(((IDevice)getDeviceModel()).getDeviceState().FirmwareRevision);
+        return string.IsNullOrEmpty(getNParams().getTemplatedParams().getTemplatesVariant()) && DeviceInformations.isBlockModeFirmware(getDeviceModel().getDeviceState().FirmwareRevision);
     }
 
     public void updateTemplateVariant(string variant)
@@ -734,7 +734,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
     {
         // Firmware at revision 3 or lower cannot list visible sensors, so the user is only
         // informed and no listener is registered.
-        if (((IDevice)_deviceModel).getDeviceState().FirmwareRevision <= 3m)
+        if (_deviceModel.getDeviceState().FirmwareRevision <= 3m)
         {
             _view.showInformations(TranslationManager.Default.t("CBridgeBox_NoGetSensors_Text"), TranslationManager.Default.t("CBridgeBox_NoGetSensors_Title"), false);
             _propEnable = true;
@@ -773,7 +773,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
             // box itself, the first active access point found is used instead.
             if (launched == 0)
             {
-                if (CommunicationManager.Instance.getCurrentWijiComSn() == ((IDevice)_deviceModel).getDeviceId())
+                if (CommunicationManager.Instance.getCurrentWijiComSn() == _deviceModel.getDeviceId())
                 {
                     string[] communications = ControllerServices.getInstance().getApplication().getCommunications();
                     foreach (string item in communications)
@@ -828,7 +828,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
             // An event concerns this device when it comes from the access point with this id (no
             // sensor), or from a sensor with this name. If this check throws, the event is treated
             // as this device's.
-            isForMe = (_deviceModel != null && sensor == null && com.GetCurrentAccessPointState().SerialNumber == ((IDevice)_deviceModel).getDeviceId()) || (sensor != null && sensor.SensorName == ((IDevice)_deviceModel).getDeviceId());
+            isForMe = (_deviceModel != null && sensor == null && com.GetCurrentAccessPointState().SerialNumber == _deviceModel.getDeviceId()) || (sensor != null && sensor.SensorName == _deviceModel.getDeviceId());
         }
         catch (Exception ex)
         {
@@ -841,7 +841,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
             {
                 if (CommunicationServices.TAG_RestoreReadWrite.Equals(action.getTag()))
                 {
-                    INFOLOG.TraceEvent((state >= ActionState.Finished) ? TraceEventType.Critical : TraceEventType.Information, 1, "Battery Gauge reset on " + ((IDevice)_deviceModel).getDeviceId() + " : " + state);
+                    INFOLOG.TraceEvent((state >= ActionState.Finished) ? TraceEventType.Critical : TraceEventType.Information, 1, "Battery Gauge reset on " + _deviceModel.getDeviceId() + " : " + state);
                 }
 
                 if (state == ActionState.Finished)
@@ -1110,11 +1110,11 @@ public partial class CDeviceWeb : CDevice, ICWsController
                         // A partial bridge box send is recognised by its tag. The loaded
                         // parameters are rebuilt from the files that were sent, then saved and
                         // renamed in the device list.
-                        _deviceModel.setLoadedParams(((SetBridgeBoxParams)action).getFiles(((IDevice)_deviceModel).getDeviceId()), false, false, false, CommunicationServices.TAG_SetBridgeBoxParamsPartial.Equals(action.getTag()));
+                        _deviceModel.setLoadedParams(((SetBridgeBoxParams)action).getFiles(_deviceModel.getDeviceId()), false, false, false, CommunicationServices.TAG_SetBridgeBoxParamsPartial.Equals(action.getTag()));
                         refreshStateView();
                         ConfigFileInfo ?info = SavedFilesManager.DEFAULT.saveConfig(getDeviceModel(), DateTime.Now, false, false);
-                        Settings.Instance.UpdateSensorNames(((IDevice)_deviceModel).getDeviceId(), ((IDeviceParams)((IDevice)_deviceModel).getCurrentParams()).getName());
-                        ViewServices.getInstance().updateDeviceList(getDeviceId(), ((IDeviceParams)((IDevice)_deviceModel).getCurrentParams()).getName(), null, info);
+                        Settings.Instance.UpdateSensorNames(_deviceModel.getDeviceId(), _deviceModel.getCurrentParams().getName());
+                        ViewServices.getInstance().updateDeviceList(getDeviceId(), _deviceModel.getCurrentParams().getName(), null, info);
                         setIsLoading(value: false);
                     }
                     else if (action is DoProcess)
@@ -1270,11 +1270,11 @@ public partial class CDeviceWeb : CDevice, ICWsController
                             _deviceModel.setIsForcedOff(false);
                             if (action != Initialize.instanceFileSystem)
                             {
-                                ((IDeviceParams)_deviceModel.getCurrentParams()).clearConfiguration(true);
+                                _deviceModel.getCurrentParams().clearConfiguration(true);
                             }
                             else
                             {
-                                ((IDeviceParams)_deviceModel.getCurrentParams()).clearConfiguration(true);
+                                _deviceModel.getCurrentParams().clearConfiguration(true);
                             }
 
                             refreshParamsView();
@@ -2218,15 +2218,15 @@ public partial class CDeviceWeb : CDevice, ICWsController
                             else if (getDeviceModel().getLoadedFiles() != null)
                             {
                                 ConfigFileInfo ?info = SavedFilesManager.DEFAULT.saveConfig(getDeviceModel(), DateTime.Now, true, false);
-                                Settings.Instance.UpdateSensorNames(_deviceModel.getDeviceId(), ((IDeviceParams)_deviceModel.getCurrentParams()).getName());
-                                ViewServices.getInstance().updateDeviceList(getDeviceId(), ((IDeviceParams)_deviceModel.getCurrentParams()).getName(), null, info);
+                                Settings.Instance.UpdateSensorNames(_deviceModel.getDeviceId(), _deviceModel.getCurrentParams().getName());
+                                ViewServices.getInstance().updateDeviceList(getDeviceId(), _deviceModel.getCurrentParams().getName(), null, info);
                             }
                         }
                         else
                         {
                             ConfigFileInfo ?info2 = SavedFilesManager.DEFAULT.saveConfig(getDeviceModel(), DateTime.Now, true, false);
-                            Settings.Instance.UpdateSensorNames(_deviceModel.getDeviceId(), ((IDeviceParams)_deviceModel.getCurrentParams()).getName());
-                            ViewServices.getInstance().updateDeviceList(getDeviceId(), ((IDeviceParams)_deviceModel.getCurrentParams()).getName(), null, info2);
+                            Settings.Instance.UpdateSensorNames(_deviceModel.getDeviceId(), _deviceModel.getCurrentParams().getName());
+                            ViewServices.getInstance().updateDeviceList(getDeviceId(), _deviceModel.getCurrentParams().getName(), null, info2);
                         }
                     }
                     else if (sensorInfoState != null && sensorInfoState.InnerState is LevelSensorState)
@@ -2311,15 +2311,15 @@ public partial class CDeviceWeb : CDevice, ICWsController
                             else
                             {
                                 ConfigFileInfo ?info3 = SavedFilesManager.DEFAULT.saveConfig(getDeviceModel(), DateTime.Now, true, false);
-                                Settings.Instance.UpdateSensorNames(_deviceModel.getDeviceId(), ((IDeviceParams)_deviceModel.getCurrentParams()).getName());
-                                ViewServices.getInstance().updateDeviceList(getDeviceId(), ((IDeviceParams)_deviceModel.getCurrentParams()).getName(), null, info3);
+                                Settings.Instance.UpdateSensorNames(_deviceModel.getDeviceId(), _deviceModel.getCurrentParams().getName());
+                                ViewServices.getInstance().updateDeviceList(getDeviceId(), _deviceModel.getCurrentParams().getName(), null, info3);
                             }
                         }
                         else
                         {
                             ConfigFileInfo ?info4 = SavedFilesManager.DEFAULT.saveConfig(getDeviceModel(), DateTime.Now, true, false);
-                            Settings.Instance.UpdateSensorNames(_deviceModel.getDeviceId(), ((IDeviceParams)_deviceModel.getCurrentParams()).getName());
-                            ViewServices.getInstance().updateDeviceList(getDeviceId(), ((IDeviceParams)_deviceModel.getCurrentParams()).getName(), null, info4);
+                            Settings.Instance.UpdateSensorNames(_deviceModel.getDeviceId(), _deviceModel.getCurrentParams().getName());
+                            ViewServices.getInstance().updateDeviceList(getDeviceId(), _deviceModel.getCurrentParams().getName(), null, info4);
                         }
                     }
 
@@ -2329,14 +2329,14 @@ public partial class CDeviceWeb : CDevice, ICWsController
                     {
                         CommunicationServices.getInstance().LaunchAction(compositeActionParameters);
                     }
-                    else if (!testFreeMemoryBeforeUpgrade() || !CommunicationServices.getInstance().AskUpdateFirmwareAsync(((IDevice)getDeviceModel()).getDeviceState()))
+                    else if (!testFreeMemoryBeforeUpgrade() || !CommunicationServices.getInstance().AskUpdateFirmwareAsync(getDeviceModel().getDeviceState()))
                     {
                         ApplyDefaultConfigurationIfExists(force: false);
                     }
                 }
                 else if (tag == "connect2")
                 {
-                    if (!testFreeMemoryBeforeUpgrade() || !CommunicationServices.getInstance().AskUpdateFirmwareAsync(((IDevice)getDeviceModel()).getDeviceState()))
+                    if (!testFreeMemoryBeforeUpgrade() || !CommunicationServices.getInstance().AskUpdateFirmwareAsync(getDeviceModel().getDeviceState()))
                     {
                         ApplyDefaultConfigurationIfExists(force: false);
                     }
@@ -2983,7 +2983,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
     {
         _deviceModel?.getDeviceState()?.SyncPasswordProtectedFromManager();
         IJIDeviceState? deviceState = _deviceModel?.getDeviceState();
-        global::com.zalrenex.wijilib.BridgeBoxState? bridgeBoxState = ((deviceState != null) ? ((IDeviceState)deviceState).getWijiState() : null) as global::com.zalrenex.wijilib.BridgeBoxState;
+        global::com.zalrenex.wijilib.BridgeBoxState? bridgeBoxState = ((deviceState != null) ? deviceState.getWijiState() : null) as global::com.zalrenex.wijilib.BridgeBoxState;
         // The modal is shown only when a password is required but not yet set. The state is synced
         // from the password manager first.
         if (bridgeBoxState == null || !bridgeBoxState.IsPasswordRequired || bridgeBoxState.IsPasswordProtected)
@@ -3059,8 +3059,8 @@ public partial class CDeviceWeb : CDevice, ICWsController
                 configName = null;
             }
 
-            ((IDeviceParams)getDeviceModel().getCurrentParams()).setConfigName(configName);
-            _deviceModel.setLoadedParams(((IDeviceParams)_deviceModel.getCurrentParams()).toFiles(), true, true, true);
+            getDeviceModel().getCurrentParams().setConfigName(configName);
+            _deviceModel.setLoadedParams(_deviceModel.getCurrentParams().toFiles(), true, true, true);
             SavedFilesManager.DEFAULT.saveConfig(_deviceModel, DateTime.Now, false, true);
             if (sendRemote && hasDevice())
             {

@@ -238,7 +238,7 @@ namespace com.zalrenex.welrilio.view
                             }
                             if (updateSuccess)
                             {
-                                ((IDeviceParams)deviceInfo.SavedInfo.getDeviceConfig(false).getCurrentParams()).setConfigName("FW Updated - " + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss"));
+                                deviceInfo.SavedInfo.getDeviceConfig(false).getCurrentParams().setConfigName("FW Updated - " + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss"));
                                 SavedFilesManager.DEFAULT.saveConfig(deviceInfo.SavedInfo.getDeviceConfig(false), DateTime.Now, false, true);
 
                                 deviceInfo.Status = DeviceUpdateStatus.UpToDate;
@@ -633,7 +633,7 @@ namespace com.zalrenex.welrilio.view
 
                     // save firmware update status in config param
                     device.SavedInfo.getDeviceConfig(false).getDeviceState().setFirmwareRevision(device.TargetFwVersion.Value);
-                    ((IDeviceParams)device.SavedInfo.getDeviceConfig(false).getCurrentParams()).setConfigName("FW Updating - " + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss"));
+                    device.SavedInfo.getDeviceConfig(false).getCurrentParams().setConfigName("FW Updating - " + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss"));
                     SavedFilesManager.DEFAULT.saveConfig(device.SavedInfo.getDeviceConfig(false), DateTime.Now, false, true);
 
                     device.Status = DeviceUpdateStatus.Pending;
