@@ -308,7 +308,7 @@ namespace com.zalrenex.welrilio.view
             // The listener is added before the action is launched, so the completion cannot be
             // missed. StateChanged removes it once the action ends.
             CommunicationManager.Instance.addStateChangeListener(this);
-            CommunicationServices.getInstance().LaunchAction((IActionParameters)CommunicationServices.getInstance().GetAction_GetEcho(_currentUsParams, autoPower));
+            CommunicationServices.getInstance().LaunchAction(CommunicationServices.getInstance().GetAction_GetEcho(_currentUsParams, autoPower));
         }
 
         public int calculateValue(int echoValue)

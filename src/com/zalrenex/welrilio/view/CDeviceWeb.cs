@@ -941,9 +941,9 @@ public partial class CDeviceWeb : CDevice, ICWsController
                         string[] results = commandResults;
                         // Empty command results are still processed, but ModemDiag output with
                         // content is not handled here.
-                        if (results.Length == 0 || !"ModemDiag".Equals(((BaseActionParameters)sendCommands).getName()))
+                        if (results.Length == 0 || !"ModemDiag".Equals(sendCommands.getName()))
                         {
-                            if ("GetSensors".Equals(((BaseActionParameters)sendCommands).getTag()))
+                            if ("GetSensors".Equals(sendCommands.getTag()))
                             {
                                 string ?sensorsList = results[0];
                                 if (sensorsList != null)
@@ -998,14 +998,14 @@ public partial class CDeviceWeb : CDevice, ICWsController
                                     _sensorsUpdateRfPowerResult = string.Empty;
                                 }
                             }
-                            else if ("TestRetrieve".Equals(((BaseActionParameters)sendCommands).getTag()) && results.Length != 0)
+                            else if ("TestRetrieve".Equals(sendCommands.getTag()) && results.Length != 0)
                             {
                                 TreatTestRetrieveResult(results);
                             }
-                            else if (((BaseActionParameters)sendCommands).getTag() is string[])
+                            else if (sendCommands.getTag() is string[])
                             {
                                 string found = "";
-                                string[] ?searched = (string[])((BaseActionParameters)sendCommands).getTag();
+                                string[] ?searched = (string[])sendCommands.getTag();
                                 foreach (string ?commandResult in results)
                                 {
                                     // Each returned line that contains any searched term

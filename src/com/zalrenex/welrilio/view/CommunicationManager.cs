@@ -969,7 +969,7 @@ namespace com.zalrenex.welrilio.view
 
 					try
 					{
-						((IComLink)com.ComLink).Write(-1, RFPorts._UNDEFINED, Encoding.ASCII.GetBytes("exit\n"), 0, "exit\n".Length);
+                        com.ComLink.Write(-1, RFPorts._UNDEFINED, Encoding.ASCII.GetBytes("exit\n"), 0, "exit\n".Length);
 					}
 					catch { }
 
