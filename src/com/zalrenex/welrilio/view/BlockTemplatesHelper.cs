@@ -177,11 +177,11 @@ namespace com.zalrenex.welrilio.view
                 // expression. An "options.block.options.field.attr" path needs at least four
                 // parts; "calc" maps to "calcValue".
                 foreach (var fieldNode in blockNode.getNodes().Values)
-                    foreach (var keyValuePair in ((INodeWithParam0<IFieldParamNode>)fieldNode).getParamNodes())
+                    foreach (var keyValuePair in fieldNode.getParamNodes())
                         if (keyValuePair.Key.StartsWith("tags.util_replace_name"))
                         {
                             var replaceSuffix = keyValuePair.Key.Substring("tags.util_replace_name".Length);
-                            var replacedPath = PHU.asString(((INodeS)keyValuePair.Value).getValue());
+                            var replacedPath = PHU.asString(keyValuePair.Value.getValue());
                             var replacedValue = PHU.asString(fieldNode.getTagValue("util_replace_value" + replaceSuffix));
                             if (replacedPath != null && replacedValue != null && replacedPath.StartsWith("options."))
                             {
@@ -283,7 +283,7 @@ namespace com.zalrenex.welrilio.view
                                 var blockExistsTag = virtualField.getTag("blockExists");
                                 try
                                 {
-                                    var mathExpression = ((FieldParamInfoBase)blockExistsTag.getField().getDefinition().getTags().find("blockExists")).getMathElement();
+                                    var mathExpression = blockExistsTag.getField().getDefinition().getTags().find("blockExists").getMathElement();
                                     string blockExists = null;
                                     if (mathExpression is com.zalrenex.parser.ContextElement contextElement)
                                     {
@@ -538,9 +538,9 @@ namespace com.zalrenex.welrilio.view
                 {
                     foreach (var fieldNode in getParamsHolder().getInOuts().getInputs(outputs[i].fullName()))
                     {
-                        var blockName = ((IBaseNodeBlock)fieldNode).getBlock().blockName();
-                        if (!newBlockNames.ContainsKey(blockName) && !fedBlocks.Contains(((IBaseNodeBlock)fieldNode).getBlock()))
-                            fedBlocks.Add(((IBaseNodeBlock)fieldNode).getBlock());
+                        var blockName = fieldNode.getBlock().blockName();
+                        if (!newBlockNames.ContainsKey(blockName) && !fedBlocks.Contains(fieldNode.getBlock()))
+                            fedBlocks.Add(fieldNode.getBlock());
                     }
                 }
                 if (fedBlocks.Count > 0)

@@ -691,7 +691,7 @@ namespace com.zalrenex.welrilio.view
 
                     if (elementsJson != null)
                     {
-                        JsonUtilities.getOrCreateProperty(elementsJson, ((GraphElement)elements[i]).GetJName())["index"] = ((GraphElement)elements[i]).index;
+                        JsonUtilities.getOrCreateProperty(elementsJson, elements[i].GetJName())["index"] = elements[i].index;
                     }
                 }
             }
@@ -1732,7 +1732,7 @@ namespace com.zalrenex.welrilio.view
                     if (newFilter != null && filterReferenceDevice != null)
                     {
                         IDataProvider newFilteredDataProvider = new OneDataProviderProxy(
-                            (IOneDataProvider)newFilter.getProvider(filterReferenceDevice), null,
+                            newFilter.getProvider(filterReferenceDevice), null,
                             GraphInfos[index].device, null, null);
 
                         if (creation)

@@ -705,7 +705,7 @@ namespace com.zalrenex.welrilio.view
 
                 // Calculated nodes keep their own JSON as it is. Only editable ones are reshaped
                 // into a label-less table cell.
-                if (!((INode)node).isCalc())
+                if (!node.isCalc())
                 {
                     if (!jel.TryGetValue("tags", out JToken jTags) || !(jTags is JObject))
                     {
