@@ -489,7 +489,7 @@ namespace com.zalrenex.welrilio.view
         }
         
         private void OnInitializeClick(object sender, EventArgs e) {
-          if (MessageBox.Show((IWin32Window)this, TranslationManager.Default.t("VMain_InitializeSoft_Confirm_Message"), TranslationManager.Default.t("VMain_Initialize_Confirm_Title"), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) == DialogResult.Yes) {
+          if (MessageBox.Show(this, TranslationManager.Default.t("VMain_InitializeSoft_Confirm_Message"), TranslationManager.Default.t("VMain_Initialize_Confirm_Title"), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) == DialogResult.Yes) {
             CommunicationServices.getInstance().LaunchAction(
               CommunicationServices.getInstance().GetAction_Reinit(ControllerServices.getInstance().getActiveDeviceSn()));
           }
@@ -502,7 +502,7 @@ namespace com.zalrenex.welrilio.view
         }
         
         private void on4DIClick(object sender, EventArgs e){
-          if (MessageBox.Show((IWin32Window)this, TranslationManager.Default.t("VMain_activate4DI_Confirm_Message"), TranslationManager.Default.t("VMain_activate4DI_Confirm_Title"), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) == DialogResult.Yes) {
+          if (MessageBox.Show(this, TranslationManager.Default.t("VMain_activate4DI_Confirm_Message"), TranslationManager.Default.t("VMain_activate4DI_Confirm_Title"), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) == DialogResult.Yes) {
             CommunicationServices.getInstance().LaunchAction(CommunicationServices.getInstance().GetAction_Activate4DI());
           }
         }

@@ -259,7 +259,7 @@ namespace com.zalrenex.welrilio.view
                         {
                             if (changedOthers || changedEch)
                             {
-                                _currentUsParams.fromDictionary((IDictionary<string, object>)_save.toDictionary());
+                                _currentUsParams.fromDictionary(_save.toDictionary());
                                 IActionParameters action = CommunicationServices.getInstance().LaunchWriteUsParamsAction(_currentUsParams, changedEch, true).setTag(this);
                                 if (action != null)
                                 {

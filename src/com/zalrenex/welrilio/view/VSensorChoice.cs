@@ -19,7 +19,7 @@ namespace com.zalrenex.welrilio.view {
 
         public VSensorChoice() {
             InitializeComponent();
-            localizer1.ResourceManager = (System.Resources.ResourceManager)TranslationManager.Default;
+            localizer1.ResourceManager = TranslationManager.Default;
             vSensorList1.SensorTooltip = TranslationManager.Default.t("VSensorChoice_Sensors_Tooltip");
             this.FormBorderStyle = FormBorderStyle.SizableToolWindow;
             this.ControlBox = true;

@@ -288,7 +288,7 @@ namespace com.zalrenex.welrilio.view
                 return (IVSensorProperties)getMainForm().Invoke(new GetApplicationDelegate(this.CreateSensorProperties));
             }
             VDeviceProperties r = new VDeviceProperties();
-            ((Control)r).CreateControl();
+            r.CreateControl();
             return r;
         }
 
@@ -306,7 +306,7 @@ namespace com.zalrenex.welrilio.view
                     return (VStartWindow)getMainForm().Invoke(new GetApplicationDelegate(this.GetStartWindow));
                 }
                 this._startWindow = new VStartWindow();
-                ((Control)this._startWindow).CreateControl();
+                this._startWindow.CreateControl();
             }
 
             return this._startWindow;
@@ -343,7 +343,7 @@ namespace com.zalrenex.welrilio.view
                 else
                 {
                     this._asyncMeasures = new VAsyncMeasures();
-                    ((Control)this._asyncMeasures).CreateControl();
+                    this._asyncMeasures.CreateControl();
                 }
             }
             return this._asyncMeasures;
@@ -477,7 +477,7 @@ namespace com.zalrenex.welrilio.view
                 this._aexpert = new VAskExpertPassword();
                 this._aexpert.CreateControl();
             }
-            DialogResult res = this._aexpert.ShowDialog((IWin32Window)getMainForm());
+            DialogResult res = this._aexpert.ShowDialog(getMainForm());
             // OK returns the entered password, Cancel returns null, and any other result returns
             // an empty string, so callers can tell cancel from other closes.
             if (res == DialogResult.OK)
@@ -502,7 +502,7 @@ namespace com.zalrenex.welrilio.view
                 this._askConfigName = new VAskConfigName();
                 this._askConfigName.CreateControl();
             }
-            if (this._askConfigName.ShowDialog((IWin32Window)getMainForm()) == DialogResult.OK)
+            if (this._askConfigName.ShowDialog(getMainForm()) == DialogResult.OK)
             {
                 return this._askConfigName.getName();
             }
@@ -522,7 +522,7 @@ namespace com.zalrenex.welrilio.view
                 this._askConfigName = new VAskConfigName();
                 this._askConfigName.CreateControl();
             }
-            if (this._askConfigName.ShowDialog((IWin32Window)getMainForm()) == DialogResult.OK)
+            if (this._askConfigName.ShowDialog(getMainForm()) == DialogResult.OK)
             {
                 return new KeyValuePair<string, bool>(this._askConfigName.getName(), this._askConfigName.isSendToFtp());
             }
@@ -537,7 +537,7 @@ namespace com.zalrenex.welrilio.view
                 return (WebView)getMainForm().Invoke(new ViewServices.GetApplicationDelegate(this.CreateWebView));
             }
             WebView wv = new WebView();
-            ((Control)wv).CreateControl();
+            wv.CreateControl();
             return wv;
         }
 
@@ -551,7 +551,7 @@ namespace com.zalrenex.welrilio.view
                     return this._showDebugValues;
                 }
                 this._showDebugValues = new showValues();
-                ((Control)this._showDebugValues).CreateControl();
+                this._showDebugValues.CreateControl();
             }
             this.GetApplication().ShowView(_showDebugValues);
             return this._showDebugValues;
@@ -564,7 +564,7 @@ namespace com.zalrenex.welrilio.view
                 return (VShowDebugFileChanges)getMainForm().Invoke(new ViewServices.GetApplicationDelegate(this.ShowDebugFileChanges));
             }
             VShowDebugFileChanges vShowDebugFileChanges = new VShowDebugFileChanges();
-            ((System.Windows.Forms.Control)(vShowDebugFileChanges)).CreateControl();
+            vShowDebugFileChanges.CreateControl();
             this.GetApplication().ShowView(vShowDebugFileChanges);
             return vShowDebugFileChanges;
         }
@@ -615,7 +615,7 @@ namespace com.zalrenex.welrilio.view
                     return this._deviceListForm;
                 }
                 this._deviceListForm = new SavedList();
-                ((Control)this._deviceListForm).CreateControl();
+                this._deviceListForm.CreateControl();
             }
 
             this.GetApplication().ShowView(_deviceListForm);
@@ -645,7 +645,7 @@ namespace com.zalrenex.welrilio.view
             {
                 _appConfig.setTab(tab);
             }
-            this._appConfig.ShowDialog((IWin32Window)getMainForm());
+            this._appConfig.ShowDialog(getMainForm());
         }
 
         public string OpenCalibrationFile()
@@ -656,7 +656,7 @@ namespace com.zalrenex.welrilio.view
                 // on the UI thread.
                 this._openCalibrationFile = new VOpenCalibration();
             }
-            if (_openCalibrationFile.ShowDialog((IWin32Window)getMainForm()) == DialogResult.OK)
+            if (_openCalibrationFile.ShowDialog(getMainForm()) == DialogResult.OK)
             {
                 return this._openCalibrationFile.getFile();
             }
@@ -849,7 +849,7 @@ namespace com.zalrenex.welrilio.view
 
                     if (dialog)
                     {
-                        bool ok = this._dialogForm.ShowDialog((IWin32Window)getMainForm()) == DialogResult.OK;
+                        bool ok = this._dialogForm.ShowDialog(getMainForm()) == DialogResult.OK;
                         // Mono destroys a modal form's handle when it closes (.NET keeps it): it is
                         // made again, so the callers' threads still read the hosted control's values.
                         IntPtr handle = this._dialogForm.Handle;
@@ -857,7 +857,7 @@ namespace com.zalrenex.welrilio.view
                     }
                     else
                     {
-                        this._dialogForm.Show((IWin32Window)getMainForm());
+                        this._dialogForm.Show(getMainForm());
                         res = true;
                     }
                 }
