@@ -677,7 +677,7 @@ namespace com.zalrenex.welrilio.view
 
         public DeleteFiles GetAction_DeleteFilter()
         {
-            return new DeleteFiles((FilesTypeInfos)null, false, true, "echo", "fakeecho", DEVUT.SysPath("echo"), DEVUT.SysPath("fakeecho"), DEVUT.SysPath("echo"), DEVUT.SysPath("fakeecho"));
+            return new DeleteFiles(null, false, true, "echo", "fakeecho", DEVUT.SysPath("echo"), DEVUT.SysPath("fakeecho"), DEVUT.SysPath("echo"), DEVUT.SysPath("fakeecho"));
         }
 
 

@@ -55,7 +55,7 @@ namespace com.zalrenex.welrilio.view {
 
         private string _choice;
 
-        private TempCommunicationTests _tests = new TempCommunicationTests((WijiCom)null);
+        private TempCommunicationTests _tests = new TempCommunicationTests(null);
         
 
         private ICSensorChoice _controller;

@@ -171,7 +171,7 @@ namespace com.zalrenex.welrilio.view
             {
                 // A null device makes the overload skip the per-device cache, so forceNew always
                 // yields a window not registered for reuse.
-                VGraphWindow tmpw = ViewServices.getInstance().GetGraph(null, forceNew ? (string)null : device);
+                VGraphWindow tmpw = ViewServices.getInstance().GetGraph(null, forceNew ? null : device);
                 ViewServices.getInstance().GetApplication().ShowView(tmpw.getController().GetConfiguredGraph());
                 return tmpw;
             }
