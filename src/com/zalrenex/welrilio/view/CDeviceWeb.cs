@@ -2177,13 +2177,13 @@ public partial class CDeviceWeb : CDevice, ICWsController
                         Trace.TraceInformation("Get Date : system=" + DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") + " / sensor=" + deviceDate.ToString("yyyy/MM/dd HH:mm:ss") + (dateIsUtc ? " (utc)" : ""));
                         if (deviceDate.Year <= 2000)
                         {
-                            getDeviceModel().setMaximumTimeOffset((long)(int)timeSpan.TotalSeconds);
+                            getDeviceModel().setMaximumTimeOffset((int)timeSpan.TotalSeconds);
                             ViewServices.getInstance().AskQuestion(TranslationManager.Default.t("CLoadSensor_UpdateSensorDate_Title"), string.Format(TranslationManager.Default.t("CLoadSensor_UpdateSensorDate_TextResetted"), deviceDate), true);
                             compositeActionParameters.addActionParameters(SetDate.instance);
                         }
                         else if (timeSpan.TotalMinutes < -5.0 || timeSpan.TotalMinutes > 5.0)
                         {
-                            getDeviceModel().setMaximumTimeOffset((long)(int)timeSpan.TotalSeconds);
+                            getDeviceModel().setMaximumTimeOffset((int)timeSpan.TotalSeconds);
                             if (ViewServices.getInstance().AskQuestion(TranslationManager.Default.t("CLoadSensor_UpdateSensorDate_Title"), string.Format(TranslationManager.Default.t("CLoadSensor_UpdateSensorDate_Question"), stateDate, string.Format((timeSpan.TotalSeconds > 0.0) ? TranslationManager.Default.t("CLoadSensor_UpdateSensorDate_Lead") : TranslationManager.Default.t("CLoadSensor_UpdateSensorDate_Late"), StringUtilities.getTimeSpanString(timeSpan, null, false, true)))))
                             {
                                 compositeActionParameters.addActionParameters(SetDate.instance);

@@ -1414,7 +1414,7 @@ namespace com.zalrenex.welrilio.view
                                         {
                                             listToFill = new List<double>();
                                             dictionary[graphInfoProviders.Key.index.Value].Add(listToFill);
-                                            listToFill.Add((double)measuresIntervals[i].StartingIndex);
+                                            listToFill.Add(measuresIntervals[i].StartingIndex);
                                             segmentsCount++;
                                         }
                                     }
@@ -1475,7 +1475,7 @@ namespace com.zalrenex.welrilio.view
                                         }
                                         if (newMetadataNeeded)
                                         {
-                                            listToFill.Add((double)measuresIntervals[i].StartingIndex);
+                                            listToFill.Add(measuresIntervals[i].StartingIndex);
                                         }
                                         else
                                         {
@@ -1483,7 +1483,7 @@ namespace com.zalrenex.welrilio.view
                                             // starting index moves past what was already sent. For
                                             // example, starting index 10 with 5 measures sent
                                             // gives 10 + 5 * 2 = 20.
-                                            listToFill.Add((double)(measuresIntervals[i].StartingIndex + newMetadataCount * 2));
+                                            listToFill.Add(measuresIntervals[i].StartingIndex + newMetadataCount * 2);
                                         }
                                         pendingIndices.Add(graphInfoProviders.Key.index.Value);
                                     }
