@@ -411,7 +411,7 @@ namespace com.zalrenex.welrilio.view
 
             if (!lastDataDate.HasValue || provider.getLastDataDate() > lastDataDate.GetValueOrDefault())
             {
-                GraphInfos[infoIndex].LastDataDate = new DateTime?(provider.getLastDataDate());
+                GraphInfos[infoIndex].LastDataDate = provider.getLastDataDate();
                 if (!this.GraphGeneral.endDateRange.HasValue
                     || GraphInfos[infoIndex].LastDataDate > this.GraphGeneral.endDateRange)
                 {
@@ -422,7 +422,7 @@ namespace com.zalrenex.welrilio.view
             DateTime? firstDataDate = GraphInfos[infoIndex].FirstDataDate;
             if (!firstDataDate.HasValue || provider.getFirstDataDate() < firstDataDate.GetValueOrDefault())
             {
-                GraphInfos[infoIndex].FirstDataDate = new DateTime?(provider.getFirstDataDate());
+                GraphInfos[infoIndex].FirstDataDate = provider.getFirstDataDate();
                 if (!this.GraphGeneral.startDateRange.HasValue
                     || GraphInfos[infoIndex].FirstDataDate < this.GraphGeneral.startDateRange)
                 {
@@ -1043,13 +1043,13 @@ namespace com.zalrenex.welrilio.view
                         // infos; with none left it stays null.
                         if (!this.GraphGeneral.endDateRange.HasValue && GraphInfos.Count > 0)
                         {
-                            this.GraphGeneral.endDateRange = new DateTime?(GetLastDataDate());
+                            this.GraphGeneral.endDateRange = GetLastDataDate();
                         }
                         if (!this.GraphGeneral.startDateRange.HasValue && GraphInfos.Count > 0)
                         {
-                            this.GraphGeneral.startDateRange = new DateTime?(GetFirstDataDate());
+                            this.GraphGeneral.startDateRange = GetFirstDataDate();
                         }
-                        this.SendIndexShift(((int?)gd.Index).Value, GraphInfos, elementType.ToString());
+                        this.SendIndexShift(gd.Index.Value, GraphInfos, elementType.ToString());
                         SendGeneralUpdate();
 
                         if (!GraphInfos.Exists(graphInfo => graphInfo.device == device))
@@ -1062,7 +1062,7 @@ namespace com.zalrenex.welrilio.view
                         break;
                     case GraphProtocol.GraphElementType.AXIS:
                         GraphAxis.RemoveAt((int)gd.Index);
-                        this.SendIndexShift(((int?)gd.Index).Value, GraphAxis, elementType.ToString());
+                        this.SendIndexShift(gd.Index.Value, GraphAxis, elementType.ToString());
                         result = true;
                         break;
                 }
@@ -1637,7 +1637,7 @@ namespace com.zalrenex.welrilio.view
                     graphAxeToSend = new GraphAxe(GraphAxis.Count, GraphInfos[graphInfoIndex].GetGraphAxeName());
                     if (dataTypeProbe.getDataType() == DataTypeId.ARRAY_LONG)
                     {
-                        graphAxeToSend.inverse = (bool?)true;
+                        graphAxeToSend.inverse = true;
                     }
                     GraphAxis.Add(graphAxeToSend);
                 }
