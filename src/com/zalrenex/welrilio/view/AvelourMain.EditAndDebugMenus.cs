@@ -188,7 +188,7 @@ namespace com.zalrenex.welrilio.view
 				// number no longer apply and are discarded.
 				DevicePasswordManager.RemovePassword(ControllerServices.getInstance().getActiveDeviceSn());
 				ControllerServices.getInstance().getActiveDevice()?.getDeviceModel()?.RemoveAllEncryptionParameters();
-				(dev as CDevice)?.HideView();
+				dev?.HideView();
 			}
 		}
 		

@@ -148,7 +148,7 @@ namespace com.zalrenex.welrilio.view
         /// </summary>
         public void updateConnected (JObject jo, String[] sns)
         {
-            var buttons = JsonUtilities.getOrCreateProperty(jo, "buttons") as JObject;
+            var buttons = JsonUtilities.getOrCreateProperty(jo, "buttons");
 
             JObject newConnected = new JObject();
             if (sns == null)
@@ -186,7 +186,7 @@ namespace com.zalrenex.welrilio.view
         /// </summary>
         public void updateOffline (JObject jo, Dictionary<string, string> sns)
         {
-            var buttons = JsonUtilities.getOrCreateProperty(jo, "buttons") as JObject;
+            var buttons = JsonUtilities.getOrCreateProperty(jo, "buttons");
 
             JObject newOffline = new JObject();
             int uiweight = 0;
@@ -231,7 +231,7 @@ namespace com.zalrenex.welrilio.view
                             JsonUtilities.updateJPropertyString(jo, "ackId", wsp.AckId);
                         JsonUtilities.updateJPropertyString(jo, "type", IJIWebSocketProtocol.RType.POPUP_SHOW.ToString());
                         JsonUtilities.updateJPropertyString(jo, "id", "#DEVICE_CHOICE");
-                        Send(jo.ToString() as string);
+                        Send(jo.ToString());
                     }
                     else if ("retrieveData".Equals(wsp.Data))
                         ((ICStartWindow)_baseController).retrieveData(wsp.Id);

@@ -1342,7 +1342,7 @@ namespace com.zalrenex.welrilio.view
                 if (ibbp != null)
                 {
                     var ibbp2 = ibbp as IDeviceParams;
-                    var paramsHolder = (ibbp2?.getTemplatedParams() as ITemplatedParams)?.getParamsHolder();
+                    var paramsHolder = ibbp2?.getTemplatedParams()?.getParamsHolder();
                     var newParamsHolder = paramsHolder as NewParamsHolder;
                     if (newParamsHolder != null)
                     {
