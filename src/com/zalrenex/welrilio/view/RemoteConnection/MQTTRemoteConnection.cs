@@ -3055,9 +3055,9 @@ namespace com.zalrenex.welrilio.view.RemoteConnection
                         }
                     }
                     return false; // Collecter tous les messages
-                }, (ResultExtractor<object>)(() => null));
+                }, () => null);
 
-                return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(devices, (Func<string, DeviceInfo>)(d => new DeviceInfo(d))));
+                return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(devices, d => new DeviceInfo(d)));
             }
             catch (Exception ex)
             {
