@@ -351,8 +351,8 @@ public partial class CDeviceWeb : CDevice, ICWsController
         try
         {
             NewTemplatedParams ?newTemplatedParams = getTemplatedParams();
-            object ?obj = ((newTemplatedParams != null) ? newTemplatedParams.getValue(fieldPath + ":tags.regex", false) : null);
-            string pattern = obj as string;
+            object ?regexTag = ((newTemplatedParams != null) ? newTemplatedParams.getValue(fieldPath + ":tags.regex", false) : null);
+            string pattern = regexTag as string;
             if (!string.IsNullOrEmpty(pattern))
                 return new System.Text.RegularExpressions.Regex(pattern);
         }
@@ -644,9 +644,9 @@ public partial class CDeviceWeb : CDevice, ICWsController
     public bool pairAction(string actionName, string ? ackId, string ?data)
     {
         bool handled = false;
-        JObject ?obj = new JObject();
-        JsonUtilities.updateJPropertyString(obj, "id", actionName);
-        JsonUtilities.updateJPropertyString(obj, "type", "SET_PAIR_DEVICES");
+        JObject ?message = new JObject();
+        JsonUtilities.updateJPropertyString(message, "id", actionName);
+        JsonUtilities.updateJPropertyString(message, "type", "SET_PAIR_DEVICES");
         // Lines are split before the data kind is known. In the RF-power branch, line 0 is the
         // command header and each later line is "sensor<TAB>rssi dBm…".
         string[] lines = data.Split(new char[2] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
@@ -683,7 +683,7 @@ public partial class CDeviceWeb : CDevice, ICWsController
                 }
             }
 
-            JsonUtilities.updateJPropertyString(obj, "data", sensorsText);
+            JsonUtilities.updateJPropertyString(message, "data", sensorsText);
             handled = true;
         }
         else if (data.StartsWith("refreshRFPower"))
@@ -709,8 +709,8 @@ public partial class CDeviceWeb : CDevice, ICWsController
             _propEnable = false;
             if (!LaunchUpdateSensorsRfPower(sensorNames, rssi))
             {
-                JsonUtilities.updateJPropertyString(obj, "type", "MODAL_SHOW");
-                JsonUtilities.updateJPropertyString(JsonUtilities.getOrCreateProperty(obj, "data"), "message", TranslationManager.Default.t("CBridgeBox_UpdateRfPower_NothingToDo"));
+                JsonUtilities.updateJPropertyString(message, "type", "MODAL_SHOW");
+                JsonUtilities.updateJPropertyString(JsonUtilities.getOrCreateProperty(message, "data"), "message", TranslationManager.Default.t("CBridgeBox_UpdateRfPower_NothingToDo"));
             }
 
             while (!_propEnable)
@@ -723,8 +723,8 @@ public partial class CDeviceWeb : CDevice, ICWsController
 
         if (handled)
         {
-            JsonUtilities.updateJPropertyString(obj, "ackId", ackId);
-            _webService.SendText(obj.ToString());
+            JsonUtilities.updateJPropertyString(message, "ackId", ackId);
+            _webService.SendText(message.ToString());
         }
 
         return handled;
@@ -2356,19 +2356,19 @@ public partial class CDeviceWeb : CDevice, ICWsController
             // content filled in by the virtual-block helper, before being shown.
             if (name.StartsWith("__"))
             {
-                JObject obj = new JObject();
-                JsonUtilities.updateJPropertyString(obj, "type", "CHANGE");
+                JObject message = new JObject();
+                JsonUtilities.updateJPropertyString(message, "type", "CHANGE");
                 if (!string.IsNullOrEmpty(ack))
                 {
-                    JsonUtilities.updateJPropertyString(obj, "ackid", ack);
+                    JsonUtilities.updateJPropertyString(message, "ackid", ack);
                 }
 
-                obj["data"] = new JObject();
-                obj["data"]["blocks"] = new JObject();
-                obj["data"]["blocks"][name] = null;
-                _webService.SendText(obj.ToString());
-                _vbh.getVirtualBlockToShow(name, (JObject)obj["data"]["blocks"]);
-                _webService.SendText(obj.ToString());
+                message["data"] = new JObject();
+                message["data"]["blocks"] = new JObject();
+                message["data"]["blocks"][name] = null;
+                _webService.SendText(message.ToString());
+                _vbh.getVirtualBlockToShow(name, (JObject)message["data"]["blocks"]);
+                _webService.SendText(message.ToString());
             }
 
             JObject ?showBlock = new JObject();
@@ -2463,13 +2463,13 @@ public partial class CDeviceWeb : CDevice, ICWsController
             // The "save" tag chooses the files to save first: true or "1" gives null (all), false
             // gives an empty list (none), and otherwise a comma list renamed for renumbered
             // blocks.
-            object ?obj = (def.hasTags() ? node.getTagValue("save") : null);
-            if (obj is double)
+            object ?saveTag = (def.hasTags() ? node.getTagValue("save") : null);
+            if (saveTag is double)
             {
-                obj = (double)obj != 0.0;
+                saveTag = (double)saveTag != 0.0;
             }
 
-            string[] saveFiles = ((obj is bool) ? (((bool)obj) ? null : new string[0]) : ("1".Equals(obj) ? null : (def.hasTags() ? def.getTags().getValueArrayOrByDelimiter("save", ",", def.getMathContext()) : new string[0])));
+            string[] saveFiles = ((saveTag is bool) ? (((bool)saveTag) ? null : new string[0]) : ("1".Equals(saveTag) ? null : (def.hasTags() ? def.getTags().getValueArrayOrByDelimiter("save", ",", def.getMathContext()) : new string[0])));
             SortedList<string, string> renumberedFiles = null;
             if (node != null)
             {
