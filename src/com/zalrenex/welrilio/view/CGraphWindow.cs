@@ -1172,7 +1172,7 @@ namespace com.zalrenex.welrilio.view
 
                 JObject message = null;
                 JObject data = null;
-                List<int> list = new List<int>();
+                List<int> infoIndices = new List<int>();
                 // Providers without a matching info exist only after new providers were added, and
                 // then only the new tail needs to be sent.
                 bool shouldSendingAll = (DataProviders.Count > 0 && DataProviders.Count > GraphInfos.Count);
@@ -1197,7 +1197,7 @@ namespace com.zalrenex.welrilio.view
                     if (infoIndex.HasValue)
                     {
                         PrepareGraphInfo(GraphInfos[(infoIndex.Value)].DataProviderIndex, ref graphInfos, ref graphAxis, ref graphDatas, infoIndex);
-                        list.Add(infoIndex.Value);
+                        infoIndices.Add(infoIndex.Value);
                         data.Add("general", JObject.FromObject(this.GraphGeneral, _serializer));
                     }
                     else
@@ -1207,7 +1207,7 @@ namespace com.zalrenex.welrilio.view
                         for (int i = forceRefresh ? 0 : GraphInfos.Count; i < DataProviders.Count; i++)
                         {
                             PrepareGraphInfo(i, ref graphInfos, ref graphAxis, ref graphDatas);
-                            list.Add(i);
+                            infoIndices.Add(i);
                         }
                     }
                     // Empty sections are removed so the chart keeps its current axes and data
@@ -1233,8 +1233,8 @@ namespace com.zalrenex.welrilio.view
                     // Info metadata is sent first so the chart knows the series before the points
                     // arrive in chunks. The lock is re-entrant, so this nested call runs
                     // synchronously under the same lock.
-                    SendInfoDatas(list, false);
-                    SendMessage(IJIWebSocketProtocol.RType.GRAPH_SENDING_END, list);
+                    SendInfoDatas(infoIndices, false);
+                    SendMessage(IJIWebSocketProtocol.RType.GRAPH_SENDING_END, infoIndices);
                 }
                 if (action != null)
                 {
@@ -1316,7 +1316,7 @@ namespace com.zalrenex.welrilio.view
                 // Points are buffered per info index and flushed in batches; each segment list
                 // starts with its starting index, followed by alternating time (Unix ms) and value
                 // pairs.
-                Dictionary<int, List<List<double>>> dictionary = new Dictionary<int, List<List<double>>>();
+                Dictionary<int, List<List<double>>> segmentsByInfoIndex = new Dictionary<int, List<List<double>>>();
                 int measuresCount = 0;
                 int segmentsCount = 0;
 
@@ -1336,8 +1336,8 @@ namespace com.zalrenex.welrilio.view
                     {
                         if (measuresCount > 0)
                         {
-                            _ws.SendGraphDatas(dictionary, previousIsUpdate.Value, measuresCount * 2, segmentsCount);
-                            dictionary.Clear();
+                            _ws.SendGraphDatas(segmentsByInfoIndex, previousIsUpdate.Value, measuresCount * 2, segmentsCount);
+                            segmentsByInfoIndex.Clear();
                             measuresCount = 0;
                             foreach (int x in pendingIndices)
                             {
@@ -1347,7 +1347,7 @@ namespace com.zalrenex.welrilio.view
                         }
                         segmentsCount = 0;
                     }
-                    dictionary.Add(graphInfoProviders.Key.index.Value, new List<List<double>>());
+                    segmentsByInfoIndex.Add(graphInfoProviders.Key.index.Value, new List<List<double>>());
                     List<IDataProvider> sortedList;
 
                     if (graphInfoProviders.Key.isCalculated.HasValue && graphInfoProviders.Key.isCalculated.Value)
@@ -1413,7 +1413,7 @@ namespace com.zalrenex.welrilio.view
                                         else
                                         {
                                             listToFill = new List<double>();
-                                            dictionary[graphInfoProviders.Key.index.Value].Add(listToFill);
+                                            segmentsByInfoIndex[graphInfoProviders.Key.index.Value].Add(listToFill);
                                             listToFill.Add(measuresIntervals[i].StartingIndex);
                                             segmentsCount++;
                                         }
@@ -1449,7 +1449,7 @@ namespace com.zalrenex.welrilio.view
                                     // batches are always sent as updates.
                                     if (measuresCount * 2 >= 300000)
                                     {
-                                        _ws.SendGraphDatas(dictionary, isUpdate.Value, measuresCount * 2, segmentsCount);
+                                        _ws.SendGraphDatas(segmentsByInfoIndex, isUpdate.Value, measuresCount * 2, segmentsCount);
                                         listToFill.Clear();
                                         segmentMeasuresCount = 0;
                                         measuresCount = 0;
@@ -1464,7 +1464,7 @@ namespace com.zalrenex.welrilio.view
                                             // are not sent twice.
                                             if (x != graphInfoProviders.Key.index.Value)
                                             {
-                                                dictionary.Remove(x);
+                                                segmentsByInfoIndex.Remove(x);
                                             }
                                             GraphInfos[x].ClearDatasMetadatasToSend();
                                         }
@@ -1504,13 +1504,13 @@ namespace com.zalrenex.welrilio.view
                     if (infoMeasuresCount == 0)
                     {
                         pendingIndices.Remove(graphInfoProviders.Key.index.Value);
-                        dictionary.Remove(graphInfoProviders.Key.index.Value);
+                        segmentsByInfoIndex.Remove(graphInfoProviders.Key.index.Value);
                     }
                 }
 
                 if (measuresCount > 0)
                 {
-                    _ws.SendGraphDatas(dictionary, isUpdate.Value, measuresCount * 2, segmentsCount);
+                    _ws.SendGraphDatas(segmentsByInfoIndex, isUpdate.Value, measuresCount * 2, segmentsCount);
                     foreach (int x in pendingIndices)
                     {
                         GraphInfos[x].ClearDatasMetadatasToSend();
