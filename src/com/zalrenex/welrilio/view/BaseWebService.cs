@@ -138,23 +138,23 @@ namespace com.zalrenex.welrilio.view
                 }
             }
 
-            var list = new List<WeakReference<BaseWebService>>(_periodicActionsActors);
+            var actors = new List<WeakReference<BaseWebService>>(_periodicActionsActors);
             if (used>0) 
             { 
-                for (int i = 0; i < list.Count;) {
+                for (int i = 0; i < actors.Count;) {
                     BaseWebService was;
-                    if (!list[i].TryGetTarget(out was))
+                    if (!actors[i].TryGetTarget(out was))
                     {
                         // The index is stepped back before the ++i so the element that moves into
                         // slot i is examined too.
-                        list.RemoveAt(i--);
+                        actors.RemoveAt(i--);
                     }
                     ++i;
                 }
             }
 
-            list.Add(new WeakReference<BaseWebService>(actor));
-            _periodicActionsActors = list.ToArray();
+            actors.Add(new WeakReference<BaseWebService>(actor));
+            _periodicActionsActors = actors.ToArray();
         }
 
         protected static void PeriodicRunner() 

@@ -50,11 +50,11 @@ namespace com.zalrenex.welrilio.view
 		/// <param name="type">The selected device's name</param>
 		public void Export(string sensor, string type)
 	{
-		List<SavedDevice> list = DeviceUtilities.getSavedDevices();
+		List<SavedDevice> savedDevices = DeviceUtilities.getSavedDevices();
 		IExportDefinition[] availableFormat = ExporterServices.getInstance ().getSavedDefinitions(LocalDirectory.getApplicationDataPath());
 
 		getView().setAvailableExportDefinition(availableFormat);
-		getView().setSavedSensors(list);
+		getView().setSavedSensors(savedDevices);
 		getView().setCurrentSensor(sensor);
 		if (!string.IsNullOrEmpty(type))
 		{
