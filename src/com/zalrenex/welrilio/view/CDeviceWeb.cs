@@ -2027,47 +2027,47 @@ public partial class CDeviceWeb : CDevice, ICWsController
 
             if (devices.Count > 0)
             {
-                foreach (System.Text.RegularExpressions.Match item3 in System.Text.RegularExpressions.Regex.Matches(log, "Unknown version \\(.*\\) for device (.{16})"))
+                foreach (System.Text.RegularExpressions.Match match in System.Text.RegularExpressions.Regex.Matches(log, "Unknown version \\(.*\\) for device (.{16})"))
                 {
-                    if (item3.Groups.Count > 1 && devices.ContainsKey(item3.Groups[1].Value) && !devices[item3.Groups[1].Value].Contains("Unknow version"))
+                    if (match.Groups.Count > 1 && devices.ContainsKey(match.Groups[1].Value) && !devices[match.Groups[1].Value].Contains("Unknow version"))
                     {
-                        devices[item3.Groups[1].Value].Add("Unknow version");
+                        devices[match.Groups[1].Value].Add("Unknow version");
                     }
                 }
 
-                foreach (System.Text.RegularExpressions.Match item4 in System.Text.RegularExpressions.Regex.Matches(log, "File transfer from device (.{16}) failed"))
+                foreach (System.Text.RegularExpressions.Match match in System.Text.RegularExpressions.Regex.Matches(log, "File transfer from device (.{16}) failed"))
                 {
-                    if (item4.Groups.Count > 1 && devices.ContainsKey(item4.Groups[1].Value) && !devices[item4.Groups[1].Value].Contains("File transfer failed"))
+                    if (match.Groups.Count > 1 && devices.ContainsKey(match.Groups[1].Value) && !devices[match.Groups[1].Value].Contains("File transfer failed"))
                     {
-                        devices[item4.Groups[1].Value].Add("File transfer failed");
+                        devices[match.Groups[1].Value].Add("File transfer failed");
                     }
                 }
 
-                foreach (System.Text.RegularExpressions.Match item5 in System.Text.RegularExpressions.Regex.Matches(log, "Unable to get version of device (.{16})"))
+                foreach (System.Text.RegularExpressions.Match match in System.Text.RegularExpressions.Regex.Matches(log, "Unable to get version of device (.{16})"))
                 {
-                    if (item5.Groups.Count > 1 && devices.ContainsKey(item5.Groups[1].Value) && !devices[item5.Groups[1].Value].Contains("no version"))
+                    if (match.Groups.Count > 1 && devices.ContainsKey(match.Groups[1].Value) && !devices[match.Groups[1].Value].Contains("no version"))
                     {
-                        devices[item5.Groups[1].Value].Add("no version");
+                        devices[match.Groups[1].Value].Add("no version");
                     }
                 }
 
-                foreach (System.Text.RegularExpressions.Match item6 in System.Text.RegularExpressions.Regex.Matches(log, "Unable to connect to device (.{16})"))
+                foreach (System.Text.RegularExpressions.Match match in System.Text.RegularExpressions.Regex.Matches(log, "Unable to connect to device (.{16})"))
                 {
-                    if (item6.Groups.Count > 1 && devices.ContainsKey(item6.Groups[1].Value) && !devices[item6.Groups[1].Value].Contains("can't connect"))
+                    if (match.Groups.Count > 1 && devices.ContainsKey(match.Groups[1].Value) && !devices[match.Groups[1].Value].Contains("can't connect"))
                     {
-                        devices[item6.Groups[1].Value].Add("can't connect");
+                        devices[match.Groups[1].Value].Add("can't connect");
                     }
                 }
 
-                foreach (KeyValuePair<string, List<string>> item7 in devices)
+                foreach (KeyValuePair<string, List<string>> deviceErrors in devices)
                 {
-                    if (item7.Value.Count == 0)
+                    if (deviceErrors.Value.Count == 0)
                     {
-                        messages.Add(new KeyValuePair<int, string>(-1, string.Format(TranslationManager.Default.t("CBridgeBox_TestRetrieve_RF_ConnectionDoneWithDevice"), item7.Key)));
+                        messages.Add(new KeyValuePair<int, string>(-1, string.Format(TranslationManager.Default.t("CBridgeBox_TestRetrieve_RF_ConnectionDoneWithDevice"), deviceErrors.Key)));
                     }
                     else
                     {
-                        messages.Add(new KeyValuePair<int, string>(1, string.Format(TranslationManager.Default.t("CBridgeBox_TestRetrieve_RF_ConnectionErrorToDevice"), item7.Key, string.Join(", ", item7.Value.ToArray()))));
+                        messages.Add(new KeyValuePair<int, string>(1, string.Format(TranslationManager.Default.t("CBridgeBox_TestRetrieve_RF_ConnectionErrorToDevice"), deviceErrors.Key, string.Join(", ", deviceErrors.Value.ToArray()))));
                     }
                 }
             }
