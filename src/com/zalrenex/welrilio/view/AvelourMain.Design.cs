@@ -86,9 +86,9 @@ namespace com.zalrenex.welrilio.view
                 }
                 foreach (DockWindow window in this._dockPanel.DockWindows) {
                     foreach (DockPane pane in window.VisibleNestedPanes) {
-                        foreach (IDockContent content3 in pane.Contents) {
-                            if (type.IsAssignableFrom(content3.GetType())) {
-                                return content3;
+                        foreach (IDockContent content in pane.Contents) {
+                            if (type.IsAssignableFrom(content.GetType())) {
+                                return content;
                             }
                         }
                     }

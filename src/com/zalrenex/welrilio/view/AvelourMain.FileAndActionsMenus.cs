@@ -202,40 +202,40 @@ namespace com.zalrenex.welrilio.view
             bool canUpdateFirmware = false;
             int tmrCnt = 0;
             var logFiles = new List<string>();
-            ICDevice v7 = ControllerServices.getInstance().getActiveDevice();
+            ICDevice activeDevice = ControllerServices.getInstance().getActiveDevice();
             // isWiji means a live device: one that has a device and was not loaded from a file.
-            if (v7 != null && v7.hasDevice() && !v7.isLoadedDevice())
+            if (activeDevice != null && activeDevice.hasDevice() && !activeDevice.isLoadedDevice())
             {
                 isWiji = true;
             }
 
-            if (v7 != null && v7.hasDevice() && v7.isLoadedDevice())
+            if (activeDevice != null && activeDevice.hasDevice() && activeDevice.isLoadedDevice())
             {
                 var _ = Settings.Instance.HasRemoteConfigConfigured;
             }
 
             if (isWiji)
             {
-                if (DeviceInformations.isBridgeBox(v7.getDeviceId()))
+                if (DeviceInformations.isBridgeBox(activeDevice.getDeviceId()))
                 {
                     isBridgeBox = true;
                 }
 
-                if (v7 as CDevice != null)
+                if (activeDevice as CDevice != null)
                 {
-                    tmrCnt = ((CDevice)v7).getSMSInQueueCount();
+                    tmrCnt = ((CDevice)activeDevice).getSMSInQueueCount();
                 }
             }
 
-            if (v7 != null)
+            if (activeDevice != null)
             {
-                logFiles = v7.getLogFiles();
+                logFiles = activeDevice.getLogFiles();
                 // new decimal(2001, 0, 0, false, 2) is 20.01. Only revisions strictly above it,
                 // such as 20.02, allow the battery change notice.
-                canNotifyBatteryChange = v7.getDeviceModel().getDeviceState().FirmwareRevision >
+                canNotifyBatteryChange = activeDevice.getDeviceModel().getDeviceState().FirmwareRevision >
                                          new decimal(2001, 0, 0, false, 2);
                 canUpdateFirmware = isWiji && CommunicationServices.getInstance()
-                                                                   .getFirmwareUpgrade(v7.getDeviceModel().getDeviceState(), false) !=
+                                                                   .getFirmwareUpgrade(activeDevice.getDeviceModel().getDeviceState(), false) !=
                                            null;
             }
 
@@ -263,10 +263,10 @@ namespace com.zalrenex.welrilio.view
             lireUnFichierDeLogToolStripMenuItem.Visible = true;
             lireUnFichierDeLogToolStripMenuItem.Enabled = logFiles != null && logFiles.Count > 0;
             remiseÀZéroDuCapteurréinitialisationToolStripMenuItem.Enabled = isWiji | isBridgeBox;
-            // v7 cannot be null here, because isBridgeBox is only set when isWiji is true, and
+            // activeDevice cannot be null here, because isBridgeBox is only set when isWiji is true, and
             // isWiji requires a non-null device.
-            remiseÀZéroDuCacheToolStripMenuItem.Visible = isBridgeBox && v7.getUiVersion() > 0;
-            arrêterLesMesuresToolStripMenuItem.Visible = isBridgeBox && v7.canShowStopButton();
+            remiseÀZéroDuCacheToolStripMenuItem.Visible = isBridgeBox && activeDevice.getUiVersion() > 0;
+            arrêterLesMesuresToolStripMenuItem.Visible = isBridgeBox && activeDevice.canShowStopButton();
             notifierLeChangementDePileToolStripMenuItem.Visible = isBridgeBox & canNotifyBatteryChange;
             bool configureRemote = Settings.Instance.HasRemoteConfigConfigured;
             configurerUnEquipementADistanceToolStripMenuItem.Visible = configureRemote;
@@ -276,14 +276,14 @@ namespace com.zalrenex.welrilio.view
             upgradeToBlockModeToolStripMenuItem.Visible = false;
             downgradeToTemplateModeToolStripMenuItem.Visible = false;
             
-            if (v7 is CDeviceWeb cdw)
+            if (activeDevice is CDeviceWeb cdw)
             {
                 upgradeToBlockModeToolStripMenuItem.Visible = cdw.canUpgradeToBlockMode();
                 downgradeToTemplateModeToolStripMenuItem.Visible = cdw.canDowngradeToTemplateMode();
             }
             // The null-conditional chain turns a missing model, state, board list or mask list
             // into false, so the item is simply hidden.
-            if (v7 is CDeviceWeb cdev && cdev.getDeviceModel()?.getDeviceId().StartsWith("IJH") == true 
+            if (activeDevice is CDeviceWeb cdev && cdev.getDeviceModel()?.getDeviceId().StartsWith("IJH") == true 
                                       && (cdev.getDeviceModel()?.getDeviceState()?.getBoards()?.getMasks()?.Contains(0xCEB37) == true))
             {
                 activate4DIMenuItem.Visible = isBridgeBox | isWiji;
@@ -301,7 +301,7 @@ namespace com.zalrenex.welrilio.view
                 ToolStripButton button = new ToolStripButton(TranslationManager.Default.t("Base_All"));
                 // The logs are in the folder the device's language names. This tag asks for every
                 // log at once; the buttons below it carry single files of that folder.
-                string logFolder = com.zalrenex.wijilib.Languages.LanguageFactory.instance.getLanguage(v7.getDeviceModel().getDeviceState()).getLogFilesName();
+                string logFolder = com.zalrenex.wijilib.Languages.LanguageFactory.instance.getLanguage(activeDevice.getDeviceModel().getDeviceState()).getLogFilesName();
                 button.Tag = logFolder + "/*";
                 button.Click += readLogFileToolStripButtonMenuItem_Click;
                 lireUnFichierDeLogToolStripMenuItem.DropDownItems.Add(button);
