@@ -2296,14 +2296,14 @@ public partial class CDeviceWeb : CDevice, ICWsController
 
                         if (measures != 0 || overflows != 0)
                         {
-                            AskGetMeasuresResponses askGetMeasuresResponses2 = ViewServices.getInstance().AskGetMeasures(measures, overflows, 0, false);
-                            bool deleteAfter2 = askGetMeasuresResponses2 == AskGetMeasuresResponses.GetBackAndDelete;
-                            if (askGetMeasuresResponses2 != AskGetMeasuresResponses.Nothing)
+                            AskGetMeasuresResponses askGetMeasuresResponses = ViewServices.getInstance().AskGetMeasures(measures, overflows, 0, false);
+                            bool deleteAfter = askGetMeasuresResponses == AskGetMeasuresResponses.GetBackAndDelete;
+                            if (askGetMeasuresResponses != AskGetMeasuresResponses.Nothing)
                             {
                                 IActionParameters ?actionParameters = CommunicationServices.getInstance().GetAction_ReadFiles(measureFiles.ToArray());
                                 actionParameters.setName("GetMeasures");
                                 compositeActionParameters.addActionParameters(actionParameters);
-                                if (deleteAfter2)
+                                if (deleteAfter)
                                 {
                                     actionParameters.setTag("DeleteMeasures");
                                 }

@@ -1284,13 +1284,13 @@ namespace com.zalrenex.welrilio.view
 
             if (_controller.isEditingTemplate())
             {
-                JObject t1 = new JObject();
-                devSt["extra"] = t1;
-                JObject t2;
-                (t2 = new JObject()).updateJPropertyString("icon", "fas fa-list");
-                t2.updateJPropertyString("tooltip", "Order blocs");
-                t2.updateJPropertyBool("button", true);
-                t1["showVirt:__uiw"] = t2;
+                JObject extra = new JObject();
+                devSt["extra"] = extra;
+                JObject orderButton;
+                (orderButton = new JObject()).updateJPropertyString("icon", "fas fa-list");
+                orderButton.updateJPropertyString("tooltip", "Order blocs");
+                orderButton.updateJPropertyBool("button", true);
+                extra["showVirt:__uiw"] = orderButton;
             }
 
             if (!_controller.isLoadedDevice())

@@ -302,13 +302,13 @@ namespace com.zalrenex.welrilio.view
                                 // OK/Cancel is offered only when deletion is possible; otherwise
                                 // the dialog shows OK alone. The icon goes Information for 0,
                                 // Warning for 1, Error for 2.
-                                DialogResult result2 = ViewServices.getInstance().ShowMessage(TranslationManager.Default.t("CStartWindow_DataRetrieval_Title"), message,
+                                DialogResult answer = ViewServices.getInstance().ShowMessage(TranslationManager.Default.t("CStartWindow_DataRetrieval_Title"), message,
                                     ((messageLevel < 2) && (fileCount > 0)) ? MessageBoxButtons.OKCancel : MessageBoxButtons.OK, (messageLevel == 1) ? MessageBoxIcon.Warning : ((messageLevel == 0) ? MessageBoxIcon.Information : MessageBoxIcon.Error), MessageBoxDefaultButton.Button1);
                                 // Files are deleted from the device only after OK on a non-error
                                 // result with at least one file. Setting isRetrieveCompleted keeps
                                 // this object registered so the DeleteFiles completion still
                                 // reaches it.
-                                if ((result2 == DialogResult.OK) && (messageLevel != 2) && (fileCount > 0))
+                                if ((answer == DialogResult.OK) && (messageLevel != 2) && (fileCount > 0))
                                 {
                                     // user wants to download file from WijiBox.
                                     isRetrieveCompleted = true;

@@ -161,8 +161,8 @@ namespace com.zalrenex.welrilio.view
 						if (!first) sb.Append(",");
 						String key = Path.GetFileName(dir);
 						string title = key;
-						IBlockInfo t2 = JsonConfigReader.Instance.getConfigTemplate(title, this._currentTemplatesVariant);
-						if (t2 != null) title = t2.getTranslatedName(null);
+						IBlockInfo configTemplate = JsonConfigReader.Instance.getConfigTemplate(title, this._currentTemplatesVariant);
+						if (configTemplate != null) title = configTemplate.getTranslatedName(null);
 						sb.Append(JsonConvert.ToString(key)).Append(": {").Append(JsonConvert.ToString("title")).Append(":").Append(JsonConvert.ToString(title)).Append(",").Append(JsonConvert.ToString("json")).Append(":")
 						   .Append(this.ProcesssInterpretOneTemplate(context, "json", key)).Append(",").Append(JsonConvert.ToString("files")).Append(":").Append(this.ProcesssInterpretOneTemplate(context, "files", key)).Append(",").Append(JsonConvert.ToString("trans")).Append(":")
 						   .Append(this.ProcesssInterpretOneTemplate(context, "trans", key));
@@ -202,8 +202,8 @@ namespace com.zalrenex.welrilio.view
 					if (!first) sb.Append(",");
 					String key = Path.GetFileName(dir);
 					string title = key;
-					IBlockInfo t2 = JsonConfigReader.Instance.getConfigTemplate(title, this._currentTemplatesVariant);
-					if (t2 != null) title = t2.getTranslatedName(null);
+					IBlockInfo configTemplate = JsonConfigReader.Instance.getConfigTemplate(title, this._currentTemplatesVariant);
+					if (configTemplate != null) title = configTemplate.getTranslatedName(null);
 					sb.Append(JsonConvert.ToString(key)).Append(":").Append(JsonConvert.ToString(title));
 					first = false;
 				}
@@ -220,8 +220,8 @@ namespace com.zalrenex.welrilio.view
 					string key2 = key;
 					string sd = string.Equals(key2, t, StringComparison.OrdinalIgnoreCase) ? " selected='1' " : "";
 					string title = key2;
-					IBlockInfo t2 = JsonConfigReader.Instance.getConfigTemplate(title, this._currentTemplatesVariant);
-					if (t2 != null) title = t2.getTranslatedName(null);
+					IBlockInfo configTemplate = JsonConfigReader.Instance.getConfigTemplate(title, this._currentTemplatesVariant);
+					if (configTemplate != null) title = configTemplate.getTranslatedName(null);
 					sb.Append("<option value='" + WebUtility.HtmlEncode(key) + "'" + sd + ">" + WebUtility.HtmlEncode(title) + "</option>");
 				}
 				val = sb.ToString();
