@@ -118,9 +118,9 @@ namespace com.zalrenex.welrilio.view
                 _periodicActionsActors = new WeakReference<BaseWebService>[] { new WeakReference<BaseWebService>(actor) };
                 return;
             }
-            // Counts the dead references (the name is misleading); when any exist, the list is
+            // Counts the dead references; when any exist, the list is
             // compacted before the new actor is added.
-            int used = 0;
+            int deadCount = 0;
             for (int i = 0; i < _periodicActionsActors.Length; ++i) {
                 BaseWebService was;
                 if (_periodicActionsActors[i].TryGetTarget(out was))
@@ -134,12 +134,12 @@ namespace com.zalrenex.welrilio.view
                 }
                 else
                 {
-                    ++used;
+                    ++deadCount;
                 }
             }
 
             var actors = new List<WeakReference<BaseWebService>>(_periodicActionsActors);
-            if (used>0) 
+            if (deadCount>0) 
             { 
                 for (int i = 0; i < actors.Count;) {
                     BaseWebService was;
