@@ -546,32 +546,24 @@ namespace com.zalrenex.welrilio.view
 			String tg = null;
 			do
 			{
-				object os = sender;
 				// Each menu item is compared by reference; an unknown sender leaves the target
 				// null and VWeb is opened with null.
-				object os2 = vwebCacheMenuItem;
-				if (os == os2)
+				if (sender == vwebCacheMenuItem)
 				{
 					tg = "about:cache?storage=&context=";
 					break;
 				}
-				object os3 = vwebConfigMenuItem;
-				object os4 = sender;
-				if (os3 == os4)
+				if (sender == vwebConfigMenuItem)
 				{
 					tg = "about:config";
 					break;
 				}
-                os3 = vwebMemoryMenuItem;
-				os4 = sender;
-				if (os3 == os4)
+				if (sender == vwebMemoryMenuItem)
 				{
 					tg = "about:memory";
 					break;
 				}
-				os3 = vwebDebugMenuItem;
-				os4 = sender;
-				if (os3 == os4)
+				if (sender == vwebDebugMenuItem)
 				{
 					tg = "about:debugging";
 					break;
