@@ -129,13 +129,12 @@ namespace com.zalrenex.welrilio.view.Forms
                 LookupComboBox cmb = ((Control)sender).Tag as LookupComboBox;
                 if (cmb != null)
                 {
-                    LookupComboBox cmbc = cmb;
-                    if (cmbc.Tag is UnitHelper)
+                    if (cmb.Tag is UnitHelper)
                     {
                         // The selection is changed only when it differs from the default, so
                         // clicking on the default unit does not trigger another selection change.
-                        if (cmbc.SelectedItem != ((UnitHelper)cmbc.Tag).getDataTypeInfo().DefaultUnit)
-                            cmb.SelectedItem = ((UnitHelper)cmbc.Tag).getDataTypeInfo().DefaultUnit;
+                        if (cmb.SelectedItem != ((UnitHelper)cmb.Tag).getDataTypeInfo().DefaultUnit)
+                            cmb.SelectedItem = ((UnitHelper)cmb.Tag).getDataTypeInfo().DefaultUnit;
                     }
                 }
             }
@@ -146,21 +145,20 @@ namespace com.zalrenex.welrilio.view.Forms
             LookupComboBox combo = sender as LookupComboBox;
             if (combo != null)
             {
-                LookupComboBox cmbc = combo;
-                if (cmbc.Parent != null && cmbc.Tag is UnitHelper)
+                if (combo.Parent != null && combo.Tag is UnitHelper)
                 {
-                    DataTypeInfo info = ((UnitHelper)cmbc.Tag).getDataTypeInfo();
+                    DataTypeInfo info = ((UnitHelper)combo.Tag).getDataTypeInfo();
                     // Scans the combo's siblings for the LittleButton tagged with it, and stops at
                     // the first match.
-                    foreach (Control ctl in cmbc.Parent.Controls)
+                    foreach (Control ctl in combo.Parent.Controls)
                     {
-                        if (ctl.Tag == cmbc)
+                        if (ctl.Tag == combo)
                         {
                             if (ctl is LittleButton)
                             {
                                 // The reset button is enabled only while a non-default unit is
                                 // selected.
-                                bool v=cmbc.SelectedItem!=info.DefaultUnit;
+                                bool v=combo.SelectedItem!=info.DefaultUnit;
                                 ctl.Enabled=v; 
                                 return;
                             }
