@@ -35,6 +35,20 @@ namespace Avelour.Tests
         }
 
         [Fact]
+        public void UnsettingAVariableThroughACachedContextRemovesIt()
+        {
+            MathParser parser = MathParser.createDefaultInfixParser();
+            CachedContext context = new CachedContext(new DictionaryContext());
+            context.setValue("level", 3.5);
+
+            MathElementVariable e = (MathElementVariable)parser.parseInfix("${level}", 0);
+            Assert.True(e.hasValue(context));
+            e.unsetValue(context);
+
+            Assert.False(e.hasValue(context));
+        }
+
+        [Fact]
         public void FunctionWithoutItsParenthesisIsRejected()
         {
             MathParser parser = MathParser.createDefaultInfixParser();

@@ -76,7 +76,7 @@ namespace com.zalrenex.parser
     public void unsetValue(IContext context)
     {
       if (context != null)
-        context.setValue(_realname, (string)null);
+        context.unsetValue(_realname);
     }
 
     public bool hasValue(IContext context)
