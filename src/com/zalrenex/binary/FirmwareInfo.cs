@@ -521,16 +521,19 @@ namespace com.zalrenex.binary
                     {
                         if (!string.IsNullOrEmpty(_filePath))
                         {
-                            _fileContent = File.ReadAllBytes(_filePath);
+                            byte[] content = File.ReadAllBytes(_filePath);
 
                             if (_isCrypted)
                             {
                                 XteaEncryption encryptor = new XteaEncryption(this.FirmwareCardVersion + this.DeviceType + EncryptSalt);
-                                byte[] result = new byte[encryptor.BytesDecodedCount(_fileContent)];
-                                encryptor.DecryptBytes(_fileContent, result);
+                                byte[] result = new byte[encryptor.BytesDecodedCount(content)];
+                                encryptor.DecryptBytes(content, result);
 
-                                _fileContent = result;
+                                content = result;
                             }
+
+                            // Published only once decrypted: the unlocked check above returns it as is.
+                            _fileContent = content;
                         }
                     }
                 }
