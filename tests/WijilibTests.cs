@@ -282,6 +282,15 @@ namespace Avelour.Tests
         }
 
         [Fact]
+        public void AGeneralDisconnectNoticeOfTheLinkIsRecognised()
+        {
+            // The link-wide notice has no sensor name: an empty name, which the action's waiting
+            // box compares with its own link.
+            Assert.Equal(string.Empty, BaseUnsollicitedSensorDisconnectEvent.isDisconnect("\uFF37\uFF29\uFF2A\uFF29\uFF1A\u5207\u65AD"));
+            Assert.Null(BaseUnsollicitedSensorDisconnectEvent.isDisconnect("\uFF37\uFF29\uFF2A\uFF29 OK"));
+        }
+
+        [Fact]
         public void AWildcardReadOfTwoFilesWithoutSizesAndItsCrcReplySplitIntoBothFiles()
         {
             // As getOneFileWithRead splits a "cat *.txt" reply and reads the "crc *.txt" reply

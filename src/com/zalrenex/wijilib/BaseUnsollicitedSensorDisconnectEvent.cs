@@ -17,7 +17,8 @@ namespace com.zalrenex.wijilib {
                 if((index = line.IndexOf("が切断されました")) > 0) {
                     return line.Substring(14, index - 14 - 1);
                 }
-            } else if(line.IndexOf("ＷＩＪＩ：切断") == 0) {
+            }
+            if(line.IndexOf("ＷＩＪＩ：切断") == 0) {
                 return string.Empty;
             }
             return null;
