@@ -68,6 +68,17 @@ namespace Avelour.Tests
         }
 
         [Fact]
+        public void AnActionWhoseSensorNameIsRefusedEndsItsRun()
+        {
+            withLogger((logger, com) =>
+            {
+                var action = (ExtendedAction)com.getAction(Services.GetAction_SetDate());
+                Assert.ThrowsAny<Exception>(() => com.runExtendedAction("", action));
+                Assert.False(action.IsRunning);
+            });
+        }
+
+        [Fact]
         public void StopAndStartRecording()
         {
             withLogger((logger, com) =>

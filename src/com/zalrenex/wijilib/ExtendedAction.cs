@@ -220,13 +220,13 @@ namespace com.zalrenex.wijilib
 				object retour = null;
 				_running = true;
 				_sensorName = sensor;
-				if (connect == true)
-				{
-					 _sensorName = Test();
-				}
 				_connected = false;
 				try
 				{
+					 if (connect == true)
+					 {
+						  _sensorName = Test();
+					 }
 					 // A pending cancel only throws here when no connection is asked for; with
 					 // connect the flag is cleared first, so a cancel sent before run is dropped.
 					 if (_cancel && connect == false) throw _wijiCom.ExceptionFactory.getCanceledException();
