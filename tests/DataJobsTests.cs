@@ -193,6 +193,40 @@ namespace Avelour.Tests
             Assert.DoesNotContain(SavedFilesManager.DEFAULT.getDevicesBySn(false)[Sn].getDataFiles(), f => f.getFileName().EndsWith(".bin"));
         }
 
+        /// <summary>The export window, its state check (Export's testOverflow) called as Export calls it.</summary>
+        private class ExportWindow : com.zalrenex.welrilio.view.Forms.VExportNew
+        {
+            public string StateCheck(SensorDataProvidersExporter s, DateTime? begin, DateTime? end, IDataTypeProbe state,
+                List<KeyValuePair<SensorDataProvidersExporter, IDataProvider>> added, SortedList<DateTime, bool?> savedStates)
+            {
+                var saved = new Dictionary<SensorDataProvidersExporter, Dictionary<int, SortedList<DateTime, bool?>>> { { s, new Dictionary<int, SortedList<DateTime, bool?>> { { 0, savedStates } } } };
+                return testOverflow(new List<SensorDataProvidersExporter> { s }, null, begin, end, new List<IDataTypeProbe> { state }, added, saved)[s][state].ToString();
+            }
+        }
+
+        [Fact]
+        public void AnExportEndingBeforeTheFirstStateTakesTheSavedStateBeforeTheEnd()
+        {
+            LocalDirectory.BaseTranslation.GetResourceSet(System.Globalization.CultureInfo.InvariantCulture, true, true);
+            TranslationManager.Default.InsertResourceManager(LocalDirectory.BaseTranslation);
+            // a device's recorded states (boolean, type 20) from T0; the period has no start and ends a day before
+            IDataTypeProbe state = DataTypeProbe.get(20, 0);
+            var dp = new SimpleDataProvider("d", Sn, new[] { state }, new IMeasurement[] {
+                new Measurement(T0, new[] { state }, new object[] { true }), new Measurement(T0.AddHours(1), new[] { state }, new object[] { false }) }, T0, T0);
+            var s = new SensorDataProvidersExporter(Sn, Sn, "Tank", new Dictionary<string, string>());
+            s.AddDataProvider(dp);
+            DateTime end = T0.AddDays(-1);
+            var added = new List<KeyValuePair<SensorDataProvidersExporter, IDataProvider>>();
+            using (var window = new ExportWindow())
+            {
+                // a configuration saved before the end gives the state at the end
+                Assert.Equal("DURING_VALUE", window.StateCheck(s, null, end, DataTypeProbe.get(20, 255), added, new SortedList<DateTime, bool?> { { T0.AddDays(-2), true } }));
+                Assert.Equal(end, added.Single().Value.getFirstDataDate());
+                // one saved after the end only: the device seems to start after the period
+                Assert.Equal("SEEMS_TO_START_AFTER", window.StateCheck(s, null, end, DataTypeProbe.get(20, 255), added, new SortedList<DateTime, bool?> { { T0.AddHours(-1), true } }));
+            }
+        }
+
         [Fact]
         public void AChangedFileShowsItsNewDataTypesInTheDevicesList()
         {

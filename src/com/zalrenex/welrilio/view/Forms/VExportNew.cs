@@ -1179,8 +1179,10 @@ namespace com.zalrenex.welrilio.view.Forms
 												}
 											}
 										}
-										if (!didbegin) {
-											addExtremium(s, dtp, overValue.Value.Value, false, begin.Value, end, overflowsToAdd);
+										// No period start here: the saved state is carried from its own date.
+										// No saved state before the end means the device seems to start after.
+										if (!didbegin && overValue != null) {
+											addExtremium(s, dtp, overValue.Value.Value, false, overValue.Key, end, overflowsToAdd);
 											ltr[s][dtp] = OverflowTestResult.DURING_VALUE;
 										} else {
 											ltr[s][dtp] = OverflowTestResult.SEEMS_TO_START_AFTER;
