@@ -193,6 +193,16 @@ namespace Avelour.Tests
             Assert.DoesNotContain(SavedFilesManager.DEFAULT.getDevicesBySn(false)[Sn].getDataFiles(), f => f.getFileName().EndsWith(".bin"));
         }
 
+        [Fact]
+        public void ARecordingsSummaryKeepsTheDataTypesOfItsFile()
+        {
+            // as the saved devices list reads a recording: its summary (.nfo) written from the file, then read back
+            string file = Directory.GetFiles(Directory.GetDirectories(DeviceUtilities.getSavedSensorsDataPath())[0], "*.bin")[0];
+            var recording = new SavedDeviceData(file);
+            Assert.Equal(new[] { DataTypeManager.getDTId(14), DataTypeManager.getDTId(26) }, recording.getDataTypes());
+            Assert.Equal(recording.getDataTypes(), new SavedDeviceData(file).getDataTypes());
+        }
+
         /// <summary>The export window, its state check (Export's testOverflow) called as Export calls it.</summary>
         private class ExportWindow : com.zalrenex.welrilio.view.Forms.VExportNew
         {

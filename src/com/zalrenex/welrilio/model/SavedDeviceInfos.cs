@@ -436,7 +436,7 @@ namespace com.zalrenex.welrilio.model
                             _infosStream.WriteByte((byte)dt.Length);
                             for (int i = 0; i < dt.Length; i++)
                             {
-                                _infosStream.Write(name, 0, name.Length);
+                                _infosStream.Write(BitConverter.GetBytes(dt[i].getDataType()), 0, 4);
                             }
                         }
                     }
