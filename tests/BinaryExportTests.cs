@@ -314,6 +314,18 @@ namespace Avelour.Tests
         }
 
         [Fact]
+        public void ADefinitionChangedToExcelExportsAWorkbook()
+        {
+            ExporterServices.AddExporter(new ExcelExporterInformations());
+            var def = definition("CSV", new DataColumn(Height));
+            def.setFileType("xls");
+            ((ExcelExportDefinitionExtender)def.getExtension()).getExportFileName().setTemplatePath("{root:userSelect}/{sn}.xls");
+
+            Assert.True(def.export(new ISensorExportInfos[] { sensor(new[] { 1.5 }, new[] { 20.0 }) }, null, null));
+            Assert.IsType<ExcelExporter>(def.getLastExporter());
+        }
+
+        [Fact]
         public void ExportColumnsComputeAggregatesMediansAndElapsedTimes()
         {
             // Heights 1..6 every 20 minutes from 10:00: hourly mean, max and median, on lines the

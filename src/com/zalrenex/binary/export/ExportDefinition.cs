@@ -134,12 +134,9 @@ namespace com.zalrenex.binary.export
         {
             _fileType = fileType;
 
-            // The exporter lookup happens only once; changing the file type later keeps the first
-            // exporter informations and only rebuilds the extender from them.
-            if (_exporterDefinition == null)
-            {
-                _exporterDefinition = ExporterServices.getExporterInformations(_fileType);
-            }
+            // The exporter informations are looked up for each file type set, and the extender is
+            // rebuilt from them.
+            _exporterDefinition = ExporterServices.getExporterInformations(_fileType);
 
             // An unknown file type leaves _extension unchanged, so an extender from an earlier
             // type may remain.
