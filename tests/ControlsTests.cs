@@ -51,6 +51,20 @@ namespace Avelour.Tests
         }
 
         [Fact]
+        public void PastingTextIntoASignedNumberKeepsTheOldValue()
+        {
+            foreach (TextType type in new[] { TextType.Integer, TextType.Decimal })
+            {
+                TextBoxHelper h = helper(type);
+                h.Text = "12";
+                Clipboard.SetText("abc");
+                Message paste = Message.Create(IntPtr.Zero, TextBoxHelper.WM_PASTE, IntPtr.Zero, IntPtr.Zero);
+                Assert.True(h.WndProc(ref paste));
+                Assert.Equal("12", h.Text);
+            }
+        }
+
+        [Fact]
         public void EmptyNumberStaysEmptyWhenAllowed()
         {
             TextBoxHelper h = helper(TextType.Integer);

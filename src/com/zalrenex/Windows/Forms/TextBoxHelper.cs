@@ -1528,8 +1528,8 @@ namespace com.zalrenex.Windows.Forms
             {
                
                 // A lone minus sign survives so a negative number can be typed; other unparsable
-                // text returns null, which callers treat as invalid.
-                if (TextType != TextType.PositiveInteger && TextType != TextType.PositiveDecimal && value.Length == 1 && value[0] == getNegativeSign())
+                // text, or null, returns null, which callers treat as invalid.
+                if (TextType != TextType.PositiveInteger && TextType != TextType.PositiveDecimal && value != null && value.Length == 1 && value[0] == getNegativeSign())
                 {
                     return value;
                 }
