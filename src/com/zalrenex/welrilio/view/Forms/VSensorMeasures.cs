@@ -468,88 +468,93 @@ namespace com.zalrenex.welrilio.view.Forms
 				List<IOneDataProvider> l = new List<IOneDataProvider>();
 				IDataProvider otheradd = null;
 				List<IOneDataProvider> changed = new List<IOneDataProvider>();
-				while (_toAddAsync.Count > 0)
+				// clearMeasures empties the dictionary on the UI thread, so it is read and changed
+				// here under its lock.
+				lock (_sensorProviders)
 				{
-					lock (_toAddAsync) otheradd = _toAddAsync.Pop();
-					String device = otheradd.getDevice();
-					if (device == null)
-						device = String.Empty;
-					Doublet<CombinedDataProvider, IOneDataProvider[]> rowValue = null;
-					// Providers are grouped by device string, and a null device falls under the
-					// empty key. A new device gets a CombinedDataProvider whose expanded array is
-					// left null, so refreshData later adds all of its curves to the graph.
-					if (!_sensorProviders.TryGetValue(device, out rowValue))
+					while (_toAddAsync.Count > 0)
 					{
-						CombinedDataProvider dpg = new CombinedDataProvider(null, device, new IDataProvider[] { otheradd });
-						dpg.setDeviceSn(otheradd.getDeviceSn());
-						dpg.setDeviceName(otheradd.getDeviceName());
-						_sensorProviders[device] = new Doublet<CombinedDataProvider, IOneDataProvider[]>(dpg, null);
-					}
-					else
-					{
-						// A provider already present under the device is skipped, unless it
-						// carries an AdvancedDataTypeProbe. In that case it replaces the existing
-						// child and is marked as changed, so its curve is rebuilt.
-						int searchIndex = SimpleDataProvider.findSameDataIndex(_sensorProviders[device].Key.getChildsDataProviders(), otheradd);
-						if (searchIndex < 0)
+						lock (_toAddAsync) otheradd = _toAddAsync.Pop();
+						String device = otheradd.getDevice();
+						if (device == null)
+							device = String.Empty;
+						Doublet<CombinedDataProvider, IOneDataProvider[]> rowValue = null;
+						// Providers are grouped by device string, and a null device falls under the
+						// empty key. A new device gets a CombinedDataProvider whose expanded array is
+						// left null, so refreshData later adds all of its curves to the graph.
+						if (!_sensorProviders.TryGetValue(device, out rowValue))
 						{
-							_sensorProviders[device].Key.addProvider(otheradd);
-							// Only devices that have already been expanded need their new children
-							// marked as changed. A device whose array is still null is expanded in
-							// full later on.
-							if (_sensorProviders[device].Value != null)
-							{
-								changed.AddRange(otheradd.getOneDataProviders());
-							}
+							CombinedDataProvider dpg = new CombinedDataProvider(null, device, new IDataProvider[] { otheradd });
+							dpg.setDeviceSn(otheradd.getDeviceSn());
+							dpg.setDeviceName(otheradd.getDeviceName());
+							_sensorProviders[device] = new Doublet<CombinedDataProvider, IOneDataProvider[]>(dpg, null);
 						}
-						else if (otheradd is IOneDataProvider && ((IOneDataProvider)otheradd).getDataTypeProbe() is AdvancedDataTypeProbe)
+						else
 						{
-							changed.Add((IOneDataProvider)otheradd);
-							_sensorProviders[device].Key.removeProviderAt(searchIndex);
-							_sensorProviders[device].Key.addProvider(otheradd);
-						}
-					}
-				}
-				foreach (var item in _sensorProviders)
-				{
-					IOneDataProvider[] provs = item.Value.Key.getOneDataProviders();
-					// expandeds holds the one-data providers from the previous pass. A provider
-					// that is not in changed but matches a previous one by group reuses that
-					// earlier instance, so an unchanged curve is neither rebuilt nor added twice.
-					IOneDataProvider[] expandeds = item.Value.Value ?? new IOneDataProvider[0];
-					item.Value.Value = provs;
-					for (int i = 0; i < provs.Length; i++)
-					{
-						if (provs[i].getDataTypeProbe().canBeExpressedAsDouble())
-						{
-							bool newprov = true;
-							int intsearch;
-							if ((intsearch = SimpleDataProvider.findSameGroupIndex(changed, provs[i], false)) < 0)
+							// A provider already present under the device is skipped, unless it
+							// carries an AdvancedDataTypeProbe. In that case it replaces the existing
+							// child and is marked as changed, so its curve is rebuilt.
+							int searchIndex = SimpleDataProvider.findSameDataIndex(_sensorProviders[device].Key.getChildsDataProviders(), otheradd);
+							if (searchIndex < 0)
 							{
-								if ((intsearch = SimpleDataProvider.findSameGroupIndex(expandeds, provs[i])) >= 0)
+								_sensorProviders[device].Key.addProvider(otheradd);
+								// Only devices that have already been expanded need their new children
+								// marked as changed. A device whose array is still null is expanded in
+								// full later on.
+								if (_sensorProviders[device].Value != null)
 								{
-									provs[i] = expandeds[intsearch];
-									newprov = false;
+									changed.AddRange(otheradd.getOneDataProviders());
 								}
 							}
-							if (newprov)
+							else if (otheradd is IOneDataProvider && ((IOneDataProvider)otheradd).getDataTypeProbe() is AdvancedDataTypeProbe)
 							{
-								// This builds the measurement array here on the worker thread, so
-								// the later UI-thread calls do not pay for it.
-								provs[i].getAsMeasurementArray();
-								l.Add(provs[i]);
-								if ((intsearch = SimpleDataProvider.findSameGroupIndex(expandeds, provs[i])) >= 0)
-								{
-									// The old instance of a rebuilt group is queued for removal.
-									// AddToGraph removes queued curves before it adds the new
-									// ones.
-									_oneDataProvidersToRemove.Add(expandeds[intsearch]);
-								}
+								changed.Add((IOneDataProvider)otheradd);
+								_sensorProviders[device].Key.removeProviderAt(searchIndex);
+								_sensorProviders[device].Key.addProvider(otheradd);
 							}
-							// The window can be closed while this loop is running. Returning here
-							// stops any further work on a disposed control.
-							if (this.IsDisposed)
-								return;
+						}
+					}
+					foreach (var item in _sensorProviders)
+					{
+						IOneDataProvider[] provs = item.Value.Key.getOneDataProviders();
+						// expandeds holds the one-data providers from the previous pass. A provider
+						// that is not in changed but matches a previous one by group reuses that
+						// earlier instance, so an unchanged curve is neither rebuilt nor added twice.
+						IOneDataProvider[] expandeds = item.Value.Value ?? new IOneDataProvider[0];
+						item.Value.Value = provs;
+						for (int i = 0; i < provs.Length; i++)
+						{
+							if (provs[i].getDataTypeProbe().canBeExpressedAsDouble())
+							{
+								bool newprov = true;
+								int intsearch;
+								if ((intsearch = SimpleDataProvider.findSameGroupIndex(changed, provs[i], false)) < 0)
+								{
+									if ((intsearch = SimpleDataProvider.findSameGroupIndex(expandeds, provs[i])) >= 0)
+									{
+										provs[i] = expandeds[intsearch];
+										newprov = false;
+									}
+								}
+								if (newprov)
+								{
+									// This builds the measurement array here on the worker thread, so
+									// the later UI-thread calls do not pay for it.
+									provs[i].getAsMeasurementArray();
+									l.Add(provs[i]);
+									if ((intsearch = SimpleDataProvider.findSameGroupIndex(expandeds, provs[i])) >= 0)
+									{
+										// The old instance of a rebuilt group is queued for removal.
+										// AddToGraph removes queued curves before it adds the new
+										// ones.
+										_oneDataProvidersToRemove.Add(expandeds[intsearch]);
+									}
+								}
+								// The window can be closed while this loop is running. Returning here
+								// stops any further work on a disposed control.
+								if (this.IsDisposed)
+									return;
+							}
 						}
 					}
 				}
@@ -800,12 +805,15 @@ namespace com.zalrenex.welrilio.view.Forms
 				Invoke(new Act(clearMeasures));
 				return;
 			}
-			_sensorProviders.Clear();
-			_oneDataProvidersToRemove.Clear();
-			vMeasuresGraph1.RemoveAllDatas();
-			updateViewModes();
-			vMeasuresGraph1.Invalidate();
-			fillDataTable(false);
+			lock (_sensorProviders)
+			{
+				_sensorProviders.Clear();
+				_oneDataProvidersToRemove.Clear();
+				vMeasuresGraph1.RemoveAllDatas();
+				updateViewModes();
+				vMeasuresGraph1.Invalidate();
+				fillDataTable(false);
+			}
 		}
 		#region Data Mode
 		protected void fillFrameCombo(String sensor, int probe)
