@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using com.zalrenex;
 using com.zalrenex.units;
+using com.zalrenex.welrilio.view.Forms.SpecificControls;
 using Xunit;
 
 namespace Avelour.Tests
@@ -51,6 +52,25 @@ namespace Avelour.Tests
                 measures.Add(new Measurement(start.AddMinutes(i * minutesApart), dtps, new object[] { values[i] }));
             IDataProvider dp = new SimpleDataProvider("temp", "dev", dtps, measures.ToArray(), DateTime.MinValue, DateTime.MinValue);
             return new RestrictToOneDataProvider("temp", dp, 0);
+        }
+
+        [Fact]
+        public void AUnitChosenForACurveIsTheOneItsPresentationReportsOnValidated()
+        {
+            UnitHelper.DefaultUnitsProvider = com.zalrenex.welrilio.view.Settings.Instance;
+            IOneDataProvider temps = hourlyTemperatures(new DateTime(2024, 5, 1, 10, 0, 0), new double[] { 1, 2 }, 20);
+            GraphPresentationConfiguration presentation = new GraphPresentationConfiguration();
+            presentation.setDataProvider(temps);
+            System.Windows.Forms.ComboBox units = (System.Windows.Forms.ComboBox)presentation.Controls.Find("_cmbUnit", true)[0];
+            Assert.True(units.Items.Count > 1);
+            Unit seen = null;
+            bool changed = false;
+            presentation.Validated += (s, e) => { seen = presentation.SelectedUnit; changed = presentation.hasUnitChanged(); };
+
+            units.SelectedIndex = units.SelectedIndex == 0 ? 1 : 0;
+
+            Assert.Same(units.SelectedItem, seen);
+            Assert.True(changed);
         }
 
         [Fact]

@@ -209,10 +209,10 @@ namespace com.zalrenex.welrilio.view.Forms.SpecificControls
 
         private void _cmbUnit_SelectedIndexChanged(object sender, EventArgs e)
         {
-            // Runs before _currentUnit is updated; hasUnitChanged and SelectedUnit read
-            // _currentUnit, so the new selection is visible only after this line.
-            UserControl_Validated(sender, e);
+            // The unit is taken first: hasUnitChanged and SelectedUnit, read by the Validated
+            // listeners, then see the new selection.
             _currentUnit = (Unit)_cmbUnit.SelectedItem;
+            UserControl_Validated(sender, e);
         }
 
         private void _cmbPresentationType_SelectedIndexChanged(object sender, EventArgs e)
