@@ -231,9 +231,9 @@ namespace com.zalrenex.wijilib {
                                             break;
                                         }
                                     }
-                                    // The first failure only waits. Reinitialisation starts from
-                                    // the second consecutive failure, so a device that is still
-                                    // booting is not reset at once.
+                                    // Until the access point has answered once, a failure only
+                                    // waits, so a device that is still booting is not reset; once
+                                    // it has answered, a failure reinitialises it.
                                     if ((!firstTry && this._readThread != null))
                                     {
                                         Trace.TraceError("{0} Réinitialisation from no response : {1}", DateTime.Now, this);
