@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Security;
 using System.Net.WebSockets;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -269,6 +271,34 @@ namespace Avelour.Tests
                 Assert.Throws<RemoteConnectionException>(() => connection.SendConfiguration(new byte[] { 1 }, new byte[] { 2 }, "m_C3D4.zip"));
             }
             Assert.False(Directory.Exists(onServer("IJT3020-0000000B")));
+        }
+
+        /// <summary>
+        /// An FTPS server whose certificate errors the settings ignore: only the requests to that
+        /// server skip the check (.NET hands the callback the FTP request, Mono the server's name);
+        /// any other connection of the program keeps it.
+        /// </summary>
+        [Fact]
+        public void IgnoringTheFtpServerCertificateErrorsKeepsTheOtherConnectionsChecked()
+        {
+            var previous = ServicePointManager.ServerCertificateValidationCallback;
+            try
+            {
+                using (new FTPRemoteConnection(new FTPSettings { DeviceId = SN, Server = "127.0.0.1", Port = _port, UseSSL = true, IgnoreCertErrors = true }))
+                {
+                    var check = ServicePointManager.ServerCertificateValidationCallback;
+                    SslPolicyErrors untrusted = SslPolicyErrors.RemoteCertificateChainErrors;
+                    Assert.True(check(WebRequest.Create($"ftp://127.0.0.1:{_port}/avelour/{SN}/cmd.sh"), null, null, untrusted));
+                    Assert.True(check("127.0.0.1", null, null, untrusted));
+                    Assert.False(check(WebRequest.Create("https://127.0.0.1:8443/api"), null, null, untrusted));
+                    Assert.False(check(WebRequest.Create("ftp://ftp.example.org/"), null, null, untrusted));
+                    Assert.True(check(WebRequest.Create("https://127.0.0.1:8443/api"), null, null, SslPolicyErrors.None));
+                }
+            }
+            finally
+            {
+                ServicePointManager.ServerCertificateValidationCallback = previous;
+            }
         }
 
         [Fact]

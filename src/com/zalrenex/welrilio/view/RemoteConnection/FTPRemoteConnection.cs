@@ -662,10 +662,14 @@ namespace com.zalrenex.welrilio.view.RemoteConnection
 
                 if (_settings.IgnoreCertErrors)
 				{
-					// Si on ignore les erreurs, forcer l'acceptation de tous les certificats
+					// Si on ignore les erreurs, accepter les certificats des seules requêtes FTP vers ce serveur
 					System.Net.ServicePointManager.ServerCertificateValidationCallback =
 						(sender, certificate, chain, sslPolicyErrors) =>
 						{
+							// .NET passe la requête FTP, Mono le nom du serveur ; les autres connexions gardent la validation
+							string host = (sender as FtpWebRequest)?.RequestUri.Host ?? sender as string;
+							if (!string.Equals(host, _settings.Server, StringComparison.OrdinalIgnoreCase))
+								return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
 							Trace.TraceInformation($"Validation des certificats FTP ignorée (IgnoreCertErrors = true) pour {_settings.Server}");
 							return true;
 						};
@@ -690,16 +694,20 @@ namespace com.zalrenex.welrilio.view.RemoteConnection
 		}
 
 		/// <summary>
-		/// Ignore toutes les erreurs de validation de certificat pour cette instance
+		/// Ignore les erreurs de validation de certificat des requêtes FTP vers le serveur de cette instance
 		/// </summary>
 		private void ForceIgnoreCertErrors()
 		{
 			if (_settings.IgnoreCertErrors)
 			{
-				// Ignorer toutes les erreurs de validation de certificat pour cette instance
+				// Ignorer les erreurs de validation de certificat des seules requêtes FTP vers ce serveur
 				System.Net.ServicePointManager.ServerCertificateValidationCallback =
 					(sender, certificate, chain, sslPolicyErrors) =>
 					{
+						// .NET passe la requête FTP, Mono le nom du serveur ; les autres connexions gardent la validation
+						string host = (sender as FtpWebRequest)?.RequestUri.Host ?? sender as string;
+						if (!string.Equals(host, _settings.Server, StringComparison.OrdinalIgnoreCase))
+							return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
 						Trace.TraceInformation($"Validation des certificats FTP ignorée (IgnoreCertErrors = true) pour {_settings.Server}");
 						return true;
 					};
