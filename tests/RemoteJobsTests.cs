@@ -245,6 +245,8 @@ namespace Avelour.Tests
                 Assert.Equal(new[] { "m_cfg_240101.zip", "m_cfg_240102.zip" }, FTPService.Instance.getConfigs(c, SN).Select(f => f.Name).ToArray());
                 Assert.Equal("newer", Encoding.ASCII.GetString(FTPService.Instance.getLastConfig(c, SN).getContent()));
             }
+            // without a client of the caller's, the service opens its own
+            Assert.Equal("newer", Encoding.ASCII.GetString(FTPService.Instance.getLastConfig(null, SN).getContent()));
             // the server answers 550 to a wildcard listing: the probe must not take that for support
             Assert.True(Settings.Instance.FTPTested);
             Assert.False(Settings.Instance.FTPAllowListWildcards);

@@ -230,6 +230,13 @@ namespace com.zalrenex.welrilio.view
             Boolean connected = false;
             try
             {
+                if (c == null)
+                    c = getConnection();
+                if (!c.IsConnected)
+                {
+                    c.Connect();
+                    connected = true;
+                }
                 FtpListItem[] allFiles = getConfigs(c, device);
                 if (allFiles.Length == 0)
                     return null;
@@ -240,7 +247,7 @@ namespace com.zalrenex.welrilio.view
             }
             finally
             {
-                // connected is never set in this method, so the client is never disposed here.
+                // The client is disposed only when this method opened it.
                 if (connected)
                     c.Dispose();
             }
