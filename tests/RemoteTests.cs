@@ -140,6 +140,9 @@ namespace Avelour.Tests
                 {
                     Assert.True(sender.SendFile(file, "m_cfg_240316120000.zip", "file"));
                     Assert.Equal(file, reader.GetFile("m_cfg_240316120000.zip", "file"));
+                    // deleted, it is gone for the connection that had read it too
+                    Assert.True(reader.DeleteFile("m_cfg_240316120000.zip", "file"));
+                    Assert.Empty(reader.GetFile("m_cfg_240316120000.zip", "file"));
                 }
             }
             finally

@@ -1507,6 +1507,8 @@ namespace com.zalrenex.welrilio.view.RemoteConnection
                 // Construire le topic selon la convention MQTT
                 var topic = $"{GetBaseTopic()}/{effectivePath}/{fileName.Replace(".", "__")}";
                 var qosLevel = GetQosLevelValue();
+                // Le fichier supprimé ne doit plus être lu ni listé depuis le cache
+                InvalidateCache();
 
                 // QoS 0: At most once - Fire and forget (pas de handshake)
                 if (qosLevel == 0)
