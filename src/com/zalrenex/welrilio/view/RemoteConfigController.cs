@@ -1591,11 +1591,11 @@ namespace com.zalrenex.welrilio.view
                 {
                     using (var archive = new ZipArchive(zipMemoryStream, ZipArchiveMode.Create, true))
                     {
-                        createZipEntry(archive, "", commandContent);
+                        createZipEntry(archive, "cmd.sh", commandContent);
                         createZipEntry(archive, configFilename, configContent);
 
                         var readmeContent = UTF8Encoding.UTF8.GetBytes(getInstructions(configFilename));
-                        createZipEntry(archive, "", readmeContent);
+                        createZipEntry(archive, "README.txt", readmeContent);
                     }
 
                     File.WriteAllBytes(zipPath, zipMemoryStream.ToArray());
