@@ -120,6 +120,26 @@ namespace Avelour.Tests
         }
 
         /// <summary>
+        /// The FTP diagnostics window's "View the last logs" when the device's LOG folder on the
+        /// server holds no log any more: the window leaves its loading state (Try again usable).
+        /// </summary>
+        [Fact]
+        public void TheLastLogsOfADeviceWithoutLogsLeaveTheFtpWindowReady()
+        {
+            Directory.CreateDirectory(onServer(SN, "LOG"));
+            using (var window = new com.zalrenex.welrilio.view.Forms.VFTPConfig())
+            {
+                window.setController(new FTPConfigController(SN));
+                // as the menu item: loading shown, then the logs read (on its own thread there)
+                window.updateConnectingInfos(null, null, true);
+                window.startViewLogs();
+                var retry = (System.Windows.Forms.Button)typeof(com.zalrenex.welrilio.view.Forms.VFTPConfig)
+                    .GetField("_btnRetry", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(window);
+                Assert.True(retry.Enabled);
+            }
+        }
+
+        /// <summary>
         /// A box whose last configuration is on the server, found by the device search on its line
         /// and read from its logger (state and configuration), as the device page has it.
         /// </summary>

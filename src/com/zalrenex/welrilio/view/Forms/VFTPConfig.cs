@@ -352,8 +352,8 @@ public class VFTPConfig : Form {
     public void startViewLogs() {
         try {
             var prev = _controller.retrieveLastLogs();
+            updateConnectingInfos( true,null);
             if(prev!=null) {
-                updateConnectingInfos( true,null);
                 VInfos.Show(prev,"logs");
             }
 
