@@ -415,6 +415,29 @@ namespace Avelour.Tests
         }
 
         /// <summary>
+        /// A shell template writing its field with an integer format, given a decimal value: the
+        /// file cannot be written, and its content is not handed on as empty.
+        /// </summary>
+        [Fact]
+        public void AFileTemplateThatCannotBeWrittenFailsInsteadOfGivingAnEmptyFile()
+        {
+            inTemporaryFolder(root =>
+            {
+                string logger = writeTemplate(Path.Combine(root, "Templates", "Logger"), "{ }");
+                Directory.CreateDirectory(Path.Combine(root, "User"));
+                File.WriteAllText(Path.Combine(logger, "Templates", "level.sh.ext"), "level={level:D}\n");
+                JsonConfigReader reader = JsonConfigReader.Instance;
+                reader.ReadConfigTemplates(true, Path.Combine(root, "Templates"), Path.Combine(root, "User"));
+                IBlockFileInfo file = reader.getConfigTemplates((string)null).Single(b => b.getDirectory() == logger).getFiles().Single();
+                SimpleDicImpl dic = new SimpleDicImpl();
+                dic["level"] = 12;
+                Assert.Equal("level=12\r\n", Encoding.ASCII.GetString(file.getFileContent(dic, null, null)));
+                dic["level"] = 12.5;
+                Assert.Throws<FormatException>(() => file.getFileContent(dic, null, null));
+            });
+        }
+
+        /// <summary>
         /// A repeated (.multi) shell template whose lines all carry a condition, read as the
         /// program reads a device's files: the file's one repetition is matched and the match ends
         /// (a later pass that takes no line stops it), it does not pass again forever.

@@ -388,9 +388,9 @@ namespace com.zalrenex.wijilib.config
             }
             catch (Exception)
             {
+                // A rendering failure goes to the caller: an empty content would be written as the file.
+                throw;
             }
-            // Any exception thrown while rendering yields empty content.
-            return new byte[0];
         }
 
         // 是否匹配配置
