@@ -194,6 +194,20 @@ namespace Avelour.Tests
         }
 
         [Fact]
+        public void TheDevicesListKeepsEveryRetrievalOfTheSameDate()
+        {
+            // two more files recorded while the device's clock was unset: dates before the valid ones,
+            // so each is its own retrieval, both ending at the same date
+            string device = Directory.GetDirectories(DeviceUtilities.getSavedSensorsDataPath())[0];
+            File.WriteAllText(Path.Combine(device, "d_20240306_0800.csv"), "DV1\tVersion\t14[0\r\n1999-01-01T00:00:00\t" + Sn + "\t300\r\n1999-01-01T00:01:00\t" + Sn + "\t301\r\n");
+            File.WriteAllText(Path.Combine(device, "d_20240306_0900.csv"), "DV1\tVersion\t14[0\r\n1999-01-01T00:00:00\t" + Sn + "\t310\r\n1999-01-01T00:01:00\t" + Sn + "\t311\r\n");
+            List<DataFileInfo> files = savedFiles();
+            // as the device list's retrievals (Element, GroupFiles)
+            Dictionary<DateTime, List<DataFileInfo>> retrievals = BaseDataFileInfo.findDataProvidersRetrievals(files);
+            Assert.Equal(files.Count, retrievals.Values.Sum(r => r.Count));
+        }
+
+        [Fact]
         public void ARecordingsSummaryKeepsTheDataTypesOfItsFile()
         {
             // as the saved devices list reads a recording: its summary (.nfo) written from the file, then read back

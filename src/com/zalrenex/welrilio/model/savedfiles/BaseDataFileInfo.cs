@@ -17,8 +17,7 @@ namespace com.zalrenex.welrilio.model.savedfiles
 
 		/// <summary>
 		/// Groups providers into retrieval sessions keyed by the latest retrieval or end date found
-		/// in each group. Two groups that end up with the same key overwrite each other in the
-		/// dictionary.
+		/// in each group. Two groups that end up with the same key are listed together under it.
 		/// </summary>
 		public static Dictionary<DateTime, List<T>> findDataProvidersRetrievals<T>(IEnumerable<T> providers) where T : IDeviceFileInfo
 		{
@@ -67,7 +66,12 @@ namespace com.zalrenex.welrilio.model.savedfiles
 						// e.g. a retrieval at 10:00 with data up to 10:05 gives the key 10:05.
 						if (begEnd.Value > retr)
 							retr = begEnd.Value;
-						retrievals[retr] = cur;
+						// A group whose key is taken already joins the group of that key.
+						List<T> same;
+						if (retrievals.TryGetValue(retr, out same))
+							same.AddRange(cur);
+						else
+							retrievals[retr] = cur;
 					}
 				}
 
