@@ -338,19 +338,21 @@ namespace Avelour.Tests
         /// <summary>
         /// BoardTypes.json with its inputs before its boards, a peripheral named in capitals
         /// and an input linked to another by "data": the boards are read and each peripheral gets
-        /// its input definition.
+        /// its input definition, whose merged view with its links keeps its own default file.
         /// </summary>
         [Fact]
         public void BoardTypesLinksPeripheralsToTheirInputsInAnyOrder()
         {
             inTemporaryFolder(root =>
             {
-                writeBoardTypes(root, "{ \"inputs\": { \"level\": { \"period\": 1, \"data\": [ \"temp\" ] }, \"temp\": { \"period\": 2 } },\n"
+                writeBoardTypes(root, "{ \"inputs\": { \"level\": { \"period\": 1, \"data\": [ \"temp\" ], \"conf_default\": \"/level.sh\" }, \"temp\": { \"period\": 2 } },\n"
                     + "  \"boards\": { \"0011/01\": { \"periphs\": [ \"Level\" ] } } }");
                 JsonConfigReader.Instance.ReadBoardsInfos(true, root);
                 IInOutInfos io = JsonConfigReader.Instance.getBoardInfo("0011/01").getPeripherals()[0].getInOutInfos();
                 Assert.Equal(new[] { 1 }, io.getDataIds());
                 Assert.Equal(new[] { 2 }, io.getLinks().Select(l => l.getDataIds()[0]).ToArray());
+                // the merged view keeps the input's own default configuration file
+                Assert.Equal("/level.sh", io.getWithChildrenInfos().getDefaultConfigFile());
             });
         }
 

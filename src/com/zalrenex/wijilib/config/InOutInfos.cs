@@ -294,7 +294,8 @@ namespace com.zalrenex.wijilib.config
                     InOutInfos inOutInfo = new InOutInfos(fullName());
                     inOutInfo.setAdvancedLevel(getAdvancedLevel());
                     inOutInfo.setDefaultConfigFile(getDefaultConfigFile());
-                    inOutInfo.setForcedConfigFile(getForcedConfigFile());
+                    // Copied as is: setForcedConfigFile would also overwrite the default just copied.
+                    inOutInfo._forcedConfigFile = getForcedConfigFile();
                     inOutInfo.setIsExtern(getIsExtern());
                     inOutInfo.setNeedToEnable(getNeedToEnable());
                     inOutInfo.setPeriphCommand(getPeriphCommand());
