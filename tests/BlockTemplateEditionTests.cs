@@ -88,5 +88,33 @@ namespace Avelour.Tests
             JObject config = JObject.Parse(File.ReadAllText(Path.Combine(folder, "config.json")));
             Assert.Contains(5d, config.SelectTokens("options.*.options.level.default").Select(t => (double)t));
         }
+
+        /// <summary>
+        /// A util block (family "util") on a logger: its fieldType says whether the field it
+        /// describes is a group or a calculated field, and each only that.
+        /// </summary>
+        [Fact]
+        public void AUtilBlockTellsTheTypeOfItsField()
+        {
+            int next;
+            VirtualLoggerEntry entry = VirtualLoggerCatalog.GetQuickMenuEntries(0, out next).First(e => !e.IsSeparator);
+            IJIDevice d = IJIDevice.createFromDescUid(entry.FullDescUid);
+            d.setDeviceLoaded(DateTime.Now, null);
+            d.setOrigin(DeviceOrigin.NEW_CONFIG);
+            CDeviceWeb logger = new CDeviceWeb(d);
+            logger.getDeviceModel().getCurrentParams().fromFiles(null, null, false);
+            NewParamsHolder holder = (NewParamsHolder)logger.getParams();
+            string util = holder.addBlock(new JsonTemplateParser().parseString(
+                "{ \"ath\": \"Field\", \"aio\": \"util\", \"fst\": { \"fieldType\": { \"ndt\": \"string\" } } }", null, "TemplateInfos.json"));
+            var kinds = new System.Collections.Generic.List<string>();
+            foreach (string type in new[] { "group", "calc" })
+            {
+                Assert.True(logger.getTemplatedParams().setValue(util + ".fieldType", type, true));
+                BlockNode block = holder.getBlocks()[util];
+                Assert.True(UtilBlockHelper.isUtilBlock(block));
+                kinds.Add(type + ":" + UtilBlockHelper.isGroup(block) + UtilBlockHelper.isCalc(block));
+            }
+            Assert.Equal(new[] { "group:TrueFalse", "calc:FalseTrue" }, kinds);
+        }
     }
 }

@@ -66,7 +66,7 @@ namespace com.zalrenex.wijilib.config
 
         public static bool isCalc(BlockNode bn)
         {
-            return getFieldType(bn) == "group";
+            return getFieldType(bn) == "calc";
         }
 
         public static bool isBool(BlockNode bn)
