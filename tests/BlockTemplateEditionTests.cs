@@ -91,7 +91,7 @@ namespace Avelour.Tests
 
         /// <summary>
         /// A util block (family "util") on a logger: its fieldType says whether the field it
-        /// describes is a group or a calculated field, and each only that.
+        /// describes is a group, a calculated field or a boolean one, and each only that.
         /// </summary>
         [Fact]
         public void AUtilBlockTellsTheTypeOfItsField()
@@ -107,14 +107,14 @@ namespace Avelour.Tests
             string util = holder.addBlock(new JsonTemplateParser().parseString(
                 "{ \"ath\": \"Field\", \"aio\": \"util\", \"fst\": { \"fieldType\": { \"ndt\": \"string\" } } }", null, "TemplateInfos.json"));
             var kinds = new System.Collections.Generic.List<string>();
-            foreach (string type in new[] { "group", "calc" })
+            foreach (string type in new[] { "group", "calc", "bool" })
             {
                 Assert.True(logger.getTemplatedParams().setValue(util + ".fieldType", type, true));
                 BlockNode block = holder.getBlocks()[util];
                 Assert.True(UtilBlockHelper.isUtilBlock(block));
-                kinds.Add(type + ":" + UtilBlockHelper.isGroup(block) + UtilBlockHelper.isCalc(block));
+                kinds.Add(type + ":" + UtilBlockHelper.isGroup(block) + UtilBlockHelper.isCalc(block) + UtilBlockHelper.isBool(block));
             }
-            Assert.Equal(new[] { "group:TrueFalse", "calc:FalseTrue" }, kinds);
+            Assert.Equal(new[] { "group:TrueFalseFalse", "calc:FalseTrueFalse", "bool:FalseFalseTrue" }, kinds);
         }
     }
 }

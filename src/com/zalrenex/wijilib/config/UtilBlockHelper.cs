@@ -71,7 +71,7 @@ namespace com.zalrenex.wijilib.config
 
         public static bool isBool(BlockNode bn)
         {
-            return getFieldType(bn) == "group";
+            return getFieldType(bn) == "bool";
         }
 
         /// <summary>
