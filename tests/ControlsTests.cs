@@ -65,6 +65,25 @@ namespace Avelour.Tests
         }
 
         [Fact]
+        public void FormatOnValidatingReadsTheInvariantTextUnderACommaCulture()
+        {
+            CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                TextBoxHelper h = helper(TextType.Decimal);
+                h.FormatOnValidating = "0.00";
+                h.Text = "1.5";
+                h.OnValidating(new System.ComponentModel.CancelEventArgs());
+                Assert.Equal("1.50", h.Text);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void EmptyNumberStaysEmptyWhenAllowed()
         {
             TextBoxHelper h = helper(TextType.Integer);

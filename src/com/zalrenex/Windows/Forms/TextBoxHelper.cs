@@ -1736,9 +1736,9 @@ namespace com.zalrenex.Windows.Forms
 
                 try
                 {
-                    // The value is re-parsed with the current thread culture, not getFormat(); if
-                    // parsing or formatting throws, the unformatted text is returned.
-                    return string.Format(_realFormatOnValidating, double.Parse(value));
+                    // The value is re-parsed and printed with getFormat(), the culture its text is
+                    // written in; if parsing or formatting throws, the unformatted text is returned.
+                    return string.Format(getFormat(), _realFormatOnValidating, double.Parse(value, getFormat()));
                 }catch{}
             }
            
