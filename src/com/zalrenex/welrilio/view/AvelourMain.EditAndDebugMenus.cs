@@ -294,9 +294,10 @@ namespace com.zalrenex.welrilio.view
 		{
 			if (m.Msg == 0x20A /*WM_MOUSEWHEEL*/ && Environment.OSVersion.Platform == PlatformID.Win32NT)
 			{
-				// WM_MOUSEWHEEL carries screen coordinates in LParam: low 16 bits are X, high bits
-				// Y. Example: LParam 0x012C00C8 gives X=200, Y=300.
-				IntPtr mouseWhere = WindowFromPoint(new System.Drawing.Point(m.LParam.ToInt32() & 0xFFFF, m.LParam.ToInt32() >> 16));
+				// WM_MOUSEWHEEL carries screen coordinates in LParam: low 16 bits are X, the next 16
+				// Y, each signed (negative on a monitor left of or above the main one); read as 64 bits,
+				// a 64-bit process's LParam never overflows. Example: LParam 0x012C00C8 gives X=200, Y=300.
+				IntPtr mouseWhere = WindowFromPoint(new System.Drawing.Point((short)m.LParam.ToInt64(), (short)(m.LParam.ToInt64() >> 16)));
 				// Only forwards when the target is a different window owned by this process as a
 				// WinForms control, so the same window never receives its message twice.
 				if (mouseWhere != IntPtr.Zero && mouseWhere != m.HWnd && System.Windows.Forms.Control.FromHandle(mouseWhere) != null)
