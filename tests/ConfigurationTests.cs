@@ -88,6 +88,21 @@ namespace Avelour.Tests
         }
 
         /// <summary>
+        /// CBridgeBox.setViewParams replacing the parameters with text that is not JSON: the error
+        /// reaches the caller and the configuration read stays.
+        /// </summary>
+        [Fact]
+        public void ParametersReplacedByTextThatIsNotJsonStay()
+        {
+            withLogger((logger, com, device) =>
+            {
+                reload(com, device);
+                Assert.ThrowsAny<Newtonsoft.Json.JsonException>(() => new CBridgeBox(device).setViewParams("{\"Box.period\": ", true));
+                Assert.Equal(15d, device.getCurrentParams().getTemplatedParams().getValue("Box.period", false));
+            });
+        }
+
+        /// <summary>
         /// The files of /system/conf, which the read lists by checksum, reach the parameters; the
         /// icon read with them is the box's: interpreted, and a Save does not delete it.
         /// </summary>

@@ -242,6 +242,10 @@ namespace com.zalrenex.welrilio.view
 
         public void setViewParams(String jsonConfig, Boolean replace)
         {
+            // The JSON is read first: invalid JSON throws to the caller before the view is reset
+            // or the current files cleared, so the configuration is kept.
+            IDictionary<String, Object> dict = JsonConvert.DeserializeObject<IDictionary<String, Object>>(jsonConfig);
+
             if (this._bbView != null && replace)
             {
                 this._bbView.ResetView();
@@ -253,10 +257,6 @@ namespace com.zalrenex.welrilio.view
 
             try
             {
-                // Invalid JSON throws here and is ignored by the empty catch, leaving the model
-                // and view unchanged apart from any reset done above.
-                IDictionary<String, Object> dict = JsonConvert.DeserializeObject<IDictionary<String, Object>>(jsonConfig);
-
                 _model.getCurrentParams().fromDictionary(dict);
                 refreshParamsView();
             }
