@@ -140,6 +140,27 @@ namespace Avelour.Tests
         }
 
         /// <summary>
+        /// The FTP window's information list rebuilt (Try again, a serial typed): the entries it
+        /// replaces are disposed, so their windows and GDI objects do not pile up.
+        /// </summary>
+        [Fact]
+        public void TheFtpWindowDisposesTheInformationsItReplaces()
+        {
+            var controller = new FTPConfigController(SN);
+            controller.addErrorFtp(0, "found");
+            using (var window = new com.zalrenex.welrilio.view.Forms.VFTPConfig())
+            {
+                window.setController(controller);
+                var list = (System.Windows.Forms.Panel)typeof(com.zalrenex.welrilio.view.Forms.VFTPConfig)
+                    .GetField("_pnlInfoList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(window);
+                var entry = Assert.Single(list.Controls.Cast<System.Windows.Forms.Control>());
+                window.init();
+                Assert.True(entry.IsDisposed);
+                Assert.False(Assert.Single(list.Controls.Cast<System.Windows.Forms.Control>()).IsDisposed);
+            }
+        }
+
+        /// <summary>
         /// A box whose last configuration is on the server, found by the device search on its line
         /// and read from its logger (state and configuration), as the device page has it.
         /// </summary>

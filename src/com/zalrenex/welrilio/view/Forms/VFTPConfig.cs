@@ -244,7 +244,17 @@ public class VFTPConfig : Form {
             // créer les entrées de l'ensemble des ftperrors
 
             _pnlInfoList.SuspendLayout();
+            // les entrées retirées sont libérées, avec l'image et la police créées pour elles
+            var old = new Control[_pnlInfoList.Controls.Count];
+            _pnlInfoList.Controls.CopyTo(old,0);
             _pnlInfoList.Controls.Clear();
+            foreach(var entry in old) {
+                foreach(Control c in entry.Controls) {
+                    if(c is PictureBox) (c as PictureBox).Image?.Dispose();
+                    else if(c is Label) c.Font.Dispose();
+                }
+                entry.Dispose();
+            }
 
             var errors = _controller.getErrors();
             for(var i=0;i<errors.Count;++i) {
