@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using com.zalrenex;
 using com.zalrenex.welrilio.model;
@@ -34,8 +36,8 @@ namespace Avelour.Tests
         [Fact]
         public void SensorThroughTheAccessPointIsLoadedAndGivesItsMeasures()
         {
-            const string sensor = "IJA0102-00012346";
-            using (LoggerHost ap = LoggerHost.Start("--port", "0", "--ap", "IJT2000-00000017", "--sensors", "IJA0102-00012345," + sensor))
+            const string sensor = "IJA0102-00012346", level = "IJM0112-00012347";
+            using (LoggerHost ap = LoggerHost.Start("--port", "0", "--ap", "IJT2000-00000017", "--sensors", "IJA0102-00012345," + sensor + "," + level))
             {
                 Environment.SetEnvironmentVariable("AVELOUR_FTDI_PORTS", "JOBS4FT1=" + ap.Port);
                 try
@@ -43,7 +45,7 @@ namespace Avelour.Tests
                     TestHost.SearchLines();
                     WijiCom com = WijiManager.Instance.getCommunications().Single(c => c.CommunicationInterface?.ToString() == "FTDI JOBS4FT1");
                     // the sensor choice lists the loggers the access point hears
-                    for (int i = 0; i < 150 && !com.GetConnectedSensors().Contains(sensor); i++)
+                    for (int i = 0; i < 150 && !(com.GetConnectedSensors().Contains(sensor) && com.GetConnectedSensors().Contains(level)); i++)
                         Thread.Sleep(100);
                     Assert.Contains(sensor, com.GetConnectedSensors());
                     var state = (DeviceState)com.runExtendedAction(sensor, CommunicationServices.getInstance().GetAction_ReadState());
@@ -56,6 +58,12 @@ namespace Avelour.Tests
                     Assert.Equal(new[] { "m_0001.bin", "m_0002.bin", "m_0003.bin" }, files.Select(f => f.getFileNameOnly()).OrderBy(n => n));
                     foreach (MemoryFile f in files)
                         Assert.Equal(File.ReadAllBytes(Path.Combine(data, f.getFileNameOnly())), f.getContent());
+
+                    // a level sensor that stays silent once linked (busy): the connect gives up
+                    // after its attempts instead of breaking on the missing answer
+                    Device silent = ((List<Device>)typeof(Device).GetField("_linked", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ap.Device)).Single(d => d.Serial == level);
+                    lock (typeof(Device).GetField("_lock", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(silent))
+                        Assert.False(com.connectToSensor(level, 3000));
                 }
                 finally
                 {

@@ -613,7 +613,7 @@ namespace com.zalrenex.wijilib {
                     // A "pwd " prompt means the sensor wants a password. If none is available, the
                     // attempt is cancelled. A wrong one marks the login failed, asks the user on
                     // the next prompt, and gives back one attempt.
-                    if ((result.ReceivedMessage.ToLower().Contains("pwd ")))
+                    if ((result.ReceivedMessage != null && result.ReceivedMessage.ToLower().Contains("pwd ")))
                     {
                         string pwd = null;
                         pwd = DevicePasswordManager.GetPassword(sensorName, askPwd, null);
