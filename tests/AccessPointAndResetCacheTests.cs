@@ -58,6 +58,9 @@ namespace Avelour.Tests
                     Assert.Equal(new[] { "m_0001.bin", "m_0002.bin", "m_0003.bin" }, files.Select(f => f.getFileNameOnly()).OrderBy(n => n));
                     foreach (MemoryFile f in files)
                         Assert.Equal(File.ReadAllBytes(Path.Combine(data, f.getFileNameOnly())), f.getContent());
+                    // a level sensor's state, which has no board table, is read too
+                    var levelState = (DeviceState)com.runExtendedAction(level, CommunicationServices.getInstance().GetAction_ReadState());
+                    Assert.False(((LevelSensorState)levelState.InnerState).IsRecording);
 
                     // a level sensor that stays silent once linked (busy): the connect gives up
                     // after its attempts instead of breaking on the missing answer

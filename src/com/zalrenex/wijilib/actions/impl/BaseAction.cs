@@ -506,7 +506,7 @@ namespace com.zalrenex.wijilib.actions.impl
                 {
                     // The APN is read only on boxes with a modem, with a 30 s timeout. The reply
                     // is parsed as board info.
-                    if (state.getBoardInfos().getPeriphIds("modem", null, null).Length > 0)
+                    if (state.getBoardInfos() != null && state.getBoardInfos().getPeriphIds("modem", null, null).Length > 0)
                     {
                         result = _wijiCom.SendAndGetResult(sensorInfos.Language.getCommand(Commands.APN), 30000, true).ReceivedMessage;
                         if (!String.IsNullOrEmpty(result))
