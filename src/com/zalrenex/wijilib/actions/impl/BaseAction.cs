@@ -536,7 +536,7 @@ namespace com.zalrenex.wijilib.actions.impl
                 CommandResult cr = _wijiCom.SendAndGetResult(sensorInfos.Language.getCommand(Commands.RECORDING)
                     , _wijiCom.ComTimeout, true, Languages.Wiji.ErrorFileNotFound, Languages.Wiji.Help);
                 // A plain reply with a '/' before the first ':' is treated as recording on.
-                if (cr.MessageNumber == 0 && cr.ReceivedMessage.IndexOf('/') < cr.ReceivedMessage.IndexOf(':'))
+                if (cr.MessageNumber == 0 && cr.ReceivedMessage.IndexOf('/') >= 0 && cr.ReceivedMessage.IndexOf('/') < cr.ReceivedMessage.IndexOf(':'))
                 {
                     //there is no 'arguments' message for brideboxes 16xx.
                     cr.MessageNumber = 1;
