@@ -59,6 +59,8 @@ namespace Avelour.Tests
             Assert.False(boxTemplate.testForDevice(sensorBoards, null));
             Assert.True(sensorTemplate.testForDevice(sensorBoards, null));
             Assert.False(sensorTemplate.testForDevice(boxBoards, null));
+            // an empty board string leaves no boards, and so no firmware specific
+            Assert.Null(new DeviceBoards("").getFirmwareSpecific());
 
             Assert.Contains(JsonConfigReader.Instance.getStatesInfos(), s => s.name() == "State" && s.getFields().ContainsKey("Batterie"));
         }

@@ -520,8 +520,11 @@ namespace com.zalrenex.wijilib.config
 		
 		public string getFirmwareSpecific()
 		{
-			// Returns the first board's value in board order; this loop requires _boards to be
-			// set.
+			// Returns the first board's value in board order; null without boards.
+			if (_boards == null)
+			{
+				return null ;
+			}
 			foreach (IBoardInfos b in this._boards)
 			{
 				if (b != null && b.getFirmwareSpecific() != null) 
