@@ -61,11 +61,15 @@ namespace Avelour.Tests
                     // a level sensor's state, which has no board table, is read too
                     var levelState = (DeviceState)com.runExtendedAction(level, CommunicationServices.getInstance().GetAction_ReadState());
                     Assert.False(((LevelSensorState)levelState.InnerState).IsRecording);
+                    // its page's Start, with the progress shown as the program shows it, starts it
+                    Device levelLogger = ((List<Device>)typeof(Device).GetField("_linked", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ap.Device)).Single(d => d.Serial == level);
+                    com.UseProgress = true;
+                    com.runExtendedAction(level, CommunicationServices.getInstance().GetAction_Rec(true, level));
+                    Assert.True(levelLogger.Recording);
 
                     // a level sensor that stays silent once linked (busy): the connect gives up
                     // after its attempts instead of breaking on the missing answer
-                    Device silent = ((List<Device>)typeof(Device).GetField("_linked", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ap.Device)).Single(d => d.Serial == level);
-                    lock (typeof(Device).GetField("_lock", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(silent))
+                    lock (typeof(Device).GetField("_lock", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(levelLogger))
                         Assert.False(com.connectToSensor(level, 3000));
                 }
                 finally

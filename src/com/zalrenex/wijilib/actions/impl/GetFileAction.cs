@@ -1536,7 +1536,7 @@ namespace com.zalrenex.wijilib.actions.impl
         /// </summary>
         public override List<StepInfos> addSteps(List<StepInfos> steps, int bto)
         {
-            int fileCount = ((_parameters == null) ? 1 : _parameters.getFileNames().Length);
+            int fileCount = ((_parameters == null || _parameters.getFileNames() == null) ? 0 : _parameters.getFileNames().Length);
             bool deleteFiles = _parameters is GetFile && ((GetFile)_parameters).getDeleteFiles();
             int receiveFilePercent = 88;
             if (deleteFiles)
