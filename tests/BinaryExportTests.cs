@@ -313,6 +313,45 @@ namespace Avelour.Tests
             }
         }
 
+        /// <summary>The sheets of a workbook export, each with the heights of its rows (column B from row 1).</summary>
+        private static Dictionary<string, double[]> sheets(string file)
+        {
+            using (var fs = File.OpenRead(file))
+            {
+                var wb = new HSSFWorkbook(fs);
+                var r = new Dictionary<string, double[]>();
+                for (int i = 0; i < wb.NumberOfSheets; i++)
+                {
+                    var sh = wb.GetSheetAt(i);
+                    r[sh.SheetName] = Enumerable.Range(1, sh.LastRowNum).Select(j => sh.GetRow(j).GetCell(1).NumericCellValue).ToArray();
+                }
+                return r;
+            }
+        }
+
+        [Fact]
+        public void AnExcelExportWithASheetADayKeepsEachDay()
+        {
+            ExporterServices.AddExporter(new ExcelExporterInformations());
+            var def = definition("xls", new DataColumn(Height));
+            var ext = (ExcelExportDefinitionExtender)def.getExtension();
+            ext.getExportFileName().setTemplatePath("{root:userSelect}/{sn}.xls");
+            ext.getExportSheetName().setTemplatePath("d{day}");
+            ext.setAddHeader(true);
+            IDataTypeProbe[] dtps = { Height };
+            var dp = new SimpleDataProvider("d", "IJABCDE-00000001", dtps, new IMeasurement[] {
+                new Measurement(T0, dtps, new object[] { 1.5 }), new Measurement(T0.AddDays(1), dtps, new object[] { 2.5 }),
+                new Measurement(T0.AddDays(1).AddHours(1), dtps, new object[] { 3.5 }) }, T0, T0);
+            var s = new SensorDataProvidersExporter("IJABCDE-00000001", "IJABCDE-00000001", "Tank", new Dictionary<string, string>());
+            s.AddDataProvider(dp);
+
+            Assert.True(def.export(new ISensorExportInfos[] { s }, null, null));
+
+            var written = sheets(lastFile(def));
+            Assert.Equal(new[] { 1.5 }, written["d05"]);
+            Assert.Equal(new[] { 2.5, 3.5 }, written["d06"]);
+        }
+
         [Fact]
         public void ADefinitionChangedToExcelExportsAWorkbook()
         {

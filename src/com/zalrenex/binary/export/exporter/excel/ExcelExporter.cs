@@ -319,8 +319,8 @@ namespace com.zalrenex.binary.export.exporter.excel
 		}
 
 		/// <summary>
-		/// Returns true only when the whole workbook was closed; a sheet change only drops the
-		/// current sheet, so the next row opens a new sheet in the same file.
+		/// Returns true when the workbook or the current sheet was closed; a sheet change only
+		/// drops the current sheet, so the row opens a new sheet in the same file.
 		/// </summary>
 		protected override bool closeWriterIfNeeded(DateTime previousDate, int previousSensor, ExportMutableMeasurement rel)
 		{
@@ -331,7 +331,7 @@ namespace com.zalrenex.binary.export.exporter.excel
 					return true;
 				case 2:
 					closeSheet();
-					return false;
+					return true;
 				default :
 					return false;
 			}
