@@ -350,6 +350,12 @@ namespace Avelour.Tests
             var written = sheets(lastFile(def));
             Assert.Equal(new[] { 1.5 }, written["d05"]);
             Assert.Equal(new[] { 2.5, 3.5 }, written["d06"]);
+
+            // a second day of one measure: the workbook is still saved, with both days
+            File.Delete(lastFile(def));
+            Assert.True(def.export(new ISensorExportInfos[] { s }, null, T0.AddDays(1).AddMinutes(30)));
+            written = sheets(Path.Combine(_dir, "IJABCDE-00000001.xls"));
+            Assert.Equal(new[] { 2.5 }, written["d06"]);
         }
 
         [Fact]

@@ -442,8 +442,8 @@ namespace com.zalrenex.binary.export.exporter.excel
 				}
 				line.Add(value);
 			}
-			// A sheet with no real values keeps _pageRealLines at zero, and closeWriter then saves
-			// nothing.
+			// A workbook with no real values keeps _pageRealLines at zero, and closeWriter then
+			// saves nothing.
 			if (hasValue)
 			{
 				_pageRealLines++;
@@ -622,6 +622,7 @@ namespace com.zalrenex.binary.export.exporter.excel
 				_currentFileName = path;
 				_sheetNumber = 0;
 				_currentWorkbookRows = 0;
+				_pageRealLines = 0;
 				_cellDateStyle = _cellTimeStyle = null;
 			}
 
@@ -632,7 +633,6 @@ namespace com.zalrenex.binary.export.exporter.excel
 		public ISheet addSheet(ExportMutableMeasurement rel)
 		{
 			ISheet sheet = null;
-			_pageRealLines = 0;
 			if (_workbook != null)
 			{
 				if (_sheetNameGenerator.isEmpty())
