@@ -330,7 +330,7 @@ namespace Avelour.Tests
         }
 
         [Fact]
-        public void AnExcelExportWithASheetADayKeepsEachDay()
+        public void AnExcelExportWithASheetADayOrASensorKeepsEachSheet()
         {
             ExporterServices.AddExporter(new ExcelExporterInformations());
             var def = definition("xls", new DataColumn(Height));
@@ -356,6 +356,17 @@ namespace Avelour.Tests
             Assert.True(def.export(new ISensorExportInfos[] { s }, null, T0.AddDays(1).AddMinutes(30)));
             written = sheets(Path.Combine(_dir, "IJABCDE-00000001.xls"));
             Assert.Equal(new[] { 2.5 }, written["d06"]);
+
+            // a sheet a sensor in one file: both sensors' sheets stay in it
+            ext.getExportFileName().setTemplatePath("{root:userSelect}/all.xls");
+            ext.getExportSheetName().setTemplatePath("{sn}");
+            var s2 = new SensorDataProvidersExporter("IJABCDE-00000002", "IJABCDE-00000002", "Well", new Dictionary<string, string>());
+            s2.AddDataProvider(new SimpleDataProvider("d", "IJABCDE-00000002", dtps, new IMeasurement[] { new Measurement(T0, dtps, new object[] { 4.5 }) }, T0, T0));
+            Assert.True(def.export(new ISensorExportInfos[] { s, s2 }, null, null));
+
+            written = sheets(Path.Combine(_dir, "all.xls"));
+            Assert.Equal(new[] { 1.5, 2.5, 3.5 }, written["IJABCDE-00000001"]);
+            Assert.Equal(new[] { 4.5 }, written["IJABCDE-00000002"]);
         }
 
         [Fact]

@@ -819,14 +819,14 @@ namespace com.zalrenex.binary.export.exporter.excel
 				_fileNameGenerator = getExtender().getExportFileName().getComputedFileName(exportDefinition.getDirectory(), exportDefinition.getFileType(), getExportDate());
 				_sheetNameGenerator = getExtender().getExportSheetName().getComputedFileName();
 
-				_changeFileOnSensor = _fileNameGenerator.isDeviceSnDependant() || _fileNameGenerator.isDeviceNameDependant() || _sheetNameGenerator.isDeviceSnDependant() || _sheetNameGenerator.isDeviceNameDependant();
+				_changeFileOnSensor = _fileNameGenerator.isDeviceSnDependant() || _fileNameGenerator.isDeviceNameDependant();
 				_changeFileOnDate = _fileNameGenerator.isMeasureYearDependant() || _fileNameGenerator.isMeasureMonthDependant() || _fileNameGenerator.isMeasureDayDependant() || _sheetNameGenerator.isMeasureYearDependant() || _sheetNameGenerator.isMeasureMonthDependant();
 
 				_changeSheetOnSensor = _sheetNameGenerator.isDeviceSnDependant() || _sheetNameGenerator.isDeviceNameDependant() || _sheetNameGenerator.isDeviceSnDependant() || _sheetNameGenerator.isDeviceNameDependant();
 				_changeSheetOnDate = _sheetNameGenerator.isMeasureYearDependant() || _sheetNameGenerator.isMeasureMonthDependant() || _sheetNameGenerator.isMeasureDayDependant() || _sheetNameGenerator.isMeasureYearDependant() || _sheetNameGenerator.isMeasureMonthDependant();
 
 
-				if (_changeFileOnSensor)
+				if (_changeFileOnSensor || _changeSheetOnSensor)
 				{
 					_separateSensors = true;
 					if (_sheetNameGenerator.isDeviceNameDependant() || _fileNameGenerator.isDeviceNameDependant())
