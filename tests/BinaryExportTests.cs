@@ -379,6 +379,8 @@ namespace Avelour.Tests
 
             Assert.True(def.export(new ISensorExportInfos[] { sensor(new[] { 1.5 }, new[] { 20.0 }) }, null, null));
             Assert.IsType<ExcelExporter>(def.getLastExporter());
+            // its one measure is written
+            Assert.True(File.Exists(Path.Combine(_dir, "IJABCDE-00000001.xls")));
         }
 
         [Fact]

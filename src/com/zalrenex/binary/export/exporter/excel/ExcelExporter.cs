@@ -448,6 +448,7 @@ namespace com.zalrenex.binary.export.exporter.excel
 			{
 				_pageRealLines++;
 			}
+			_lineHasValue = hasValue;
 			return rc;
 		}
 
@@ -622,7 +623,8 @@ namespace com.zalrenex.binary.export.exporter.excel
 				_currentFileName = path;
 				_sheetNumber = 0;
 				_currentWorkbookRows = 0;
-				_pageRealLines = 0;
+				// The row that opens the workbook was counted before it was opened: it counts here.
+				_pageRealLines = _lineHasValue ? 1 : 0;
 				_cellDateStyle = _cellTimeStyle = null;
 			}
 
@@ -958,6 +960,7 @@ namespace com.zalrenex.binary.export.exporter.excel
 		public List<string> _usedSheets = new List<string>();
 
 		protected int _pageRealLines;
+		private bool _lineHasValue;
 		private ICellStyle _cellDateStyle = null;
 		private ICellStyle _cellTimeStyle = null;
 		private int _isWriting = 0;
