@@ -261,6 +261,20 @@ namespace Avelour.Tests
         }
 
         [Fact]
+        public void ACsvExportLeavesOutTheFileColumnsOfUnknownProbe()
+        {
+            // the file's columns, those whose probe is unknown left out
+            var def = definition("CSV");
+            def.setCreateInexistingColumns(CreateColumns.UnknowProbe);
+            ((CsvExportDefinitionExtender)def.getExtension()).getExportFileName().setTemplatePath("{root:userSelect}/{sn}.csv");
+            IDataTypeProbe[] dtps = { Height, DataTypeProbe.get(11, -1) };
+            var s = new SensorDataProvidersExporter("IJABCDE-00000001", "IJABCDE-00000001", "Tank", new Dictionary<string, string>());
+            s.AddDataProvider(new SimpleDataProvider("d", "IJABCDE-00000001", dtps, new IMeasurement[] { new Measurement(T0, dtps, new object[] { 1.5, 20.0 }) }, T0, T0));
+
+            Assert.Equal("2024-03-05 10:00,1.5", exportLines(def, s)[1]);
+        }
+
+        [Fact]
         public void TabAndLernExportsUseTheirSeparatorsAndHeaders()
         {
             var tab = definition("TAB", new DataColumn(Height), new DataColumn(Temp));

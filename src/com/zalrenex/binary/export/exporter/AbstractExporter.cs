@@ -259,7 +259,7 @@ namespace com.zalrenex.binary.export.exporter
 							// When a file column is removed, the index is stepped back so the next
 							// column, which has shifted into this slot, is still checked.
 							if(((createColumns & CreateColumns.UnknowDatatype) > 0 && columnsFromFiles[i].getDataTypeProbe() == DataTypeManager.getDT(DataTypes.DT_UNDEFINED))
-							   || ((createColumns & CreateColumns.UnknowProbe) > 0 && columnsFromFiles[i].getDataTypeProbe().getDataType() == -1))
+							   || ((createColumns & CreateColumns.UnknowProbe) > 0 && columnsFromFiles[i].getDataTypeProbe().getProbe() == -1))
 							{
 								columnsFromFiles.RemoveAt(i);
 								i--;
