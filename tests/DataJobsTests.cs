@@ -243,11 +243,15 @@ namespace Avelour.Tests
             var added = new List<KeyValuePair<SensorDataProvidersExporter, IDataProvider>>();
             using (var window = new ExportWindow())
             {
-                // a configuration saved before the end gives the state at the end
+                // a configuration saved before the end gives the state from its date to the end
                 Assert.Equal("DURING_VALUE", window.StateCheck(s, null, end, DataTypeProbe.get(20, 255), added, new SortedList<DateTime, bool?> { { T0.AddDays(-2), true } }));
-                Assert.Equal(end, added.Single().Value.getFirstDataDate());
+                Assert.Equal(new[] { T0.AddDays(-2), end }, added.Select(a => a.Value.getFirstDataDate()).OrderBy(d => d));
                 // one saved after the end only: the device seems to start after the period
                 Assert.Equal("SEEMS_TO_START_AFTER", window.StateCheck(s, null, end, DataTypeProbe.get(20, 255), added, new SortedList<DateTime, bool?> { { T0.AddHours(-1), true } }));
+                // no period: the state saved before the first recorded one is added too
+                added.Clear();
+                Assert.Equal("DURING_VALUE", window.StateCheck(s, null, null, DataTypeProbe.get(20, 255), added, new SortedList<DateTime, bool?> { { T0.AddDays(-2), true } }));
+                Assert.Equal(T0.AddDays(-2), added.Single().Value.getFirstDataDate());
             }
         }
 

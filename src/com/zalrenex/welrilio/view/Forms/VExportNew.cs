@@ -1252,7 +1252,7 @@ namespace com.zalrenex.welrilio.view.Forms
 							}
 						}
 
-						if (lBF == DateTime.MaxValue) {
+						if (lBF == DateTime.MinValue) {
 							IMeasurement found = s.findNextData(begin == null ? DateTime.MinValue : begin.Value, dtp, null);
 							if (found != null && found.getTime() != DateTime.MinValue)
 								lBF = found.getTime();
