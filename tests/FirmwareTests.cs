@@ -49,6 +49,9 @@ namespace Avelour.Tests
                     Assert.NotNull(offered);
                     Assert.Equal("IJA0102_0011A01_2_22_00.hex", Path.GetFileName(offered.GetFilePath()));
                     Assert.Equal(22m, offered.FirmwareRevision);
+                    // a newer file whose board is written in digits alone (001101) is for the same board
+                    File.WriteAllText(Path.Combine(folder, "IJA0102_001101_2_23_00.hex"), ":00000001FF\n");
+                    Assert.Equal("IJA0102_001101_2_23_00.hex", Path.GetFileName(new FirmwareList(folder).getFirmware(state, false)?.GetFilePath()));
 
                     // The update dialog counts down the device's restart from the steps of the update it would launch.
                     CommunicationManager.Instance.setCurrentWijiCom(com);

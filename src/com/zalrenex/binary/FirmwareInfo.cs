@@ -387,7 +387,8 @@ namespace com.zalrenex.binary
             _extraText = path.extraText;
             _versionSoftwareType = path.softwareType;
             _version = path.card;
-            _firmwareCardVersion = getFirmwareCardVersionInt(_version);
+            // A card written without a letter ("1101" for 001101) is read as the board "0011/01".
+            _firmwareCardVersion = getFirmwareCardVersionInt(_version.Length < 7 ? _version.Substring(0, _version.Length - 2).PadLeft(4, '0') + "/" + _version.Substring(_version.Length - 2) : _version);
             _date = path.firmwareReleaseDate ?? DateTime.MinValue;
 
             if (_filePath.EndsWith(".wbxenc", StringComparison.OrdinalIgnoreCase))
