@@ -220,11 +220,13 @@ namespace Avelour.Tests
         /// <summary>The export window, its state check (Export's testOverflow) called as Export calls it.</summary>
         private class ExportWindow : com.zalrenex.welrilio.view.Forms.VExportNew
         {
+            /// <summary>(Device <paramref name="before"/>, without saved states, is checked first.)</summary>
             public string StateCheck(SensorDataProvidersExporter s, DateTime? begin, DateTime? end, IDataTypeProbe state,
-                List<KeyValuePair<SensorDataProvidersExporter, IDataProvider>> added, SortedList<DateTime, bool?> savedStates)
+                List<KeyValuePair<SensorDataProvidersExporter, IDataProvider>> added, SortedList<DateTime, bool?> savedStates, SensorDataProvidersExporter before = null)
             {
                 var saved = new Dictionary<SensorDataProvidersExporter, Dictionary<int, SortedList<DateTime, bool?>>> { { s, new Dictionary<int, SortedList<DateTime, bool?>> { { 0, savedStates } } } };
-                return testOverflow(new List<SensorDataProvidersExporter> { s }, null, begin, end, new List<IDataTypeProbe> { state }, added, saved)[s][state].ToString();
+                var devices = before == null ? new List<SensorDataProvidersExporter> { s } : new List<SensorDataProvidersExporter> { before, s };
+                return testOverflow(devices, null, begin, end, new List<IDataTypeProbe> { state }, added, saved)[s][state].ToString();
             }
         }
 
@@ -252,6 +254,13 @@ namespace Avelour.Tests
                 added.Clear();
                 Assert.Equal("DURING_VALUE", window.StateCheck(s, null, null, DataTypeProbe.get(20, 255), added, new SortedList<DateTime, bool?> { { T0.AddDays(-2), true } }));
                 Assert.Equal(T0.AddDays(-2), added.Single().Value.getFirstDataDate());
+                // checked after a device recorded days later: its own states' dates decide, the state saved after its last is added
+                var other = new SensorDataProvidersExporter("IJABCDE-00000009", "IJABCDE-00000009", "Well", new Dictionary<string, string>());
+                other.AddDataProvider(new SimpleDataProvider("o", "IJABCDE-00000009", new[] { state }, new IMeasurement[] {
+                    new Measurement(T0.AddDays(5), new[] { state }, new object[] { true }), new Measurement(T0.AddDays(6), new[] { state }, new object[] { false }) }, T0, T0));
+                added.Clear();
+                window.StateCheck(s, null, null, DataTypeProbe.get(20, 255), added, new SortedList<DateTime, bool?> { { T0.AddDays(5).AddHours(12), true } }, other);
+                Assert.Contains(added, a => a.Key == s && a.Value.getFirstDataDate() == T0.AddDays(5).AddHours(12));
             }
         }
 

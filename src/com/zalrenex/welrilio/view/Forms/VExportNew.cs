@@ -1097,6 +1097,8 @@ namespace com.zalrenex.welrilio.view.Forms
 					ltr[s] = new Dictionary<IDataTypeProbe, OverflowTestResult>();
 
 					foreach (IDataTypeProbe dtp in needsOverflows) {
+						// The first and last state dates are those of this device and state.
+						lBF = lBA = DateTime.MinValue;
 						if (begin != null) {
 							IMeasurement previous = s.findPreviousData(begin.Value, dtp, null);
 							IMeasurement next = s.findNextData(begin.Value, dtp, null);
