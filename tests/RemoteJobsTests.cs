@@ -206,9 +206,13 @@ namespace Avelour.Tests
                         do page = await WebPagesTests.receive(ws, "REFRESHED");
                         while ((string)page["data"]["lastLogStatus"] == "unknown" || (string)page["data"]["lastLogStatus"] == "loading");
                         // the box has a modem and sends its data: no "The configuration sends no data"
-                        Assert.True((bool)page["data"]["canSend"]);
+                        JArray messages = (JArray)page["data"]["messages"];
+                        Assert.DoesNotContain(messages, m => (string)m["type"] == "DeviceNoSend");
+                        // the modem files differ from the last configuration's: the connection test's warning stays and holds the send
+                        Assert.Contains(messages, m => (string)m["type"] == "ModemChange");
+                        Assert.False((bool)page["data"]["canSend"]);
 
-                        // the modem files differ from the last configuration's: the page's "Force the modem configuration"
+                        // the page's "Force the modem configuration"
                         await WebPagesTests.send(ws, new JObject { ["type"] = "ACTION", ["id"] = "send-config", ["ackId"] = "r1", ["confId"] = "_REMOTE_CONFIG_",
                             ["data"] = "{\"forceModem\":true}" });
                         JObject done = await WebPagesTests.receive(ws, "ACTION_DONE");

@@ -1079,17 +1079,17 @@ namespace com.zalrenex.welrilio.view
                 InvalidateCache();
                 resetAllStatuses();
 
-                // Step 2: Loading state, then connection test
+                // Step 2: Configuration messages, cleared before the connection test, whose modem check adds one
+                clearMessages(false, true);
+
+                // Step 3 : Check Device
+                testDevice();
+
+                // Step 4: Loading state, then connection test
                 _lastConfigStatus = LoadingStatus.Loading;
                 _lastLogStatus = LoadingStatus.Loading;
                 startConnectionTest();
-
-                // Step 3: Configuration messages
                 if (_refreshCancelled) return false;
-                clearMessages(false, true);
-
-                // Step 4 : Check Device
-                testDevice();
 
                 // Step 5: Prepare Configuration
                 if (_deviceFoundStatus == DeviceFoundStatus.Found && hasSendableConfig())
