@@ -323,7 +323,7 @@ namespace Avelour.Tests
         /// <summary>
         /// An FTPS server whose certificate errors the settings ignore: only the requests to that
         /// server skip the check (.NET hands the callback the FTP request, Mono the server's name);
-        /// any other connection of the program keeps it.
+        /// any other connection of the program keeps it, and so does a later connection that does not ignore them.
         /// </summary>
         [Fact]
         public void IgnoringTheFtpServerCertificateErrorsKeepsTheOtherConnectionsChecked()
@@ -340,6 +340,12 @@ namespace Avelour.Tests
                     Assert.False(check(WebRequest.Create("https://127.0.0.1:8443/api"), null, null, untrusted));
                     Assert.False(check(WebRequest.Create("ftp://ftp.example.org/"), null, null, untrusted));
                     Assert.True(check(WebRequest.Create("https://127.0.0.1:8443/api"), null, null, SslPolicyErrors.None));
+                }
+                // a later connection to that server that keeps the check gets the callback of before the first one back
+                using (new FTPRemoteConnection(new FTPSettings { DeviceId = SN, Server = "127.0.0.1", Port = _port, UseSSL = true }))
+                {
+                    var check = ServicePointManager.ServerCertificateValidationCallback;
+                    Assert.True(check == null || !check("127.0.0.1", null, null, SslPolicyErrors.RemoteCertificateChainErrors));
                 }
             }
             finally

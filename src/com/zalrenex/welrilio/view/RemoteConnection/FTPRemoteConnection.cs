@@ -20,6 +20,7 @@ namespace com.zalrenex.welrilio.view.RemoteConnection
 		private FtpWebRequest _currentRequest;
 		private X509Certificate2 _clientCertificate;
 		private static System.Net.Security.RemoteCertificateValidationCallback _previousCallback;
+		private static bool _previousCallbackSaved;
 
 		/// <summary>
 		/// Nom du protocole
@@ -654,10 +655,11 @@ namespace com.zalrenex.welrilio.view.RemoteConnection
 			try
 			{
 				// Mémoriser le callback existant lors du premier appel
-				if (_previousCallback == null)
+				if (!_previousCallbackSaved)
 				{
 					var currentCallback = System.Net.ServicePointManager.ServerCertificateValidationCallback;
 					_previousCallback = currentCallback;
+					_previousCallbackSaved = true;
 				}
 
                 if (_settings.IgnoreCertErrors)
