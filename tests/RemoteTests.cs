@@ -140,6 +140,10 @@ namespace Avelour.Tests
                 {
                     Assert.True(sender.SendFile(file, "m_cfg_240316120000.zip", "file"));
                     Assert.Equal(file, reader.GetFile("m_cfg_240316120000.zip", "file"));
+                    // a new version sent by the connection that had read it: that one is read back
+                    byte[] newer = Encoding.UTF8.GetBytes("a newer configuration zip");
+                    Assert.True(reader.SendFile(newer, "m_cfg_240316120000.zip", "file"));
+                    Assert.Equal(newer, reader.GetFile("m_cfg_240316120000.zip", "file"));
                     // deleted, it is gone for the connection that had read it too
                     Assert.True(reader.DeleteFile("m_cfg_240316120000.zip", "file"));
                     Assert.Empty(reader.GetFile("m_cfg_240316120000.zip", "file"));

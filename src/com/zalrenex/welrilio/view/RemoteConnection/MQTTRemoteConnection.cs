@@ -1308,6 +1308,8 @@ namespace com.zalrenex.welrilio.view.RemoteConnection
                 var topic = $"{GetBaseTopic()}/{effectivePath}/{fileName.Replace(".", "__")}";
                 var qosLevelFile = GetQosLevelValue();
                 Trace.TraceInformation($"Publication MQTT QoS={qosLevelFile} sur {topic}");
+                // La version précédente du fichier envoyé ne doit plus être lue ni listée depuis le cache
+                InvalidateCache();
 
                 // QoS 0: At most once - Fire and forget (pas de handshake)
                 if (qosLevelFile == 0)
