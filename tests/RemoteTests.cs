@@ -144,6 +144,13 @@ namespace Avelour.Tests
                     byte[] newer = Encoding.UTF8.GetBytes("a newer configuration zip");
                     Assert.True(reader.SendFile(newer, "m_cfg_240316120000.zip", "file"));
                     Assert.Equal(newer, reader.GetFile("m_cfg_240316120000.zip", "file"));
+                    // the logs listed first: the full listing after them still holds the configuration
+                    Assert.True(sender.SendFile(Encoding.UTF8.GetBytes("240316 120000 boot\n"), "240316", "LOG"));
+                    using (MQTTRemoteConnection lister = new MQTTRemoteConnection(settings("tests_lister")))
+                    {
+                        Assert.Single(lister.ListLogs());
+                        Assert.Contains(lister.ListAll(), f => f.Name == "m_cfg_240316120000.zip");
+                    }
                     // deleted, it is gone for the connection that had read it too
                     Assert.True(reader.DeleteFile("m_cfg_240316120000.zip", "file"));
                     Assert.Empty(reader.GetFile("m_cfg_240316120000.zip", "file"));

@@ -2214,9 +2214,13 @@ namespace com.zalrenex.welrilio.view.RemoteConnection
                 Trace.TraceInformation($"Liste complète des fichiers MQTT pour l'équipement {_settings.DeviceId}");
 
                 var topicPattern = $"{GetBaseTopic()}/#";
+                var listingStart = DateTime.Now;
 
-                // Vérifier si le cache contient des données pour ce pattern wildcard
-                if (GetCachedMessage(topicPattern) != null)
+                // Vérifier si le cache contient des données pour ce pattern wildcard, venues d'une liste complète
+                // (les logs ou un fichier lus seuls n'en sont qu'une partie)
+                bool listedInCache;
+                lock (_cacheLockObject) listedInCache = _cacheTimestamps.TryGetValue(topicPattern, out var listedAt) && listingStart - listedAt <= _cacheValidityDuration;
+                if (listedInCache && GetCachedMessage(topicPattern) != null)
                 {
                     Trace.TraceInformation($"Données en cache trouvées pour le topic wildcard: {topicPattern}");
                     var cachedFiles = ReconstructAllFilesFromCache(topicPattern);
@@ -2301,6 +2305,8 @@ namespace com.zalrenex.welrilio.view.RemoteConnection
                     resultExtractor: () =>
                     {
                         Trace.TraceInformation($"Liste complète MQTT réussie: {allFiles.Count} fichiers trouvés");
+                        // La liste complète est en cache depuis son début
+                        lock (_cacheLockObject) _cacheTimestamps[topicPattern] = listingStart;
                         return allFiles.ToArray();
                     }
                 );
