@@ -1328,18 +1328,22 @@ namespace com.zalrenex.welrilio.view.RemoteConnection
                 MqttClient.MqttMsgPublishedEventHandler publishedHandler = null;
                 publishedHandler = (sender, e) =>
                 {
-                    if (e.MessageId == messageId)
+                    // La confirmation peut arriver avant que Publish ait rendu l'identifiant : attendre qu'il soit connu
+                    lock (publishEvent)
                     {
-                        messagePublished = true;
-                        publishEvent.Set();
-                        _mqttClient.MqttMsgPublished -= publishedHandler;
+                        if (e.MessageId == messageId)
+                        {
+                            messagePublished = true;
+                            publishEvent.Set();
+                            _mqttClient.MqttMsgPublished -= publishedHandler;
+                        }
                     }
                 };
 
                 _mqttClient.MqttMsgPublished += publishedHandler;
 
                 // Publier le message avec confirmation
-                messageId = _mqttClient.Publish(topic, fileData, qosLevelFile, true);
+                lock (publishEvent) messageId = _mqttClient.Publish(topic, fileData, qosLevelFile, true);
 
                 if (messageId > 0)
                 {
@@ -1528,10 +1532,14 @@ namespace com.zalrenex.welrilio.view.RemoteConnection
                 // Créer un gestionnaire d'événement pour la confirmation de publication
                 MqttClient.MqttMsgPublishedEventHandler publishedHandler = (sender, e) =>
                 {
-                    if (e.MessageId == messageId)
+                    // La confirmation peut arriver avant que Publish ait rendu l'identifiant : attendre qu'il soit connu
+                    lock (publishEvent)
                     {
-                        messagePublished = true;
-                        publishEvent.Set();
+                        if (e.MessageId == messageId)
+                        {
+                            messagePublished = true;
+                            publishEvent.Set();
+                        }
                     }
                 };
 
@@ -1541,7 +1549,7 @@ namespace com.zalrenex.welrilio.view.RemoteConnection
                 {
                     // Envoyer un message vide pour "supprimer" le message retenu
                     // Note: Certains brokers MQTT considèrent qu'un message vide avec retain=true supprime le message
-                    messageId = _mqttClient.Publish(topic, new byte[0], qosLevel, true); // retain=true pour supprimer
+                    lock (publishEvent) messageId = _mqttClient.Publish(topic, new byte[0], qosLevel, true); // retain=true pour supprimer
 
                     // Attendre la confirmation de publication (timeout raisonnable)
                     if (publishEvent.WaitOne(TimeSpan.FromSeconds(_settings.Timeout)))
