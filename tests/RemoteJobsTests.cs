@@ -295,6 +295,13 @@ namespace Avelour.Tests
             // the server answers 550 to a wildcard listing: the probe must not take that for support
             Assert.True(Settings.Instance.FTPTested);
             Assert.False(Settings.Instance.FTPAllowListWildcards);
+
+            // the diagnostic's data of the last two days, without wildcards: each file of those days once, no other
+            File.WriteAllText(onServer(SN, "DATA", "m_1_231231120000.bin"), "before");
+            File.WriteAllText(onServer(SN, "DATA", "m_1_240101120000.bin"), "day 1");
+            File.WriteAllText(onServer(SN, "DATA", "m_1_240102120000.bin"), "day 2");
+            Assert.Equal(new[] { "m_1_240101120000.bin", "m_1_240102120000.bin" },
+                FTPService.Instance.getDataFilesSince(null, SN, new DateTime(2024, 1, 2), 2).Select(f => f.Name).OrderBy(n => n).ToArray());
         }
 
         [Fact]

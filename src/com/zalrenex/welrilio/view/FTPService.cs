@@ -363,6 +363,7 @@ namespace com.zalrenex.welrilio.view
                     connected = true;
                 }
                 //now query for each folder in the searchFolders list the files in the folder (if it exists) and add to folderitems
+                FtpListItem[] dataFolder = null;
                 foreach (String folder in searchFolders)
                 {
                     FtpListItem[] m_files = null;
@@ -372,10 +373,11 @@ namespace com.zalrenex.welrilio.view
                     }
                     else
                     {
-                        // Without wildcard support, each search folder lists the whole DATA
-                        // directory; the filters below on extension and the "m_" prefix narrow the
-                        // result down.
-                        m_files = c.GetListing(_dir + "/" + device + "/DATA/", FtpListOption.ForceList);
+                        // Without wildcard support, the whole DATA directory is listed once and each
+                        // search folder keeps the names that its wildcard listing would give.
+                        if (dataFolder == null)
+                            dataFolder = c.GetListing(_dir + "/" + device + "/DATA/", FtpListOption.ForceList);
+                        m_files = Array.FindAll(dataFolder, f => StringUtilities.CompareWWc("m_" + type + "_" + folder, f.Name));
                     }
                     // GetListing is expected to return an array here; a null result would throw at
                     // Length.
