@@ -59,10 +59,9 @@ namespace Avelour.Tests
             typeof(BaseWebService).GetMethod("OnTextFrame", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, new object[] { msg });
         }
 
-        [Fact]
-        public void TheEditedBlockTemplateStartsFromTheValuesItSets()
+        /// <summary>The first logger of the Blocks V7 list, opened as OnAddBlockInList opens it.</summary>
+        private static CDeviceWeb newLogger()
         {
-            // the first logger of the Blocks V7 list, opened as OnAddBlockInList opens it, with a block of the template
             int next;
             VirtualLoggerEntry entry = VirtualLoggerCatalog.GetQuickMenuEntries(0, out next).First(e => !e.IsSeparator);
             IJIDevice d = IJIDevice.createFromDescUid(entry.FullDescUid);
@@ -70,6 +69,14 @@ namespace Avelour.Tests
             d.setOrigin(DeviceOrigin.NEW_CONFIG);
             CDeviceWeb logger = new CDeviceWeb(d);
             logger.getDeviceModel().getCurrentParams().fromFiles(null, null, false);
+            return logger;
+        }
+
+        [Fact]
+        public void TheEditedBlockTemplateStartsFromTheValuesItSets()
+        {
+            // the first logger of the Blocks V7 list, with a block of the template
+            CDeviceWeb logger = newLogger();
             logger.getTemplatedParams().addMissingBaseTemplates();
             string pair = ((NewParamsHolder)logger.getParams()).addBlock("Pair");
             string folder = Path.Combine(LocalDirectory.getApplicationDataPath(), "userTemplates", "oldv4", "Pair");
@@ -96,13 +103,7 @@ namespace Avelour.Tests
         [Fact]
         public void AUtilBlockTellsTheTypeOfItsField()
         {
-            int next;
-            VirtualLoggerEntry entry = VirtualLoggerCatalog.GetQuickMenuEntries(0, out next).First(e => !e.IsSeparator);
-            IJIDevice d = IJIDevice.createFromDescUid(entry.FullDescUid);
-            d.setDeviceLoaded(DateTime.Now, null);
-            d.setOrigin(DeviceOrigin.NEW_CONFIG);
-            CDeviceWeb logger = new CDeviceWeb(d);
-            logger.getDeviceModel().getCurrentParams().fromFiles(null, null, false);
+            CDeviceWeb logger = newLogger();
             NewParamsHolder holder = (NewParamsHolder)logger.getParams();
             string util = holder.addBlock(new JsonTemplateParser().parseString(
                 "{ \"ath\": \"Field\", \"aio\": \"util\", \"fst\": { \"fieldType\": { \"ndt\": \"string\" } } }", null, "TemplateInfos.json"));
