@@ -24,6 +24,9 @@ namespace Avelour.Tests
         {
             setIfUnset("executablePath", Path.Combine(Folder, "Avelour.Tests.dll"));
             setIfUnset("_applicationDataPath", Folder);
+            // the texts, as the program's start reads them before any window: a text a window looks
+            // up without them is kept as missing for the rest of the run
+            TranslationManager.Default.InsertResourceManager(LocalDirectory.BaseTranslation);
         }
 
         /// <summary>
