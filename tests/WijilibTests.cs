@@ -167,6 +167,20 @@ namespace Avelour.Tests
         }
 
         /// <summary>
+        /// A logger template holding one file (its name and text), read as the program reads the
+        /// templates.
+        /// </summary>
+        private static IBlockInfo readLoggerTemplate(string root, string fileName, string text)
+        {
+            string logger = writeTemplate(Path.Combine(root, "Templates", "Logger"), "{ }");
+            Directory.CreateDirectory(Path.Combine(root, "User"));
+            File.WriteAllText(Path.Combine(logger, "Templates", fileName), text);
+            JsonConfigReader reader = JsonConfigReader.Instance;
+            reader.ReadConfigTemplates(true, Path.Combine(root, "Templates"), Path.Combine(root, "User"));
+            return reader.getConfigTemplates((string)null).Single(b => b.getDirectory() == logger);
+        }
+
+        /// <summary>
         /// A line that gives the bytes of a script to the reader and keeps what is written.
         /// </summary>
         private class ScriptedCom : ICom
@@ -425,12 +439,7 @@ namespace Avelour.Tests
         {
             inTemporaryFolder(root =>
             {
-                string logger = writeTemplate(Path.Combine(root, "Templates", "Logger"), "{ }");
-                Directory.CreateDirectory(Path.Combine(root, "User"));
-                File.WriteAllText(Path.Combine(logger, "Templates", "level.sh.ext"), "level={level:D}\n");
-                JsonConfigReader reader = JsonConfigReader.Instance;
-                reader.ReadConfigTemplates(true, Path.Combine(root, "Templates"), Path.Combine(root, "User"));
-                IBlockFileInfo file = reader.getConfigTemplates((string)null).Single(b => b.getDirectory() == logger).getFiles().Single();
+                IBlockFileInfo file = readLoggerTemplate(root, "level.sh.ext", "level={level:D}\n").getFiles().Single();
                 SimpleDicImpl dic = new SimpleDicImpl();
                 dic["level"] = 12;
                 Assert.Equal("level=12\r\n", Encoding.ASCII.GetString(file.getFileContent(dic, null, null)));
@@ -449,12 +458,7 @@ namespace Avelour.Tests
         {
             inTemporaryFolder(root =>
             {
-                string logger = writeTemplate(Path.Combine(root, "Templates", "Logger"), "{ }");
-                Directory.CreateDirectory(Path.Combine(root, "User"));
-                File.WriteAllText(Path.Combine(logger, "Templates", "alarm.sh.multi"), "<<<on\nlevel={level}\n<<<\n");
-                JsonConfigReader reader = JsonConfigReader.Instance;
-                reader.ReadConfigTemplates(true, Path.Combine(root, "Templates"), Path.Combine(root, "User"));
-                IBlockInfo block = reader.getConfigTemplates((string)null).Single(b => b.getDirectory() == logger);
+                IBlockInfo block = readLoggerTemplate(root, "alarm.sh.multi", "<<<on\nlevel={level}\n<<<\n");
                 ConfigFile[] files = { ConfigFile.getConfigFile("/alarm.sh", Encoding.ASCII.GetBytes("level=12\n")) };
                 SimpleDicImpl dic = new SimpleDicImpl();
                 var match = System.Threading.Tasks.Task.Run(() => block.Match(files, dic, true, null));
