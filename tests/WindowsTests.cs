@@ -183,6 +183,51 @@ namespace Avelour.Tests
         }
 
         [Fact]
+        public void PasswordAndNameAskedFromAnotherThreadShowOnTheWindowsThread()
+        {
+            string zone = Settings.Instance.DefaultTimeZone;
+            Settings.Instance.DefaultTimeZone = "Etc/UTC"; // no time zone chooser over the main window
+            // each dialog shown is cancelled as soon as it shows
+            System.Windows.Forms.Timer cancel = new System.Windows.Forms.Timer { Interval = 50 };
+            cancel.Tick += (s, e) =>
+            {
+                foreach (string dialog in new[] { "_aexpert", "_askConfigName" })
+                {
+                    Form f = field<Form>(ViewServices.getInstance(), dialog);
+                    if (f != null && f.Visible) f.DialogResult = DialogResult.Cancel;
+                }
+            };
+            try
+            {
+                _main.Show();
+                Application.DoEvents();
+                cancel.Start();
+                foreach (KeyValuePair<string, Func<string>> ask in new Dictionary<string, Func<string>> {
+                    { "_aexpert", ViewServices.getInstance().AskExpertPassword } })
+                {
+                    ask.Value(); // the dialog is built, from the window's thread
+                    Thread shownOn = null;
+                    field<Form>(ViewServices.getInstance(), ask.Key).Shown += (s, e) => shownOn = Thread.CurrentThread;
+                    // asked again from another thread, as a device's job asks
+                    Thread job = new Thread(() => ask.Value()) { IsBackground = true };
+                    job.Start();
+                    for (int i = 0; i < 500 && job.IsAlive; i++)
+                    {
+                        Application.DoEvents();
+                        Thread.Sleep(10);
+                    }
+                    Assert.False(job.IsAlive, ask.Key);
+                    Assert.Same(Thread.CurrentThread, shownOn);
+                }
+            }
+            finally
+            {
+                cancel.Dispose();
+                Settings.Instance.DefaultTimeZone = zone;
+            }
+        }
+
+        [Fact]
         public void HelpShowsThePageOfTheFirstControlOfTheChainThatHasOne()
         {
             FieldInfo docPath = typeof(VHelp).GetField("_docPath", BindingFlags.NonPublic | BindingFlags.Static);

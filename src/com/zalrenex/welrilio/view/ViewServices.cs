@@ -463,17 +463,16 @@ namespace com.zalrenex.welrilio.view
         private delegate string AskStringDelegate();
 
         /// <summary>
-        /// The dialog is only built on the UI thread; once it exists, showing it is not marshalled,
-        /// so later calls must already come from the UI thread.
+        /// The dialog is built and shown on the UI thread; a call from another thread is marshalled.
         /// </summary>
         public string AskExpertPassword()
         {
+            if (getMainForm().InvokeRequired)
+            {
+                return (string)getMainForm().Invoke(new ViewServices.AskStringDelegate(this.AskExpertPassword));
+            }
             if (this._aexpert == null)
             {
-                if (getMainForm().InvokeRequired)
-                {
-                    return (string)getMainForm().Invoke(new ViewServices.AskStringDelegate(this.AskExpertPassword));
-                }
                 this._aexpert = new VAskExpertPassword();
                 this._aexpert.CreateControl();
             }
