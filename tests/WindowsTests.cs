@@ -203,7 +203,8 @@ namespace Avelour.Tests
                 Application.DoEvents();
                 cancel.Start();
                 foreach (KeyValuePair<string, Func<string>> ask in new Dictionary<string, Func<string>> {
-                    { "_aexpert", ViewServices.getInstance().AskExpertPassword } })
+                    { "_aexpert", ViewServices.getInstance().AskExpertPassword },
+                    { "_askConfigName", ViewServices.getInstance().AskConfigName } })
                 {
                     ask.Value(); // the dialog is built, from the window's thread
                     Thread shownOn = null;

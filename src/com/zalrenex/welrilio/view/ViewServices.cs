@@ -492,12 +492,12 @@ namespace com.zalrenex.welrilio.view
 
         public string AskConfigName()
         {
+            if (getMainForm().InvokeRequired)
+            {
+                return (string)getMainForm().Invoke(new ViewServices.AskStringDelegate(this.AskConfigName));
+            }
             while (this._askConfigName == null)
             {
-                if (getMainForm().InvokeRequired)
-                {
-                    return (string)getMainForm().Invoke(new ViewServices.AskStringDelegate(this.AskConfigName));
-                }
                 this._askConfigName = new VAskConfigName();
                 this._askConfigName.CreateControl();
             }
