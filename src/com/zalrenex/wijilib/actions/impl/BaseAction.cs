@@ -211,7 +211,7 @@ namespace com.zalrenex.wijilib.actions.impl
                             // both the serial and the port. The box's wifi configuration is then
                             // reset, and the device is marked as protected.
                             result = _wijiCom.SendAndGetResult(" set -sh=0; cd /userdata/;wijibox_conf print", _wijiCom.ComTimeout, true).ReceivedMessage;
-                            if (result.Contains("wifipassword"))
+                            if (!String.IsNullOrEmpty(result) && result.Contains("wifipassword"))
                             {
                                 com.zalrenex.DevicePasswordManager.RemovePassword(sensorInfos.SerialNumber);
                                 com.zalrenex.DevicePasswordManager.RemovePassword(_com.ToString());
