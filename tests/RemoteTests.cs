@@ -162,5 +162,63 @@ namespace Avelour.Tests
                 broker.WaitForExit();
             }
         }
+
+        private static string run(string program, string arguments)
+        {
+            using (Process p = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true }))
+            {
+                string output = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                Assert.True(p.ExitCode == 0, program + " " + arguments + ": " + p.StandardError.ReadToEnd());
+                return output;
+            }
+        }
+
+        [Fact]
+        public void AnMtlsConnectionTestFailsWhenTheBrokerRefusesTheConnect()
+        {
+            // a certificate for the broker and the client (openssl), which Mono trusts for the time of the test
+            string dir = Path.Combine(Path.GetTempPath(), "mqtls" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            run("openssl", "req -x509 -newkey rsa:2048 -nodes -days 1 -subj /CN=" + Path.GetFileName(dir) + " -addext subjectAltName=DNS:localhost -keyout " + dir + "/key.pem -out " + dir + "/cert.pem");
+            run("chmod", "644 " + dir + "/key.pem"); // read by the broker's own user
+            run("openssl", "pkcs12 -export -passout pass: -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1 -in " + dir + "/cert.pem -inkey " + dir + "/key.pem -out " + dir + "/client.pfx");
+            string trusted = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "new-certs", "Trust",
+                run("openssl", "x509 -hash -noout -in " + dir + "/cert.pem").Trim() + ".0");
+            Directory.CreateDirectory(Path.GetDirectoryName(trusted));
+            File.Copy(dir + "/cert.pem", trusted);
+            // a mosquitto over TLS that lets nobody in
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            File.WriteAllText(dir + "/broker.conf", "listener " + port + " 127.0.0.1\ncertfile " + dir + "/cert.pem\nkeyfile " + dir + "/key.pem\nallow_anonymous false\n");
+            Process broker = Process.Start(new ProcessStartInfo("mosquitto", "-c " + dir + "/broker.conf") { UseShellExecute = false });
+            try
+            {
+                for (int i = 0; ; i++)
+                {
+                    try { using (new TcpClient("127.0.0.1", port)) { } break; }
+                    catch (SocketException) when (i < 50) { System.Threading.Thread.Sleep(100); }
+                }
+                MQTTSettings settings = new MQTTSettings
+                {
+                    Server = "localhost", Port = port, Secure = true, Username = "dev", Password = "wrong", DeviceId = "IJT3020-0001",
+                    TopicPrefix = "avelour", ClientId = "tests_mtls", Timeout = 5, UseMutualTls = true, ClientCertificatePath = dir + "/client.pfx"
+                };
+                using (MQTTRemoteConnection connection = new MQTTRemoteConnection(settings))
+                {
+                    Assert.False(connection.Connect());
+                    Assert.False(connection.TestConnection());
+                }
+            }
+            finally
+            {
+                File.Delete(trusted);
+                if (!broker.HasExited) broker.Kill();
+                broker.WaitForExit();
+                Directory.Delete(dir, true);
+            }
+        }
     }
 }

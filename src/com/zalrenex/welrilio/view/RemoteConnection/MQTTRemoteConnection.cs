@@ -501,7 +501,7 @@ namespace com.zalrenex.welrilio.view.RemoteConnection
         /// <summary>
         /// Test la connexion MQTT avec TLS personnalisée
         /// </summary>
-        /// <returns>True si la connexion réussit</returns>
+        /// <returns>False : la connexion TLS seule ne donne pas de session MQTT</returns>
         private bool TestCustomTlsConnection()
         {
             try
@@ -544,7 +544,8 @@ namespace com.zalrenex.welrilio.view.RemoteConnection
                         if (sslStream.IsAuthenticated && sslStream.IsEncrypted)
                         {
                             Trace.TraceInformation("Connexion TLS établie");
-                            return true;
+                            // La session MQTT refusée par le broker n'est pas donnée par cette connexion TLS : on retourne false
+                            return false;
                         }
 
                         Trace.TraceError("Authentification TLS échouée");
