@@ -97,6 +97,36 @@ namespace Avelour.Tests
         }
 
         /// <summary>
+        /// OK of a template made from two blocks when its folder cannot be written (a file stands
+        /// where the userTemplates folder goes): the template is not made, and the two blocks stay.
+        /// </summary>
+        [Fact]
+        public void ATemplateThatCannotBeWrittenLeavesItsBlocks()
+        {
+            CDeviceWeb logger = newLogger();
+            NewParamsHolder holder = (NewParamsHolder)logger.getParams();
+            string a = holder.addBlock("Threshold"), b = holder.addBlock("Threshold");
+            string userTemplates = Path.Combine(LocalDirectory.getApplicationDataPath(), "userTemplates");
+            if (Directory.Exists(userTemplates)) Directory.Delete(userTemplates, true);
+            File.WriteAllText(userTemplates, "");
+            try
+            {
+                IjiWebSocketService service = new IjiWebSocketService(new MemoryStream(), null, "", new WebSocketLogger(), "confId=" + Uri.EscapeDataString(logger.getUniqueViewId()));
+                logger.setWebService(service);
+                service.setController(logger);
+                page(service, "CREATE_BLOCK_TEMPLATE", new JArray(a, b).ToString());
+                page(service, "EDITION_MODE_END", new JObject { { "id", "twolevels" }, { "label", "Two levels" }, { "description", "" }, { "family", "process" } }.ToString());
+                Assert.Null(logger.getTemplatesHelper().getCurrent());
+                Assert.Contains(a, holder.getBlocks().Keys);
+                Assert.Contains(b, holder.getBlocks().Keys);
+            }
+            finally
+            {
+                File.Delete(userTemplates);
+            }
+        }
+
+        /// <summary>
         /// A util block (family "util") on a logger: its fieldType says whether the field it
         /// describes is a group, a calculated field or a boolean one, and each only that.
         /// </summary>

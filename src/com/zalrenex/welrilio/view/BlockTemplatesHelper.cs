@@ -1381,13 +1381,13 @@ namespace com.zalrenex.welrilio.view
                     stringBuilder.AppendLine(resource.Key + "=" + resource.Value);
                 File.WriteAllText(Path.Combine(directory, "config-.ini"), stringBuilder.ToString(), System.Text.Encoding.UTF8);
                 // The saved folder is reloaded as a template so it can be used right away. Any
-                // exception anywhere in this method is swallowed, so a failed save leaves no
-                // trace.
+                // exception anywhere in this method goes to the caller: the template was not saved.
                 JsonConfigReader.Instance.UpdateOneConfigTemplate(isNewConfig ? null : "oldv4", directory, null, com.zalrenex.parser.IncludeProvider.getIncludeProvider(directory));
 
             }
             catch (Exception)
             {
+                throw;
             }
         }
 

@@ -747,12 +747,15 @@ namespace com.zalrenex.welrilio.view
                 try
                 {
                     // A template is written as global only when the device has no template
-                    // variant. Write failures are ignored, and editing still stops.
+                    // variant. Editing still stops; after a write failure, as after a cancel, the
+                    // blocks stay and are not replaced by the template.
                     bool isGlobal = string.IsNullOrEmpty(_controller.getDeviceModel().getCurrentParams().getTemplatedParams().getTemplatesVariant());
                     _controller.getTemplatesHelper().writeEditedBlockTemplate(id, desc, info, fam, isGlobal);
                 }
                 catch (Exception ex)
                 {
+                    Trace.TraceError("Block template {0} not written : {1}", id, ex);
+                    id = null;
                 }
 
                 _controller.getTemplatesHelper().stopEditTemplate(id);
