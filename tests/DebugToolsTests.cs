@@ -79,13 +79,14 @@ namespace Avelour.Tests
         }
             /// <summary>
         /// From the shipped data the item writes the translation file of the base level's
-        /// template, and in a language file already there it comments out a key the template lacks.
+        /// template, and in a language file already there it comments out a key the template lacks,
+        /// a short one too.
         /// </summary>
         [Fact]
         public void TemplateTranslationsAreWrittenForTheShippedBaseTemplate()
         {
             string dir = Path.Combine(TestHost.Folder, "HardwareConfig", "Threshold");
-            File.WriteAllText(Path.Combine(dir, "strings.fr.ini"), "$level=Niveau\n$oldlevel=Ancien niveau\n");
+            File.WriteAllText(Path.Combine(dir, "strings.fr.ini"), "$level=Niveau\n$oldlevel=Ancien niveau\n$lvl=Niv\n");
             try
             {
                 call("refeshJson");
@@ -93,6 +94,7 @@ namespace Avelour.Tests
                 string[] fr = File.ReadAllLines(Path.Combine(dir, "strings.fr.ini"));
                 Assert.Contains("$level=Niveau", fr);
                 Assert.Contains("#$oldlevel=Ancien niveau", fr);
+                Assert.Contains("#$lvl=Niv", fr);
             }
             finally
             {

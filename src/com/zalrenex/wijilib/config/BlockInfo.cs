@@ -1206,11 +1206,11 @@ namespace com.zalrenex.wijilib.config
                                         {
                                             if (commentNotUsed && (locTag.Key.StartsWith("$") || locTag.Key.StartsWith("#")) && !locTag.Value.Commented)
                                             {
-                                                // Substring(8) assumes a "$" name of at least 8
-                                                // characters, and a shorter one throws. The
-                                                // remaining text is the data tag that is looked up
-                                                // as a "/tag" suffix among the template keys.
-                                                string datTag = locTag.Value.Name.StartsWith("$") ? locTag.Value.Name.Substring(8) : null;
+                                                // A "$" name of at least 8 characters carries,
+                                                // after them, the data tag that is looked up as a
+                                                // "/tag" suffix among the template keys; a shorter
+                                                // one has none and is commented out.
+                                                string datTag = locTag.Value.Name.StartsWith("$") && locTag.Value.Name.Length >= 8 ? locTag.Value.Name.Substring(8) : null;
                                                 if (datTag != null)
                                                 {
                                                     foreach (var lt in section.Keys)
