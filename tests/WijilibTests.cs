@@ -449,6 +449,24 @@ namespace Avelour.Tests
         }
 
         /// <summary>
+        /// An ini template naming its section with an integer format, given a decimal value: the
+        /// file cannot be written, and its content is not handed on as empty.
+        /// </summary>
+        [Fact]
+        public void AnIniTemplateThatCannotBeWrittenFailsInsteadOfGivingAnEmptyFile()
+        {
+            inTemporaryFolder(root =>
+            {
+                IBlockFileInfo file = readLoggerTemplate(root, "alarm.ini.ext", "[alarm{n:D}]\nlevel=5\n").getFiles().Single();
+                SimpleDicImpl dic = new SimpleDicImpl();
+                dic["n"] = 2;
+                Assert.Contains("[alarm2]", Encoding.ASCII.GetString(file.getFileContent(dic, null, null)));
+                dic["n"] = 2.5;
+                Assert.Throws<FormatException>(() => file.getFileContent(dic, null, null));
+            });
+        }
+
+        /// <summary>
         /// A repeated (.multi) shell template whose lines all carry a condition, read as the
         /// program reads a device's files: the file's one repetition is matched and the match ends
         /// (a later pass that takes no line stops it), it does not pass again forever.

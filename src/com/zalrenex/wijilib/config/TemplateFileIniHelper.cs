@@ -242,12 +242,12 @@ namespace com.zalrenex.wijilib.config
 
         return StringUtilities.string2Bytes(ip.ToString(), enc);
       }
-      catch (Exception e)
+      catch (Exception)
       {
-
+        // A failure while building the content goes to the caller: an empty content would be
+        // written as the file.
+        throw;
       }
-      // Any failure while building the content yields an empty byte array, never null.
-      return new byte[0];
     }
 
     /// <summary>
