@@ -104,6 +104,26 @@ namespace Avelour.Tests
         }
 
         /// <summary>
+        /// An empty language file beside the shipped base template gets the template's keys.
+        /// </summary>
+        [Fact]
+        public void TemplateTranslationsFillAnEmptyLanguageFile()
+        {
+            string dir = Path.Combine(TestHost.Folder, "HardwareConfig", "Threshold");
+            File.WriteAllText(Path.Combine(dir, "strings.fr.ini"), "");
+            try
+            {
+                call("refeshJson");
+                Assert.Contains("$level=", File.ReadAllLines(Path.Combine(dir, "strings.fr.ini")));
+            }
+            finally
+            {
+                foreach (string file in Directory.GetFiles(dir, "strings*"))
+                    File.Delete(file);
+            }
+        }
+
+        /// <summary>
         /// Debug > Save changes to zip on a connected logger takes the files where the
         /// configuration shown differs from the one read from the logger.
         /// </summary>

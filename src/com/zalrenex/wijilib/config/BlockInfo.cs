@@ -1160,7 +1160,8 @@ namespace com.zalrenex.wijilib.config
                         {
                             IniParser locTranslMan = new IniParser() { AllowLineComments = false };
                             locTranslMan.ReadIniFile(tfile, false);
-                            IniSection locTransl = locTranslMan.getSection("");
+                            // An empty language file has no section yet: its keys start from an empty one.
+                            IniSection locTransl = locTranslMan.getSection("") ?? new IniSection(locTranslMan, "");
                             string[] ignore = null;
                             // The comment block before the section holds a ';'-separated ignore
                             // list. Entries ending in '.' match as prefixes, as isInArray shows.
