@@ -77,6 +77,18 @@ namespace Avelour.Tests
         }
 
         [Fact]
+        public void PowerBindsTighterThanMultiplication()
+        {
+            MathParser parser = MathParser.createDefaultInfixParser();
+            DictionaryContext context = new DictionaryContext();
+            context.setValue("level", 2.0);
+
+            Assert.Equal(18.0, parser.parseInfix("${level} * 3 ^ 2", 0).getDoubleValue(context));
+            Assert.Equal(1.0, parser.parseInfix("4 / 2 ^ 2", 0).getDoubleValue(context));
+            Assert.Equal(1.0, parser.parseInfix("2 ^ !1", 0).getDoubleValue(context));
+        }
+
+        [Fact]
         public void TemplateWithIfElifElsePrintsTheElseBranch()
         {
             string path = System.IO.Path.Combine(TestHost.Folder, "parser-elif-template.txt");

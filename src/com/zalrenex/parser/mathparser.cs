@@ -122,7 +122,9 @@ namespace com.zalrenex.parser
             formulas.Add(new OperatorInfo("-", 2, 14, delegate (MathElement[] op, IContext context) { return new ValueElement(op[0].getDoubleValue(context) - op[1].getDoubleValue(context)); }));
             formulas.Add(new OperatorInfo("*", 2, 15, delegate (MathElement[] op, IContext context) { return new ValueElement(op[0].getDoubleValue(context) * op[1].getDoubleValue(context)); }));
             formulas.Add(new OperatorInfo("/", 2, 15, delegate (MathElement[] op, IContext context) { return new ValueElement(op[0].getDoubleValue(context) / op[1].getDoubleValue(context)); }));
-            formulas.Add(new OperatorInfo("^", 2, 15, delegate (MathElement[] op, IContext context) { return new ValueElement(System.Math.Pow(op[0].getDoubleValue(context), op[1].getDoubleValue(context))); }));
+            // The power binds tighter than "*", "/" and "%" (2*3^2 is 18); the unary "!" stays above
+            // every binary operator, so that "2^!1" still reads its operand.
+            formulas.Add(new OperatorInfo("^", 2, 16, delegate (MathElement[] op, IContext context) { return new ValueElement(System.Math.Pow(op[0].getDoubleValue(context), op[1].getDoubleValue(context))); }));
             // The left operand decides the comparison. A number on the left compares numerically;
             // a string compares case-insensitively as text.
             formulas.Add(new OperatorInfo("==", 2, 11, delegate (MathElement[] op, IContext context) { ValueElement val = op[0].getValue(context); if (val.hasDoubleValue(context)) return new ValueElement(val.getDoubleValue(context) == op[1].getDoubleValue(context) ? 1 : 0); else return new ValueElement(String.Equals(val.getStringValue(context), op[1].getStringValue(context), StringComparison.OrdinalIgnoreCase) ? 1 : 0); }));
@@ -137,7 +139,7 @@ namespace com.zalrenex.parser
             formulas.Add(new OperatorInfo(">>", 2, 13, delegate (MathElement[] op, IContext context) { return new ValueElement((int)op[0].getDoubleValue(context) >> (int)op[1].getDoubleValue(context)); }));
             formulas.Add(new OperatorInfo("<<", 2, 13, delegate (MathElement[] op, IContext context) { return new ValueElement((int)op[0].getDoubleValue(context) << (int)op[1].getDoubleValue(context)); }));
             formulas.Add(new OperatorInfo("&&", 2, 7, delegate (MathElement[] op, IContext context) { return new ValueElement(!op[0].getBoolValue(context) || !op[1].getBoolValue(context) ? 0 : 1); }));
-            formulas.Add(new OperatorInfo("!", 1, 16, delegate (MathElement[] op, IContext context) { return new ValueElement(op[0].getBoolValue(context) ? 0 : 1); }));
+            formulas.Add(new OperatorInfo("!", 1, 17, delegate (MathElement[] op, IContext context) { return new ValueElement(op[0].getBoolValue(context) ? 0 : 1); }));
             // Unary minus, chosen in prefix position by getMathElementFromToken.
             formulas.Add(new OperatorInfo("-", 1, 14, delegate (MathElement[] op, IContext context) { return new ValueElement(-op[0].getDoubleValue(context)); }));
             formulas.Add(new OperatorInfo("sqrt", 1, 1, 20, blockInfo, delegate (MathElement[] op, IContext context) { return new ValueElement(System.Math.Sqrt(op[0].getDoubleValue(context))); }));
