@@ -265,6 +265,39 @@ namespace Avelour.Tests
         }
 
         [Fact]
+        public void AnExportWithAStateColumnAndNoListOfNeededTypesWritesItsFile()
+        {
+            LocalDirectory.BaseTranslation.GetResourceSet(System.Globalization.CultureInfo.InvariantCulture, true, true);
+            TranslationManager.Default.InsertResourceManager(LocalDirectory.BaseTranslation);
+            // a saved definition with a column of the state (boolean) type and no list of needed data types
+            string defs = Path.Combine(_dir, "definitions"), chosen = Path.Combine(_dir, "chosen");
+            Directory.CreateDirectory(defs);
+            Directory.CreateDirectory(chosen);
+            File.WriteAllText(Path.Combine(defs, "States.exp"), "<object type=\"com.zalrenex.binary.export.ExportDefinition, Avelour\"><_name>States</_name><_fileType>CSV</_fileType>"
+                + "<_columns><item type=\"com.zalrenex.binary.export.columns.DataColumn, Avelour\"><_dataType>14</_dataType><_probe>0</_probe><_name>Height</_name></item>"
+                + "<item type=\"com.zalrenex.binary.export.columns.TimeElapsedSinceColumn, Avelour\"><_dataType>" + DataTypeProbe.fromDataType(DataTypes.BOOLEAN).getDataType()
+                + "</_dataType><_probe>255</_probe><_test><_test>eq</_test><_testValue>1</_testValue></_test><_name>Overflow</_name></item></_columns><_neededDataTypes null=\"true\" />"
+                + "<_extension type=\"com.zalrenex.binary.export.exporter.csv.CsvExportDefinitionExtender, Avelour\"><_exportFileName><_path>{root:userSelect}/{sn}</_path></_exportFileName></_extension></object>");
+            IExportDefinition states = SavedDefinitions.getInstance().getSavedDefinitions(defs).Single();
+            Settings.Instance.setExportDirectory("States", chosen);
+            // as the measures window's Export: the device's data, then the definition chosen and Export
+            var device = new CombinedDataProvider(null, Sn, savedFiles().Select(f => f.getDataProvider(true)).ToArray());
+            device.setDeviceSn(Sn);
+            using (var window = new com.zalrenex.welrilio.view.Forms.VExportNew())
+            {
+                window.setData(new Dictionary<string, Doublet<CombinedDataProvider, IOneDataProvider[]>> { { Sn, new Doublet<CombinedDataProvider, IOneDataProvider[]>(device, device.getOneDataProviders()) } });
+                window.setAvailableExportDefinition(new[] { states });
+                window.setType(states);
+                window.Export();
+                // the Export button comes back once the export has finished
+                System.Windows.Forms.Control button = window.Controls.Find("_btnExport", true)[0];
+                for (int i = 0; i < 100 && !button.Enabled; i++)
+                    System.Threading.Thread.Sleep(100);
+                Assert.Equal("\"Date\",\"Height\",\"Overflow\"", File.ReadAllLines(Path.Combine(chosen, Sn + ".csv"))[0]);
+            }
+        }
+
+        [Fact]
         public void AChangedFileShowsItsNewDataTypesInTheDevicesList()
         {
             DataFileInfo file = savedFiles().Single(f => f.getFileName().EndsWith(".bin"));

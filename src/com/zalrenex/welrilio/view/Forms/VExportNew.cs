@@ -474,7 +474,7 @@ namespace com.zalrenex.welrilio.view.Forms
 				// and the period holds non-boolean data. Exports of boolean data alone skip the
 				// question. If the user declines, the controls are restored and nothing is
 				// exported.
-				if (DataTypeProbe.Contains(_type.getNeededDataTypes().ToArray(), DataTypeProbe.get(BOOLEAN_TYPE_CODE, 255)) && !onlyBoolean && !ovResultToUser(test)) {
+				if (DataTypeProbe.Contains(_type.getNeededDataTypes()?.ToArray(), DataTypeProbe.get(BOOLEAN_TYPE_CODE, 255)) && !onlyBoolean && !ovResultToUser(test)) {
 					_pgExport.Visible = false;
 					_btnCancelExport.Visible = false;
 					_txtPeriod.Enabled = true;
