@@ -68,5 +68,23 @@ namespace Avelour.Tests
                 }
             }
         }
+
+        [Fact]
+        public void ALinkNamingItselfIsLeftOutOfTheFirmwareList()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "avelour-fw-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "IJA0102_0011A01_2_22_00.hex"), ":00000001FF\n");
+            File.WriteAllText(Path.Combine(folder, "IJA0102_0011A01_2_23_00.ifl"), "IJA0102_0011A01_2_23_00.ifl\r\n");
+            try
+            {
+                // the link resolves to nothing, as one whose file cannot be read
+                Assert.Equal(1, new FirmwareList(folder).FirmwareCount);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
     }
 }

@@ -317,6 +317,12 @@ namespace com.zalrenex.binary
         private bool _isCrypted;
         private bool _isLink;
         private FirmwareInfo _linkedTo;
+        /// <summary>
+        /// The links being followed on this thread, so that a link met again (one naming itself, or
+        /// one naming back a link before it) is not followed again.
+        /// </summary>
+        [ThreadStatic]
+        private static System.Collections.Generic.HashSet<string> _linksFollowed;
         public string _firmwareSpecific;
         private static String EncryptSalt = "ENCRYPT_SALT_PLACEHOLDER";
         private FirmwareList.FirmwareMetaInfo _metaInfos;
@@ -422,7 +428,24 @@ namespace com.zalrenex.binary
                         {
                             fullLinkTo = fullLinkTo.Substring(0, fullLinkTo.Length - 4) + ".wbxenc";
                         }
-                        _linkedTo = new FirmwareInfo(fullLinkTo);
+                        // A link already followed is not followed again: the link stays unresolved.
+                        if (_linksFollowed == null)
+                        {
+                            _linksFollowed = new System.Collections.Generic.HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                        }
+                        var followed = Path.GetFullPath(_filePath);
+                        _linksFollowed.Add(followed);
+                        try
+                        {
+                            if (!_linksFollowed.Contains(Path.GetFullPath(fullLinkTo)))
+                            {
+                                _linkedTo = new FirmwareInfo(fullLinkTo);
+                            }
+                        }
+                        finally
+                        {
+                            _linksFollowed.Remove(followed);
+                        }
                     }
                 }
                 catch (Exception)
