@@ -70,7 +70,7 @@ namespace Avelour.Tests
         }
 
         [Fact]
-        public void ALinkNamingItselfIsLeftOutOfTheFirmwareList()
+        public void ALinkThatResolvesToNoFirmwareFileIsLeftOutOfTheFirmwareList()
         {
             string folder = Path.Combine(Path.GetTempPath(), "avelour-fw-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
@@ -80,6 +80,13 @@ namespace Avelour.Tests
             {
                 // the link resolves to nothing, as one whose file cannot be read
                 Assert.Equal(1, new FirmwareList(folder).FirmwareCount);
+                // a link to a missing file, and two links naming each other, resolve to nothing either
+                File.WriteAllText(Path.Combine(folder, "IJA0102_0011A01_2_24_00.ifl"), "IJA0102_0011A01_2_30_00.hex\r\n");
+                File.WriteAllText(Path.Combine(folder, "IJA0102_0011A01_2_25_00.ifl"), "IJA0102_0011A01_2_26_00.ifl\r\n");
+                File.WriteAllText(Path.Combine(folder, "IJA0102_0011A01_2_26_00.ifl"), "IJA0102_0011A01_2_25_00.ifl\r\n");
+                // while a link to the firmware file is listed
+                File.WriteAllText(Path.Combine(folder, "IJA0102_0011A01_2_27_00.ifl"), "IJA0102_0011A01_2_22_00.hex\r\n");
+                Assert.Equal(2, new FirmwareList(folder).FirmwareCount);
             }
             finally
             {

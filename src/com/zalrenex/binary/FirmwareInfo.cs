@@ -453,9 +453,10 @@ namespace com.zalrenex.binary
                     System.Diagnostics.Trace.TraceError("Failed to linked firmware filename for: " + linkTo +", of ifl-file: "+_filePath);
                 }
 
-                // A link that could not be resolved blanks the identity fields so it matches
+                // A link that could not be resolved (no target, or a target that is no firmware
+                // file: missing, or itself unresolved) blanks the identity fields so it matches
                 // nothing.
-                if (_linkedTo == null)
+                if (_linkedTo == null || _linkedTo.GetFilePath() == null)
                 {
                     _filePath = null;
                     _type = null;
