@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.WebSockets;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using com.zalrenex;
 using com.zalrenex.binary.Datafiles.export;
 using com.zalrenex.binary.export;
@@ -10,6 +13,7 @@ using com.zalrenex.units;
 using com.zalrenex.welrilio.model;
 using com.zalrenex.welrilio.model.savedfiles;
 using com.zalrenex.welrilio.view;
+using Newtonsoft.Json.Linq;
 using SavedDefinitions = com.zalrenex.welrilio.view.exporter.ExporterServices;
 using Xunit;
 
@@ -315,6 +319,150 @@ namespace Avelour.Tests
 
             Assert.True(file.update());
             Assert.Single(file.getDataTypes(true));
+        }
+
+        /// <summary>
+        /// A type 5 file of the device: count records (height 1000.., conductivity 20.5..) one cycle
+        /// apart from start, as a measure file dropped on the graph window.
+        /// </summary>
+        private string measureFile(string name, DateTime start, int count, int cycleMs)
+        {
+            var ms = new MemoryStream();
+            var w = new BinaryWriter(ms);
+            w.Write((byte)5); w.Write(Encoding.ASCII.GetBytes("T3020")); w.Write(new byte[] { 42, 0, 0 });
+            w.Write((byte)2);
+            foreach (int v in new[] { cycleMs, count, count, 0, 0, (int)(start - new DateTime(1970, 1, 1)).TotalSeconds }) w.Write(v);
+            w.Write((byte)14); w.Write((short)2); w.Write((byte)26); w.Write((short)4);
+            for (int i = 0; i < count; i++) { w.Write((short)(1000 + i % 100)); w.Write(20.5f + i % 10); }
+            string path = Path.Combine(_dir, name);
+            File.WriteAllBytes(path, ms.ToArray());
+            return path;
+        }
+
+        /// <summary>
+        /// The graph window of the main window and its page: the page's socket on the program's
+        /// server, its messages kept in order (text as JSON, data frames as their doubles).
+        /// </summary>
+        private class GraphPage : IDisposable
+        {
+            public readonly CGraphWindow Graph;
+            private readonly AvelourMain _main = ViewServices.getInstance().createApp();
+            private WebSockets.Server.WebServer _server;
+            private ClientWebSocket _ws;
+            private readonly System.Collections.Concurrent.BlockingCollection<object> _messages = new System.Collections.Concurrent.BlockingCollection<object>();
+
+            public GraphPage()
+            {
+                LocalDirectory.BaseTranslation.GetResourceSet(System.Globalization.CultureInfo.InvariantCulture, true, true);
+                Graph = ControllerServices.getInstance().GetGraphWindow(null);
+                Graph.GetView();
+            }
+
+            /// <summary>The page opened: its first fill.</summary>
+            public List<object> Open()
+            {
+                _server = WebPagesTests.startServer(out int port);
+                // off the window's thread, whose context would wait for it
+                _ws = Task.Run(() => WebPagesTests.open(port, "graph?confId=_GRAPH_" + Graph.GraphId)).Result;
+                Task.Run(async () =>
+                {
+                    byte[] buffer = new byte[64 * 1024];
+                    while (_ws.State == WebSocketState.Open)
+                    {
+                        var data = new MemoryStream();
+                        WebSocketReceiveResult r;
+                        do
+                        {
+                            r = await _ws.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
+                            data.Write(buffer, 0, r.Count);
+                        } while (!r.EndOfMessage);
+                        byte[] bytes = data.ToArray();
+                        if (r.MessageType == WebSocketMessageType.Text)
+                            _messages.Add(JObject.Parse(Encoding.UTF8.GetString(bytes)));
+                        else if (r.MessageType == WebSocketMessageType.Binary)
+                            _messages.Add(Enumerable.Range(0, bytes.Length / 8).Select(i => BitConverter.ToDouble(bytes, 8 * i)).ToArray());
+                    }
+                });
+                return Next("GRAPH_SENDING_END");
+            }
+
+            /// <summary>The messages up to the next text message of that type, which is last.</summary>
+            public List<object> Next(string type)
+            {
+                var seen = new List<object>();
+                object m;
+                do
+                {
+                    Assert.True(_messages.TryTake(out m, 60000), "no " + type);
+                    seen.Add(m);
+                } while (!(m is JObject) || (string)((JObject)m)["type"] != type);
+                return seen;
+            }
+
+            /// <summary>What the page sends: {type, ackId, confId, data: {GraphElement, Index, Data}}.</summary>
+            public void Send(string type, string ackId, object data)
+            {
+                WebPagesTests.send(_ws, new JObject { ["type"] = type, ["ackId"] = ackId, ["confId"] = "_GRAPH_" + Graph.GraphId,
+                    ["data"] = JObject.FromObject(data).ToString() }).Wait();
+            }
+
+            /// <summary>The data frames' values per info index (time, value pairs after each segment's start).</summary>
+            public static Dictionary<int, List<double>> Values(IEnumerable<object> messages)
+            {
+                var values = new Dictionary<int, List<double>>();
+                foreach (double[] frame in messages.OfType<double[]>())
+                    for (int p = 1; p + 3 <= frame.Length; p += 3 + (int)frame[p + 1])
+                    {
+                        if (!values.ContainsKey((int)frame[p])) values[(int)frame[p]] = new List<double>();
+                        values[(int)frame[p]].AddRange(frame.Skip(p + 3).Take((int)frame[p + 1]).Where((v, i) => i % 2 == 1));
+                    }
+                return values;
+            }
+
+            public void Dispose()
+            {
+                Graph.Close();
+                _server?.Dispose();
+                _ws?.Dispose();
+                _main.Dispose();
+            }
+        }
+
+        [Fact]
+        public void DataDroppedAfterTheChartReorderedItsCurvesGoesToTheCurvesOfItsTypes()
+        {
+            using (var page = new GraphPage())
+            {
+                page.Open();
+                page.Graph.AddProvidersFromDropEventFiles(new List<string> { measureFile("m_first.bin", T0, 5, 60000) });
+                JObject infos = (JObject)page.Next("GRAPH_SENDING_END").OfType<JObject>().First(m => m["data"]?["infos"] != null)["data"]["infos"];
+                int height = (int)infos.Properties().Single(i => i.Name.StartsWith("Height")).Value["index"];
+                // the chart's curves swapped, as the page tells it
+                page.Send("GRAPH_UPDATE", "u1", new { GraphElement = "INFOS", Index = 1, Data = new { index = 0 } });
+                page.Send("GRAPH_UPDATE", "u0", new { GraphElement = "INFOS", Index = 0, Data = new { index = 1 } });
+                page.Next("GRAPH_UPDATED");
+                page.Next("GRAPH_UPDATED");
+
+                page.Graph.AddProvidersFromDropEventFiles(new List<string> { measureFile("m_next.bin", T0.AddHours(1), 5, 60000) });
+
+                Dictionary<int, List<double>> sent = GraphPage.Values(page.Next("GRAPH_SENDING_END"));
+                Assert.Equal(new[] { 1000.0, 1001, 1002, 1003, 1004 }, sent[1 - height]);
+                Assert.Equal(new[] { 20.5, 21.5, 22.5, 23.5, 24.5 }, sent[height]);
+            }
+        }
+
+        [Fact]
+        public void TwoFilesOfTheDeviceOpenedBeforeTheGraphsPageAreBothShownOnIt()
+        {
+            using (var page = new GraphPage())
+            {
+                // as the device list's double-clicks on the two files, the page not yet opened
+                page.Graph.AddProviders(com.zalrenex.binary.datafile.BinaryFileDataProvider.fromFile(measureFile("m_first.bin", T0, 5, 60000), Sn));
+                page.Graph.AddProviders(com.zalrenex.binary.datafile.BinaryFileDataProvider.fromFile(measureFile("m_next.bin", T0.AddHours(1), 5, 60000), Sn));
+
+                Dictionary<int, List<double>> shown = GraphPage.Values(page.Open());
+                Assert.Equal(new[] { 10, 10 }, shown.Values.Select(v => v.Count));
+            }
         }
     }
 }

@@ -554,11 +554,15 @@ namespace com.zalrenex.welrilio.view
                         }
 
                         // Merged providers are grouped per info, so one update send carries all of
-                        // them.
-                        if (dataProviderIndex <= oldDataProvidersLastIndex)
+                        // them. The info is the one bound to the provider, wherever the chart has
+                        // moved it; a provider with no info yet (page not opened) has all its data
+                        // sent when its info is made.
+                        GraphInfo mergedGraphInfo;
+                        if (dataProviderIndex <= oldDataProvidersLastIndex
+                            && (mergedGraphInfo = GraphInfos.Find(graphInfo => graphInfo.DataProviderIndex == dataProviderIndex)) != null)
                         {
                             List<IDataProvider> indexUnitTranslatedProvidersValue;
-                            if (indexUnitTranslatedProviders.TryGetValue(GraphInfos[dataProviderIndex], out indexUnitTranslatedProvidersValue))
+                            if (indexUnitTranslatedProviders.TryGetValue(mergedGraphInfo, out indexUnitTranslatedProvidersValue))
                             {
                                 if (oneDp is CombinedDataProvider && oneDp.getChildsDataProviders().Length > 0)
                                 {
@@ -580,9 +584,9 @@ namespace com.zalrenex.welrilio.view
                                 {
                                     indexUnitTranslatedProvidersValue = new List<IDataProvider>() { oneDp };
                                 }
-                                indexUnitTranslatedProviders.Add(GraphInfos[dataProviderIndex], indexUnitTranslatedProvidersValue);
+                                indexUnitTranslatedProviders.Add(mergedGraphInfo, indexUnitTranslatedProvidersValue);
                             }
-                            UpdateDateRanges(oneDp, dataProviderIndex);
+                            UpdateDateRanges(oneDp, GraphInfos.IndexOf(mergedGraphInfo));
                         }
                     }
                 }
@@ -1629,9 +1633,7 @@ namespace com.zalrenex.welrilio.view
 
                 }
 
-                // Provider index is passed as the info index; this holds for new infos, which are
-                // appended in provider order.
-                UpdateDateRanges(DataProviders[dataProviderIndex], dataProviderIndex);
+                UpdateDateRanges(DataProviders[dataProviderIndex], graphInfoIndex);
                 if (!GraphAxis.Exists(graphAxe => graphAxe.name == GraphInfos[graphInfoIndex].GetGraphAxeName()))
                 {
                     graphAxeToSend = new GraphAxe(GraphAxis.Count, GraphInfos[graphInfoIndex].GetGraphAxeName());
