@@ -464,5 +464,22 @@ namespace Avelour.Tests
                 Assert.Equal(new[] { 10, 10 }, shown.Values.Select(v => v.Count));
             }
         }
+
+        [Fact]
+        public void FilesDroppedAroundTheShownOneSendEachMeasureOnceAcrossSeveralFrames()
+        {
+            using (var page = new GraphPage())
+            {
+                page.Open();
+                page.Graph.AddProvidersFromDropEventFiles(new List<string> { measureFile("m_mid.bin", T0.AddDays(1), 5, 60000) });
+                page.Next("GRAPH_SENDING_END");
+
+                // a day before and a day after it: 160000 measures of each type, over the 150000 of a frame
+                page.Graph.AddProvidersFromDropEventFiles(new List<string> { measureFile("m_before.bin", T0, 80000, 1000), measureFile("m_after.bin", T0.AddDays(2), 80000, 1000) });
+
+                Dictionary<int, List<double>> sent = GraphPage.Values(page.Next("GRAPH_SENDING_END"));
+                Assert.Equal(new[] { 160000, 160000 }, sent.Values.Select(v => v.Count));
+            }
+        }
     }
 }

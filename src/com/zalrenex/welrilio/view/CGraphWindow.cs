@@ -1472,6 +1472,9 @@ namespace com.zalrenex.welrilio.view
                                             }
                                             GraphInfos[x].ClearDatasMetadatasToSend();
                                         }
+                                        // and in it only the segment being filled: its earlier
+                                        // segments were flushed too.
+                                        segmentsByInfoIndex[graphInfoProviders.Key.index.Value].RemoveAll(segment => segment != listToFill);
                                         pendingIndices.Clear();
                                         if (!isUpdate.Value)
                                         {
