@@ -481,5 +481,27 @@ namespace Avelour.Tests
                 Assert.Equal(new[] { 160000, 160000 }, sent.Values.Select(v => v.Count));
             }
         }
+
+        [Fact]
+        public void ACurveDeletedWhileDataIsSentGoesOnceTheDataIsSent()
+        {
+            using (var page = new GraphPage())
+            {
+                page.Open();
+                page.Graph.AddProvidersFromDropEventFiles(new List<string> { measureFile("m_mid.bin", T0.AddDays(1), 5, 60000) });
+                page.Next("GRAPH_SENDING_END");
+                page.Graph.AddProvidersFromDropEventFiles(new List<string> { measureFile("m_before.bin", T0, 80000, 1000), measureFile("m_after.bin", T0.AddDays(2), 80000, 1000) });
+
+                // the page's delete of the first curve, while the data comes
+                page.Next("GRAPH_SENDING_START");
+                page.Send("GRAPH_DELETE", "d0", new { GraphElement = "INFOS", Index = 0 });
+
+                List<object> sending = page.Next("GRAPH_SENDING_END");
+                Assert.DoesNotContain(sending, m => m is JObject && (string)((JObject)m)["type"] == "GRAPH_DELETED");
+                Assert.Equal(new[] { 160000, 160000 }, GraphPage.Values(sending).Values.Select(v => v.Count));
+                Assert.True((bool)((JObject)page.Next("GRAPH_DELETED").Last())["isSuccessful"]);
+                Assert.Single(page.Graph.GraphInfos);
+            }
+        }
     }
 }

@@ -1028,6 +1028,8 @@ namespace com.zalrenex.welrilio.view
         public bool HandleGraphDelete(GraphProtocol gd)
         {
             bool result = false;
+            // Under the lock of the data sends, which read these lists meanwhile.
+            lock (graphLock)
             try
             {
                 GraphProtocol.GraphElementType elementType;
