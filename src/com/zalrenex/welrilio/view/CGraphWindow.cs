@@ -972,14 +972,18 @@ namespace com.zalrenex.welrilio.view
         }
 
         /// <summary>
-        /// Expects an entry for the device to exist and removes the entry once its last provider is
-        /// gone.
+        /// Expects an entry for the device to exist (null device as the empty key, as added) and
+        /// removes the entry once its last provider is gone.
         /// </summary>
         public void RemoveExportProvider(string device, IDataProvider dp)
         {
             if (dp == null)
             {
                 return;
+            }
+            if (device == null)
+            {
+                device = string.Empty;
             }
             int index;
             if ((index = SimpleDataProvider.findSameDataIndex(ExportProviders[device].Key.getDataProviders(), dp)) > -1)
@@ -999,9 +1003,9 @@ namespace com.zalrenex.welrilio.view
         public void RefreshExportProvider(string device)
         {
             Doublet<CombinedDataProvider, IOneDataProvider[]> dp;
-            if (ExportProviders.TryGetValue(device, out dp) && !DataProviders.Exists(tdp => tdp.getDevice() == device))
+            if (ExportProviders.TryGetValue(device ?? string.Empty, out dp) && !DataProviders.Exists(tdp => tdp.getDevice() == device))
             {
-                ExportProviders.Remove(device);
+                ExportProviders.Remove(device ?? string.Empty);
             }
         }
         /// <summary>

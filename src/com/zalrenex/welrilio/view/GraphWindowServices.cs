@@ -113,8 +113,9 @@ namespace com.zalrenex.welrilio.view
                 {
                     var device = _graph.GraphInfos[i].device;
                     var dataProvider = _graph.DataProviders[_graph.GraphInfos[i].DataProviderIndex];
-                    // Throws KeyNotFoundException when the series' device has no export entry.
-                    var exportProviders = _graph.ExportProviders[device].Value;
+                    // Throws KeyNotFoundException when the series' device has no export entry (a
+                    // null device has the empty key).
+                    var exportProviders = _graph.ExportProviders[device ?? string.Empty].Value;
                     for (var j = 0; j < exportProviders.Length; j++)
                         if (exportProviders[j].getDataTypeProbe() == dataProvider.getDataTypesProbes()[0])
                             result.Add(exportProviders[j]);
