@@ -648,6 +648,11 @@ namespace com.zalrenex.welrilio.view
                                     new List<string>() {
                                         TranslationManager.Default.t("_.graph.message.changesNoNewData") },
                                     false);
+                                // The chart waits for the completion, as for a refresh.
+                                if (callback != null)
+                                {
+                                    callback(true);
+                                }
                                 return;
                             }
                         }
