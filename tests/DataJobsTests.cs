@@ -400,10 +400,11 @@ namespace Avelour.Tests
             }
 
             /// <summary>What the page sends: {type, ackId, confId, data: {GraphElement, Index, Data}}.</summary>
-            public void Send(string type, string ackId, object data)
+            public void Send(string type, string ackId, object data = null)
             {
-                WebPagesTests.send(_ws, new JObject { ["type"] = type, ["ackId"] = ackId, ["confId"] = "_GRAPH_" + Graph.GraphId,
-                    ["data"] = JObject.FromObject(data).ToString() }).Wait();
+                var msg = new JObject { ["type"] = type, ["ackId"] = ackId, ["confId"] = "_GRAPH_" + Graph.GraphId };
+                if (data != null) msg["data"] = JObject.FromObject(data).ToString();
+                WebPagesTests.send(_ws, msg).Wait();
             }
 
             /// <summary>The data frames' values per info index (time, value pairs after each segment's start).</summary>
@@ -501,6 +502,26 @@ namespace Avelour.Tests
                 Assert.Equal(new[] { 160000, 160000 }, GraphPage.Values(sending).Values.Select(v => v.Count));
                 Assert.True((bool)((JObject)page.Next("GRAPH_DELETED").Last())["isSuccessful"]);
                 Assert.Single(page.Graph.GraphInfos);
+            }
+        }
+
+        [Fact]
+        public void TheDefaultViewAskedWhileDataIsSentComesOnceTheDataIsSent()
+        {
+            using (var page = new GraphPage())
+            {
+                page.Open();
+                page.Graph.AddProvidersFromDropEventFiles(new List<string> { measureFile("m_mid.bin", T0.AddDays(1), 5, 60000) });
+                page.Next("GRAPH_SENDING_END");
+                page.Graph.AddProvidersFromDropEventFiles(new List<string> { measureFile("m_before.bin", T0, 80000, 1000), measureFile("m_after.bin", T0.AddDays(2), 80000, 1000) });
+
+                // the page's Default view, while the data comes
+                page.Next("GRAPH_SENDING_START");
+                page.Send("GRAPH_RESTORE", "r0");
+
+                Assert.Equal(new[] { 160000, 160000 }, GraphPage.Values(page.Next("GRAPH_SENDING_END")).Values.Select(v => v.Count));
+                Assert.True((bool)((JObject)page.Next("GRAPH_RESTORED").Last())["isSuccessful"]);
+                Assert.Equal(2, page.Graph.GraphInfos.Count);
             }
         }
     }

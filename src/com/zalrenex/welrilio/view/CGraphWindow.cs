@@ -1093,6 +1093,8 @@ namespace com.zalrenex.welrilio.view
 
         public bool HandleGraphRestore(Action callback = null)
         {
+            // Under the lock of the data sends, which read these lists meanwhile.
+            lock (graphLock)
             try
             {
                 GraphGeneral gg = GraphGeneral;
