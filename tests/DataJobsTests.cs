@@ -467,6 +467,18 @@ namespace Avelour.Tests
         }
 
         [Fact]
+        public void AFileDroppedOnTheGraphBeforeItsPageIsShownOnIt()
+        {
+            using (var page = new GraphPage())
+            {
+                page.Graph.AddProvidersFromDropEventFiles(new List<string> { measureFile("m_first.bin", T0, 5, 60000) });
+
+                Dictionary<int, List<double>> shown = GraphPage.Values(page.Open());
+                Assert.Equal(new[] { 5, 5 }, shown.Values.Select(v => v.Count));
+            }
+        }
+
+        [Fact]
         public void FilesDroppedAroundTheShownOneSendEachMeasureOnceAcrossSeveralFrames()
         {
             using (var page = new GraphPage())

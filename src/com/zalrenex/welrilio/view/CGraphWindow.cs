@@ -1148,7 +1148,8 @@ namespace com.zalrenex.welrilio.view
                     message["data"] = JToken.FromObject(data);
                 }
             }
-            _ws.SendGraph(message);
+            // Not before the page has opened; it is sent everything then.
+            _ws?.SendGraph(message);
         }
 
         private void RefreshSingleInfoAsync(int infoIndex, Action callback = null)
