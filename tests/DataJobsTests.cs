@@ -271,8 +271,6 @@ namespace Avelour.Tests
         [Fact]
         public void AnExportWithAStateColumnAndNoListOfNeededTypesWritesItsFile()
         {
-            LocalDirectory.BaseTranslation.GetResourceSet(System.Globalization.CultureInfo.InvariantCulture, true, true);
-            TranslationManager.Default.InsertResourceManager(LocalDirectory.BaseTranslation);
             // a saved definition with a column of the state (boolean) type and no list of needed data types
             string defs = Path.Combine(_dir, "definitions"), chosen = Path.Combine(_dir, "chosen");
             Directory.CreateDirectory(defs);
@@ -478,17 +476,24 @@ namespace Avelour.Tests
             }
         }
 
+        /// <summary>
+        /// The page opened on a shown file, then a file a day before it and one a day after it
+        /// dropped: 160000 measures of each type, over the 150000 of a frame.
+        /// </summary>
+        private void dropLargeFilesAroundAShownOne(GraphPage page)
+        {
+            page.Open();
+            page.Graph.AddProvidersFromDropEventFiles(new List<string> { measureFile("m_mid.bin", T0.AddDays(1), 5, 60000) });
+            page.Next("GRAPH_SENDING_END");
+            page.Graph.AddProvidersFromDropEventFiles(new List<string> { measureFile("m_before.bin", T0, 80000, 1000), measureFile("m_after.bin", T0.AddDays(2), 80000, 1000) });
+        }
+
         [Fact]
         public void FilesDroppedAroundTheShownOneSendEachMeasureOnceAcrossSeveralFrames()
         {
             using (var page = new GraphPage())
             {
-                page.Open();
-                page.Graph.AddProvidersFromDropEventFiles(new List<string> { measureFile("m_mid.bin", T0.AddDays(1), 5, 60000) });
-                page.Next("GRAPH_SENDING_END");
-
-                // a day before and a day after it: 160000 measures of each type, over the 150000 of a frame
-                page.Graph.AddProvidersFromDropEventFiles(new List<string> { measureFile("m_before.bin", T0, 80000, 1000), measureFile("m_after.bin", T0.AddDays(2), 80000, 1000) });
+                dropLargeFilesAroundAShownOne(page);
 
                 Dictionary<int, List<double>> sent = GraphPage.Values(page.Next("GRAPH_SENDING_END"));
                 Assert.Equal(new[] { 160000, 160000 }, sent.Values.Select(v => v.Count));
@@ -500,10 +505,7 @@ namespace Avelour.Tests
         {
             using (var page = new GraphPage())
             {
-                page.Open();
-                page.Graph.AddProvidersFromDropEventFiles(new List<string> { measureFile("m_mid.bin", T0.AddDays(1), 5, 60000) });
-                page.Next("GRAPH_SENDING_END");
-                page.Graph.AddProvidersFromDropEventFiles(new List<string> { measureFile("m_before.bin", T0, 80000, 1000), measureFile("m_after.bin", T0.AddDays(2), 80000, 1000) });
+                dropLargeFilesAroundAShownOne(page);
 
                 // the page's delete of the first curve, while the data comes
                 page.Next("GRAPH_SENDING_START");
@@ -522,10 +524,7 @@ namespace Avelour.Tests
         {
             using (var page = new GraphPage())
             {
-                page.Open();
-                page.Graph.AddProvidersFromDropEventFiles(new List<string> { measureFile("m_mid.bin", T0.AddDays(1), 5, 60000) });
-                page.Next("GRAPH_SENDING_END");
-                page.Graph.AddProvidersFromDropEventFiles(new List<string> { measureFile("m_before.bin", T0, 80000, 1000), measureFile("m_after.bin", T0.AddDays(2), 80000, 1000) });
+                dropLargeFilesAroundAShownOne(page);
 
                 // the page's Default view, while the data comes
                 page.Next("GRAPH_SENDING_START");

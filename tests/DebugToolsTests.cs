@@ -80,13 +80,14 @@ namespace Avelour.Tests
             /// <summary>
         /// From the shipped data the item writes the translation file of the base level's
         /// template, and in a language file already there it comments out a key the template lacks,
-        /// a short one too.
+        /// a short one too; an empty language file gets the template's keys.
         /// </summary>
         [Fact]
         public void TemplateTranslationsAreWrittenForTheShippedBaseTemplate()
         {
             string dir = Path.Combine(TestHost.Folder, "HardwareConfig", "Threshold");
             File.WriteAllText(Path.Combine(dir, "strings.fr.ini"), "$level=Niveau\n$oldlevel=Ancien niveau\n$lvl=Niv\n");
+            File.WriteAllText(Path.Combine(dir, "strings.de.ini"), "");
             try
             {
                 call("refeshJson");
@@ -95,26 +96,7 @@ namespace Avelour.Tests
                 Assert.Contains("$level=Niveau", fr);
                 Assert.Contains("#$oldlevel=Ancien niveau", fr);
                 Assert.Contains("#$lvl=Niv", fr);
-            }
-            finally
-            {
-                foreach (string file in Directory.GetFiles(dir, "strings*"))
-                    File.Delete(file);
-            }
-        }
-
-        /// <summary>
-        /// An empty language file beside the shipped base template gets the template's keys.
-        /// </summary>
-        [Fact]
-        public void TemplateTranslationsFillAnEmptyLanguageFile()
-        {
-            string dir = Path.Combine(TestHost.Folder, "HardwareConfig", "Threshold");
-            File.WriteAllText(Path.Combine(dir, "strings.fr.ini"), "");
-            try
-            {
-                call("refeshJson");
-                Assert.Contains("$level=", File.ReadAllLines(Path.Combine(dir, "strings.fr.ini")));
+                Assert.Contains("$level=", File.ReadAllLines(Path.Combine(dir, "strings.de.ini")));
             }
             finally
             {

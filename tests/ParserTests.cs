@@ -68,21 +68,13 @@ namespace Avelour.Tests
         }
 
         [Fact]
-        public void ModuloBindsTighterThanAddition()
-        {
-            MathParser parser = MathParser.createDefaultInfixParser();
-            DictionaryContext context = new DictionaryContext();
-
-            Assert.Equal(2.0, parser.parseInfix("7 % 3 + 1", 0).getDoubleValue(context));
-        }
-
-        [Fact]
-        public void PowerBindsTighterThanMultiplication()
+        public void ModuloBindsTighterThanAdditionAndPowerTighterThanMultiplication()
         {
             MathParser parser = MathParser.createDefaultInfixParser();
             DictionaryContext context = new DictionaryContext();
             context.setValue("level", 2.0);
 
+            Assert.Equal(2.0, parser.parseInfix("7 % 3 + 1", 0).getDoubleValue(context));
             Assert.Equal(18.0, parser.parseInfix("${level} * 3 ^ 2", 0).getDoubleValue(context));
             Assert.Equal(1.0, parser.parseInfix("4 / 2 ^ 2", 0).getDoubleValue(context));
             Assert.Equal(1.0, parser.parseInfix("2 ^ !1", 0).getDoubleValue(context));
